@@ -1,0 +1,23 @@
+namespace Dratavo.DorriRo.Framework.RestApi.Models
+{
+    /// <summary>
+    /// Resource operations.
+    /// </summary>
+    public enum ResourceOperation
+    {
+        /// <summary>
+        /// Create resources.
+        /// </summary>
+        Create,
+
+        /// <summary>
+        /// Update resources.
+        /// </summary>
+        Update,
+
+        /// <summary>
+        /// Delete resources.
+        /// </summary>
+        Delete,
+    }
+}

@@ -1,0 +1,542 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Security;
+using System.Security.Claims;
+using System.Security.Principal;
+using System.Threading.Tasks;
+
+using log4net;
+
+using Dratavo.Utilities.Extensions;
+
+using Dratavo.DorriRo.ExternalIncident.Implementation;
+using Dratavo.DorriRo.Framework.Caching;
+using Dratavo.DorriRo.Framework.Caching.CacheStorage;
+using Dratavo.DorriRo.Framework.Caching.Implementation;
+using Dratavo.DorriRo.Framework.Client.Connection;
+using Dratavo.DorriRo.Framework.Client.Models;
+using Dratavo.DorriRo.Framework.Client.Providers;
+using Dratavo.DorriRo.Framework.Client.Services;
+using Dratavo.DorriRo.Framework.Configuration;
+using Dratavo.DorriRo.Framework.Configuration.DirectoryAccessor;
+using Dratavo.DorriRo.Framework.Configuration.Providers;
+using Dratavo.DorriRo.Framework.Configuration.Database.Interface;
+using Dratavo.DorriRo.Framework.Core;
+using Dratavo.DorriRo.Framework.Core.Configuration;
+using Dratavo.DorriRo.Framework.Core.Cryptography;
+using Dratavo.DorriRo.Framework.CommConnections.Common;
+using Dratavo.DorriRo.Framework.CommConnections.LandanixClient;
+using Dratavo.DorriRo.Framework.CommConnections.LandanixClient.Config;
+using Dratavo.DorriRo.Framework.CommConnections.XdsToXds;
+using Dratavo.DorriRo.Framework.CommConnections.XvaServer;
+using Dratavo.DorriRo.Framework.CommConnections.XvaServer.Comm;
+using Dratavo.DorriRo.Framework.CommConnections.XvaServer.Database;
+using Dratavo.DorriRo.Framework.Messaging;
+using Dratavo.DorriRo.Framework.Messaging.Configuration;
+using Dratavo.DorriRo.Framework.MobiControl;
+using Dratavo.DorriRo.Framework.MobiControl.Implementation;
+using Dratavo.DorriRo.Framework.RestApi.Controllers;
+using Dratavo.DorriRo.Framework.RestApi.IO;
+using Dratavo.DorriRo.Framework.RestApi.Providers;
+using Dratavo.DorriRo.Framework.RestApi.Security;
+using Dratavo.DorriRo.Framework.RestApi.Timer;
+using Dratavo.DorriRo.Framework.RestApi.Handler;
+using Dratavo.DorriRo.Framework.Security;
+using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Framework.Security.Extensions;
+using Dratavo.DorriRo.Framework.Security.Models;
+using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
+using Dratavo.DorriRo.Framework.Security.Properties;
+using Dratavo.DorriRo.Framework.Security.Providers;
+using Dratavo.DorriRo.Framework.Security.UserAccessControl;
+using Dratavo.DorriRo.Framework.SelfHost.Database.Interface;
+using Dratavo.DorriRo.Framework.SelfHost.Database.Providers;
+using Dratavo.DorriRo.Framework.SelfHost.Security;
+using Dratavo.DorriRo.Framework.SelfHost.Swagger;
+using Dratavo.DorriRo.Framework.TorreRel.Implementation;
+using Dratavo.DorriRo.Framework.Session.Implementation;
+using Dratavo.DorriRo.LiveSupport.Integration.Common;
+using Dratavo.DorriRo.LiveSupport.Integration.Xds;
+using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
+using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Interfaces;
+using Dratavo.DorriRo.LiveSupport.ParticipantService.Implementation.Services;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Implementation.Configurations;
+using Dratavo.DorriRo.ModelContextProtocol.Implementation;
+using Dratavo.DorriRo.Reports.Implementation;
+using Dratavo.DorriRo.Service.Account.RestApi.Authentication;
+using Dratavo.DorriRo.Service.Account.RestApi.Authorization;
+using Dratavo.DorriRo.Service.Account.RestApi.Models;
+using Dratavo.DorriRo.Service.Account.RestApi.Providers;
+using Dratavo.DorriRo.Service.Account.RestApi.Services;
+using Dratavo.DorriRo.Service.Client;
+using Dratavo.DorriRo.Service.Device.RestApi;
+using Dratavo.DorriRo.Service.Group.RestApi;
+using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds;
+using Dratavo.DorriRo.Service.Insight.TlaInfrastructure;
+using Dratavo.DorriRo.Service.SystemManagement.Database.Interface;
+using Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers;
+using Dratavo.DorriRo.Service.Ticket.RestApi;
+using Dratavo.DorriRo.Service.UserInfo.RestApi;
+
+using Microsoft.AspNetCore.Http;
+
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
+
+using Dratavo.DorriRo.Service.Contracts;
+using Dratavo.DorriRo.Service.Contracts.Account;
+using Dratavo.DorriRo.Service.Contracts.Activity;
+using Dratavo.DorriRo.Service.Contracts.Attachment;
+using Dratavo.DorriRo.Service.Contracts.Calendar;
+using Dratavo.DorriRo.Service.Contracts.CameraStreaming;
+using Dratavo.DorriRo.Service.Contracts.Chat;
+using Dratavo.DorriRo.Service.Contracts.Device;
+using Dratavo.DorriRo.Service.Contracts.DeviceWatcher;
+using Dratavo.DorriRo.Service.Contracts.Email;
+using Dratavo.DorriRo.Service.Contracts.Export;
+using Dratavo.DorriRo.Service.Contracts.Group;
+using Dratavo.DorriRo.Service.Contracts.History;
+using Dratavo.DorriRo.Service.Contracts.Insight;
+using Dratavo.DorriRo.Service.Contracts.Location;
+using Dratavo.DorriRo.Service.Contracts.Mock;
+using Dratavo.DorriRo.Service.Contracts.Notification;
+using Dratavo.DorriRo.Service.Contracts.Privacy;
+using Dratavo.DorriRo.Service.Contracts.RemoteControl;
+using Dratavo.DorriRo.Service.Contracts.Reporter;
+using Dratavo.DorriRo.Service.Contracts.Reports;
+using Dratavo.DorriRo.Service.Contracts.Search;
+using Dratavo.DorriRo.Service.Contracts.Snapshot;
+using Dratavo.DorriRo.Service.Contracts.DratavoLicense;
+using Dratavo.DorriRo.Service.Contracts.Ticket;
+using Dratavo.DorriRo.Service.Contracts.TicketStatistics;
+using Dratavo.DorriRo.Service.Contracts.UserInfo;
+using Dratavo.DorriRo.Service.Contracts.Watcher;
+using Dratavo.DorriRo.Service.Contracts.Workflow;
+using Dratavo.DorriRo.VideoAgent.Contracts.Comm;
+
+using System.Collections.Generic;
+
+namespace Dratavo.DorriRo.Hosting.Startup
+{
+    public static class ContainerBootstrapper
+    {
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(ContainerBootstrapper));
+
+        public static void RegisterTypes(IUnityContainer container)
+        {
+            // Both helpers must run first: the IReadOnlyHostProvider resolved two lines below and
+            // the providers resolved at startup further down are registered inside them.
+            RegisterAspNetCoreTypes(container);
+            RegisterSystemProviders(container);
+            container.RegisterInstance(typeof(IConfigurationManager), new ConfigurationManager());
+            // The factory is built once from the configuration manager and host provider
+            // registered so far, and the same instance serves every later resolve.
+            container.RegisterInstance(typeof(IServiceClientFactory),
+                new ServiceClientFactory(container.Resolve<IConfigurationManager>(), container.Resolve<IReadOnlyHostProvider>()));
+            // The "ApiClients" cache storage must be configured before IReadOnlyApiClientProvider
+            // is resolved below, because both API client provider factories resolve it by that
+            // name.
+            container.ConfigureCacheStorage("ApiClients", TimeSpan.FromMinutes(10));
+            // Each resolve reads the "oAuthConfig" section again. The API client providers and the
+            // audience dictionary depend on it.
+            container.RegisterFactory<OAuthConfigSection>(c => c.Resolve<IConfigurationManager>().GetSection<OAuthConfigSection>("oAuthConfig"));
+            var systemConfigurationProvider = container.Resolve<IConfigurationProvider>("System");
+            var apiClientConfig = systemConfigurationProvider.ReadConfiguration<ApiClientConfig>();
+            // This resolves the read-only API client provider during startup. The database, the
+            // encryption key and the "ApiClients" cache must already be usable at this point, or
+            // startup fails here.
+            var defaultApiClient = container.Resolve<IReadOnlyApiClientProvider>().GetDefaultApiClient();
+            // The audience is computed once and captured by the closures below. A later change to
+            // the default API client reaches them only after a restart.
+            var defaultClientAudience = defaultApiClient.ToJwtAudience(apiClientConfig);
+            container.RegisterInstance("DefaultApiClient", defaultClientAudience);
+            // Every resolve gets a new dictionary, but all of them share the audience captured at
+            // startup.
+            container.RegisterFactory<IAudienceDictionary>(c => new AudienceDictionary(defaultClientAudience, c.Resolve<OAuthConfigSection>()));
+            container.RegisterFactory<RestMessageTransport>(c =>
+            {
+                var serviceClientFactory = c.Resolve<IServiceClientFactory>();
+                var restMessageTransportConfig = c.Resolve<RestMessageTransportConfig>();
+                var encryptionManager = c.Resolve<IEncryptionManager>();
+                return new RestMessageTransport(defaultClientAudience, serviceClientFactory, restMessageTransportConfig, encryptionManager);
+            });
+            // The retry configuration comes from the "System" provider captured at startup, not
+            // from the container at resolve time. Each resolve reads it again.
+            container.RegisterFactory<IMessageRetryConfig>(c => systemConfigurationProvider.ReadConfiguration<RestMessageTransportConfig>());
+            container.RegisterFactory<Messenger>(c =>
+            {
+                var configurationManager = c.Resolve<IConfigurationManager>();
+                var messagingConfig = c.Resolve<MessagingConfig>();
+                var messageTypesConfig = configurationManager.GetSection<MessagingConfigSection>("messaging");
+                var messageTransports = c.ResolveAll<IMessageTransport>();
+                // When the "messaging" section is missing, messageTypesConfig is null and the
+                // Messenger receives null for its message types.
+                return new Messenger(messagingConfig, messageTypesConfig?.Messages, messageTransports);
+            });
+
+            RegisterConnectionStrings(container);
+            
+            // This blocks on the async license call. The value is null when the provider resolves
+            // to null, when the license is null, or when the license has no installation id.
+            container.RegisterFactory<string>("helpDeskInstallationId", c => c.Resolve<IMcConnectionsDataProvider>()?.GetLicenseAsync().Result?.DorriRoInstallationId);
+            container.RegisterType<ITokenGenerator, TokenGenerator>();
+
+
+            // Each resolve blocks on the async call to the connections provider.
+            container.RegisterFactory<LicenseDetails>(c => c.Resolve<IMcConnectionsProvider>().GetLicenseAsync().Result);
+
+            container.RegisterFactory<IHealthCheckProvider>(c =>
+            {
+                var serviceClientFactory = c.Resolve<IServiceClientFactory>();
+                var healthChecks = c.ResolveAll<IHealthCheck>();
+                return new DefaultHealthCheckProvider(serviceClientFactory, healthCheck: healthChecks);
+            });
+
+            container.RegisterType<IBasicPrivacyProvider, DefaultPrivacyProvider>();
+            var key = RsaKey.CreateKey(Resources.HelpDeskLicense_PublicKey, true);
+            container.RegisterInstance<IRsaKey>(key);
+            container.RegisterFactory<ILicenseProvider>(c => new LicenseProvider(
+                c.Resolve<IDratavoLicenseService>(),
+                c.Resolve<IMcConnectionsProvider>(),
+                c.Resolve<ILicenseDataProvider>(),
+                c.Resolve<IMcLicenseProvider>(),
+                c.Resolve<IRsaKey>(),
+                c.Resolve<IMessenger>()));
+            // In Unity the later registration of the same type and name replaces the earlier one,
+            // so LicenseDetails now comes from the license provider.
+            container.RegisterFactory<LicenseDetails>(c => c.Resolve<ILicenseProvider>().GetLicenseDetails());
+            container.RegisterFactory<Version>(c =>
+            {
+                // The version is taken from the file version of the executing assembly.
+                if (!Version.TryParse(FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion, out var version))
+                {
+                    // When parsing fails, the out variable stays null. The factory then returns
+                    // null and only logs a warning.
+                    Logger.Warn($"Failed to obtain any version information for the product");
+                }
+                return version;
+            });
+
+            container.RegisterType<RestMessageController>();
+            container.RegisterType<IFile, FileWrapper>();
+            container.RegisterType<IDirectory, DirectoryWrapper>();
+            container.RegisterType<IUsageStatisticsReportProvider, DefaultUsageStatisticsReportProvider>(
+                new InjectionConstructor(new ResolvedParameter<string>("helpDeskInstallationId"), new ResolvedParameter<IDirectory>()));
+
+            container.RegisterType<ITimer, TimerWrapper>();
+            container.RegisterType<IUsageReportHandler, DefaultUsageReportHandler>(new ContainerControlledLifetimeManager());
+            container.RegisterType<GoogleApiKeyProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<AzureAuthOptionsProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<AzureKeyOverrideOptionsProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<AzureSettingsProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<AzureKeyOverrideSettingsProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<LocalAzureApiKeyClient>(new ContainerControlledLifetimeManager());
+            container.RegisterFactory<ICloudApiKeyProvider>(c =>
+            {
+                // The local key override is checked on every resolve rather than once. If the
+                // check fails, the Azure settings provider is used.
+                var hasLocalKey = HasLocalKey(c);
+                return hasLocalKey
+                    ? (ICloudApiKeyProvider)c.Resolve<AzureKeyOverrideSettingsProvider>()
+                    : c.Resolve<AzureSettingsProvider>();
+            });
+            // This uses the same override check as the API key provider, so the settings and the
+            // credentials always come from the same source on a given resolve.
+            container.RegisterFactory<ICloudCredentialsProvider>(c =>
+            {
+                var hasLocalKey = HasLocalKey(c);
+                return hasLocalKey
+                    ? (ICloudCredentialsProvider)c.Resolve<AzureKeyOverrideOptionsProvider>()
+                    : c.Resolve<AzureAuthOptionsProvider>();
+            });
+            // With a local override key, the local client answers. Otherwise the remote
+            // ICloudApiKeyService client is used.
+            container.RegisterFactory<IAzureApiKeyService>(c => HasLocalKey(c) ? c.Resolve<LocalAzureApiKeyClient>() : (IAzureApiKeyService)c.Resolve<ICloudApiKeyService>());
+
+            container.RegisterType<XmlDocumentationReader>(new ContainerControlledLifetimeManager());
+
+            container.RegisterType<IConnectionValidator, CommConnectionValidator>();
+            container.RegisterType<ILandanixServiceClient, LandanixServiceClient>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IXdsServiceClient, XdsServiceClient>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IMcDsServiceClient, DummyMcDsServiceClient>();
+            container.RegisterType<LandanixServiceMonitor>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IXdsServerCommands, XdsServerCommands>();
+            container.RegisterFactory<LandanixBalancingConfig>(c => c.Resolve<IConfigurationManager>().GetSection<LandanixBalancingConfig>("landanixBalancing"));
+            // The unnamed IConfigurationProvider forwards to the "System" registration.
+            // HasLocalKey resolves the unnamed one, and this works only because the factories run
+            // after this registration is in place.
+            container.RegisterFactory<IConfigurationProvider>(c => c.Resolve<IConfigurationProvider>("System"));
+            // The system clock is registered as TimeProvider so consumers can be given a different
+            // clock.
+            container.RegisterInstance(TimeProvider.System);
+            var config = container.Resolve<IConfigurationManager>();
+            // The "InsightDwDatabaseConnection" string is given to both the services setup and the
+            // live view registration.
+            string insightCookConnectionString = config.GetConnectionString("InsightDwDatabaseConnection");
+            container.ConfigureServices(insightCookConnectionString);
+            container.ConfigureFindDevice();
+            LiveViewTypeRegistration.Register(container, config.GetConnectionString("InsightLvDatabaseConnection"), insightCookConnectionString);
+
+            container.RegisterType<IDirectoryAccessorService, DirectoryAccessorService>();
+
+            // When chat integration is off, the inter-server and participant services are given
+            // placeholder implementations. When it is on, nothing is registered here.
+            if (!ChatIntegrationConfig.IsEnabled)
+            {
+                container.RegisterType<IMellerexServerIdProvider, DefaultMellerexServerIdProvider>();
+                container.RegisterType<IInterMellerexServerManager, InterMellerexServerManager>();
+                container.RegisterType<IInterMellerexMessageHandler, DummyInterMellerexMessageHandler>();
+                container.RegisterType<IParticipantAnonymizationService, DummyParticipantAnonymizationService>();
+                container.RegisterType<IChatConfigurationService, DummyChatConfigurationService>();
+                container.RegisterType<IParticipantService, DummyParticipantService>();
+            }
+            
+            // This resolve only forces the singleton usage report handler to be created during
+            // startup instead of on first use.
+            container.Resolve<IUsageReportHandler>();
+
+            var xvaConnectionString = config.GetConnectionString("InsightCookDatabaseConnection");
+            // The connection string is read once here and fixed into the constructor.
+            container.RegisterType<IXvaInstanceDataProvider, XvaInstanceDataProvider>(new InjectionConstructor(xvaConnectionString));
+            container.RegisterType<IXvaConnectionManager, XvaConnectionManager>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IXvaClientChannel, XvaClientChannel>();
+
+            // This runs after every registration, so module initializers can resolve anything
+            // registered above.
+            Framework.Core.AssemblyExtensions.RunModuleInitializer();
+        }
+
+        /// <summary>
+        /// Any failure while reading the override, including a missing setting, counts as "no local
+        /// key". The cloud providers are then used and the error is logged.
+        /// </summary>
+        private static bool HasLocalKey(IUnityContainer f)
+        {
+            try
+            {
+                var configurationProvider = f.Resolve<IConfigurationProvider>();
+                // An override that is null or empty counts as absent.
+                return !string.IsNullOrEmpty(configurationProvider.ReadConfiguration<AzureCredentialsConfigurationOverride>().AzureServiceKeyOverride);
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Error($"Failed to check azure local key configuration with the error: {ex}");
+                return false;
+            }
+        }
+
+        private static void RegisterSystemProviders(IUnityContainer f)
+        {
+            // The hash code is traced so the container instance can be matched across log lines.
+            Trace.WriteLine("System providers container "+f?.GetHashCode());
+
+            // These resolve the concrete ConfigurationManager, not the registered
+            // IConfigurationManager instance. Unity builds a new one for each resolve.
+            f.RegisterFactory<string>("SystemDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("SystemDatabaseConnection"));
+            f.RegisterFactory<string>("InsightDwDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("InsightDwDatabaseConnection"));
+            f.RegisterFactory<string>("UserInfoDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("UserInfoDatabaseConnection"));
+
+            f.RegisterType<IApiClientDataProvider, ApiClientDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            f.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
+            f.AddCacheStorage();
+            f.RegisterSingleton<Framework.Core.IMemoryCacheWrapper, Framework.Core.MemoryCacheWrapper>();
+            f.AddUserService();
+            f.AddGroupService();
+            f.AddExternalIncident();
+            f.AddTicketService();
+            f.AddReports();
+            f.AddModelContextProtocol();
+            f.RegisterType<IMobiControlIdentityProvider, MobiControlIdentityProvider>();
+            f.RegisterFactory<IApiClientProvider>(c =>
+            {
+                var encryptionKey = c.Resolve<IEncryptionManager>().GetEncryptionKey(EncryptionKeyName.CachedApiKey);
+                var apiClientDataProvider = c.Resolve<IApiClientDataProvider>();
+                var oAuthConfigSection = c.Resolve<OAuthConfigSection>();
+                var messenger = c.Resolve<IMessenger>();
+                return new DefaultApiClientProvider(encryptionKey, apiClientDataProvider, oAuthConfigSection, messenger,
+                                                    f.Resolve<ICacheStorage>("ApiClients"));
+            });
+            f.RegisterType<ILoginService, LoginService>();
+            f.RegisterType<ILogoutProvider, LoginService>();
+            f.AddTorreRelIntegration();
+            f.AddMobiControlIntegration(new ResolvedParameter<string>("SystemDatabaseConnection"), new ResolvedParameter<string>("InsightDwDatabaseConnection"));
+
+            f.AddSessionService();
+
+            f.RegisterFactory<IReadOnlyApiClientProvider>(c =>
+            {
+                var encryptionKey = c.Resolve<IEncryptionManager>().GetEncryptionKey(EncryptionKeyName.CachedApiKey);
+                var apiClientDataProvider = c.Resolve<IApiClientDataProvider>();
+                var oAuthConfigSection = c.Resolve<OAuthConfigSection>();
+                var cacheStorage = c.Resolve<ICacheStorage>("ApiClients");
+                return new DefaultReadOnlyApiClientProvider(encryptionKey, apiClientDataProvider, oAuthConfigSection, cacheStorage);
+            });
+
+            f.RegisterType<ISettingsDataProvider, SettingsDataProvider>("System", new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            // The key, the integer, the Guid and the flag are passed as explicit nulls, so Unity
+            // does not try to resolve them.
+            f.RegisterType<IConfigurationProvider, DefaultConfigurationProvider>("System",
+                new InjectionConstructor(new ResolvedParameter<ISettingsDataProvider>("System"), new InjectionParameter<IEncryptionKey>(null),
+                                         new InjectionParameter<int?>(null), new InjectionParameter<Guid?>(null), new InjectionParameter<bool?>(null)));
+            f.RegisterFactory<HostConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<HostConfig>());
+            f.RegisterType<IHostDataProviderEx, HostDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            f.RegisterType<IRoleDataProvider, RoleDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            f.RegisterType<IPermissionDataProvider, PermissionDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            f.RegisterType<IResourceDataProvider, ResourceDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            f.RegisterType<IDeviceGroupAccessDataProvider, DeviceGroupAccessDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            // Each resolve blocks on a database read of all permissions.
+            f.RegisterFactory<IReadOnlyCollection<PermissionEntity>>(factory => factory.Resolve<IPermissionDataProvider>().GetPermissions().GetAwaiter().GetResult());
+            // The Lazy defers that database read until its Value is first used, and then caches
+            // the result inside that Lazy instance.
+            f.RegisterFactory<Lazy<IReadOnlyCollection<PermissionEntity>>>(c => new Lazy<IReadOnlyCollection<PermissionEntity>>(() => c.Resolve<IReadOnlyCollection<PermissionEntity>>()));
+            f.RegisterType<IPermissionRegistry, PermissionRegistry>();
+            f.RegisterType<ISettingsDataProvider, SettingsDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            f.RegisterType<IChatbotSettingsProvider, ChatbotSettingsProvider>(new ContainerControlledLifetimeManager());
+            f.RegisterType<ISecurityHeadersProvider, SecurityHeadersProvider>(new ContainerControlledLifetimeManager());
+            f.RegisterType<IXSightUserReferenceService, DorriRoUserReferenceService>();
+            f.RegisterType<IRoleCache, RoleCache>(new ContainerControlledLifetimeManager());
+            f.RegisterType<IXSightRoleService, DorriRoRoleService>();
+
+            // This builds the host provider during startup, so HostConfig and the host data are
+            // read here. It uses its own new ConfigurationManager, separate from the registered
+            // one.
+            var hostProvider = new ReadOnlyHostProvider(f.Resolve<IHostDataProviderEx>(), new ConfigurationManager(), f.Resolve<HostConfig>(), f.Resolve<IConfigurationProvider>("System"));
+            f.RegisterInstance<IReadOnlyHostProvider>(hostProvider);
+            f.AddDeviceService();
+
+            f.RegisterFactory<Func<IIdentity, Task<bool>>>("IsSystemAdminFunc", c =>
+            {
+                var accessControlService = c.Resolve<IAccessControlService>();
+                // A null identity returns false without calling the access control service.
+                return new Func<IIdentity, Task<bool>>(async user => user is not null && await accessControlService.IsUserSystemAdmin(user));
+            });
+
+            f.RegisterType<IRoleSyncService, RoleSyncService>();
+            f.RegisterType<IAccessControlService, AccessControlService>(new ContainerControlledLifetimeManager());
+            f.RegisterType<IDeviceGroupAccessService, DeviceGroupAccessService>();
+
+            f.RegisterFactory<MessagingConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<MessagingConfig>());
+            f.RegisterFactory<RestMessageTransportConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<RestMessageTransportConfig>());
+        }
+
+        private static void RegisterAspNetCoreTypes(IUnityContainer f)
+        {
+            f.RegisterSingleton<IHttpContextAccessor, HttpContextAccessor>();
+            // Outside a request, or without a user, this returns an empty identity, which is never
+            // authenticated.
+            f.RegisterFactory<ClaimsIdentity>(c => c.Resolve<IHttpContextAccessor>().HttpContext?.User?.Identity ?? new ClaimsIdentity());
+            // Resolved per request, this returns the group the caller acts in. It throws
+            // SecurityException when the requested group is not allowed. When the feature toggle
+            // is off, it always returns group 1.
+            f.RegisterFactory<int?>("GroupId", c =>
+            {
+                // Both of these come from the outer container f, not from the resolving container
+                // c.
+                var identity = f.Resolve<ClaimsIdentity>();
+                var accessControlService = f.Resolve<IAccessControlService>();
+                int? groupId = null;
+                if (FeatureToggles.IsEnabled("Groups"))
+                {
+                    int? requestGroupId = identity.GetRequestGroupId();
+                    if (requestGroupId is not null)
+                    {
+                        // A requested group is allowed for system admins, workflow services, and
+                        // members of that group. The admin check blocks on an async call.
+                        if (!accessControlService.IsUserSystemAdmin(identity).GetAwaiter().GetResult() &&
+                            !identity.IsWorkflowService() &&
+                            !identity.GetGroupIds().Any(i => i.Equals(requestGroupId)))
+                        {
+                            var publicId = identity.GetUserInfoPublicId().ToString();
+                            Logger.ErrorFormat("The user: {0} does not have permission to group [{1}]. The user can access groups: [{2}]",
+                                publicId, requestGroupId, identity.GetGroupIds());
+                            throw new SecurityException();
+                        }
+                        groupId = requestGroupId.Value;
+                    }
+                    else
+                    {
+                        try
+                        {
+                            // With no group requested, an authenticated user who belongs to
+                            // exactly one group is placed in that group. With zero or several
+                            // groups, the result stays null.
+                            if (identity.IsAuthenticated && identity.GetGroupIds().Count() == 1)
+                            {
+                                groupId = identity.GetGroupIds().Single();
+                                // The chosen group is recorded on the identity as a claim. Each
+                                // resolve that reaches this point adds another claim.
+                                var groupIdClaim = new Claim("RequestGroupId", groupId.ToUIString());
+                                identity.AddClaim(groupIdClaim);
+                            }
+                        }
+                        catch (InvalidOperationException) { }
+                    }
+                }
+                else
+                {
+                    groupId = 1;
+                }
+
+                return groupId;
+            });
+        }
+
+        /// <summary>
+        /// Every resolve asks the factory for a new service client. None of these are singletons.
+        /// </summary>
+        private static void RegisterConnectionStrings(IUnityContainer f)
+        {
+            f.RegisterFactory<IAccountService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IAccountService>());
+            f.RegisterFactory<IMcConnectionsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IMcConnectionsService>());
+            f.RegisterFactory<ITicketService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketService>());
+            f.RegisterFactory<ITicketActivitiesService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketActivitiesService>());
+            f.RegisterFactory<ITicketTagsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketTagsService>());
+            f.RegisterFactory<ITicketStatisticsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketStatisticsService>());
+            f.RegisterFactory<IDeviceService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IDeviceService>());
+            f.RegisterFactory<IUnmanagedDeviceService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IUnmanagedDeviceService>());
+            f.RegisterFactory<IReporterService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IReporterService>());
+            f.RegisterFactory<IActivityService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IActivityService>());
+            f.RegisterFactory<IAttachmentService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IAttachmentService>());
+            f.RegisterFactory<IAttachmentActivityService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IActivityService>());
+            f.RegisterFactory<ISearchService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ISearchService>());
+            f.RegisterFactory<IEmailServiceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IEmailServiceClient>());
+            f.RegisterFactory<IMockService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IMockService>());
+            f.RegisterFactory<IDratavoLicenseService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IDratavoLicenseService>());
+            f.RegisterFactory<IUsageStatisticsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IUsageStatisticsService>());
+            f.RegisterFactory<ICloudApiKeyService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ICloudApiKeyService>());
+            f.RegisterFactory<IHistoryService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IHistoryService>());
+            f.RegisterFactory<IWatcherService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWatcherService>());
+            f.RegisterFactory<IUserInfoService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IUserInfoService>());
+            f.RegisterFactory<IPrivacyService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IPrivacyService>());
+            f.RegisterFactory<ITicketWatchersService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketWatchersService>());
+            f.RegisterFactory<IGroupService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IGroupService>());
+            f.RegisterFactory<IRemoteControlService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IRemoteControlService>());
+            f.RegisterFactory<INotificationService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<INotificationService>());
+            f.RegisterFactory<IApiClientService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IApiClientService>());
+            f.RegisterFactory<ISnapshotService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ISnapshotService>());
+            f.RegisterFactory<IDeviceWatcherService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IDeviceWatcherService>());
+            f.RegisterFactory<IWorkingHoursDefinitionService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkingHoursDefinitionService>());
+            f.RegisterFactory<IHolidayService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IHolidayService>());
+            f.RegisterFactory<ITimeZoneService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITimeZoneService>());
+            f.RegisterFactory<IWorkingHoursCalculatorService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkingHoursCalculatorService>());
+            f.RegisterFactory<IExportService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IExportService>());
+            f.RegisterFactory<IChatService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IChatService>());
+            f.RegisterFactory<IBatchImportService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IBatchImportService>());
+            f.RegisterFactory<IWorkflowQueueService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkflowQueueService>());
+            f.RegisterFactory<IReportServiceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IReportServiceClient>());
+            f.RegisterFactory<IReportScheduleServiceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IReportScheduleServiceClient>());
+            f.RegisterFactory<IPagesService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IPagesService>());
+            f.RegisterFactory<IWatchlistService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWatchlistService>());
+            f.RegisterFactory<IProfileClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IProfileClient>());
+            f.RegisterFactory<IFindDeviceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IFindDeviceClient>());
+            f.RegisterFactory<ILocationClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ILocationClient>());
+            // This resolves the concrete CameraStreamingServiceClient type, not the interface.
+            f.RegisterFactory<ICameraStreamingService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<CameraStreamingServiceClient>());
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.Integration.Common
+{
+    public class ChatConfiguration
+    {
+        public bool IsAdhocEnabled { get; set; }
+        public bool IsSupportRequestEnabled { get; set; }
+        public bool IsAdminDisabled { get; set; }
+    }
+}

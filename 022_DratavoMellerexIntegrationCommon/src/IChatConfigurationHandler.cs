@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace Dratavo.Mellerex.Integration.Common
+{
+    public interface IChatConfigurationHandler
+    {
+        Task HandleChatConfigurationChanged(bool isAdhocEnabled, bool isSrEnabled);
+        Task HandleSupportChannelChanged(int supportChannel);
+    }
+}

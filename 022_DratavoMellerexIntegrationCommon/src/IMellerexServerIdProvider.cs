@@ -1,0 +1,8 @@
+namespace Dratavo.Mellerex.Integration.Common
+{
+    public interface IMellerexServerIdProvider
+    {
+        bool TryGetMellerexServerIdByLandanixId(int landanixId, out string mellerexServerId);
+        bool TryGetMellerexServerIdByXdsId(string xdsId, out string mellerexServerId);
+    }
+}

@@ -1,0 +1,27 @@
+namespace Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
+
+/// <summary>
+/// Event code emitted during PrepareAsync
+/// </summary>
+public enum StreamSetupEventCode
+{
+    /// <summary>
+    /// Hundreds digit gives the stage: 1 agent link, 2 ONVIF, 3 RTSP, 4 stream setup. In each
+    /// stage, xx0 is success and higher codes are failures.
+    /// </summary>
+    Unknown = 0,
+    XvaConnected = 100,
+    XvaConnectFailure = 101,
+    OnvifConnected = 200,
+    OnvifConnectFailure = 201,
+    OnvifInvalidCredentials = 202,
+    OnvifInvalidCertificate = 203,
+    OnvifInvalidUrl = 204,
+    RtspConnected = 300,
+    RtspConnectFailure = 301,
+    RtspInvalidCredentials = 302,
+    RtspInvalidUrl = 303,
+    StreamSetUp = 400,
+    StreamSetupFailure = 401,
+    StreamUnsupportedMedia = 402
+}

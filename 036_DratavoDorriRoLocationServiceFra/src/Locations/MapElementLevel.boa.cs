@@ -1,0 +1,35 @@
+using System.Text.Json.Serialization;
+
+namespace Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
+
+/// <summary>
+/// Represents levels available for the map element.
+/// </summary>
+[JsonConverter(typeof(JsonStringEnumConverter))]
+public enum MapElementLevel
+{
+    /// <summary>
+    /// Unknown.
+    /// </summary>
+    Unknown = 0,
+
+    /// <summary>
+    /// Floor.
+    /// </summary>
+    Floor = 1,
+
+    /// <summary>
+    /// Building.
+    /// </summary>
+    Building = 2,
+
+    /// <summary>
+    /// Campus.
+    /// </summary>
+    Campus = 3,
+
+    /// <summary>
+    /// Campus Group.
+    /// </summary>
+    CampusGroup = 4,
+}

@@ -1,0 +1,12 @@
+namespace Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjects;
+
+/// <summary>
+/// Values start at 1, so a default of 0 matches no named source.
+/// </summary>
+public enum SmartObjectDataSource : short
+{
+    UserCreated = 1,
+    DataProvider = 2,
+    DataWarehouse = 3,
+    BulkUpload = 4
+}

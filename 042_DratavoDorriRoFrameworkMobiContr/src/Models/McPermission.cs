@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Dratavo.DorriRo.Framework.MobiControl.Client.Models
+{
+    [DataContract]
+    public class McPermission
+    {
+        /// <summary>
+        /// Maps the lowercase field hasPermission.
+        /// </summary>
+        [DataMember(Name = "hasPermission")]
+        public bool HasPermission { get; set; }
+    }
+}

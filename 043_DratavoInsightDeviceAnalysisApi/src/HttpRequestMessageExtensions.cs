@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+
+namespace Dratavo.Insight.DeviceAnalysis.Api
+{
+    public static class HttpRequestMessageExtensions
+    {
+        public static IDictionary<string, string> Query(this HttpRequestMessage httpRequestMessage)
+        {
+            var queryCollection = httpRequestMessage.RequestUri.ParseQueryString();
+
+            return queryCollection.AllKeys.ToDictionary(key => key, key => queryCollection[key]);
+        }
+    }
+}

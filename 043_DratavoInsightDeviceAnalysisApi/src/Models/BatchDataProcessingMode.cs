@@ -1,0 +1,7 @@
+namespace Dratavo.Insight.DeviceAnalysis.Api.Models;
+
+public enum BatchDataProcessingMode
+{
+    FullImport,
+    DataSync
+}

@@ -1,0 +1,6 @@
+namespace Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions
+{
+    public class AccessControlChecks
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Domain.Enums;
+
+/// <summary>
+/// Zero means success. Any other value is a failure cause.
+/// </summary>
+public enum FtpUploadStatus {
+    SUCCESS = 0,
+    NO_INTERNET = 1,
+    SSH_EXCEPTION = 2
+}

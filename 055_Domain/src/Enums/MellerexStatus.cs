@@ -1,0 +1,12 @@
+namespace Domain.Enums;
+
+/// <summary>
+/// Negative values mean the service is not usable. Zero and up are connection states.
+/// </summary>
+public enum MellerexStatus {
+    NOT_INSTALLED = -2,
+    DISABLED = -1,
+    DISCONNECTED = 0,
+    CONNECTING = 1,
+    CONNECTED = 2
+}

@@ -1,0 +1,44 @@
+using Application.Abstractions;
+using Domain.ValueObjects;
+using Infrastructure.Windows.Bluetooth;
+using Microsoft.Extensions.Logging;
+using System.Runtime.CompilerServices;
+
+namespace Infrastructure.Windows.Api;
+
+/// <summary>
+/// Windows implementation of the Bluetooth data source; each Fetch yields exactly one snapshot.
+/// </summary>
+public sealed class WindowsBluetoothApi : IExternalApi<BluetoothInfo>
+{
+    private readonly ILogger<WindowsBluetoothApi> _logger;
+
+    public WindowsBluetoothApi(
+        ILogger<WindowsBluetoothApi> logger)
+    {
+        _logger = logger;
+    }
+
+    /// <summary>
+    /// The stream always holds a single item, built only when enumeration starts.
+    /// </summary>
+    public async IAsyncEnumerable<BluetoothInfo> Fetch()
+    {
+        var info = await GetBluetoothInfo();
+        yield return info;
+    }
+
+    private async Task<BluetoothInfo> GetBluetoothInfo()
+    {
+        // The four queries run one after another, so the snapshot is not atomic.
+        var info = new BluetoothInfo();
+
+        info.IsEnabled = await BluetoothStatusHelper.IsBleAdapterEnabled();
+        info.IsConnected = await BluetoothStatusHelper.IsBleConnected();
+        info.ConnectedName = await BluetoothStatusHelper.GetAllConnectedBluetoothDeviceNames();
+        info.BondedCount = await BluetoothStatusHelper.GetBondedDevicesCount(); 
+
+        return info;
+    }
+
+}

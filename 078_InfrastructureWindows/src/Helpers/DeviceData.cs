@@ -1,0 +1,27 @@
+using Microsoft.Win32;
+
+namespace Infrastructure.Windows.Helpers;
+
+internal static class DeviceData
+{
+    /// <summary>
+    /// Reads manufacturer and family from the 64-bit registry view, so a 32-bit process sees the
+    /// same values.
+    /// </summary>
+    public static Dictionary<string, string> GetSystemDetails()
+    {
+        var id = @"HARDWARE\DESCRIPTION\System\BIOS";
+        var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+
+        // A missing key or value yields an empty string; a value that is not a string makes the
+        // cast throw.
+        var smf = (string)(baseKey.OpenSubKey(id)?.GetValue("SystemManufacturer") ?? "");
+        var sf = (string)(baseKey.OpenSubKey(id)?.GetValue("SystemFamily") ?? "");
+
+        return new Dictionary<string, string>()
+        {
+            { "SystemManufacturer", smf },
+            { "SystemFamily", sf }
+        };
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.CodeDom.Compiler;
+
+namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
+{
+    /// <summary>
+    /// PK type for table RoomParticipant.
+    /// </summary>
+    [GeneratedCode("DataAccessLayer Generator", "1.0.7984.6156")]
+    public class RoomParticipantDataPk
+    {
+        /// <summary>
+        /// Gets or sets RoomId.
+        /// </summary>
+        public System.Guid RoomId { get; set; }
+
+        /// <summary>
+        /// Gets or sets ParticipantId.
+        /// </summary>
+        public System.Guid ParticipantId { get; set; }
+    }
+    
+}

@@ -1,0 +1,121 @@
+using Domain.Entities;
+using Domain.Enums;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Configuration;
+using System.Runtime.CompilerServices;
+
+namespace Infrastructure.Database.OptionsProvider
+{
+    /// <summary>
+    /// Base for providers that load one config Type from SQLite, turn it into key/value data, and
+    /// reload only when that data changes.
+    /// </summary>
+    public abstract class BaseConfigProvider : ConfigurationProvider
+    {
+        private string _configType;
+
+        protected abstract IDictionary<string, string> GetData(List<ConfigEntity> entities);
+
+        protected BaseConfigProvider(string name)
+        {
+            _configType = name;
+        }
+
+        private async Task<List<ConfigEntity>> GetPayloads()
+        {
+            // The connection string comes from startup arguments rather than from this provider's
+            // own configuration.
+            var connectionStrings = DorriRoAgentStartupArgs.Current["ConnectionStrings:DefaultConnection"];
+
+            var connBuilder = new SqliteConnectionStringBuilder(connectionStrings);
+
+            // A missing database file yields no entities, so GetData runs with an empty list.
+            if (!File.Exists(connBuilder.DataSource))
+            {
+                return new();
+            }
+
+            try
+            {
+                using var conn = new SqliteConnection(connectionStrings);
+                conn.Open();
+
+                using var command = new SqliteCommand(
+                    "SELECT ConfigId, Type, Payload FROM ConfigEntities WHERE Type = @Name", conn);
+
+                command.Parameters.AddWithValue("@Name", _configType);
+
+                await command.PrepareAsync();
+
+                using var reader = await command.ExecuteReaderAsync();
+                var configs = new List<ConfigEntity>();
+
+                if (reader.HasRows)
+                {
+                    // Read the result.
+
+                    while (reader.Read())
+                    {
+                        configs.Add(new ConfigEntity()
+                        {
+                            ConfigId = reader.GetGuid(0),
+                            Type = reader.GetString(1),
+                            Payload = DorriRoProtector.Unprotect(reader.GetString(2))
+                        });
+                    }
+
+                    await conn.CloseAsync();
+                }
+
+                return configs;
+            }
+            catch
+            {
+                // Any open, query or unprotect failure gives an empty list, which can clear
+                // previously loaded data.
+                return new List<ConfigEntity>();
+            }
+        }
+
+        private static bool MapsEqual(
+            IDictionary<string, string> dict1,
+            IDictionary<string, string> dict2)
+        {
+            // Compares by key and exact value; the equal counts make this a two-way match.
+            return dict1.Count == dict2.Count &&
+                   dict1.All(kvp =>
+                       dict2.TryGetValue(kvp.Key, out var value) && value == kvp.Value);
+        }
+
+        void CompareAndLoad(IDictionary<string, string> map)
+        {
+            var current = Data;
+
+            // Check if they are exactly the same
+            if (MapsEqual(current, map))
+            {
+                return;
+            }
+
+            // Data is cleared and then replaced by the new map, which GetData now owns.
+            Data.Clear();
+
+            Data = map;
+            // OnReload fires only on a real change, so change-token listeners are not woken on
+            // every poll.
+            OnReload();
+        }
+
+        /// <summary>
+        /// Because this is async void, Load returns before the data is read, and exceptions from
+        /// GetData are not returned to the caller.
+        /// </summary>
+        public override async void Load()
+        {
+            var entities = await GetPayloads();
+            var map = GetData(entities);
+
+            CompareAndLoad(map);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.Share.Exceptions.UnifiedMessages
+{
+    public class NotValidSessionException : UnifiedMessageException
+    {
+        public NotValidSessionException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.Mellerex.Share.Model.Configuration
+{
+    public class ConcurrencyConfiguration
+    {
+        public BatchExecutionConfiguration BatchExecutionConfig { get; set; }
+    }
+}

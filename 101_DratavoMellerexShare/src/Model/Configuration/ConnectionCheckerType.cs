@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.Share.Model.Configuration
+{
+    public enum ConnectionCheckerType
+    {
+        Concurrent = 0,
+        Distributed,
+        Batching,
+    }
+}

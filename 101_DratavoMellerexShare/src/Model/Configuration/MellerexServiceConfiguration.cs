@@ -1,0 +1,9 @@
+using System;
+
+namespace Dratavo.Mellerex.Share.Model.Configuration
+{
+    public class MellerexServiceConfiguration
+    {
+        public Uri MellerexServiceUri { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.Mellerex.Share.Model.Entities.Services
+{
+    public class CoturnConfiguration
+    {
+        public IceServerConfiguration[] IceServers { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dratavo.Mellerex.Share.Model.Profiles
+{
+    public class ChatProfile : BaseServiceProfile
+    {
+    }
+}

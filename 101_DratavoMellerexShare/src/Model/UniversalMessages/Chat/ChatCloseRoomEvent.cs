@@ -1,0 +1,6 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages.Chat
+{
+    public class ChatCloseRoomEvent : ChatCloseRoomRequest
+    {
+    }
+}

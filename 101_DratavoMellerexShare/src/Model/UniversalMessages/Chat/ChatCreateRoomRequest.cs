@@ -1,0 +1,7 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages.Chat
+{
+    public class ChatCreateRoomRequest : MellerexMessage
+    {
+        public RoomConstraints Constraints { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages.Chat
+{
+    public enum MessageAckStatus
+    {
+        None = 0,
+        Received,
+        Read,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages
+{
+    /// <summary>
+    /// Message Types.
+    /// </summary>
+    public enum MessageType
+    {
+        Request = 0,
+
+        Response,
+
+        Event,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages.Room
+{
+    public class RoomGetAllResponse: MellerexMessage
+    {
+        public IEnumerable<RoomContract> Rooms { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages.User
+{
+    public class UserGetAllRegisteredRequest : MellerexMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.Mellerex.Share.Model.UniversalMessages.User
+{
+    public class UserGetIdRequest : MellerexMessage
+    {
+        public string UserName { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.Share.Model.Users
+{
+    public enum ParticipantType
+    {
+        Device,
+        User,
+        Anonymous
+    }
+}

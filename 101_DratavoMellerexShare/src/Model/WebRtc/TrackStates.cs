@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.Share.Model.WebRtc
+{
+    public enum TrackStates
+    {
+        Ended,
+        Live,
+        Muted
+    }
+}

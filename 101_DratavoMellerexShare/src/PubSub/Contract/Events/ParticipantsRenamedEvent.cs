@@ -1,0 +1,12 @@
+/*
+ * Event listing participants whose names changed, as common user entities.
+ */
+using System.Collections.Generic;
+using Dratavo.Mellerex.Share.Model.Users;
+
+namespace Dratavo.Mellerex.Share.PubSub.Contract.Events;
+
+public class ParticipantsRenamedEvent : BaseEvent
+{
+    public IEnumerable<CommonUserEntity> Participants { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.Mellerex.Share.PubSub.Contract.Events
+{
+    public enum UserCallStatus
+    {
+        JoinedCall,
+        LeftCall
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.Mellerex.Share.PubSub.Contract
+{
+    public enum JoinType
+    {
+        Chat,
+        Call
+    }
+}

@@ -1,0 +1,95 @@
+using Microsoft.Extensions.Caching.Memory;
+using Dratavo.Mellerex.Share.Interfaces;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Dratavo.Mellerex.Share.Services
+{
+    public class MemoryCacheWrapper : IMemoryCacheWrapper
+    {
+        private readonly IMemoryCache _memoryCache;
+        private readonly ConcurrentDictionary<string, SemaphoreSlim> _semaphores = new ConcurrentDictionary<string, SemaphoreSlim>();
+
+        public MemoryCacheWrapper(IMemoryCache memoryCache)
+        {
+            this._memoryCache = memoryCache;
+        }
+
+        /// <summary>
+        /// Get value from cache by key
+        /// </summary>
+        public T Get<T>(string key)
+        {
+            return _memoryCache.Get<T>(key);
+        }
+
+        /// <summary>
+        /// Set key & value with expiration time
+        /// </summary>
+        public async Task Set<T>(string key, T value, TimeSpan cacheExpirationTime)
+        {
+            var semaphore = GetSemaphore(key);
+            try
+            {
+                await semaphore.WaitAsync();
+                _memoryCache.Set(key, value, cacheExpirationTime);
+            }
+            finally
+            {
+                ReleaseAndRemove(key, semaphore);
+            }
+        }
+
+        public async Task<T> GetOrCreateAsync<T>(string key, Func<MemoryCacheEntryOptions, Task<T>> factory)
+        {
+            var cachedData = _memoryCache.Get<T>(key);
+
+            if (!EqualityComparer<T>.Default.Equals(cachedData, default(T)))
+                return cachedData;
+
+            var semaphore = GetSemaphore(key);
+
+            try
+            {
+                await semaphore.WaitAsync();
+                cachedData = _memoryCache.Get<T>(key);
+                if (!EqualityComparer<T>.Default.Equals(cachedData, default(T)))
+                    return cachedData;
+
+                var cacheEntryOptions = new MemoryCacheEntryOptions();
+                cachedData = await factory(cacheEntryOptions);
+                _memoryCache.Set(key, cachedData, cacheEntryOptions);
+
+                return cachedData;
+            }
+            finally
+            {
+                ReleaseAndRemove(key, semaphore);
+            }
+
+        }
+
+        public void Remove(string key)
+        {
+            _memoryCache.Remove(key);
+            _semaphores.TryRemove(key, out _);
+        }
+
+        private SemaphoreSlim GetSemaphore(string key)
+        {
+            // Get or create a semaphore for the key
+            return _semaphores.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+        }
+
+        private void ReleaseAndRemove(string key, SemaphoreSlim semaphore)
+        {
+            semaphore.Release();
+            // Remove the semaphore from the dictionary
+            _semaphores.TryRemove(key, out _);
+        }
+
+    }
+}

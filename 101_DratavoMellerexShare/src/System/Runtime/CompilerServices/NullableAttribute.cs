@@ -1,0 +1,27 @@
+#nullable enable
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(
+        AttributeTargets.Class |
+        AttributeTargets.Event |
+        AttributeTargets.Field |
+        AttributeTargets.GenericParameter |
+        AttributeTargets.Parameter |
+        AttributeTargets.Property |
+        AttributeTargets.ReturnValue,
+        AllowMultiple = false,
+        Inherited = false)]
+    internal sealed partial class NullableAttribute : Attribute
+    {
+        public NullableAttribute(byte a)
+        {
+            NullableFlags = new[] { a };
+        }
+
+        public NullableAttribute(byte[] a)
+        {
+            NullableFlags = a;
+        }
+    }
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Dratavo.DorriRo.Framework.Security.Helpers
+{
+    /// <summary>
+    /// Builds random strings from chosen character sets, using a cryptographic random source.
+    /// </summary>
+    public class PasswordGenerator
+    {
+        private const string am = "abcdefghijklmnopqrstuvwxyz";
+        private const string an = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        private const string ao = "0123456789";
+        private const string ap = "!@#$%^&*()";
+
+        /// <summary>
+        /// Specifies the symbol sets used to build the cryptographically random string.
+        /// </summary>
+        [Flags]
+        public enum Symbols
+        {
+            /// <summary>
+            /// None
+            /// </summary>
+            None = 0,
+
+            /// <summary>
+            /// Small letters 'abcdefghijklmnopqrstuvwxyz'
+            /// </summary>
+            SmallLetters = 0x1,
+
+            /// <summary>
+            /// Capital letters 'ABCDEFGHIJKLMNOPQRSTUVWXYZ'
+            /// </summary>
+            CapitalLetters = 0x2,
+
+            /// <summary>
+            /// Small and Capital letters 'abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ'
+            /// </summary>
+            /// <remarks>Equals to SmallLetters | CapitalLetters</remarks>
+            Letters = SmallLetters | CapitalLetters,
+
+            /// <summary>
+            /// Decimal digits '0123456789'
+            /// </summary>
+            Digits = 0x4,
+
+            /// <summary>
+            /// Alphanumeric symbols 'abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789'
+            /// </summary>
+            Alphanumeric = 0x7,
+
+            /// <summary>
+            /// Common symbols '!@#$%^&amp;*()'
+            /// </summary>
+            SpecialCharacters = 0x8,
+
+            /// <summary>
+            /// Space ' '
+            /// </summary>
+            Space = 0x10,
+        }
+
+        /// <summary>
+        /// Generates a cryptographically secure random string.
+        /// </summary>
+        /// <returns>Cryptographically random string.</returns>
+        public static string Generate(int length, Symbols symbols)
+        {
+            // No flags gives null, not an empty string.
+            if (symbols == Symbols.None)
+            {
+                return null;
+            }
+
+            // Sets are appended in a fixed order: lower case, upper case, digits, specials, space.
+            StringBuilder sb = new StringBuilder();
+            if (symbols.HasFlag(Symbols.SmallLetters))
+            {
+                sb.Append(am);
+            }
+
+            if (symbols.HasFlag(Symbols.CapitalLetters))
+            {
+                sb.Append(an);
+            }
+
+            if (symbols.HasFlag(Symbols.Digits))
+            {
+                sb.Append(ao);
+            }
+
+            if (symbols.HasFlag(Symbols.SpecialCharacters))
+            {
+                sb.Append(ap);
+            }
+
+            if (symbols.HasFlag(Symbols.Space))
+            {
+                sb.Append(' ');
+            }
+
+            return Generate(length, sb.ToString());
+        }
+
+        /// <summary>
+        /// Generates a cryptographically secure random string.
+        /// </summary>
+        /// <param name="length">Result string length.</param>
+        /// <param name="symbols">Symbol set.</param>
+        /// <returns>Cryptographically random string.</returns>
+        public static string Generate(int length, string symbols)
+        {
+            // A null or empty alphabet gives null. A length of 0 gives an empty string.
+            if (string.IsNullOrEmpty(symbols))
+            {
+                return null;
+            }
+
+            RandomNumberGenerator rnd = RandomNumberGenerator.Create();
+            StringBuilder tokenBuilder = new StringBuilder(length);
+
+            for (int i = 0; i < length; i++)
+            {
+                // The modulo in getRandomInt slightly favours the lower indexes when the alphabet
+                // size does not divide the random range.
+                tokenBuilder.Append(symbols[getRandomInt(rnd, symbols.Length)]);
+            }
+
+            return tokenBuilder.ToString();
+        }
+
+        private static int getRandomInt(RandomNumberGenerator rnd, int maxValue)
+        {
+            return getRandomInt(rnd, 0, maxValue);
+        }
+
+        private static int getRandomInt(RandomNumberGenerator rnd, int minValue, int maxValue)
+        {
+            var interval = maxValue - minValue;
+            if (interval > 0)
+            {
+                // For example, with 62 symbols a random value of -130 becomes 130, and 130 % 62 =
+                // 6.
+                return absoluteValue(getRandomInt(rnd)) % interval + minValue;
+            }
+
+            return 0;
+        }
+
+        private static int getRandomInt(RandomNumberGenerator rnd)
+        {
+            var r = new byte[4];
+            rnd.GetBytes(r);
+            int value = 0;
+            for (int i = 0; i < r.Length; i++)
+            {
+                // Four bytes are combined big-endian into a 32-bit value, which can be negative.
+                value = (value << 8) | r[i];
+            }
+
+            return value;
+        }
+
+        private static int absoluteValue(int v)
+        {
+            // For int.MinValue, -v overflows back to int.MinValue in unchecked code, so the modulo
+            // gives 0 or a negative index.
+            if (v < 0)
+            {
+                return -v;
+            }
+
+            return v;
+        }
+    }
+}

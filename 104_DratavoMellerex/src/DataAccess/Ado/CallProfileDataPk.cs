@@ -1,0 +1,26 @@
+using System;
+
+namespace Dratavo.Mellerex.DataAccess.Ado
+{
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("DataAccessLayer Generator", "1.0.7984.6156")]
+    public class CallProfileDataPk
+    {
+        //*************
+        // Properties
+        //*************
+
+        public Guid Id
+        {
+            get;
+            set;
+        }
+
+        //*************
+        // Construction
+        //*************
+
+        public CallProfileDataPk()
+        {
+        }
+    }
+}

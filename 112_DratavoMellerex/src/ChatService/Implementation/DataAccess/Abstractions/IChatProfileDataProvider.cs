@@ -1,0 +1,14 @@
+using Dratavo.Mellerex.DataAccess.Ado;
+
+namespace Dratavo.Mellerex.ChatService.Implementation.DataAccess.Abstractions;
+
+public interface IChatProfileDataProvider
+{
+    Task<int> UpdateAsync(ChatProfileData value, ChatProfileDataColumns ignoreColumns, CancellationToken cancellationToken);
+    Task<int> InsertAsync(ChatProfileData value, CancellationToken cancellationToken);
+    Task<int> DeleteAsync(Guid id, CancellationToken cancellationToken);
+    Task<IEnumerable<ChatProfileData>> GetAllAsync(CancellationToken cancellationToken);
+    Task<IEnumerable<ChatProfileData>> GetByIdAsync(Guid id, CancellationToken cancellationToken);
+    Task<int> DeleteAsync(IEnumerable<ChatProfileDataPk> entities, CancellationToken cancellationToken);
+    Task<int> UpdateAsync(IEnumerable<ChatProfileData> entities, CancellationToken cancellationToken);
+}

@@ -1,0 +1,11 @@
+using Dratavo.Mellerex.DataAccess.Ado;
+
+namespace Dratavo.Mellerex.ChatService.Implementation.Interfaces;
+
+public interface IChatMessageDataProvider
+{
+    Task<ChatMessageWithStatusData?> GetByRoomAsync(Guid roomId, CancellationToken cancellationToken);
+    Task<ChatMessageWithStatusData?> GetLatestMessage(Guid roomId, CancellationToken cancellationToken);
+    Task<int> InsertAsync(ChatMessageData value, CancellationToken cancellationToken);
+    Task MoveToArchiveAsync(Guid roomId, CancellationToken cancellationToken);
+}

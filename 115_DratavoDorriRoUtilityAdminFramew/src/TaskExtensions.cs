@@ -1,0 +1,30 @@
+using System.Threading.Tasks;
+
+namespace Dratavo.DorriRo.Utility.Admin.Framework;
+
+public static class TaskExtensions
+{
+    /// <summary>
+    /// Waits up to timeout milliseconds. The task keeps running after a timeout; it is not
+    /// cancelled.
+    /// </summary>
+    public static async Task AwaitWithTimeout(this Task task,
+        int timeout,
+        Action success,
+        Action failure)
+    {
+        var delay = Task.Delay(timeout);
+        var t = await Task.WhenAny(task, delay);
+        if (t == task)
+        {
+            // Awaiting the finished task surfaces any exception it ended with before success runs.
+            await t;
+            success?.Invoke();
+        }
+        else
+        {
+            // A timeout is reported only through failure, and no exception is thrown.
+            failure?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.Mellerex.SignalingService.Common.Model;
+
+public enum ConnectionMessageErrorCodeEnum
+{
+    None,
+    RequesterDisconnected,
+    RequestTimedOut,
+    PeerDisconnected
+}

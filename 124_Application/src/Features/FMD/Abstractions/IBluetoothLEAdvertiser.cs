@@ -1,0 +1,16 @@
+using OneOf;
+
+namespace Application.Features.FMD.Abstractions;
+
+public interface IBluetoothLEAdvertiser
+{
+    /// <summary>
+    /// Start advertisement of existing IBTBeaconData configuration.
+    /// </summary>
+    Task Start();
+
+    /// <summary>
+    /// Stop current advertisement.
+    /// </summary>
+    Task Stop();
+}

@@ -1,0 +1,17 @@
+namespace Application.Features.FMD.Abstractions;
+
+/// <summary>
+/// Represents Bluetooth radio capabilities.
+/// </summary>
+public interface IBluetoothRadio
+{
+    /// <summary>
+    /// Check if Bluetooth radio is enabled and enable if needed.
+    /// </summary>
+    Task Enable();
+
+    /// <summary>
+    /// Disable Bluetooth radio.
+    /// </summary>
+    Task Disable();
+}

@@ -1,0 +1,3 @@
+namespace Application.Features.FMD.Errors;
+
+public record FMDError(int Code);

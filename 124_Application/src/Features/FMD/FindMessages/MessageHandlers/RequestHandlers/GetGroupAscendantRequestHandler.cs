@@ -1,0 +1,54 @@
+#pragma warning disable CA1852
+using Application.Abstractions;
+using Application.Core.MobiControl;
+using Application.Core.PridaraBus;
+using Application.Features.FMD.Contracts.Outgoing;
+using MediatR;
+using System.Text.Json;
+using PRIDARA.Domain;
+
+namespace Application.Features.FMD.FindMessages.MessageHandlers.RequestHandlers
+{
+    public record GetGroupAscendantRequest(string ParentList) : IRequest;
+
+    internal record GetGroupAscendantRequestHandler : IRequestHandler<GetGroupAscendantRequest>
+    {
+        private readonly FindCommMessenger _comm;
+
+        private readonly ISender _sender;
+
+        private readonly IKeyValueStore _dataStore;
+
+        public GetGroupAscendantRequestHandler(FindCommMessenger comm, ISender sender, IKeyValueStore dataStore)
+        {
+            _comm = comm;
+            _sender = sender;
+            _dataStore = dataStore;
+        }
+
+        public async Task Handle(GetGroupAscendantRequest request, CancellationToken cancellationToken)
+        {
+            MobiControlConfig mc = await _sender.Send(new GetMobiControlConfigQuery(), cancellationToken);
+
+            string? dataStoreValue = await _dataStore.Get("last_session_data", cancellationToken) ?? string.Empty;
+
+            List<Filter>? lastGroup = JsonSerializer.Deserialize<SessionData>(dataStoreValue)?.Group;
+
+            List<Filter> filter = new();
+            if (lastGroup != null)
+            {
+                filter.AddRange(lastGroup);
+            }
+
+            GetGroupAscendant message = new()
+            {
+                Type = "GetGroupAscendant",
+                ParentList = new List<string> { request.ParentList },
+                DeviceId = mc.DeviceId,
+                Filter = new DeviceGroupList { Groups = filter }
+            };
+
+            await _comm.SendFindMessage(message);
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace SolvaVik.Models;
+
+public record ClientState(bool IsActive, bool IsConnected);

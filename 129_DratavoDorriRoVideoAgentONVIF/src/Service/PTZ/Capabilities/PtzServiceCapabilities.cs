@@ -1,0 +1,6 @@
+namespace Dratavo.DorriRo.VideoAgent.ONVIF.Service.PTZ.Capabilities;
+
+public sealed record PtzServiceCapabilities
+{
+    public bool MoveStatus { get; set; }
+}

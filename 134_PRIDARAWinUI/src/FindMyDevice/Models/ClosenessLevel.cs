@@ -1,0 +1,11 @@
+namespace PRIDARA.WinUI.FindMyDevice.Models;
+
+/// <summary>
+/// Member order does not follow distance, and Close is the default value.
+/// </summary>
+public enum ClosenessLevel
+{
+    Close,
+    VeryClose,
+    Distant
+}

@@ -1,0 +1,49 @@
+using System.Text.Json;
+
+using Ida.Server.InsightDB.Interfaces;
+
+using Dratavo.Comm.Protocol;
+
+using Landanix.Contracts.Messages.FindDeviceMessages;
+
+namespace Ida.Server.Services.FindDevice;
+
+/// <summary>
+/// Processes group list requests from Find Device module and sends device group list.
+/// </summary>
+internal class GetGroupAscendantProcessor : FindDeviceMessageProcessorBase
+{
+    private readonly IFindDeviceData _findDeviceData;
+
+    /// <inheritdoc/>
+    public GetGroupAscendantProcessor(IFindDeviceData findDeviceData, ILogger<GetGroupAscendantProcessor> logger) : base(logger)
+    {
+        _findDeviceData = findDeviceData;
+    }
+
+    /// <inheritdoc/>
+    public override string MessageType => "GetGroupAscendant";
+
+    /// <inheritdoc/>
+    public override async Task ProcessMessage(FindDeviceBaseMessage message, ICommConnection connection)
+    {
+        Logger.LogInformation("{Connection}: ProcessMessage()", connection);
+
+        var requestMessage = CastMessage<DeviceGroupAscendantRequest>(message, connection);
+
+        if (requestMessage == null)
+        {
+            return;
+        }
+
+        var result = await _findDeviceData.GetParentList(requestMessage.DeviceId, requestMessage.ParentList, requestMessage.Filter);
+        var response = new DeviceGroupResponse
+        {
+            GroupItems = JsonSerializer.Deserialize<DeviceGroupItem[]>(result)
+        };
+
+        response.FillHeaderFromMessage(requestMessage);
+
+        SendReply(response.ToJson(), connection);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dratavo.Mellerex.AccessControl
+{
+    public class AccessControlChecks
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Dratavo.PackageStudio.Model
+{
+    /// <summary>
+    /// Flags indicating different types of package creation settings
+    /// </summary>
+    [Flags]
+    public enum PackageTypeFlags
+    {
+        /// <summary>
+        /// Compressed and Encoded are separate bits, so a package can carry both at once.
+        /// </summary>
+        None        = 0,
+        Compressed  = 1 << 0,
+        Encoded     = 1 << 1
+    }
+}

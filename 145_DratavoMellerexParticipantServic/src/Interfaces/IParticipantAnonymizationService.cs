@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Dratavo.Mellerex.ParticipantService.Interfaces
+{
+    public interface IParticipantAnonymizationService
+    {
+        Task AnonymizeParticipants(params string[] externalIds);
+    }
+}

@@ -1,0 +1,17 @@
+using Dratavo.Mellerex.ParticipantService.Model;
+using System;
+using System.Threading.Tasks;
+
+namespace Dratavo.Mellerex.ParticipantService.Interfaces
+{
+    public interface IParticipantPreferenceService
+    {
+        Task<ParticipantPreference> GetMellerexUserPreferences();
+
+        Task<ParticipantPreference> UpdateMellerexUserPreferences(ParticipantPreference mellerexUserPreference);
+
+        Task<ParticipantPreference> GetCachedUserPreferences(Guid userId);
+
+        Task SetCachedUserPreference(Guid userId, ParticipantPreference userPreference);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dratavo.Mellerex.ParticipantService.Model
+{
+    public class DeviceParticipant : MellerexParticipant
+    {
+        public int? FamilyId { get; set; }
+        public string OsVersion { get; set; }
+        public int? McConnectionId { get; set; }
+        public bool IsAgentOnline { get; set; }
+        public string GroupPath { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using Dratavo.Mellerex.Share.Settings;
+
+namespace Dratavo.Mellerex.RoomService.Common.Configurations
+{
+    public class RoomConfiguration
+    {
+        public int RoomTimeoutInMin { get; set; }
+        public int RoomTimeoutGracePeriodInMin { get; set; }
+        public const int DefaultRoomTimeout = 15;
+        public const int DefaultRoomTimeoutGracePeriod = 1;
+    }
+}

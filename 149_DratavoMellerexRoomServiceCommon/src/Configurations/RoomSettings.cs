@@ -1,0 +1,7 @@
+namespace Dratavo.Mellerex.RoomService.Common.Configurations
+{
+    public class RoomSettings
+    {
+        public int ParticipantLimitPerRoom { get; set; }
+    }
+}

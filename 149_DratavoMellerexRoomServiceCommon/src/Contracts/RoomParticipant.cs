@@ -1,0 +1,9 @@
+using System;
+
+namespace Dratavo.Mellerex.RoomService.Common.Contracts
+{
+    public class RoomParticipant
+    {
+        public Guid UserId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using MediatR;
+using Dratavo.Mellerex.RoomService.Common.Contracts;
+
+namespace Dratavo.Mellerex.RoomService.Common.Requests
+{
+    public class RemoveParticipantsRequest : IRequest<bool>
+    {
+        public Guid? RoomId { get; set; }
+
+        public IList<Guid> Participants { get; set; }
+    }
+}

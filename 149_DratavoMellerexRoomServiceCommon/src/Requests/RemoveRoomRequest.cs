@@ -1,0 +1,11 @@
+using System;
+using MediatR;
+using Dratavo.Mellerex.RoomService.Common.Contracts;
+
+namespace Dratavo.Mellerex.RoomService.Common.Requests
+{
+    public class RemoveRoomRequest : IRequest<bool>
+    {
+        public Guid RoomId { get; set;}
+    }
+}

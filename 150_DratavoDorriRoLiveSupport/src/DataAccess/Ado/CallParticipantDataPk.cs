@@ -1,0 +1,13 @@
+#nullable enable
+using System;
+using System.CodeDom.Compiler;
+
+namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
+
+[GeneratedCode("DataAccessLayer Generator", "1.0.7984.6156")]
+public class CallParticipantDataPk
+{
+    public Guid CallId { get; set; }
+
+    public Guid ConnectionId { get; set; }
+}

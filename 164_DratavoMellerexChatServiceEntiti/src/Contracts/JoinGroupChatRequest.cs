@@ -1,0 +1,6 @@
+namespace Dratavo.Mellerex.ChatService.Entities.Contracts;
+
+public class JoinGroupChatRequest
+{
+    public Guid RoomId { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.LiveViewApi;
+
+/// <summary>
+/// Timeout for LiveView API calls; defaults to 10 seconds.
+/// </summary>
+internal sealed class LiveViewApiSettings
+{
+    public TimeSpan ApiTimeout { get; set; } = TimeSpan.FromSeconds(10);
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net.Http;
+using System.Net.WebSockets;
+using System.Security.Cryptography;
+
+using System.Runtime.InteropServices;
+using System.Security.Claims;
+
+using System.Text.Json;
+using System.Threading.Tasks;
+using Dratavo.Comm;
+using Dratavo.Comm.Exceptions;
+using Dratavo.DorriRo.Framework.Configuration;
+using Dratavo.DorriRo.Framework.Configuration.Models;
+using Dratavo.DorriRo.Framework.CrossCutting.Constants.Nats;
+using Dratavo.DorriRo.Framework.CrossCutting.Constants.Security;
+using Dratavo.DorriRo.Framework.CrossCutting.SecurityAccess;
+using Dratavo.DorriRo.Framework.RestApi.Attributes;
+using Dratavo.DorriRo.Framework.RestApi.Models;
+using Dratavo.DorriRo.Framework.SelfHost.Attributes;
+using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
+using Dratavo.DorriRo.Framework.Service.WebApiHosting.Models.Requests;
+using Dratavo.DorriRo.Framework.Session.Models;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Services.Locations;
+using Dratavo.DorriRo.Service.ConnectionDataHub.RestApi.RestApiControllers;
+using Dratavo.DorriRo.Service.Insight.LiveView.Utilities;
+using Dratavo.DorriRo.Service.Insight.LiveView.Utilities.Scenarios;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Rules;
+using Dratavo.DorriRo.Service.NatsMessaging.DataCallers;
+using Dratavo.DorriRo.Service.ScheduledReports.RestApi.RestApiControllers;
+using Dratavo.DorriRo.Service.Scheduler.Handlers;
+using Dratavo.DorriRo.Service.Security;
+using Dratavo.DorriRo.Service.Security.RestApi.RestApiControllers;
+using Dratavo.DorriRo.Service.Landanix.LiveView;
+using Dratavo.DorriRo.Service.Xds.AppDbContext;
+using Dratavo.DorriRo.Service.Xds.FeatureControl;
+using Dratavo.DorriRo.Service.Xds.LiveView;
+using Dratavo.DorriRo.Service.Xds.LiveView.AirStatus;
+using Dratavo.DorriRo.Service.Xds.LiveView.DataSkid;
+using Dratavo.DorriRo.Service.Xds.QueryService;
+using Dratavo.DorriRo.Service.Xds.ScheduledReports;
+using Dratavo.DorriRo.Service.Xds.ScheduledReports.Entity;
+using Dratavo.DorriRo.Utility;
+using Dratavo.DorriRo.Utility.Url;
+using Dratavo.DorriRo.Xap.Contracts;
+using DRATAVO.DorriRo.Service.Landanix.Contracts;
+using Landanix.Contracts;
+using Dratavo.DorriRo.Service.Insight.LiveView.Utilities.SharedTopics;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds.RestQuery;
+using Dratavo.DorriRo.Utility.Logging;
+using Microsoft.AspNetCore.Builder;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Config;
+using Dratavo.DorriRo.Service.ConnectionDataHub.Internal;
+using Dratavo.DorriRo.Service.Xds.DataContracts.LiveView;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
+
+namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
+{
+    internal sealed partial class LiveViewService: ILiveViewXdsService, ILiveViewService, IProtocolHandler, ILiveViewIndoorService
+    {
+        public async Task Save(LiveViewMessage message)
+        {
+            var userId = message.GetUserId();
+            if (await CheckPermission(ResourceType.Bundle, message.GetUserClaimIdentity(), message))
+            {
+                _logger.Info($"{message.Connection}: LiveView service Save(${message.SessionName})");
+                if (!_sessions.TryGetValue(message.Connection, out var session))
+                {
+                    _logger.Error($"{message.Connection}: LiveView service error: No active session");
+                    message.SendInactiveResponse();
+                    return;
+                }
+
+                if (session.IsSaved) return;
+                session.LastActivity = DateTime.Now;
+                var (sessionDbId, viewId, viewType) = await _liveViewDataProvider.SaveSession(userId, session.SessionId, message.SessionName);
+                message.SessionId = session.SessionId;
+                message.SavedSessionId = sessionDbId;
+                var roles = await _accessControlProvider.GetResourceRolePermissions(ResourceType.Savedview, viewId);
+                await _accessControlProvider.UpdateResourcesRolePermissions(sessionDbId, ResourceType.Bundle, roles.GroupBy(r => r.RoleId).Select(r => new UpdateResourceRolesEntity
+                {
+                    RoleId = r.Key,
+                    IdentityIds = r.Select(i => i.IdentityId).ToList(),
+                    ResourcesType = (DorriRo.Framework.Security.Models.ResourceType)viewType
+                }));
+
+                var dashboardList = await _liveViewDataProvider.GetSavedSessionList(userId);
+                message.SavedList = LiveViewMessage.FromJson(dashboardList).SavedList;
+                var payload = message.ToJson();
+                Multicast((_, client) => client.SavedSessionIds(payload));
+
+                message.SendOkResponse();
+                await SendViewConfig(session, message);
+                return;
+            }
+
+            message.SendUnauthorizedResponse();
+        }
+
+        public async Task SaveView(LiveViewMessage message)
+        {
+            if (await CheckPermission(ResourceType.Savedview, message.GetUserClaimIdentity(), message))
+            {
+                _logger.Info($"{message.Connection}: LiveView service SaveView({message.ViewId}, {message.ViewName})");
+
+                var msg = new LiveViewMessage();
+                CopyPropertiesToMessage(msg, message);
+
+                var json = msg.ToJson();
+                var id = await _liveViewDataProvider.SaveView(json, msg.ViewId != 0 ? msg.ViewId : null, msg.ViewVersion != 0 ? msg.ViewVersion : null, message.IsDynamic);
+
+                if (message.RolePermissions != null)
+                {
+                    await _accessControlProvider.UpdateResourcesRolePermissions(id, ResourceType.Savedview,
+                    message.RolePermissions);
+                }
+                
+                message.SendOkResponse();
+                return;
+            }
+
+            message.SendUnauthorizedResponse();
+        }
+
+        public async Task SaveViewDraft(LiveViewMessage message)
+        {
+            if (await CheckPermission(ResourceType.Savedview, message.GetUserClaimIdentity(), message))
+            {
+                _logger.Info($"{message.Connection}: LiveView service SaveViewDraft({message.ViewId}");
+                var msg = new LiveViewMessage();
+                CopyPropertiesToMessage(msg, message);
+
+                var json = msg.ToJson();
+                var viewId = await _liveViewDataProvider.SaveViewDraft(json, msg.ViewId != 0 ? msg.ViewId : null, msg.ViewVersion != 0 ? msg.ViewVersion : null);
+                await _accessControlProvider.UpdateResourcesRolePermissions(viewId, ResourceType.Savedview, message.RolePermissions);
+                message.SendOkResponse();
+                return;
+            }
+
+            message.SendUnauthorizedResponse();
+        }
+
+        private async Task SendViewConfig(LiveViewSession session, LiveViewMessage message)
+        {
+            var response = new LiveViewMessage
+            {
+                Type = "Feed",
+                Mode = "resp",
+                Status = "ok",
+                State = "resp",
+                SessionId = session.SessionId,
+                Style = message.Style
+            };
+            await LoadViewConfig(response, message.DeviceId, message.GetUserId());
+            session.WebSocket.Send(response.ToJson());
+        }
+
+        public async Task SetSharedTopicsBundle(LiveViewMessage message)
+        {
+            _logger.Info($"{message.Connection}: Shared Topics service SetBundle()");
+            var bundle = new LiveViewMessage
+            {
+                ProfileName = message.BName,
+                ProfileId = message.BId,
+                Filter = message.Filter,
+                ProfileConfig = new LiveViewMessage
+                {
+                    TopicList = message.TopicList,
+                    TargetType = message.TargetType
+                },
+                McConnectionId = message.MCId,
+                PlatformId = message.PlatformId,
+                IsEnabled = true
+            };
+            var bundleId = await _liveViewDataProvider.SetBundle(bundle.ToJson(), 10);
+            message.BId = Convert.ToInt32(bundleId);
+            message.SendOkResponse();
+        }
+    }
+}

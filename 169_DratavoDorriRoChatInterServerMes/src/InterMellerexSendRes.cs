@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Dratavo.DorriRo.Chat.InterServerMessaging
+{
+    public class InterMellerexSendRes
+    {
+        public int StatusCode { get; set; }
+
+        public List<Guid> NonReachableEndpoints { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.DorriRo.Chat.InterServerMessaging
+{
+    public enum SignalingServerType
+    {
+        Xds,
+        Landanix
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.Mellerex.SearchService.Models;
+
+public enum SearchType
+{
+    Technician,
+    Device,
+    SupportRequest
+}

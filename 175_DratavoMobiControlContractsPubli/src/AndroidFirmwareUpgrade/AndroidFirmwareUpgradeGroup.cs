@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Dratavo.MobiControl.Contracts.PublicApi.AndroidFirmwareUpgrade
+{
+    public class AndroidFirmwareUpgradeGroup
+    {
+        public string GroupId { get; set; }
+
+        public int UsedSeats { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel.DataAnnotations;
+using Dratavo.MobiControl.Contracts.PublicApi.Properties;
+using Dratavo.MobiControl.Enums.DeviceActions;
+
+namespace Dratavo.MobiControl.Contracts.PublicApi.DeviceActions
+{
+    public class SendScriptViaPnsAction : ActionBase
+    {
+        public SendScriptViaPnsAction()
+        {
+            Action = DeviceAction.SendScriptViaPns;
+        }
+
+        [Required(AllowEmptyStrings = false, ErrorMessageResourceName = ResourceKeys.MsgRequiredProperty,
+           ErrorMessageResourceType = typeof(ValidationMessages))]
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi
+{
+    public enum DeviceProfileAction
+    {
+        Install = 0,
+
+        Revoke = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Directories
+{
+    public enum DirectoryEntryKind
+    {
+        User,
+        Group,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Directories
+{
+    public enum DirectorySearchType
+    {
+        Both,
+        User,
+        Group
+    }
+}

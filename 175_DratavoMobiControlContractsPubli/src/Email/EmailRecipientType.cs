@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Email
+{
+    public enum EmailRecipientType
+    {
+        Recipient,
+        CC,
+        Bcc
+    }
+}

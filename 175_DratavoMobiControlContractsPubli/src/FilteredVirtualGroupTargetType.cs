@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi
+{
+    public enum FilteredVirtualGroupTargetType
+    {
+        Local = 0,
+
+        Global = 1
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Carries a generated unlock code as a single string.
+ */
+namespace Dratavo.MobiControl.Contracts.PublicApi
+{
+    public class GenerateUnlockCode
+    {
+        public string UnlockCode { get; set; }
+    }
+}

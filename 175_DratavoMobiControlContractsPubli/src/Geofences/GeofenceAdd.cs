@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Dratavo.MobiControl.Contracts.PublicApi.Geofences
+{
+    /// <summary>
+    /// Represents a geofence to be added
+    /// </summary>
+    public class GeofenceAdd
+    {
+        /// <summary>
+        /// The name of the geofence
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The corners of the geofence
+        /// </summary>
+        public IEnumerable<LatLong> Vertices { get; set; }
+    }
+}

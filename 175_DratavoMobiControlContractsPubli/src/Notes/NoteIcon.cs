@@ -1,0 +1,13 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Notes
+{
+    public enum NoteIcon
+    {
+        Red = 1,
+        Blue,
+        Green,
+        Purple,
+        Cyan,
+        Yellow,
+        None
+    }
+}

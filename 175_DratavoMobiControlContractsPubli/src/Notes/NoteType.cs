@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Notes
+{
+    public enum NoteType
+    {
+        NotSet,
+        DeviceNote,
+        GroupNote
+    }
+}

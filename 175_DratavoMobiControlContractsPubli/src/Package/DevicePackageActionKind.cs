@@ -1,0 +1,7 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Package
+{
+    public enum DevicePackageActionKind
+    {
+        ForceReinstall = 0
+    }
+}

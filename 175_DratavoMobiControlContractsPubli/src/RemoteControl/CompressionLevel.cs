@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.RemoteControl
+{
+    public enum CompressionLevel
+    {
+        Off = 0,
+        Standard,
+        Advanced,
+    }
+}

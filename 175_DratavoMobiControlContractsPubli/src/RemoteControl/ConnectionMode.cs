@@ -1,0 +1,8 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.RemoteControl
+{
+    public enum ConnectionMode
+    {
+        Auto = 0,
+        Standard
+    }
+}

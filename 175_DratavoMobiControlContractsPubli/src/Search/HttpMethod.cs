@@ -1,0 +1,11 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Search
+{
+    public enum HttpMethod
+    {
+        GET,
+        POST,
+        PUT,
+        DELETE,
+        HEAD
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.Security
+{
+    public enum AssetType
+    {
+        DeviceGroup = 0
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.SecurityPrincipals
+{
+    public enum EulaStatus
+    {
+        Unknown,
+        Accepted,
+        Declined
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.SecurityPrincipals
+{
+    public enum UserGroupKind
+    {
+        MobiControlGroup,
+        LdapGroup,
+        SsoGroup,
+    }
+}

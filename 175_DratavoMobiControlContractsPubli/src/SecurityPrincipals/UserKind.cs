@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.SecurityPrincipals
+{
+    public enum UserKind
+    {
+        MobiControlUser,
+        LdapUser,
+        SsoUser
+    }
+}

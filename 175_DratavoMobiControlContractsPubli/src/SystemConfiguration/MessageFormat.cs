@@ -1,0 +1,8 @@
+namespace Dratavo.MobiControl.Contracts.PublicApi.SystemConfiguration
+{
+    public enum MessageFormat
+    {
+        RFC3164 = 0,
+        RFC5424
+    }
+}

@@ -1,0 +1,13 @@
+namespace Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
+
+public class FileTransferFailedExceptionMessage : ExceptionMessage
+{
+    /// <summary>
+    /// The error code is required because this message carries no fixed code of its own.
+    /// </summary>
+    public FileTransferFailedExceptionMessage(
+        ErrorCode errorCode,
+        string message = "File transfer failed") : base(message, errorCode)
+    {
+    }
+}

@@ -1,0 +1,19 @@
+namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat
+{
+    /// <summary>
+    /// Implicit values follow declaration order, so append new events to keep existing numbers.
+    /// </summary>
+    public enum InLineSessionEvent
+    {
+        SessionStarted,
+        ParticipantJoined,
+        ParticipantRemoved,
+        ParticipantLeft,
+        CallStarted,
+        CallEnded,
+        MissedCall,
+        SessionEnded,
+        OwnerChanged,
+        RoomTransferred
+    }
+}

@@ -1,0 +1,18 @@
+namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer
+{
+    /// <summary>
+    /// Success is zero, so an unset status reads as Success, not InProgress.
+    /// </summary>
+    public enum FileTransferStatus
+    {
+        Success,
+        InProgress,
+        Failed,
+        FailedTimeout,
+        FailedFileIO,
+        FailedSocketIO,
+        FailedDs,
+        RoomClosed,
+        UserLeftRoom
+    }
+}

@@ -1,0 +1,15 @@
+namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Room;
+
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Event that lists the participants removed from RoomId. The list is declared non-null.
+/// </summary>
+public class RoomParticipantRemovedEvent : RoomMessage
+{
+    /// <summary>
+    /// Participants
+    /// </summary>
+    public IEnumerable<Guid> Participants { get; set; } = null!;
+}
