@@ -9,6 +9,8 @@ namespace Dratavo.MobiControl.Settings
         /// Zero, so it is also the value of default(CachingOptions).
         /// </summary>
         None = 0,
-        AllowCaching = 1
+        AllowCaching = 1,
+        DoNotCache = 2,
+        Cache = 3
     }
 }

@@ -9,6 +9,8 @@ namespace Dratavo.MobiControl.Settings
         /// <summary>
         /// The reader should pass the same option the writer used for the value.
         /// </summary>
-        Encrypt = 1
+        Encrypt = 1,
+        DoNotObfuscate = 2,
+        Obfuscate = 3
     }
 }

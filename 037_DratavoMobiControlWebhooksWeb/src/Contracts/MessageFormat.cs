@@ -13,6 +13,11 @@ namespace Dratavo.MobiControl.Webhooks.Web.Contracts
         /// <summary>
         /// The payload is formatted using XML (eXtensible Markup Language).
         /// </summary>
-        XML
+        XML,
+
+        /// <summary>
+        /// The name callers use for <see cref="JSON"/>.
+        /// </summary>
+        json = JSON
     }
 }

@@ -13,6 +13,11 @@ namespace Dratavo.MobiControl.Webhooks.Web.Contracts
         /// <summary>
         /// Webhook created by the server.
         /// </summary>
-        ServerManaged = 2
+        ServerManaged = 2,
+
+        /// <summary>
+        /// Webhook created for the location service.
+        /// </summary>
+        Location = 3
     }
 }

@@ -18,6 +18,11 @@ namespace Dratavo.MobiControl.Webhooks.Web.Contracts
         /// <summary>
         /// The webhook has been deleted.
         /// </summary>
-        Deleted
+        Deleted,
+
+        /// <summary>
+        /// The name callers use for <see cref="Enabled"/>.
+        /// </summary>
+        Active = Enabled
     }
 }

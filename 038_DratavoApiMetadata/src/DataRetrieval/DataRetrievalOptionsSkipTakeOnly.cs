@@ -6,6 +6,7 @@ namespace Dratavo.Api.Metadata.DataRetrieval
     /// <summary>
     /// DataRetrieval (Skip,Take)
     /// </summary>
+    [Microsoft.AspNetCore.Mvc.ModelBinder(typeof(DataRetrievalOptionsModelBinder))]
     public class DataRetrievalOptionsSkipTakeOnly
     {
         /// <summary>

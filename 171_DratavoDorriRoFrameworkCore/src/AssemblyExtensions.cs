@@ -1,0 +1,41 @@
+namespace Dratavo.DorriRo.Framework.Core
+{
+    using System;
+    using System.Linq;
+    using System.Reflection;
+
+    /// <summary>
+    /// Helpers over the loaded assemblies.
+    /// </summary>
+    public static class AssemblyExtensions
+    {
+        /// <summary>
+        /// Name of the static class each module assembly initializes itself with.
+        /// </summary>
+        private const string ModuleInitializerTypeName = "ModuleInitializer";
+
+        /// <summary>
+        /// Name of the public static parameterless method of that class.
+        /// </summary>
+        private const string InitializeMethodName = "Initialize";
+
+        /// <summary>
+        /// Runs <c>ModuleInitializer.Initialize()</c> of every loaded DorriRo assembly.
+        /// </summary>
+        public static void RunModuleInitializer()
+        {
+            var initializers = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic && a.GetName().Name.StartsWith("Dratavo.", StringComparison.Ordinal))
+                .SelectMany(a => a.GetTypes())
+                .Where(t => t.Name == ModuleInitializerTypeName)
+                .Select(t => t.GetMethod(InitializeMethodName, BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null))
+                .Where(m => m != null)
+                .ToList();
+
+            foreach (MethodInfo initialize in initializers)
+            {
+                initialize.Invoke(null, null);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.Data.SqlClient
+{
+    public interface IStoredProcedureCollection
+    {
+        ICommand this[string name] { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.DependencyInjection
+{
+    public enum MultipleKeyedRegistration
+    {
+        Ignore,
+        Allow,
+        Forbidden
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.DependencyInjection
+{
+    public enum MultipleRegistration
+    {
+        Ignore,
+        Allow,
+        Forbidden
+    }
+}
