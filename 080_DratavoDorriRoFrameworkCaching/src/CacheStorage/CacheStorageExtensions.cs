@@ -15,7 +15,7 @@ namespace Dratavo.DorriRo.Framework.Caching.CacheStorage
         /// <param name="cacheName">Name of the cache.</param>
         /// <param name="timeSpan">The time span.</param>
         /// <param name="useSlidingExpiry">if set to <c>true</c> [use sliding expiry].</param>
-        public static void ConfigureCacheStorage(this IUnityContainer container, string cacheName, TimeSpan timeSpan, bool useSlidingExpiry)
+        public static void ConfigureCacheStorage(this IUnityContainer container, string cacheName, TimeSpan timeSpan, bool useSlidingExpiry = false)
         {
             // Requires that an ICacheStorageFactory is already registered.
             var cacheStorageFactory = container.Resolve<ICacheStorageFactory>();
