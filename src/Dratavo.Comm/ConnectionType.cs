@@ -1,0 +1,9 @@
+namespace Dratavo.Comm
+{
+    public enum ConnectionType
+    {
+        Tcp,
+        WebSocket,
+        Tunnel
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Enums.DeviceActions
+{
+    /// <summary>
+    /// Kinds of remote wipe.
+    /// </summary>
+    public enum RemoteWipeType
+    {
+    }
+}

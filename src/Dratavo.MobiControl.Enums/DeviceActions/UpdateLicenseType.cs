@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Enums.DeviceActions
+{
+    /// <summary>
+    /// Kinds of Windows licence update.
+    /// </summary>
+    public enum UpdateLicenseType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Enums
+{
+    /// <summary>
+    /// Device families that profiles and group settings target.
+    /// </summary>
+    public enum DeviceFamily
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratavo.MobiControl.Enums
+{
+    /// <summary>
+    /// Narrows a device family down where the family alone is not enough.
+    /// </summary>
+    public enum DeviceFamilyQualification
+    {
+    }
+}
