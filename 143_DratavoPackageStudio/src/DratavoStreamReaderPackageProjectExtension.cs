@@ -45,21 +45,22 @@ internal static class DratavoStreamReaderPackageProjectExtension
 
     internal static PackageFileTypes GetFileType(this PackageFileChunk chunk)
     {
-        var filePath = chunk.GetPath();
+        // Package paths are device paths with '\'; as '/' System.IO.Path splits them on any OS.
+        var filePath = chunk.GetPath().Replace('\\', '/');
 
         return Enum.GetValues(typeof(PackageFileTypes)).Cast<PackageFileTypes>().GetFileType(filePath);
     }
 
     public static string GetDirectoryName(this PackageFileChunk chunk)
     {
-        var filePath = chunk.GetPath();
+        var filePath = chunk.GetPath().Replace('\\', '/');
 
-        if (chunk.Flags.IsScriptFile())
+        if (chunk.Flags.HasFlag(PackageFileFlags.ScriptFile))
         {
             return null;
         }
 
-        return Path.GetDirectoryName(filePath) + @"\";
+        return Path.GetDirectoryName(filePath).Replace('/', '\\') + @"\";
     }
 
     private static IEnumerable<PackageFileChunk> ReadFileChunks(Stream headerStream, int count)

@@ -372,7 +372,7 @@ namespace Dratavo.PackageStudio
 
             switch (file.Type)
             {
-                case PackageFileTypes.Executable:
+                case PackageFileTypes.Exe:
                     _mainCommandFile += LineEnd;
                     installScript = file.InstallScript;
                     if (installScript.Equals(string.Empty))

@@ -52,7 +52,7 @@ public sealed class Package : IDisposable, IAsyncDisposable
     {
         return new PackageProject(Header)
         {
-            Metadata = Metadata,
+            PackageInfo = Metadata,
             FileList = [..Parts.Select(p => p.ToMetadata())],
         };
     }
@@ -83,7 +83,7 @@ public sealed class Package : IDisposable, IAsyncDisposable
     {
         if (_disposed)
         {
-            throw new ObjectDisposedException(nameof(TempPackagePartProvider));
+            throw new ObjectDisposedException(nameof(Package));
         }
     }
 

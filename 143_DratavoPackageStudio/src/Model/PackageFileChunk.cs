@@ -52,6 +52,11 @@ internal class PackageFileChunk : IEquatable<PackageFileChunk>
 
     public PackageFileFlags Flags { get; set; }
 
+    /// <summary>
+    /// The chunk's content as stored in the package (compressed and encoded per the package flags).
+    /// </summary>
+    public byte[] Data { get; set; }
+
     public uint GetNextOffset() => FileOffset + CompressedLength;
 
     public bool Equals(PackageFileChunk other) => Id == other.Id;
@@ -65,7 +70,7 @@ internal class PackageFileChunk : IEquatable<PackageFileChunk>
 
     public string GetPath()
     {
-        return !Flags.IsScriptFile() ? FullPath : FullPath.Remove(0, ScriptRoot.Length);
+        return !Flags.HasFlag(PackageFileFlags.ScriptFile) ? FullPath : FullPath.Remove(0, ScriptRoot.Length);
     }
 
     internal static PackageFileChunk ReadFromStream(DratavoStreamReader reader) => new(reader);

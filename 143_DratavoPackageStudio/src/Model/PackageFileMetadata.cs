@@ -9,43 +9,6 @@ using Dratavo.PackageStudio.Utils;
 
 namespace Dratavo.PackageStudio.Model;
 
-[Flags]
-public enum PackageFileTypes
-{
-    Unknown = 0x00,
-    AllContent = Artifact,
-
-    PreInstallScript = 0x40000000,
-    PostInstallScript = 0x20000000,
-
-    PreInstallArtifacts = 0x04,
-    InstallArtifacts = 0x02,
-    PostInstallArtifacts = 0x08,
-
-    Artifact = PreInstallArtifacts | InstallArtifacts | PostInstallArtifacts
-}
-
-public static partial class PackageFileTypeExtensions
-{
-    public static PackageFileTypes GetFileType(this IEnumerable<PackageFileTypes> validFileTypes, string filePath)
-    {
-        var fileType = Path.GetFileNameWithoutExtension(filePath) switch
-        {
-            PackageFileScripts.PreInstall => PackageFileTypes.PreInstallScript,
-            PackageFileScripts.PostInstall => PackageFileTypes.PostInstallScript,
-            _ => PackageFileTypes.Unknown
-        };
-
-        return fileType switch
-        {
-            PackageFileTypes.PreInstallScript => PackageFileTypes.PreInstallArtifacts.GetFileType(validFileTypes),
-            PackageFileTypes.PostInstallScript => PackageFileTypes.PostInstallArtifacts.GetFileType(validFileTypes),
-            PackageFileTypes.Unknown => PackageFileTypes.InstallArtifacts.GetFileType(validFileTypes),
-            _ => throw new ArgumentOutOfRangeException(nameof(fileType)),
-        };
-    }
-}
-
 public sealed class PackageFileMetadata
 {
     public PackageFileMetadata()
@@ -69,7 +32,7 @@ public sealed class PackageFileMetadata
             throw new NotSupportedException(nameof(fileInfo));
         }
 
-        Name = fileInfo.Name;
+        FileName = fileInfo.Name;
         Size = (uint)fileInfo.Length;
     }
 
@@ -79,13 +42,18 @@ public sealed class PackageFileMetadata
 
     public string Path { get; set; }
 
-    public string Name
+    public string FileName
     {
         get => Type.IsPrePostScript() ? $"{Type.GetScriptName()}{System.IO.Path.GetExtension(_name ?? SourcePath)}" : _name;
         set => _name = value;
     }
 
-    public string InstallScript { get; set; }
+    public string InstallScript { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Supplies the file's contents: it is called with an action that reads the content stream.
+    /// </summary>
+    public Action<Action<Stream>> FileContentsSupplier { get; set; }
 
     public PackageFileFlags Flags { get; set; }
 
@@ -98,11 +66,10 @@ public sealed class PackageFileMetadata
             var path = Path;
 
             return string.IsNullOrWhiteSpace(path)
-                ? PackageFileChunk.ScriptRoot + Name
-                : System.IO.Path
-                    .EndsInDirectorySeparator(path)
-                        ? System.IO.Path.Join(Path, Name)
-                        : System.IO.Path.Join(Path, (path.OfType<char?>().FirstOrDefault(c => c.HasValue && c.Value.IsSlash()) ?? '/').ToString(), Name);
+                ? PackageFileChunk.ScriptRoot + FileName
+                : path[^1].IsSlash()
+                        ? Path + FileName
+                        : Path + (path.OfType<char?>().FirstOrDefault(c => c.HasValue && c.Value.IsSlash()) ?? '/') + FileName;
         }
     }
 

@@ -145,7 +145,7 @@ public sealed class PackageMetadata
             CultureInfo.InvariantCulture);
         // The prompt is on only when the stored value is a boxed int equal to 1; a missing key,
         // any other number or another numeric type such as a long means false.
-        PromptOnInstall = dict[PromptKey] is int value && (value == 1);
+        ShowPromptBeforeInstallation = dict[PromptKey] is int value && (value == 1);
         PromptMessage = (string?)dict[PromptMessageKey] ?? string.Empty;
         // These conversions give no culture, so string values are parsed with the current culture.
         PromptTimeout = Convert.ToUInt32(
@@ -160,10 +160,10 @@ public sealed class PackageMetadata
         // wrapver is optional: Convert.ToUInt16 turns null into 0 instead of throwing.
         WrapVersion = Convert.ToUInt16(dict[WrapVersionKey], CultureInfo.InvariantCulture);
         Comment = (string?)dict[CommentKey];
-        // filesize is the only field read as 64-bit, matching the long TotalFilesSize written by
+        // filesize is the only field read as 64-bit, matching the long TotalFileSize written by
         // ToDictionary.
-        TotalFilesSize = Convert.ToInt64(dict[FileSizeKey] ?? throw new KeyNotFoundException($"Missing '{FileSizeKey}' field"));
-        // FileName, BuildDirectory, WrapDirectory and CompressedSize have no key and keep their
+        TotalFileSize = Convert.ToInt64(dict[FileSizeKey] ?? throw new KeyNotFoundException($"Missing '{FileSizeKey}' field"));
+        // PackageFileName, BuildDirectory, WrapDirectory and CompressedSize have no key and keep their
         // defaults.
         ExtraSize = Convert.ToUInt32(dict[ExtraSizeKey] ?? throw new KeyNotFoundException($"Missing '{ExtraSizeKey}' field"));
     }
@@ -172,7 +172,7 @@ public sealed class PackageMetadata
     ///     Gets or sets the file name.
     /// </summary>
     /// <value>The file name.</value>
-    public string FileName { get; set; } = string.Empty;
+    public string PackageFileName { get; set; } = string.Empty;
 
     /// <summary>
     ///     Gets or sets the name of the package.
@@ -260,7 +260,7 @@ public sealed class PackageMetadata
     ///     Gets or sets the size of the total files.
     /// </summary>
     /// <value>The size of the total files.</value>
-    public long TotalFilesSize { get; set; }
+    public long TotalFileSize { get; set; }
 
     /// <summary>
     ///     Gets or sets the extra size to be allocated to a package (e.g. for logging purposes).
@@ -278,7 +278,7 @@ public sealed class PackageMetadata
     /// <value>
     ///     <c>true</c> if the user should be prompted during installation; otherwise, <c>false</c>.
     /// </value>
-    public bool PromptOnInstall { get; set; }
+    public bool ShowPromptBeforeInstallation { get; set; }
 
     /// <summary>
     ///     Gets or sets the prompt timeout value.
@@ -300,14 +300,19 @@ public sealed class PackageMetadata
     public PackagePlatformType PlatformType { get; set; }
 
     /// <summary>
+    ///     Gets or sets the package version: the header format and its type flags (compressed, encoded).
+    /// </summary>
+    public PackageVersion PackageVersion { get; set; }
+
+    /// <summary>
     ///     Gets or sets the number of file chunks in the package.
     /// </summary>
     public int NumberOfFileChunks { get; set; }
 
     /// <summary>
-    ///     Gets the full directory path by concatenating <see cref="BuildDirectory" /> and <see cref="FileName" />.</summary>
+    ///     Gets the full directory path by concatenating <see cref="BuildDirectory" /> and <see cref="PackageFileName" />.</summary>
     public string FullPath =>
-        BuildDirectory.EndsWith('\\') ? BuildDirectory + FileName : $"{BuildDirectory}\\{FileName}";
+        BuildDirectory.EndsWith('\\') ? BuildDirectory + PackageFileName : $"{BuildDirectory}\\{PackageFileName}";
 
     /// <summary>Converts the package properties to a dictionary.</summary>
     /// <returns>A dictionary containing the package properties.</returns>
@@ -322,7 +327,7 @@ public sealed class PackageMetadata
         { PersistMethodKey, PersistMethod },
         { VendorNameKey, VendorName },
         { TypeKey, PackageType },
-        { PromptKey, PromptOnInstall ? 1 : 0 },
+        { PromptKey, ShowPromptBeforeInstallation ? 1 : 0 },
         { PromptMessageKey, PromptMessage },
         { PromptMessageTimeoutKey, PromptTimeout },
         { ProcessorTypeKey, ProcessorType },
@@ -331,7 +336,7 @@ public sealed class PackageMetadata
         { BuildVersionKey, BuildVersion },
         { VersionKey, Version },
         { CommentKey, Comment },
-        { FileSizeKey, TotalFilesSize },
+        { FileSizeKey, TotalFileSize },
         { ExtraSizeKey, ExtraSize }
     };
 

@@ -37,7 +37,7 @@ public sealed class PackagePart
         _chunks = chunks;
         // The first chunk carries the file's identity; later chunks only add length.
         var chunk = chunks.First();
-        _name = System.IO.Path.GetFileName(chunk.GetPath());
+        _name = System.IO.Path.GetFileName(chunk.GetPath().Replace('\\', '/'));
         Path = chunk.GetDirectoryName();
         Flags = chunk.Flags;
         Type = chunk.GetFileType();
@@ -100,7 +100,7 @@ public sealed class PackagePart
     /// <returns>A new instance of the <see cref="PackageFileMetadata"/> class representing the package file metadata.</returns>
     public PackageFileMetadata ToMetadata() => new()
     {
-        Name = _name,
+        FileName = _name,
         Path = Path,
         Flags = Flags,
         Type = Type,

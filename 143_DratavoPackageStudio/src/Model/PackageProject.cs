@@ -41,14 +41,14 @@ namespace Dratavo.PackageStudio.Model
         /// <value>
         /// The metadata of the package.
         /// </value>
-        public PackageMetadata? Metadata { get; set; }
+        public PackageMetadata? PackageInfo { get; set; }
 
         /// <summary>
         /// Used by the public constructors; the header is settable only inside the library.
         /// </summary>
         internal PackageProject(PackageHeader header)
         {
-           // FileList starts empty and Metadata null until the caller sets them.
+           // FileList starts empty and PackageInfo null until the caller sets them.
            Header = header;
         }
     }

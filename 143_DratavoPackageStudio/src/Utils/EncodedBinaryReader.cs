@@ -8,6 +8,12 @@ internal sealed partial class EncodedBinaryReader : BinaryReader
 {
     private readonly PackageTypeFlags format;
 
+    public EncodedBinaryReader(Stream input, PackageTypeFlags format, bool leaveOpen)
+        : base(input, System.Text.Encoding.UTF8, leaveOpen)
+    {
+        this.format = format;
+    }
+
     public override byte[] ReadBytes(int count)
     {
         var result = base.ReadBytes(count);
