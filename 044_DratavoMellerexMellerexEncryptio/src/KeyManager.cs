@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using Dratavo.Mellerex.Share.Settings;
+using Dratavo.DorriRo.LiveSupport.Share.Settings;
 
-namespace Dratavo.Mellerex.MellerexEncryption;
+namespace Dratavo.DorriRo.LiveSupport.Encryption;
 
 public class KeyManager
 {

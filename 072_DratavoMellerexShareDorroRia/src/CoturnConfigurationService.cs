@@ -13,12 +13,12 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Dratavo.Mellerex.Share.Interfaces;
-using Dratavo.Mellerex.Share.Model.Configuration;
-using Dratavo.Mellerex.Share.Model.Entities.Services;
-using Dratavo.Mellerex.Share.Settings;
+using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Entities.Services;
+using Dratavo.DorriRo.LiveSupport.Share.Settings;
 
-namespace Dratavo.Mellerex.Share.DorroRia
+namespace Dratavo.DorriRo.LiveSupport.Share.DorroRia
 {
     public class CoturnConfigurationService : ICoturnConfigurationProviderService, ICoturnConfigurationFetcherService
     {
@@ -185,7 +185,7 @@ namespace Dratavo.Mellerex.Share.DorroRia
             {
                 if (string.IsNullOrEmpty(iceServer.Key))
                 {
-                    iceServerSettingsForUser.Add(new IceServerSettingContract(new List<string> { iceServer.Url }, username: default, credential: default));
+                    iceServerSettingsForUser.Add(new IceServerSettingContract(new List<string> { iceServer.Url }, username: default, passwd: default));
                 }
                 else
                 {

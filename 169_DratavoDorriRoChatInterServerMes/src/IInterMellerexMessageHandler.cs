@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace Dratavo.DorriRo.Chat.InterServerMessaging
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
 {
     public interface IInterMellerexMessageHandler
     {

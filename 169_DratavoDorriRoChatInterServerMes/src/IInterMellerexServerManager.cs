@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Dratavo.DorriRo.Chat.InterServerMessaging
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
 {
     public interface IInterMellerexServerManager
     {

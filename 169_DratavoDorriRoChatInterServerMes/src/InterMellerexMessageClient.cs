@@ -1,12 +1,12 @@
 using Microsoft.Extensions.Logging;
-using Dratavo.DorriRo.Chat.InterServerMessaging.Tracing;
+using Dratavo.DorriRo.LiveSupport.InterServerMessaging.Tracing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
-namespace Dratavo.DorriRo.Chat.InterServerMessaging
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
 {
     public class InterMellerexMessageClient : IInterMellerexMessageClient
     {

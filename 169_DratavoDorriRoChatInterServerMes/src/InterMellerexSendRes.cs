@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Dratavo.DorriRo.Chat.InterServerMessaging
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
 {
     public class InterMellerexSendRes
     {

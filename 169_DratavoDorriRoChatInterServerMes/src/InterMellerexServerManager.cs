@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
-namespace Dratavo.DorriRo.Chat.InterServerMessaging
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
 {
     public class InterMellerexServerManager : IInterMellerexServerManager
     {

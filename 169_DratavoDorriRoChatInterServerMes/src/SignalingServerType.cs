@@ -1,8 +1,20 @@
-namespace Dratavo.DorriRo.Chat.InterServerMessaging
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
 {
     public enum SignalingServerType
     {
         Xds,
-        Landanix
+        Landanix,
+        DS,
+        LiveSession,
+        OS1,
+        Participant,
+        PcPresence,
+        Primary,
+        Production,
+        Tech,
+        Xai,
+        Xes,
+        XDS = Xds,
+        LANDANIX = Landanix
     }
 }

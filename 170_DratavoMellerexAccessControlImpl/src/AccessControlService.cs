@@ -1,8 +1,9 @@
-namespace Dratavo.Mellerex.AccessControl.Implementation;
+namespace Dratavo.DorriRo.LiveSupport.AccessControl.Implementation;
 
 using System;
 using System.Threading.Tasks;
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 
 public class AccessControlService : IAccessControlService
 {

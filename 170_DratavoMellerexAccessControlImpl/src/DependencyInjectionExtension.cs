@@ -1,10 +1,11 @@
-namespace Dratavo.Mellerex.AccessControl.Implementation;
+namespace Dratavo.DorriRo.LiveSupport.AccessControl.Implementation;
 
 using System;
 using System.Threading.Tasks;
 using Configurations;
 using global::Microsoft.Extensions.DependencyInjection;
-using Dratavo.Mellerex.AccessControl.Configurations;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations;
 
 public static class DependencyInjectionExtension
 {

@@ -42,7 +42,7 @@ public interface IRoomServiceClient
     /// <param name="roomId">The unique identifier of the room the user joined. Cannot be empty.</param>
     /// <param name="userId">The unique identifier of the joined user. Cannot be empty.</param>
     /// <param name="joinType">The type of join made by the user.</param>
-    Task NotifyUserJoinedAsync(Guid roomId, Guid? userId, JoinType joinType);
+    Task NotifyUserJoinedAsync(Guid roomId, Guid? userId, JoinType joinType = JoinType.Chat);
 
     /// <summary>
     /// Asynchronously adds multiple participants to the specified room.

@@ -8,7 +8,7 @@ using Dratavo.DorriRo.LiveSupport.Share.Model.Profiles;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Profiles.Requests;
 using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract;
 using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events;
-using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Queries;
+using RoomParticipant = Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts.RoomParticipant;
 
 namespace Dratavo.DorriRo.LiveSupport.RoomService.Client.Services;
 

@@ -9,7 +9,6 @@ using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Wrappers.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Generic;
 
 namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 

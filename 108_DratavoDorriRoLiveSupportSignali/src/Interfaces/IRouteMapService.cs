@@ -15,7 +15,7 @@ public interface IRouteMapService
     /// <summary>
     /// updateDb false changes only the in-memory map and leaves the store untouched.
     /// </summary>
-    Task AddRouteMapAsync(RouteMapModel data, bool updateDb, CancellationToken token = default);
+    Task AddRouteMapAsync(RouteMapModel data, bool updateDb = true, CancellationToken token = default);
     Task<RouteMapModel> GetRouteMapByConnectionIdAsync(Guid connectionId, CancellationToken token = default);
     Task<IEnumerable<RouteMapModel>> GetRouteMapByParticipantIdAsync(Guid participantId,
         CancellationToken token = default);
@@ -27,7 +27,7 @@ public interface IRouteMapService
     Task RemoveRouteMapAsync(
         Guid connectionId,
         Guid? participantId,
-        string serverId, bool updateDb,
+        string serverId, bool updateDb = true,
         CancellationToken token = default);
 
     /// <summary>

@@ -4,25 +4,15 @@ using System.Threading.Tasks;
 using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
 using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Keepalive;
 using Dratavo.DorriRo.LiveSupport.Share.Wrappers.Interfaces;
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
-using Dratavo.DorriRo.LiveSupport.Share.Infrastructure;
-using Dratavo.DorriRo.LiveSupport.Share.Model.ExtendedFeatures;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Escalation;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Exceptions;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
-using Dratavo.DorriRo.LiveSupport.Share.Serializable.Helpers;
-using Dratavo.DorriRo.LiveSupport.Share.Traces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
-using Dratavo.DorriRo.LiveSupport.Share.Traces.Settings;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Authentication;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Generic;
 
 namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 
@@ -67,6 +57,7 @@ public interface ISignalingConnection
     /// </summary>
     Task Reply<TReq, TRes>(UnifiedMessage<TReq> requestMessage, TRes responseBody) where TReq : RequestBody where TRes : RequestBody;
     Task Reply<T>(UnifiedMessageHeader requestMessage, T body = default) where T : RequestBody;
+    Task Reply(UnifiedMessageHeader requestMessage) => Reply<ContentLessMessage>(requestMessage);
     /// <summary>
     /// status lets the reply carry a code other than the default success.
     /// </summary>

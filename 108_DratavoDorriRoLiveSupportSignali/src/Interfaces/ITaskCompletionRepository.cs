@@ -1,4 +1,3 @@
-using Dratavo.DorriRo.LiveSupport.Share.Model.Exceptions;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
 using System;
@@ -6,8 +5,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages.Exceptions;
-using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model.Exceptions;
 
 namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 

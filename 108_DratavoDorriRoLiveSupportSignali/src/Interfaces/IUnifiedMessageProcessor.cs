@@ -1,5 +1,4 @@
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Generic;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
 
 namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;

@@ -8,5 +8,8 @@ public enum BinaryMessageType
 {
     Data = 0,
     Ack = 1,
-    Nack = 2
+    Nack = 2,
+    FileData = Data,
+    FileAck = Ack,
+    FileNack = Nack
 }

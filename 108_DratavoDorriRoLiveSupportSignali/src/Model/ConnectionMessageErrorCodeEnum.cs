@@ -8,6 +8,10 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model
         None = 0,
         RequesterDisconnected = 1,
         RequestTimedOut = 2,
-        PeerDisconnected = 3
+        PeerDisconnected = 3,
+        ConnectionNotFound = 4,
+        TargetDisconnect = 5,
+        TimedOut = 6,
+        Timeout = 7
     }
 }

@@ -107,7 +107,7 @@ public class FileTransferSession : IDisposable
             // bytes 17 to 24 hold the chunk index, and the data starts at byte 25. The type and
             // the GUID are written once here, so each send only rewrites the index and the data.
             _buffer = new byte[1 + 16 + 8 + _chunkSize];
-            _buffer[0] = (byte)FileTransferPacketType.ChunkData;
+            _buffer[0] = (byte)BinaryMessageType.Data;
             WriteGuid(_buffer, 1, sessionId);
 
             // Starts at zero so that acknowledgement handlers wait until the first window has been
@@ -497,7 +497,7 @@ public class FileTransferSession : IDisposable
             
         // Layout: the type byte, then the GUID, then 8 bytes for each missing index starting at
         // byte 17.
-        _buffer[0] = (byte)FileTransferPacketType.Nonacknowledgement;
+        _buffer[0] = (byte)BinaryMessageType.Nack;
         for (var chunkIdx = 0; chunkIdx < chunks.Count; chunkIdx++)
         {
             WriteLongInt(_buffer, 17+8*chunkIdx, chunks[chunkIdx]);
@@ -522,7 +522,7 @@ public class FileTransferSession : IDisposable
         }
             
         // Layout: the type byte, then the GUID, then the acknowledged index, for 25 bytes in all.
-        _buffer[0] = (byte)FileTransferPacketType.Acknowledgement;
+        _buffer[0] = (byte)BinaryMessageType.Ack;
         WriteLongInt(_buffer, 17, chunkIdx);
         try
         {

@@ -1,9 +1,9 @@
 using System.Data;
 using Microsoft.Data.SqlClient;
-using Dratavo.Mellerex.Share.Model.Presence;
-using Dratavo.Mellerex.Share.Utils.Sql;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Presence;
+using Dratavo.DorriRo.LiveSupport.Share.Utils.Sql;
 
-namespace Dratavo.Mellerex.PresenceService.Implementation.DataAccess;
+namespace Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.DataAccess;
 
 public class PresenceDataProvider(string connectionString)
     : IPresenceDataProvider

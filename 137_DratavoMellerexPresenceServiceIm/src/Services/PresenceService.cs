@@ -1,14 +1,14 @@
 using Microsoft.Extensions.Logging;
-using Dratavo.Mellerex.PresenceService.Implementation.DataAccess;
-using Dratavo.Mellerex.PresenceService.Implementation.Interfaces;
-using Dratavo.Mellerex.Share.Interfaces;
-using Dratavo.Mellerex.Share.Model.Presence;
-using Dratavo.Mellerex.Share.Model.UniversalMessages.Presence;
-using Dratavo.Mellerex.Share.PubSub.Contract.Events;
-using Dratavo.Mellerex.SignalingService.Common.Interfaces;
+using Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.DataAccess;
+using Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Presence;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Presence;
+using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using System.Collections.Concurrent;
 
-namespace Dratavo.Mellerex.PresenceService.Implementation.Services;
+namespace Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Services;
 
 public class PresenceService : IPresenceService
 {

@@ -1,7 +1,7 @@
-using Dratavo.Mellerex.PresenceService.Implementation.Interfaces;
+using Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Interfaces;
 using System.Collections.Concurrent;
 
-namespace Dratavo.Mellerex.PresenceService.Implementation.Services;
+namespace Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Services;
 
 public class PresenceSubscriptionManager : IPresenceSubscriptionManager
 {

@@ -1,9 +1,9 @@
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.ParticipantService.Interfaces
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Interfaces
 {
     public interface IExternalParticipantSearchService
     {

@@ -1,8 +1,8 @@
-using Dratavo.Mellerex.ParticipantService.Model;
+using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model;
 using System;
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.ParticipantService.Interfaces
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Interfaces
 {
     public interface IParticipantPreferenceService
     {

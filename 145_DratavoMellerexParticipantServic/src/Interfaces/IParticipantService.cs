@@ -1,12 +1,12 @@
-using Dratavo.Mellerex.ParticipantService.Model;
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using System;
 using System.Collections.Generic;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.ParticipantService.Interfaces
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Interfaces
 {
     public interface IParticipantService
     {
@@ -37,7 +37,7 @@ namespace Dratavo.Mellerex.ParticipantService.Interfaces
         Task<IEnumerable<MellerexParticipant>> GetByExternalIdsAsync(IEnumerable<string> externalIds);
 
         Task<CommonUserEntity> GetOrCreateParticipantIdByExternalId(
-            string externalId, string displayName, ParticipantType type, CancellationToken cancellationToken = default);
+            string externalId, string displayName = null, ParticipantType type = ParticipantType.Device, CancellationToken cancellationToken = default);
 
         Task<Guid?> GetCurrentUserMellerexParticipantId(ClaimsPrincipal user);
 
@@ -46,7 +46,7 @@ namespace Dratavo.Mellerex.ParticipantService.Interfaces
 
         Task SynchronizeDeviceNames();
 
-        Task<(IEnumerable<MellerexParticipant> Participants, int TotalFound)> SearchParticipants(
+        Task<(IEnumerable<MellerexParticipant> participants, int totalCount)> SearchParticipants(
             string searchString,
             ParticipantType? participantType,
             int? take,

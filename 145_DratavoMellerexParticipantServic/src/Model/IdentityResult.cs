@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Dratavo.Mellerex.ParticipantService.Model
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model
 {
     public class IdentityResult
     {

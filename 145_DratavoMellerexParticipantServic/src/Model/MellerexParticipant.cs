@@ -1,7 +1,7 @@
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using System;
 
-namespace Dratavo.Mellerex.ParticipantService.Model
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model
 {
     public class MellerexParticipant
     {

@@ -1,4 +1,4 @@
-namespace Dratavo.Mellerex.ParticipantService.Model
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model
 {
     public class TechnicianParticipant : MellerexParticipant
     {

@@ -1,8 +1,8 @@
-using Dratavo.Mellerex.ParticipantService.Model;
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using System;
 
-namespace Dratavo.Mellerex.ParticipantService.Utils
+namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Utils
 {
     public static class MellerexParticipantExtension
     {

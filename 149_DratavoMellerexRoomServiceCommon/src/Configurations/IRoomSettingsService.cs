@@ -1,10 +1,10 @@
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.RoomService.Common.Configurations
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Configurations
 {
     public interface IRoomSettingsService
     {
-        Task<RoomSettings> GetSettings(CancellationToken cancellationToken);
+        Task<RoomSettings> GetSettings(CancellationToken cancellationToken = default);
     }
 }

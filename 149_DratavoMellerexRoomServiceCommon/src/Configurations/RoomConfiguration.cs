@@ -1,6 +1,6 @@
-using Dratavo.Mellerex.Share.Settings;
+using Dratavo.DorriRo.LiveSupport.Share.Settings;
 
-namespace Dratavo.Mellerex.RoomService.Common.Configurations
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Configurations
 {
     public class RoomConfiguration
     {

@@ -1,4 +1,4 @@
-namespace Dratavo.Mellerex.RoomService.Common.Configurations
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Configurations
 {
     public class RoomSettings
     {

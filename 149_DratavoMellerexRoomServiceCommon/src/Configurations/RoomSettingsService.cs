@@ -1,8 +1,8 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.Mellerex.Share.Settings;
+using Dratavo.DorriRo.LiveSupport.Share.Settings;
 
-namespace Dratavo.Mellerex.RoomService.Common.Configurations
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Configurations
 {
     public class RoomSettingsService : IRoomSettingsService
     {

@@ -1,11 +1,11 @@
 using System;
-using Dratavo.Mellerex.Share.Model.Configuration;
-using Dratavo.Mellerex.Share.Model.Room;
-using Dratavo.Mellerex.Share.Model.SupportRequest;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Room;
+using Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest;
 using System.Collections.Generic;
-using Dratavo.Mellerex.RoomService.Common.Configurations;
+using Dratavo.DorriRo.LiveSupport.RoomService.Common.Configurations;
 
-namespace Dratavo.Mellerex.RoomService.Common.Contracts
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts
 {
     public class Room
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.Mellerex.RoomService.Common.Contracts
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts
 {
     public class RoomParticipant
     {

@@ -1,7 +1,7 @@
 using System;
 using MediatR;
 
-namespace Dratavo.Mellerex.RoomService.Common.Requests
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Requests
 {
     public class AddParticipantRequest : IRequest<bool>
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MediatR;
 
-namespace Dratavo.Mellerex.RoomService.Common.Requests
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Requests
 {
     public record GetRoomParticipants : IRequest<IList<Guid>>
     {

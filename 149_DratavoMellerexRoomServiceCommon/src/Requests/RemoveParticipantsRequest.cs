@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using MediatR;
-using Dratavo.Mellerex.RoomService.Common.Contracts;
+using Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts;
 
-namespace Dratavo.Mellerex.RoomService.Common.Requests
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Requests
 {
     public class RemoveParticipantsRequest : IRequest<bool>
     {

@@ -1,8 +1,8 @@
 using System;
 using MediatR;
-using Dratavo.Mellerex.RoomService.Common.Contracts;
+using Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts;
 
-namespace Dratavo.Mellerex.RoomService.Common.Requests
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Requests
 {
     public class RemoveRoomRequest : IRequest<bool>
     {

@@ -2,15 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.Mellerex.RoomService.Common.Contracts;
-using Dratavo.Mellerex.Share.Model.Room;
-using Dratavo.Mellerex.Share.Model.SupportRequest;
-using Dratavo.Mellerex.Share.Model.UniversalMessages;
-using Dratavo.Mellerex.Share.Model.UniversalMessages.Room;
-using Dratavo.Mellerex.Share.PubSub.Contract.Events;
-using Dratavo.Mellerex.Share.Model.UniversalMessages.InternalMessages;
+using Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Room;
+using Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Room;
+using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
+using RoomParticipant = Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts.RoomParticipant;
+using RoomParticipantAddedEvent = Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events.RoomParticipantAddedEvent;
+using RoomRemovedEvent = Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events.RoomRemovedEvent;
 
-namespace Dratavo.Mellerex.RoomService.Common.Services
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Common.Services
 {
     public interface IRoomService
     {
@@ -20,15 +23,14 @@ namespace Dratavo.Mellerex.RoomService.Common.Services
 
         Task<Room> GetAsync(Guid id);
         Task<IList<Guid>> GetRoomParticipants(Guid id);
-        Task<Room> GetOrCreateP2PRoomAsync(Guid sender, Guid receiver);
 
         Task<IEnumerable<Room>> GetByParticipantExtendedAsync(Guid participantId, CancellationToken? cancellationToken = default);
         Task<IEnumerable<Room>> GetByParticipantAsync(Guid participantId, CancellationToken? cancellationToken = default);
 
-        Task AddParticipantsAsync(Guid id, IList<RoomParticipant> participants, bool isTransfer = false);
-        Task AddParticipantWithTimeout(Guid id, RoomParticipant participant, TimeSpan waitJoinTimeout);
+        Task AddParticipantsAsync(Guid id, IList<RoomParticipant> participants, bool isTransfer = false, Guid? requesterId = default);
+        Task AddParticipantWithTimeout(Guid id, RoomParticipant participant, TimeSpan waitJoinTimeout, Guid? requesterId = default);
 
-        Task RemoveParticipantsAsync(Guid id, IList<Guid> participants, Guid? requesterId = default);
+        Task RemoveParticipantsAsync(Guid id, IList<Guid> participants, Guid? requesterId = default, bool isTransfer = false);
         Task RemoveParticipantsAsync(IList<Guid> participants);
         
         Task RemoveAsync(Guid id, bool moveToArchive = true, Guid? requesterId = default);
@@ -57,6 +59,6 @@ namespace Dratavo.Mellerex.RoomService.Common.Services
 
         Task<RoomTransferResponse> TransferRoom(Room room, UnifiedMessage<RoomTransferRequest> request);
 
-        Task UpdateRoomOwner(Guid roomId, Guid userId);
+        Task UpdateRoomOwner(Guid roomId, Guid userId, Guid? requesterId = default);
     }
 }

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
-using Dratavo.Mellerex.Configuration.Implementation.Filters;
+using Dratavo.DorriRo.LiveSupport.Configuration.Implementation.Filters;
 
-namespace Dratavo.Mellerex.Configuration.Implementation.Attributes;
+namespace Dratavo.DorriRo.LiveSupport.Configuration.Implementation.Attributes;
 
 /// <summary>
 ///     Enables endpoint/controller only when a boolean configuration setting is enabled.

@@ -1,8 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
-using Dratavo.Mellerex.Configuration.Implementation.Services;
-using Dratavo.Mellerex.Configuration.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Configuration.Implementation.Services;
+using Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Interfaces;
 
-namespace Dratavo.Mellerex.Configuration.Implementation.Extensions;
+namespace Dratavo.DorriRo.LiveSupport.Configuration.Implementation.Extensions;
 
 /// <summary>
 ///     Dependency injection extensions for configuration services.

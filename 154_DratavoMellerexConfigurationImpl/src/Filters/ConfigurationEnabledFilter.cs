@@ -1,8 +1,8 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
-using Dratavo.Mellerex.Configuration.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Interfaces;
 
-namespace Dratavo.Mellerex.Configuration.Implementation.Filters;
+namespace Dratavo.DorriRo.LiveSupport.Configuration.Implementation.Filters;
 
 /// <summary>
 ///     Blocks action execution when the configured boolean setting is disabled.

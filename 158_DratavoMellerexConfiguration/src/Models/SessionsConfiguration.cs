@@ -1,4 +1,4 @@
-namespace Dratavo.Mellerex.Configuration.Models;
+namespace Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Models;
 public class SessionsConfiguration
 {
     public int SessionRetentionPeriod { get; set; }

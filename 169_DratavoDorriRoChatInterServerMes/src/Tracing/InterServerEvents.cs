@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.Tracing;
 using System.Runtime.CompilerServices;
 
-namespace Dratavo.DorriRo.Chat.InterServerMessaging.Tracing
+namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging.Tracing
 {
     [EventSource(Name = "Dratavo.DorriRo.Chat.InterServer.Messaging")]
     public class InterServerEvents : EventSource

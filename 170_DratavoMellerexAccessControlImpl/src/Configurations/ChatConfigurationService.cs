@@ -1,11 +1,12 @@
-namespace Dratavo.Mellerex.AccessControl.Implementation.Configurations;
+namespace Dratavo.DorriRo.LiveSupport.AccessControl.Implementation.Configurations;
 
 using System;
 using System.Threading.Tasks;
 using global::Microsoft.Extensions.Caching.Memory;
+using Dratavo.DorriRo.Framework.Core;
 using Share.Interfaces;
 using Share.PubSub.Contract.Events;
-using Dratavo.Mellerex.AccessControl.Configurations;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations;
 
 public class ChatConfigurationService : IChatConfigurationService
 {
@@ -62,6 +63,6 @@ public class ChatConfigurationService : IChatConfigurationService
 
     public void UpdateLocalConfiguration(ChatConfiguration configuration)
     {
-        this.memoryCache.Set("ChatConfiguration", configuration, this.memoryCacheExpirationTime);
+        this.memoryCache.SetValue("ChatConfiguration", configuration, this.memoryCacheExpirationTime);
     }
 }

@@ -1,7 +1,7 @@
-namespace Dratavo.Mellerex.AccessControl.Implementation.Configurations;
+namespace Dratavo.DorriRo.LiveSupport.AccessControl.Implementation.Configurations;
 
 using System.Threading.Tasks;
-using Dratavo.Mellerex.AccessControl.Configurations;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations;
 
 public class DummyChatConfigurationService : IChatConfigurationService
 {

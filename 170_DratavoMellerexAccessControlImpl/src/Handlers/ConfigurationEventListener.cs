@@ -1,8 +1,8 @@
-namespace Dratavo.Mellerex.AccessControl.Implementation.Handlers;
+namespace Dratavo.DorriRo.LiveSupport.AccessControl.Implementation.Handlers;
 
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.Mellerex.AccessControl.Configurations;
+using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations;
 using global::MediatR;
 using Share.PubSub.Contract.Events;
 

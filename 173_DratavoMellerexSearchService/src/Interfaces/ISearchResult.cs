@@ -1,7 +1,7 @@
-using Dratavo.Mellerex.SearchService.Models;
+using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Models;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.Mellerex.SearchService.Interfaces;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
 
 [JsonDerivedType(typeof(DeviceSearchResult))]
 [JsonDerivedType(typeof(TechnicianSearchResult))]

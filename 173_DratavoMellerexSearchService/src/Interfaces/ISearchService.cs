@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Dratavo.Mellerex.Share.Model.UniversalMessages.Search;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Search;
 
-namespace Dratavo.Mellerex.SearchService.Interfaces;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
 
 public interface ISearchService
 {

@@ -1,7 +1,7 @@
-using Dratavo.Mellerex.SearchService.Interfaces;
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 
-namespace Dratavo.Mellerex.SearchService.Models;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Models;
 
 public class DeviceSearchResult : DeviceUserEntity, ISearchResult
 {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Dratavo.Mellerex.SearchService.Interfaces;
-using Dratavo.Mellerex.Share.Model.UniversalMessages;
+using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 
-namespace Dratavo.Mellerex.SearchService.Models;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Models;
 
 public class SearchAllResponse : MellerexMessage
 {

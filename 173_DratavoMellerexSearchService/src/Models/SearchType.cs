@@ -1,4 +1,4 @@
-namespace Dratavo.Mellerex.SearchService.Models;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Models;
 
 public enum SearchType
 {

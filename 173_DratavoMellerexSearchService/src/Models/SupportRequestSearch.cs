@@ -1,7 +1,7 @@
 using System;
-using Dratavo.Mellerex.SearchService.Interfaces;
+using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
 
-namespace Dratavo.Mellerex.SearchService.Models;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Models;
 public class SupportRequestSearch : ISearchResult
 {
     public Guid RoomId { get; set; }

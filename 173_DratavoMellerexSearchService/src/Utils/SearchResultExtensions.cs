@@ -1,8 +1,8 @@
-using Dratavo.Mellerex.SearchService.Interfaces;
-using Dratavo.Mellerex.SearchService.Models;
-using Dratavo.Mellerex.Share.Model.Users;
+using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
+using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Models;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 
-namespace Dratavo.Mellerex.SearchService.Utils;
+namespace Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Utils;
 
 public static class SearchResultExtensions
 {

@@ -7,6 +7,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Enums
     {
         Off,
         Allowlist,
-        Denylist
+        Denylist,
+        BlackList = Denylist,
+        WhiteList = Allowlist
     }
 }

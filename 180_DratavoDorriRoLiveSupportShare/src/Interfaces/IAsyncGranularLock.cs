@@ -7,7 +7,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Interfaces
     /// </summary>
     public interface IAsyncGranularLock
     {
-        TaskHelper.AsyncLock GetOrCreateLock(string key);
+        Utils.TaskHelper.AsyncLock GetOrCreateLock(string key);
         void Delete(string key);
     }
 }

@@ -9,6 +9,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Configuration
         /// Supports video transmission on supported device
         /// </summary>
         VideoCall,
-        VoiceCall
+        VoiceCall,
+        FullBuddy,
+        OneToMany,
+        SingleCaller
     }
 }

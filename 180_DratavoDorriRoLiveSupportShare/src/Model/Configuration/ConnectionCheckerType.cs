@@ -7,6 +7,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Configuration
     {
         Concurrent,
         Distributed,
-        Batching
+        Batching,
+        BatchingSelect,
+        ConcurrentSelect,
+        SimpleSelect
     }
 }

@@ -13,6 +13,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Configuration
         /// <summary>
         /// Will be disposed when no participants left (besides self participant)
         /// </summary>
-        Transient
+        Transient,
+        UntilCallEnds,
+        WhileUserInRoom
     }
 }

@@ -10,6 +10,13 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Entities
         /// </summary>
         Active,
         Expired,
-        New
+        New,
+        Completed,
+        Ended,
+        Finished,
+        InProgress,
+        Ongoing,
+        Pending,
+        Waiting
     }
 }

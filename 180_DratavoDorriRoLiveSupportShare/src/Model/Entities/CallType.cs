@@ -18,6 +18,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Entities
         /// <summary>
         /// Call from a device to all clients (read-only support for now)
         /// </summary>
-        Broadcast
+        Broadcast,
+        Audio,
+        Group,
+        Mesh
     }
 }

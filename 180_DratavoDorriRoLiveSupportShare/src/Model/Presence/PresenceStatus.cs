@@ -8,6 +8,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Presence
         Offline,
         Available,
         Busy,
-        Away
+        Away,
+        NA,
+        None
     }
 }

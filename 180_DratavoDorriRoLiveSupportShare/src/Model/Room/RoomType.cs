@@ -7,6 +7,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Room
     {
         Standard=0,
         DeviceAdhoc=1,
-        SupportRequest=2
+        SupportRequest=2,
+        ChatWithUser,
+        Support,
+        SupportRoom
     }
 }

@@ -8,6 +8,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest
         None,
         Text,
         Voice,
-        Video
+        Video,
+        InApp,
+        InBand
     }
 }

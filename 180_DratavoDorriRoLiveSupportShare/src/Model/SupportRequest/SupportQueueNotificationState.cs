@@ -10,6 +10,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest
     {
         Notifications = 1,
         Sound = 2,
-        AutoAssignment = 4
+        AutoAssignment = 4,
+        Audible = 8,
+        Popup = 16,
+        Ringing = 32
     }
 }

@@ -7,6 +7,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest
     {
         Disabled = 0,
         Enabled = 1,
-        Deleted = 2
+        Deleted = 2,
+        Paused
     }
 }

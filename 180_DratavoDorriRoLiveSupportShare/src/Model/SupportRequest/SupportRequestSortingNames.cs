@@ -14,6 +14,13 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest
         RequestType,
         ResolutionTimeMs,
         EndTime,
-        TechName
+        TechName,
+        DevName,
+        PubId,
+        ResTimeMs,
+        SrId,
+        SrStatus,
+        SrType,
+        Type
     }
 }

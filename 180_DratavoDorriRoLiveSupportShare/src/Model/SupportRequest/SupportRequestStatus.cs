@@ -7,6 +7,10 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest
     {
         New = 0,
         InProgress = 1,
-        Closed = 2
+        Closed = 2,
+        Accepted,
+        Cleared,
+        NotAssigned,
+        Pending
     }
 }

@@ -62,7 +62,7 @@ public class ContentRegistrationMetadata
     public bool IsContentLess(MessageType messageType)
     {
         // Any type other than REQUEST is treated as a response, including combined flags.
-        return (messageType == MessageType.REQUEST) ?
+        return (messageType == MessageType.Request) ?
             IsRequestContentLess() : IsResponseContentLess();
     }
 

@@ -7,6 +7,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages
     {
         Low = 0,
         Default,
-        High
+        High,
+        Medium,
+        Normal
     }
 }

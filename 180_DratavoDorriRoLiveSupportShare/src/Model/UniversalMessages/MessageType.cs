@@ -7,6 +7,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages
     {
         Request,
         Response,
-        Event
+        Event,
+        CancelRequest,
+        Respond = Response
     }
 }

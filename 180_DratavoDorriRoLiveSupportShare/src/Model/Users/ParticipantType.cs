@@ -16,6 +16,12 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Users
         /// <summary>
         /// Anonymous user
         /// </summary>
-        Anonymous
+        Anonymous,
+        Agent,
+        Host,
+        MellerexMember,
+        Member,
+        Technician,
+        XUser
     }
 }

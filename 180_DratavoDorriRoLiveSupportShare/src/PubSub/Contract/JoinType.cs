@@ -6,6 +6,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract
     public enum JoinType
     {
         Chat,
-        Call
+        Call,
+        Mellerex
     }
 }

@@ -10,7 +10,7 @@ public static class SafeOperation
     /// propagates.
     /// </summary>
     public static async Task ExecuteSafeAsync<T>(
-        T variable,
+        this T variable,
         Func<T, Task> operation,
         Func<T, Exception, Task> onError
     )

@@ -7,6 +7,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Acknowledge
     {
         CallInvite,
         RoomUpdateActivity,
-        SrChange
+        SrChange,
+        BuddyCall,
+        RoomUpdated,
+        UpdateActivityTime
     }
 }

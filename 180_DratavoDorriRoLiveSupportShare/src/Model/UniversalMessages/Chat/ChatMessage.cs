@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
-using Dratavo.DorriRo.LiveSupport.Share.Utils.Logging.LoggingWrapper;
 
 /// <summary>
 /// Chat message model

@@ -6,6 +6,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat
     public enum ChatRoomStatus
     {
         Active=0,
-        Closed=1
+        Closed=1,
+        Normal,
+        OPENED
     }
 }

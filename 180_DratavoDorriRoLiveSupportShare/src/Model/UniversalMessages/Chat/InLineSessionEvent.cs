@@ -14,6 +14,14 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat
         MissedCall,
         SessionEnded,
         OwnerChanged,
-        RoomTransferred
+        RoomTransferred,
+        AssigneeChanged,
+        CallMissed,
+        ChangedRoomOwner,
+        None,
+        ParticipantAdded,
+        ParticipantExcluded,
+        ParticipantInvited,
+        RoomCreated
     }
 }

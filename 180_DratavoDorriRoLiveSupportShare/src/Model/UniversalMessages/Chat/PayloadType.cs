@@ -8,6 +8,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat
         TextMessage,
         Attachment,
         Recording,
-        Event
+        Event,
+        RoomEvent,
+        Text
     }
 }

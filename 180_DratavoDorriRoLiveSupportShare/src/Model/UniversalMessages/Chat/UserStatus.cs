@@ -6,6 +6,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat
     public enum UserStatus
     {
         Active,
-        Kicked
+        Kicked,
+        Joined
     }
 }

@@ -13,6 +13,21 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer
         FailedSocketIO,
         FailedDs,
         RoomClosed,
-        UserLeftRoom
+        UserLeftRoom,
+        CancelledDueToMcDeviceLeftSession,
+        CancelledDueToRoomClosed,
+        Completed,
+        ConnectionError,
+        FailMcRequestTimeout,
+        FailMcTransferFailed,
+        FailMcTransferTimeout,
+        FailTechnicianLeftRoom,
+        FileError,
+        FinishedWithSuccess,
+        Ok,
+        SendError,
+        StorageError,
+        Timeout,
+        UnknownError
     }
 }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using AutoMapper;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
-using Dratavo.DorriRo.LiveSupport.Share.Utils.Logging.LoggingWrapper;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages;
 
 namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages
@@ -36,26 +34,22 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMess
         [JsonPropertyName("status")] public int? Status { get; set; }
 
         /// <summary>
-        /// Body is left out of AutoMapper mapping. It can be set separately through
-        /// ContentAssigner.
+        /// Body is left out of AutoMapper mapping (UnifiedMessageProfile). It can be set separately
+        /// through ContentAssigner.
         /// </summary>
         [JsonPropertyName("body")]
-        [IgnoreMap]
         public T Body { get; set; }
 
         [JsonIgnore]
-        [IgnoreMap]
         public object OriginalBody { get; set; }
 
         /// <summary>
         /// Falls back to MellerexMessage while Body is null.
         /// </summary>
         [JsonIgnore]
-        [IgnoreMap]
         public Type ObjectType => this.Body?.GetType() ?? typeof(MellerexMessage);
 
         [JsonIgnore]
-        [IgnoreMap]
         public UnifiedMessageHeader OriginalMessage { get; set; }
 
         public RequestBody GetBody()

@@ -11,6 +11,8 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Search
         None = 0,
         Technician = 1,
         Device = 2,
-        SupportRequest = 4
+        SupportRequest = 4,
+        Devices = 8,
+        Users = 16
     }
 }

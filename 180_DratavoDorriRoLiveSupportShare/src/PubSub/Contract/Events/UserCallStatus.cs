@@ -6,6 +6,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events
     public enum UserCallStatus
     {
         JoinedCall,
-        LeftCall
+        LeftCall,
+        InCall,
+        OnCall,
+        Timeout
     }
 }

@@ -141,7 +141,7 @@ public class UnifiedMessageBuilder
     /// <param name="dst">Destination fo the message</param>
     /// <returns>The builder instance.</returns>
     public UnifiedMessageBuilder SetupRequestPayload(string messageName, MessageEndPoint src,
-        MessageEndPoint dst)
+        MessageEndPoint dst = null)
     {
         return SetupPayload(messageName, MessageType.Request, src, dst);
     }
@@ -152,7 +152,7 @@ public class UnifiedMessageBuilder
         return SetupPayload(type, MessageType.Response, src, dst, status);
     }
     
-    public UnifiedMessageBuilder SetupEventPayload(string type, MessageEndPoint src, MessageEndPoint dst)
+    public UnifiedMessageBuilder SetupEventPayload(string type, MessageEndPoint src, MessageEndPoint dst = null)
     {
         return SetupPayload(type, MessageType.Event, src, dst);
     }
