@@ -82,17 +82,17 @@ public interface IMcConnectionsProvider
     Task<MCIntegrateConfiguration> UpdateMcConnectionNameAsync(int id, MCIntegrateConfiguration updateConnection, Guid userId);
 
     /// <summary>
-    /// Get 'Dratavo/MobiControl/Path'. Path to the installed MobiControl and 'Dratavo/MobiControl/AdminVersion'and 'Dratavo/MobiControl/AdminVersion'.
+    /// Gets the MobiControl registration code and installation id from its database settings.
     /// </summary>
-    Task<(string McPath, string McVersion)> GetMcInstallationDetails(DatabaseConnectionModel dbConnectionModel);
+    Task<(string McClientGuid, string McApiClientId)> GetMcInstallationDetails(DatabaseConnectionModel dbConnectionModel);
 
     /// <summary>
-    /// Get 'Dratavo/MobiControl/Path'. Path to the installed MobiControl and 'Dratavo/MobiControl/AdminVersion'and 'Dratavo/MobiControl/AdminVersion'.
+    /// Gets the MobiControl registration code and installation id from its database settings.
     /// </summary>
-    Task<(string McPath, string McVersion)> GetMcInstallationDetails(int id);
+    Task<(string McClientGuid, string McApiClientId)> GetMcInstallationDetails(int id);
 
     /// <summary>
     /// Get 'Dratavo.MobiControl.RC.Server.Certificate'. The remote control certificate of MobiControl server.
     /// </summary>
-    Task<(string RCCertificateData, string RCKeyData)> GetRemoteControlCertificate(DatabaseConnectionModel dbConnectionModel);
+    Task<(string CertData, string KeyData)> GetRemoteControlCertificate(DatabaseConnectionModel dbConnectionModel);
 }

@@ -29,9 +29,9 @@ public interface IMcIntegrationProvider
     Task CleanUpMcIntegrationInfoAsync(string connectionString, string clientId);
 
     /// <summary>
-    /// Get 'Dratavo\MobiControl\Path' and 'Dratavo\MobiControl\AdminVersion' from MobiControl server.
+    /// Gets the registration code and installation id from the MobiControl database settings.
     /// </summary>
-    Task<(string McPath, string McVersion)> GetMcInstallationDetailsAsync(string connectionString);
+    Task<(string registrationCode, string installationId)> GetMcInstallationDetailsAsync(string connectionString);
 
     /// <summary>
     /// Reads the help desk URL from the MobiControl database.

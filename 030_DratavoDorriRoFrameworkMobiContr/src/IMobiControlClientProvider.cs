@@ -59,7 +59,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl
         /// <summary>
         /// Gets public services for each configured mobicontrol connection
         /// </summary>
-        Task<IEnumerable<(int connectionId, IMcPublicService service)>> GetAllMcPublicServiceClients();
+        Task<IEnumerable<(int connectionId, IMcPublicService client)>> GetAllMcPublicServiceClients();
 
         /// <summary>
         /// Gets a private service associated with the default mobi control connection

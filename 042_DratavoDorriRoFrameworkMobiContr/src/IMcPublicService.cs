@@ -1,5 +1,4 @@
 using Dratavo.DorriRo.Framework.Client.Connection;
-using Dratavo.DorriRo.Framework.Client.Connection.Responses;
 using Dratavo.DorriRo.Framework.Client.MobiControl.Models;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.MobiControl.Client.Models;

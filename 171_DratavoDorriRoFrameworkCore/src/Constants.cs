@@ -1,5 +1,5 @@
 /*
- * Holds the routes for account callback, sign-in, sign-out, authorize and tunnel.
+ * Holds the routes for account callback, sign-in, sign-out, authorize and tunnel, and the names of the database connection strings.
  */
 namespace Dratavo.DorriRo.Framework.Core
 {
@@ -21,5 +21,10 @@ namespace Dratavo.DorriRo.Framework.Core
         public const string PrefixedAuthorizeEndpoint = $"{RouteConstants.BasePath}/account/connect/authorize";
 
         public const string TunnelEndpoint = $"{RouteConstants.BasePath}/tunnel";
+
+        // Names of the connection strings of the product's databases
+        public const string SystemDatabaseConnection = "SystemDatabaseConnection";
+        public const string InsightDwDatabaseConnection = "InsightDwDatabaseConnection";
+        public const string InsightCookDatabaseConnection = "InsightCookDatabaseConnection";
     }
 }

@@ -11,6 +11,8 @@ namespace Dratavo.DorriRo.Framework.Core
         Windows = 0,
 
         [Description("SQL Server user name and password pairs.")]
-        SqlServer = 1
+        SqlServer = 1,
+
+        ServerAuthentication = 2
     }
 }

@@ -34,7 +34,7 @@ namespace Dratavo.DorriRo.Framework.Security.Extensions
         /// <summary>
         /// Produces "MCSessionId=&lt;id&gt;" with no encoding of the id.
         /// </summary>
-        public static string FormatMobiControlSessionCookie(string mcSessionId)
+        public static string FormatMobiControlSessionCookie(this string mcSessionId)
         {
             return string.Format(CultureInfo.InvariantCulture, MobiControlSessionCookie, MCSessionIdCookie, mcSessionId);
         }

@@ -75,6 +75,15 @@ namespace Dratavo.DorriRo.Framework.Security.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The URL is not valid.
+        /// </summary>
+        public static string Error_InvalidUrl {
+            get {
+                return ResourceManager.GetString("Error_InvalidUrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up the public key that license signatures are verified against. It is empty, so no license verifies.
         /// </summary>
         public static string HelpDeskLicense_PublicKey {

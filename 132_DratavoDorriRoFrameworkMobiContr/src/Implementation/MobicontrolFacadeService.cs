@@ -81,9 +81,9 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation
         private async Task<MobiControlPrincipal> GetMobiControlPrincipalInfo(IIdentity identity, int connectionId,
             IMcPublicService service)
         {
-            // Only a Security.Model.Session identity carries the per-connection tokens, so any
-            // other identity type is rejected.
-            var session = identity as Security.Model.Session;
+            // Only a claims identity carries the session whose per-connection tokens are used, so
+            // any other identity type is rejected.
+            var session = identity as ClaimsIdentity;
             if (session == null)
             {
                 throw new InvalidOperationException("Invalid operation");

@@ -1,3 +1,7 @@
+using System.Threading.Tasks;
+
+using Dratavo.DorriRo.Framework.Client.Models;
+
 namespace Dratavo.DorriRo.Framework.Client.Connection
 {
     /// <summary>
@@ -10,5 +14,16 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
         /// The connection the client's calls go through.
         /// </summary>
         IConnection Connection { get; }
+
+        /// <summary>
+        /// Runs the service's health checks of the given types (all of them when none are given)
+        /// through its HealthCheckController ("healthcheck").
+        /// </summary>
+        Task<HealthCheckResult> HealthCheck(params string[] healthCheckTypes);
+
+        /// <summary>
+        /// Runs the service's health checks the request names against the request's connection string.
+        /// </summary>
+        Task<HealthCheckResult> HealthCheck(HealthCheckRequestModel healthCheckRequest);
     }
 }

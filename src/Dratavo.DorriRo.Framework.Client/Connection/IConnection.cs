@@ -1,31 +1,19 @@
 using System;
-using System.Net.Http;
-using System.Threading;
-using System.Threading.Tasks;
+
+using Dratavo.DorriRo.Framework.Security.Clients;
 
 namespace Dratavo.DorriRo.Framework.Client.Connection
 {
     /// <summary>
-    /// The HTTP connection of a service client: the service's base address and the bearer token
-    /// sent with each request.
+    /// The HTTP connection of a client: the REST API connection (settings, named end points,
+    /// token, headers, cookies) and the service's base address.
     /// </summary>
-    public interface IConnection
+    public interface IConnection : IRestApiConnection
     {
         /// <summary>
         /// The address of the service, ending with a slash; relative request URIs are resolved
         /// against it.
         /// </summary>
         Uri BaseAddress { get; }
-
-        string Token { get; }
-
-        bool HasToken { get; }
-
-        /// <summary>
-        /// Sends the token as the bearer token of every later request.
-        /// </summary>
-        void ApplyToken(string token);
-
-        Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken);
     }
 }

@@ -1,64 +1,31 @@
 using System;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Threading;
-using System.Threading.Tasks;
 
-using log4net;
-
-using Dratavo.DorriRo.Framework.Core;
-using Dratavo.DorriRo.Framework.Security.Extensions;
+using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Framework.Security.Models;
 
 namespace Dratavo.DorriRo.Framework.Client.Connection
 {
     /// <summary>
-    /// Sends requests to one service over one HttpClient shared by all connections.
+    /// The connection of a client to one service or REST API.
     /// </summary>
-    public class RestConnection : IConnection
+    public class RestConnection : RestApiConnection, IConnection
     {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(RestConnection));
-
-        private static readonly HttpClient HttpClient = new HttpClient();
-
-        public RestConnection(Uri baseAddress)
+        public RestConnection(Uri baseAddress, string name = null)
+            : this(new RestApiConfigModel
+            {
+                Name = name,
+                BaseUri = (baseAddress ?? throw new ArgumentNullException(nameof(baseAddress))).ToString(),
+                PortNumber = baseAddress.Port,
+                ApiEndPoints = Array.Empty<IEndPointConfig>()
+            })
         {
-            BaseAddress = baseAddress ?? throw new ArgumentNullException(nameof(baseAddress));
         }
 
-        public Uri BaseAddress { get; }
-
-        public string Token { get; private set; }
-
-        public bool HasToken => !string.IsNullOrEmpty(Token);
-
-        public void ApplyToken(string token)
+        public RestConnection(IRestApiConfig restApiConfig)
+            : base(restApiConfig)
         {
-            Token = token;
         }
 
-        public async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            if (request == null)
-            {
-                throw new ArgumentNullException(nameof(request));
-            }
-
-            Log.TraceBegin();
-            if (!request.RequestUri.IsAbsoluteUri)
-            {
-                request.RequestUri = new Uri(BaseAddress, request.RequestUri);
-            }
-
-            if (HasToken)
-            {
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token);
-            }
-
-            var started = DateTime.UtcNow;
-            var response = await HttpClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
-            response.LogResponse(started);
-            Log.TraceEnd();
-            return response;
-        }
+        public Uri BaseAddress => ApiClient.HttpClient.BaseAddress;
     }
 }

@@ -76,7 +76,7 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
             // EndPoint may list several end points; the first one is used. For example https,
             // node1, 443 and "dorriro/ticket" give https://node1/dorriro/ticket/.
             var endPoint = service.EndPoint.Split(',')[0].Trim().Trim('/');
-            return new RestConnection(new UriBuilder(service.Scheme, host.Host, service.Port, endPoint + "/").Uri);
+            return new RestConnection(new UriBuilder(service.Scheme, host.Host, service.Port, endPoint + "/").Uri, serviceName);
         }
     }
 }

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 using Dratavo.Api.Metadata;
+using Dratavo.DorriRo.Framework.Client.Models;
 using Dratavo.DorriRo.Framework.Security;
 
 namespace Dratavo.DorriRo.Framework.Client.Connection
@@ -38,6 +39,11 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
             if (targetMethod.Name == "get_" + nameof(IBasicConnection.Connection) && targetMethod.DeclaringType == typeof(IBasicConnection))
             {
                 return Connection;
+            }
+
+            if (targetMethod.Name == nameof(IBasicConnection.HealthCheck) && targetMethod.DeclaringType == typeof(IBasicConnection))
+            {
+                return args[0] is HealthCheckRequestModel request ? Connection.HealthCheck(request) : Connection.HealthCheck((string[])args[0]);
             }
 
             var returnType = targetMethod.ReturnType;

@@ -1276,7 +1276,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
             }
 
             var restApiConfig = mcConnectionModel.ToRestApiConfig(CurrentHostUri);
-            return McServiceFactory.CreateMcPublicService(restApiConfig, mcConnectionModel.Id, createAccessTokenFactory: false);
+            return McServiceFactory.CreateMcPublicService(restApiConfig, mcConnectionModel.Id, skipLicenseCheck: false);
         }
 
         public Task<(string McClientGuid, string McApiClientId)> GetMcInstallationDetails(DatabaseConnectionModel dbConnectionModel)

@@ -66,7 +66,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
         /// One public client is built per stored connection, in parallel, and each is paired with
         /// its connection id in listing order.
         /// </summary>
-        public async Task<IEnumerable<(int connectionId, IMcPublicService)>> GetAllMcPublicServiceClients() =>
+        public async Task<IEnumerable<(int connectionId, IMcPublicService client)>> GetAllMcPublicServiceClients() =>
         await Task.WhenAll((await _mcConnectionsProvider.GetAllAsync()).Select(async connection =>
         {
             var mConn = await GetMConnectionById(connection.Id);
@@ -102,7 +102,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
             return _mcServiceFactory.CreateMcPublicService(portalApiConfig, conn.Id, true);
         }
 
-        public async Task<IEnumerable<(int connectionId, IMcPublicService)>> GetMcPublicServicesNoLicenseCheckAsync() =>
+        public async Task<IEnumerable<(int connectionId, IMcPublicService service)>> GetMcPublicServicesNoLicenseCheckAsync() =>
             await Task.WhenAll((await _mcConnectionsProvider.GetAllAsync()).Select(async connection =>
             {
                 var mConn = await GetMConnectionById(connection.Id);
@@ -227,7 +227,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                 string secret = null;
                 if (!string.IsNullOrEmpty(conn.ClientSecret) && _mcClientSecretEncryptionKey != null)
                 {
-                    var decrypted = _mcClientSecretEncryptionKey.TryDecrypt(conn.ClientSecret, ref secret);
+                    var decrypted = _mcClientSecretEncryptionKey.TryDecrypt(conn.ClientSecret, out secret);
                     // A stored secret that cannot be decrypted stops the build instead of going on
                     // with no secret.
                     if (!decrypted)
@@ -346,7 +346,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
             return _mcServiceFactory.CreateMcPrivateService(restApiConfig, mConn.Id);
         }
 
-        public async Task<IEnumerable<(int connectionId, IMcPrivateService)>> GetAllMcPrivateServiceClients() =>
+        public async Task<IEnumerable<(int connectionId, IMcPrivateService service)>> GetAllMcPrivateServiceClients() =>
             await Task.WhenAll((await _mcConnectionsProvider.GetAllAsync()).Select(async connection =>
             {
                 var mConn = await GetMConnectionById(connection.Id);
