@@ -1,11 +1,11 @@
 using Microsoft.Data.SqlClient;
-using Dratavo.HelpDesk.Framework.Core.Configuration;
+using Dratavo.DorriRo.Framework.Core.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 
-namespace Dratavo.Mellerex.Integration.Common
+namespace Dratavo.DorriRo.LiveSupport.Integration.Common
 {
     public static class ChatIntegrationConfig
     {

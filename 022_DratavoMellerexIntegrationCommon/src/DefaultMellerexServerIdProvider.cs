@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace Dratavo.Mellerex.Integration.Common
+namespace Dratavo.DorriRo.LiveSupport.Integration.Common
 {
     public class DefaultMellerexServerIdProvider : IMellerexServerIdProvider
     {

@@ -1,8 +1,8 @@
-using Dratavo.DorriRo.Chat.InterServerMessaging;
+using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
 using System;
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.Integration.Common
+namespace Dratavo.DorriRo.LiveSupport.Integration.Common
 {
     public class DummyInterMellerexMessageHandler : IInterMellerexMessageHandler
     {

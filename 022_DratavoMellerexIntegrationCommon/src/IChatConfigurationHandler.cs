@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.Integration.Common
+namespace Dratavo.DorriRo.LiveSupport.Integration.Common
 {
     public interface IChatConfigurationHandler
     {

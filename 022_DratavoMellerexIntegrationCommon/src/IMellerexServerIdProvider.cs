@@ -1,4 +1,4 @@
-namespace Dratavo.Mellerex.Integration.Common
+namespace Dratavo.DorriRo.LiveSupport.Integration.Common
 {
     public interface IMellerexServerIdProvider
     {

@@ -30,7 +30,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common
             JwtSecurityTokenHelpers.JwtSigningKey = new SymmetricSecurityKey(signingKey);
         }
 
-        public static string GenerateToken(Guid serverId, TimeSpan lifetime = default)
+        public static string GenerateToken(Guid serverId = default, TimeSpan lifetime = default)
         {
             return GenerateToken(serverId.ToString(), lifetime);
         }

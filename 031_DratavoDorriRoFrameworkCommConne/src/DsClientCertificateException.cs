@@ -19,7 +19,15 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common
             MobiControlConnectionDataMissing,
             LowMobiControlVersion,
             MobiControlCertSignApiFailure,
-            MobiControlDsListFetchFailure
+            MobiControlDsListFetchFailure,
+
+            // Other names of the errors above, as the certificate provider names them.
+            DatabaseError = DbAccessError,
+            MissingCertificateDataInDb = DataMissing,
+            InvalidCertificateDataInDb = DataCorrupted,
+            MobiControlConnectionError = MobiControlConnectionDataMissing,
+            CommunicationsError = MobiControlCertSignApiFailure,
+            DeploymentServersError = MobiControlDsListFetchFailure
         }
 
         public DsClientCertificateError Error { get; }

@@ -42,7 +42,7 @@ public class LandanixServiceClient : ILandanixServiceClient
     private readonly ConcurrentDictionary<int, IXASServerCommands> _landanixClients = new();
     private List<LandanixServerInfo> _landanixServers = [];
     private readonly string _connectionString;
-    public event EventHandler<(int serverId, ICommConnection connection)>? OnServerConnected;
+    public event EventHandler<(int ServerId, ICommConnection Conn)>? OnServerConnected;
     public event EventHandler<int>? OnServerDisconnected;
 
     public IReadOnlyCollection<LandanixServerInfo> LandanixServers => _landanixServers;

@@ -59,6 +59,21 @@ namespace Dratavo.MobiControl.DeploymentServer
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="ConnectionPool"/> class that connects to the given host and port.
+        /// </summary>
+        /// <param name="environment">The communication environment the connections are opened in.</param>
+        /// <param name="host">The host name or address of the remote host.</param>
+        /// <param name="port">The port number being connected to the remote host.</param>
+        /// <param name="connectInterval">The seconds between two connect attempts of one connection; 0 or less tries once.</param>
+        /// <param name="clientCertificate">The client certificate.</param>
+        /// <param name="secureConnectionOnly">Whether only secured connections are opened.</param>
+        public ConnectionPool(CommEnvironment environment, string host, int port, int connectInterval, X509Certificate clientCertificate, bool secureConnectionOnly)
+            : this(() => environment.ConnectAsync(host, port, clientCertificate, secureConnectionOnly, -1, connectInterval))
+        {
+            _environment = environment;
+        }
+
+        /// <summary>
         /// Gets or sets the maximum number of connections in reserve.
         /// </summary>
         public int MaxSize { get; set; }

@@ -11,7 +11,14 @@ public enum RegisterErrorCode
     Success = 1,
     NewTokenIssued = 2,
     ErrorAlreadyRegistered = 3,
-    ErrorMobiControlClientError = 4
+    ErrorMobiControlClientError = 4,
+
+    // Other names of the codes above, as the agent and the server name them.
+    NoError = Success,
+    TokenIssued = NewTokenIssued,
+    InvalidSystemToken = NewTokenIssued,
+    Failure = ErrorAlreadyRegistered,
+    InternalError = ErrorMobiControlClientError
 }
 
 public class RegisterResponse

@@ -18,7 +18,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common.Tracer
 
         public Comm.Protocol.DebugHandler DebugHandler => mHandler;
 
-        public CommTracerSettingsManager(Comm.Protocol.DebugHandler handler, ICommTracerSettingsProvider provider, DebuggableCommConnection debuggableConnection)
+        public CommTracerSettingsManager(Comm.Protocol.DebugHandler handler, ICommTracerSettingsProvider provider, DebuggableCommConnection debuggableConnection = DebuggableCommConnection.Landanix)
         {
             mHandler = handler ?? throw new ArgumentNullException(nameof(handler));
             mProvider = provider ?? throw new ArgumentNullException(nameof(provider));

@@ -6,6 +6,9 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common.Tracer
     public enum DebuggableCommConnection
     {
         Xds = 0,
-        Landanix = 1
+        Landanix = 1,
+
+        // The XDS comm server, as the self-host names it.
+        Server = Xds
     }
 }

@@ -631,7 +631,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransf
             if (!string.IsNullOrEmpty(session.UploadRequest))
             {
                 FileUploadRequest? request = default;
-                if (JsonHelper.TryDeserialize(session.UploadRequest, ref request))
+                if (JsonHelper.TryDeserialize(session.UploadRequest, out request))
                 {
                     await OnFileUploadSessionFinishedAsync(session.SessionId, request, session.UserId,
                         fileTransferStatus);

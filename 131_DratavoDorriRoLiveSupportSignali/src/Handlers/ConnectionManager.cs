@@ -490,6 +490,27 @@ public class ConnectionManager : IConnectionManager
         await SendEventToUsersAsync(messageType, userIds, body, src, excludeConnectionId);
     }
 
+    private async Task SendEventToUsersAsync<T>(
+        string messageType,
+        IEnumerable<Guid> userIds,
+        T? body,
+        MessageEndPoint src,
+        Guid? excludeConnectionId) where T : RequestBody
+    {
+        var tasks = new List<Task>();
+        foreach (var userId in userIds)
+        {
+            // Each user gets its own message, as SendEventToPeerAsyncByUserId overwrites its Dst.
+            var message = UnifiedMessageBuilder.Instance.SetupHeader()
+                .SetupEventPayload(messageType, src)
+                .SetupContent(body)
+                .Build<T>();
+            tasks.Add(SendEventToPeerAsyncByUserId(message, userId, body, excludeConnectionId));
+        }
+
+        await Task.WhenAll(tasks);
+    }
+
     public async Task SendEventToLocalPeersByConnectionIdAsync<T>(string messageType, IEnumerable<Guid> connectionIds, T? body = null) where T : RequestBody
     {
         var messages = new List<Task>();

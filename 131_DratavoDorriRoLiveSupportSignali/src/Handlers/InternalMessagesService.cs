@@ -18,9 +18,9 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers;
 /// <inheritdoc />
 public class InternalMessagesService : IInternalMessagesService
 {
-    private readonly BlockingHashSet<Type> internalMessageTypes = [];
+    private readonly BlockingHashSet<Type> internalMessageTypes = new();
 
-    private readonly BlockingHashSet<string> messageNames = [];
+    private readonly BlockingHashSet<string> messageNames = new();
 
     private readonly Subject<ConnectionMessage> subject = new();
 

@@ -4,26 +4,17 @@ using AutoMapper;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
-using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Extensions;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
-using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Core.Exceptions;
-using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Notifications;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Tracing;
-using Dratavo.DorriRo.LiveSupport.Share.Exceptions.Authorization;
 using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Extensions;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
-using Dratavo.DorriRo.LiveSupport.Share.Model.ApiResponses;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.MessageAttributes;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.MessageBodies;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.MessageBodies.Members;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
-using Dratavo.DorriRo.LiveSupport.Share.Utils.Exceptions;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.Json;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.TaskHelper;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages;
@@ -182,7 +173,8 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers
                     "PONG",
                     null,
                     unifiedMessage.Src,
-                        unifiedMessage.OriginalMessage!.Id);
+                        unifiedMessage.OriginalMessage!.Id,
+                    Microsoft.AspNetCore.Http.StatusCodes.Status200OK);
                 await TryToSend(message);
                 return false;
             }

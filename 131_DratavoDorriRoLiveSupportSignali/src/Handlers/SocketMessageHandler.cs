@@ -142,7 +142,7 @@ public class SocketMessageHandler : ISocketMessageHandler
         {
             await connection.HandleMessage(unifiedMessage);
         });
-        return new Result<ISignalingConnection, string>(connection);
+        return new Result<ISignalingConnection, string> { SuccessResult = connection };
     }
 
     public async Task OnReceive(ISignalingConnection? connection, byte[]? message, int offset, int size)
@@ -250,9 +250,9 @@ public class SocketMessageHandler : ISocketMessageHandler
             {
                 // Failures while routing are logged instead of propagating, which would otherwise
                 // end the observable subscription.
-                TaskHelper.SafeOperation.ExecuteSafe(
-                    onSuccess: () => HandleMessage(message),
-                    onFailure: ex =>
+                SafeOperation.ExecuteSafe(
+                    operation: () => HandleMessage(message),
+                    onError: ex =>
                     {
                         SocketMessageHandlerLog.LogErrorOnHandlingMessage(_logger, ex);
                     });

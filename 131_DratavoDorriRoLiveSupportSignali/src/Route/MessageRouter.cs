@@ -6,13 +6,11 @@ using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
 using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Extensions;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
-using Dratavo.DorriRo.LiveSupport.Share.Logging;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Call;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Room;
-using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Shared;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.Json;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
@@ -145,7 +143,7 @@ public class MessageRouter(
     public async Task<IEnumerable<Guid>> HandleInterServerMessage(string message)
     {
         UnifiedMessageHeader header = default!;
-        JsonHelper.TryDeserialize(message, ref header);
+        JsonHelper.TryDeserialize(message, out header);
         var deserializedMessage = unifiedMessageSerializer.Deserialize(header, out var eventBody);
         
         deserializedMessage.OriginalMessage = header;
@@ -238,7 +236,7 @@ public class MessageRouter(
         RoomMessage? roomMessage = null;
 
         if (
-            MessageUtil.IsCallInviteMessage(message, ref callInviteMessage))
+            MessageUtil.IsCallInviteMessage(message, out callInviteMessage))
         {
             return await SendEvent(
                 MellerexMessageHelper.GetCallCancelEventMessage(
@@ -248,7 +246,7 @@ public class MessageRouter(
                     callInviteMessage!.CallId));
         }
 
-        if (MessageUtil.IsRoomTransferMessage(message, ref roomMessage))
+        if (MessageUtil.IsRoomTransferMessage(message, out roomMessage))
         {
             return await SendEvent(
                 MellerexMessageHelper.GetRoomTransferCancelEventMessage(
@@ -527,7 +525,7 @@ public class MessageRouter(
         CallInviteMessage? callInviteMessage = null;
         RoomMessage? roomMessage = null;
 
-        if (MessageUtil.IsCallInviteMessage(message, ref callInviteMessage))
+        if (MessageUtil.IsCallInviteMessage(message, out callInviteMessage))
         {
             await connection.Send(
                 MellerexMessageHelper.GetCallCancelEventMessage(
@@ -538,7 +536,7 @@ public class MessageRouter(
             return true;
         }
 
-        if (MessageUtil.IsRoomTransferMessage(message, ref roomMessage))
+        if (MessageUtil.IsRoomTransferMessage(message, out roomMessage))
         {
             await connection.Send(
                 MellerexMessageHelper.GetRoomTransferCancelEventMessage(

@@ -170,7 +170,7 @@ public class SignalingEvents : EventSource
         Log._droppedCounter!.Increment();
     }
 
-    public static void WebSocketConnectionArrived()
+    public static void NewWebSocketOpened()
     {
         Log._proxiedCounter!.Increment();
     }
@@ -206,6 +206,15 @@ public class SignalingEvents : EventSource
     public static void MessageSent(string typ, string knd, string? sid, Guid? pid, Guid? cid, string? payload)
     {
         Log.SendMessageEventWriteEvent1(typ, knd, sid, pid ?? Guid.Empty, cid ?? Guid.Empty, payload ?? string.Empty);
+    }
+
+    /// <summary>
+    /// Records a plain (non-WebSocket) request that reached the signalling channel.
+    /// </summary>
+    [NonEvent]
+    public static void WebSocketRequestedWith(string? path, string? userName)
+    {
+        Log.WebSocketRequestedWithWriteEvent3(path ?? string.Empty, userName ?? string.Empty);
     }
 
     [NonEvent]
@@ -281,6 +290,14 @@ public class SignalingEvents : EventSource
     {
         if (IsEnabled(EventLevel.Informational, EventKeywords.None))
             WriteEvent(2, evtType, evtKind, sessionId, participantId, channelId, evtPayload);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    [Event(3, Level = EventLevel.Informational)]
+    private void WebSocketRequestedWithWriteEvent3(string path, string userName)
+    {
+        if (IsEnabled(EventLevel.Informational, EventKeywords.None))
+            WriteEvent(3, path, userName);
     }
 
     /// <summary>

@@ -21,6 +21,8 @@ namespace Dratavo.MobiControl.Integration.DorriRo.RPC.Model
 
         Cancelled,
 
-        DeviceIncompatible
+        DeviceIncompatible,
+
+        FinishedWithSuccess
     }
 }

@@ -16,5 +16,6 @@ public enum CameraMoveType
     Right,
     Down,
     ZoomIn,
-    ZoomOut
+    ZoomOut,
+    Get = GetMovementStatus
 }

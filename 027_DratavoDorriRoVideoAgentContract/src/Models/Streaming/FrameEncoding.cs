@@ -13,5 +13,11 @@ public enum FrameEncoding
     Undefined = 0,
     H264IDR,
     H264NonIDR,
-    MJPEG
+    MJPEG,
+    FrameEncoding_Mp4,
+    FrameEncoding_H264,
+
+    // The RTSP session tags key frames H264 and the other frames HVC.
+    H264 = H264IDR,
+    HVC = H264NonIDR
 }

@@ -12,6 +12,7 @@ public enum StreamSetupEventCode
     Unknown = 0,
     XvaConnected = 100,
     XvaConnectFailure = 101,
+    XvaInternalError = 102,
     OnvifConnected = 200,
     OnvifConnectFailure = 201,
     OnvifInvalidCredentials = 202,
@@ -23,5 +24,21 @@ public enum StreamSetupEventCode
     RtspInvalidUrl = 303,
     StreamSetUp = 400,
     StreamSetupFailure = 401,
-    StreamUnsupportedMedia = 402
+    StreamUnsupportedMedia = 402,
+    ConnectionInfoMissing = 403,
+
+    // Other names of the codes above, as the agent and its RTSP session name them.
+    StreamSetupStart = XvaConnected,
+    StreamSetupErrorCouldNotFindClientChannel = XvaConnectFailure,
+    ConnectionSuccess = OnvifConnected,
+    OnvifServerUnavailable = OnvifConnectFailure,
+    ConnectionCredentialsMissing = OnvifInvalidCredentials,
+    OnvifCertificateUnverifiable = OnvifInvalidCertificate,
+    RTSP_CONNECT_SUCCESS = RtspConnected,
+    CONNECTION_FAILED = RtspConnectFailure,
+    NOT_AUTHORISED = RtspInvalidCredentials,
+    MediaStreamingUriInvalid = RtspInvalidUrl,
+    Success = StreamSetUp,
+    FailedToCreateStream = StreamSetupFailure,
+    VideoFormatUnsupported = StreamUnsupportedMedia
 }

@@ -13,5 +13,6 @@ public enum VideoFrameEncoding
     Undefined = 0,
     H264IDR,
     H264NonIDR,
-    MJPEG
+    MJPEG,
+    FrameEncoding_Mp4
 }

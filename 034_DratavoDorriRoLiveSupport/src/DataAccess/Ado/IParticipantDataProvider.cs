@@ -52,7 +52,7 @@ public interface IParticipantDataProvider
     /// The tuple pairs one page of results, shaped by take and skip, with a second count;
     /// excludeUserId leaves one participant out.
     /// </summary>
-    Task<(IEnumerable<ParticipantData>, int)> SearchParticipants(string searchString, ParticipantType? participantType, int? take, int? skip, CancellationToken cancellationToken, System.Guid? excludeUserId = default);
+    Task<(IEnumerable<ParticipantData> items, int totalCount)> SearchParticipants(string searchString, ParticipantType? participantType, int? take, int? skip, CancellationToken cancellationToken, System.Guid? excludeUserId = default);
 
     /// <summary>
     /// Takes the same filters as SearchParticipants but no paging.

@@ -1,4 +1,3 @@
-using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.DataAccess;
 using Dratavo.DorriRo.LiveSupport.ParticipantService.Implementation.DataAccess.Extensions;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.Sql;

@@ -9,17 +9,17 @@ using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 
 
-namespace Dratavo.Mellerex.DataAccess.Ado
+namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
 {
     /// <summary>
     /// Represents an ADO.NET implementation of the RoomDataProvider.
     /// </summary>
     [System.CodeDom.Compiler.GeneratedCode("DataAccessLayer Generator", "1.0.7984.6156")]
-    public sealed class RoomDataProvider : Dratavo.Mellerex.RoomService.Implementation.DataAccess.Abstractions.IRoomDataProvider
+    public sealed class RoomDataProvider : Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Abstractions.IRoomDataProvider
     {
-        private readonly Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.GetRoomByRoomIdsExecutor _getRoomByRoomIdsExecutor;
+        private readonly Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.GetRoomByRoomIdsExecutor _getRoomByRoomIdsExecutor;
 
-        public RoomDataProvider(string connectionString, Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.GetRoomByRoomIdsExecutor getRoomByRoomIdsExecutor)
+        public RoomDataProvider(string connectionString, Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.GetRoomByRoomIdsExecutor getRoomByRoomIdsExecutor)
         {
             _connectionString = connectionString;
 
@@ -142,7 +142,7 @@ namespace Dratavo.Mellerex.DataAccess.Ado
             }
         }
 
-        public async Task<IEnumerable<Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.RoomDataExt>> GetByParticipantId(Guid participantId, CancellationToken cancellationToken)
+        public async Task<IEnumerable<Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.RoomDataExt>> GetByParticipantId(Guid participantId, CancellationToken cancellationToken)
         {
             await using (var connection = new SqlConnection(_connectionString))
             {
@@ -156,7 +156,7 @@ namespace Dratavo.Mellerex.DataAccess.Ado
                     command.Parameters.Add(new SqlParameter("@ParticipantId", WrapNullValue(participantId)));
 
 
-                    var result = new List<Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.RoomDataExt>();
+                    var result = new List<Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.RoomDataExt>();
                     await using (var reader = await command.ExecuteReaderAsync(cancellationToken))
                     {
                         var mapping = CreatGetByParticipantIdOrdinalColumnMapping(reader);
@@ -178,7 +178,6 @@ namespace Dratavo.Mellerex.DataAccess.Ado
                 Id = reader.GetOrdinal("Id"),
                 Name = reader.GetOrdinal("Name"),
                 RoomType = reader.GetOrdinal("RoomType"),
-                IsP2P = reader.GetOrdinal("IsP2P"),
                 OwnerId = reader.GetOrdinal("OwnerId"),
                 CreationTime = reader.GetOrdinal("CreationTime"),
                 ActivityTime = reader.GetOrdinal("ActivityTime"),
@@ -190,9 +189,9 @@ namespace Dratavo.Mellerex.DataAccess.Ado
             };
         }
 
-        private static Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.RoomDataExt MapToGetByParticipantIdRoomDataExt(SqlDataReader reader, ExtendedOrdinalColumnMapping mapping)
+        private static Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.RoomDataExt MapToGetByParticipantIdRoomDataExt(SqlDataReader reader, ExtendedOrdinalColumnMapping mapping)
         {
-            var result = new Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.RoomDataExt();
+            var result = new Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.RoomDataExt();
             result.Id = (Guid)reader.GetValue(mapping.Id);
             System.Object valueId = reader.GetValue(mapping.Name);
             if (valueId != System.DBNull.Value) {
@@ -202,7 +201,6 @@ namespace Dratavo.Mellerex.DataAccess.Ado
             if (valueId != System.DBNull.Value) {
                 result.RoomType = (System.Nullable<System.Int32>)valueId;
             }
-            result.IsP2P = (System.Boolean)reader.GetValue(mapping.IsP2P);
             valueId = reader.GetValue(mapping.OwnerId);
             if (valueId != System.DBNull.Value) {
                 result.OwnerId = (System.Nullable<System.Guid>)valueId;
@@ -350,7 +348,7 @@ namespace Dratavo.Mellerex.DataAccess.Ado
             }
         }
 
-        public async Task<Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.ParticipantRemovalCheckStatus> OnRemovingParticipants(System.Guid roomId, IList<Guid> participantsToRemove, System.Threading.CancellationToken cancellationToken)
+        public async Task<Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.ParticipantRemovalCheckStatus> OnRemovingParticipants(System.Guid roomId, IList<Guid> participantsToRemove, System.Threading.CancellationToken cancellationToken)
         {
             await using (var connection = new SqlConnection(_connectionString))
             {
@@ -364,7 +362,7 @@ namespace Dratavo.Mellerex.DataAccess.Ado
                     command.Parameters.Add(new SqlParameter("@Id", WrapNullValue(roomId)));
                     command.Parameters.AddWithValue("@ParticipantsToRemove", Share.Utils.Sql.SqlProviderUtils.CreateIdsTable(participantsToRemove, "Id"));
                     var result = await command.ExecuteScalarAsync(cancellationToken);
-                    return (Dratavo.Mellerex.RoomService.Implementation.DataAccess.Extensions.ParticipantRemovalCheckStatus)result;
+                    return (Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.ParticipantRemovalCheckStatus)result;
                 }
             }
         }
@@ -425,7 +423,6 @@ namespace Dratavo.Mellerex.DataAccess.Ado
                     command.Parameters.Add(new SqlParameter("@Id", WrapNullValue(value.Id)));
                     command.Parameters.Add(new SqlParameter("@Name", WrapNullValue(value.Name)));
                     command.Parameters.Add(new SqlParameter("@RoomType", WrapNullValue(value.RoomType)));
-                    command.Parameters.Add(new SqlParameter("@IsP2P", WrapNullValue(value.IsP2P)));
                     command.Parameters.Add(new SqlParameter("@OwnerId", WrapNullValue(value.OwnerId)));
                     command.Parameters.Add(new SqlParameter("@CreationTime", WrapNullValue(value.CreationTime)));
                     command.Parameters.Add(new SqlParameter("@ActivityTime", DateTime.UtcNow));
@@ -481,7 +478,6 @@ namespace Dratavo.Mellerex.DataAccess.Ado
             public int Id;
             public int Name;
             public int RoomType;
-            public int IsP2P;
             public int OwnerId;
             public int CreationTime;
             public int ActivityTime;
@@ -505,7 +501,6 @@ namespace Dratavo.Mellerex.DataAccess.Ado
                 result.RoomType = (System.Nullable<System.Int32>)valueId;
             }
 
-            result.IsP2P = (System.Boolean)reader.GetValue(mapping.IsP2P);
             valueId = reader.GetValue(mapping.OwnerId);
             if (valueId != DBNull.Value) {
                 result.OwnerId = (System.Nullable<System.Guid>)valueId;
@@ -560,7 +555,6 @@ namespace Dratavo.Mellerex.DataAccess.Ado
                 Id = reader.GetOrdinal("Id"),
                 Name = reader.GetOrdinal("Name"),
                 RoomType = reader.GetOrdinal("RoomType"),
-                IsP2P = reader.GetOrdinal("IsP2P"),
                 OwnerId = reader.GetOrdinal("OwnerId"),
                 CreationTime = reader.GetOrdinal("CreationTime"),
                 ActivityTime = reader.GetOrdinal("ActivityTime"),

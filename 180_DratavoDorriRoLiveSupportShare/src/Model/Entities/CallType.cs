@@ -21,6 +21,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.Entities
         Broadcast,
         Audio,
         Group,
-        Mesh
+        Mesh,
+        Human
     }
 }

@@ -14,7 +14,7 @@ public static class SqlProviderUtils
     /// <param name="ids">The IDs to be placed into the DataTable.</param>
     /// <returns>DataTable object that has a Ids column populated from the argument's items.</returns>
     public static DataTable CreateIdsTable<T>(
-        IEnumerable<T> ids,
+        this IEnumerable<T> ids,
         string columnName = "Id"
     )
     {
@@ -34,7 +34,7 @@ public static class SqlProviderUtils
         return dt;
     }
 
-    public static object ResolveNull(object value)
+    public static object ResolveNull(this object value)
     {
         return value == DBNull.Value ? null : value;
     }
@@ -52,7 +52,7 @@ public static class SqlProviderUtils
         }
     }
 
-    public static object ReplaceDbNulls(object value)
+    public static object ReplaceDbNulls(this object value)
     {
         // DateTime.MinValue is treated as "no value" and stored as DBNull.
         if (value is DateTime dateTimeValue && dateTimeValue == DateTime.MinValue)

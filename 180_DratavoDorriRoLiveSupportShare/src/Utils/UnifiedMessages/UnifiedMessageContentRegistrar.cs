@@ -71,7 +71,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages
         public static bool GetTypeByName(string payloadName, MessageType messageType, out Type type)
         {
             // This is a linear scan, not a keyed lookup, because keys registered through Any carry
-            // Request | Response. An exact tuple lookup for ("PING", Request) would miss them.
+            // Request | Response | Event. An exact tuple lookup for ("PING", Request) would miss them.
             // HasFlag tests the stored key against the requested kind. For example, a key of
             // Request | Response matches a request for Request and also for Response. If several
             // keys match, FirstOrDefault returns whichever the dictionary enumerates first.
@@ -105,7 +105,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages
 
         /// <summary>
         /// Builds the table that maps (name, kind) to a body type. A name may appear once per kind,
-        /// with a different type for each kind. An Any key covers both Request and Response in a
+        /// with a different type for each kind. An Any key covers Request, Response and Event in a
         /// single entry.
         /// </summary>
         private static void InitMap()
@@ -268,11 +268,11 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages
         /// </summary>
         private static (string, MessageType) AnyVT(string n, MessageType t) => (n, t);
         /// <summary>
-        /// Produces a single key with both Request and Response bits set, so GetTypeByName's
-        /// HasFlag test matches either kind. Event is not included, so a lookup for Event does not
-        /// match these entries.
+        /// Produces a single key with the Request, Response and Event bits set, so GetTypeByName's
+        /// HasFlag test matches any of these kinds; the call events (ICE candidates, leave, cancel)
+        /// are sent as events.
         /// </summary>
-        private static (string, MessageType) Any(string n) => AnyVT(n, MessageType.Request | MessageType.Response);
+        private static (string, MessageType) Any(string n) => AnyVT(n, MessageType.Request | MessageType.Response | MessageType.Event);
 
 
         /// <summary>

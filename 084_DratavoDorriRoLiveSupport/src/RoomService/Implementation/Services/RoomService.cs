@@ -716,7 +716,7 @@ public class RoomService : IRoomService
 
     public async Task NotifyRoomRemovedAck<T>(UnifiedMessage<T> message, Guid userId) where T : RequestBody
     {
-        await _connectionManager.SendEventToPeerAsyncByUserId(message, userId: userId);
+        await _connectionManager.SendEventToPeerAsyncByUserId(message, dst: userId);
     }
 
     #region Private Methods

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.Tracing;
 using System.Threading;
 
-namespace Dratavo.Mellerex.RoomService.Implementation.Tracing;
+namespace Dratavo.DorriRo.LiveSupport.RoomService.Implementation.Tracing;
 
 [EventSource(Name = "Dratavo.DorriRo.Chat.Room")]
 public class RoomEvents : EventSource

@@ -9,7 +9,6 @@ using Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Entities;
-using Dratavo.DorriRo.LiveSupport.Share.Model.EventData;
 using Dratavo.DorriRo.LiveSupport.Share.Metrics;
 using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events;
 using Room = Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts.Room;
@@ -404,7 +403,7 @@ public class CallContextService : ICallContextService, IDisposable
         {
             // A failure here does not stop the insert; the room may then briefly hold two
             // unfinished calls.
-            await _callDataProvider.SetStatusByRoomIdAsync(callContext.RoomId, CallStatus.Finished);
+            await _callDataProvider.SetStatusByRoomIdAsync(callContext.RoomId, (int)CallStatus.Finished);
         }
         catch (Exception e)
         {

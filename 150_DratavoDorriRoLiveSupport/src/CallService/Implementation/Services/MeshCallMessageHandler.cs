@@ -19,6 +19,7 @@ using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages
 using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using Dratavo.DorriRo.LiveSupport.Share.PubSub.Contract.Events;
 using Dratavo.DorriRo.LiveSupport.Share.Services;
+using Dratavo.DorriRo.LiveSupport.Share.Utils.Constants;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
@@ -159,7 +160,7 @@ public class MeshCallMessageHandler(
                     hasSentResponse = true;
                     continue;
                 case FailureReason.WrongRoomId:
-                    await conn.ForwardResponse(responseMsg!, statusCode: 501);
+                    await conn.ForwardResponse(responseMsg!, status: 501);
                     hasSentResponse = true;
                     continue;
                 case FailureReason.RequestTimeout:
@@ -177,7 +178,7 @@ public class MeshCallMessageHandler(
                     {
                         accepted = true;
                     }
-                    await conn.ForwardResponse(responseMsg!, statusCode: statusCode);
+                    await conn.ForwardResponse(responseMsg!, status: statusCode);
                     hasSentResponse = true;
                     break;
             }
@@ -185,10 +186,10 @@ public class MeshCallMessageHandler(
         
         if (!accepted && !hasSentResponse)
         {
-            await conn.ReplyBadRequest(invitationMessage, new()
+            await conn.ReplyBadRequest(invitationMessage, new ExceptionMessage
             {
                 Details = $"Request failed: invited peer is offline",
-                Reason = ErrorCode.PeerIsOffline,
+                ErrorCode = ErrorCode.PeerIsOffline,
             });
         }
     }
@@ -196,7 +197,7 @@ public class MeshCallMessageHandler(
     private async Task AcknowledgeCall(Guid userId, MessageEndPoint src, Guid callId, Guid excludeConnectionId)
     {
         var ackAcknowledgeMessage = MellerexMessageHelper.GetEventMessage(
-            MellerexMessageTypes.PeerAck,
+            UnifiedMessageConstants.PeerAcknowledge,
             src,
             new MessageEndPoint(),
             new PeerAcknowledgeMessage
@@ -307,7 +308,7 @@ public class MeshCallMessageHandler(
     {
         var call = await GetCall(messageEvent, false);
 
-        if(call is null or { CallStatus: CallStatus.Ended })
+        if(call is null or { CallStatus: CallStatus.Finished })
         {
             return;
         }
@@ -345,7 +346,7 @@ public class MeshCallMessageHandler(
             };
 
             await _connectionManager.SendEventToPeerAsyncByConnectionId(
-                MellerexMessageTypes.CallPeerMediaState, sourceParticipantEndpoint,
+                UnifiedMessageConstants.CallPeerMediaState, sourceParticipantEndpoint,
                 participant.EndPoint, peerMediaState);
         }
     }
@@ -364,7 +365,7 @@ public class MeshCallMessageHandler(
         // Here we just wait for the response and then pass it back to the requester
         var response = await _connectionManager.ForwardRequestToConnection(
             unifiedMsg,
-            timeoutInMiliseconds: 10000);
+            timeOutMillis: 10000);
 
         if (response?.Message is not UnifiedMessage<MediaDescriptionMessage> responseMessage)
         {
@@ -398,7 +399,7 @@ public class MeshCallMessageHandler(
             }).Select(msg =>
             {
                 var invitation = msg.GetBody() as CallInviteMessage;
-                return _connectionManager.SendEventToPeersAsyncByUserId(MellerexMessageTypes.CallCancel, [userId],
+                return _connectionManager.SendEventToPeersAsyncByUserId(UnifiedMessageConstants.CallCancel, [userId],
                     msg.Src, new CallCancelMessage
                     {
                         CallId = invitation!.CallId,
@@ -513,7 +514,7 @@ public class MeshCallMessageHandler(
         
         await OfflinePost(participant.UserId!.Value, call.CallId, UserCallStatus.Timeout);
 
-        if (mellerexParticipants.Count <= 1 && call.CallStatus != CallStatus.Ended)
+        if (mellerexParticipants.Count <= 1 && call.CallStatus != CallStatus.Finished)
         {
             await _callService.MoveCallToArchiveAsync(call, participant.UserId);
             var lastMellerexPeer = mellerexParticipants.FirstOrDefault();
@@ -528,7 +529,7 @@ public class MeshCallMessageHandler(
     {
         try
         {
-            var remoteCallMesh = new MessageEndPoint(_connectionManager.GetServerId());
+            var remoteCallMesh = new MessageEndPoint(_connectionManager.GetServerId(), null, null);
             
             var callExitMessage = MellerexMessageHelper.GetCallExitRequestMessage(remoteCallMesh, participant, roomId, callId);
 
@@ -550,7 +551,7 @@ public class MeshCallMessageHandler(
     private async Task NotifyParticipantLeaving(MessageEndPoint participantLeaving, CallContextModel call)
     {
         await Task.WhenAll(call.Participants.Select(p => {
-                        return _connectionManager.SendEventToPeerAsyncByConnectionId(MellerexMessageTypes.CallLeave, participantLeaving, p.EndPoint, new CallLeaveMessage
+                        return _connectionManager.SendEventToPeerAsyncByConnectionId(UnifiedMessageConstants.CallLeave, participantLeaving, p.EndPoint, new CallLeaveMessage
                         {
                             CallId = call.CallId
                         });
@@ -599,7 +600,7 @@ public class MeshCallMessageHandler(
 
             var multipleParticipants = call.Participants.Count() > 1;
 
-            if (call.CallStatus == CallStatus.Pending && multipleParticipants)
+            if (call.CallStatus == CallStatus.Waiting && multipleParticipants)
             {
                 isCallEstablished = true;
                 call.CallStatus = CallStatus.Ongoing;
@@ -635,7 +636,7 @@ public class MeshCallMessageHandler(
 
     private async Task<CallParticipant?> GetOrAddParticipant(CallContextModel call, MessageEndPoint endPoint)
     {
-        if (call.CallStatus == CallStatus.Ended)
+        if (call.CallStatus == CallStatus.Finished)
         {
             return null;
         }
@@ -720,7 +721,7 @@ public class MeshCallMessageHandler(
             MediaState = p.MediaState
         }).ToList();
 
-        var serverEndPoint = new MessageEndPoint(_connectionManager.GetServerId());
+        var serverEndPoint = new MessageEndPoint(_connectionManager.GetServerId(), null, null);
 
         foreach (var participant in participants)
         {
@@ -814,8 +815,8 @@ public class MeshCallMessageHandler(
                 ConnectionId = request.Connection.ConnectionId,
                 UserId = request.Connection.UserId
             };
-            await NotifyCallStatusChanged(requester, callId.Value, CallStatus.Ended);
-            await request.Connection.ReplyBadRequest(request.Message, new CallExpiryExceptionMessage(callId.Value));
+            await NotifyCallStatusChanged(requester, callId.Value, CallStatus.Finished);
+            await request.Connection.ReplyBadRequest(request.Message, new CallExpiryExceptionMessage { CallId = callId.Value });
             return null;
         }
 

@@ -23,11 +23,12 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer
         FailMcTransferTimeout,
         FailTechnicianLeftRoom,
         FileError,
-        FinishedWithSuccess,
         Ok,
         SendError,
         StorageError,
         Timeout,
-        UnknownError
+        UnknownError,
+        // The transfer sessions report Success; the service reads it under this name.
+        FinishedWithSuccess = Success
     }
 }

@@ -12,4 +12,14 @@ public class RoomParticipantRemovedEvent : RoomMessage
     /// Participants
     /// </summary>
     public IEnumerable<Guid> Participants { get; set; } = null!;
+
+    /// <summary>
+    /// If true, the participants are leaving the room via a transfer.
+    /// </summary>
+    public bool IsTransfer { get; set; }
+
+    /// <summary>
+    /// Id of the user that requested the removal.
+    /// </summary>
+    public Guid? RequesterId { get; set; }
 }

@@ -13,12 +13,12 @@ namespace Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Abst
         /// Returns the extended RoomParticipantDataExt records, while GetByRoomIdAsync returns only
         /// Guids.
         /// </summary>
-        Task<IEnumerable<RoomParticipantDataExt>> GetParticipantsExtAsync(Guid roomId, CancellationToken cancellationToken);
-        Task<List<Guid>> GetByRoomIdAsync(Guid roomId, CancellationToken cancellationToken);
+        Task<IEnumerable<RoomParticipantDataExt>> GetParticipantsExtAsync(Guid roomId, CancellationToken cancellationToken = default);
+        Task<List<Guid>> GetByRoomIdAsync(Guid roomId, CancellationToken cancellationToken = default);
         /// <summary>
         /// Insert and delete take whole batches and report one int for the batch.
         /// </summary>
-        Task<int> InsertAsync(IEnumerable<RoomParticipantData> entities, CancellationToken cancellationToken);
-        Task<int> DeleteAsync(IEnumerable<RoomParticipantDataPk> entities, CancellationToken cancellationToken);
+        Task<int> InsertAsync(IEnumerable<RoomParticipantData> entities, CancellationToken cancellationToken = default);
+        Task<int> DeleteAsync(IEnumerable<RoomParticipantDataPk> entities, CancellationToken cancellationToken = default);
     }
 }

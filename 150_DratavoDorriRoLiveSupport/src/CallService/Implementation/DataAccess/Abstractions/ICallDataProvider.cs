@@ -8,13 +8,13 @@ namespace Dratavo.DorriRo.LiveSupport.CallService.Implementation.DataAccess.Abst
 /// </summary>
 public interface ICallDataProvider
 {
-    Task<int> SetStatusByRoomIdAsync(Guid roomId, int status, CancellationToken cancellationToken);
-    Task<IEnumerable<CallData>> GetByRoomIdAsync(Guid roomId, CancellationToken cancellationToken);
-    Task<IEnumerable<CallData>> GetCallsByConnectionId(Guid connectionId, CancellationToken cancellationToken);
-    Task<bool> UpdateAsync(CallData value, CancellationToken cancellationToken);
-    Task<int> InsertAsync(CallData value, CancellationToken cancellationToken);
-    Task<int> DeleteAsync(Guid id, CancellationToken cancellationToken);
-    Task<IEnumerable<CallData>> GetAllAsync(CancellationToken cancellationToken);
-    Task<IEnumerable<CallData>> GetByIdAsync(Guid id, CancellationToken cancellationToken);
-    Task MoveToArchiveAsync(Guid id, CancellationToken cancellationToken);
+    Task<int> SetStatusByRoomIdAsync(Guid roomId, int status, CancellationToken cancellationToken = default);
+    Task<IEnumerable<CallData>> GetByRoomIdAsync(Guid roomId, CancellationToken cancellationToken = default);
+    Task<IEnumerable<CallData>> GetCallsByConnectionId(Guid connectionId, CancellationToken cancellationToken = default);
+    Task<bool> UpdateAsync(CallData value, CancellationToken cancellationToken = default);
+    Task<int> InsertAsync(CallData value, CancellationToken cancellationToken = default);
+    Task<int> DeleteAsync(Guid id, CancellationToken cancellationToken = default);
+    Task<IEnumerable<CallData>> GetAllAsync(CancellationToken cancellationToken = default);
+    Task<IEnumerable<CallData>> GetByIdAsync(Guid id, CancellationToken cancellationToken = default);
+    Task MoveToArchiveAsync(Guid id, CancellationToken cancellationToken = default);
 }

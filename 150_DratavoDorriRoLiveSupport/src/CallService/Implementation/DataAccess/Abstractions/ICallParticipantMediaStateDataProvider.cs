@@ -4,9 +4,9 @@ namespace Dratavo.DorriRo.LiveSupport.CallService.Implementation.DataAccess.Abst
 
 public interface ICallParticipantMediaStateDataProvider
 {
-    Task<IEnumerable<CallParticipantMediaStateData>> GetMediaStates(Guid callId, CancellationToken cancellationToken);
+    Task<IEnumerable<CallParticipantMediaStateData>> GetMediaStates(Guid callId, CancellationToken cancellationToken = default);
     /// <summary>
     /// One method covers both the first write and later changes.
     /// </summary>
-    Task UpsertAsync(CallParticipantMediaStateData data, CancellationToken cancellationToken);
+    Task UpsertAsync(CallParticipantMediaStateData data, CancellationToken cancellationToken = default);
 }

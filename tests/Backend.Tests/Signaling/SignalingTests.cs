@@ -1,0 +1,121 @@
+using System.Security.Cryptography;
+using System.Text.Json;
+using Dratavo.DorriRo.Framework.Configuration;
+using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Call.MediaTransfer;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Backend.Tests.Signaling;
+
+public class SignalingTests
+{
+    /// <summary>The call service's one-liner (150 HandleIceCandidatesMessage): candidates go on to the connection named in dst.</summary>
+    private static void ForwardIceCandidatesAsTheCallServiceDoes(SignalingNode node)
+    {
+        var connections = node.Services.GetRequiredService<IConnectionManager>();
+        node.Services.GetRequiredService<IInternalMessagesService>().On<IceCandidatesMessage>()
+            .Subscribe(m => _ = connections.ForwardEventToPeerAsync(m.Message));
+    }
+
+    /// <summary>The chat service's upload request (061 OnChatUploadRequest): the session answer goes back as the reply.</summary>
+    private static void OpenUploadsAsTheChatServiceDoes(SignalingNode node)
+    {
+        var files = node.Services.GetRequiredService<IFileTransferService>();
+        node.Services.GetRequiredService<IInternalMessagesService>().On<FileUploadRequest>()
+            .Subscribe(m => _ = files.StartUploadSession(m.Connection, m.Message.Body, r => m.Connection.Reply(m.Message, r)));
+    }
+
+    private static async Task<JsonElement> SendCandidateAndReceive(SignalingClient from, SignalingClient to)
+    {
+        var body = new { callId = Guid.NewGuid(), iceCandidates = new[] { new { candidate = "candidate:1 1 udp 1 127.0.0.1 5000 typ host", sdpMid = "0" } } };
+        await from.SendAsync("CALL_MEDIA_ICE_CANDIDATES", 2, body, new { pid = to.UserId, cid = to.ConnectionId });
+        return await to.ReceiveAsync("CALL_MEDIA_ICE_CANDIDATES");
+    }
+
+    [Fact]
+    public async Task ClientsConnectAndAMessageIsRoutedToTheOtherParticipantsConnection()
+    {
+        await using var node = await SignalingNode.StartAsync("sig-1", new FakeRouteDataProvider());
+        ForwardIceCandidatesAsTheCallServiceDoes(node);
+        using var a = await SignalingClient.ConnectAsync(node);
+        using var b = await SignalingClient.ConnectAsync(node);
+
+        var received = await SendCandidateAndReceive(a, b);
+
+        Assert.Equal(a.UserId, received.GetProperty("src").GetProperty("pid").GetGuid());
+        Assert.Equal(a.ConnectionId, received.GetProperty("src").GetProperty("cid").GetGuid());
+        Assert.StartsWith("candidate:1", received.GetProperty("body").GetProperty("iceCandidates")[0].GetProperty("candidate").GetString());
+    }
+
+    [Fact]
+    public async Task MessageForAParticipantOnAnotherServerGoesThroughTheInterServerClient()
+    {
+        var routes = new FakeRouteDataProvider();
+        await using var one = await SignalingNode.StartAsync("sig-1", routes);
+        await using var two = await SignalingNode.StartAsync("sig-2", routes);
+        one.AddPeer(two);
+        two.AddPeer(one);
+        ForwardIceCandidatesAsTheCallServiceDoes(one);
+        using var a = await SignalingClient.ConnectAsync(one);
+        using var c = await SignalingClient.ConnectAsync(two);
+
+        var received = await SendCandidateAndReceive(a, c);
+
+        Assert.Equal(a.ConnectionId, received.GetProperty("src").GetProperty("cid").GetGuid());
+        Assert.Equal("sig-1", received.GetProperty("src").GetProperty("sid").GetString());
+    }
+
+    private static async Task<Guid> OfferAsync(SignalingClient client, int size, string hash)
+    {
+        await client.SendAsync("FILE_UPLOAD", 0, new { name = "report.txt", size, hash, roomId = Guid.NewGuid(), chunkMax = 100 });
+        var answer = (await client.ReceiveAsync("FILE_UPLOAD")).GetProperty("body");
+        Assert.Equal(100, answer.GetProperty("chunk").GetInt64());
+        return answer.GetProperty("id").GetGuid();
+    }
+
+    /// <summary>Binary data frame: type 0, the session id big-endian, the chunk index little-endian, the bytes.</summary>
+    private static async Task SendChunksAsync(SignalingClient client, Guid session, byte[] data)
+    {
+        for (var i = 0; i * 100 < data.Length; i++)
+        {
+            var chunk = data.Skip(i * 100).Take(100).ToArray();
+            await client.SendAsync([0, .. session.ToByteArray(bigEndian: true), .. BitConverter.GetBytes((long)i), .. chunk]);
+        }
+    }
+
+    [Fact]
+    public async Task OfferedFileIsTakenInChunksAndStoredUnderItsSha256()
+    {
+        await using var node = await SignalingNode.StartAsync("sig-1", new FakeRouteDataProvider());
+        OpenUploadsAsTheChatServiceDoes(node);
+        using var client = await SignalingClient.ConnectAsync(node);
+        var data = RandomNumberGenerator.GetBytes(250);
+        var hash = Convert.ToHexString(SHA256.HashData(data));
+
+        await SendChunksAsync(client, await OfferAsync(client, data.Length, hash), data);
+
+        var stored = Path.Combine(new AttachmentServiceConfig { StorageFolder = node.StorageFolder }.ChatStorageFolder, hash);
+        for (var i = 0; i < 100 && !File.Exists(stored); i++) await Task.Delay(100);
+        Assert.Equal(data, await File.ReadAllBytesAsync(stored));
+    }
+
+    [Fact]
+    public async Task FileWhoseBytesDoNotMatchTheOfferedHashIsRefused()
+    {
+        await using var node = await SignalingNode.StartAsync("sig-1", new FakeRouteDataProvider());
+        OpenUploadsAsTheChatServiceDoes(node);
+        using var client = await SignalingClient.ConnectAsync(node);
+        var data = RandomNumberGenerator.GetBytes(250);
+        var hash = Convert.ToHexString(SHA256.HashData(data[1..]));
+
+        await SendChunksAsync(client, await OfferAsync(client, data.Length, hash), data);
+
+        var progress = (await client.ReceiveAsync("FILE_PROGRESS")).GetProperty("body");
+        Assert.Equal((int)FileTransferStatus.Failed, progress.GetProperty("status").GetInt32());
+        Assert.Equal((int)ErrorCode.FileHashIsInvalid, progress.GetProperty("errorCode").GetInt32());
+        Assert.False(File.Exists(Path.Combine(new AttachmentServiceConfig { StorageFolder = node.StorageFolder }.ChatStorageFolder, hash)));
+    }
+}
