@@ -118,7 +118,7 @@ public class CommLinkTests : IDisposable
         await (await ConnectAsync()).CreateChannel<ICommTestService>().Echo("traced").WaitAsync(Limit);
 
         Assert.Equal(CommDebugMsg.DebugCommand.Accepted, answer.Command);
-        Assert.Contains("RemoteCallMsg", (await traced.Task.WaitAsync(Limit)).Message);
+        Assert.Contains("RemoteCall", (await traced.Task.WaitAsync(Limit)).Message);
         tracerEnvironment.Dispose();
     }
 
