@@ -116,7 +116,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
                 var characterList = token.Where(c => char.IsLetterOrDigit(c) || (c == '-') || (c == '_') || (c == '.'));
                 token = new string(characterList.ToArray());
                 Microsoft.IdentityModel.Tokens.SecurityToken securityToken = null;
-                JwtSecurityTokenHelpers.ValidateJwt(token, ref securityToken);
+                JwtSecurityTokenHelpers.ValidateJwt(token, out securityToken);
 
                 if (string.Equals(((JwtSecurityToken)securityToken).Subject, deviceId, StringComparison.OrdinalIgnoreCase))
                 {
@@ -175,7 +175,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
 
         private async Task<IMcPublicService> GetMcPublicServiceClient()
         {
-            var mcConnection = await m_mobiControlClientProvider.GetMConnection();
+            var mcConnection = await m_mobiControlClientProvider.GetMConnection(null);
             var mcToken = await m_mobiControlClientProvider.GetMcServiceToken(mcConnection.Id);
 
             var mcPublicServiceClient = await m_mobiControlClientProvider.GetMcPublicServiceClient(mcConnection.Id);
@@ -207,7 +207,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
         private async Task<XvaInstanceData> UpdateXvaInstanceInDatabase(XvaInstance xvaInstance)
         {
             s_logger.DebugFormat("Checking database to see if XVA instance {0} is already there", xvaInstance.ComponentId);
-            var xvaInstanceData = await m_xvaInstanceDataProvider.GetByComponentIdAsync(xvaInstance.ComponentId);
+            var xvaInstanceData = await m_xvaInstanceDataProvider.GetByComponentIdAsync(xvaInstance.ComponentId, CancellationToken.None);
             if (xvaInstanceData == null)
             {
                 s_logger.InfoFormat("Adding new XVA instance {0} to the database",
@@ -221,7 +221,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
                     HostName = xvaInstance.HostName,
                     IsRunning = true
                 };
-                await m_xvaInstanceDataProvider.InsertAsync(xvaInstanceData);
+                await m_xvaInstanceDataProvider.InsertAsync(xvaInstanceData, CancellationToken.None);
 
                 s_logger.DebugFormat("Successfully added new XVA instance {0} to database with ID",
                     xvaInstance.ComponentId);
@@ -235,7 +235,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
                 xvaInstanceData.Fqdn = xvaInstance.Fqdn;
                 xvaInstanceData.HostName = xvaInstance.HostName;
 
-                await m_xvaInstanceDataProvider.UpdateAsync(xvaInstanceData, XvaInstanceDataColumns.None);
+                await m_xvaInstanceDataProvider.UpdateAsync(xvaInstanceData, XvaInstanceDataColumns.None, CancellationToken.None);
 
                 s_logger.DebugFormat("Successfully updated XVA instance {0} in database",
                     xvaInstance.ComponentId);
@@ -276,10 +276,10 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
                 Connections.TryRemove(connectionEntry.Key, out _);
                 OnConnectionClosed?.Invoke(this, connectionEntry.Key);
 
-                // This atomic update will ensure we don't overwrite the "numberOfStreams" set by this server
+                // This atomic update writes only IsRunning, so the other columns stay as they are
                 s_logger.DebugFormat("Marking XVA instance {0} as not running in database", xvaInstanceData.ComponentId);
                 xvaInstanceData.IsRunning = false;
-                m_xvaInstanceDataProvider.Update(xvaInstanceData, ~XvaInstanceDataColumns.NumberOfStreams);
+                m_xvaInstanceDataProvider.Update(xvaInstanceData, ~XvaInstanceDataColumns.IsRunning);
 
                 s_logger.DebugFormat("Successfully marked XVA instance {0} as running", xvaInstanceData.ComponentId);
             }

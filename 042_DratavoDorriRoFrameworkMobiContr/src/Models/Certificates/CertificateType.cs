@@ -7,6 +7,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client.Models.Certificates
     {
         None = 0,
         Client = 1,
-        Server = 2
+        Server = 2,
+        McClient = 3
     }
 }
