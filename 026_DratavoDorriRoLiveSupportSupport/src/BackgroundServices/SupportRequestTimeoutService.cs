@@ -1,13 +1,13 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using Dratavo.Mellerex.SignalingService.Common.Interfaces;
-using Dratavo.Mellerex.SupportRequestService.Implementation.Interfaces;
-using Dratavo.DorriRo.Chat.InterServerMessaging;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
+using Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Interfaces;
+using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.Mellerex.SupportRequestService.Host.Common.BackgroundServices;
+namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Host.Common.BackgroundServices;
 
 internal class SupportRequestTimeoutService : BackgroundService
 {
@@ -28,7 +28,7 @@ internal class SupportRequestTimeoutService : BackgroundService
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
-        if (_signalingServerInfoProvider.ServerType == SignalingServerType.LiveSession)
+        if (_signalingServerInfoProvider.ServerType == SignalingServerType.Xds)
         {
             while (!stoppingToken.IsCancellationRequested)
             {

@@ -11,6 +11,7 @@ using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using Dratavo.DorriRo.LiveSupport.Share.Extensions;
 using Dratavo.DorriRo.LiveSupport.Share.Utils;
 using Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
+using MessageAckRequest = Dratavo.DorriRo.LiveSupport.ChatService.Entities.Contracts.MessageAckRequest;
 using Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Interfaces;
 using Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Tracing;
 using Dratavo.DorriRo.LiveSupport.RoomService.Client.Interfaces;

@@ -5,11 +5,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
-using Dratavo.Mellerex.Share.Model.SupportRequest;
-using Dratavo.Mellerex.Share.Utils.Sql;
-using Dratavo.Mellerex.SupportRequestService.Implementation.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest;
+using Dratavo.DorriRo.LiveSupport.Share.Utils.Sql;
+using Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Interfaces;
 
-namespace Dratavo.Mellerex.SupportRequestService.Implementation.Data
+namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Data
 {
     /// <summary>
     /// Handles DB operations for SupportRequest.
@@ -21,13 +21,13 @@ namespace Dratavo.Mellerex.SupportRequestService.Implementation.Data
         /// </summary>
         private static readonly Dictionary<SupportRequestSortingNames, string> SupportRequestSortByColumnNames = new()
         {
-            { SupportRequestSortingNames.SrId, "Id" },
+            { SupportRequestSortingNames.RequestId, "Id" },
             { SupportRequestSortingNames.QueueName, "QueueName" },
             { SupportRequestSortingNames.CreationTime, "CreationTime" },
             { SupportRequestSortingNames.ElapsedTime, "ElapsedTime" },
-            { SupportRequestSortingNames.SrStatus, "Status" },
-            { SupportRequestSortingNames.DevName, "DevName" },
-            { SupportRequestSortingNames.SrType, "Type" },
+            { SupportRequestSortingNames.Status, "Status" },
+            { SupportRequestSortingNames.DeviceName, "DevName" },
+            { SupportRequestSortingNames.RequestType, "Type" },
             { SupportRequestSortingNames.ResolutionTimeMs, "ResolutionTimeMs" },
             { SupportRequestSortingNames.EndTime, "EndTime" },
             { SupportRequestSortingNames.TechName, "TechName" }
@@ -50,7 +50,7 @@ namespace Dratavo.Mellerex.SupportRequestService.Implementation.Data
         /// <summary>
         /// Saves the support request into DB.
         /// </summary>
-        public async Task<(int ErrorCode, SupportRequestData RequestData)> SubmitAsync(SupportRequestType supportRequestType, int queueId, string devId, string extras, CancellationToken cancellationToken)
+        public async Task<(int, SupportRequestData)> SubmitAsync(SupportRequestType supportRequestType, int queueId, string devId, string extras, CancellationToken cancellationToken)
         {
             using var connection = new SqlConnection(_connectionString);
             await connection.OpenAsync(cancellationToken);
@@ -507,7 +507,7 @@ namespace Dratavo.Mellerex.SupportRequestService.Implementation.Data
         /// <summary>
         /// This function simply evaluates the average waiting and completion time of requests.
         /// </summary>
-        public async Task<(int waitingAverage, int completionAverage)> GetAverageTimeAsync(IList<int> queues,
+        public async Task<(int, int)> GetAverageTimeAsync(IList<int> queues,
             string filter, CancellationToken cancellationToken)
         {
             using var connection = new SqlConnection(_connectionString);

@@ -182,7 +182,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
         }
 
         /// <inheritdoc cref="ISupportQueueService.GetSupportQueueAndProfile" />
-        public async Task<(SupportQueue?, int? mcConnectionId, string? filter)> GetSupportQueueAndProfile(int queueId)
+        public async Task<(SupportQueue?, int?, string?)> GetSupportQueueAndProfile(int queueId)
         {
             try
             {
@@ -201,7 +201,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
         }
 
         /// <inheritdoc cref="ISupportQueueService.AddOrUpdateSupportQueue" />
-        public async Task<(SupportQueue?, IEnumerable<string>? validationErrors)> AddOrUpdateSupportQueue(SupportQueue supportQueue, int? mcConnectionId, string? filter)
+        public async Task<(SupportQueue?, IEnumerable<string>?)> AddOrUpdateSupportQueue(SupportQueue supportQueue, int? mcConnectionId, string? filter)
         {
             ArgumentNullException.ThrowIfNull(supportQueue);
 

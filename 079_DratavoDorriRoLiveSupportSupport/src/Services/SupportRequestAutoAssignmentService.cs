@@ -14,6 +14,7 @@ using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Data;
 using Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Interfaces;
 using ISupportRequestDataProvider = Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Interfaces.ISupportRequestDataProvider;
+using SupportRequestChangedEvent = Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.SupportRequest.SupportRequestChangedEvent;
 
 namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Services;
 
@@ -85,9 +86,9 @@ public class SupportRequestAutoAssignmentService(
     {
         ArgumentNullException.ThrowIfNull(supportRequest);
 
-        // A NotAssigned SR is left alone, so its pending timeout can still fire and re-assign it.
+        // A New (not yet accepted) SR is left alone, so its pending timeout can still fire and re-assign it.
         // Any other status means the SR was picked up or closed, and the timer is stopped.
-        if (supportRequest.Status == SupportRequestStatus.NotAssigned)
+        if (supportRequest.Status == SupportRequestStatus.New)
         {
             return;
         }
@@ -386,9 +387,9 @@ public class SupportRequestAutoAssignmentService(
 
         var technician = mellerexParticipants.FirstOrDefault();
         Guid? technicianId;
-        // Only a MellerexMember whose ExternalId parses as a GUID maps to a technician ID. Anything
+        // Only a User participant whose ExternalId parses as a GUID maps to a technician ID. Anything
         // else gives null and the event is ignored.
-        if (technician is not null && technician.Type == ParticipantType.MellerexMember &&
+        if (technician is not null && technician.Type == ParticipantType.User &&
             Guid.TryParse(technician.ExternalId, out var externalId))
         {
             technicianId = externalId;
@@ -442,7 +443,7 @@ public class SupportRequestAutoAssignmentService(
 
     private async Task<bool> CheckAccess(MellerexParticipant mellerexParticipant)
     {
-        if (mellerexParticipant is not { Type: ParticipantType.MellerexMember })
+        if (mellerexParticipant is not { Type: ParticipantType.User })
         {
             return false;
         }
@@ -460,7 +461,7 @@ public class SupportRequestAutoAssignmentService(
     
     private async Task<bool> CheckSupportQueueAccess(MellerexParticipant mellerexParticipant, int queueId)
     {
-        if (mellerexParticipant is not { Type: ParticipantType.MellerexMember })
+        if (mellerexParticipant is not { Type: ParticipantType.User })
         {
             return false;
         }

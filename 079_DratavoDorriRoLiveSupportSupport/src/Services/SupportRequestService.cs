@@ -11,8 +11,6 @@ using Microsoft.Extensions.Logging;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
 using System.Threading.Tasks;
 using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
-using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Model;
-using Dratavo.DorriRo.LiveSupport.AccessControl.Extensions;
 using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
 using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions;
 using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model;
@@ -91,7 +89,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
         #region ISupportRequestService
 
-        public async Task<(int errorCode, SupportRequest supportRequest)> HandleSupportRequestSubmit(CommonUserEntity device, SupportRequestType supportRequestType, int queueId, Func<SupportRequest, Task> successfulResponse)
+        public async Task<(int, SupportRequest)> HandleSupportRequestSubmit(CommonUserEntity device, SupportRequestType supportRequestType, int queueId, Func<SupportRequest, Task> successfulResponse)
         {
             ArgumentNullException.ThrowIfNull(device);
             ArgumentNullException.ThrowIfNull(successfulResponse);
@@ -181,7 +179,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
             return true;
         }
 
-        public async Task<(HttpStatusCode statusCode, SupportRequest supportRequest)> HandleSupportRequestAccept(int requestId, Guid techId)
+        public async Task<(HttpStatusCode, SupportRequest)> HandleSupportRequestAccept(int requestId, Guid techId)
         {
             Guid roomId = Guid.NewGuid();
 
@@ -337,7 +335,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                         supportRequests = await _supportRequestDataProvider.GetByDeviceIdAsync(devId, CancellationToken.None);
                         devIds.Add(devId);
                         break;
-                    case ParticipantType.Technician:
+                    case ParticipantType.User:
                         if (Guid.TryParse(participant.ExternalId, out Guid techId))
                         {
                             supportRequests = await _supportRequestDataProvider.GetByTechnicianIdAsync(techId, CancellationToken.None);
@@ -484,9 +482,9 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
             SupportRequestChangedEvent message = new() { Request = supportRequest };
             var unifiedMessage = UnifiedMessageBuilder.Instance.SetupHeader()
-                .SetupEventPayload("SR_CHANGE")
+                .SetupEventPayload("SR_CHANGE", null)
                 .SetupContent(message)
-                .Build();
+                .Build<SupportRequestChangedEvent>();
 
             await device.Send(unifiedMessage);
         }
@@ -669,9 +667,9 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
                 var unifiedMessage = UnifiedMessageBuilder.Instance
                     .SetupHeader()
-                    .SetupEventPayload("SR_DASH_CHANGE")
+                    .SetupEventPayload("SR_DASH_CHANGE", null)
                     .SetupContent(messageBody)
-                    .Build();
+                    .Build<SupportRequestDashChangedEvent>();
 
                 tasks.Add(connection.Send(unifiedMessage));
             }
@@ -853,7 +851,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
             if (supportRequest?.RoomId != null)
             {
                 Guid roomId = supportRequest.RoomId.Value;
-                await _roomService.RemoveAsync(roomId, deleteIfNonEmpty: true);
+                await _roomService.RemoveAsync(roomId, true);
             }
         }
 
@@ -890,15 +888,15 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
             // Times are written with the current culture's ToString format.
             await writer.WriteLineAsync(string.Join(',', columns.Select(c => c.ColumnId switch
             {
-                SupportRequestSortingNames.PubId => $"\"{model.PubId}\"",
+                SupportRequestSortingNames.RequestId => $"\"{model.PubId}\"",
                 SupportRequestSortingNames.QueueName => $"\"{model.QueueName}\"",
-                SupportRequestSortingNames.Type => GetDisplayNameForSupportRequestType(model.Type),
+                SupportRequestSortingNames.RequestType => GetDisplayNameForSupportRequestType(model.Type),
                 SupportRequestSortingNames.Status => GetDisplayNameForSupportRequestStatus(model.Status),
                 SupportRequestSortingNames.CreationTime => data.CreationTime.ToString(),
                 SupportRequestSortingNames.ElapsedTime => data.Status == SupportRequestStatus.Closed ? string.Empty : FormatElapsedTime(timeNow - data.CreationTime),
-                SupportRequestSortingNames.ResTimeMs => model.ResTimeMs.HasValue ? FormatElapsedTime(model.ResTimeMs.Value) : string.Empty,
+                SupportRequestSortingNames.ResolutionTimeMs => model.ResTimeMs.HasValue ? FormatElapsedTime(model.ResTimeMs.Value) : string.Empty,
                 SupportRequestSortingNames.EndTime => data.EndTime.ToString(),
-                SupportRequestSortingNames.DevName => $"\"{model.DevName}\"",
+                SupportRequestSortingNames.DeviceName => $"\"{model.DevName}\"",
                 SupportRequestSortingNames.TechName => $"\"{model.TechName}\"",
                 _ => throw new NotSupportedException($"Unsupported column: {c.ColumnId}")
             })));

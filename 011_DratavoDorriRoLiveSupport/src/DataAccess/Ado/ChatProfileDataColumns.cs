@@ -5,7 +5,7 @@ using Microsoft.Data.SqlClient;
 
 #nullable disable
 
-namespace Dratavo.Mellerex.DataAccess.Ado
+namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
 {
     [Flags]
     [GeneratedCode("DataAccessLayer Generator", "1.0.7984.6156")]

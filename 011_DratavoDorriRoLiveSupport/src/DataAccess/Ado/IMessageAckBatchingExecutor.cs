@@ -1,6 +1,6 @@
-using Dratavo.Mellerex.Share.Model.UniversalMessages.Chat;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;
 
-namespace Dratavo.Mellerex.DataAccess.Ado;
+namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
 
 public interface IMessageAckBatchingExecutor
 {

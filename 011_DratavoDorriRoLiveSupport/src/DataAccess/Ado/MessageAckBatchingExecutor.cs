@@ -49,7 +49,7 @@ namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
         }
 
         protected override void OnResponse(
-            IEnumerable<(MessageAckRequest Param, TaskCompletionSource<ChatMessageWithStatusData> CompletionSource)> requests,
+            IEnumerable<(MessageAckRequest request, TaskCompletionSource<ChatMessageWithStatusData> ResultSource)> requests,
             ChatMessageWithStatusData batchResult)
         {
             foreach (var (request, completionSource) in requests)

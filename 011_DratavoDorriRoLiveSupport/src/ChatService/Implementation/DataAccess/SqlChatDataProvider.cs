@@ -131,7 +131,7 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 				Id = message.MessageId,
 				RoomId = message.RoomId,
 				SenderId = message.Src,
-                PayloadType = (short)PayloadType.RoomEvent,
+                PayloadType = (short)PayloadType.Event,
 				Text = _chatEncryptor.Encrypt(payloadJson),
 				SendTime = message.Timestamp
 			};
@@ -165,7 +165,7 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 					case PayloadType.Attachment:
 						message = new AttachmentChatMessage();
 						break;
-					case PayloadType.RoomEvent:
+					case PayloadType.Event:
 						var payload = JsonHelper.Deserialize<RoomEventPayload>(_chatEncryptor.Decrypt(messageData.Text));
 						message = new EventChatMessage
 						{

@@ -1,6 +1,6 @@
-using Dratavo.Mellerex.DataAccess.Ado;
+using Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
 
-namespace Dratavo.Mellerex.ChatService.Implementation.Interfaces;
+namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Interfaces;
 
 public interface IChatMessageStatusDataProvider
 {

@@ -1,7 +1,7 @@
-using Dratavo.Mellerex.ChatService.Entities.Contracts;
-using Dratavo.Mellerex.Share.Model.UniversalMessages.Chat;
+using Dratavo.DorriRo.LiveSupport.ChatService.Entities.Contracts;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;
 
-namespace Dratavo.Mellerex.ChatService.Implementation.Interfaces;
+namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Interfaces;
 
 public interface IChatRoomService
 {
@@ -9,7 +9,8 @@ public interface IChatRoomService
     Task<ChatRoomContract?> GetRoom(JoinGroupChatRequest request, Guid callerId);
     Task SendUserJoinedChat(Guid roomId, Guid userId);
     Task<Guid?> AddUsers(InviteUsersMessageRequest request, Guid callerId);
-    Task<bool> SendMessage(ChatMessage message, Guid callerId);
+    Task<bool> SendMessage(TextChatMessage message, Guid callerId);
+    Task SendInLineSessionEvent(Guid roomId, Guid? callerId, RoomEventPayload payload);
     Task AddAttachment(Guid roomId, Guid userId, string fileName, long fileSize, string fileHash);
     Task<IEnumerable<ChatRoomHistory>> GetUserRoomHistory(Guid callerId);
     Task<IEnumerable<ChatMessage>> GetRoomMessages(RoomMessagesHistoryRequest request, Guid callerId);

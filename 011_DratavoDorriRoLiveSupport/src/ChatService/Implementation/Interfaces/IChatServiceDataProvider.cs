@@ -1,17 +1,16 @@
-using Dratavo.Mellerex.Share.Model.UniversalMessages.Chat;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;
 
-namespace Dratavo.Mellerex.ChatService.Implementation.Interfaces;
+namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Interfaces;
 
 public interface IChatServiceDataProvider
 {
     Task AddMessage(ChatMessage message);
-    Task AddAttachment(ChatMessage message, Guid attachmentId);
-    Task<IEnumerable<ChatMessage>> GetMessagesByRoomId(Guid roomId);
-    Task<MessageInfo> GetCountInfo(Guid userId, Guid roomId);
+    Task<IEnumerable<ChatMessage>?> GetMessagesByRoomId(Guid roomId);
+    Task<MessageInfo?> GetCountInfo(Guid userId, Guid roomId);
 
     Task<IEnumerable<ChatMessage>> BatchingAckMessages(Guid userId, IEnumerable<Guid> messageIds, MessageAckStatus status);
 
-    Task<List<ChatRoomHistory>> GetUserHistory(Guid userId);
+    Task<List<ChatRoomHistory>?> GetUserHistory(Guid userId);
 
     Task MoveToArchive(Guid roomId, CancellationToken cancellationToken);
 }

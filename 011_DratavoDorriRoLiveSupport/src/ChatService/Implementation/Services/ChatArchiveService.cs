@@ -349,9 +349,8 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Services
         {
             if (attachmentData == null) return;
 
-            // Storage access is held read-only for the whole copy loop and released when the scope
-            // ends.
-            using (_directoryAccessorService.AccessStorageFolder(writeAccess: false))
+            // Storage access is held for the whole copy loop and released when the scope ends.
+            using (_directoryAccessorService.AccessStorageFolder())
             {
                 foreach (var (fileName, hash) in attachmentData)
                 {

@@ -1,6 +1,6 @@
-using Dratavo.Mellerex.DataAccess.Ado;
+using Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
 
-namespace Dratavo.Mellerex.ChatService.Implementation.DataAccess.Abstractions;
+namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess.Abstractions;
 
 public interface IChatProfileDataProvider
 {

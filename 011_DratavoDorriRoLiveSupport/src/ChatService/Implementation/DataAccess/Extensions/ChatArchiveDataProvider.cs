@@ -1,6 +1,5 @@
 using System.Data;
 using Microsoft.Data.SqlClient;
-using Dratavo.DorriRo.LiveSupport.ChatService.Entities.DataAccess.Extensions;
 using Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Interfaces;
 using Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;

@@ -1,10 +1,9 @@
-using Dratavo.Mellerex.DataAccess.Ado;
+using Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;
 
-namespace Dratavo.Mellerex.ChatService.Implementation.DataAccess.Extensions;
+namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess.Extensions;
 
 public class ChatMessageDataWithAttachment : ChatMessageData
 {
-    public string? FileName { get; set; }
-    public long? FileSize { get; set; }
-    public string? FileHash { get; set; }
+    public ChatAttachment? Attachment { get; set; }
 }

@@ -1,4 +1,4 @@
-namespace Dratavo.Mellerex.ChatService.Implementation.DataAccess.Extensions;
+namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess.Extensions;
 
 public class RoomArchiveData
 {
