@@ -1,6 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Net.NetworkInformation;
 
+using FluentValidation;
+using FluentValidation.Validators;
+
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjects;
 

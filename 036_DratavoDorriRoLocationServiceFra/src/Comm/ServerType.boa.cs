@@ -40,5 +40,22 @@ public enum ServerType : byte
     /// <summary>
     /// MobiControl Signalling Service.
     /// </summary>
-    McSignal = 6
+    McSignal = 6,
+
+    /// <summary>
+    /// WRA server instance.
+    /// </summary>
+    Wra = 7,
+
+    /// <summary>
+    /// Cisco Spaces position host.
+    /// </summary>
+    CiscoSpaces = 8,
+
+    // Names the callers use for the members above.
+    XDS = Xds,
+    XTS = Landanix,
+    Primary = Ls,
+    LocationService = Ls,
+    LocationServer = Ls,
 }

@@ -14,4 +14,26 @@ public enum CredentialType : short
     IngressSigningKey = 4,
     IngressApiKey = 5,
     RefreshToken = 6,
+    ClientSecret = 7,
+    Location = 8,
+    EngineToken = 9,
+
+    /// <summary>
+    /// NOT an actual credential (the null credential).
+    /// </summary>
+    None = 0,
+
+    // Names the adapters use for the members above.
+    User = EgressBasicAuth,
+    ApiKey = EgressApiKey,
+    Secret = EgressApiKey,
+    Firehose = EgressApiKey,
+    UrlAddress = EgressApiKey,
+    Organization = EgressApiKey,
+    Streaming = EgressApiKey,
+    Basic_Auth = IngressBasicAuth,
+    Mobicontrol = IngressBasicAuth,
+    Signed = IngressSigningKey,
+    Juniper = IngressSigningKey,
+    Token = RefreshToken,
 }

@@ -33,5 +33,23 @@ public enum DataProviderType : short
     /// <summary>
     /// HPE Aruba Central 
     /// </summary>
-    ArubaCentral
+    ArubaCentral,
+
+    /// <summary>
+    /// Skyhook data provider.
+    /// </summary>
+    Skyhook,
+
+    /// <summary>
+    /// Exit events raised from the device position cache, not by a vendor.
+    /// </summary>
+    Cache,
+
+    // Names the adapters use for the members above.
+    Dratavo = MobiControl,
+    CiscoSpaces = Cisco,
+    ExtremeLoc = Extreme,
+    ExtremeXiq = Extreme,
+    Mist = Juniper,
+    Aruba = ArubaCentral
 }

@@ -27,7 +27,7 @@ internal class DataProviderValidator : DatabaseModelValidator<DataProvider>
             Cascade(CascadeMode.Stop).
             NotEmpty().
             WithMessage("Must contain a URL").
-            Must(value => Uri.TryCreate(value, UriKind.Absolute, out var checkedValue) && checkedValue.Scheme is Uri.UriSchemeHttp or Uri.UriSchemeHttps)
+            Must(value => Uri.TryCreate(value, UriKind.Absolute, out var checkedValue) && (checkedValue.Scheme == Uri.UriSchemeHttp || checkedValue.Scheme == Uri.UriSchemeHttps))
             .WithMessage("Must be a valid URL").
             WithErrorCode("URLValidator").
             MaximumLength(MaxFieldLength);

@@ -2,7 +2,6 @@ using FluentValidation;
 using FluentValidation.Validators;
 using NetTopologySuite.Geometries;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.LocationsImages;
 using System.Linq.Expressions;
 using System.Text.Json.Serialization;
 
@@ -216,15 +215,15 @@ namespace Dratavo.DorriRo.LocationService.Framework.Contracts.Locations
         {
             RuleFor(model => model.Floor)
                 .NotNull();
-            RuleFor(model => model.Floor.IncomingId)
+            RuleFor(model => model.Floor.FloorReference.IncomingId)
                 .MaximumLength(LocationModel.MaxIncomingIdLength)
                 .When(model => model.Floor is not null);
             RuleFor(model => model.Floor)
                 .Must((model, floor) =>
                     (
-                    model.DataProviderId.HasValue == false && string.IsNullOrWhiteSpace(floor.IncomingId) && string.IsNullOrWhiteSpace(floor.OutgoingId)
+                    model.DataProviderId.HasValue == false && string.IsNullOrWhiteSpace(floor.FloorReference.IncomingId) && string.IsNullOrWhiteSpace(floor.FloorReference.OutgoingId)
                     ) ||
-                    (model.DataProviderId.HasValue && string.IsNullOrWhiteSpace(floor.IncomingId) == false)
+                    (model.DataProviderId.HasValue && string.IsNullOrWhiteSpace(floor.FloorReference.IncomingId) == false)
                 )
                 .When(model => model.Floor is not null)
                 .WithErrorCode("DataProviderIdAndIncomingIdValidator");

@@ -7,5 +7,16 @@ public enum UnitOfMeasurement
 {
     Undefined,
     Feet,
-    Metres
+    Metres,
+    Pixels,
+
+    // Names the callers use for the members above.
+    Meter = Metres,
+    Meters = Metres,
+    Metre = Metres,
+    Metric = Metres,
+    Imperial = Feet,
+    Unknown = Undefined,
+    None = Undefined,
+    Default = Undefined
 }

@@ -8,5 +8,7 @@ public enum SmartObjectDataSource : short
     UserCreated = 1,
     DataProvider = 2,
     DataWarehouse = 3,
-    BulkUpload = 4
+    BulkUpload = 4,
+    MobiControlWarehouse = 5,
+    MobiControlEnterpriseWifi = 6
 }

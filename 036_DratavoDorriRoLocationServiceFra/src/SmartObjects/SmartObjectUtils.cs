@@ -10,7 +10,7 @@ namespace Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjects
         /// </summary>
         /// <param name="source">The data source.</param>
         /// <returns>Whether the smart object is read only.</returns>
-        public static bool IsReadOnly(SmartObjectDataSource source)
+        public static bool IsReadOnly(this SmartObjectDataSource source)
         {
             // Objects synced from these two sources are read-only; every other source, including
             // any added to the enum later, counts as editable.

@@ -1,4 +1,4 @@
-namespace Dratavo.DorriRo.LocationService.Framework.Contracts;
+namespace Dratavo.DorriRo.LocationService.Database.Access.Cameras;
 
 /// <summary>
 /// Record of one service instance, with its host, running state and app version.

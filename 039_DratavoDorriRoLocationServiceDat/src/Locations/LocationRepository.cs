@@ -7,7 +7,6 @@ using Dratavo.DorriRo.LocationService.Database.Access.LocationImages;
 using Dratavo.DorriRo.LocationService.Database.Access.Locations;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.EventRouting;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Exceptions;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 
 namespace Dratavo.DorriRo.LocationService.Database.Access.Locations

@@ -1,4 +1,3 @@
-using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth.Entities;
 
 namespace Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
 

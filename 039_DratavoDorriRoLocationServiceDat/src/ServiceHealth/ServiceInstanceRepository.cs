@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using Dratavo.DorriRo.LocationService.Database.Access.Framework;
-using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth.Entities;
 
 namespace Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
 

@@ -1,4 +1,3 @@
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Settings;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

@@ -21,7 +21,7 @@ public class DorriRoConfigAdapter : ConfigurationProvider, IConfigurationSource
     /// that connection strings are accessible via the standard configuration API.</remarks>
     public override void Load()
     {
-        foreach (ConnectionStringSettings connectionString in ConfigurationManager.ConnectionStrings)
+        foreach (ConnectionStringSettings connectionString in System.Configuration.ConfigurationManager.ConnectionStrings)
         {
             // Keys follow the ConnectionStrings:name form, so GetConnectionString(name) finds
             // them. A later entry with the same name overwrites an earlier one.

@@ -11,5 +11,7 @@ namespace Dratavo.Data.SqlClient
         IStoredProcedureCollection StoredProcedures { get; }
 
         ICommand CreateCommand(string commandText);
+
+        ICommand CreateStoredProcedureCommand(string commandText) => StoredProcedures[commandText];
     }
 }
