@@ -17,9 +17,11 @@ public class GeometryTests
     [Fact]
     public void Crossing_segments_meet_and_apart_ones_do_not()
     {
-        var horizontal = new Segment2DF(new Point2DF(0, 0), new Point2DF(10, 0));
+        var rising = new Segment2DF(new Point2DF(0, 0), new Point2DF(10, 10));
 
-        Assert.Equal(new Point2DF(5, 0), horizontal.IntersectsAt(new Segment2DF(new Point2DF(5, -5), new Point2DF(5, 5))));
-        Assert.Equal(Point2DF.None, horizontal.IntersectsAt(new Segment2DF(new Point2DF(20, -5), new Point2DF(20, 5))));
+        var crossing = rising.IntersectsAt(new Segment2DF(new Point2DF(0, 10), new Point2DF(10, 0)));
+        Assert.Equal(5f, crossing.X, 3);
+        Assert.Equal(5f, crossing.Y, 3);
+        Assert.Equal(Point2DF.None, rising.IntersectsAt(new Segment2DF(new Point2DF(20, 0), new Point2DF(30, -10))));
     }
 }

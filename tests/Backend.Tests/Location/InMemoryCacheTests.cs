@@ -8,14 +8,18 @@ namespace Backend.Tests.Location;
 public class InMemoryCacheTests
 {
     [Fact]
-    public async Task Default_cache_gives_back_what_was_set_until_it_expires()
+    public async Task Registered_cache_gives_back_what_was_set_until_it_expires()
     {
         var services = new ServiceCollection();
+        // No random extra lifetime, so the entry expires when its own lifetime ends.
+        services.RegisterCache(options => options.UseInMemory(memory => memory.MaxRdSecond = 0, "positions"));
         services.AddInMemoryCache();
-        var cache = services.BuildServiceProvider().GetRequiredService<IEasyCachingProviderFactory>().GetDefaultCacheProvider();
+        var factory = services.BuildServiceProvider().GetRequiredService<IEasyCachingProviderFactory>();
+        var cache = factory.GetCachingProvider("positions");
 
         await cache.SetAsync("device:1", "floor-A", TimeSpan.FromMilliseconds(200));
         Assert.Equal("floor-A", (await cache.GetAsync<string>("device:1")).Value);
+        Assert.NotNull(factory.GetDefaultCacheProvider());
 
         await Task.Delay(400);
         Assert.False((await cache.GetAsync<string>("device:1")).HasValue);
