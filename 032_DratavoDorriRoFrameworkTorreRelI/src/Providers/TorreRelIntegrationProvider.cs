@@ -38,7 +38,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Providers
         /// </summary>
         public async Task<bool> IsTorreRelIntegrationEnabled()
         {
-            var conectionModel = await _mobiControlPublicClientProvider.GetMConnection();
+            var conectionModel = await _mobiControlPublicClientProvider.GetMConnection(null);
             var idpFeatureFlag = GetIntegrationStatus();
             return conectionModel.McVersion >= _minimumSupportedMCVersion && idpFeatureFlag;
         }
@@ -46,13 +46,13 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Providers
         public Task SetSyncState(TorreRelSyncState syncState)
         {
             const string syncStateKey = "TorreRel.SyncState";
-            _settingsDataProvider.SetGlobalSetting(syncStateKey, data: syncState.ToString());
+            _settingsDataProvider.SetGlobalSetting(syncStateKey, null, syncState.ToString());
             return Task.CompletedTask;
         }
 
         public Task SetEnabled(bool enabled)
         {
-            _settingsDataProvider.SetGlobalSetting(_torreRelEnableFlag, dataInt: enabled ? 1 : 0);
+            _settingsDataProvider.SetGlobalSetting(_torreRelEnableFlag, enabled ? 1 : 0, null);
             return Task.CompletedTask;
         }
 

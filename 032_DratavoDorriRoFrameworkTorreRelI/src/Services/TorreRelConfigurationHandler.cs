@@ -1,6 +1,7 @@
 using TorreRel.Resources.Contracts.V1;
 using TorreRel.Resources.Model;
 using TorreRel.Resources.Model.ApplicationExtensionsMapping;
+using Resources = TorreRel.Resources;
 using Dratavo.DorriRo.Framework.Client.Models;
 using Dratavo.DorriRo.Framework.Client.Providers;
 using Dratavo.DorriRo.Framework.Configuration.Providers;
@@ -264,7 +265,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
                     await tokenSemaphore.WaitAsync();
                     Log.InfoFormat("TorreRel Configuration: acquiring MobiControl service principal");
                     var mcPublicClientService = await mobiControlClientProvider.GetMcPublicServiceClient(null);
-                    var connection = await mobiControlClientProvider.GetMConnection();
+                    var connection = await mobiControlClientProvider.GetMConnection(null);
                     var tokenRequest = new MobiControlServiceAccountTokenRequest(connection.ClientId,
                         connection.StoreClientSecret, "DorriRoServicePrincipal");
                     var jsonWebToken = await mcPublicClientService.RequestToken(tokenRequest);
@@ -294,7 +295,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
         {
             try
             {
-                var mobiControlClient = await mobiControlClientProvider.GetMcPublicServiceClient();
+                var mobiControlClient = await mobiControlClientProvider.GetMcPublicServiceClient(null);
                 var connectionId = mobiControlClientProvider.GetDefaultConnectionId();
                 var mcAccessToken = await mobiControlClientProvider.GetMcServiceToken(connectionId);
                 mobiControlClient.Connection.ApplyToken(mcAccessToken.Token);
@@ -350,8 +351,8 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
         private async Task<AcquiredToken> PerformTokenExchange(string mobiControlAccessToken)
         {
             Log.InfoFormat("TorreRel Configuration: acquiring TorreRel access token");
-            var mcPublicClientService = await mobiControlClientProvider.GetMcPublicServiceClient();
-            var connection = await mobiControlClientProvider.GetMConnection();
+            var mcPublicClientService = await mobiControlClientProvider.GetMcPublicServiceClient(null);
+            var connection = await mobiControlClientProvider.GetMConnection(null);
             var tokenExchangeRequest = new MobiControlTokenExchangeRequest(connection.ClientId,
                 connection.StoreClientSecret, mobiControlAccessToken, null, "dratavo_idp",
                 "DorriRoServicePrincipal");

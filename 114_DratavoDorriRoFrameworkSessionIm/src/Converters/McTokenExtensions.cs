@@ -1,7 +1,5 @@
 using Dratavo.DorriRo.Framework.Core.Cryptography;
 using Dratavo.DorriRo.Framework.Providers.Ado.Implementation.Providers.Ado;
-using Dratavo.DorriRo.Framework.Providers.Ado.Transaction;
-using Dratavo.DorriRo.Framework.Session.Exceptions;
 using Dratavo.DorriRo.Framework.Session.Implementation.Services;
 using Dratavo.DorriRo.Framework.Session.Model;
 

@@ -1,5 +1,4 @@
 using Dratavo.DorriRo.Framework.Core;
-using Dratavo.DorriRo.Framework.Session.Exceptions;
 using Dratavo.DorriRo.Framework.Session.Extensions;
 using Dratavo.DorriRo.Framework.Session.Implementation.Providers.MobiControl;
 using Dratavo.DorriRo.Framework.Session.Implementation.Services;

@@ -63,7 +63,7 @@ internal class MobiControlTokenProviderFactory : IMobiControlTokenProviderFactor
         if (string.IsNullOrEmpty(defaultMcGrantType))
         {
             McConnectionModel defaultConnectionModel =
-                await _mobiControlPublicClientProvider.GetMConnection();
+                await _mobiControlPublicClientProvider.GetMConnection(null);
 
             defaultMcGrantType = defaultConnectionModel.GrantType;
         }
@@ -115,7 +115,7 @@ internal class MobiControlTokenProviderFactory : IMobiControlTokenProviderFactor
             return result;
         }
 
-        IReadOnlyCollection<global::Dratavo.DorriRo.Framework.DataAccess.Model.ClientsData> allHosts = await _clientsDataProvider.GetAllAsync();
+        IEnumerable<global::Dratavo.DorriRo.Framework.DataAccess.Model.ClientsData> allHosts = await _clientsDataProvider.GetAllAsync();
 
         foreach (var allHost in allHosts)
         {

@@ -14,7 +14,6 @@ using Dratavo.DorriRo.Framework.Security.Extensions;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Framework.Session.Extensions;
 using Dratavo.DorriRo.Framework.Session.Implementation.Converters;
-using Dratavo.DorriRo.Framework.Session.Implementation.Extensions;
 using Dratavo.DorriRo.Framework.Session.Implementation.Model;
 using Dratavo.DorriRo.Framework.Session.Implementation.Providers;
 using Dratavo.DorriRo.Framework.Session.Implementation.Providers.MobiControl;

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using log4net;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
-using Dratavo.DorriRo.Framework.Core.Diagnostics;
 using Dratavo.DorriRo.Framework.Providers.Ado.Implementation.Providers.Ado;
 using Dratavo.DorriRo.Framework.MobiControl;
 using Dratavo.DorriRo.Framework.MobiControl.Client.Models.TokenRequests;
