@@ -19,5 +19,15 @@ namespace Dratavo.DorriRo.Framework.RestApi.Models
         /// Delete resources.
         /// </summary>
         Delete,
+
+        /// <summary>
+        /// Execute an action on resources.
+        /// </summary>
+        Execute,
+
+        /// <summary>
+        /// Modify resources.
+        /// </summary>
+        Modify,
     }
 }

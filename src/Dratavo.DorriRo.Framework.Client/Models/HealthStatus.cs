@@ -1,12 +1,16 @@
 namespace Dratavo.DorriRo.Framework.Client.Models
 {
     /// <summary>
-    /// Outcome of a health check; a higher value is a worse state.
+    /// Outcome of a health check; a higher value is a worse state. Ok, Warning and Error are the
+    /// names some checks use for the same three states.
     /// </summary>
     public enum HealthStatus
     {
         Healthy = 0,
-        Unhealthy = 1,
-        AtRisk = 2
+        Ok = Healthy,
+        AtRisk = 1,
+        Warning = AtRisk,
+        Unhealthy = 2,
+        Error = Unhealthy
     }
 }
