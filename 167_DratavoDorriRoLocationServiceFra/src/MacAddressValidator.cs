@@ -18,7 +18,7 @@ public static class MacAddressValidator
     /// </summary>
     /// <param name="macAddress">To be validated.</param>
     /// <returns>Given the valid AccessPoint Mac Address.</returns>
-    public static string GetValidOrDefault(string macAddress)
+    public static string GetValidOrDefault(this string macAddress)
     {
         // Result is lowercase hex without separators, or empty on a parse failure or a length
         // other than six bytes.
@@ -40,12 +40,12 @@ public static class MacAddressValidator
     /// <summary>
     /// Returns null for blank or unparsable input; the byte count is not checked here.
     /// </summary>
-    public static byte[]? ConvertToBytes(string? macAddress)
+    public static byte[]? ConvertToBytes(this string? macAddress)
     {
         return !string.IsNullOrWhiteSpace(macAddress) && PhysicalAddress.TryParse(macAddress.Replace(":", "-"), out PhysicalAddress? mac) ? mac.GetAddressBytes() : null;
     }
 
-    public static string ConvertToDisplayString(byte[] macAddress)
+    public static string ConvertToDisplayString(this byte[] macAddress)
     {
         // BitConverter joins bytes with '-' in uppercase; e.g. {0xAA, 0x0B} gives "AA:0B".
         return BitConverter.ToString(macAddress).Replace("-", ":");

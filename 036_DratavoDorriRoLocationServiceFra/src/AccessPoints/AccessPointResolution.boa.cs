@@ -11,5 +11,7 @@ public enum AccessPointResolution
 
     Add = 1,
 
-    NoAction = 100
+    NoAction = 100,
+
+    Unknown = 101
 }

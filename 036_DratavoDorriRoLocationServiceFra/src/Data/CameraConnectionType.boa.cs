@@ -6,5 +6,7 @@ namespace Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
 public enum CameraConnectionType : short
 {
     RtspConnection,
-    OnvifConnectionInfo
+    OnvifConnectionInfo,
+    Rtsp,
+    Onvif
 }

@@ -36,4 +36,5 @@ public enum CredentialType : short
     Signed = IngressSigningKey,
     Juniper = IngressSigningKey,
     Token = RefreshToken,
+    CiscoFirehoseWebhook = ClientSecret,
 }

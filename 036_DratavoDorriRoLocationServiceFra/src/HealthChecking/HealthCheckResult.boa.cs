@@ -23,5 +23,21 @@ public enum HealthCheckResult
     /// <summary>
     /// Error.
     /// </summary>
-    Error
+    Error,
+
+    /// <summary>
+    /// Failure.
+    /// </summary>
+    Failure,
+
+    /// <summary>
+    /// Critical.
+    /// </summary>
+    Critical,
+
+    // Names the callers use for the members above.
+    Unknown = None,
+    Healthy = Ok,
+    Degraded = Warning,
+    Unhealthy = Error
 }

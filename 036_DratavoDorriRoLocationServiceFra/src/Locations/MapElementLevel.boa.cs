@@ -32,4 +32,39 @@ public enum MapElementLevel
     /// Campus Group.
     /// </summary>
     CampusGroup = 4,
+
+    /// <summary>
+    /// Organization.
+    /// </summary>
+    Organization = 5,
+
+    /// <summary>
+    /// Folder.
+    /// </summary>
+    Folder = 6,
+
+    /// <summary>
+    /// Location.
+    /// </summary>
+    Location = 7,
+
+    /// <summary>
+    /// Region.
+    /// </summary>
+    Region = 8,
+
+    /// <summary>
+    /// Site.
+    /// </summary>
+    Site = 9,
+
+    /// <summary>
+    /// Site Group.
+    /// </summary>
+    SiteGroup = 10,
+
+    /// <summary>
+    /// None.
+    /// </summary>
+    None = 11,
 }

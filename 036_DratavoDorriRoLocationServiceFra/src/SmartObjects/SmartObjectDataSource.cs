@@ -10,5 +10,6 @@ public enum SmartObjectDataSource : short
     DataWarehouse = 3,
     BulkUpload = 4,
     MobiControlWarehouse = 5,
-    MobiControlEnterpriseWifi = 6
+    MobiControlEnterpriseWifi = 6,
+    AccessPointService = 7
 }

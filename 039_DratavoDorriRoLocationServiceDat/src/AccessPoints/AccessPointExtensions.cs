@@ -62,7 +62,7 @@ internal static class AccessPointExtensions
             result.BssIds = model.BssIds.Select(bssIdInfo =>
             {
                 // Parse throws on text that is not a valid physical address.
-                var bssId = System.Net.NetworkInformation.PhysicalAddress.Parse(bssIdInfo.BssId).GetAddressBytes();
+                var bssId = global::System.Net.NetworkInformation.PhysicalAddress.Parse(bssIdInfo.BssId).GetAddressBytes();
                 var bssIdModel = original.BssIds.FirstOrDefault(b => b.BssId is not null && b.BssId.SequenceEqual(bssId));
                 return bssIdInfo.ToDataModel(bssIdModel);
             }).ToList();
@@ -110,6 +110,18 @@ internal static class AccessPointExtensions
                                        (ap, placements) => new { ap, placements })
                                    .Where(h => !h.placements.Any())
                                    .Select(h => h.ap)
+                                   .ExecuteDeleteAsync(token);
+        return 0 < deleted;
+    }
+
+    /// <summary>
+    /// Deletes, inside the database, every BssId left without an access point, and returns true
+    /// only when at least one was deleted.
+    /// </summary>
+    public static async Task<bool> CleanupBssIds(this IDbContext context, CancellationToken token)
+    {
+        var deleted = await context.GetQuery<BssIdDataModel>()
+                                   .Where(b => b.AccessPointId == null)
                                    .ExecuteDeleteAsync(token);
         return 0 < deleted;
     }

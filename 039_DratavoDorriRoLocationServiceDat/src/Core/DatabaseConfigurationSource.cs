@@ -65,8 +65,8 @@ internal sealed class DatabaseConfigAdapter : ConfigurationProvider, IConfigurat
 
                 while (reader.Read())
                 {
-                    var key = Convert.ToString(reader[0], System.Globalization.CultureInfo.InvariantCulture);
-                    var value = Convert.ToString(reader[1], System.Globalization.CultureInfo.InvariantCulture);
+                    var key = Convert.ToString(reader[0], global::System.Globalization.CultureInfo.InvariantCulture);
+                    var value = Convert.ToString(reader[1], global::System.Globalization.CultureInfo.InvariantCulture);
                     // Rows with blank ids are skipped; duplicate keys let the later row win.
                     if (!string.IsNullOrWhiteSpace(key))
                     {

@@ -26,6 +26,7 @@ public record DataProviderDataModel : BaseDataModel, INamedModel
     public short DataProviderTypeId { get; set; }
     [Required]
     public string Url { get; set; }
+    public string? ReferenceId { get; set; }
 
     /// <summary>
     /// DataProviderId on each credential detail is the foreign key back to this provider.

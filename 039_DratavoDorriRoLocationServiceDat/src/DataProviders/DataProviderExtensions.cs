@@ -109,6 +109,11 @@ internal static class DataProviderExtensions
     }
 
     /// <summary>
+    /// Reads the stored credential type id as its <see cref="CredentialType"/>.
+    /// </summary>
+    public static CredentialType ToCredentialType(this DataProviderCredentialDetailDataModel data) => (CredentialType)data.CredentialTypeId;
+
+    /// <summary>
     /// Creates a basic data provider model from the provided model, updating an existing data provider if provided.
     /// </summary>
     /// <param name="model">The data provider model to map from.</param>

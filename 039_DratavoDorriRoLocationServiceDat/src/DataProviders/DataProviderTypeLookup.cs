@@ -8,4 +8,6 @@ public record DataProviderTypeLookup
     public short Id { get; set; }
 
     public string Name { get; set; } = string.Empty;
+
+    public string PublicUrl { get; set; } = string.Empty;
 }

@@ -13,8 +13,8 @@ internal interface IDbContext : IDisposable
     /// </summary>
     /// <typeparam name="TEntity">Entity type.</typeparam>
     /// <typeparam name="TResult">Result type.</typeparam>
-    /// <param name="query">Query operation.</param>
-    Task<TResult> ExecuteQueryAsync<TEntity, TResult>(Func<IQueryable<TEntity>, Task<TResult>> query)
+    /// <param name="queryBuilder">Query operation.</param>
+    Task<TResult> ExecuteQueryAsync<TEntity, TResult>(Func<IQueryable<TEntity>, Task<TResult>> queryBuilder)
         where TEntity : class;
 
     /// <summary>
@@ -86,6 +86,13 @@ internal interface IDbContext : IDisposable
     /// </summary>
     /// <typeparam name="TEntity">The entity type.</typeparam>
     void AddOrUpdate<TEntity>(TEntity entity)
+        where TEntity : class;
+
+    /// <summary>
+    /// Attaches a given entity and marks only the given properties as modified.
+    /// </summary>
+    /// <typeparam name="TEntity">The entity type.</typeparam>
+    void SetValues<TEntity>(TEntity entity, params Expression<Func<TEntity, object?>>[] properties)
         where TEntity : class;
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Dratavo.DorriRo.LocationService.Database.Access.AccessPoints;
@@ -97,8 +98,8 @@ internal class LocationServiceContext : DbContext, IDbContext
     public ValueTask<TEntity?> Get<TEntity>(Guid id)
         where TEntity : class => Set<TEntity>().FindAsync(id);
 
-    public Task<TResult> ExecuteQueryAsync<TEntity, TResult>(Func<IQueryable<TEntity>, Task<TResult>> query)
-        where TEntity : class => query(Set<TEntity>().AsNoTrackingWithIdentityResolution());
+    public Task<TResult> ExecuteQueryAsync<TEntity, TResult>(Func<IQueryable<TEntity>, Task<TResult>> queryBuilder)
+        where TEntity : class => queryBuilder(Set<TEntity>().AsNoTrackingWithIdentityResolution());
 
     /// <summary>
     /// Reads temporal history for rows valid at any time between from and to; only entities given
@@ -120,6 +121,20 @@ internal class LocationServiceContext : DbContext, IDbContext
     public void AddOrUpdate<TEntity>(TEntity entity)
         where TEntity : class => Set<TEntity>().Update(entity);
 
+    /// <summary>
+    /// Only the given properties are written by the next save; the other columns keep their stored
+    /// values.
+    /// </summary>
+    public void SetValues<TEntity>(TEntity entity, params Expression<Func<TEntity, object?>>[] properties)
+        where TEntity : class
+    {
+        var entry = Attach(entity);
+        foreach (var property in properties)
+        {
+            entry.Property(property).IsModified = true;
+        }
+    }
+
     public void Delete<TEntity>(TEntity entity)
         where TEntity : class => Set<TEntity>().Remove(entity);
 
@@ -140,9 +155,10 @@ internal class LocationServiceContext : DbContext, IDbContext
 
     /// <summary>
     /// Derived contexts override these switches to change column types or drop temporal support for
-    /// providers that differ from SQL Server.
+    /// providers that differ from SQL Server. Geometry goes through WKT text, since the SQL Server
+    /// spatial type plugin is not used.
     /// </summary>
-    protected virtual bool IsTypeConversionRequired => false;
+    protected virtual bool IsTypeConversionRequired => true;
 
     protected virtual bool SupportsTemporalTables => true;
 
@@ -164,6 +180,13 @@ internal class LocationServiceContext : DbContext, IDbContext
 
         var buildingTypeConfiguration = new BuildingTypeConfiguration(IsTypeConversionRequired);
         buildingTypeConfiguration.Configure(modelBuilder.Entity<Building>());
+
+        // Zones and placements carry geometry too, so they take the same text conversion.
+        if (IsTypeConversionRequired)
+        {
+            modelBuilder.Entity<GpsZone>().Property(z => z.Points).AddGeometryConversion(true, true);
+            modelBuilder.Entity<SmartObjectPlacementModel>().Property(p => p.Position).AddGeometryConversion(false, true);
+        }
 
         // Only ServiceInstance history is gated by this switch; the AddHistory calls below run
         // either way and rely on the overridable AddHistory to adapt.

@@ -22,7 +22,6 @@ internal class LocationServiceContextFactory : IDbContextFactory
         builder.UseSqlServer(
             connectionString,
             sqlOptions => sqlOptions
-                .UseNetTopologySuite()
                 .EnableRetryOnFailure());
         builder.UseLoggerFactory(loggerFactory);
         _contextOptions = builder.Options;

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Dratavo.DorriRo.LocationService.Database.Access.Framework;
+using Dratavo.DorriRo.LocationService.Database.Access.Locations;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 
 namespace Dratavo.DorriRo.LocationService.Database.Access.LocationImages;
@@ -48,7 +49,16 @@ internal static class LocationImageExtensions
             }
 
             // Remove all images from the source
-            removed += await context.Execute(q => q.Where(l => sources.Contains(l.Source)).ExecuteDeleteAsync(token));
+            removed += await context.GetQuery<LocationImageSource>().Where(l => sources.Contains(l)).ExecuteDeleteAsync(token);
         }
     }
+
+    /// <summary>
+    /// Left-joins every image with the locations that use it, one row per image and location.
+    /// </summary>
+    private static IQueryable<TModel> Query<TModel>(this IDbContext context)
+        where TModel : LocationImageDataModel, new() =>
+        context.GetQuery<LocationImageSource>()
+            .GroupJoin(context.GetQuery<LocationDataModel>(), s => s.Id, l => l.LocationImageId, (s, locations) => new { s, locations })
+            .SelectMany(x => x.locations.DefaultIfEmpty(), (x, l) => new TModel { Source = x.s, Name = l.Name });
 }

@@ -6,6 +6,7 @@ using Dratavo.DorriRo.LocationService.Database.Access.Framework;
 using Dratavo.DorriRo.LocationService.Database.Access.LocationImages;
 using Dratavo.DorriRo.LocationService.Database.Access.Locations;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.EventRouting;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 

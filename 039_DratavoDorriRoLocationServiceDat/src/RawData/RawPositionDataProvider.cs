@@ -277,8 +277,8 @@ internal class RawPositionDataProvider : IRawPositionDataProvider
 		row["FloorId"] = data.FloorId;
 		row["TimeStamp"] = data.TimeStamp;
 		// A missing coordinate is written as DBNull rather than 0.
-		row["Latitude"] = ConvertCoordinate(data.Latitude) ?? DBNull.Value;
-		row["Longitude"] = ConvertCoordinate(data.Longitude) ?? DBNull.Value;
+		row["Latitude"] = (object?)ConvertCoordinate(data.Latitude) ?? DBNull.Value;
+		row["Longitude"] = (object?)ConvertCoordinate(data.Longitude) ?? DBNull.Value;
 		row["DataProviderTypeId"] = (short)data.DataProviderTypeId;
 	}
 

@@ -22,12 +22,17 @@ public record ServiceInstance
     public bool IsOnline { get; set; }
 
     /// <summary>
-    /// Gets a value indicating whether this instance is primary.
+    /// Gets or sets a value indicating whether this instance is primary.
     /// </summary>
     /// <value>
     ///     <c>true</c> if this instance is primary; otherwise, <c>false</c>.
     /// </value>
-    public bool IsPrimary { get; init; }
+    public bool IsPrimary { get; set; }
+
+    /// <summary>
+    /// Gets or sets the time of the last status update, in UTC.
+    /// </summary>
+    public DateTime UpdatedDateTimeUtc { get; set; }
 
     /// <summary>
     /// Gets or sets the update frequency.

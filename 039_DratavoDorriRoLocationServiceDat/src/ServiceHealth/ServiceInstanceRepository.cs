@@ -122,4 +122,19 @@ internal partial class ServiceInstanceRepository : IServiceInstanceRepository
         context.AddOrUpdate(instanceToMakePrimary);
         await context.SaveChangesAsync(token);
     }
+
+    /// <summary>
+    /// Projects each row with its period columns, which are shadow properties of the temporal table.
+    /// </summary>
+    private static IQueryable<ServiceInstanceHistory> HistoryQuery(IQueryable<ServiceInstance> query) =>
+        query.Select(s => new ServiceInstanceHistory
+        {
+            Id = s.Id,
+            IsOnline = s.IsOnline,
+            IsPrimary = s.IsPrimary,
+            UpdateFrequency = s.UpdateFrequency,
+            UpdatedDateTimeUtc = s.UpdatedDateTimeUtc,
+            ValidFrom = EF.Property<DateTime>(s, "ValidFrom"),
+            ValidTo = EF.Property<DateTime>(s, "ValidTo")
+        });
 }
