@@ -28,6 +28,7 @@ using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Framework.SelfHost.Configuration;
+using Dratavo.DorriRo.Framework.SelfHost.Unity;
 using Dratavo.DorriRo.LiveSupport.InterServerMessaging;
 using Dratavo.DorriRo.VideoAgent.Contracts.Comm;
 using Unity;
@@ -118,7 +119,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost
             ArgumentNullException.ThrowIfNull(service, nameof(service));
             ArgumentNullException.ThrowIfNull(registerTypes, nameof(registerTypes));
 
-            UnityContainer unityContainer = new UnityContainer();
+            IUnityContainer unityContainer = new UnityContainer();
 
             if (FeatureToggles.IsEnabled("UnityInstantiationDiagnostics"))
             {

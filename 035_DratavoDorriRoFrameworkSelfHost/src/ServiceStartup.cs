@@ -250,6 +250,11 @@ namespace Dratavo.DorriRo.Framework.SelfHost
         /// <inheritdoc/>
         public override void ConfigureServicesWithUnity(IServiceCollection services, IUnityContainer unityContainer)
         {
+            if (UseDependencyResolver)
+            {
+                services.AddSingleton<IServiceProviderIsService>(provider => new UnityServiceProviderIsService(provider.GetRequiredService<IUnityContainer>()));
+            }
+
             var mvcBuilder = services.AddControllersWithViews(
                 options =>
                 {
@@ -615,6 +620,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost
             appBuilder.UseMiddleware<RequestLogMiddleware>();
 
             appBuilder.UseMiddleware<ReferrerPolicyHeaderMiddleware>();
+            appBuilder.UseMiddleware<ContentSecurityPolicyMiddleware>();
 
             appBuilder.UseCorsMiddleware();
 

@@ -23,7 +23,7 @@ using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Primitives;
 using Microsoft.Net.Http.Headers;
 
-using Dratavo.HelpDesk.Framework.Security.Models;
+using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
 using Dratavo.DorriRo.Framework.RestApi.Security;
@@ -698,9 +698,9 @@ namespace Dratavo.DorriRo.Site.Portals
 
                 // Have to create a mutex based on the disk path otherwise multiple threads could try to compress the same file at once 
                 // this could lead to lost writes against the disk stream and thus corrupt compressed output
-                string mutexId = compressedDiskPath.Replace(':', '.').Replace('\\', '-').ToLowerInvariant();
+                string mutexId = compressedDiskPath.Replace(':', '.').Replace('\\', '-').Replace('/', '-').ToLowerInvariant();
                 // Named mutexes are system-wide, so this also serializes compression across
-                // processes that serve the same folder. Colons and backslashes are replaced to
+                // processes that serve the same folder. Colons and path separators are replaced to
                 // form the name, and the name is cut to 256 characters, so two very long paths
                 // with the same first 256 characters share one lock.
                 using (Mutex m = new Mutex(false, mutexId.Length > FileSystemPathLengthHardLimit ? mutexId.Substring(0, FileSystemPathLengthHardLimit) : mutexId))

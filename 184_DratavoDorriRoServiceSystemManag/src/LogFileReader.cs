@@ -8,6 +8,7 @@ using CsvHelper;
 using log4net;
 using log4net.Appender;
 using log4net.Core;
+using Dratavo.DorriRo.Framework.Core;
 using LogExtensions = Dratavo.DorriRo.Framework.Core.LogExtensions;
 
 namespace Dratavo.DorriRo.Service.SystemManagement.RestApi

@@ -15,8 +15,6 @@ using Dratavo.DorriRo.Framework.Client.Providers;
 using Dratavo.DorriRo.Framework.Configuration.Providers;
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
-using Dratavo.DorriRo.Framework.Core.Extensions;
-using Dratavo.DorriRo.Framework.Core.Services;
 using Dratavo.DorriRo.Framework.Messaging;
 using Dratavo.DorriRo.Framework.RestApi.Providers;
 using Dratavo.DorriRo.Framework.Security.Clients;
@@ -31,6 +29,7 @@ using Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers;
 using Unity;
 using Unity.Injection;
 using IHost = Dratavo.DorriRo.Framework.SelfHost.IHost;
+using Dratavo.DorriRo.Framework.Core;
 using LogExtensions = Dratavo.DorriRo.Framework.Core.LogExtensions;
 
 namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
@@ -92,7 +91,8 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
                 c => new SystemEncryptionKeyHealthCheck(
                     connectionStringSettings,
                     EncryptionKeyName.Device,
-                    c.Resolve<IEncryptionManager>()));
+                    c.Resolve<IEncryptionManager>(),
+                    null));
             container.RegisterFactory<IHealthCheck>(EncryptionKeyName.Host.ToString(),
                 c => new HostEncryptionKeyHealthCheck(
                     connectionStringSettings,
@@ -105,7 +105,9 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
                     c.Resolve<IEncryptionManager>(),
                     c.Resolve<ITokenGenerator>(),
                     c.Resolve<IServiceClientFactory>(),
-                    c.Resolve<IConfigurationManager>()));
+                    c.Resolve<IConfigurationManager>(),
+                    null,
+                    null));
 
             // Register Agent Settings
             container.RegisterType<IAgentSettingsProvider, AgentSettingsProvider>(
@@ -134,7 +136,9 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
                     connectionStringSettings,
                     c.Resolve<ITokenGenerator>(),
                     c.Resolve<IServiceClientFactory>(),
-                    c.Resolve<IConfigurationManager>()));
+                    c.Resolve<IConfigurationManager>(),
+                    null,
+                    null));
 
             // Register our service management rest controller
             container.RegisterFactory<ServiceManagerController>(
@@ -144,7 +148,7 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
                     // ResolveAll returns only named registrations, which is why the tunnel service
                     // check is given a name.
                     var servicesHealthChecks = c.ResolveAll<IWindowsServiceHealthCheck>();
-                    return new ServiceManagerController(host: host, servicesHealthChecks: servicesHealthChecks);
+                    return new ServiceManagerController(host: host, windowsServiceHealthChecks: servicesHealthChecks);
                 },
                 null);
 

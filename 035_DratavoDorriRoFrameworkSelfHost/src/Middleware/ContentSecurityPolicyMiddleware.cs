@@ -27,7 +27,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
                 && response != null
                 && !response.Headers.ContainsKey(HeaderNames.ContentSecurityPolicy))
             {
-                response.Headers.AddUnique(HeaderNames.ContentSecurityPolicy, contentSecurityProvider.GetContentSecurityPolicy());
+                response.Headers.AddUnique(HeaderNames.ContentSecurityPolicy, await contentSecurityProvider.GetContentSecurityPolicy());
                 response.Headers.AddUnique(contentSecurityProvider.ReportToHeaderName, contentSecurityProvider.ReportToHeaderValue);
             }
 

@@ -107,7 +107,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
                         }
                         catch
                         {
-                            Log.Error("Failed to fetch CSP header value");
+                            Logger.Error("Failed to fetch CSP header value");
                         }
                     }
                 }
@@ -314,7 +314,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
                     {
                         // A failing client is logged and skipped, so servers from the other
                         // clients are still kept.
-                        Log.Error($"Failed to fetch server urls for MobiControl connection id {id}");
+                        Logger.Error($"Failed to fetch server urls for MobiControl connection id {id}");
                     }
                 }
 
@@ -336,7 +336,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
                 }
                 catch (Exception)
                 {
-                    Log.Error("Failed to fetch deployment server direct urls from the DorriRo DB");
+                    Logger.Error("Failed to fetch deployment server direct urls from the DorriRo DB");
                 }
 
                 // Several clients and the database can report the same address, so duplicates are
@@ -345,7 +345,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
             }
             catch (Exception ex)
             {
-                Log.Error("Failed to fetch server urls for MobiControl connection id " + ex);
+                Logger.Error("Failed to fetch server urls for MobiControl connection id " + ex);
                 // Any outer failure gives an empty list, so the headers are still built from
                 // configuration and the other sources.
                 result = Enumerable.Empty<string>();

@@ -10,7 +10,6 @@ using Dratavo.DorriRo.Framework.SelfHost;
 using Dratavo.DorriRo.Service.SystemManagement.RestApi.Models;
 using Dratavo.DorriRo.Service.SystemManagement.RestApi.Properties;
 using IHost = Dratavo.DorriRo.Framework.SelfHost.IHost;
-using Loc = Dratavo.DorriRo.Framework.Client.Resources.SelfHost.SelfHostStrings;
 using Resources = Dratavo.DorriRo.Service.SystemManagement.RestApi.Properties.Resources;
 
 namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Controllers
@@ -76,7 +75,7 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Controllers
 
          // Start is idempotent: a running service is only logged. Any other status, not just
          // Stopped, triggers a start followed by PostStartup, and that order is kept.
-         if (service.Status != ServiceStatus.Running)
+         if (service.Status != ServiceStatus.Started)
          {
             // The host's container is passed in so the service can resolve its dependencies when
             // it starts.
@@ -129,7 +128,7 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Controllers
          var healthCheck = WindowsServiceHealthChecks.FirstOrDefault(provider => provider.Name == name);
          if (healthCheck != null)
          {
-            result = healthCheck.Test();
+            result = healthCheck.Test(null);
          }
          else
          {

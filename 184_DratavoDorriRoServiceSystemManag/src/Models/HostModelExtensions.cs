@@ -3,6 +3,7 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Models
     using System;
     using Framework.Client.Models;
     using Framework.SelfHost.Configuration;
+    using Framework.Security.Models;
     using SystemManagement.Database.Interface;
 
     /// <summary>

@@ -9,6 +9,7 @@ using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.Messaging;
 using Dratavo.DorriRo.Framework.SelfHost.Configuration;
+using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Service.SystemManagement.Database.Interface;
 using Dratavo.DorriRo.Service.SystemManagement.RestApi.Models;
 

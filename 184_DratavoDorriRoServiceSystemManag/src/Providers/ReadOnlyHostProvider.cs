@@ -11,6 +11,7 @@ using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.Core.DataProviders;
 using Dratavo.DorriRo.Framework.Model;
 using Dratavo.DorriRo.Framework.SelfHost.Configuration;
+using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Service.SystemManagement.RestApi.Models;
 
 namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers

@@ -72,6 +72,11 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
             });
         }
 
+        /// <summary>
+        /// This check has the other hosts accept a signed token instead of decrypting a stored value.
+        /// </summary>
+        protected override string GetEncryptedValue() => null;
+
         /// <inheritdoc />
         protected override async Task<HealthCheckResult> PerformHealthCheck()
         {

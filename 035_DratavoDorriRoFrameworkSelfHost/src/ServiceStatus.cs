@@ -1,0 +1,11 @@
+namespace Dratavo.DorriRo.Framework.SelfHost
+{
+    /// <summary>
+    /// Whether a web service runs.
+    /// </summary>
+    public enum ServiceStatus
+    {
+        Stopped,
+        Started
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Claims;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.DataProtection.KeyManagement;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Newtonsoft.Json;
+using Dratavo.DorriRo.Framework.Client.Models;
+using Dratavo.DorriRo.Framework.Core;
+using Dratavo.DorriRo.Framework.Core.Cryptography;
+using Dratavo.DorriRo.Framework.RestApi.Providers;
+using Dratavo.DorriRo.Framework.RestApi.Security;
+using Dratavo.DorriRo.Framework.Security.Formats;
+using Dratavo.DorriRo.Framework.Security.Models;
+using Dratavo.DorriRo.Site.Portals;
+using Unity;
+using Unity.Microsoft.DependencyInjection;
+using Xunit;
+
+namespace Backend.Tests.Portals
+{
+    // The site is the "portalsTestSite" section of App.config: the folder PortalsTestSite served at "/".
+    [Collection(nameof(FeatureToggles))]
+    public sealed class PortalTests : IDisposable
+    {
+        private const string Script = "window.started = true;";
+
+        private static readonly string AppScript = string.Concat(Enumerable.Repeat("console.log('portal');\n", 40));
+
+        public PortalTests()
+        {
+            FeatureToggles.IsReadonlyModeEnabled = false;
+            FeatureToggles.Toggles = new[]
+            {
+                new FeatureToggleConfigElement { Id = "AntiForgeryProtection", IsEnabled = true },
+                new FeatureToggleConfigElement { Id = "ContentSecurityPolicy", IsEnabled = true },
+            };
+
+            var site = Directory.CreateDirectory(Path.GetFullPath("PortalsTestSite"));
+            File.WriteAllText(Path.Combine(site.FullName, "index.html"), "<html><head><base href=\"/\"><meta name=\"xsrf-token\" content=\"placeholder\" /></head><body><script>" + Script + "</script></body></html>");
+            File.WriteAllText(Path.Combine(site.FullName, "app.js"), AppScript);
+        }
+
+        public void Dispose()
+        {
+            FeatureToggles.Toggles = null;
+        }
+
+        [Fact]
+        public async Task Portal_ServesFileAndItsPrecompressedForm_WithCspAndCsrfCookie()
+        {
+            var keys = EncryptionManager.CreateFromString(EncryptionManager.GenerateNewKeyData());
+            using var host = await StartPortalAsync(keys);
+            var client = host.GetTestServer().CreateClient();
+
+            var plain = await client.GetAsync("/app.js");
+            Assert.Equal(AppScript, await plain.Content.ReadAsStringAsync());
+            Assert.Equal(FakeSecurityHeadersProvider.Policy, plain.Headers.GetValues("Content-Security-Policy").Single());
+
+            var request = new HttpRequestMessage(HttpMethod.Get, "/app.js");
+            request.Headers.AcceptEncoding.ParseAdd("br");
+            var compressed = await client.SendAsync(request);
+            Assert.Equal("br", compressed.Content.Headers.ContentEncoding.Single());
+            using (var reader = new StreamReader(new BrotliStream(await compressed.Content.ReadAsStreamAsync(), CompressionMode.Decompress)))
+            {
+                Assert.Equal(AppScript, await reader.ReadToEndAsync());
+            }
+
+            var ticket = new AuthenticationTicket(new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("UserId", Guid.NewGuid().ToString()) }, "XSAuth")), "XSAuth");
+            var page = new HttpRequestMessage(HttpMethod.Get, "/index.html");
+            page.Headers.Add("Cookie", "XSAuth=" + new EncryptedCookieSecureDataFormat(keys).Protect(ticket));
+            var index = await client.SendAsync(page);
+
+            Assert.Contains(index.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith(".AspNetCore.Antiforgery.", StringComparison.Ordinal));
+            Assert.DoesNotContain("content=\"placeholder\"", await index.Content.ReadAsStringAsync());
+            Assert.Contains("'sha256-" + Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(Script))) + "'", index.Headers.GetValues("Content-Security-Policy").Single());
+        }
+
+        // Registered as the host's bootstrapper (019) does: the portal's Unity container is the parent of the web host's.
+        [Fact]
+        public async Task Portal_AnswersTheHealthCheckInsteadOfTheFileServer()
+        {
+            using var host = await StartPortalAsync(EncryptionManager.CreateFromString(EncryptionManager.GenerateNewKeyData()));
+
+            var result = JsonConvert.DeserializeObject<HealthCheckResult>(await host.GetTestServer().CreateClient().GetStringAsync("/healthcheck"));
+
+            Assert.Equal(HealthStatus.Healthy, result.Status);
+        }
+
+        private static async Task<IHost> StartPortalAsync(IEncryptionManager keys)
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance(new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600 } });
+            container.RegisterInstance(keys);
+            container.RegisterInstance<IMemoryCache>(new MemoryCache(new MemoryCacheOptions()));
+            container.RegisterSingleton<IHttpContextAccessor, HttpContextAccessor>();
+            container.RegisterInstance<IHealthCheckProvider>(new DefaultHealthCheckProvider(null, new IHealthCheck[0]));
+
+            var startup = new Startup { CustomConfigSectionName = "portalsTestSite" };
+            var host = new HostBuilder()
+                .UseUnityServiceProvider(container)
+                .ConfigureWebHostDefaults(web => web
+                    .UseTestServer(options => options.BaseAddress = new Uri("https://localhost/"))
+                    .ConfigureServices(services =>
+                    {
+                        startup.ConfigureServicesWithUnity(services, container);
+                        services.Configure<KeyManagementOptions>(options => options.XmlRepository = new InMemoryXmlRepository());
+                        services.AddSingleton<ISecurityHeadersProvider>(new FakeSecurityHeadersProvider());
+                    })
+                    .Configure(app => startup.Configuration(app, container)))
+                .Build();
+            await host.StartAsync();
+            return host;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using Xunit;
+using System.Net;
+using Backend.Tests.SystemManagement;
+using Dratavo.DorriRo.Framework.Security;
+using Dratavo.DorriRo.Framework.SelfHost.Filters;
+
+namespace Backend.Tests.SelfHost;
+
+[Collection(SystemServiceCollection.Name)]
+public class ServiceStartupTests
+{
+    private readonly SystemServiceFixture _system;
+
+    public ServiceStartupTests(SystemServiceFixture system)
+    {
+        _system = system;
+    }
+
+    [Fact]
+    public async Task TheServiceAnswersUnderItsEndPointOnly()
+    {
+        var underEndPoint = await _system.Client.SendAsync(_system.AdminRequest(HttpMethod.Get, "/dorriro/system/hosts"));
+        var elsewhere = await _system.Client.SendAsync(_system.AdminRequest(HttpMethod.Get, "/dorriro/other/hosts"));
+
+        Assert.Equal(HttpStatusCode.OK, underEndPoint.StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, elsewhere.StatusCode);
+    }
+
+    [Fact]
+    public async Task TheLicenceFilterRefusesWhatTheLicenceDoesNotAllow()
+    {
+        // The licence has no dates, and the API clients ask for a development licence.
+        var response = await _system.Client.SendAsync(_system.AdminRequest(HttpMethod.Get, "/dorriro/system/apiClients"));
+
+        Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        Assert.Contains("licence status Inactive", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task AnUnauthenticatedRequestIsRefused()
+    {
+        var response = await _system.Client.GetAsync("/dorriro/system/hosts");
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task ResponsesCarryTheSecurityHeaders()
+    {
+        var response = await _system.Client.GetAsync("/dorriro/system/hosts");
+
+        Assert.Equal("SAMEORIGIN", response.Headers.GetValues("X-Frame-Options").Single());
+        Assert.Equal("nosniff", response.Headers.GetValues("X-Content-Type-Options").Single());
+        Assert.Equal("max-age=31536000; includeSubdomains", response.Headers.GetValues("Strict-Transport-Security").Single());
+        Assert.Equal("strict-origin-when-cross-origin", response.Headers.GetValues("Referrer-Policy").Single());
+        Assert.Contains("geolocation=()", response.Headers.GetValues("Permissions-Policy").Single());
+    }
+
+    [Fact]
+    public void ALicenceMeetsARequirementFromItsLowestStatusUp()
+    {
+        Assert.True(LicenseValidationFilter.IsMet(LicenseStatus.Inactive, LicenseStatus.New));
+        Assert.True(LicenseValidationFilter.IsMet(LicenseStatus.GracePeriod, LicenseStatus.Full | LicenseStatus.GracePeriod));
+        Assert.False(LicenseValidationFilter.IsMet(LicenseStatus.Expired, LicenseStatus.Active));
+        Assert.False(LicenseValidationFilter.IsMet(LicenseStatus.Active, LicenseStatus.Development));
+        Assert.False(LicenseValidationFilter.IsMet(null, LicenseStatus.New));
+    }
+}
