@@ -17,7 +17,6 @@ using Dratavo.DorriRo.LocationService.DataAdapters.Cisco.Location.Responses;
 using Dratavo.DorriRo.LocationService.DataAdapters.Common.AccessPoints;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.AccessPoints;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Http;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjectPlacement;
 using Dratavo.DorriRo.LocationService.Framework.Core;
@@ -227,10 +226,10 @@ internal class CiscoAdapter(
 
 		var mapDetails = new MapDetails
 		{
-			Length = map.Length,
-			Width = map.Width,
-			OffsetX = map.OffsetX,
-			OffsetY = map.OffsetY,
+			Length = (float)map.Length,
+			Width = (float)map.Width,
+			OffsetX = (float)map.OffsetX,
+			OffsetY = (float)map.OffsetY,
 			Image = new MapImage
 			{
 				ImageName = map.ImagePath,

@@ -357,12 +357,12 @@ internal sealed class JuniperAdapter : ILocationDataAdapterInternal, IJuniperAda
 
         foreach (var value in locations.Values)
         {
-            if (value.Level == MapElementLevel.Map)
+            if (value.Level == MapElementLevel.Building)
             {
                 descendantsMap[value.OrgId].Add(value);
                 ancestorsMap[value.Id].Add(locations[value.OrgId]);
             }
-            else if (value.Level == MapElementLevel.Site)
+            else if (value.Level == MapElementLevel.Floor)
             {
                 descendantsMap[value.SiteId].Add(value);
                 ancestorsMap[value.Id].Add(locations[value.OrgId]);

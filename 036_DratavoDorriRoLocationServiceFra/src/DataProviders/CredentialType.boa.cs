@@ -17,6 +17,11 @@ public enum CredentialType : short
     ClientSecret = 7,
     Location = 8,
     EngineToken = 9,
+    Secret = 10,
+    Firehose = 11,
+    UrlAddress = 12,
+    Organization = 13,
+    Streaming = 14,
 
     /// <summary>
     /// NOT an actual credential (the null credential).
@@ -26,11 +31,6 @@ public enum CredentialType : short
     // Names the adapters use for the members above.
     User = EgressBasicAuth,
     ApiKey = EgressApiKey,
-    Secret = EgressApiKey,
-    Firehose = EgressApiKey,
-    UrlAddress = EgressApiKey,
-    Organization = EgressApiKey,
-    Streaming = EgressApiKey,
     Basic_Auth = IngressBasicAuth,
     Mobicontrol = IngressBasicAuth,
     Signed = IngressSigningKey,

@@ -10,12 +10,12 @@ public record MapCoordinates
     /// <summary>
     /// Gets or sets the X coordinate of the map.
     /// </summary>
-    public float X { get; set; }
+    public float? X { get; set; }
 
     /// <summary>
     /// Gets or sets the Y coordinate of the map.
     /// </summary>
-    public float Y { get; set; }
+    public float? Y { get; set; }
 
     /// <summary>
     /// Gets or sets the Z coordinate of the map.

@@ -21,7 +21,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Common.AccessPoints
         /// <param name="count">The number of BSSIDs to generate.</param>
         /// <param name="strictCheck">Flag to enable strict checking.</param>
         /// <returns>The updated list of BSSIDs.</returns>
-        public static List<BssIdInfo> GenerateBssIds(string baseMac, string ssid, List<BssIdInfo> bssIds, int startingValue, int count = MaxGeneratedBssIds, bool strictCheck = false)
+        public static List<BssIdInfo> GenerateBssIds(string baseMac, string ssid, List<BssIdInfo> bssIds, int startingValue = 0, int count = MaxGeneratedBssIds, bool strictCheck = false)
         {
             // With strictCheck, a base MAC not ending in 0 is left as is and nothing is generated.
             if (strictCheck && !baseMac.EndsWith("0", StringComparison.InvariantCultureIgnoreCase))

@@ -117,7 +117,7 @@ internal class ArubaClientFactory(
     /// </summary>
     private async Task<DataProvider> UpdateRefreshTokenCredential(DataProvider dataProvider, ArubaToken newToken, CancellationToken cancellationToken)
     {
-        dataProvider.Credentials[CredentialType.Token] = new DataProviderCredential(CredentialType.Token, secret: newToken.RefreshToken);
+        dataProvider.Credentials[CredentialType.Token] = new DataProviderCredential(CredentialType.Token, string.Empty, newToken.RefreshToken);
         await _dataProviderRepository.Update(dataProvider, cancellationToken);
         return await RefreshDataProvider(dataProvider, cancellationToken);
     }

@@ -32,7 +32,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Aruba.Location.Exceptions
         /// A null innerException picks the constructor without one. The two branches have slightly
         /// different message texts.
         /// </summary>
-        public static ArubaBusinessLogicException Unauthorized(Exception innerException) =>
+        public static ArubaBusinessLogicException Unauthorized(Exception innerException = null) =>
             innerException is null
                 ? new ArubaBusinessLogicException("ls_Aruba_Unauthorized", "Unable to Authenticate Aruba", HttpStatusCode.UnprocessableEntity)
                 : new ArubaBusinessLogicException("ls_Aruba_Unauthorized", "Unable to authenticate Aruba.", innerException, HttpStatusCode.UnprocessableEntity);
