@@ -2,7 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Dratavo.DorriRo.LocationService.DataAdapters.Common.Credentials;
-using Dratavo.DorriRo.LocationService.DataAdapters.Common.Metrics.DataAdapter;
 using Dratavo.DorriRo.LocationService.DataAdapters.Extreme.Location.Client;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
 using Dratavo.DorriRo.LocationService.Database.Access.DataProviders;
