@@ -25,6 +25,8 @@ using Xunit;
 
 namespace Backend.Tests.Calls;
 
+// The call handler reads feature toggles, which the FeatureToggles tests switch to a read-only snapshot.
+[Collection("FeatureToggles")]
 public class MeshCallTests
 {
     /// <summary>The vendor's ICE service: answers the configured address with a TURN server (shared key) and a STUN server.</summary>
