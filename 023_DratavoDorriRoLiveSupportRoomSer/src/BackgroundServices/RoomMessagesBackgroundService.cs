@@ -195,9 +195,9 @@ public class RoomMessagesBackgroundService : BackgroundService
         }
 
         await service.RemoveParticipantsAsync(
-            roomId: room.Id,
-            removedIds: new List<Guid> {userId},
-            removeFromId: userId);
+            id: room.Id,
+            participants: new List<Guid> {userId},
+            requesterId: userId);
 
         await request.Connection.Reply(request.Message.OriginalMessage, (MellerexMessage)null);
     }
@@ -228,8 +228,8 @@ public class RoomMessagesBackgroundService : BackgroundService
         await this.service
             .UpdateRoomOwner(
                 roomId: room.Id,
-                currentOwner: message.UserId,
-                newUserId: request.Connection.UserId);
+                userId: message.UserId,
+                requesterId: request.Connection.UserId);
 
         await request.Connection.Reply(request.Message.OriginalMessage, (ContentLessMessage)null);
     }
@@ -258,7 +258,7 @@ public class RoomMessagesBackgroundService : BackgroundService
             return;
         }
 
-        await this.service.RemoveAsync(roomId: roomId.Value, emitNotifications: true, removeFromId: userId);
+        await this.service.RemoveAsync(id: roomId.Value, requesterId: userId);
         await request.Connection.Reply(request.Message.OriginalMessage, (MellerexMessage)null);
     }
     
@@ -371,9 +371,8 @@ public class RoomMessagesBackgroundService : BackgroundService
         }
 
         await this.service.JoinAsync(
-            roomId: message.Value,
-            participantId: request.Message.Src,
-            emitNotifications: false);
+            id: message.Value,
+            callerEndpoint: request.Message.Src);
 
         await request.Connection.Reply(request.Message.OriginalMessage, (MellerexMessage)null);
     }
@@ -387,7 +386,7 @@ public class RoomMessagesBackgroundService : BackgroundService
             return;
         }
 
-        await this.service.UpdateActivityTime(roomId.Value, bypassRoomType: true);
+        await this.service.UpdateActivityTime(roomId.Value);
         await request.Connection.Reply(request.Message, (ContentLessMessage)null);
 
         var participantsIds = await this.service.GetRoomParticipants(roomId.Value);
@@ -448,10 +447,9 @@ public class RoomMessagesBackgroundService : BackgroundService
             {
                 var listParticipants = RoomDataConverter.ToParticipants(participants);
                 await this.service.AddParticipantsAsync(
-                    roomId: roomId.Value,
+                    id: roomId.Value,
                     participants: listParticipants,
-                    emitNotifications: false,
-                    addedById: request.Connection.UserId);
+                    requesterId: request.Connection.UserId);
 
                 await request.Connection.Reply(request.Message.OriginalMessage, (MellerexMessage)null);
             }
@@ -515,9 +513,9 @@ public class RoomMessagesBackgroundService : BackgroundService
     private async Task OnRoomTransferCancelReq(ConnectionMessage<RoomTransferCancelMessage> evt)
     {
         await this.connectionManager.SendEventToPeerAsyncByUserId(
-            request: evt.Message,
-            userId: evt.Message.Dst.UserId.Value,
-            responseMessage: null,
+            message: evt.Message,
+            dst: evt.Message.Dst.UserId.Value,
+            body: null,
             excludeConnectionId: null);
     }
     
@@ -533,7 +531,7 @@ public class RoomMessagesBackgroundService : BackgroundService
             messageType: "PEER_ACK",
             userIds: userIds,
             src: src,
-            payload: payload,
+            body: payload,
             excludeConnectionId: excludeConnectionId);
     }
 

@@ -37,8 +37,8 @@ public class RoomTimeoutBackgroundService : BackgroundService
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
-        // Only the primary server runs cleanup, so rooms are not scheduled twice across servers.
-        if (_signalingServerInfoProvider.ServerType != SignalingServerType.Primary)
+        // Only the XDS (primary) server runs cleanup, so rooms are not scheduled twice across servers.
+        if (_signalingServerInfoProvider.ServerType != SignalingServerType.Xds)
         {
             return;
         }

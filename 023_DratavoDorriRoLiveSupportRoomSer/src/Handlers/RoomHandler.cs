@@ -45,7 +45,7 @@ public class RoomHandler(ILogger<RoomHandler> logger, IRoomService roomService) 
         {
             if (request.RoomId is not null)
             {
-                await roomService.RemoveParticipantsAsync(request.RoomId.Value, request.Participants, null, triggerParticipants: false);
+                await roomService.RemoveParticipantsAsync(request.RoomId.Value, request.Participants, null);
             }
             else
             {

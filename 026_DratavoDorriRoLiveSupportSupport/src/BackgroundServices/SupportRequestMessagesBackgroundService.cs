@@ -72,12 +72,12 @@ public class SupportRequestMessagesBackgroundService : BackgroundService
     /// </summary>
     private void SetSubscriptions()
     {
-        if(_signalingServerType == SignalingServerType.PcPresence)
+        if(_signalingServerType == SignalingServerType.XDS)
         {
             SetPcPresenceSubscriptions();
         }
 
-        if(_signalingServerType == SignalingServerType.Participant)
+        if(_signalingServerType == SignalingServerType.LANDANIX)
         {
             SetParticipantSubscriptions();
         }
@@ -359,8 +359,8 @@ public class SupportRequestMessagesBackgroundService : BackgroundService
         }
 
         var allRequests = await _supportRequestService.HandleSupportRequestGetByTechnicianId(technicianId);
-        var pendingRequests = allRequests.Where(x => x.Status == SupportRequestStatus.Pending);
-        var acceptedRequests = allRequests.Where(x => x.Status == SupportRequestStatus.Accepted);
+        var pendingRequests = allRequests.Where(x => x.Status == SupportRequestStatus.InProgress);
+        var acceptedRequests = allRequests.Where(x => x.Status == SupportRequestStatus.New);
 
         await connection.Reply(message.Message,
             new SupportRequestGetByIdResponse

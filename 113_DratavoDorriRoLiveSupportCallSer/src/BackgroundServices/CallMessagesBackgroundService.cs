@@ -28,6 +28,7 @@ using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model.Generic;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Utils;
 using CallCreateRequestMessage = Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Call.CallCreateRequestMessage;
+using TaskHelper = Dratavo.DorriRo.LiveSupport.Share.Utils.TaskHelper;
 
 namespace Dratavo.DorriRo.LiveSupport.CallService.Host.Common.BackgroundServices;
 
@@ -191,14 +192,14 @@ public class CallMessagesBackgroundService(
             return;
         }
 
-        var callContext = (await _callService.GetByRoomId(message.Body.RoomId)).FirstOrDefault(c => c.CallStatus != CallStatus.Ended);
+        var callContext = (await _callService.GetByRoomId(message.Body.RoomId)).FirstOrDefault(c => c.CallStatus != CallStatus.Finished);
         if (callContext == null)
         {
             await connection.ReplyNotFound(message);
             return;
         }
 
-        if (callContext.CallStatus == CallStatus.Pending)
+        if (callContext.CallStatus == CallStatus.Waiting)
         {
             var utcNow = DateTime.UtcNow;
             var pendingCallDuration = GetCallInviteTimeoutInSec();
@@ -285,7 +286,7 @@ public class CallMessagesBackgroundService(
         {
             // Attempt to cleanup pending call if present
             var call = (await _callService.GetByRoomId(callConfiguration.RoomId))
-                .FirstOrDefault(c => c.CallStatus == CallStatus.Pending);
+                .FirstOrDefault(c => c.CallStatus == CallStatus.Waiting);
             if (call != null) await _callContextManager.EndCall(call, connection.UserId);
             throw;
         }
@@ -337,7 +338,7 @@ public class CallMessagesBackgroundService(
         var src = new MessageEndPoint(_connectionManager.GetServerId(), connectionLeftEntity.UserId, connectionLeftEntity.ConnectionId);
 
         var calls = await _callService.GetCallsByConnectionId(connectionLeftEntity.ConnectionId);
-        foreach (var call in calls.Where(c => c.CallStatus != CallStatus.Ended))
+        foreach (var call in calls.Where(c => c.CallStatus != CallStatus.Finished))
         {
             await HandleConnectionLeft(call, src);
         }
@@ -360,7 +361,7 @@ public class CallMessagesBackgroundService(
 
     private async Task HandleConnectionLeft(Implementation.Model.CallContextModel call, MessageEndPoint endPoint)
     {
-        if (call != null && endPoint?.ConnectionId != null) await _callParticipantManager.RemoveParticipant(call, endPoint, abortPendingComponentRequests: false);
+        if (call != null && endPoint?.ConnectionId != null) await _callParticipantManager.RemoveParticipant(call, endPoint, isOnCallLeave: false);
     }
 
     private async Task OnCallStatusChanged(Implementation.Model.CallStatusChange statusChange)

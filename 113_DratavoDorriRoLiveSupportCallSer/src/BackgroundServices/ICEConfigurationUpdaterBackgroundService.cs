@@ -86,7 +86,7 @@ public class ICEConfigurationUpdaterBackgroundService : BackgroundService
                             i + 1);
 
                         List<IceServerConfiguration>? iceServerInfo = await _coturnConfigurationFetchService
-                            .FetchIceServersConfigurationFromDratavoServiceLock(forcedInvoke: true);
+                            .FetchIceServersConfigurationFromDratavoServiceLock(forceUpdate: true);
 
                         // once the call to the Dratavo service is made without any exception but we dont get any response - success = false
                         success = iceServerInfo?.Count > 0;

@@ -164,7 +164,7 @@ public class InterServiceEventListener : INotificationHandler<RoomParticipantJoi
         var calls = await _callService.GetByRoomId(roomId, false);
         // Picks the first call for the room that is not completed; completed calls are never
         // returned, so a room with only finished calls yields null.
-        return calls.FirstOrDefault(c => c.CallStatus != CallStatus.Completed);
+        return calls.FirstOrDefault(c => c.CallStatus != CallStatus.Finished);
     }
 
     private async Task<CallConfiguration> GetCallConfigurationForRoom(Guid roomId, Guid? callProfileId)
