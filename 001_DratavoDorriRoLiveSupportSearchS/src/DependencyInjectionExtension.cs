@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Interfaces;
-using Dratavo.DorriRo.LiveSupport.SearchService.Abstractions.Options;
 using Dratavo.DorriRo.LiveSupport.SearchService.Implementation.Services;
 
 namespace Dratavo.DorriRo.LiveSupport.SearchService.Implementation;

@@ -21,7 +21,6 @@ using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Host.Common.BackgroundServices;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.BackgroundServices;
-using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Configuration;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransfer;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route;

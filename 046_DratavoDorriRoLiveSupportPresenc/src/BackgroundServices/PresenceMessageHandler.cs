@@ -7,6 +7,7 @@ using Dratavo.DorriRo.LiveSupport.Share.Model.Presence;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Presence;
 using Dratavo.DorriRo.LiveSupport.Share.Utils;
+using TaskHelper = Dratavo.DorriRo.LiveSupport.Share.Utils.TaskHelper;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model.Generic;

@@ -33,16 +33,14 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Host.Common.BackgroundSer
                 ParticipantId = routeAddedEvent.Pid,
                 ServerId = routeAddedEvent.Sid
             };
-            // The update notification flag is false, so applying an incoming event requests no
-            // further notification.
-            await routeMapService.AddRouteMapAsync(routeMapModel, updateNotificationRequired: false, cancellationToken);
+            // updateDb is false: the peer that published the event has already written the store.
+            await routeMapService.AddRouteMapAsync(routeMapModel, updateDb: false, cancellationToken);
         }
 
         public async Task Handle(RouteRemovedEvent routeRemovedEvent, CancellationToken cancellationToken)
         {
-            // Removal uses the same three ids as addition and also turns off the update
-            // notification.
-            await routeMapService.RemoveRouteMapAsync(cid: routeRemovedEvent.Cid, pid: routeRemovedEvent.Pid, sid: routeRemovedEvent.Sid, updateNotificationRequired: false, cancellationToken);
+            // Removal uses the same three ids as addition and also leaves the store untouched.
+            await routeMapService.RemoveRouteMapAsync(connectionId: routeRemovedEvent.Cid, participantId: routeRemovedEvent.Pid, serverId: routeRemovedEvent.Sid, updateDb: false, cancellationToken);
         }
     }
 }

@@ -25,6 +25,7 @@ using Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Wrappers.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Host.Common;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.BackgroundServices;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransfer;
@@ -85,9 +86,8 @@ public class Stub : DispatchProxy
 }
 
 /// <summary>
-/// One signalling server on 127.0.0.1 with the services registered as 058's AddSignalingDependency and
-/// ConfigureSignaling register them (058 is not built yet); the participant, room, configuration and
-/// storage services of other parts are stubs, the SQL providers are fakes.
+/// One signalling server on 127.0.0.1 set up by 058's AddSignalingDependency and ConfigureSignaling;
+/// the participant, room, configuration and storage services of other parts are stubs, the SQL providers are fakes.
 /// </summary>
 public sealed class SignalingNode : IAsyncDisposable
 {
@@ -100,7 +100,7 @@ public sealed class SignalingNode : IAsyncDisposable
     public string StorageFolder { get; }
     public IServiceProvider Services => app.Services;
 
-    private SignalingNode(string serverId, FakeRouteDataProvider routes)
+    private SignalingNode(string serverId, FakeRouteDataProvider routes, Action<IServiceCollection> addServices)
     {
         ServerId = serverId;
         StorageFolder = Directory.CreateTempSubdirectory("signaling").FullName;
@@ -111,38 +111,11 @@ public sealed class SignalingNode : IAsyncDisposable
         builder.Logging.ClearProviders();
         var services = builder.Services;
 
-        // As 058 AddSignalingDependency.
-        services.Configure<ConnectionConfiguration>(_ => { });
-        services.Configure<RequestTimeoutConfiguration>(_ => { });
+        // 058's registrations; the SQL providers are replaced by fakes (no SQL Server here, the executor is never reached).
+        services.AddSignalingDependency("Server=127.0.0.1,1;Connect Timeout=1");
         services.Configure<FileTransferSettings>(s => { s.MinChunkSize = 100; s.MaxChunkSize = 1000; s.AcknowledgementWindow = 4; });
-        services.AddMediatR(c => c.RegisterServicesFromAssembly(typeof(SignalingMessageHandler).Assembly));
-        services.AddWebSocketManager();
-        services.AddTransient<ISignalingConnection, SignalingConnection>();
-        services.AddSingleton<Func<ISocketServerWrapper, ISignalingConnection>>(sp => wrapper =>
-        {
-            var sc = sp.GetRequiredService<ISignalingConnection>();
-            sc.SocketWrapper = wrapper;
-            return sc;
-        });
-        services.AddSingleton<IConnectionRepository, ConnectionRepository>();
-        services.AddSingleton<SignalingMessageHandler>();
-        services.AddSingleton<IInternalMessagesService, InternalMessagesService>();
-        services.AddSingleton<IUnifiedMessageProcessor, UnifiedMessageProcessor>();
-        services.AddSingleton<IUnifiedMessageSerializer, UnifiedMessageSerializer>();
-        services.AddSingleton<ITaskQueueOrderer, TaskQueueOrderer>();
-        // No SQL Server here: the executor is never reached by these jobs, the providers are fakes.
-        services.AddSingleton(sp => new GetRouteByParticipantIdExecutor("Server=127.0.0.1,1;Connect Timeout=1", null));
         services.AddSingleton<IRouteDataProvider>(routes);
         services.AddSingleton(Stub.Of<IFileTransferDataProvider>());
-        services.AddSingleton<IRouteMapService, RouteMapService>();
-        services.AddSingleton<IFileTransferService, FileTransferService>();
-        services.AddHostedService<ConnectionChecker>();
-        services.AddSingleton<IInterMellerexServerManager, InterMellerexServerManager>();
-        services.AddSingleton<IInterMellerexMessageClient, InterMellerexMessageClient>();
-        services.AddSingleton<IInterMellerexMessageHandler, InterMellerexMessageHandler>();
-        services.AddSingleton<IMessageRouter, MessageRouter>();
-        services.AddSingleton<ITaskCompletionRepository, TaskCompletionRepository>();
-        services.AddHostedService<SignalingRouteMapDataCleaner>();
 
         // What the other live-support parts register (113/061/021/015).
         services.AddAutoMapper(typeof(UnifiedMessageProfile).Assembly);
@@ -162,22 +135,22 @@ public sealed class SignalingNode : IAsyncDisposable
         services.AddSingleton(Stub.Of<IMcDsServiceClient>());
         services.AddSingleton(Stub.Of<IConfigurationService>((m, _) => m == "GetAttachmentsConfigurationAsync" ? new AttachmentsConfiguration { Enabled = true, MaximumSizeBytes = 1_000_000 } : null));
         services.AddSingleton(Stub.Of<IDirectoryAccessorService>((m, _) => m == "GetAttachmentServiceConfig" ? new AttachmentServiceConfig { StorageFolder = StorageFolder } : null));
+        addServices?.Invoke(services);
 
         app = builder.Build();
-        // As 058 ConfigureSignaling, behind an authentication that names the user by the "u" query value.
-        app.UseWebSockets(new WebSocketOptions { KeepAliveInterval = TimeSpan.Zero });
+        // 058's ConfigureSignaling, behind an authentication that names the user by the "u" query value.
         app.Use((context, next) =>
         {
             context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim("UserId", context.Request.Query["u"]), new Claim("FirstName", "Test")], "test"));
             return next(context);
         });
-        app.MapWebSocketManager(Channel, app.Services.GetRequiredService<ISocketMessageHandler>());
-        app.Services.GetRequiredService<SignalingMessageHandler>();
+        app.ConfigureSignaling(app.Services);
     }
 
-    public static async Task<SignalingNode> StartAsync(string serverId, FakeRouteDataProvider routes)
+    /// <param name="addServices">Further registrations, e.g. another service host's dependencies.</param>
+    public static async Task<SignalingNode> StartAsync(string serverId, FakeRouteDataProvider routes, Action<IServiceCollection> addServices = null)
     {
-        var node = new SignalingNode(serverId, routes);
+        var node = new SignalingNode(serverId, routes, addServices);
         await node.app.StartAsync();
         node.Uri = new Uri(node.app.Urls.First().Replace("http", "ws") + Channel);
         return node;
