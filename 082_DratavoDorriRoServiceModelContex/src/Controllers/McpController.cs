@@ -41,7 +41,7 @@ public class McpController : BasicController
     /// </summary>
     [HttpGet]
     [Route("")]
-    public IActionResult GetHealth([FromBody] McpRpcRequest request)
+    public IActionResult GetHealth()
     {
         Logger.InfoFormat("Health check requested by client {0}", GetClientId());
         return Ok(new { status = "MCP server running" });

@@ -1,0 +1,10 @@
+namespace Dratavo.DorriRo.ModelContextProtocol.Models;
+
+/// <summary>
+/// The kind of an MCP tool.
+/// </summary>
+public enum McpToolType
+{
+    Read,
+    Query,
+}
