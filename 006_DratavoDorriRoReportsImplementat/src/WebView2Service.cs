@@ -82,7 +82,7 @@ internal class WebView2Service : IWebView2Service
 
         try
         {
-            await using var client = new NamedPipeClientStream(".", WebViewPipe.Write.ToString(), PipeDirection.Out);
+            await using var client = new NamedPipeClientStream(".", WebViewPipe.DorriRoWebViewServiceRoundTripMessages.ToString(), PipeDirection.Out);
             // This connect has no timeout and waits until the helper creates the pipe.
             await client.ConnectAsync();
             if (!client.CanWrite)
@@ -116,7 +116,7 @@ internal class WebView2Service : IWebView2Service
 
         try
         {
-            await using NamedPipeClientStream client = new NamedPipeClientStream(".", WebViewPipe.Read.ToString(), PipeDirection.In);
+            await using NamedPipeClientStream client = new NamedPipeClientStream(".", WebViewPipe.DorriRoWebViewServiceHostMessages.ToString(), PipeDirection.In);
 
             using CancellationTokenSource cts = new(TimeSpan.FromSeconds(60));
             await client.ConnectAsync(cts.Token);

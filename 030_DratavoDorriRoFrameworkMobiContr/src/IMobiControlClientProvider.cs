@@ -46,7 +46,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl
         /// <param name="connectionId">
         /// The id of the mobi control connection the service is associated with
         /// </param>
-        Task<IMcPublicService> GetMcPublicServiceClient(int? connectionId, bool bypassLocalAccessUrl = false);
+        Task<IMcPublicService> GetMcPublicServiceClient(int? connectionId = null, bool bypassLocalAccessUrl = false);
 
         /// <summary>
         /// Gets a public service associated with the mobi control connection with the specified id.

@@ -11,7 +11,7 @@ namespace Dratavo.DorriRo.Service.Insight.TlaInfrastructure
     /// </summary>
     public static class DependencyInjection
     {
-        public static void ConfigureServices(IUnityContainer container, string databaseConnectionString)
+        public static void ConfigureServices(this IUnityContainer container, string databaseConnectionString)
         {
             // Registered as a container-controlled singleton, so every resolve of IDatabase shares
             // one DiagnosticsDatabase built from this string.

@@ -9,7 +9,11 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         RemoteExistsAndUpToDate,
         RemoteExistsButOutOfDate,
         RemoteIsMissing,
-        NotSynced
+        NotSynced,
+        InSync = RemoteExistsAndUpToDate,
+        OutOfSync = RemoteExistsButOutOfDate,
+        NotFound = RemoteIsMissing,
+        Skipped = NotSynced
     }
 
     public enum SyncFailReason
@@ -22,7 +26,14 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         DeviceMapping,
         Activity,
         Attachment,
-        DeviceSyncPermissionMissing
+        DeviceSyncPermissionMissing,
+        MappingFail,
+        SomeItemFail,
+        NoneOk,
+        SomeAttachmentsFail,
+        Conflict,
+        ActivitiesFailed,
+        AttachmentsFailed
     }
 
     /// <summary>
@@ -33,6 +44,7 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         Device = 1,
         DeviceMapping,
         Activity,
-        Attachment
+        Attachment,
+        Mapping = DeviceMapping
     }
 }

@@ -1,4 +1,3 @@
-using Dratavo.DorriRo.ExternalIncident.Extensions;
 
 namespace Dratavo.DorriRo.ExternalIncident.Model;
 

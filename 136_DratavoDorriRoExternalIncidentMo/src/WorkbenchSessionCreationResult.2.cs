@@ -7,7 +7,12 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
     {
         ServiceNow = 1,
         Custom,
-        Jira
+        Jira,
+        Http,
+        HelixGridWeb,
+        Standalone,
+        ServiceNowCustomApi,
+        ExternalIncidents
     }
 
     public enum WorkbenchSyncStatus
@@ -15,7 +20,9 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         Success = 1,
         Partial,
         Failed,
-        NotSynced
+        NotSynced,
+        InSync,
+        Outdated
     }
 
     /// <summary>
@@ -24,7 +31,10 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
     public enum SyncMode
     {
         FullSync = 0,
-        DeltaSync
+        DeltaSync,
+        Normal,
+        Incremental,
+        All
     }
 
     /// <summary>
@@ -33,7 +43,11 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
     public enum ReconcileMode : byte
     {
         Full = 0,
-        AddOnly
+        AddOnly,
+        ReplaceOrAdd,
+        External,
+        FULL = Full,
+        ADD_ONLY = AddOnly
     }
 
     /// <summary>
@@ -48,7 +62,14 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         DeviceTextChat = 1,
         DeviceRemoteControl,
         Preview,
-        OpenMCDeviceDetails
+        OpenMCDeviceDetails,
+        Unknown,
+        OPEN_DRATAVO_DORRIRO_SESSION = None,
+        CHAT = DeviceTextChat,
+        REMOTE_CONTROL_DEVICE = DeviceRemoteControl,
+        PREVIEW = Preview,
+        PreviewActivity = Preview,
+        OPEN_DEVICE_DETAILS = OpenMCDeviceDetails
     }
 
     public enum ReconcileStatus
@@ -56,5 +77,8 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         Added = 0,
         Deleted,
         Failed,
+        ADDED = Added,
+        DELETED = Deleted,
+        FAILED = Failed,
     }
 }

@@ -14,7 +14,7 @@ namespace Dratavo.DorriRo.Service.Ticket
         /// <summary>
         /// isSsp selects a variant of the dashboard data for the same user and parameters.
         /// </summary>
-        Task<TicketDashboard> GetTicketDashboardData(Guid userId, TicketsParameters parameters, bool isSsp);
+        Task<TicketDashboard> GetTicketDashboardData(Guid userId, TicketsParameters parameters, bool isSspCall = false);
 
         Task<ExtendedTicketModel> GetTicket(int ticketId, Guid userId, bool isWfsRole);
 
@@ -34,7 +34,7 @@ namespace Dratavo.DorriRo.Service.Ticket
         /// <summary>
         /// Both ids are nullable, allowing lookup by either one.
         /// </summary>
-        Task<IEnumerable<ActivityEntity>> GetActivity(int? ticketId, int? activityId);
+        Task<IEnumerable<ActivityEntity>> GetActivity(int? ticketId = null, int? activityId = null);
 
         Task<IEnumerable<ActivityEntity>> GetActivities(int ticketId);
 

@@ -278,7 +278,7 @@ internal class ExternalIncidentConfigurationService: IExternalIncidentConfigurat
         Guid referenceId;
         // A missing or empty ReferenceId means a new custom instance. Any other value edits an
         // existing one.
-        if (req.ReferenceId is null or Guid.Empty)
+        if (req.ReferenceId is null || req.ReferenceId == Guid.Empty)
         {
             // Este si es nuevo, creamos
             referenceId = Guid.NewGuid();

@@ -868,7 +868,7 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             string? actualVersion = FileVersionInfo.GetVersionInfo((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location).FileVersion;
             if (minimumSuppored != null && actualVersion != null)
             {
-                if (VersionHelper.CompareVersion(actualVersion, minimumSuppored) == VersionComparerResult.PreviousIsHigher)
+                if (VersionHelper.CompareVersion(actualVersion, minimumSuppored) == VersionComparerResult.Lesser)
                 {
                     throw ExternalIncidentBusinessLogicException.UnsupportedAppVersion(actualVersion, minimumSuppored);
                 }

@@ -25,7 +25,7 @@ namespace Dratavo.DorriRo.Framework.Core
         /// </summary>
         /// <param name="fileName">Name of the file.</param>
         /// <returns> A sanitized file name </returns>
-        public static string SanitizedFileName(string fileName)
+        public static string SanitizedFileName(this string fileName)
         {
             if (fileName == null)
             {

@@ -17,5 +17,9 @@ namespace Dratavo.DorriRo.Service.Contracts.Email
         [HttpPost]
         [Route("{outboundEmailConfigId}")]
         Task SendNotification([FromBody] NotificationEmailModel model, int outboundEmailConfigId);
+
+        [HttpPost]
+        [Route("inbound/start")]
+        Task StartInboundListening();
     }
 }

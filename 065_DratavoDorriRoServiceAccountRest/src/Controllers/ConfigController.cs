@@ -4,7 +4,6 @@ using log4net.Core;
 using Dratavo.DorriRo.Framework.AccessControl.Providers;
 using Dratavo.DorriRo.Framework.Configuration.Providers;
 using Dratavo.DorriRo.Framework.Core;
-using Dratavo.DorriRo.Framework.MobiControl.Models.Security;
 using Dratavo.DorriRo.Framework.RestApi.Controllers;
 using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.SelfHost.Swagger;
@@ -40,6 +39,9 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Dratavo.DorriRo.Framework.TorreRel;
+using ChatConfiguration = Dratavo.DorriRo.Service.Contracts.Chat.ChatConfiguration;
+using IChatConfigurationHandler = Dratavo.DorriRo.Service.Account.RestApi.Handlers.IChatConfigurationHandler;
+using TagModel = Dratavo.DorriRo.Service.Account.RestApi.Models.TagModel;
 
 namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
 {

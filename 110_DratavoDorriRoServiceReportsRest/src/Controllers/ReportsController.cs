@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Dratavo.DorriRo.Framework.RestApi.Controllers;
 using Dratavo.DorriRo.Framework.RestApi.Security;
-using Dratavo.DorriRo.Framework.SelfHost.Security.Authentication;
 using Dratavo.DorriRo.Framework.Security.UserAccessControl;
 using Dratavo.DorriRo.Reports;
 using Dratavo.DorriRo.Service.Contracts.Insight;

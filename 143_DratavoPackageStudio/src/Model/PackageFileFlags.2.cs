@@ -24,7 +24,9 @@ namespace Dratavo.PackageStudio.Model
         ExternalStorage     = 1 << 6,
         AllowUserUninstall  = 1 << 7,
         ScriptFile          = 1 << 8,
-        CaptureScriptOutput = 1 << 9
+        CaptureScriptOutput = 1 << 9,
+        ADD_FILE_TO_LOCATION = 1 << 10,
+        ADD_TO_SCRIPTMANAGER = 1 << 11
     }
     #pragma warning restore CA1714
     #pragma warning restore CS1591

@@ -26,6 +26,12 @@ namespace Dratavo.PackageStudio.Model
         UninstallScript = 14,
         PostUninstallScript = 15,
         Lnk = 16,
-        Apk = 17
+        Apk = 17,
+        ANDROID_APKFILE = 18,
+        WINDOWS_SOTIAGENTEXE = 19,
+        NATIVE_PREINSTALLSCRIPT = 20,
+        NATIVE_POSTINSTALLSCRIPT = 21,
+        NATIVE_PREUNINSTALLSCRIPT = 22,
+        LINUX_DEBFILE = 23
     }
 }

@@ -13,6 +13,9 @@ namespace Dratavo.PackageStudio.Model
         /// </summary>
         None        = 0,
         Compressed  = 1 << 0,
-        Encoded     = 1 << 1
+        Encoded     = 1 << 1,
+        KIOSK       = 1 << 2,
+        SCRIPT      = 1 << 3,
+        UNINSTALL_SCRIPT = 1 << 4
     }
 }

@@ -9,5 +9,10 @@ namespace Dratavo.DorriRo.Service.Ticket.Model
         Created,
         Synced,
         Updated,
+        Pending,
+        Modified,
+        Synchronized,
+        None,
+        UpToDate,
     }
 }

@@ -1,6 +1,5 @@
 using Dratavo.DorriRo.ExternalIncident;
 using Dratavo.DorriRo.ExternalIncident.Model;
-using Dratavo.DorriRo.Framework.Core.Models.Types;
 using Dratavo.DorriRo.Service.Contracts.Device;
 using Dratavo.DorriRo.Service.Ticket.Model;
 using System.Net.Http;

@@ -9,6 +9,8 @@ namespace Dratavo.DorriRo.Framework.Core.Comparers
 
         Greater,
 
-        Lesser
+        Lesser,
+
+        VersionIsLess = Lesser
     }
 }

@@ -58,7 +58,9 @@ namespace Dratavo.Data.SqlClient
             using var connection = new SqlConnection(options.ConnectionString);
             connection.Open();
             using var command = CreateSqlCommand(connection);
-            return execute(command);
+            var result = execute(command);
+            _parameters.ReadOutputs(command);
+            return result;
         }
 
         private async Task<T> RunAsync<T>(Func<SqlCommand, Task<T>> execute, CancellationToken cancellationToken)
@@ -66,7 +68,9 @@ namespace Dratavo.Data.SqlClient
             await using var connection = new SqlConnection(options.ConnectionString);
             await connection.OpenAsync(cancellationToken);
             await using var command = CreateSqlCommand(connection);
-            return await execute(command);
+            var result = await execute(command);
+            _parameters.ReadOutputs(command);
+            return result;
         }
     }
 }

@@ -15,5 +15,10 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
         /// against it.
         /// </summary>
         Uri BaseAddress { get; }
+
+        /// <summary>
+        /// Drops the token applied to the connection, so the next call goes out with the token applied after this.
+        /// </summary>
+        void ResetClient();
     }
 }

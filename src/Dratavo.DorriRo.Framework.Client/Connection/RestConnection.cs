@@ -27,5 +27,7 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
         }
 
         public Uri BaseAddress => ApiClient.HttpClient.BaseAddress;
+
+        public void ResetClient() => ApplyToken(null);
     }
 }

@@ -44,6 +44,6 @@ internal static class ConnectionExtension
     {
         // The JSON is sent as UTF-8 bytes, and the whole buffer goes out from offset 0.
         var bytes = Encoding.UTF8.GetBytes(message);
-        connection.Send(bytes, 0, bytes.Length);
+        connection.Send(bytes);
     }
 }

@@ -14,7 +14,6 @@ internal class FindDeviceLandanixServiceFactory : IFindDeviceLandanixServiceFact
 {
     public IFindDeviceLandanixService CreateChannel(ICommConnection connection)
     {
-        return ServiceChannelFactory.CreateChannel<IFindDeviceLandanixService>(
-            connection, useLongLog: false, keepAlive: false, useHelloNack: false, requireAuth: true);
+        return ServiceChannelFactory.CreateChannel<IFindDeviceLandanixService>(connection);
     }
 }

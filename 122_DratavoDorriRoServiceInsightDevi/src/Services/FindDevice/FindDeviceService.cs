@@ -39,7 +39,7 @@ internal class FindDeviceService : IFindDeviceXdsService, IFindDeviceService, IP
         _huntSessionManager = huntSessionManager;
         _processors = processors.ToDictionary(p => p.SupportedCommand);
 
-        ServiceChannelFactory.RegisterService<IFindDeviceXdsService>(this, useLongLog: false, CommConnectionsHelper.EnsureAuthenticated);
+        ServiceChannelFactory.RegisterService<IFindDeviceXdsService>(this, false, CommConnectionsHelper.EnsureAuthenticated);
     }
 
     #region IProtocolHandler

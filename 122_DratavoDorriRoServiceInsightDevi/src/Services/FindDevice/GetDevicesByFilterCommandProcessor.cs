@@ -31,10 +31,11 @@ internal class GetDevicesByFilterCommandProcessor : IFindDeviceXdsCommandProcess
 
             var deviceInfoList = JsonSerializer.Deserialize<List<DeviceHuntInfo>>(
                 _findDeviceDataProvider.GetDevicesByFilter(
+                    userId: null,
                     osId: request.OsId,
                     mcId: request.McId,
-                    showOffline: request.ShowOffline ?? false,
-                    selectedFilterJson: selectedFilterJson), options: null);
+                    showOffline: request.ShowOffline ?? 0,
+                    selectedFilter: selectedFilterJson), options: null);
 
             var response = new GetDeviceResponse
             {

@@ -1,14 +1,6 @@
 using System.Security.Principal;
 using Microsoft.Data.SqlClient;
-using Dratavo.Data.Database;
-using Dratavo.DorriRo.Framework.Authorization;
-using Dratavo.DorriRo.Framework.Common.HelperLib.Data;
-using Dratavo.DorriRo.Framework.Common.HelperLib.Extensions;
-using Dratavo.DorriRo.Service.Common.Contracts;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Models;
-using Dratavo.DorriRo.Service.Insight.Shared.DataTransformations;
-using Dratavo.DorriRo.Service.Insight.Shared.ExceptionLogging;
-using Dratavo.DorriRo.Service.Insight.Shared.Interfaces;
 using Landanix.Contracts.Messages.FindDeviceMessages;
 
 namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services.FindDevice;

@@ -4,11 +4,6 @@ using Landanix.Contracts.Messages.FindDeviceMessages;
 
 namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services.FindDevice;
 
-internal interface IFindDeviceLandanixServiceFactory
-{
-    IFindDeviceLandanixService CreateChannel(ICommConnection connection);
-}
-
 /// <summary>
 /// Both members address a device by its string id.
 /// </summary>

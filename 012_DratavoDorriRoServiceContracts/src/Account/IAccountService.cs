@@ -1,0 +1,28 @@
+using Dratavo.Api.Metadata;
+using Dratavo.DorriRo.Framework.Client.Connection;
+
+namespace Dratavo.DorriRo.Service.Contracts.Account
+{
+    /// <summary>
+    /// The account service as other services call it.
+    /// </summary>
+    [ServiceClient("account")]
+    [RoutePrefix("")]
+    public interface IAccountService : IBasicConnection
+    {
+        /// <summary>
+        /// Gets the address of the default device server.
+        /// </summary>
+        [HttpGet]
+        [Route("config/mcUri")]
+        Task<MobiControlUriModel> GetMobiControlUri();
+    }
+
+    /// <summary>
+    /// The address of the device server.
+    /// </summary>
+    public class MobiControlUriModel
+    {
+        public string Uri { get; set; }
+    }
+}

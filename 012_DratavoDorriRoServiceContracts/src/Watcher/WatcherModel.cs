@@ -1,0 +1,9 @@
+namespace Dratavo.DorriRo.Service.Contracts.Watcher;
+
+/// <summary>
+/// A user who watches a ticket.
+/// </summary>
+public class WatcherModel
+{
+    public Guid UserInfoPublicId { get; set; }
+}

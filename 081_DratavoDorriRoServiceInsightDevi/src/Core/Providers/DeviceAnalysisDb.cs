@@ -1,0 +1,7 @@
+namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
+{
+    public enum DeviceAnalysisDb
+    {
+        Cook = 0, DW
+    }
+}

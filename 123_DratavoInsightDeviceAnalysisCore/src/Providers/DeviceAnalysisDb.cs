@@ -1,7 +1,0 @@
-namespace Dratavo.Insight.DeviceAnalysis.Core.Providers
-{
-    public enum DeviceAnalysisDb
-    {
-        Cook = 0, DW
-    }
-}

@@ -1,7 +1,0 @@
-namespace Dratavo.Insight.DeviceAnalysis.Core.Services
-{
-    public interface IGroupsService
-    {
-        string GetByProfileId(int profileId);
-    }
-}

@@ -1,7 +1,0 @@
-namespace DorriRo.Service.Ticket.Model;
-
-public record Attachment
-{
-    public required string FileName { get; init; }
-    public required Stream FileStream { get; init; }
-}

@@ -1,8 +1,0 @@
-namespace DorriRo.Service.Ticket.Model;
-
-public class SearchResult<T> where T : class
-{
-    public IEnumerable<T>? Results { get; set; }
-
-    public int Total { get; set; }
-}
