@@ -69,7 +69,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds
             
             services.AddChatAccessControlService<XdsChatAccessControlService>(() =>
             {
-                var chatConfig = ChatIntegrationConfig.GetConfiguration(useCache: true);
+                var chatConfig = ChatIntegrationConfig.GetConfiguration(refreshCache: false);
                 
                 return Task.FromResult(
                     new Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations.ChatConfiguration
@@ -85,7 +85,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds
             services.AddSingleton<IReadOnlyHostProvider>(c => unityContainer.Resolve<IReadOnlyHostProvider>());
             services.AddSingleton<IConnectionValidator>(c => unityContainer.Resolve<IConnectionValidator>());
             
-            services.AddChatDependencies(chatConnectionString);
+            services.AddChatDependencies(chatConnectionString, SignalingServerType.Xds);
             
             //*** Participant service extensions
             services.AddScoped<IExternalParticipantSearchService, XdsParticipantSearchService>();
@@ -110,7 +110,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds
             
             container.RegisterType<IConfigurationProvider, DefaultConfigurationProvider>(
                 new PerResolveLifetimeManager(),
-                new InjectionConstructor(new ResolvedParameter<ISettingsDataProvider>(),
+                new InjectionConstructor(new ResolvedParameter<Dratavo.DorriRo.Framework.Configuration.Database.Interface.ISettingsDataProvider>(),
                     new InjectionParameter<IEncryptionKey>(null),
                     new ResolvedParameter<int?>("GroupId"),
                     new ResolvedParameter<Guid?>("UserInfoPublicId"),

@@ -16,6 +16,13 @@ namespace Dratavo.DorriRo.Service.Contracts.Account
         [HttpGet]
         [Route("config/mcUri")]
         Task<MobiControlUriModel> GetMobiControlUri();
+
+        /// <summary>
+        /// Gets the read-only address of the ValraNix server.
+        /// </summary>
+        [HttpGet]
+        [Route("config/valraNixUri")]
+        Task<Dratavo.DorriRo.Framework.Model.ValraNixUri> GetValraNixUri();
     }
 
     /// <summary>

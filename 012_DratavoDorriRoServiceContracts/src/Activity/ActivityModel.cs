@@ -43,7 +43,7 @@ public class NoteActivityModel : ActivityModel
     public bool IsResolution { get; set; }
 }
 
-public class AttachmentActivityModel : ActivityModel
+public partial class AttachmentActivityModel : ActivityModel
 {
     public string FileId { get; set; }
 
@@ -74,7 +74,7 @@ public class OutboundEmailActivityModel : ActivityModel
     public string Body { get; set; }
 }
 
-public class DeviceCaptureActivityModel : ActivityModel
+public partial class DeviceCaptureActivityModel : ActivityModel
 {
     public string DeviceId { get; set; }
 
@@ -83,7 +83,7 @@ public class DeviceCaptureActivityModel : ActivityModel
     public string FileData { get; set; }
 }
 
-public class RemoteControlActivityModel : ActivityModel
+public partial class RemoteControlActivityModel : ActivityModel
 {
     public string DeviceId { get; set; }
 }

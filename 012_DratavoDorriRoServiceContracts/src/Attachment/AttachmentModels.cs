@@ -9,7 +9,7 @@ public class AttachmentModel
 
     public string FileName { get; set; }
 
-    public long FileSize { get; set; }
+    public long? FileSize { get; set; }
 }
 
 /// <summary>

@@ -19,5 +19,11 @@ namespace Dratavo.DorriRo.Service.Contracts.Email
         /// </summary>
         [DataMember(Name = "name")]
         public string? Name { get; set; }
+
+        /// <summary>
+        /// The user the address belongs to, when it is a user's
+        /// </summary>
+        [DataMember(Name = "userInfoPublicId")]
+        public Guid? UserInfoPublicId { get; set; }
     }
 }

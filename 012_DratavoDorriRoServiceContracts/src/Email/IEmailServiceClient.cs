@@ -16,7 +16,15 @@ namespace Dratavo.DorriRo.Service.Contracts.Email
         /// </summary>
         [HttpPost]
         [Route("{outboundEmailConfigId}")]
-        Task SendNotification([FromBody] NotificationEmailModel model, int outboundEmailConfigId);
+        Task<OutboundEmailModel> SendNotification([FromBody] NotificationEmailModel model, int outboundEmailConfigId);
+
+        [HttpPost]
+        [Route("group/{groupId}")]
+        Task<OutboundEmailModel> SendNotificationUsingTicketGroup(int groupId, [FromBody] NotificationEmailModel model, bool isSystem);
+
+        [HttpGet]
+        [Route("group/{groupId}/outbound")]
+        Task<OutboundEmailConfiguration> GetOutboundEmailGroupAssociation(int groupId);
 
         [HttpPost]
         [Route("inbound/start")]

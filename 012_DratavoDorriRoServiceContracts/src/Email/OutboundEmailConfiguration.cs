@@ -14,5 +14,10 @@ namespace Dratavo.DorriRo.Service.Contracts.Email
         /// The sender's display name
         /// </summary>
         public string? FromName { get; set; }
+
+        /// <summary>
+        /// Whether outbound e-mail is on for the group
+        /// </summary>
+        public bool IsEnabled { get; set; }
     }
 }

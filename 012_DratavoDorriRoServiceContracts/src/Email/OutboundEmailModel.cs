@@ -26,5 +26,11 @@ namespace Dratavo.DorriRo.Service.Contracts.Email
         /// </summary>
         [DataMember(Name = "hasReplyDelimiter")]
         public bool HasReplyDelimiter { get; set; }
+
+        /// <summary>
+        /// Names of the files attached to every e-mail of this kind
+        /// </summary>
+        [DataMember(Name = "staticAttachments")]
+        public IEnumerable<string> StaticAttachments { get; set; } = new List<string>();
     }
 }

@@ -57,6 +57,15 @@ namespace Dratavo.DorriRo.Service.Contracts.Reports
         [JsonIgnore]
         [Newtonsoft.Json.JsonIgnore]
         public int Count => new object[] { MostLeast, TopN, SortAttribute, SortDirection, SkipEntries, TakeEntries }.Count(v => v != null);
+
+        /// <summary>
+        /// The filters that are set, by name.
+        /// </summary>
+        public Dictionary<string, object> ToDictionary() => new (string Name, object Value)[]
+            {
+                (nameof(MostLeast), MostLeast), (nameof(TopN), TopN), (nameof(SortAttribute), SortAttribute),
+                (nameof(SortDirection), SortDirection), (nameof(SkipEntries), SkipEntries), (nameof(TakeEntries), TakeEntries)
+            }.Where(f => f.Value != null).ToDictionary(f => f.Name, f => f.Value);
     }
 
     /// <summary>

@@ -39,6 +39,8 @@ namespace Dratavo.DorriRo.Service.Contracts.Reports
         public string BaselineId { get; set; }
 
         public Dictionary<string, ReportPageCascadingFilterDto> CascadingFilters { get; set; }
+
+        public ReportSelectedDevice SelectedDeviceInfo { get; set; }
     }
 
     public record ReportChildPageConfig
@@ -68,6 +70,10 @@ namespace Dratavo.DorriRo.Service.Contracts.Reports
         public Dictionary<string, ReportPageCascadingFilterDto> CascadingFilters { get; set; } = new();
 
         public ReportDateRange Date { get; set; }
+
+        public int? ShiftId { get; set; }
+
+        public ReportMcGroup McGroup { get; set; }
     }
 
     public record ReportDateRange
@@ -89,5 +95,13 @@ namespace Dratavo.DorriRo.Service.Contracts.Reports
         public string DataRequestKey { get; set; }
 
         public string FilterIdx { get; set; }
+
+        public ReportCascade Cascade { get; set; }
+
+        public string FilterType { get; set; }
+
+        public ReportTag Tag { get; set; }
+
+        public double? Timestamp { get; set; }
     }
 }

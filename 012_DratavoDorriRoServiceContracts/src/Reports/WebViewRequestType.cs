@@ -9,8 +9,5 @@ namespace Dratavo.DorriRo.Service.Contracts.Reports
         FormatTableToCSV,
         FormatCsvForExport,
         FormatCustomCsvForExportRequest,
-        PdfReport,
-        ExportCSV,
-        GetCustomCsvs,
     }
 }

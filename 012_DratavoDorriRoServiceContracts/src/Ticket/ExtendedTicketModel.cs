@@ -5,7 +5,7 @@ namespace Dratavo.DorriRo.Service.Contracts.Ticket;
 /// <summary>
 /// A ticket with its prefixed id and associated devices.
 /// </summary>
-public class ExtendedTicketModel : TicketModel
+public partial class ExtendedTicketModel : TicketModel
 {
     public string PrefixedTicketId { get; set; }
 

@@ -21,6 +21,18 @@ public class TicketModel
 
     public Guid? ReporterPublicId { get; set; }
 
+    public string ReportedMethod { get; set; }
+
+    public bool IsReporterSubscribed { get; set; }
+
+    public Guid? AssigneeId { get; set; }
+
+    public Guid? AssigneePublicId { get; set; }
+
+    public bool IsAssigneeSubscribed { get; set; }
+
+    public Guid? ResolutionUserPublicId { get; set; }
+
     public string CreationUser { get; set; }
 
     public Guid? CreationUserId { get; set; }

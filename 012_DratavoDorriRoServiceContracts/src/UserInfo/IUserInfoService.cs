@@ -18,4 +18,11 @@ public interface IUserInfoService : IBasicConnection
     [HttpGet]
     [Route("current")]
     Task<UserInfoModel> GetCurrentUser();
+
+    [HttpGet]
+    [Route("search")]
+    Task<List<UserInfoModel>> SearchUserInfo(string searchString = null, IEnumerable<Guid> userInfoIds = null, string firstName = null,
+        string lastName = null, bool includeLdap = false, string groupName = null, string order = null, bool includeDisabled = false,
+        bool includeLocal = true, string fields = null, bool includeAnonymous = false, bool includeManual = true, int take = 0,
+        bool exactMatch = false);
 }

@@ -6,4 +6,8 @@ namespace Dratavo.DorriRo.Service.Contracts.Watcher;
 public class WatcherModel
 {
     public Guid UserInfoPublicId { get; set; }
+
+    public string ElementId { get; set; }
+
+    public string ElementType { get; set; }
 }

@@ -529,7 +529,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Controllers
                 ((IBasicConnection)mcConnection).Connection.ApplyToken(mcToken.Token, mcToken.TokenType);
 
                 var installedAppsInfo =
-                    await mcConnection.GetInstalledApplications(device.McDeviceId, isCommandMode: false);
+                    await mcConnection.GetInstalledApplications(device.McDeviceId, isForRc: false);
 
                 // Both the agent and the chat app must be present. The else branch below means the
                 // agent was found and only the chat app is missing.

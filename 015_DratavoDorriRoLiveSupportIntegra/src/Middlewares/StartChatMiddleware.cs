@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Dratavo.DorriRo.ExternalIncident;
 using Dratavo.DorriRo.Service.Account.RestApi.Services;
+using Dratavo.DorriRo.Service.Contracts.Account;
 
 namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Middlewares
 {

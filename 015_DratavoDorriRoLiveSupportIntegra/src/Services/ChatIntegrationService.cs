@@ -287,7 +287,7 @@ public class ChatIntegrationService : IChatIntegrationService
         // preferred in the busy report. The room type tells the caller what kind of session holds
         // the device.
         var registeredParticipant = registeredParticipants.OrderBy(x => x.ExternalId == userPublicId.ToString()).First(p => p.Type == ParticipantType.Member);
-        throw new ParticipantAlreadyInSessionException(registeredParticipant.Id, request.DeviceId) { ChatSessionType = deviceRoom.RoomType };
+        throw new ParticipantAlreadyInSessionException(registeredParticipant.Id, request.DeviceId) { ChatSessionType = deviceRoom.RoomType == RoomType.SupportRequest ? Framework.Client.LiveSupport.Enums.ChatSessionTypes.SupportRequest : Framework.Client.LiveSupport.Enums.ChatSessionTypes.Adhoc };
     }
 
     /// <inheritdoc/>

@@ -7,6 +7,7 @@ using Dratavo.DorriRo.Framework.Security.UserAccessControl;
 using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
 using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions.Configurations;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
+using IAccessControlService = Dratavo.DorriRo.Framework.Security.UserAccessControl.IAccessControlService;
 
 namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Services
 {

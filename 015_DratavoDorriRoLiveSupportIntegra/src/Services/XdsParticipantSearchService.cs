@@ -86,7 +86,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Services
 
                 _deviceService.Connection.ApplyToken(token);
 
-                var result = await _deviceService.GetDevices(deviceName: searchString);
+                var result = await _deviceService.GetDevices(searchText: searchString);
                 return result.Select(r => new DeviceUserEntity
                 {
                     ExternalId = r.McDeviceId,

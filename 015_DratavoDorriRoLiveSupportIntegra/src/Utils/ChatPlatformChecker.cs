@@ -66,8 +66,8 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Utils
         {
             return device.Family switch
             {
-                DeviceFamilies.Android or DeviceFamilies.AndroidPlus => AndroidChatPlatformChecker.Instance,
-                DeviceFamilies.WindowsDesktop or DeviceFamilies.WindowsModernDesktop or DeviceFamilies.WindowsPhone => WindowsChatPlatformChecker.Instance,
+                PlatformUtility.AndroidFamily or PlatformUtility.AndroidPlusFamily => AndroidChatPlatformChecker.Instance,
+                PlatformUtility.WindowsDesktopFamily or PlatformUtility.WindowsModernDesktopFamily or PlatformUtility.WindowsPhoneFamily => WindowsChatPlatformChecker.Instance,
                 _ => null
             };
         }

@@ -1,5 +1,4 @@
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
-using Dratavo.DorriRo.LiveSupport.Share.Model.Platform;
 
 namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Utils
 {

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Dratavo.DorriRo.Framework.MobiControl.Client.Models;
 using Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Interfaces;
-using Dratavo.DorriRo.LiveSupport.Integration.Xds.ChatApplicationProvisioning.HandleLiveSupportChatApplicationProvisioning;
 
 namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Utils;
 

@@ -7,4 +7,5 @@ public enum ChatSessionTypes
 {
     Adhoc = 0,
     SupportRequest = 1,
+    HelpDesk = 2,
 }

@@ -35,7 +35,7 @@ namespace Dratavo.DorriRo.Service.Search.RestApi.Controllers
         [HttpGet]
         [Route("devices/{deviceId}/tickets")]
         public Task<SearchResult<LegacyTicketModel>> GetTicketWithAssociatedDevicesAsync(
-            [FromQuery] string deviceId,
+            [FromRoute] string deviceId,
             [ModelBinder(typeof(FilterModelBinder<ExtendedTicketModel>))]
             FilterCollection<ExtendedTicketModel> filter = null,
             [FromQuery] string order = null,

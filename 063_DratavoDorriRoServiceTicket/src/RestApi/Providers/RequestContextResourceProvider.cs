@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 
 namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
 {
-    using AccessControl.Providers;
+    using Framework.AccessControl.Providers;
     using Framework.Core;
 
     /// <summary>

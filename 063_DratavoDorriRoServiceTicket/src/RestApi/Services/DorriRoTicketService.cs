@@ -232,9 +232,9 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Services
       activity.CreationUserPublicId = userId;
       // An existing activity still marked Pending is moved to Modified so the sync side treats the
       // edit as a change to something already queued, not as a fresh item.
-      if(activity.ActivityId.HasValue && activity.SyncStatus == SyncStatus.Pending)
+      if(activity.ActivityId.HasValue && activity.SyncStatus == ActivitySyncStatus.Pending)
       {
-        activity.SyncStatus = SyncStatus.Modified;
+        activity.SyncStatus = ActivitySyncStatus.Modified;
       }
 
       switch (activity)
@@ -537,6 +537,37 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Services
         new Claim("Service", "Device")));
       var device = await deviceService.GetDevice(deviceId);
       return device;
+    }
+
+    public Dictionary<Guid, Attachment> GetActivityAttachments(IReadOnlyCollection<ActivityEntity> activities, bool includeSha256 = false)
+    {
+      ArgumentNullException.ThrowIfNull(activities);
+      var result = new Dictionary<Guid, Attachment>();
+      foreach (var activity in activities)
+      {
+        // A file activity gives its one file; a device capture gives its files zipped together.
+        var (fileName, stream) = activity.Details switch
+        {
+          FileActivityDetails file => (file.FileName, GetFileStream(file.FileId)),
+          DeviceCaptureActivityDetails capture when !capture.Files.IsNullOrEmpty() =>
+            (capture.ZipFileName ?? string.Format(CultureInfo.InvariantCulture, "activity-{0}.zip", activity.ActivityId), GetZipTicketAttachments(capture.Files)),
+          _ => (null, null)
+        };
+        if (stream is null)
+        {
+          continue;
+        }
+
+        if (includeSha256)
+        {
+          // The content hash goes into the name, so the same file is recognised wherever it lands.
+          fileName = string.Format(CultureInfo.InvariantCulture, "{0}_{1}{2}", Path.GetFileNameWithoutExtension(fileName), HashExistingFile(stream), Path.GetExtension(fileName));
+        }
+
+        result[activity.ReferenceId] = new Attachment { FileName = fileName, FileStream = stream };
+      }
+
+      return result;
     }
 
     private static string HashExistingFile(Stream stream)
