@@ -8,6 +8,8 @@ using Dratavo.DorriRo.Service.Email.RestApi.Providers;
 
 namespace Backend.Tests.Email;
 
+// Reading a received message asks the process-wide feature toggles, which other tests set.
+[Collection(Backend.Tests.SystemManagement.SystemServiceCollection.Name)]
 public class EmailModelTests
 {
     private static readonly OutboundEmailConfiguration Outbound = new() { Email = "helpdesk@example.com", FromName = "Help desk" };
