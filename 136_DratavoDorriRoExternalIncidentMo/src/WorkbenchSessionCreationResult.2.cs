@@ -69,7 +69,8 @@ namespace Dratavo.DorriRo.ExternalIncident.Model
         REMOTE_CONTROL_DEVICE = DeviceRemoteControl,
         PREVIEW = Preview,
         PreviewActivity = Preview,
-        OPEN_DEVICE_DETAILS = OpenMCDeviceDetails
+        OPEN_DEVICE_DETAILS = OpenMCDeviceDetails,
+        ViewDeviceController = OpenMCDeviceDetails
     }
 
     public enum ReconcileStatus

@@ -3,7 +3,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Models
   /// <summary>
   /// Immutable pair of a device id and the source it came from.
   /// </summary>
-  internal sealed class DeviceInfo
+  internal sealed partial class DeviceInfo
   {
     public string DeviceId { get; }
     public DeviceSource DeviceSource { get; }

@@ -20,5 +20,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Models
         /// Corresponds to: <see cref="Dratavo.DorriRo.Service.Contracts.Device.DeviceLocation.ExternalMobiControl"/>
         /// </summary>
         ExternalMobiControl = 4,
+
+        AndroidIntegratedBrowser = 8,
     }
 }

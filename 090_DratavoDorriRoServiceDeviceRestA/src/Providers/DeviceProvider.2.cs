@@ -9,16 +9,13 @@ using Dratavo.DorriRo.Framework.Configuration;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.Framework.MobiControl.Client.Models;
-using Dratavo.DorriRo.Framework.RestApi.Authorization;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Session;
 using Dratavo.DorriRo.Service.Account.RestApi;
 using Dratavo.DorriRo.Service.Contracts.Account;
 using Dratavo.DorriRo.Service.Contracts.Device;
 using Dratavo.DorriRo.Service.Contracts.Location;
-using Dratavo.DorriRo.Service.Contracts.Team;
 using Dratavo.DorriRo.Service.Device.Database.Interface;
-using Dratavo.DorriRo.Service.Device.RestApi.UnmanagedDevices;
 
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 {

@@ -24,7 +24,6 @@ using Dratavo.DorriRo.Framework.MobiControl.Client.Models;
 using Dratavo.DorriRo.Framework.MobiControl.Model;
 using Dratavo.DorriRo.Framework.Messaging;
 using Dratavo.DorriRo.Framework.Security;
-using Dratavo.DorriRo.Framework.Security.Claims;
 using Dratavo.DorriRo.Framework.Security.Extensions;
 using Dratavo.DorriRo.Framework.Session.Services;
 using Dratavo.DorriRo.Service.Contracts.Device;

@@ -1,20 +1,15 @@
 using Polly;
 using Dratavo.Utilities;
-using Dratavo.DorriRo.Framework.Client.Exceptions;
 using Dratavo.DorriRo.Framework.Client.Models;
 using Dratavo.DorriRo.Framework.Client.Providers;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.Framework.MobiControl.Client.Models;
 using Dratavo.DorriRo.Framework.MobiControl.Model;
-using Dratavo.DorriRo.Framework.Task;
 using Dratavo.DorriRo.Service.Device.Database.Interface;
 using Dratavo.DorriRo.Service.Contracts.Account;
 using Dratavo.DorriRo.Service.Contracts.Device;
-using Dratavo.DorriRo.Service.Contracts.Exceptions.Device;
 using Dratavo.DorriRo.Service.Device.RestApi.Models;
-using Dratavo.DorriRo.Service.Device.RestApi.Models.Compliances;
-using Dratavo.DorriRo.Service.Device.RestApi.Models.Connectivity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -23,10 +18,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.DorriRo.Framework.MobiControl.Control.Models;
-using Dratavo.DorriRo.Service.Device.RestApi.Models.Filters;
-using Dratavo.DorriRo.Service.Device.RestApi.Models.ThirdPartyApps;
-using Dratavo.DorriRo.Service.Device.RestApi.Models.DirectDownload;
 using DeviceDataColumns = Dratavo.DorriRo.Service.Device.Database.Interface.DeviceDataColumns;
 
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers;
@@ -136,7 +127,7 @@ public partial class DeviceProvider : IDeviceProvider
         foreach (var requestedDevice in duplicatesRemovedDevices.Skip(skipResult).Take(take))
         {
             //Get device attributes individually since these cannot be returned through search
-            requestedDevice.Device = mcPublicService.GetDevice(requestedDevice.Device.DeviceId, includeCustomAttributes: false).Result;
+            requestedDevice.Device = mcPublicService.GetDevice(requestedDevice.Device.DeviceId, false).Result;
             var device = ConvertToDeviceModel(requestedDevice.Device, mcConnectionId, mcVersion);
             resultDevices.Add(device);
         }
@@ -567,7 +558,7 @@ public partial class DeviceProvider : IDeviceProvider
     {
         Dictionary<string, string> tokens = new Dictionary<string, string>();
         // A repeated id makes Dictionary.Add throw.
-        foreach (var mcConnectionId in connectionIds)
+        foreach (var mcConnectionId in connectionIds ?? await AllConnectionIdsAsync())
         {
             b.DebugFormat("GetExternalMcTokens mcConnectionId:'{0}'", mcConnectionId);
             // The default id is matched by its invariant string and skipped when excludeDefault is

@@ -1,5 +1,4 @@
 using log4net;
-using MobiControl.Extensions;
 using Dratavo.Utilities.Extensions;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.MobiControl;

@@ -8,8 +8,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
-using MobiControl;
-using MobiControl.Client.Models;
 using Newtonsoft.Json;
 using Polly;
 using Dratavo.Utilities.Extensions;
@@ -25,14 +23,9 @@ using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Service.Account.RestApi;
 using Dratavo.DorriRo.Service.Contracts;
 using Dratavo.DorriRo.Service.Contracts.Device;
-using Dratavo.DorriRo.Service.Device.Configuration;
-using Dratavo.DorriRo.Service.Device.Configuration.DeviceCheckin;
-using Dratavo.DorriRo.Service.Device.Connection;
 using Dratavo.DorriRo.Service.Device.Database;
 using Dratavo.DorriRo.Service.Device.Database.Interface;
-using Dratavo.DorriRo.Service.Device.RestApi.Configuration;
 using Dratavo.DorriRo.Service.Device.RestApi.Models;
-using Dratavo.DorriRo.Service.Device.RestApi.Utilities;
 
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 {
@@ -96,7 +89,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // The watcher is started before the action is sent, so it is already running when
                 // the device responds. currentTimeSpan, taken at entry, is passed as the start
                 // time.
-                deviceCheckingResult = DeviceWatcherService.WatchDevice(device.McDeviceId, timoutInMillisecons, currentTimeSpan, mcConnections, assumeRoleTokenId);
+                deviceCheckingResult = DeviceWatcherService.WatchDevice(device.McDeviceId, timoutInMillisecons, currentTimeSpan, mcConnections?.Keys, assumeRoleTokenId);
             }
 
             Task actionResult;
@@ -311,7 +304,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // compared ignoring case.
                 var dorriRoApplication = installedApplications is null
                     ? false
-                    : installedApplications.Any(ia => string.Equals(ia.ApplicationName, dorriRoAgentName, StringComparison.InvariantCultureIgnoreCase));
+                    : installedApplications.Any(ia => string.Equals(ia.Name, dorriRoAgentName, StringComparison.InvariantCultureIgnoreCase));
 
                 dev.HasDorriroAgent = dorriRoApplication;
             }

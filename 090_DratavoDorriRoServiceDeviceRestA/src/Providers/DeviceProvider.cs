@@ -29,7 +29,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
     using Dratavo.DorriRo.Service.Contracts.DeviceWatcher;
     using Dratavo.DorriRo.Service.Device.Database.Interface;
     using Dratavo.DorriRo.Service.Device.RestApi.Models;
-    using Dratavo.DorriRo.Service.Device.RestApi.Subscriptions;
 
     using Newtonsoft.Json;
 

@@ -14,7 +14,6 @@ using Polly.Retry;
 using Polly.Timeout;
 using Log = log4net;
 using System.Security.Claims;
-using Dratavo.DorriRo.Framework.Client.Session;
 using Unity;
 
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers

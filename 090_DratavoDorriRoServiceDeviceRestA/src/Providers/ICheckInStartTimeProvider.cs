@@ -4,7 +4,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
     using System.Threading.Tasks;
 
     using Dratavo.DorriRo.Framework.Core;
-    using Dratavo.DorriRo.Framework.Core.DataTypes;
     using Dratavo.DorriRo.Framework.MobiControl.Client;
 
     /// <summary>

@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using log4net;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Dratavo.DorriRo.Device.RestApi.Controllers;
 using Dratavo.DorriRo.ExternalIncident.Model;
-using Dratavo.DorriRo.ExternalIncident.RestApi.Extensions;
 using Dratavo.DorriRo.ExternalIncident.RestApi.Models;
 using Dratavo.DorriRo.Framework.Core.Attributes;
 using Dratavo.DorriRo.Framework.RestApi.Controllers;
@@ -16,7 +14,6 @@ using Dratavo.DorriRo.Framework.RestApi.Results;
 using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Extensions;
-using Dratavo.DorriRo.Service.Ticket.Model.BuiltIn.DTOs;
 
 namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
 {

@@ -95,7 +95,7 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
                     return BadRequest("Invalid RequestUri");
                 }
 
-                var result = await _workbenchService.ExternalCreateOrGetWorkbench(IntegrationType.HelixGridWeb, (ClaimsIdentity)User.Identity!, request);
+                var result = await _workbenchService.ExternalCreateOrGetWorkbench(IntegrationType.ExternalIncidents, (ClaimsIdentity)User.Identity!, request);
 
                 // The launch URL is this request's own absolute URI plus the launch_id query, so
                 // the GET launch endpoint below must stay on the same route as this POST.

@@ -124,7 +124,7 @@ public class WorkbenchController(
         var dorriroSessionId = GetDorriRoSessionId();
         await workbenchService.UpdateWorkbenchWithExternalDevices(userId, session);
         await workbenchService.UpdateWorkbenchSessionExternalWatermark(session);
-        var ticket = await dorriRoTicketService.GetTicketUpdateDevices(session.TicketId, (ClaimsIdentity)User.Identity!, minimalDeviceInfo: false);
+        var ticket = await dorriRoTicketService.GetTicketUpdateDevices(session.TicketId, (ClaimsIdentity)User.Identity!, isWfsRole: false);
         if (ticket == null)
         {
             throw new NotFoundException();
@@ -253,7 +253,7 @@ public class WorkbenchController(
         activity.ExternalUserId = workbenchSession.ExternalUserId;
         await workbenchService.CheckWatermark(workbenchSession.TicketReferenceId, watermark);
 
-        var ticket = await dorriRoTicketService.GetTicketUpdateDevices(workbenchSession.TicketId, (ClaimsIdentity)User.Identity!, minimalDeviceInfo: false);
+        var ticket = await dorriRoTicketService.GetTicketUpdateDevices(workbenchSession.TicketId, (ClaimsIdentity)User.Identity!, isWfsRole: false);
         var deviceId = activity.ActivityType switch
         {
             "devicecapture" => ((DeviceCaptureActivityModel)activity).DeviceId,

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Dratavo.DorriRo.ExternalIncident.Model;
-using Dratavo.DorriRo.ExternalIncident.Model.Sync;
 
 namespace Dratavo.DorriRo.ExternalIncident.RestApi.Models;
 

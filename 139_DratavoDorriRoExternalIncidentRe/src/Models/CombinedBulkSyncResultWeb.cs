@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dratavo.DorriRo.ExternalIncident.Model.Sync;
 
 namespace Dratavo.DorriRo.ExternalIncident.RestApi.Models;
 

@@ -1,4 +1,3 @@
-using Dratavo.DorriRo.ExternalIncident.RestApi.Date;
 
 namespace Dratavo.DorriRo.ExternalIncident.RestApi.Models;
 

@@ -4,4 +4,5 @@ public record Attachment
 {
     public required string FileName { get; init; }
     public required Stream FileStream { get; init; }
+    public string Hash { get; init; }
 }
