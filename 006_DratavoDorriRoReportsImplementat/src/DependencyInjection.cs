@@ -3,6 +3,7 @@ using System.Security.Principal;
 using Microsoft.AspNetCore.Http;
 using Dratavo.DorriRo.Reports.Implementation.Utils;
 using Dratavo.DorriRo.Reports.Utils;
+using Dratavo.DorriRo.Framework.Security.UserAccessControl;
 using Dratavo.DorriRo.Service.Account.RestApi.Authorization;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services;
 using Unity;

@@ -517,7 +517,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                 var currentReport = report;
                 if (report.ReportType == ReportType.Custom)
                 {
-                    upgradedDefinition = UpgradeDashboard(report.Definition);
+                    upgradedDefinition = UpgradeDashboard(DeserializeReportDefinition(report.Definition));
 
                     currentReport = report with
                     {
@@ -647,7 +647,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
         {
             string name = report.Name;
 
-            upgradedDefinition = report.Definition;
+            upgradedDefinition = DeserializeReportDefinition(report.Definition);
             upgradedBaselineId = report.BaselineId;
 
             // Only a baseline found in Constants.BaselineMappings is reworked; for any other
@@ -671,7 +671,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                     report = report with { ReportType = ReportType.Custom, OsId = null, ConnectionName = @"TBITS" };
                     a.Warn($"This Report '{report.Name}' is not a Supported report anymore");
                     name = $"{report.Name} BAD";
-                    upgradedDefinition = UpgradeDashboard(report.Definition);
+                    upgradedDefinition = UpgradeDashboard(DeserializeReportDefinition(report.Definition));
                     upgradedBaselineId = AuthConstants.OldBaselineId;
 
                     // Names are counted per "<name> Test" key across the whole upgrade batch. The
@@ -727,7 +727,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
 
                 // Each chart is matched to a live chart by id first and by chart format second, so
                 // the ids stored after the upgrade come from the live configuration.
-                var charts = report.Definition.Charts.Select(chartEle =>
+                var charts = upgradedDefinition.Charts.Select(chartEle =>
                 {
                     var id = chartEle.Id;
                     var chartConfig = GetChartById(liveCharts.Values, id) ??
@@ -747,16 +747,16 @@ namespace Dratavo.DorriRo.Reports.Implementation
                     };
                 }).ToArray();
 
-                upgradedDefinition = report.Definition with
+                upgradedDefinition = upgradedDefinition with
                 {
-                    AppConfig = report.Definition.AppConfig!,
+                    AppConfig = upgradedDefinition.AppConfig!,
                     PageConfig = null,
                     Charts = charts,
                     ChildPageConfig = null,
-                    DataRequest = report.Definition.DataRequest with
+                    DataRequest = upgradedDefinition.DataRequest with
                     {
-                        Charts = report.Definition.DataRequest.Charts,
-                        CascadingFilters = report.Definition.DataRequest.CascadingFilters!
+                        Charts = upgradedDefinition.DataRequest.Charts,
+                        CascadingFilters = upgradedDefinition.DataRequest.CascadingFilters!
                     }
                 };
 

@@ -19,5 +19,15 @@ namespace FluentScheduler
         {
             _schedule.Interval = TimeSpan.FromSeconds(_interval);
         }
+
+        public void Minutes()
+        {
+            _schedule.Interval = TimeSpan.FromMinutes(_interval);
+        }
+
+        public void Hours()
+        {
+            _schedule.Interval = TimeSpan.FromHours(_interval);
+        }
     }
 }

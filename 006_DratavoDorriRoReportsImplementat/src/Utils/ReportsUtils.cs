@@ -377,6 +377,16 @@ namespace Dratavo.DorriRo.Reports.Implementation.Utils
     /// <summary>
     /// Escapes a value for CSV output.
     /// </summary>
+    /// <inheritdoc/>
+    /// <remarks>The profiles' custom-report settings are stored nowhere in this tree.</remarks>
+    public Task UpdateCustomReportSetting(string name, int profileId, string baselineId, bool isPinnedToDashboard)
+      => throw new NotSupportedException("Custom report settings are not stored by this build.");
+
+    /// <inheritdoc/>
+    /// <remarks>The profiles' custom-report settings are stored nowhere in this tree.</remarks>
+    public void AddDashboardsToCustomReport(int profileId, ProfileType profileTypeId, string name, OIReportDefinition definition)
+      => throw new NotSupportedException("Custom report settings are not stored by this build.");
+
     private static string EscapeCsv(string value)
     {
       var safe = value ?? string.Empty;
@@ -388,7 +398,7 @@ namespace Dratavo.DorriRo.Reports.Implementation.Utils
     /// </summary>
     private static string Localize(string key, CultureInfo language)
     {
-      return Resources.ResourceManager.GetString(key, language) ?? key;
+      return Properties.Resources.ResourceManager.GetString(key, language) ?? key;
     }
   }
 }

@@ -11,6 +11,7 @@ using Dratavo.DorriRo.Framework.RestApi.Controllers;
 using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Service.Account.RestApi.Services;
+using Dratavo.DorriRo.Service.Contracts.Account;
 using Dratavo.DorriRo.Service.Contracts.Activity;
 using Dratavo.DorriRo.Service.Contracts.RemoteControl;
 using Dratavo.DorriRo.Service.RemoteControl.Providers;

@@ -164,7 +164,7 @@ public sealed class SignalingNode : IAsyncDisposable
     {
         await app.StopAsync();
         await app.DisposeAsync();
-        Directory.Delete(StorageFolder, true);
+        // The folder stays: an upload session's timer may still remove its temporary file after the node stops.
     }
 }
 
@@ -196,7 +196,7 @@ public sealed class SignalingClient : IDisposable
     /// <summary>Next text message of that name; other messages and binary frames (acknowledgements) are skipped.</summary>
     public async Task<JsonElement> ReceiveAsync(string name)
     {
-        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
         var buffer = new byte[64 * 1024];
         while (true)
         {

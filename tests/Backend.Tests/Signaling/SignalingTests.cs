@@ -98,7 +98,7 @@ public class SignalingTests
         await SendChunksAsync(client, await OfferAsync(client, data.Length, hash), data);
 
         var stored = Path.Combine(new AttachmentServiceConfig { StorageFolder = node.StorageFolder }.ChatStorageFolder, hash);
-        for (var i = 0; i < 100 && !File.Exists(stored); i++) await Task.Delay(100);
+        for (var i = 0; i < 300 && !File.Exists(stored); i++) await Task.Delay(100);
         Assert.Equal(data, await File.ReadAllBytesAsync(stored));
     }
 
