@@ -177,6 +177,9 @@ public sealed class SignalingClient : IDisposable
     public Guid UserId { get; } = Guid.NewGuid();
     public Guid ConnectionId { get; private set; }
 
+    /// <summary>Called with each binary frame that <see cref="ReceiveAsync"/> passes over.</summary>
+    public Func<byte[], Task> OnBinary { get; set; }
+
     public static async Task<SignalingClient> ConnectAsync(SignalingNode node)
     {
         var client = new SignalingClient();
@@ -193,7 +196,7 @@ public sealed class SignalingClient : IDisposable
 
     public Task SendAsync(byte[] frame) => socket.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None);
 
-    /// <summary>Next text message of that name; other messages and binary frames (acknowledgements) are skipped.</summary>
+    /// <summary>Next text message of that name; other messages are skipped, binary frames go to <see cref="OnBinary"/>.</summary>
     public async Task<JsonElement> ReceiveAsync(string name)
     {
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
@@ -201,7 +204,11 @@ public sealed class SignalingClient : IDisposable
         while (true)
         {
             var result = await socket.ReceiveAsync(buffer, timeout.Token);
-            if (result.MessageType != WebSocketMessageType.Text) continue;
+            if (result.MessageType != WebSocketMessageType.Text)
+            {
+                if (OnBinary != null) await OnBinary(buffer[..result.Count]);
+                continue;
+            }
             var message = JsonDocument.Parse(buffer.AsMemory(0, result.Count)).RootElement.Clone();
             if (message.GetProperty("typ").GetString() == name) return message;
         }

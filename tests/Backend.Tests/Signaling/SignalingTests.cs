@@ -76,14 +76,19 @@ public class SignalingTests
         return answer.GetProperty("id").GetGuid();
     }
 
-    /// <summary>Binary data frame: type 0, the session id big-endian, the chunk index little-endian, the bytes.</summary>
+    /// <summary>
+    /// Binary data frame: type 0, the session id big-endian, the chunk index little-endian, the bytes.
+    /// As a sender does, the chunks that a non-acknowledgement (type 2) lists are sent again.
+    /// </summary>
     private static async Task SendChunksAsync(SignalingClient client, Guid session, byte[] data)
     {
-        for (var i = 0; i * 100 < data.Length; i++)
+        Task SendChunk(long i) =>
+            client.SendAsync([0, .. session.ToByteArray(bigEndian: true), .. BitConverter.GetBytes(i), .. data.Skip((int)i * 100).Take(100)]);
+        client.OnBinary = async frame =>
         {
-            var chunk = data.Skip(i * 100).Take(100).ToArray();
-            await client.SendAsync([0, .. session.ToByteArray(bigEndian: true), .. BitConverter.GetBytes((long)i), .. chunk]);
-        }
+            for (var at = 17; frame[0] == 2 && at + 8 <= frame.Length; at += 8) await SendChunk(BitConverter.ToInt64(frame, at));
+        };
+        for (var i = 0; i * 100 < data.Length; i++) await SendChunk(i);
     }
 
     [Fact]
@@ -96,6 +101,7 @@ public class SignalingTests
         var hash = Convert.ToHexString(SHA256.HashData(data));
 
         await SendChunksAsync(client, await OfferAsync(client, data.Length, hash), data);
+        _ = client.ReceiveAsync("FILE_PROGRESS");
 
         var stored = Path.Combine(new AttachmentServiceConfig { StorageFolder = node.StorageFolder }.ChatStorageFolder, hash);
         for (var i = 0; i < 300 && !File.Exists(stored); i++) await Task.Delay(100);
