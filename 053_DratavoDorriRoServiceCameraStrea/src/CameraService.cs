@@ -50,7 +50,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
     {
         foreach (var stream in activeStreams.Where(s => s.Value.Xva.ComponentId == componentId))
         {
-            stream.Value.Connection.Close();
+            stream.Value.Connection.Disconnect();
             activeStreams.TryRemove(stream.Key, out _);
         }
     }
@@ -106,7 +106,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
 
             if (message is CameraMuxMessage muxMessage)
             {
-                _ = muxMessage.Deserialize(stream);
+                muxMessage.Deserialize(stream);
                 if (muxMessage.MuxSubMessage == null)
                 {
                     log.ErrorFormat("CameraMuxMessage received on connection {0} was parsed successfully but sub message is null", connection.RemoteEndPointAsString);
@@ -197,12 +197,12 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         if (streamResult.Result)
         {
             log.InfoFormat("Stream XDS#{0} -> XVA#{1} has started for streaming", streamContext.XdsStreamId, streamContext.XvaStreamId);
-            SendMessageToCamera(connection, returnMessage, muxMessage.MessageHeader.SequentialId);
+            SendMessageToCamera(connection, returnMessage, (uint)muxMessage.Sequence);
         }
         else
         {
             log.Warn("Error occured when starting stream");
-            SendErrorMessageToCamera(connection, returnMessage, muxMessage.MessageHeader.SequentialId);
+            SendErrorMessageToCamera(connection, returnMessage, (uint)muxMessage.Sequence);
         }
     }
 
@@ -224,7 +224,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
     {
         var cameraInfo = MapCameraInfo(camera);
 
-        var onvifConnection = (OnvifConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.onvif);
+        var onvifConnection = (OnvifConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.Onvif);
         if (onvifConnection != null && cameraInfo.ConnectionInfo != null)
         {
             cameraInfo.ConnectionInfo.OnvifConnectionInfo = new OnvifConnectionInfo
@@ -237,7 +237,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
             };
         }
 
-        var rtspConnection = (RtspConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.rtsp);
+        var rtspConnection = (RtspConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.Rtsp);
         if (rtspConnection != null && cameraInfo.ConnectionInfo != null)
         {
             cameraInfo.ConnectionInfo.RtspConnectionInfo = new RtspConnectionInfo
@@ -304,12 +304,12 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
 
         log.InfoFormat("Testing stream on XVA {0}", xva.ComponentId);
 
-        if (initStream.CameraInfo.Id is not (null or Guid.Empty))
+        if (initStream.CameraInfo.Id is not null && initStream.CameraInfo.Id != Guid.Empty)
         {
             var camera = await dbCameras.GetById(initStream.CameraInfo.Id.Value);
             if (camera != null)
             {
-                var onvifConnection = (OnvifConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.onvif);
+                var onvifConnection = (OnvifConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.Onvif);
                 var onvifInfo = streamContext.CameraInfo.ConnectionInfo?.OnvifConnectionInfo;
                 if (onvifInfo != null && string.IsNullOrEmpty(onvifInfo.Password) && onvifConnection != null)
                 {
@@ -317,7 +317,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
                     onvifInfo.Password = onvifConnection.Credential?.Secret ?? "";
                 }
 
-                var rtspConnection = (RtspConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.rtsp);
+                var rtspConnection = (RtspConnection)camera.ConnectionInfo.FirstOrDefault(c => c.ConnectionType == CameraConnectionType.Rtsp);
                 var rtspInfo = streamContext.CameraInfo.ConnectionInfo?.RtspConnectionInfo;
                 if (rtspInfo != null && string.IsNullOrEmpty(rtspInfo.Password) && rtspConnection != null)
                 {
@@ -341,11 +341,11 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         if (streamResult.Result)
         {
             log.InfoFormat("Stream XDS#{0} -> XVA#{1} has started for testing", streamContext.XdsStreamId, streamContext.XvaStreamId);
-            SendMessageToCamera(connection, returnMessage, muxMessage.MessageHeader.SequentialId);
+            SendMessageToCamera(connection, returnMessage, (uint)muxMessage.Sequence);
         }
         else
         {
-            SendErrorMessageToCamera(connection, returnMessage, muxMessage.MessageHeader.SequentialId);
+            SendErrorMessageToCamera(connection, returnMessage, (uint)muxMessage.Sequence);
         }
     }
 
@@ -370,12 +370,12 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         if (streamResult.Result)
         {
             log.InfoFormat("Stream XDS#{0} -> XVA#{1} is now playing", streamContext.XdsStreamId, streamContext.XvaStreamId);
-            SendMessageToCamera(connection, playReturnMessage, muxMessage.MessageHeader.SequentialId);
+            SendMessageToCamera(connection, playReturnMessage, (uint)muxMessage.Sequence);
         }
         else
         {
             log.Warn("Error occured when playing stream, sending error response");
-            SendErrorMessageToCamera(connection, playReturnMessage, muxMessage.MessageHeader.SequentialId);
+            SendErrorMessageToCamera(connection, playReturnMessage, (uint)muxMessage.Sequence);
         }
     }
 
@@ -409,7 +409,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         await xvaManager.ChangeStreamParametersAsync(streamContext.Xva.ComponentId, streamContext.XvaStreamId, request.StreamParameters);
 
         ChangeStreamMuxSubMessage returnMessage = new();
-        SendMessageToCamera(connection, returnMessage, muxMessage.MessageHeader.SequentialId);
+        SendMessageToCamera(connection, returnMessage, (uint)muxMessage.Sequence);
     }
 
     private async Task ProcessStopStreamMessageAsync(IConnection connection, CameraMuxMessage muxMessage)
@@ -429,7 +429,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         await StopStreamAsync(streamContext.XdsStreamId);
 
         var returnMessage = new StopStreamMuxSubMessage();
-        SendMessageToCamera(connection, returnMessage, muxMessage.MessageHeader.SequentialId);
+        SendMessageToCamera(connection, returnMessage, (uint)muxMessage.Sequence);
     }
 
     private async Task StopStreamAsync(int xdsStreamId)
@@ -456,7 +456,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         var discovered = await xvaManager.DiscoverCamerasAsync(xvaId);
         var discoverCamerasMessage = new DiscoverDevicesMuxSubMessage { DiscoveredCameras = discovered };
 
-        SendMessageToCamera(connection, discoverCamerasMessage, muxMessage.MessageHeader.SequentialId);
+        SendMessageToCamera(connection, discoverCamerasMessage, (uint)muxMessage.Sequence);
     }
 
     private async Task ProcessGetXvaListMessageAsync(IConnection connection, CameraMuxMessage muxMessage)
@@ -467,7 +467,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
             XvaList = result
         };
 
-        SendMessageToCamera(connection, messageBody, muxMessage.MessageHeader.SequentialId);
+        SendMessageToCamera(connection, messageBody, (uint)muxMessage.Sequence);
     }
 
     private async Task ProcessMoveCameraMessageAsync(IConnection connection, CameraMuxMessage muxMessage)
@@ -505,7 +505,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
                 }
         }
 
-        SendMessageToCamera(connection, messageBody, muxMessage.MessageHeader.SequentialId);
+        SendMessageToCamera(connection, messageBody, (uint)muxMessage.Sequence);
     }
 
     private static void SendMessageToCamera(IConnection connection, CameraMuxSubMessage body, uint sequenceId)
@@ -542,13 +542,13 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
 
     private static void SendMessage(IConnection connection, CameraMuxSubMessage body, uint sequenceId, CameraMuxMessage messageResponse)
     {
-        messageResponse.MessageHeader.IsResponse = true;
-        messageResponse.MessageHeader.SequentialId = sequenceId;
-        messageResponse.CompressionLevel = CompressionLevel.NoCompression;
+        messageResponse.Flags |= MessageFlags.Response;
+        messageResponse.Sequence = (int)sequenceId;
         messageResponse.MuxSubMessage = body;
 
-        var messageStream = messageResponse.Serialize();
-        connection.Send(messageStream, (int)messageStream.Position);
+        using var messageStream = new MemoryStream();
+        messageResponse.Serialize(messageStream);
+        connection.Send(messageStream.GetBuffer().AsSpan(0, (int)messageStream.Position));
     }
 
     /// <summary>
@@ -568,14 +568,14 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         // Externally streaming frames need to use the proper stream ID, since the client doesn't know what XVA is sending it
         streamFrame.StreamId = (byte)stream.Value.XdsStreamId;
 
-        streamFrame.CompressionLevel = CompressionLevel.NoCompression;
-        var serializedFrame = streamFrame.Serialize();
+        using var serializedFrame = new MemoryStream();
+        streamFrame.Serialize(serializedFrame);
 
         if (stream.Value.Connection is WebSocketConnection websocket)
         {
             try
             {
-                websocket.Send(serializedFrame, (int)serializedFrame.Position);
+                websocket.Send(serializedFrame.GetBuffer().AsSpan(0, (int)serializedFrame.Position));
             }
             catch (Exception ex)
             {
@@ -584,7 +584,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
                     websocket.RemoteEndPointAsString,
                     ex.Message);
 
-                await websocket.CloseAsync(WebSocketCloseStatus.ProtocolError, "Error sending stream frame");
+                websocket.Disconnect();
             }
         }
     }

@@ -87,7 +87,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 {
                     // Users with no id or no e-mail are skipped; an address already present is not
                     // added twice.
-                    if (user.UserId.HasValue && user.Email != null && !watchList.Contains(user.Email))
+                    if (user.UserId != Guid.Empty && user.Email != null && !watchList.Contains(user.Email))
                     {
                         watchList.Add(user.Email);
                     }

@@ -96,7 +96,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     {
                         var watcher = new WatcherModel
                         {
-                            UserInfoPublicId = user.UserId!.Value,
+                            UserInfoPublicId = user.UserId,
                             ElementId = TicketId,
                             ElementType = "ticket"
                         };
@@ -104,7 +104,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                         existingEmails.Add(user.Email);
                         // Each watcher is added with a blocking call, one at a time, in
                         // search-result order.
-                        TicketWatcherService.AddTicketWatcher(TicketId, watcher).Wait();
+                        TicketWatcherService.AddTicketWatcher(TicketId, watcher.UserInfoPublicId).Wait();
                     }
                 }
             }

@@ -45,7 +45,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 var scheduleDefinition = new ReportScheduleDefinition { language = this.Language, timezone = this.Timezone };
                 // The export is identified by the tables' ToString() text and is formatted with
                 // the task's language and timezone.
-                var printContent = await this.webView2Service.Start(WebViewRequestType.ExportCSV, config: scheduleDefinition, identifier: this.Tables.ToString());
+                var printContent = await this.webView2Service.Start(WebViewRequestType.FormatTableToCSV, null, scheduleDefinition, this.Tables.ToString(), null);
                 toReturn.AddRange(JsonConvert.DeserializeObject<String[][]>(printContent));
             }
             catch (Exception ex)

@@ -57,7 +57,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
         public string ReportData { get; set; }
         public ReportSchedule ReportSchedule { get; set; }
         private string ReportUrl { get; }
-        private WebViewRequestType WebViewRequest { get; set; } = WebViewRequestType.GetCustomCsvs;
+        private WebViewRequestType WebViewRequest { get; set; } = WebViewRequestType.FormatCustomCsvForExportRequest;
 
         private async Task<IWorkflowTaskResult> DownloadCsvsFromUrl()
         {

@@ -6,7 +6,7 @@ using System.Text.Json.Serialization;
 
 using log4net;
 
-using Dratavo.DorriRo.Framework.Core.Constants;
+using static Dratavo.DorriRo.Framework.Core.Constants;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Reports;
 using Dratavo.DorriRo.Service.Contracts.Reports;
@@ -139,7 +139,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             // in this format we get from the WebViewService;
             // filename={fileName};base64,{pdfstreamsasbase64}
             string htmlContent = await _webView2Service.Start(
-                WebViewRequestType.PdfReport,
+                WebViewRequestType.GenerateReportToPdf,
                 JsonSerializer.Serialize(Report, options),
                 ReportSchedule.Definition,
                 ReportData,

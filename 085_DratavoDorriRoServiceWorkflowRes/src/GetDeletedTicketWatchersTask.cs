@@ -106,8 +106,8 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     if (!string.IsNullOrWhiteSpace(user.Email))
                     {
                         // Duplicates of the assignee or reporter addresses are skipped and the
-                        // operating user is excluded; UserId.Value throws if UserId is null.
-                        if (user.UserId.Value != OperationUserId && !subscribedEmails.Contains(user.Email))
+                        // operating user is excluded.
+                        if (user.UserId != OperationUserId && !subscribedEmails.Contains(user.Email))
                         {
                             subscribedEmails.Add(user.Email);
                         }

@@ -46,8 +46,8 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             ReporterModel? reporter = null;
             if (ReporterId.HasValue)
             {
-                // Blocks on the call; .Value is then read from the returned wrapper.
-                reporter = ReporterService.GetReporter(ReporterId.Value).Result.Value;
+                // Blocks on the call.
+                reporter = ReporterService.GetReporter(ReporterId.Value).Result;
             }
 
             WorkflowTaskResult result = new WorkflowTaskResult { Success = false };

@@ -105,10 +105,8 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     }
 
                     // Exclude the actor from the list of watchers
-                    if (user.UserId.Value != this.OperationUserId)
+                    if (user.UserId != this.OperationUserId)
                     {
-                        // A user with no ID throws at Value, as only the e-mail is checked before
-                        // this point.
                         emails.Add(user.Email);
                     }
                 }

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Security.Claims;
 using log4net;
+using Dratavo.DorriRo.Framework.Client.Connection;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.RestApi.Models;
 using Dratavo.DorriRo.Framework.Security.Clients;

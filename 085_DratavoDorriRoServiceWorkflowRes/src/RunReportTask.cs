@@ -166,7 +166,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 {
                     StartDate = reportDefinition.DataRequest.Date.StartDate,
                     EndDate = reportDefinition.DataRequest.Date.EndDate,
-                    DateRangeType = reportDefinition.DataRequest.DateRangeType
+                    DateRangeType = reportDefinition.DataRequest.Date.DateRangeType
                 },
                 Charts = reportDefinition.DataRequest.Charts.Select(c => new DashboardElementFilterDto()
                 {

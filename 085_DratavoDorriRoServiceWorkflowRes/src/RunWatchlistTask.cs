@@ -52,7 +52,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             {
                 if (WatchlistConfig.WatchlistId != null)
                 {
-                    output = WatchlistService.GetData((Guid)WatchlistConfig.WatchlistId).Result;
+                    output = WatchlistService.GetData((int)WatchlistConfig.WatchlistId).Result;
                     // A result that renders as "{}" counts as no data and marks the task failed.
                     if (output.ToString() == "{}")
                     {

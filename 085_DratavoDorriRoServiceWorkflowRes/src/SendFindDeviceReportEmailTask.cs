@@ -109,7 +109,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             {
                 // Each client gets its own fresh admin token before use.
                 EmailServiceClient.Connection.ApplyToken(CreateAdminToken());
-                var outboundEmailStatus = await EmailServiceClient.SendNotification(model, (Guid)emailConfig.OutboundEmail);
+                var outboundEmailStatus = await EmailServiceClient.SendNotification(model, (int)emailConfig.OutboundEmail);
                 FindDeviceClient.Connection.ApplyToken(CreateAdminToken());
                 // History is logged only after the send succeeds; a failure here still returns a
                 // failed result even though the email went out.

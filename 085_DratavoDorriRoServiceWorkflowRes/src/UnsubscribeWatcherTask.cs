@@ -67,7 +67,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 {
                     var watcher = new WatcherModel
                     {
-                        UserInfoPublicId = user.UserId!.Value,
+                        UserInfoPublicId = user.UserId,
                         ElementId = TicketId,
                         ElementType = "ticket"
                     };
@@ -79,7 +79,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                         // watcher is removed as that user.
                         string updatedToken = TokenGenerator.GenerateHelpDeskToken(Identity, new Claim("UserId", user.UserId.ToString()));
                         TicketWatchersService.Connection.ApplyToken(updatedToken);
-                        TicketWatchersService.RemoveTicketWatcher(TicketId, watcher).Wait();
+                        TicketWatchersService.RemoveTicketWatcher(TicketId, watcher.UserInfoPublicId).Wait();
                     }
                     catch (AggregateException ex)
                     {

@@ -38,7 +38,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             {
                 var reportDefinition = Report.Definition;
                 var reportRequest = reportDefinition.DataRequest;
-                ReportDatefilter date = reportRequest.Date;
+                ReportDateRange date = reportRequest.Date;
                 // A missing range type counts as "custom", which falls to the default case and
                 // keeps the stored dates.
                 string dateRangeType = date.DateRangeType ?? "custom";

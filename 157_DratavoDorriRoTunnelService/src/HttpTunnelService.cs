@@ -29,8 +29,6 @@ using Dratavo.DorriRo.Framework.Core.Cryptography;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Service.Client;
-using Dratavo.DorriRo.Service.Contracts.Constants;
-using Dratavo.DorriRo.Service.Contracts.DataContracts.Deployment;
 using Dratavo.DorriRo.Tunnel.Service.Channels;
 using Dratavo.DorriRo.Tunnel.Service.SupportFiles;
 

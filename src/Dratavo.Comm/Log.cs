@@ -6,7 +6,7 @@ namespace Dratavo.Comm
     /// Process-wide log of the comm library; entries go to the writer set in <see cref="LogWriter"/>
     /// and are dropped while none is set.
     /// </summary>
-    public static class Log
+    public static partial class Log
     {
         /// <summary>
         /// Receives the log entries of the comm library.

@@ -5,6 +5,7 @@ using System;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes;
 using Dratavo.MobiControl.Integration.DorriRo.RPC;
 using Server = Dratavo.MobiControl.DeploymentServer.Server;
@@ -24,6 +25,9 @@ namespace DeploymentServer
         {
             ServiceChannelFactory.RegisterService<IMobiControlCommands>(new MobiControlCommands(), false, connection => MobiControlCommands.Authorize(connection, trustedIssuer));
             _server.Configuration.LocalCertificate = CreateServerCertificate();
+            // Tunnel starts are answered by the stand-in; in-order processing keeps tunnel data in order.
+            MessageFactory.Register<TunnellingStandInMsg>();
+            _server.Protocol.Queue.UseSynchronizationContext = true;
             _server.Protocol.Start();
             _server.Start(new[] { new IPEndPoint(IPAddress.Loopback, port) });
         }

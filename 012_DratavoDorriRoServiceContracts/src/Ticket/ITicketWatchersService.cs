@@ -16,10 +16,10 @@ public interface ITicketWatchersService : IBasicConnection
     Task<IEnumerable<WatcherModel>> GetTicketWatchers(string ticketId, string action = null);
 
     [HttpPost]
-    [Route("{ticketId}/watcher")]
-    Task AddTicketWatcher(string ticketId, [FromBody] WatcherModel watcher);
+    [Route("{ticketId}/watcher/{watcherId}")]
+    Task AddTicketWatcher(string ticketId, Guid watcherId);
 
     [HttpDelete]
-    [Route("{ticketId}/watcher")]
-    Task RemoveTicketWatcher(string ticketId, [FromBody] WatcherModel watcher);
+    [Route("{ticketId}/watcher/{watcherId}")]
+    Task RemoveTicketWatcher(string ticketId, Guid watcherId);
 }

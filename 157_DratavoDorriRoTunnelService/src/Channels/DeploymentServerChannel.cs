@@ -14,7 +14,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Dratavo.DorriRo.Service.Contracts.Device;
-using Dratavo.DorriRo.Service.Contracts.Tenant;
 using Dratavo.DorriRo.Tunnel.Service.DeviceManagementApi;
 using Microsoft.Extensions.Caching.Memory;
 
@@ -221,7 +220,6 @@ namespace Dratavo.DorriRo.Tunnel.Service.Channels
                 // If a port is specified, split it from the host name and resolve the host name
                 if (portIndex > 0 && int.TryParse(host.Substring(portIndex + 1), out dsPort))
                 {
-                    dsPort = DsPort;
                     host = host.Substring(0, portIndex);
                     ipHostName = ResoleHostname.ResolveHostnameToIpAddress(host);
                 }

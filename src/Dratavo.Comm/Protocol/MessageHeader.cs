@@ -6,7 +6,7 @@ namespace Dratavo.Comm.Protocol
     /// The 12-byte frame header: length of the rest of the frame (int32), version (byte), flags
     /// (byte), message type (uint16) and sequence number (int32), all little-endian.
     /// </summary>
-    internal readonly struct MessageHeader
+    public readonly partial struct MessageHeader
     {
         public const int Size = 12;
 

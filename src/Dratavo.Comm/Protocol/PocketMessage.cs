@@ -5,7 +5,7 @@ namespace Dratavo.Comm.Protocol
     /// <summary>
     /// Raw data of one received or sent unit, held in a pooled buffer until disposed.
     /// </summary>
-    public sealed class PocketMessage : IDisposable
+    public sealed partial class PocketMessage : IDisposable
     {
         private byte[] _buffer;
         private readonly int _length;

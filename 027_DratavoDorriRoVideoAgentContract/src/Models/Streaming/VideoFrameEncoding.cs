@@ -14,5 +14,6 @@ public enum VideoFrameEncoding
     H264IDR,
     H264NonIDR,
     MJPEG,
-    FrameEncoding_Mp4
+    FrameEncoding_Mp4,
+    defaultEncoding
 }

@@ -1,9 +1,0 @@
-using System.Text.Json.Serialization;
-
-namespace Dratavo.HelpDesk.Service.CameraStreaming.Models.Messages.Comm.VideoAgentSubMessages;
-
-public class StopStreamMuxSubMessage : CameraMuxSubMessage
-{
-    [JsonPropertyName("stId")]
-    public int StreamId { get; set; }
-}

@@ -1,0 +1,159 @@
+using Xunit;
+using System.Security.Claims;
+using Unity;
+using Backend.Tests.FrameworkClient;
+using Backend.Tests.SelfHost;
+using Dratavo.DorriRo.Framework.Client.Connection;
+using Dratavo.DorriRo.Framework.Core.Configuration;
+using Dratavo.DorriRo.Framework.Core.Cryptography;
+using Dratavo.DorriRo.Framework.Messaging;
+using Dratavo.DorriRo.Framework.Messaging.Configuration;
+using Dratavo.DorriRo.Framework.Security.Models;
+using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Service.Contracts.Notification;
+using Dratavo.DorriRo.Service.Contracts.Ticket;
+using Dratavo.DorriRo.Service.Contracts.UserInfo;
+using Dratavo.DorriRo.Service.Workflow.RestApi;
+using Dratavo.DorriRo.Service.Workflow.RestApi.Engine;
+using Dratavo.DorriRo.Service.Workflow.RestApi.Exceptions;
+
+namespace Backend.Tests.Workflow;
+
+/// <summary>
+/// Workflow tasks run by the engine from the container the service's Startup fills.
+/// </summary>
+[Collection("FeatureToggles")]
+public class WorkflowTests
+{
+    private sealed class TestStartup : Startup
+    {
+        public void Register(IUnityContainer container) => RegisterTypes(container);
+    }
+
+    private static readonly Dictionary<string, IEnumerable<string>> Headers = new();
+
+    private static IConnection Connection() => FakeOf.Create<IConnection>(("get_DefaultHeadersDictionary", (_, _) => Headers));
+
+    private static (IUnityContainer Container, IWorkflowEngine Engine) NewWorkflowService(params Action<IUnityContainer>[] fakes)
+    {
+        var container = new UnityContainer();
+        container.RegisterInstance<IConfigurationManager>(new ConfigurationManager());
+        container.RegisterInstance(FakeOf.Create<ITokenGenerator>(("GenerateHelpDeskToken", (_, _) => "token")));
+        container.RegisterInstance(new JwtAudience());
+        container.RegisterInstance(FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => new byte[64])));
+        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
+        container.RegisterInstance(new RestMessageTransportConfig());
+        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
+        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
+        container.RegisterInstance(FakeOf.Create<IUserInfoService>(("get_Connection", (_, _) => Connection())));
+        foreach (var fake in fakes)
+        {
+            fake(container);
+        }
+
+        new TestStartup().Register(container);
+        return (container, container.Resolve<IWorkflowEngine>());
+    }
+
+    [Fact]
+    public async Task Engine_RunsATaskWithItsSettingsAndReturnsItsResult()
+    {
+        string asked = null;
+        var notification = new NotificationModel { IsEnabled = true };
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<INotificationService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("GetNotificationAsync", (_, args) => { asked = (string)args[0]; return Task.FromResult(notification); }))));
+
+        var result = await engine.ExecuteSubWorkflow("IsWorkflowNotificationEnabledTask",
+            new Dictionary<string, string> { ["GroupId"] = "3", ["NotificationName"] = "TicketOverdue" }, container);
+
+        Assert.True(result.Success);
+        Assert.Same(notification, result.Output);
+        Assert.Equal("TicketOverdue", asked);
+    }
+
+    [Fact]
+    public async Task Engine_DisabledNotificationFailsTheTask()
+    {
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<INotificationService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("GetNotificationAsync", (_, _) => Task.FromResult(new NotificationModel { IsEnabled = false })))));
+
+        var result = await engine.ExecuteSubWorkflow("IsWorkflowNotificationEnabledTask",
+            new Dictionary<string, string> { ["GroupId"] = "3", ["NotificationName"] = "TicketOverdue" }, container);
+
+        Assert.False(result.Success);
+        Assert.Null(result.Output);
+    }
+
+    [Fact]
+    public async Task Engine_MissingParameterRaisesWorkflowParameterException()
+    {
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<ITicketWatchersService>()));
+
+        await Assert.ThrowsAsync<WorkflowParameterException>(() => engine.ExecuteSubWorkflow("AddWatchersTask",
+            new Dictionary<string, string> { ["RecipientPublicIds"] = "[\"" + Guid.NewGuid() + "\"]" }, container));
+    }
+
+    [Fact]
+    public async Task Engine_SettingOfTheWrongTypeRaisesWorkflowParameterException()
+    {
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<INotificationService>()));
+
+        await Assert.ThrowsAsync<WorkflowParameterException>(() => engine.ExecuteSubWorkflow("IsWorkflowNotificationEnabledTask",
+            new Dictionary<string, string> { ["GroupId"] = "three" }, container));
+    }
+
+    [Fact]
+    public async Task OverdueTickets_EachOverdueTicketIsNotifiedAndListed()
+    {
+        var overdue = new[] { new TicketOverdueModel(), new TicketOverdueModel() };
+        var notified = new List<TicketOverdueModel>();
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<ITicketService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("GetOverdueTickets", (_, _) => Task.FromResult<IEnumerable<TicketOverdueModel>>(overdue)),
+            ("SendOverdueNotification", (_, args) => { notified.Add((TicketOverdueModel)args[0]); return Task.CompletedTask; }))));
+
+        var result = await engine.ExecuteSubWorkflow("FindOverdueTicketsTask",
+            new Dictionary<string, string> { ["OperationUserId"] = Guid.NewGuid().ToString() }, container);
+
+        Assert.True(result.Success);
+        Assert.Same(overdue, result.Output);
+        Assert.Equal(overdue, notified);
+    }
+
+    [Fact]
+    public async Task OverdueTickets_FailedFetchFailsTheTaskWithoutThrowing()
+    {
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<ITicketService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("GetOverdueTickets", (_, _) => Task.FromException<IEnumerable<TicketOverdueModel>>(new HttpRequestException("down"))))));
+
+        var result = await engine.ExecuteSubWorkflow("FindOverdueTicketsTask", new Dictionary<string, string>(), container);
+
+        Assert.False(result.Success);
+        Assert.Null(result.Output);
+    }
+
+    [Fact]
+    public async Task Watchers_EachNewRecipientIsAddedByIdOnTheTicketService()
+    {
+        var user = new UserInfoModel { UserId = Guid.NewGuid(), Email = "ann@example.com" };
+        using var ticketService = new LocalHttpServer(200, "[]");
+        var clients = new ServiceClientFactory(new FakeServicesConfigurationManager(ticketService.Port, "ticket"), new FakeHostProvider());
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(clients.CreateServiceClient<ITicketWatchersService>()), c => c.RegisterInstance(FakeOf.Create<IUserInfoService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("SearchUserInfo", (_, _) => Task.FromResult(new List<UserInfoModel> { user })))));
+
+        var result = await engine.ExecuteSubWorkflow("AddWatchersTask", new Dictionary<string, string>
+        {
+            ["TicketId"] = "12",
+            ["OperationUserPublicId"] = Guid.NewGuid().ToString(),
+            ["RecipientPublicIds"] = "[\"" + user.UserId + "\"]"
+        }, container);
+
+        Assert.True(result.Success);
+        Assert.Equal("POST", ticketService.Method);
+        Assert.Equal("/dorriro/ticket/12/watcher/" + user.UserId, ticketService.PathAndQuery);
+    }
+}
