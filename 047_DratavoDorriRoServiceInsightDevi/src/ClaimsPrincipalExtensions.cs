@@ -23,7 +23,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
                 return null;
             }
 
-            return c.GetClaimValue(UserIdClaimType);
+            return c.GetClaimValue(UserIdClaimType, false);
         }
 
         public static string GetUserName(this IPrincipal claimsPrincipal)
@@ -33,7 +33,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
                 return null;
             }
 
-            return c.GetClaimValue(ClaimTypes.Name);
+            return c.GetClaimValue(ClaimTypes.Name, false);
         }
     }
 }

@@ -27,7 +27,6 @@ using Dratavo.DorriRo.Framework.SelfHost.Database.Interface;
 using Dratavo.DorriRo.Framework.SelfHost.Providers;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.Session;
-using Dratavo.DorriRo.Framework.Session.Models;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Providers;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs;
@@ -253,7 +252,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
         public override void PostStartup()
         {
             // Runs one data sync right after startup.
-            Container.Resolve<ISyncService>().RunDataSync(startingUpMode: true);
+            Container.Resolve<ISyncService>().RunDataSync(onStartup: true);
         }
 
         /// <inheritdoc />

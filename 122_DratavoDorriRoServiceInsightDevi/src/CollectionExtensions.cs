@@ -5,7 +5,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib
     /// <summary>
     /// IReadOnlyDictionary extensions
     /// </summary>
-    public static class CollectionExtensions
+    internal static class CollectionExtensions
     {
         /// <summary>
         /// Returns defaultValue when the key is absent; a null dictionary throws instead of

@@ -1,4 +1,4 @@
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser.SqlParsingConfiguration;
+using static Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser.SqlParsingConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -23,18 +23,18 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// An unnamed four-part tuple whose last three elements are strings, so swapping them still
         /// compiles and breaks callers silently.
         /// </summary>
-        Task<(int, string, string, string)> NewSession(int viewId, Guid userId, Guid hostId, Nullable<Int32> MCId, Int32 vTyp, String filter, Nullable<Int32> profileId);
+        Task<(int sessionId, string viewConfig, string legendInfo, string devInfo)> NewSession(int viewId, Guid userId, Guid hostId, Nullable<Int32> MCId, Int32 vTyp, String filter, Nullable<Int32> profileId);
         Task CloseSession(int sessionId);
         /// <summary>
         /// An unnamed int triple, so keep the element order in step with callers.
         /// </summary>
-        Task<(int, int, int)> SaveSession(Guid userId, int sessionId, string sessionName);
+        Task<(int savedSessionId, int viewId, int viewTypeId)> SaveSession(Guid userId, int sessionId, string sessionName);
         Task SaveSessionDevice(int sessionId, string payload);
         Task<string> GetSavedSessionList(Guid userId);
         Task<string> GetMenuInfo(Guid userId);
         Task CloseHostSessions(Guid hostId);
         Task<string> GetTopics(string filter, Int32 osId, Int32 mcId);
-        Task<(string, string, string)> GetSavedSession(int sessionId);
+        Task<(string savedSession, string legendInfo, string devInfo)> GetSavedSession(int sessionId);
         Task<string> GetSavedDeviceDetails(int sessionId, string deviceId);
         Task<string> GetSessionFlags(Int32 sessionId, Int32 offset);
         Task<string> GetSavedSessionFlags(Int32 savedSessionId, Int32 offset);
@@ -47,10 +47,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// <summary>
         /// The same caution applies here, because the two strings are positional.
         /// </summary>
-        Task<(int, String, String)> SaveDeviceFlags(String deviceId, String flagLst);
+        Task<(int fSumIdxOutput, string fLstOutput, string XDSLstOutput)> SaveDeviceFlags(String deviceId, String flagLst);
 
         // Liveview api required methods
-        Task<(int, string)> StartApiSession(string filter, Guid userId, Guid hostId, bool reqOfflineDevices);
+        Task<(int sessionId, string offlineDevices)> StartApiSession(string filter, Guid userId, Guid hostId, bool reqOfflineDevices);
         Task<string> StartApiSessionForTopics(string fldList, string tIdList, Guid userId);
         Task<IEnumerable<TopicEntity>> StartApiSessionForSharedTopics();
         Task<Int32> CountDevices(string filter, Guid userId, Int32? mcId = null);

@@ -1,9 +1,6 @@
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds;
 
 using Microsoft.Data.SqlClient;
-using Dratavo.DorriRo.Service.Contracts.Admin.Session;
-using Dratavo.DorriRo.Service.Contracts.Insight.LiveView;
-using Dratavo.DorriRo.Service.Contracts.Insight.Session;
 using System;
 using System.Data;
 using System.Text;
@@ -206,7 +203,7 @@ public sealed partial class LiveViewDataProvider : ILiveViewDataProvider
             {
                 SqlDbType = SqlDbType.UniqueIdentifier
             });
-            SqlParameter idParameter = new SqlParameter(l, SqlDbType.Int)
+            SqlParameter idParameter = new SqlParameter("@sessionId", SqlDbType.Int)
             {
                 Direction = ParameterDirection.Output
             };

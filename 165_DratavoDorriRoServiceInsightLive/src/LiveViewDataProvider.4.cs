@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
-using Dratavo.DorriRo.Service.Contracts.Insight.LiveView;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 {
@@ -31,6 +30,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             return savedList;
         }
 
+#if REPEAT_OF_MAIN_FILE // repeats LiveViewDataProvider.cs
         /// <summary>
         /// The sort text is passed as a bound parameter of up to 64 characters, and skip and take
         /// are handed to the procedure unchanged for paging.
@@ -61,6 +61,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             return tableData;
         }
+#endif
 
         public async Task<string?> GetDeviceData(int sessionId, string deviceId)
         {
@@ -124,6 +125,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             return fSum;
         }
 
+#if REPEAT_OF_MAIN_FILE // repeats LiveViewDataProvider.cs
         public async Task CloseSession(int sessionId)
         {
             await ExecuteAsync(async command =>
@@ -134,6 +136,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 await command.ExecuteNonQueryAsync();
             });
         }
+#endif
 
         public async Task<int> GetSavedSessionLegendSum(int savedSessionId, int offset)
         {

@@ -1,7 +1,5 @@
 using Microsoft.Data.SqlClient;
 using System.Data;
-using Dratavo.DorriRo.Service.Insight.Contracts;
-using Dratavo.DorriRo.Service.Insight.Contracts.SmartHub;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 {
@@ -154,6 +152,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             return res;
         }
 
+#if REPEAT_OF_MAIN_FILE // repeats LiveViewDataProvider.cs
         /// <summary>
         /// Get display text for offline tiles
         /// </summary>
@@ -187,6 +186,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             }
             return deviceIds;
         }
+#endif
 
         /// <summary>
         /// Saves live view.

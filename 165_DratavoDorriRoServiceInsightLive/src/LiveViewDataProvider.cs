@@ -1,11 +1,5 @@
-using Dratavo.DorriRo.Infrastructure.Telemetry;
-using Dratavo.DorriRo.Service.Insight.Client.Enums;
-using Dratavo.DorriRo.Service.Insight.Client.Interfaces;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser.Extensions;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser.Schema;
-using Dratavo.DorriRo.Service.Insight.Repositories.Alerts;
-using Dratavo.DorriRo.Service.Insight.Server.Model.Operators;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -17,12 +11,8 @@ using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Dtos;
 using Dratavo.DorriRo.Framework.Configuration;
-using Dratavo.DorriRo.Infrastructure.Logging;
-using Microsoft.SqlServer.Management.SqlParser.Binder;
 using Microsoft.SqlServer.Management.SqlParser.Parser;
 using System.Buffers.Text;
-using Dratavo.DorriRo.Service.Insight.Server.Model.PropertyDescriptors;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.PropertyProviders;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 {
@@ -30,7 +20,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     /// Data-access layer over stored procedures. Every call opens its own connection through
     /// ExecuteStoredProcAsync, so no state is kept between calls apart from the connection string.
     /// </summary>
-    public sealed class LiveViewDataProvider : ILiveViewDataProvider
+    public sealed partial class LiveViewDataProvider : ILiveViewDataProvider
     {
         private readonly string connectionString;
 

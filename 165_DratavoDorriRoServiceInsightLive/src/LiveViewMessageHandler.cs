@@ -16,7 +16,7 @@ internal class LiveViewMessageHandler : ILiveViewMessageHandler
 {
     private readonly Dictionary<string, ILiveViewMessageProcessor> _processors;
     private readonly IAccessControlService _accessControlService;
-    private readonly ILog _logger = LogManager.GetLogger(typeof(LiveViewService));
+    private readonly ILog _logger = LogManager.GetLogger(typeof(ILiveViewService).Namespace + ".LiveViewService");
 
     private readonly List<string> _sharedTopicMessageTypes = new()
     {

@@ -9,7 +9,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     /// </summary>
     internal abstract class LiveViewMessageProcessorBase : ILiveViewMessageProcessor
     {
-        private static readonly ILog DefaultLogger = LogManager.GetLogger(typeof(LiveViewService));
+        private static readonly ILog DefaultLogger = LogManager.GetLogger(typeof(ILiveViewService).Namespace + ".LiveViewService");
 
         /// <summary>
         /// Subclasses may replace the logger; it starts as the shared one named after

@@ -23,6 +23,27 @@ namespace Dratavo.DorriRo.Service.Contracts.Account
         [HttpGet]
         [Route("config/valraNixUri")]
         Task<Dratavo.DorriRo.Framework.Model.ValraNixUri> GetValraNixUri();
+
+        /// <summary>
+        /// Gets the chat settings.
+        /// </summary>
+        [HttpGet]
+        [Route("config/chat")]
+        Task<Dratavo.DorriRo.Service.Contracts.Chat.ChatConfiguration> GetChatConfig();
+
+        /// <summary>
+        /// Gets the device-server service account.
+        /// </summary>
+        [HttpGet]
+        [Route("config/mcServiceCredential")]
+        Task<McServiceCredentialModel> GetMCServiceCredential();
+
+        /// <summary>
+        /// Gets a session of the device-server service account on one device-server connection.
+        /// </summary>
+        [HttpGet]
+        [Route("config/mcServiceSession/{mcConnectionId}")]
+        Task<McServiceSessionModel> GetMCServiceSession(int mcConnectionId);
     }
 
     /// <summary>

@@ -17,6 +17,12 @@ namespace Dratavo.DorriRo.Service.Contracts.Chat
         public bool IsEnabled { get; set; }
 
         /// <summary>
+        /// Whether support requests are switched on
+        /// </summary>
+        [DataMember(Name = "isSrEnabled")]
+        public bool IsSrEnabled { get; set; }
+
+        /// <summary>
         /// The channels a support request may use
         /// </summary>
         [DataMember(Name = "supportChannel")]

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.RestApi.Security;
-using Dratavo.DorriRo.Framework.RestApi.Security.Claims;
 using System;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services;
 using System.Threading.Tasks;

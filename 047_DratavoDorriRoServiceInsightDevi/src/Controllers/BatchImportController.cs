@@ -6,8 +6,6 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using log4net;
 using Dratavo.DorriRo.Framework.Core;
-using Dratavo.DorriRo.Framework.Security.Claims;
-using Dratavo.DorriRo.Framework.Security.Claims.V4;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.SelfHost.Providers;

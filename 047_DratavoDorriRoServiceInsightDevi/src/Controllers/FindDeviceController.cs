@@ -51,7 +51,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
                 // finally block has unregistered the connection.
                 using (WebSocket webSocket = await HttpContext.WebSockets.AcceptWebSocketAsync())
 #pragma warning disable CS0618 // Type or member is obsolete
-                using (WebSocketConnection connection = new WebSocketConnection(new ConnectionConfiguration() { Protocol = findDeviceService }, null, null))
+                using (WebSocketConnection connection = new WebSocketConnection(new ConnectionConfiguration() { Protocol = findDeviceService }))
 #pragma warning restore CS0618 // Type or member is obsolete
                 {
                     // The connection is registered with the caller's identity before processing

@@ -401,7 +401,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
                 IncludeChatAgent = includeChatAgent,
                 ProxyConfig = proxyConfiguration.ToString()
             };
-            var file = _pcgEngine.CreateWindowsPackage(wrapper, applyIcon);
+            var file = _pcgEngine.CreateWindowsPackage(wrapper);
 
             Logger.InfoFormat("File created. Name: '{0}', size: '{1}' bytes, version: '{2}', wrap version: '{3}'.",
                 "xsightwindowsagent.pcg", file.Length, wrapper.Version, wrapper.WrapVersion);

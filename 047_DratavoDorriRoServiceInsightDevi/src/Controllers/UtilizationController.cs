@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Dratavo.DorriRo.Framework.Messaging;
-using Dratavo.DorriRo.Framework.RestApi.Mvc;
 using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security.Extensions;
 using Dratavo.DorriRo.Framework.Security.UserAccessControl;

@@ -17,15 +17,12 @@ using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Dtos;
 using Newtonsoft.Json;
 using Dratavo.DorriRo.Framework.Messaging;
 using Dratavo.DorriRo.Framework.RestApi.Models;
-using Dratavo.DorriRo.Framework.RestApi.Mvc;
 using Dratavo.DorriRo.Framework.RestApi.Security;
-using Dratavo.DorriRo.Framework.RestApi.Formatters;
 using Dratavo.DorriRo.Framework.Security.Extensions;
 using Dratavo.DorriRo.Framework.Security.UserAccessControl;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Models;
-using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Data;
 
 using Microsoft.AspNetCore.Http;
 

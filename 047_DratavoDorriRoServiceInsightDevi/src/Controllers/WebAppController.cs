@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using Dratavo.DorriRo.Framework.RestApi.Mvc;
 using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services;
 

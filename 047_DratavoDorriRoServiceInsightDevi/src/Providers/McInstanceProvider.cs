@@ -94,7 +94,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Providers
             McConnectionModel mcConnection = mcConnectionsService.GetMcConnection(instanceId).Result;
 
             // rebirthIfClosed is false, so a closed client is not recreated here.
-            var client = await McClientProvider.GetMcPublicServiceClient(mcConnection.Id, rebirthIfClosed: false);
+            var client = await McClientProvider.GetMcPublicServiceClient(mcConnection.Id, false);
 
             if (client != null)
             {

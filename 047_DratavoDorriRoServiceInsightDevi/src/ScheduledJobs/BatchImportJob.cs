@@ -1,6 +1,5 @@
 using System;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers;
-using Dratavo.DorriRo.Framework.Configuration.Models;
 using Dratavo.DorriRo.Service.Contracts.Insight;
 
 namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs

@@ -127,19 +127,19 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs
                 try
                 {
                     deviceData = await DeviceService.GetDevicesByFamily(
-                        deviceFamilies: deviceFamilies,
+                        families: deviceFamilies,
                         mcConnectionId: mcConnection.Id,
-                        offset: limit,
-                        limit: DataProvider.BulkUploadBatchSize);
+                        skip: limit,
+                        take: DataProvider.BulkUploadBatchSize);
                 }
                 catch (RestRequestException)
                 {
                     ApplyNewToken(DeviceService.Connection);
                     deviceData = await DeviceService.GetDevicesByFamily(
-                        deviceFamilies: deviceFamilies,
+                        families: deviceFamilies,
                         mcConnectionId: mcConnection.Id,
-                        offset: limit,
-                        limit: DataProvider.BulkUploadBatchSize);
+                        skip: limit,
+                        take: DataProvider.BulkUploadBatchSize);
                 }
 
                 // The loop ends only on an empty page, so paging continues past pages whose

@@ -6,5 +6,6 @@ public enum RiskType
     /// Numbering starts at 1, so a default RiskType value of zero matches no named member.
     /// </summary>
     AtRisk = 1,
-    Lost
+    Lost,
+    Risky = AtRisk
 }

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Dratavo.Comm;
-using Dratavo.Comm.Messages.Records.Implementation;
 using Dratavo.DorriRo.Framework.SelfHost.Swagger;
 using System;
 using System.Collections.Concurrent;
@@ -59,7 +58,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.Controllers
 						Protocol = m_service
 					};
 
-					using (var connection = new WebSocketConnection(config, null, null))
+					using (var connection = new WebSocketConnection(config))
 					{
 						try
 						{

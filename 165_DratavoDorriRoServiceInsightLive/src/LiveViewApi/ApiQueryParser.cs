@@ -59,7 +59,7 @@ internal sealed class ApiQueryParser : IApiQueryParser
         // Select.
         return new ParsedApiQuery
         {
-            Kind = hasCount ? ParsedQueryKind.Count : ParsedQueryKind.Fields,
+            Kind = hasCount ? ParsedQueryKind.CountDevices : ParsedQueryKind.DeviceTopics,
             Select = hasCount ? new List<string>() : select,
             DeviceIds = deviceIds.ToList(),
             GroupIds = groupIds.ToList(),

@@ -10,7 +10,6 @@ using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers;
 using Dratavo.DorriRo.Framework.MobiControl.Model;
 using Dratavo.DorriRo.Framework.Security.Models;
-using Dratavo.DorriRo.Framework.Security.Services;
 using Dratavo.DorriRo.Framework.Session.Services;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.MobiControl;

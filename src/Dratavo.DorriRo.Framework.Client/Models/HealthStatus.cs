@@ -8,9 +8,11 @@ namespace Dratavo.DorriRo.Framework.Client.Models
     {
         Healthy = 0,
         Ok = Healthy,
+        Good = Healthy,
         AtRisk = 1,
         Warning = AtRisk,
         Unhealthy = 2,
-        Error = Unhealthy
+        Error = Unhealthy,
+        Bad = Unhealthy
     }
 }

@@ -51,33 +51,13 @@ public sealed class CameraStreamingTests : IDisposable
     private readonly Guid _agentId = Guid.NewGuid();
     private readonly Guid _cameraId = Guid.NewGuid();
     private readonly List<(Guid Agent, int Stream)> _stopped = new();
-    private readonly TokenGenerator _tokens;
-    private readonly Host _host;
-    private TestServer _server;
+    private readonly TestServerHost _web = new();
     private IStreamFrameListener _listener;
 
     public CameraStreamingTests()
     {
-        var tokenKey = RandomNumberGenerator.GetBytes(64);
-        var keys = FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => tokenKey));
-        var audience = new JwtAudience { Name = "DefaultApiClient", ClientId = "dorriro", Issuer = "https://127.0.0.1/" };
-        var configurationManager = new ConfigurationManager();
-
-        var container = new UnityContainer();
-        container.RegisterInstance<IConfigurationManager>(configurationManager);
-        container.RegisterInstance(keys);
-        container.RegisterInstance(new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600 }, ValraNixClient = audience });
-        container.RegisterInstance(audience);
-        container.RegisterInstance(FakeOf.Create<IAudienceDictionary>(("get_Item", (_, _) => audience)));
-        container.RegisterInstance(new LicenseDetails());
-        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
-        container.RegisterInstance(new RestMessageTransportConfig());
-        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
-        container.RegisterInstance(FakeOf.Create<IReadOnlyApiClientProvider>());
+        var container = _web.Container;
         container.RegisterInstance(FakeOf.Create<ISessionService>(("GetSession", (_, _) => Task.FromResult(FakeOf.Create<IXSightSession>(("IsValid", (_, _) => true))))));
-        container.RegisterInstance(FakeOf.Create<ILogoutProvider>());
-        container.RegisterInstance(FakeOf.Create<ISecurityHeadersProvider>());
         container.RegisterInstance(FakeOf.Create<IXvaInstanceDataProvider>(
             ("ClearRunningStatus", (_, _) => null),
             ("GetAsync", (_, args) => Task.FromResult(new XvaInstanceData { Id = (int)args[0], ComponentId = _agentId, HostName = "agent" }))));
@@ -89,35 +69,14 @@ public sealed class CameraStreamingTests : IDisposable
         var cameras = FakeOf.Create<ICameraRepository>(("GetById", (_, args) => Task.FromResult(
             (Guid)args[0] == _cameraId ? new Camera { Id = _cameraId, XcsId = 3, Name = "door", ConnectionInfo = new List<CameraConnection>() } : null)));
 
-        _host = new Host(configurationManager, new StartupBase[] { new Startup() }, (endpoints, unity, configure, configureServices) =>
-        {
-            var builder = new HostBuilder().UseUnityServiceProvider(unity);
-            builder.ConfigureWebHost(web => web
-                .UseTestServer()
-                .ConfigureServices(services =>
-                {
-                    services.AddResponseCompression();
-                    configureServices(services);
-                    // The cameras come from the location database.
-                    services.AddSingleton(cameras);
-                })
-                .Configure(app =>
-                {
-                    app.UsePathBase("/" + endpoints.Single().Split('/', 4)[3]);
-                    configure(app);
-                }));
-            var host = builder.Build();
-            host.Start();
-            _server = host.GetTestServer();
-            return host;
-        });
-        _host.Services["cameraStreaming"].StartService(container);
-        _tokens = new TokenGenerator(configurationManager, audience, keys);
+        // The cameras come from the location database.
+        _web.Start(null, new StartupBase[] { new Startup() }, services => services.AddSingleton(cameras))
+            .Services["cameraStreaming"].StartService(container);
     }
 
     public void Dispose()
     {
-        _host.Dispose();
+        _web.Dispose();
     }
 
     [Fact]
@@ -181,11 +140,11 @@ public sealed class CameraStreamingTests : IDisposable
 
     private async Task<WebSocket> ConnectBrowserAsync()
     {
-        var client = _server.CreateWebSocketClient();
+        var client = _web.Server.CreateWebSocketClient();
         client.SubProtocols.Add("camera-streaming-v1");
-        var token = _tokens.GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("UserId", Guid.NewGuid().ToString()) }), 600);
+        var token = _web.Tokens.GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("UserId", Guid.NewGuid().ToString()) }), 600);
         client.ConfigureRequest = request => request.Headers["Authorization"] = "Bearer " + token;
-        return await client.ConnectAsync(new Uri(_server.BaseAddress, "dorriro/cameraStreaming/camera-stream"), CancellationToken.None);
+        return await client.ConnectAsync(new Uri(_web.Server.BaseAddress, "dorriro/cameraStreaming/camera-stream"), CancellationToken.None);
     }
 
     private static async Task SendAsync(WebSocket socket, CameraMuxSubMessage body, int sequence)

@@ -17,6 +17,7 @@ using Xunit;
 
 namespace Backend.Tests.LiveSupportHosts;
 
+[Collection(HostServicesCollection.Name)]
 public class LiveSupportHostsTests
 {
     [Fact]

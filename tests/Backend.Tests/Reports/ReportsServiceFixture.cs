@@ -41,33 +41,13 @@ namespace Backend.Tests.Reports;
 /// </summary>
 public sealed class ReportsServiceFixture : IDisposable
 {
-    private TestServer _server;
-
-    private readonly TokenGenerator _tokens;
+    private readonly TestServerHost _web = new();
 
     public ReportsServiceFixture()
     {
-        var tokenKey = RandomNumberGenerator.GetBytes(64);
-        var keys = FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => tokenKey));
-        var audience = new JwtAudience { Name = "DefaultApiClient", ClientId = "dorriro", Issuer = "https://127.0.0.1/" };
-        var configurationManager = new ConfigurationManager();
-
-        var container = new UnityContainer();
-        container.RegisterInstance<IConfigurationManager>(configurationManager);
-        container.RegisterInstance(keys);
-        container.RegisterInstance(new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600 }, ValraNixClient = audience });
-        container.RegisterInstance(audience);
-        container.RegisterInstance(FakeOf.Create<IAudienceDictionary>(("get_Item", (_, _) => audience)));
-        container.RegisterInstance(new LicenseDetails());
-        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
-        container.RegisterInstance(new RestMessageTransportConfig());
-        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
-        container.RegisterInstance(FakeOf.Create<IReadOnlyApiClientProvider>());
+        var container = _web.Container;
         // Every signed-in user has a valid session.
         container.RegisterInstance(FakeOf.Create<ISessionService>(("GetSession", (_, _) => Task.FromResult(FakeOf.Create<IXSightSession>(("IsValid", (_, _) => true))))));
-        container.RegisterInstance(FakeOf.Create<ILogoutProvider>());
-        container.RegisterInstance(FakeOf.Create<ISecurityHeadersProvider>());
         container.RegisterInstance(FakeOf.Create<IAccessControlService>(
             ("IsUserSystemAdmin", (_, _) => Task.FromResult(Admin)),
             ("IsUserAllowed", (_, _) => Task.FromResult(true)),
@@ -76,34 +56,9 @@ public sealed class ReportsServiceFixture : IDisposable
         container.RegisterInstance<IReportsScheduleService>(Schedules);
         container.RegisterInstance<ITimeZoneService>(TimeZones);
 
-        Host = new Host(configurationManager, new StartupBase[] { new Startup() }, (endpoints, unity, configure, configureServices) =>
-        {
-            var builder = new HostBuilder();
-            if (unity != null)
-            {
-                builder.UseUnityServiceProvider(unity);
-            }
-
-            builder.ConfigureWebHost(web => web
-                .UseTestServer()
-                .ConfigureServices(services =>
-                {
-                    services.AddResponseCompression();
-                    configureServices(services);
-                })
-                .Configure(app =>
-                {
-                    app.UsePathBase("/" + endpoints.Single().Split('/', 4)[3]);
-                    configure(app);
-                }));
-            var host = builder.Build();
-            host.Start();
-            _server = host.GetTestServer();
-            return host;
-        });
+        Host = _web.Start(null, new StartupBase[] { new Startup() });
         Host.Services[Startup.ServiceName].StartService(container);
-        Client = _server.CreateClient();
-        _tokens = new TokenGenerator(configurationManager, audience, keys);
+        Client = _web.Server.CreateClient();
     }
 
     public Host Host { get; }
@@ -123,13 +78,13 @@ public sealed class ReportsServiceFixture : IDisposable
     public HttpRequestMessage Request(HttpMethod method, string uri, Guid user, HttpContent content = null)
     {
         var request = new HttpRequestMessage(method, "/dorriro/reports/" + uri) { Content = content };
-        var token = _tokens.GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("UserId", user.ToString()) }), 600);
+        var token = _web.Tokens.GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("UserId", user.ToString()) }), 600);
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
         return request;
     }
 
     public void Dispose()
     {
-        Host.Dispose();
+        _web.Dispose();
     }
 }

@@ -180,10 +180,12 @@ public sealed class SignalingClient : IDisposable
     /// <summary>Called with each binary frame that <see cref="ReceiveAsync"/> passes over.</summary>
     public Func<byte[], Task> OnBinary { get; set; }
 
-    public static async Task<SignalingClient> ConnectAsync(SignalingNode node)
+    public static Task<SignalingClient> ConnectAsync(SignalingNode node) => ConnectAsync(node.Uri);
+
+    public static async Task<SignalingClient> ConnectAsync(Uri channel)
     {
         var client = new SignalingClient();
-        await client.socket.ConnectAsync(new Uri($"{node.Uri}?u={client.UserId}"), CancellationToken.None);
+        await client.socket.ConnectAsync(new Uri($"{channel}?u={client.UserId}"), CancellationToken.None);
         await client.SendAsync("SETUP", 0, new { });
         var setup = await client.ReceiveAsync("SETUP");
         client.ConnectionId = setup.GetProperty("body").GetProperty("ep").GetProperty("cid").GetGuid();

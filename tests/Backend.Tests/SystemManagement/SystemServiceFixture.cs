@@ -52,7 +52,7 @@ public sealed class SystemServiceFixture : IDisposable
 
     public const string LogName = "systemTestLog";
 
-    private TestServer _server;
+    private readonly TestServerHost _web = new();
 
     private string _logRepository;
 
@@ -64,66 +64,23 @@ public sealed class SystemServiceFixture : IDisposable
         HostData.Rows[0].Id = 7;
         WriteLog();
 
-        var tokenKey = RandomNumberGenerator.GetBytes(64);
-        var keys = FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => tokenKey));
-        var audience = new JwtAudience { Name = "DefaultApiClient", ClientId = "dorriro", Issuer = "https://127.0.0.1/" };
         var systemSettings = FakeOf.Create<IConfigurationProvider>(("ReadConfiguration", (method, _) =>
             method.ReturnType == typeof(ValraNixUriParts) ? new ValraNixUriParts { Path = "/dorriro" } : Activator.CreateInstance(method.ReturnType)));
         var hostConfig = new HostConfig { ActiveTimeoutInSeconds = 300, PingIntervalInSeconds = 60, HostStoppedMessageTimeoutInSeconds = 1 };
-        var configurationManager = new ConfigurationManager();
 
-        var container = new UnityContainer();
-        container.RegisterInstance<IConfigurationManager>(configurationManager);
-        container.RegisterInstance(keys);
-        container.RegisterInstance(new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600 }, ValraNixClient = audience });
-        container.RegisterInstance(audience);
-        container.RegisterInstance(FakeOf.Create<IAudienceDictionary>(("get_Item", (_, _) => audience)));
-        container.RegisterInstance(new LicenseDetails());
-        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
-        container.RegisterInstance(new RestMessageTransportConfig());
-        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
-        container.RegisterInstance(FakeOf.Create<IReadOnlyApiClientProvider>());
+        var container = _web.Container;
         container.RegisterInstance(FakeOf.Create<ISessionService>());
-        container.RegisterInstance(FakeOf.Create<ILogoutProvider>());
         container.RegisterInstance(FakeOf.Create<IAccessControlService>());
-        container.RegisterInstance(FakeOf.Create<ISecurityHeadersProvider>());
         container.RegisterInstance<IHostDataProviderEx>(HostData);
         container.RegisterInstance(hostConfig);
         container.RegisterInstance("System", systemSettings);
-        container.RegisterInstance<IReadOnlyHostProvider>(new ReadOnlyHostProvider(HostData, configurationManager, hostConfig, systemSettings));
+        container.RegisterInstance<IReadOnlyHostProvider>(new ReadOnlyHostProvider(HostData, _web.ConfigurationManager, hostConfig, systemSettings));
 
-        Host = new Host(configurationManager, new Startup(), Array.Empty<StartupBase>(), (endpoints, unity, configure, configureServices) =>
-        {
-            // As the program's web host on Kestrel: the end point's path is the path base.
-            var builder = new HostBuilder();
-            if (unity != null)
-            {
-                builder.UseUnityServiceProvider(unity);
-            }
-
-            builder.ConfigureWebHost(web => web
-                .UseTestServer()
-                .ConfigureServices(services =>
-                {
-                    services.AddResponseCompression();
-                    configureServices(services);
-                })
-                .Configure(app =>
-                {
-                    app.UsePathBase("/" + endpoints.Single().Split('/', 4)[3]);
-                    configure(app);
-                }));
-            var host = builder.Build();
-            host.Start();
-            _server = host.GetTestServer();
-            return host;
-        });
+        Host = _web.Start(new Startup(), Array.Empty<StartupBase>());
         Host.Services[Startup.ServiceName].StartService(container);
 
-        Client = _server.CreateClient();
-        AdminToken = new TokenGenerator(configurationManager, audience, keys)
-            .GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("SystemAdmin", "true") }), 600);
+        Client = _web.Server.CreateClient();
+        AdminToken = _web.Tokens.GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("SystemAdmin", "true") }), 600);
     }
 
     public FakeHostData HostData { get; } = new FakeHostData();
@@ -144,7 +101,7 @@ public sealed class SystemServiceFixture : IDisposable
     public void Dispose()
     {
         JobManager.Stop();
-        Host.Dispose();
+        _web.Dispose();
         LogManager.GetRepository(_logRepository).Shutdown();
         File.Delete(_logFile);
     }

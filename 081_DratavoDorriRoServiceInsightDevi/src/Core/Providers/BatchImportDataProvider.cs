@@ -236,6 +236,16 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
         /// </summary>
         public void Commit(DeviceAnalysisDb db)
         {
+            if (db == DeviceAnalysisDb.All)
+            {
+                foreach (var key in _transactions.Keys)
+                {
+                    Commit(key);
+                }
+
+                return;
+            }
+
             try
             {
                 if (!_transactions.TryGetValue(db, out var transaction) || transaction.Connection == null || transaction.Connection.State == ConnectionState.Closed)

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace LiveView.Xds.Models;
+namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
 
 internal struct DeviceInfo
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace LiveView.Xds.SqlParser
+namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 {
     /// <summary>
     /// SQL parser configuration
@@ -196,5 +196,11 @@ namespace LiveView.Xds.SqlParser
         }
 
         public static SqlParsingConfiguration FromString(string value) => JsonSerializer.Deserialize<SqlParsingConfiguration>(value);
+
+        /// <summary>
+        /// Reads the configuration from a JSON file; a missing file gives the defaults.
+        /// </summary>
+        public static SqlParsingConfiguration LoadFromFileOrDefault(string path)
+            => System.IO.File.Exists(path) ? FromString(System.IO.File.ReadAllText(path)) : new SqlParsingConfiguration();
     }
 }

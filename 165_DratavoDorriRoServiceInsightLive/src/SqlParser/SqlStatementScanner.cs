@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SqlServer.Management.SqlParser.Parser;
 
-namespace LiveView.Xds.SqlParser
+namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 {
     internal class SqlStatementScanner: ISqlScanner
     {

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace Dratavo.Insight.DeviceAnalysis.Api.ScheduledJobs;
+namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs;
 
 public interface ISyncService
 {

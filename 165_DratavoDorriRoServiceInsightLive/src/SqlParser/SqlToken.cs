@@ -1,7 +1,7 @@
 using System;
 using Microsoft.SqlServer.Management.SqlParser.Parser;
 
-namespace LiveView.Xds.SqlParser
+namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 {
     internal class SqlToken
     {

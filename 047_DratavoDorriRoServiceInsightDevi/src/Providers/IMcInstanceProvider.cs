@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dratavo.DorriRo.Framework.MobiControl.Client.Models;
 
-namespace Dratavo.Insight.DeviceAnalysis.Api.Providers;
+namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Providers;
 
 public interface IMcInstanceProvider
 {

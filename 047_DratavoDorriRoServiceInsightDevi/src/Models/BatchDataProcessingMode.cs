@@ -1,4 +1,4 @@
-namespace Dratavo.Insight.DeviceAnalysis.Api.Models;
+namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Models;
 
 public enum BatchDataProcessingMode
 {
