@@ -35,6 +35,7 @@ using Dratavo.DorriRo.Service.Contracts.DeviceWatcher;
 using Dratavo.DorriRo.Service.Device.Database.Interface;
 using Dratavo.DorriRo.Service.Device.RestApi;
 using Dratavo.DorriRo.Service.Device.RestApi.Controllers;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Devices;
 
@@ -87,8 +88,7 @@ public sealed class DeviceControllerTests
                 .ConfigureServices(services =>
                 {
                     services.AddHttpContextAccessor();
-                    services.AddAuthentication(TicketsAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, TicketsAuthenticationHandler>(TicketsAuthenticationHandler.Scheme, null);
+                    services.AddTestAuthentication(TestAuthenticationHandler.WorkflowServiceUser);
                     services.AddAuthorization(options => options.AddPolicy("DefaultOrAssumeRcRole", policy => policy.RequireAuthenticatedUser()));
                     services.AddControllers().AddApplicationPart(typeof(DeviceController).Assembly).AddNewtonsoftJson();
                 })

@@ -31,6 +31,7 @@ using Dratavo.DorriRo.Framework.Security.UserAccessControl;
 using Dratavo.DorriRo.Service.Account.RestApi.Providers;
 using Dratavo.DorriRo.Service.Contracts.Email;
 using Dratavo.DorriRo.Service.Group;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.ExternalIncident;
 
@@ -90,8 +91,8 @@ public sealed class ExternalIncidentControllerTests : IAsyncDisposable
                 .ConfigureServices(services =>
                 {
                     services.AddHttpContextAccessor();
-                    services.AddAuthentication(UserAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, UserAuthenticationHandler>(UserAuthenticationHandler.Scheme, null);
+                    // A DorriRo user with a session.
+                    services.AddTestAuthentication(_ => [new Claim("UserId", Guid.NewGuid().ToString()), new Claim("DorriRoSessionId", Guid.NewGuid().ToString())]);
                     services.AddAuthorization();
                     services.AddControllers().AddApplicationPart(typeof(WorkbenchController).Assembly).AddNewtonsoftJson();
                 })
@@ -176,18 +177,5 @@ public sealed class ExternalIncidentControllerTests : IAsyncDisposable
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Empty(_launchCalls);
-    }
-
-    /// <summary>Signs every request in as a DorriRo user with a session.</summary>
-    private sealed class UserAuthenticationHandler(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder)
-        : AuthenticationHandler<AuthenticationSchemeOptions>(options, logger, encoder)
-    {
-        public new const string Scheme = "ExternalIncidentTest";
-
-        protected override Task<AuthenticateResult> HandleAuthenticateAsync()
-        {
-            var identity = new ClaimsIdentity([new Claim("UserId", Guid.NewGuid().ToString()), new Claim("DorriRoSessionId", Guid.NewGuid().ToString())], Scheme);
-            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), Scheme)));
-        }
     }
 }

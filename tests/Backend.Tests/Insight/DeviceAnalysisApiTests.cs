@@ -26,6 +26,7 @@ using Unity;
 using Unity.Microsoft.DependencyInjection;
 using Xunit;
 using ClientConnection = Dratavo.DorriRo.Framework.Client.Connection.IConnection;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Insight;
 
@@ -63,8 +64,7 @@ public sealed class DeviceAnalysisApiTests
                 .ConfigureServices(services =>
                 {
                     services.AddHttpContextAccessor();
-                    services.AddAuthentication(TicketsAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, TicketsAuthenticationHandler>(TicketsAuthenticationHandler.Scheme, null);
+                    services.AddTestAuthentication(TestAuthenticationHandler.WorkflowServiceUser);
                     services.AddAuthorization();
                     services.AddControllers().AddApplicationPart(typeof(ProfileController).Assembly).AddNewtonsoftJson();
                 })
@@ -95,7 +95,7 @@ public sealed class DeviceAnalysisApiTests
         Assert.Contains("\"name\":\"Stores\"", body);
         var (name, parameters) = Assert.Single(_database.Calls);
         Assert.Equal("conf_GetProfilesV2", name);
-        Assert.Equal(TicketsAuthenticationHandler.UserId, parameters["userId"]);
+        Assert.Equal(TestAuthenticationHandler.UserId, parameters["userId"]);
         Assert.Equal(2, parameters["profileTypeId"]);
         Assert.Equal(false, parameters["isAdmin"]);
     }

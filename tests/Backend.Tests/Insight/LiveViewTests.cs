@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Insight;
 
@@ -62,8 +63,7 @@ public sealed class LiveViewTests
                 .ConfigureServices(services =>
                 {
                     services.AddSingleton(service);
-                    services.AddAuthentication(TicketsAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, TicketsAuthenticationHandler>(TicketsAuthenticationHandler.Scheme, null);
+                    services.AddTestAuthentication(TestAuthenticationHandler.WorkflowServiceUser);
                     services.AddAuthorization();
                     services.AddControllers().AddApplicationPart(typeof(LiveViewController).Assembly);
                 })

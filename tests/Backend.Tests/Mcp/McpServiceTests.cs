@@ -16,6 +16,7 @@ using Backend.Tests.SelfHost;
 using Dratavo.DorriRo.ExternalIncident;
 using Dratavo.DorriRo.ModelContextProtocol.Implementation;
 using Dratavo.DorriRo.Service.ModelContextProtocol.RestApi.Controllers;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Mcp;
 
@@ -44,8 +45,8 @@ public sealed class McpServiceTests : IAsyncLifetime
                 .UseTestServer()
                 .ConfigureServices(services =>
                 {
-                    services.AddAuthentication(McpAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, McpAuthenticationHandler>(McpAuthenticationHandler.Scheme, null);
+                    // An API client with the MCP scope, as the token server's client credentials give.
+                    services.AddTestAuthentication(_ => [new Claim("client_id", "mcp-client"), new Claim("scope", "mcp_scope")]);
                     services.AddAuthorization(options => options.AddPolicy("McpPolicy", policy => policy.RequireClaim("scope", "mcp_scope")));
                     services.AddControllers().AddApplicationPart(typeof(McpController).Assembly).AddNewtonsoftJson();
                 })

@@ -28,6 +28,7 @@ using Dratavo.DorriRo.Service.Contracts.RemoteControl;
 using Dratavo.DorriRo.Service.RemoteControl.Database.Interface;
 using Dratavo.DorriRo.Service.RemoteControl.Providers;
 using Dratavo.DorriRo.Service.RemoteControl.RestApi.Controllers;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.RemoteControl;
 
@@ -68,7 +69,10 @@ public sealed class RemoteControlServiceTests : IAsyncLifetime
                 .UseTestServer()
                 .ConfigureServices(services =>
                 {
-                    services.AddAuthentication(TestUser.Scheme).AddScheme<AuthenticationSchemeOptions, TestUser>(TestUser.Scheme, null);
+                    // A viewer; a request with "X-Admin" is a system administrator's.
+                    services.AddTestAuthentication(request => request.Headers.ContainsKey("X-Admin")
+                        ? [new Claim(ClaimTypes.Name, "viewer"), new Claim("UserId", Guid.NewGuid().ToString()), new Claim("SystemAdmin", "true")]
+                        : [new Claim(ClaimTypes.Name, "viewer"), new Claim("UserId", Guid.NewGuid().ToString())]);
                     services.AddAuthorization(options => options.AddPolicy("DefaultOrAssumeRcRole", policy => policy.RequireAuthenticatedUser()));
                     services.AddControllers().AddApplicationPart(typeof(RemoteControlController).Assembly).AddNewtonsoftJson();
                 })
@@ -172,22 +176,5 @@ public sealed class RemoteControlServiceTests : IAsyncLifetime
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Empty(_sockets);
-    }
-
-    private sealed class TestUser(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder)
-        : AuthenticationHandler<AuthenticationSchemeOptions>(options, logger, encoder)
-    {
-        public const string Scheme = "RcTest";
-
-        protected override Task<AuthenticateResult> HandleAuthenticateAsync()
-        {
-            var claims = new List<Claim> { new(ClaimTypes.Name, "viewer"), new("UserId", Guid.NewGuid().ToString()) };
-            if (Request.Headers.ContainsKey("X-Admin"))
-            {
-                claims.Add(new Claim("SystemAdmin", "true"));
-            }
-
-            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(new ClaimsIdentity(claims, Scheme)), Scheme)));
-        }
     }
 }

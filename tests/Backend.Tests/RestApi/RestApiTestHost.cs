@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,8 +66,7 @@ namespace Backend.Tests.RestApi
                     .UseTestServer()
                     .ConfigureServices(services =>
                     {
-                        services.AddAuthentication(TestAuthenticationHandler.Scheme)
-                            .AddScheme<AuthenticationSchemeOptions, TestAuthenticationHandler>(TestAuthenticationHandler.Scheme, null);
+                        services.AddTestAuthentication(request => request.Headers.Authorization == TestAuthenticationHandler.SchemeName ? [new Claim("UserId", "test")] : null);
                         services.AddAuthorization();
                         services.AddControllers(options => options.Filters.Add(new ContractValidationFilter()))
                             .AddApplicationPart(typeof(RestApiTestHost).Assembly)

@@ -23,7 +23,7 @@ namespace Backend.Tests.RestApi
 
             var anonymous = await client.PostAsync("/messages", new StringContent(body, Encoding.UTF8, "application/json"));
             var request = new HttpRequestMessage(HttpMethod.Post, "/messages") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-            request.Headers.Add("Authorization", TestAuthenticationHandler.Scheme);
+            request.Headers.Add("Authorization", TestAuthenticationHandler.SchemeName);
             var signedIn = await client.SendAsync(request);
 
             Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);

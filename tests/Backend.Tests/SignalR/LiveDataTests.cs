@@ -34,6 +34,7 @@ using Dratavo.DorriRo.Service.SignalR.RestApi.MessageHandlers;
 using Dratavo.DorriRo.Service.SignalR.RestApi.Middleware;
 using Dratavo.DorriRo.Service.SignalR.RestApi.Providers;
 using Dratavo.DorriRo.Service.SignalR.RestApi.TopicHandlers;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.SignalR;
 
@@ -72,7 +73,10 @@ public sealed class LiveDataTests : IDisposable
             {
                 services.AddSignalR();
                 services.AddControllers().AddApplicationPart(typeof(LiveDataController).Assembly);
-                services.AddAuthentication("Test").AddScheme<AuthenticationSchemeOptions, HeaderUser>("Test", null);
+                // The user a request's "X-User" header names.
+                services.AddTestAuthentication(request => request.Headers.TryGetValue("X-User", out var user)
+                    ? [new Claim(ClaimTypes.Name, "user"), new Claim("UserId", user.ToString())]
+                    : null);
                 services.AddSingleton<IClientCredentialsProvider>(credentials);
                 services.AddSingleton<IMessenger>(_messenger);
                 services.AddSingleton<ISubscriptionsHandler>(subscriptions);
@@ -172,23 +176,5 @@ public sealed class LiveDataTests : IDisposable
             .Build();
         await connection.StartAsync();
         return connection;
-    }
-
-    /// <summary>
-    /// Signs a request in as the user its "X-User" header names.
-    /// </summary>
-    private sealed class HeaderUser(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder)
-        : AuthenticationHandler<AuthenticationSchemeOptions>(options, logger, encoder)
-    {
-        protected override Task<AuthenticateResult> HandleAuthenticateAsync()
-        {
-            if (!Request.Headers.TryGetValue("X-User", out var user))
-            {
-                return Task.FromResult(AuthenticateResult.NoResult());
-            }
-
-            var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, "user"), new Claim("UserId", user.ToString()) }, "Test");
-            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), "Test")));
-        }
     }
 }

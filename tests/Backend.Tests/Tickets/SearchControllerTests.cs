@@ -15,6 +15,7 @@ using Dratavo.DorriRo.Service.Contracts.Ticket;
 using Dratavo.DorriRo.Service.Search.RestApi.Controllers;
 using Dratavo.DorriRo.Service.Ticket;
 using Dratavo.DorriRo.Service.Ticket.Model;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Tickets;
 
@@ -48,8 +49,7 @@ public sealed class SearchControllerTests : IAsyncLifetime
                 .UseTestServer()
                 .ConfigureServices(services =>
                 {
-                    services.AddAuthentication(TicketsAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, TicketsAuthenticationHandler>(TicketsAuthenticationHandler.Scheme, null);
+                    services.AddTestAuthentication(TestAuthenticationHandler.WorkflowServiceUser);
                     services.AddAuthorization();
                     services.AddControllers().AddApplicationPart(typeof(SearchController).Assembly).AddNewtonsoftJson();
                 })
@@ -77,7 +77,7 @@ public sealed class SearchControllerTests : IAsyncLifetime
         Assert.Equal(12, (int)body["results"][0]["ticketId"]);
         Assert.Equal("Screen broken", (string)body["results"][0]["title"]);
         var search = Assert.Single(_searches);
-        Assert.Equal(["eMC1-dev", "Screen", true, TicketsAuthenticationHandler.UserId, "title", 10, 5], search);
+        Assert.Equal(["eMC1-dev", "Screen", true, TestAuthenticationHandler.UserId, "title", 10, 5], search);
     }
 
     [Fact]

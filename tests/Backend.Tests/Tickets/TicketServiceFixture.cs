@@ -31,6 +31,7 @@ using Dratavo.DorriRo.Service.Ticket.RestApi.Filters;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Providers;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Services;
 using Dratavo.DorriRo.Service.UserInfo.RestApi.Providers;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Tickets;
 
@@ -146,8 +147,7 @@ public sealed class TicketServiceFixture : IAsyncLifetime
                 .ConfigureServices(services =>
                 {
                     services.AddHttpContextAccessor();
-                    services.AddAuthentication(TicketsAuthenticationHandler.Scheme)
-                        .AddScheme<AuthenticationSchemeOptions, TicketsAuthenticationHandler>(TicketsAuthenticationHandler.Scheme, null);
+                    services.AddTestAuthentication(TestAuthenticationHandler.WorkflowServiceUser);
                     services.AddAuthorization(options => options.AddPolicy("DefaultOrAssumeRcRole", policy => policy.RequireAuthenticatedUser()));
                     services.AddControllers().AddApplicationPart(typeof(TicketsController).Assembly).AddNewtonsoftJson();
                 })

@@ -7,6 +7,7 @@ using Dratavo.DorriRo.Service.Contracts.Group;
 using Dratavo.DorriRo.Service.Contracts.Ticket;
 using Dratavo.DorriRo.Service.Contracts.UserInfo;
 using Dratavo.DorriRo.Service.Ticket.Model;
+using Backend.Tests.RestApi;
 
 namespace Backend.Tests.Tickets;
 
@@ -39,7 +40,7 @@ public sealed class TicketsControllerTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("41", await response.Content.ReadAsStringAsync());
         var args = _t.Single("CreateDraftTicket");
-        Assert.Equal(TicketsAuthenticationHandler.UserId, args[0]);
+        Assert.Equal(TestAuthenticationHandler.UserId, args[0]);
         Assert.Equal(5, ((DraftTicket)args[1]).groupId);
         Assert.Equal("No network", ((DraftTicket)args[1]).title);
     }
@@ -94,7 +95,7 @@ public sealed class TicketsControllerTests : IAsyncLifetime
         using var response = await Client.PostAsync("/17/submit/resolved", null);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal([TicketsAuthenticationHandler.UserId, 17, "resolved"], _t.Single("SubmitTicket"));
+        Assert.Equal([TestAuthenticationHandler.UserId, 17, "resolved"], _t.Single("SubmitTicket"));
         Assert.Equal("Ticket.Updated", Assert.Single(_t.Published).Name);
     }
 
@@ -122,7 +123,7 @@ public sealed class TicketsControllerTests : IAsyncLifetime
         using var response = await Client.PostAsync("/17/tags/4", null);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal([TicketsAuthenticationHandler.UserId, 17, 4], _t.Single("AddTag"));
+        Assert.Equal([TestAuthenticationHandler.UserId, 17, 4], _t.Single("AddTag"));
     }
 
     [Fact]
@@ -144,7 +145,7 @@ public sealed class TicketsControllerTests : IAsyncLifetime
         using var response = await Client.GetAsync("/search/link/17/Printer");
 
         Assert.Equal(18, (int)JArray.Parse(await response.Content.ReadAsStringAsync())[0]["ticketId"]);
-        Assert.Equal([TicketsAuthenticationHandler.UserId, 17, "", "Printer"], _t.Single("SearchTicketsForLink"));
+        Assert.Equal([TestAuthenticationHandler.UserId, 17, "", "Printer"], _t.Single("SearchTicketsForLink"));
     }
 
     [Fact]
