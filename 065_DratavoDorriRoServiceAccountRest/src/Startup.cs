@@ -37,6 +37,11 @@ namespace Dratavo.DorriRo.Service.Account.RestApi
             container.RegisterFactory<IIdentity>(c => c.Resolve<ClaimsIdentity>());
             container.RegisterFactory<System.Security.Principal.IPrincipal>(c => new ClaimsPrincipal(c.Resolve<ClaimsIdentity>()));
             container.RegisterType<ILicenseAutoUpdateHandler, LicenseAutoUpdateHandler>(new ContainerControlledLifetimeManager());
+            if (!container.IsRegistered<IPersistedGrantDataProvider>())
+            {
+                container.RegisterFactory<IPersistedGrantDataProvider>(c => new SqlPersistedGrantDataProvider(
+                    c.Resolve<Dratavo.DorriRo.Framework.Core.Configuration.IConfigurationManager>().GetConnectionString("AccountDatabaseConnection")));
+            }
         }
 
         public override void ConfigureServicesWithUnity(IServiceCollection services, IUnityContainer unityContainer)

@@ -1,5 +1,5 @@
 using System;
-using Dratavo.Comm.Log;
+using static Dratavo.Comm.Log;
 
 namespace Dratavo.DorriRo.VideoAgent.Comm;
 

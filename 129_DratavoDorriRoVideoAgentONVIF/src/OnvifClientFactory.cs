@@ -100,7 +100,7 @@ public sealed class OnvifClientFactory(
     /// Returns null instead of throwing on CommunicationException so the caller can fall back to
     /// GetCapabilities.
     /// </summary>
-    private async Task<Service[]?> GetServicesAsync(Device deviceClient)
+    private async Task<SharpOnvifClient.DeviceMgmt.Service[]?> GetServicesAsync(Device deviceClient)
     {
         try
         {

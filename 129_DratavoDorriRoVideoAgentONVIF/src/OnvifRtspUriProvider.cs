@@ -5,8 +5,9 @@ using SharpOnvifClient.Media;
 using System.ServiceModel;
 using System.Text;
 using Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
-using Resolution = Dratavo.DorriRo.VideoAgent.Contracts.Models.Resolution;
+using Resolution = Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming.VideoResolution;
 using Profile = SharpOnvifClient.Media.Profile;
+using VideoResolution = SharpOnvifClient.Media.VideoResolution;
 
 namespace Dratavo.DorriRo.VideoAgent.ONVIF;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Dratavo.DorriRo.VideoAgent.Comm.Client;
 using Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
-using Dratavo.DorriRo.VideoAgent.Contracts.Stream;
 using System.Net;
 using Dratavo.DorriRo.VideoAgent.RTSP.SharpRtsp.FrameProcessing;
 using SharpRTSPClient;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Dratavo.DorriRo.VideoAgent.Comm;
 using Dratavo.DorriRo.VideoAgent.Comm.Client;
 using Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
-using Dratavo.DorriRo.VideoAgent.Contracts.Stream;
 
 namespace Dratavo.DorriRo.VideoAgent.RTSP.SharpRtsp;
 
@@ -12,7 +11,7 @@ namespace Dratavo.DorriRo.VideoAgent.RTSP.SharpRtsp;
 /// using the <see cref="SharpRtspStreamSession"/> implementation.
 /// </summary>
 /// <param name="loggerFactory">A logging factory instance to use when generating loggers for new stream sessions</param>
-public sealed class SharpRtspStreamSessionFactory(ILoggerFactory loggerFactory) : IStreamSessionFactory
+public sealed class SharpRtspStreamSessionFactory(ILoggerFactory loggerFactory) : Comm.IStreamSessionFactory
 {
     /// <inheritdoc/>
     public IAdaptiveStreamSession CreateAdaptiveStreamSession(XdsConnectionContext xdsConnection,

@@ -24,6 +24,7 @@ internal sealed partial class LocationServiceClient(
     public event EventHandler<bool>? OnServiceConnectionChanged;
 
     public TimeSpan CacheExpiration { get; init; } = TimeSpan.FromSeconds(30);
+    private const string CacheKey = "LocationServiceClient.ServiceInstances";
 
     public LocationServiceClientId ClientId { get; } =
         new(Guid.NewGuid(), serverDiscoverer.ServerType, serverDiscoverer.ServerId);

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Dratavo.Comm;
-using Dratavo.Comm.Log;
+using static Dratavo.Comm.Log;
 using Dratavo.DorriRo.VideoAgent.Comm;
 using Dratavo.DorriRo.VideoAgent.Comm.Client;
 using Dratavo.DorriRo.VideoAgent.Comm.Server;

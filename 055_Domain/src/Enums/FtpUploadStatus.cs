@@ -6,5 +6,9 @@ namespace Domain.Enums;
 public enum FtpUploadStatus {
     SUCCESS = 0,
     NO_INTERNET = 1,
-    SSH_EXCEPTION = 2
+    SSH_EXCEPTION = 2,
+    // Names the callers use
+    Succeeded = SUCCESS,
+    SshFailed = SSH_EXCEPTION,
+    FtpFailed = 3
 }

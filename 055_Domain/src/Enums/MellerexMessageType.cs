@@ -14,5 +14,16 @@ public enum MellerexMessageType {
     MELLEREX_CONFIG = 50,
     DEVICE_NAME = 51,
     SUPPORT_QUEUE = 52,
-    INIT = 1000
+    INIT = 1000,
+    // Names the callers use for the values above
+    MuxMessage = MUX_MESSAGE,
+    WakeUp = WAKE_UP,
+    Status = STATUS,
+    SetLogLevel = LOG_LEVEL,
+    CommConnected = COMM_CONNECTED,
+    CommDisconnected = COMM_DISCONNECTED,
+    MellerexConfig = MELLEREX_CONFIG,
+    SetDeviceName = DEVICE_NAME,
+    SupportQueueConfig = SUPPORT_QUEUE,
+    None = 1001
 }

@@ -8,5 +8,10 @@ public enum MellerexStatus {
     DISABLED = -1,
     DISCONNECTED = 0,
     CONNECTING = 1,
-    CONNECTED = 2
+    CONNECTED = 2,
+    // Names the callers use
+    NotInstalled = NOT_INSTALLED,
+    Running = 3,
+    DorriRoChatNotAvailable = 4,
+    AgentLogin = 5
 }

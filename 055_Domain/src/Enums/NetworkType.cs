@@ -7,5 +7,6 @@ public enum NetworkType {
     MOBILE,
     WIFI,
     ETHERNET,
-    OTHER
+    OTHER,
+    Wifi = WIFI
 }

@@ -10,5 +10,10 @@ public enum PingErrorType
     UnknownHost = 3,
     DestinationHostUnreachable = 4,
     TtlExpired = 5,
-    Other = 6
+    Other = 6,
+    // Names the callers use
+    TimeOut = TimedOut,
+    DestinationProhibited = 7,
+    NoReply = 8,
+    UnknownError = Other
 }

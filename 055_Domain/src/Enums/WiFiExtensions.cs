@@ -6,7 +6,7 @@ public static class WiFiExtensions
     /// Input is in kHz: 2412000 (2.412 GHz) maps to b/g/n/ax. Ranges are half-open, so 5100000 maps
     /// to a/h/n/ac/ax, not j.
     /// </summary>
-    public static WifiFrequency GetWifiFrequency(int frequency)
+    public static WifiFrequency GetWifiFrequency(this int frequency)
     {
         // Gaps between bands, negative values and zero all fall through to Unknown.
         return frequency switch

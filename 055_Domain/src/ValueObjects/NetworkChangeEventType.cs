@@ -9,4 +9,5 @@ public enum NetworkChangeEventType
     CONNECT,
     DISCONNECT,
     STRENGTH_CHANGED,
+    Active,
 }

@@ -1,5 +1,6 @@
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Providers;
+using Dratavo.DorriRo.Service.Ticket.RestApi.Providers.Transformations;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Services;
 using Unity;
 using Unity.Injection;
@@ -22,10 +23,15 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi
             container.RegisterType<ITicketDeviceProvider, TicketDeviceProvider>(new ContainerControlledLifetimeManager(), connection);
             container.RegisterType<ITicketActivityProvider, TicketActivityProvider>(new ContainerControlledLifetimeManager(), connection);
             container.RegisterType<IRepositoryProvider, RepositoryProvider>(new ContainerControlledLifetimeManager(), connection);
+            container.RegisterType<ITicketProvider, TicketProvider>(new ContainerControlledLifetimeManager(), connection);
+            container.RegisterType<ITicketWatcherProvider, TicketWatcherProvider>(new ContainerControlledLifetimeManager(), connection);
             container.RegisterType<IThumbnailProvider, DefaultThumbnailProvider>();
             container.RegisterType<IAttachmentProvider, DefaultAttachmentProvider>();
             container.RegisterType<IDownloadProvider, FolderDownloadProvider>();
             container.RegisterType<IXSightTicketService, DorriRoTicketService>();
+            container.RegisterType<ITicketsService, TicketsService>();
+            container.RegisterType<ISectionHelper, SectionHelper>();
+            container.RegisterType<ISnapshotTransformationProvider, SnapshotTransformationProvider>();
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             b.TraceBegin();
             // The paging adapter may replace connectionIds, so the branch below reads it only
             // after this call.
-            PageDevicesRequestAdapter(skip, take, mcConnectionId, ref connectionIds);
+            ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
 
             Dictionary<string, string> mcTokens;
             if (connectionIds == null)
@@ -70,7 +70,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // connection. Otherwise every external connection is used.
                 mcTokens = mcConnectionId == null
                     ? await GetExternalMcTokensAsync(null, false, null)
-                    : new Dictionary<string, string> { { mcConnectionId.ToUIString(), await GetExternalMcTokenAsync(mcConnectionId.Value) } };
+                    : new Dictionary<string, string> { { mcConnectionId.ToUIString(), await GetMobicontrolAccessTokenAsync(mcConnectionId.Value) } };
             }
             else
             {
@@ -109,14 +109,14 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             b.TraceBegin();
             // The paging adapter may replace connectionIds, so the branch below reads it only
             // after this call.
-            PageDevicesRequestAdapter(skip, take, mcConnectionId, ref connectionIds);
+            ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
 
             Dictionary<string, string> mcTokens;
             if (connectionIds == null)
             {
                 mcTokens = mcConnectionId == null
                     ? await GetExternalMcTokensAsync(null, false, null)
-                    : new Dictionary<string, string> { { mcConnectionId.ToUIString(), await GetExternalMcTokenAsync(mcConnectionId.Value) } };
+                    : new Dictionary<string, string> { { mcConnectionId.ToUIString(), await GetMobicontrolAccessTokenAsync(mcConnectionId.Value) } };
             }
             else
             {
@@ -175,7 +175,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                                 // Token keys that do not parse as integers are skipped.
                                 if (int.TryParse(token.Key, out var extMcConnectionId))
                                 {
-                                    var extMcPublicService = GetExternalMcPublicService(extMcConnectionId);
+                                    var extMcPublicService = GetMcPublicServiceClient(extMcConnectionId);
                                     if (extMcPublicService != null && !string.IsNullOrEmpty(token.Value))
                                     {
                                         // The token is applied to the service's connection before
@@ -201,7 +201,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         // The key is matched against the connection ID formatted with the current
                         // culture.
                         var mcToken = externalMCTokens?.FirstOrDefault(t => t.Key.Equals(mcConnectionId.ToString(CultureInfo.CurrentCulture), StringComparison.OrdinalIgnoreCase));
-                        var extMcPublicService = GetExternalMcPublicService(mcConnectionId);
+                        var extMcPublicService = GetMcPublicServiceClient(mcConnectionId);
                         // If there is no service or no token for this connection, the device is
                         // skipped rather than reported as missing.
                         if (extMcPublicService != null && mcToken.HasValue)
@@ -278,7 +278,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     var mcPublicSvcProvider = GetMcPublicService(assumeRoleTokenId);
                     var mcDeviceId = managedDeviceData.McDeviceId;
                     string? mcToken = null;
-                    var mcPublicService = GetExternalMcPublicService(mcConnectionId);
+                    var mcPublicService = GetMcPublicServiceClient(mcConnectionId);
                     var mcConnToken = externalMCTokens.FirstOrDefault(t => t.Key.Equals(mcConnectionId.ToString(), StringComparison.OrdinalIgnoreCase));
                     // Without an external service or token, the default public service is used and
                     // extMcConnectionId stays null. In that case the second enrichment block below
@@ -339,7 +339,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             var externalMcToken = (await GetExternalMcTokensAsync(connectionIds, false, null)).FirstOrDefault();
             if (!string.IsNullOrEmpty(externalMcToken.Key) && int.TryParse(externalMcToken.Key, out var extMcConnectionId))
             {
-                var extMcPublicService = GetExternalMcPublicService(extMcConnectionId);
+                var extMcPublicService = GetMcPublicServiceClient(extMcConnectionId);
                 if (extMcPublicService != null)
                 {
                     extMcPublicService.Connection.ApplyToken(externalMcToken.Value);
@@ -366,7 +366,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     {
                         // Bypassing the licence check switches to the system service for this
                         // connection.
-                        var mcPublicSrv = bypassLicenseCheck ? GetSystemMcPublicService(extMcConnectionId) : GetExternalMcPublicService(extMcConnectionId);
+                        var mcPublicSrv = bypassLicenseCheck ? GetSystemMcPublicService(extMcConnectionId) : GetMcPublicServiceClient(extMcConnectionId);
                         if (mcPublicSrv != null)
                         {
                             mcPublicSrv.Connection.ApplyToken(externalMcToken.Value);
@@ -424,7 +424,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     {
                         // Bypassing the licence check switches to the system service for this
                         // connection.
-                        var mcPublicSrv = bypassLicenseCheck ? GetSystemMcPublicService(extMcConnectionId) : GetExternalMcPublicService(extMcConnectionId);
+                        var mcPublicSrv = bypassLicenseCheck ? GetSystemMcPublicService(extMcConnectionId) : GetMcPublicServiceClient(extMcConnectionId);
                         if (mcPublicSrv != null)
                         {
                             mcPublicSrv.Connection.ApplyToken(externalMcToken.Value);

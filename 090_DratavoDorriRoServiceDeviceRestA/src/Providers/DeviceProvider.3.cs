@@ -48,13 +48,13 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 if (!string.IsNullOrEmpty(connectionId))
                 {
-                    var kvPair = (await GetExternalMCTokens(new[] { connectionId }, true, assumeRoleTokenId)).FirstOrDefault();
+                    var kvPair = (await GetExternalMcTokensAsync(new[] { connectionId }, true, assumeRoleTokenId)).FirstOrDefault();
                     // The token key must parse as an integer connection ID; a missing or
                     // non-numeric key leads to a 400 response.
                     if (!string.IsNullOrEmpty(kvPair.Key) && int.TryParse(kvPair.Key, out var iMcConnectionId))
                     {
                         var mcPublicClient = bypassLicenseCheck ?
-                            GetMcPublicServiceFromConnectionIdWithoutFilter(iMcConnectionId) : GetMcPublicServiceFromConnectionId(iMcConnectionId);
+                            GetMcPublicServiceNoLicenseCheck(iMcConnectionId) : GetMcPublicServiceFromConnectionId(iMcConnectionId);
                         if (mcPublicClient is not null)
                         {
                             // The token is applied to the client's connection before the call, so
@@ -79,7 +79,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     // With no connection ID, the default server is used, with or without the
                     // license filter.
                     var mcPublicService = bypassLicenseCheck ?
-                        GetDefaultMcPublicServiceWithoutFilter(assumeRoleTokenId) : GetDefaultMcPublicService(assumeRoleTokenId);
+                        GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId) : GetDefaultMcPublicServiceClient(assumeRoleTokenId);
 
                     return await mcPublicService.UpdateActionScript(referenceId, content);
                 }
@@ -107,11 +107,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 {
                     // The connection handling is the same as in UpdateDeviceScriptAsync: an
                     // unparsable key or a missing client yields 400.
-                    var kvPair = (await GetExternalMCTokens(new[] { connectionId }, true, assumeRoleTokenId)).FirstOrDefault();
+                    var kvPair = (await GetExternalMcTokensAsync(new[] { connectionId }, true, assumeRoleTokenId)).FirstOrDefault();
                     if (!string.IsNullOrEmpty(kvPair.Key) && int.TryParse(kvPair.Key, out var iMcConnectionId))
                     {
                         var mcPublicClient = bypassLicenseCheck ?
-                            GetMcPublicServiceFromConnectionIdWithoutFilter(iMcConnectionId) : GetMcPublicServiceFromConnectionId(iMcConnectionId);
+                            GetMcPublicServiceNoLicenseCheck(iMcConnectionId) : GetMcPublicServiceFromConnectionId(iMcConnectionId);
                         if (mcPublicClient is not null)
                         {
                             mcPublicClient.Connection.ApplyToken(kvPair.Value);
@@ -132,7 +132,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 else
                 {
                     var mcPublicService = bypassLicenseCheck ?
-                        GetDefaultMcPublicServiceWithoutFilter(assumeRoleTokenId) : GetDefaultMcPublicService(assumeRoleTokenId);
+                        GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId) : GetDefaultMcPublicServiceClient(assumeRoleTokenId);
 
                     return await mcPublicService.DeleteActionScript(referenceId);
                 }
@@ -156,11 +156,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 if (!string.IsNullOrEmpty(connectionId))
                 {
-                    var kvPair = (await GetExternalMCTokens(new[] { connectionId }, true, assumeRoleTokenId)).FirstOrDefault();
+                    var kvPair = (await GetExternalMcTokensAsync(new[] { connectionId }, true, assumeRoleTokenId)).FirstOrDefault();
                     if (!string.IsNullOrEmpty(kvPair.Key) && int.TryParse(kvPair.Key, out var iMcConnectionId))
                     {
                         var mcPublicClient = bypassLicenseCheck ?
-                            GetMcPublicServiceFromConnectionIdWithoutFilter(iMcConnectionId) : GetMcPublicServiceFromConnectionId(iMcConnectionId);
+                            GetMcPublicServiceNoLicenseCheck(iMcConnectionId) : GetMcPublicServiceFromConnectionId(iMcConnectionId);
                         if (mcPublicClient is not null)
                         {
                             mcPublicClient.Connection.ApplyToken(kvPair.Value);
@@ -184,7 +184,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 else
                 {
                     var mcPublicService = bypassLicenseCheck ?
-                        GetDefaultMcPublicServiceWithoutFilter(assumeRoleTokenId) : GetDefaultMcPublicService(assumeRoleTokenId);
+                        GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId) : GetDefaultMcPublicServiceClient(assumeRoleTokenId);
 
                     return await mcPublicService.AddNewActionScript(newScript, replaceExisting);
                 }
@@ -216,7 +216,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         {
             b.TraceBegin();
 
-            var externalMCTokens = await GetExternalMCTokens(connectionIds, false, assumeRoleTokenId);
+            var externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
             b.InfoFormat("mcDeviceId has {0}", deviceId.IsSADeviceId() ? "prefix" : "no prefix");
             HttpResponseMessage response;
             var deviceDetail = await DeviceDataProvider.GetAsync(deviceId);
@@ -229,7 +229,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 var mcConnectionId = deviceDetail.McConnectionId.Value;
 
                 var selectedMcPublicService = bypassLicenseCheck ?
-                    GetMcPublicServiceFromConnectionIdWithoutFilter(mcConnectionId) : GetMcPublicServiceFromConnectionId(mcConnectionId);
+                    GetMcPublicServiceNoLicenseCheck(mcConnectionId) : GetMcPublicServiceFromConnectionId(mcConnectionId);
 
                 if (selectedMcPublicService is not null)
                 {
@@ -250,7 +250,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             else
             {
                 var selectedMcPublicService = bypassLicenseCheck ?
-                    GetDefaultMcPublicServiceWithoutFilter(assumeRoleTokenId) : GetDefaultMcPublicService(assumeRoleTokenId);
+                    GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId) : GetDefaultMcPublicServiceClient(assumeRoleTokenId);
 
                 response = await selectedMcPublicService.ExecuteDeviceAction(deviceId, actionContent);
             }
@@ -314,11 +314,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             }
 
             // A session ID is required only when no assume-role token is given.
-            if (assumeRoleTokenId.IsNullOrEmpty() && string.IsNullOrWhiteSpace(GetDefaultMcPrivateService().GetSessionId()))
+            if (assumeRoleTokenId.IsNullOrEmpty() && string.IsNullOrWhiteSpace(GetDefaultMcPrivateServiceClient().GetSessionId()))
             {
                 throw new InvalidOperationException("A Valid Session ID is required to search devices.");
             }
-            var externalMCTokens = await GetExternalMCTokens(connectionIds, false, assumeRoleTokenId);
+            var externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
             b.InfoFormat("mcDeviceId has {0}", mcDeviceId.IsSADeviceId() ? "prefix" : "no prefix");
 
             var deviceExternalId = mcDeviceId.GetDeviceExternalIdentity();
@@ -334,7 +334,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             if (!mcConnectionId.HasValue && deviceExternalId is null ||
                 externalMCTokens is null) //Fall back to sti embedded MobiControl
             {
-                var mcPublicService = GetDefaultMcPublicService(assumeRoleTokenId);
+                var mcPublicService = GetDefaultMcPublicServiceClient(assumeRoleTokenId);
 
                 var mcVersion = mcPublicService.McVersion;
 
@@ -345,15 +345,15 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 {
                     b.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                     // Use MC public API to retrieve RCData
-                    var httpContent = GetRcSessionModelContent(connectionSideRCEnabled: true, extDeviceId);
+                    var httpContent = CreateJsonHttpContentForDevice(true, extDeviceId);
                     rcData = await mcPublicService.CreateRemoteControlSession(extDeviceId, httpContent);
                 }
                 else
                 {
                     b.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                     // Use MC private API to retrieve RCData
-                    var httpContent = GetRcSessionModelContent(false, extDeviceId);
-                    rcData = await GetDefaultMcPrivateService().GetRemoteControlData(httpContent);
+                    var httpContent = CreateJsonHttpContentForDevice(false, extDeviceId);
+                    rcData = await GetDefaultMcPrivateServiceClient().GetRemoteControlData(httpContent);
                 }
             }
             else
@@ -372,17 +372,17 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     {
                         b.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                         // Use MC public API to retrieve RCData
-                        var httpContent = GetRcSessionModelContent(connectionSideRCEnabled: true, extDeviceId);
+                        var httpContent = CreateJsonHttpContentForDevice(true, extDeviceId);
                         rcData = selectedMcPublicService.CreateRemoteControlSession(extDeviceId, httpContent).Result;
                     }
                     else
                     {
-                        var mcPrivateService = GetMcPrivateServiceFromConnectionId(mcConnectionId.Value, token.Value);
+                        var mcPrivateService = GetPrivateClientForConnectionId(mcConnectionId.Value, token.Value);
                         if (mcPrivateService.IsNotNull())
                         {
                             b.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                             // Use MC private API to retrieve RCData
-                            var httpContent = GetRcSessionModelContent(false, extDeviceId);
+                            var httpContent = CreateJsonHttpContentForDevice(false, extDeviceId);
                             rcData = mcPrivateService.GetRemoteControlData(httpContent).Result;
                         }
                         else
@@ -456,7 +456,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 throw new ArgumentNullException("deviceId");
             }
 
-            var externalMCTokens = await GetExternalMCTokens(connectionIds, false, assumeRoleTokenId);
+            var externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
 
             long permissions = 0;
 
@@ -468,7 +468,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                 // The source decides whether permissions are queried. UnmanagedDevice and
                 // AndroidIntegratedBrowser both leave the result at 0.
-                var deviceSource = GetDeviceSource(deviceId, externalMCTokens).DeviceSource;
+                var deviceSource = ParseDeviceId(deviceId, externalMCTokens).DeviceSource;
                 switch (deviceSource)
                 {
                     case Models.DeviceSource.UnmanagedDevice:
@@ -508,7 +508,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 throw new InvalidInputException(Resources.DualParametersInvalidInput);
             }
 
-            var selectedMcPublicService = GetDefaultMcPublicService(assumeRoleTokenId);
+            var selectedMcPublicService = GetDefaultMcPublicServiceClient(assumeRoleTokenId);
             var pathQuery = parentPath;
 
             //Provide the default MC Token here
@@ -537,7 +537,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 // The default token is taken synchronously before the external tokens are fetched.
                 token = r.GetDefaultMobiControlAccessToken(Identity).Result;
-                externalMcTokens = await GetExternalMCTokens(connectionIds, false, assumeRoleTokenId);
+                externalMcTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
             }
 
 
@@ -546,7 +546,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // Existence is checked without the license filter, so an unlicensed but existing
                 // connection passes here. Its filtered client may then be null, and the default
                 // service is kept.
-                if (GetConnectionWithoutFilter(mcConnectionId) is null)
+                if (GetMConnection(mcConnectionId) is null)
                 {
                     throw new InvalidInputException(Resources.InvalidMcConnectionId);
                 }
@@ -630,11 +630,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     DeviceName = mobiDevice.DeviceName,
                     Family = GetDeviceFamily(mobiDevice),
                     HostName = mobiDevice.HostName,
-                    DeviceDetailsUrl = (mcVersion > h) ? DeviceDetailsUri(mobiDevice, mcConnectionId) : string.Empty,
+                    DeviceDetailsUrl = (mcVersion > h) ? GetDeviceDetailsUrl(mobiDevice, mcConnectionId) : string.Empty,
                     IsAgentOnline = mobiDevice.IsAgentOnline,
                     Kind = mobiDevice.Kind,
                     OSVersion = mobiDevice.OSVersion,
-                    SupportsRC = HasRemoteControlViewPermission(mobiDevice),
+                    SupportsRC = IsUsingRemoteControl(mobiDevice),
                     MacAddress = mobiDevice.MacAddress,
                     Manufacturer = mobiDevice.Manufacturer,
                     Model = mobiDevice.Model,
@@ -669,7 +669,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     TotalStorage = totalStorage,
                     CellularCarrier = mobiDevice.CellularCarrier,
                     NetworkBssid = mobiDevice.NetworkBssid,
-                    PlatformId = GetPlatformId(mobiDevice.Platform),
+                    PlatformId = GetPlatformNumber(mobiDevice.Platform),
                     IsActive = true
                 };
             }

@@ -37,7 +37,7 @@ public partial class DeviceProvider : IDeviceProvider
         int? take = null)
     {
         // Without a connection id, the configured version is used.
-        var mcVersion = mcConnectionId.HasValue ? GetMcConnections(mcConnectionId).McVersion : new Version(DeviceServiceConfig.McVersion);
+        var mcVersion = mcConnectionId.HasValue ? GetMConnection(mcConnectionId).McVersion : new Version(DeviceServiceConfig.McVersion);
         // take defaults to DeviceTakeResultsMax and skip to 0 further down.
         var devices = GetMcDevicesByName(deviceName!, take ?? DeviceServiceConfig.DeviceTakeResultsMax, mcPrivateService!, mcPublicService, mcConnectionId, mcVersion, order, skip);
         return devices;
@@ -231,7 +231,7 @@ public partial class DeviceProvider : IDeviceProvider
         }
         else
         {
-            var mcConnectionModel = GetMcConnections(mcConnectionId);
+            var mcConnectionModel = GetMConnection(mcConnectionId);
             var mcBaseUrl = GetRedirectBaseUrl(mcConnectionModel.AccessUrl).AddForwardSlash();
 
             if (mcConnectionModel.McVersion >= j)

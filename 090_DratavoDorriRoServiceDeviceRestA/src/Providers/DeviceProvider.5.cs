@@ -140,7 +140,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         /// </summary>
         private IMcPrivateService GetDefaultMcPrivateServiceClient()
         {
-            var privateService = _mobiControlClientProvider.GetDefaultMcPrivateServiceClient().GetAwaiter().GetResult();
+            var privateService = mobiControlClientProvider.GetDefaultMcPrivateServiceClient().GetAwaiter().GetResult();
 
             // A session cookie is applied only when the client carries no cookies yet and the
             // caller's identity has a session id claim; otherwise the client is returned as
@@ -154,7 +154,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // authorization failure instead of the underlying error.
                 try
                 {
-                    var mcSessionId = _sessionService.GetMobiControlSessionId(Identity).Result;
+                    var mcSessionId = sessionService.GetMobiControlSessionId(Identity).Result;
                     privateService.ApplySessionId(mcSessionId);
                 }
                 catch
@@ -218,7 +218,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         /// </summary>
         private IMcPublicService GetDefaultMcPublicServiceClient(string authToken)
         {
-            var publicService = _mobiControlClientProvider.GetDefaultMcPublicServiceClient().GetAwaiter().GetResult();
+            var publicService = mobiControlClientProvider.GetDefaultMcPublicServiceClient().GetAwaiter().GetResult();
             // A token is applied only when the client has none yet and the identity carries a
             // session id claim, so an already authorized client is reused as is.
             if (!publicService.Connection.HasToken &&
@@ -227,7 +227,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 try
                 {
-                    var publicAccessToken = _sessionService.GetDefaultMobiControlAccessToken(Identity, authToken).Result;
+                    var publicAccessToken = sessionService.GetDefaultMobiControlAccessToken(Identity, authToken).Result;
                     publicService.Connection.ApplyToken(publicAccessToken);
                 }
                 catch
@@ -241,7 +241,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private IMcPublicService GetDefaultMcPublicServiceClientNoLicenseCheck(string authToken)
         {
-            var publicService = _mobiControlClientProvider.GetDefaultMcPublicServiceClientNoLicenseCheck().GetAwaiter().GetResult();
+            var publicService = mobiControlClientProvider.GetDefaultMcPublicServiceClientNoLicenseCheck().GetAwaiter().GetResult();
             // Same token rule as the licensed client above; only the way the client is obtained
             // differs.
             if (!publicService.Connection.HasToken &&
@@ -250,7 +250,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 try
                 {
-                    var publicAccessToken = _sessionService.GetDefaultMobiControlAccessToken(Identity, authToken).Result;
+                    var publicAccessToken = sessionService.GetDefaultMobiControlAccessToken(Identity, authToken).Result;
                     publicService.Connection.ApplyToken(publicAccessToken);
                 }
                 catch
@@ -267,31 +267,31 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         /// </summary>
         /// <param name="connectionId">The connection Id.</param>
         private McConnectionModel GetMConnection(int? connectionId) =>
-            _mobiControlClientProvider.GetMConnection(connectionId)
+            mobiControlClientProvider.GetMConnection(connectionId)
                 .GetAwaiter().GetResult();
 
         /// <summary>
         /// Gets the mc public service client for the specified connection id using adapter or new connection depending on multiconnection.
         /// </summary>
         private IMcPublicService GetMcPublicServiceClient(int? connectionId) =>
-            _mobiControlClientProvider.GetMcPublicServiceClient(connectionId, false)
+            mobiControlClientProvider.GetMcPublicServiceClient(connectionId, false)
                 .GetAwaiter().GetResult();
 
         /// <summary>
         /// Gets the mc public service client for the specified connection id using adapter or new connection depending on multiconnection.
         /// </summary>
         private IMcPublicService GetMcPublicServiceNoLicenseCheck(int? connectionId) =>
-            _mobiControlClientProvider.GetMcPublicServiceNoLicenseCheck(connectionId)
+            mobiControlClientProvider.GetMcPublicServiceNoLicenseCheck(connectionId)
                 .GetAwaiter().GetResult();
 
         /// <summary>
         /// Gets the mc private service client for the specified connection id using adapter or new connection depending on multiconnection.
         /// </summary>
         private IMcPrivateService GetMcPrivateServiceClient(int? connectionId) =>
-            _mobiControlClientProvider.GetMcPrivateServiceClient(connectionId).GetAwaiter().GetResult();
+            mobiControlClientProvider.GetMcPrivateServiceClient(connectionId).GetAwaiter().GetResult();
 
         private bool IsNativeLogOnAccountEnabled()
-            => _configurationProvider.ReadConfiguration<NativeLogOnConfig>().Enabled;
+            => configurationProvider.ReadConfiguration<NativeLogOnConfig>().Enabled;
 
         private IEnumerable<DeviceModel> ApplyDefaultConnectionFilterIfRequired(IEnumerable<DeviceModel> devices)
         {
@@ -299,7 +299,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             // kept; with it enabled every connection's devices pass through unfiltered.
             if (!IsNativeLogOnAccountEnabled())
             {
-                var defaultConnectionId = _mobiControlClientProvider.GetDefaultConnectionId();
+                var defaultConnectionId = mobiControlClientProvider.GetDefaultConnectionId();
                 // The filter is deferred, so the default connection id is read now but the devices
                 // are compared only when the result is enumerated.
                 return devices.Where(device => device.McConnectionId == defaultConnectionId);

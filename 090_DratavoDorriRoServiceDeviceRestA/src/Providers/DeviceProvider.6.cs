@@ -49,7 +49,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             var currentTimeSpan = DateTime.UtcNow;
 
             // Get all connections info from id
-            var mcConnections = await GetMcConnectionsAsync(connectionIds, false, assumeRoleTokenId);
+            var mcConnections = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
 
             Logger.InfoFormat("mcDeviceId has {0}", deviceId.IsSADeviceId() ? "prefix" : "no prefix");
             var device = await DeviceDataProvider.GetAsync(deviceId);
@@ -82,7 +82,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 DeviceWatcherService.Connection.ApplyDeviceHeader(device.McDeviceId);
             }
 
-            RecordDeviceHook(identity, device, isSA);
+            PublishCheckinStarted(identity, device, isSA);
 
             if (watchForCheckin)
             {
@@ -95,12 +95,12 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             Task actionResult;
             if (checkMulti)
             {
-                actionResult = (bypassLicenseCheck ? McDeviceCheckinServiceProxyNoLicenseCheck(assumeRoleTokenId) : McDeviceCheckinServiceProxy(assumeRoleTokenId)).ExecuteDeviceAction(device.McDeviceId, dorriRoAction);
+                actionResult = (bypassLicenseCheck ? GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId) : GetDefaultMcPublicServiceClient(assumeRoleTokenId)).ExecuteDeviceAction(device.McDeviceId, dorriRoAction);
             }
             else
             {
                 var mcId = device.McConnectionId.Value;
-                var selectedMcPublicService = bypassLicenseCheck ? GetDefaultMobiControlPublicServiceNoLicenseCheck(mcId) : GetDefaultMobiControlPublicService(mcId);
+                var selectedMcPublicService = bypassLicenseCheck ? GetMcPublicServiceNoLicenseCheck(mcId) : GetMcPublicServiceClient(mcId);
 
                 if (selectedMcPublicService == null)
                 {
@@ -185,7 +185,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 try
                 {
-                    var result = await McTokenProvider.GetMcServiceToken(mcConnectionId);
+                    var result = await mobiControlClientProvider.GetMcServiceToken(mcConnectionId);
                     return result.Token;
                 }
                 catch
@@ -195,7 +195,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             }
             else
             {
-                return await TokenProvider.GetDefaultMobiControlAccessToken(Identity);
+                return await sessionService.GetDefaultMobiControlAccessToken(Identity);
             }
         }
 
@@ -208,7 +208,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         {
             // The version comes from the given connection, or from the default connection when
             // none is given.
-            var version = await MobiControlInfoService.GetVersionAsync(mcConnectionId.HasValue ? mcConnectionId.GetValueOrDefault() : McTokenProvider.GetDefaultConnectionId());
+            var version = await mcInfoService.GetVersionAsync(mcConnectionId.HasValue ? mcConnectionId.GetValueOrDefault() : mobiControlClientProvider.GetDefaultConnectionId());
             DeviceModel device = null;
             try
             {
@@ -221,8 +221,8 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                 if (mcDevice != null)
                 {
-                    device = ToDeviceModel(mcDevice, mcConnectionId, version);
-                    CreateOrUpdate(device);
+                    device = ConvertToDeviceModel(mcDevice, mcConnectionId, version);
+                    UpsertDeviceData(device);
                 }
             }
             catch (AggregateException e)
@@ -277,7 +277,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         public async Task<DeviceModel> GetInstalledApplicationsAsync(int? connectionId, DeviceModel dev, bool bypassLicenseCheck)
         {
             var jsonWebTokenResponse =
-                await TokenProvider.GetMcServiceToken(connectionId.GetValueOrDefault(McTokenProvider.GetDefaultConnectionId()));
+                await sessionService.GetMcServiceToken(connectionId.GetValueOrDefault(mobiControlClientProvider.GetDefaultConnectionId()));
 
             // Without a device, a service token or a device id, dev is returned untouched and
             // HasDorriroAgent keeps its previous value.
@@ -285,7 +285,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 && !string.IsNullOrEmpty(jsonWebTokenResponse?.Token)
                 && !string.IsNullOrWhiteSpace(dev.McDeviceId))
             {
-                var selectedMcPublicService = GetDefaultMobiControlPublicService(connectionId);
+                var selectedMcPublicService = GetMcPublicServiceClient(connectionId);
 
                 selectedMcPublicService.Connection.ApplyToken(jsonWebTokenResponse.Token);
 

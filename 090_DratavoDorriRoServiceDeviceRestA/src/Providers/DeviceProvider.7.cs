@@ -64,7 +64,7 @@ public partial class DeviceProvider : IDeviceProvider
         var count = take ?? DeviceServiceConfig.DeviceTakeResultsMax;
 
         // The version lookup uses the default connection when none is given.
-        var version = await _mobiControlInfoService.GetVersionAsync(mcConnectionId ?? _mcConnectionProvider.GetDefaultConnectionId());
+        var version = await mcInfoService.GetVersionAsync(mcConnectionId ?? mobiControlClientProvider.GetDefaultConnectionId());
         
         // Servers below MinExpectedMCServerVersion go through the legacy search first. An
         // AggregateException there is only logged, and execution falls through to the public
@@ -73,7 +73,7 @@ public partial class DeviceProvider : IDeviceProvider
         {
             try
             {
-                return GetDevicesLegacyAsync(deviceName, count, mcPrivateService, mcPublicService, mcConnectionId, version, order, offset).ToList();
+                return GetMcDevicesByName(deviceName, count, mcPrivateService, mcPublicService, mcConnectionId, version, order, offset).ToList();
             }
             catch (AggregateException e)
             {
@@ -234,6 +234,6 @@ public partial class DeviceProvider : IDeviceProvider
         }
 
         // Filtering runs on both found and empty results.
-        return FilterDevices(devices);
+        return ApplyDefaultConnectionFilterIfRequired(devices);
     }
 }

@@ -53,12 +53,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private ISessionService r => sessionService;
 
-        private IMobiControlClientProvider McTokenProvider => mobiControlClientProvider;
-
-        private IMobiControlClientProvider _mcConnectionProvider => mobiControlClientProvider;
-
-        private ISessionService TokenProvider => sessionService;
-
         private McConnections McConnectionsProvider => new(mobiControlClientProvider);
 
         private SessionTokens Session => new(sessionService);
@@ -67,27 +61,13 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private IMcPublicService GetMcPublicService(string assumeRoleTokenId) => GetDefaultMcPublicServiceClient(assumeRoleTokenId);
 
-        private IMcPublicService GetDefaultMcPublicService(string assumeRoleTokenId) => GetDefaultMcPublicServiceClient(assumeRoleTokenId);
-
-        private IMcPublicService GetMcClient(string assumeRoleTokenId) => GetDefaultMcPublicServiceClient(assumeRoleTokenId);
-
-        private IMcPublicService McDeviceCheckinServiceProxy(string assumeRoleTokenId) => GetDefaultMcPublicServiceClient(assumeRoleTokenId);
-
         private IMcPublicService GetSystemMcPublicService(string assumeRoleTokenId) => GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId);
 
-        private IMcPublicService GetDefaultMcPublicServiceWithoutFilter(string assumeRoleTokenId) => GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId);
-
-        private IMcPublicService McDeviceCheckinServiceProxyNoLicenseCheck(string assumeRoleTokenId) => GetDefaultMcPublicServiceClientNoLicenseCheck(assumeRoleTokenId);
-
         private IMcPublicService GetMcPublicService(int mcConnectionId) => GetMcPublicServiceClient(mcConnectionId);
-
-        private IMcPublicService GetExternalMcPublicService(int mcConnectionId) => GetMcPublicServiceClient(mcConnectionId);
 
         private IMcPublicService GetMcPublicService(int mcConnectionId, string token) => GetPublicClientForConnectionId(mcConnectionId, token);
 
         private IMcPublicService GetSystemMcPublicService(int mcConnectionId) => GetMcPublicServiceNoLicenseCheck(mcConnectionId);
-
-        private IMcPublicService GetMcPublicServiceFromConnectionIdWithoutFilter(int mcConnectionId) => GetMcPublicServiceNoLicenseCheck(mcConnectionId);
 
         private IMcPrivateService GetMcPrivateService() => GetDefaultMcPrivateServiceClient();
 
@@ -97,34 +77,14 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private IMcPrivateService GetMcPrivateService(string assumeRoleTokenId, string sessionId) => GetDefaultMcPrivateServiceClient();
 
-        private McConnectionModel GetMcConnections(int? mcConnectionId) => GetMConnection(mcConnectionId);
-
-        private McConnectionModel GetConnectionWithoutFilter(int? mcConnectionId) => GetMConnection(mcConnectionId);
-
-        private Task<Dictionary<string, string>> GetMcConnectionsAsync(IEnumerable<string> connectionIds, bool excludeDefault, string assumeRoleTokenId)
-            => GetExternalMcTokensAsync(connectionIds, excludeDefault, assumeRoleTokenId);
-
-        private DeviceInfo GetDeviceSource(string deviceId, Dictionary<string, string> externalMcTokens) => ParseDeviceId(deviceId, externalMcTokens);
-
         private Task<long> GetDevicePermissions(string sessionId, string deviceId, Dictionary<string, string> externalMcTokens, string assumeRoleTokenId)
             => GetDevicePermissionsAsync(deviceId, assumeRoleTokenId, externalMcTokens, sessionId);
 
         private static Task<IEnumerable<DeviceGroupModel>> GetDeviceGroupModels(IMcPublicService service, string parentPath) => GetDeviceGroupsAsync(service, parentPath);
 
-        private static HttpContent GetRcSessionModelContent(bool connectionSideRCEnabled, string deviceId) => CreateJsonHttpContentForDevice(connectionSideRCEnabled, deviceId);
-
-        private static bool HasRemoteControlViewPermission(McDeviceModel mobiDevice) => IsUsingRemoteControl(mobiDevice);
-
         private static bool IsRemoteViewOnly(McDeviceModel mobiDevice) => SupportedDeviceApis(mobiDevice);
 
-        private void RecordDeviceHook(IIdentity identity, DeviceData device, bool isAssumedRole) => PublishCheckinStarted(identity, device, isAssumedRole);
-
-        private IEnumerable<DeviceModel> FilterDevices(IEnumerable<DeviceModel> devices) => ApplyDefaultConnectionFilterIfRequired(devices);
-
         private IEnumerable<DeviceModel> PrepareDevicesResult(IEnumerable<DeviceModel> devices) => AddNotLicensedAppPackageEntries(ApplyDefaultConnectionFilterIfRequired(devices));
-
-        private IEnumerable<DeviceModel> GetDevicesByFamilyFromMc(IEnumerable<string> deviceFamilies, KeyValuePair<string, string> token, SortOrderCollection<McDeviceModel> order, int? skip, int? take)
-            => GetDevicesByFamilies(deviceFamilies, token, order, skip, take);
 
         private IEnumerable<McDeviceModel> GetDevicesByUserNameAsync(string userName, KeyValuePair<string, string> token, bool bypassLicenseCheck, SortOrderCollection<McDeviceModel> order, int? skip, int? take)
             => GetAzDevicesByName(userName, token, bypassLicenseCheck, order, skip, take);
@@ -134,9 +94,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private Task<IEnumerable<DeviceModel>> SearchDevicesAsync(string deviceName, IMcPrivateService mcPrivateService, IMcPublicService mcPublicService, int? mcConnectionId, string token = null, SortOrderCollection<McDeviceModel> order = null, int? skip = null, int? take = null)
             => GetDevicesAsync(deviceName, skip, take, mcPrivateService, mcPublicService, mcConnectionId, order);
-
-        private IEnumerable<DeviceModel> GetDevicesLegacyAsync(string deviceName, int take, IMcPrivateService mcPrivateService, IMcPublicService mcPublicService, int? mcConnectionId, Version mcVersion, SortOrderCollection<McDeviceModel> order, int? skip)
-            => GetMcDevicesByName(deviceName, take, mcPrivateService, mcPublicService, mcConnectionId, mcVersion, order, skip);
 
         private IEnumerable<DeviceModel> GetDevicesAsync(McPublicDevicesSearchRequest searchRequest, IMcPublicService mcPublicService, int? mcConnectionId, Version mcVersion)
             => SearchMcDevices(searchRequest, mcPublicService, mcConnectionId, mcVersion);

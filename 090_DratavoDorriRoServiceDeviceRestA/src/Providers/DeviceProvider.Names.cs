@@ -12,9 +12,8 @@ using Dratavo.DorriRo.Framework.Session.Services;
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 {
     /// <summary>
-    /// The pieces of the provider read its logger and its injected services under other names than
-    /// the constructor and DeviceProvider.5 set them, and call some of its helpers under other
-    /// names: these names read the same values and call the same helpers.
+    /// The pieces of the provider read its logger under other names than DeviceProvider.5 sets it
+    /// (in over a hundred lines), and one of them asks for a connection's client with a nullable id.
     /// </summary>
     public partial class DeviceProvider
     {
@@ -24,50 +23,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private static ILog Logger => Log;
 
-        private IMobiControlClientProvider _mobiControlClientProvider => mobiControlClientProvider;
-
-        private ISessionService _sessionService => sessionService;
-
-        private IConfigurationProvider _configurationProvider => configurationProvider;
-
-        private IMobiControlInfoService _mobiControlInfoService => mcInfoService;
-
-        private IMobiControlInfoService MobiControlInfoService => mcInfoService;
-
-        private Task<Dictionary<string, string>> GetFilteredMCsAndTokens(IEnumerable<string> connectionIds, bool excludeDefault, string assumeRoleTokenId)
-            => GetExternalMcTokensAsync(connectionIds, excludeDefault, assumeRoleTokenId);
-
-        private Task<Dictionary<string, string>> GetExternalMCTokens(IEnumerable<string> connectionIds, bool excludeDefault, string assumeRoleTokenId)
-            => GetExternalMcTokensAsync(connectionIds, excludeDefault, assumeRoleTokenId);
-
-        private void ValidateQueryParameters(int? skip, int? take, int? mcConnectionId, ref IEnumerable<string> connectionIds)
-            => ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
-
-        private void PageDevicesRequestAdapter(int? skip, int? take, int? mcConnectionId, ref IEnumerable<string> connectionIds)
-            => ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
-
-        private Task<string> GetMCTokenAsync(int mcConnectionId) => GetMobicontrolAccessTokenAsync(mcConnectionId);
-
-        private Task<string> GetExternalMcTokenAsync(int mcConnectionId) => GetMobicontrolAccessTokenAsync(mcConnectionId);
-
-        private IMcPublicService GetSelectedPublicServiceClient(int? connectionId) => GetMcPublicServiceClient(connectionId);
-
-        private IMcPublicService GetDefaultMobiControlPublicService(int? connectionId) => GetMcPublicServiceClient(connectionId);
-
-        private IMcPublicService GetDefaultMobiControlPublicServiceNoLicenseCheck(int? connectionId) => GetMcPublicServiceNoLicenseCheck(connectionId);
-
         private IMcPublicService GetMcPublicServiceFromConnectionId(int? connectionId, string authToken = null) => GetPublicClientForConnectionId(connectionId.Value, authToken);
-
-        private IMcPrivateService GetMcPrivateServiceFromConnectionId(int connectionId, string authToken) => GetPrivateClientForConnectionId(connectionId, authToken);
-
-        private IMcPrivateService GetDefaultMcPrivateService() => GetDefaultMcPrivateServiceClient();
-
-        private string DeviceDetailsUri(McDeviceModel mobiDevice, int? mcConnectionId) => GetDeviceDetailsUrl(mobiDevice, mcConnectionId);
-
-        private static int GetPlatformId(string platform) => GetPlatformNumber(platform);
-
-        private DeviceModel ToDeviceModel(McDeviceModel mobiDevice, int? mcConnectionId, Version mcVersion) => ConvertToDeviceModel(mobiDevice, mcConnectionId, mcVersion);
-
-        private void CreateOrUpdate(DeviceModel device) => UpsertDeviceData(device);
     }
 }

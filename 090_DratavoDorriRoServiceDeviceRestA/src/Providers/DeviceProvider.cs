@@ -279,7 +279,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
             // May replace connectionIds by reference, so the null check below sees the validated
             // value, not the caller's.
-            ValidateQueryParameters(skip, take, mcConnectionId, ref connectionIds);
+            ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
 
             Dictionary<string, string> mcTokens;
 
@@ -291,24 +291,24 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 {
                     mcTokens = new Dictionary<string, string>
                     {
-                        { mcConnectionId.ToUIString(), await GetMCTokenAsync(mcConnectionId.Value) },
+                        { mcConnectionId.ToUIString(), await GetMobicontrolAccessTokenAsync(mcConnectionId.Value) },
                     };
                 }
                 else
                 {
-                    mcTokens = await GetFilteredMCsAndTokens(null, false, null);
+                    mcTokens = await GetExternalMcTokensAsync(null, false, null);
                 }
             }
             else
             {
-                mcTokens = await GetFilteredMCsAndTokens(connectionIds, true, null);
+                mcTokens = await GetExternalMcTokensAsync(connectionIds, true, null);
             }
 
             // Each connection is queried separately with the same skip and take, so paging applies
             // per connection and the combined list can hold up to take times the number of
             // connections.
             List<DeviceModel> devices = mcTokens
-                .SelectMany(mcToken => GetDevicesByFamilyFromMc(deviceFamilies, mcToken, order, skip, take)).ToList();
+                .SelectMany(mcToken => GetDevicesByFamilies(deviceFamilies, mcToken, order, skip, take)).ToList();
 
             b.TraceEnd();
 
@@ -345,7 +345,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 McCompatibilityActionInfo mcCompatibilityInfo =
                     new McCompatibilityActionInfo { DeviceIds = deviceIds, DesiredAction = desiredAction };
 
-                deviceCompatibilityReport = await GetMcClient(assumeRoleTokenId).GetCompatibility(mcCompatibilityInfo);
+                deviceCompatibilityReport = await GetDefaultMcPublicServiceClient(assumeRoleTokenId).GetCompatibility(mcCompatibilityInfo);
             }
 
             b.TraceEnd();
@@ -383,7 +383,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             }
 
             // Check if the external MCTokens is available from Session
-            Dictionary<string, string> externalMCTokens = await GetFilteredMCsAndTokens(connectionIds, false, assumeRoleTokenId);
+            Dictionary<string, string> externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
 
             if (externalMCTokens is not null)
             {
@@ -406,7 +406,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                     if (mcConnectionId.HasValue)
                     {
-                        var selectedMcPublicService = GetSelectedPublicServiceClient(mcConnectionId);
+                        var selectedMcPublicService = GetMcPublicServiceClient(mcConnectionId);
                         var token = externalMCTokens?.FirstOrDefault(t => t.Key.Equals(mcConnectionId.ToUIString(), StringComparison.OrdinalIgnoreCase));
                         if (selectedMcPublicService is not null)
                         {
@@ -495,7 +495,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             }
 
             // Check if the external MCTokens is available from Session
-            Dictionary<string, string> externalMCTokens = await GetFilteredMCsAndTokens(connectionIds, false, assumeRoleTokenId);
+            Dictionary<string, string> externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
 
             if (externalMCTokens is not null)
             {
@@ -515,7 +515,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                     if (mcConnectionId.HasValue)
                     {
-                        var selectedMcPublicService = GetSelectedPublicServiceClient(mcConnectionId);
+                        var selectedMcPublicService = GetMcPublicServiceClient(mcConnectionId);
                         // Connection ids are matched as strings ignoring case, via the same UI
                         // string form used as dictionary keys.
                         var token = externalMCTokens?.FirstOrDefault(t => t.Key.Equals(mcConnectionId.ToUIString(), StringComparison.OrdinalIgnoreCase));
@@ -575,7 +575,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         ActionState = JsonConvert.DeserializeObject<McCompatibilityActionState>(actionContextInfo.ActionInfo)
                     };
 
-                var client = GetMcClient(assumeRoleTokenId);
+                var client = GetDefaultMcPublicServiceClient(assumeRoleTokenId);
                 var a = client.GetCompatibilityWithContext(mcCompatibilityInfo);
                 deviceCompatibilityReport = await a;
             }

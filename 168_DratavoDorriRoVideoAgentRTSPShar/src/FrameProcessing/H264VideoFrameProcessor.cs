@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
-using Dratavo.DorriRo.VideoAgent.RTSP.SharpRtsp.FrameProcessing.MP4;
+using Dratavo.DorriRo.VideoAgent.RTSP.Implementation.MP4;
 using SharpRTSPClient;
 using SharpRTSPClient.Events;
 using SharpRTSPClient.Payloads;

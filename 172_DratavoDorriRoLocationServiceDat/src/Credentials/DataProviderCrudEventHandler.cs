@@ -22,7 +22,7 @@ internal class DataProviderCrudEventHandler : IEventHandler<DataProviderEvent>
     {
         // Created events need no reset, because a new provider can have no success entry cached
         // yet. A failed entry simply expires after a minute.
-        if (eventToHandle.Type is CrudEventType.Updated or CrudEventType.Deleted)
+        if (eventToHandle.Type is CrudEventType.Update or CrudEventType.Delete)
         {
             await _cache.ResetAuthorizationCache(eventToHandle.DataProviderIds, _logger, cancellationToken);
         }

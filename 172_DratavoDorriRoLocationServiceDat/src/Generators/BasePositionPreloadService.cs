@@ -65,8 +65,8 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Genera
 
             // Only creation and floor-changing updates trigger a preload. Deletes and other
             // updates are logged and ignored.
-            if (eventToHandle.Type == CrudEventType.Created ||
-                (eventToHandle is { Type: CrudEventType.Updated, IsFloorChange: true }))
+            if (eventToHandle.Type == CrudEventType.Create ||
+                (eventToHandle is { Type: CrudEventType.Update, IsFloorChange: true }))
             {
                 // A null or empty DataProviderIds array both count as no providers.
                 if (eventToHandle.DataProviderIds?.Length > 0)

@@ -45,7 +45,7 @@ internal class CacheCleanupExitEventGenerator : BaseExitEventGenerator
         // once.
         var floorByGuid = floors.ToDictionary(l => l.Id);
 
-        var devices = DevicePositionCache.GetVisibleDevices(exactMatch: true);
+        var devices = DevicePositionCache.GetVisibleDevices(includeInvisible: true);
 
         foreach (var device in devices)
         {

@@ -15,7 +15,7 @@ internal sealed class FloorStatisticsProvider(IDevicePositionCache source) : IFl
     {
         // One timestamp is taken per call so every floor in a batch shares the same ModifiedDate.
         var changedAt = DateTime.UtcNow;
-        var positions = _source.GetVisibleDevices(insideOnly: false);
+        var positions = _source.GetVisibleDevices(includeInvisible: false);
         // One pass per floor builds (connected, managed, total); a device that is both managed and
         // connected counts in both.
         return positions.GroupBy(item => item.InternalFloorId, item => new { item.IsManaged, item.IsConnected })

@@ -85,6 +85,8 @@ public sealed class AccountServiceFixture : IDisposable
         container.RegisterInstance(FakeOf.Create<IPermissionRegistry>());
         container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Service.Device.IXSightDeviceService>());
         container.RegisterInstance<IResourceOwnerPasswordValidator>(new UserCheck());
+        container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Service.Account.RestApi.Authentication.IPersistedGrantDataProvider>(
+            ("DeleteByExpiryAsync", (_, a) => { GrantsExpiredBefore.TrySetResult((DateTime)a[0]); return Task.CompletedTask; })));
         var storedLicense = FakeOf.Create<ILicenseDataProvider>(("GetLicenseDetailsAsync", (_, _) => Task.FromResult(new LicenseDetails { DorriRoInstallationId = "installation-1" })));
         container.RegisterFactory<ILicenseProvider>(c => new LicenseProvider(new DratavoLicenseServer.RefusingLicenseService(), null, storedLicense, null, null, null));
 
@@ -120,6 +122,9 @@ public sealed class AccountServiceFixture : IDisposable
         AdminToken = new TokenGenerator(configurationManager, Audience, Keys)
             .GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("SystemAdmin", "true"), new Claim("UserId", Guid.NewGuid().ToString()) }), 600);
     }
+
+    /// <summary>The time before which the grant cleanup last deleted expired grants.</summary>
+    public TaskCompletionSource<DateTime> GrantsExpiredBefore { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
     /// <summary>The group and system settings, by setting name.</summary>
     public Dictionary<Type, object> SettingsStore { get; } = new();

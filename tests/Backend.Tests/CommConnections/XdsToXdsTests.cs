@@ -84,7 +84,7 @@ public class XdsToXdsTests : IDisposable
         _serverB.Server.Stop();
 
         Assert.Null(await WaitFor(() => _clientA.GetXdsServer(_guidB), c => c == null));
-        Assert.Null(_mellerexA.GetServer(_guidB.ToString()));
+        Assert.Null(await WaitFor(() => _mellerexA.GetServer(_guidB.ToString()), s => s == null));
     }
 
     [Fact]

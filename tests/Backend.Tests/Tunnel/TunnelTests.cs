@@ -22,9 +22,13 @@ namespace Backend.Tests.Tunnel;
 /// it in) behind a loopback http listener put in place of its https one (the managed HttpListener
 /// has no certificate binding on Linux), with the client certificate the system database would
 /// give, the device REST API faked, the deployment server stand-in and a local server as the device.
+/// It runs alone: the comm library's message registry and processing are process-wide, and the
+/// other comm tests' servers and tracers running beside it held up the deployment server's answer.
 /// </summary>
+[Collection(Name)]
 public sealed class TunnelTests : IDisposable
 {
+    public const string Name = "Tunnel";
     private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
     private readonly HttpListener _front = new();
     private readonly HttpListener _deviceApi = new();
@@ -208,3 +212,6 @@ public sealed class TunnelTests : IDisposable
         return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
     }
 }
+
+[CollectionDefinition(TunnelTests.Name, DisableParallelization = true)]
+public class TunnelCollection;

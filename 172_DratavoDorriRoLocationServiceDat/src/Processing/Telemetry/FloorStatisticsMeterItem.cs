@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics.Metrics;
 using Microsoft.Extensions.Options;
 using Dratavo.DorriRo.LocationService.Database.Access.Locations;
-using Dratavo.DorriRo.LocationService.Database.Access.Locations.Models;
 using Dratavo.DorriRo.LocationService.Framework.Core.Telemetry;
 using FloorStatistics = Dratavo.DorriRo.LocationService.Framework.Contracts.Locations.FloorStatistics;
 
