@@ -4,7 +4,6 @@ using Microsoft.Toolkit.Uwp.Notifications;
 using Microsoft.Web.WebView2.Core;
 using SolvaVik.Classes;
 using SolvaVik.Enums;
-using SolvaVik.Helpers;
 using SolvaVik.Interfaces;
 using SolvaVik.Models;
 using System.Diagnostics;
@@ -272,7 +271,7 @@ namespace SolvaVik
         {
             ClientState state = new(
                 IsActive: IsActive,
-                IsAgentConnected: _agentCommHandler.IsConnected
+                IsConnected: _agentCommHandler.IsConnected
             );
 
             if (_prevClientState == state)

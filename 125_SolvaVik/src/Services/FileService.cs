@@ -211,11 +211,11 @@ public class FileService : IFileService
             
             // Return metadata with IDs and TempPath (NO Commit yet)
             return new FileMetadata(
-                OriginalFilePath: originalPath,
-                OriginalFileName: originalFileInfo.Name,
+                Path: originalPath,
+                Name: originalFileInfo.Name,
                 Size: originalFileInfo.Length,
-                FileHash: hash,
-                FilePath: tempPath);
+                Hash: hash,
+                TempPath: tempPath);
         }
         catch (OperationCanceledException)
         {

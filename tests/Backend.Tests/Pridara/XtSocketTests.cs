@@ -52,6 +52,9 @@ public class XtSocketTests
                 socket.AddSocketDetails(new SocketConfig(programId, "linux", "testbattery"));
             })).Build();
         await host.StartAsync();
+        // The producer binds its socket in its background run, which goes on after StartAsync returns.
+        for (var i = 0; i < 100 && !File.Exists("/tmp/net.dratavo." + programId); i++)
+            await Task.Delay(50);
         return host;
     }
 
