@@ -11,6 +11,7 @@ using Dratavo.DorriRo.Framework.CommConnections.Common;
 using Dratavo.DorriRo.Framework.Configuration;
 using Dratavo.DorriRo.Framework.Configuration.DirectoryAccessor;
 using Dratavo.DorriRo.Framework.Core;
+using FeatureToggles = Dratavo.DorriRo.Framework.Core.FeatureToggles;
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
 using Dratavo.DorriRo.Framework.Messaging;
@@ -24,13 +25,19 @@ using Dratavo.DorriRo.Framework.SelfHost;
 using Dratavo.DorriRo.Framework.Session.Model;
 using Dratavo.DorriRo.Service.Contracts.Device;
 using Dratavo.DorriRo.Framework.Session.Services;
+using Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Interfaces;
+using Dratavo.DorriRo.LiveSupport.DataAccess.Ado;
 using Dratavo.DorriRo.LiveSupport.Host.Common;
 using Dratavo.DorriRo.LiveSupport.Integration.Xds;
 using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Interfaces;
 using Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model;
+using Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.DataAccess;
 using Dratavo.DorriRo.LiveSupport.RoomService.Client.Interfaces;
 using Dratavo.DorriRo.LiveSupport.RoomService.Common.Configurations;
+using Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Abstractions;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Presence;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Chat;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Users;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
@@ -125,17 +132,25 @@ public class XdsStartupSignalingTests
             _ => null,
         }));
         services.AddSingleton(Stub.Of<IRoomSettingsService>((_, _) => new RoomSettings { ParticipantLimitPerRoom = 5 }));
-        services.AddSingleton(Stub.Of<IRoomServiceClient>((m, _) => m == "GetRoomParticipants" ? new List<Guid>() : null));
+        services.AddSingleton(Stub.Of<IRoomDataProvider>());
+        services.AddSingleton(Stub.Of<IRoomParticipantDataProvider>((m, _) => m == "GetByRoomIdAsync" ? new List<Guid>() : null));
+        services.AddSingleton(Stub.Of<IChatServiceDataProvider>());
+        services.AddSingleton(Stub.Of<IPresenceDataProvider>());
         services.AddSingleton(Stub.Of<ChatAccessControl>());
         services.AddSingleton(Stub.Of<IMcDsServiceClient>());
         services.AddSingleton(Stub.Of<IConfigurationService>());
         services.AddSingleton(Stub.Of<IDirectoryAccessorService>((m, _) => m == "GetAttachmentServiceConfig" ? new AttachmentServiceConfig { StorageFolder = storageFolder } : null));
     }
 
-    [Fact]
-    public async Task ClientsConnectOverTheChannelTheStartupMapsAndACandidateIsRoutedByTheCallHandler()
+    /// <summary>
+    /// Starts 015's Startup with presence on (the toggle the XDS host reads), runs <paramref name="test"/> against
+    /// the channel it maps and stops it; <paramref name="fakes"/> replaces further data providers.
+    /// </summary>
+    private static async Task WithChannel(Action<IServiceCollection> fakes, Func<Uri, Task> test)
     {
         var storage = Directory.CreateTempSubdirectory("xds-signaling").FullName;
+        var toggles = FeatureToggles.Toggles;
+        FeatureToggles.Toggles = toggles.Where(t => t.Id != "MellerexPresenceDev").Append(new FeatureToggleConfigElement { Id = "MellerexPresenceDev", IsEnabled = true }).ToList();
         Uri channel = null;
         var chat = new ServiceHost("chat", new Startup(), new ServiceConfigSection { Name = "chat", Port = 1, EndPoint = "dorriro/chat" }, (_, unity, configure, configureServices) =>
         {
@@ -148,6 +163,7 @@ public class XdsStartupSignalingTests
                         services.AddResponseCompression();
                         configureServices(services);
                         AddFakes(services, storage);
+                        fakes?.Invoke(services);
                     })
                     .Configure(app =>
                     {
@@ -166,24 +182,99 @@ public class XdsStartupSignalingTests
             return host;
         }, true);
         using var container = HostContainer();
-        chat.StartService(container);
         try
         {
-            // The channel the Startup maps.
-            using var a = await SignalingClient.ConnectAsync(channel);
-            using var b = await SignalingClient.ConnectAsync(channel);
-
-            var body = new { callId = Guid.NewGuid(), iceCandidates = new[] { new { candidate = "candidate:1 1 udp 1 127.0.0.1 5000 typ host", sdpMid = "0" } } };
-            await a.SendAsync("CALL_MEDIA_ICE_CANDIDATES", 2, body, new { pid = b.UserId, cid = b.ConnectionId });
-            var received = await b.ReceiveAsync("CALL_MEDIA_ICE_CANDIDATES");
-
-            Assert.Equal(a.ConnectionId, received.GetProperty("src").GetProperty("cid").GetGuid());
-            Assert.StartsWith("candidate:1", received.GetProperty("body").GetProperty("iceCandidates")[0].GetProperty("candidate").GetString());
+            chat.StartService(container);
+            await test(channel);
         }
         finally
         {
             await chat.StopService();
+            FeatureToggles.Toggles = toggles;
             Directory.Delete(storage, true);
         }
+    }
+
+    [Fact]
+    public Task ClientsConnectOverTheChannelTheStartupMapsAndACandidateIsRoutedByTheCallHandler() => WithChannel(null, async channel =>
+    {
+        // The channel the Startup maps.
+        using var a = await SignalingClient.ConnectAsync(channel);
+        using var b = await SignalingClient.ConnectAsync(channel);
+
+        var body = new { callId = Guid.NewGuid(), iceCandidates = new[] { new { candidate = "candidate:1 1 udp 1 127.0.0.1 5000 typ host", sdpMid = "0" } } };
+        await a.SendAsync("CALL_MEDIA_ICE_CANDIDATES", 2, body, new { pid = b.UserId, cid = b.ConnectionId });
+        var received = await b.ReceiveAsync("CALL_MEDIA_ICE_CANDIDATES");
+
+        Assert.Equal(a.ConnectionId, received.GetProperty("src").GetProperty("cid").GetGuid());
+        Assert.StartsWith("candidate:1", received.GetProperty("body").GetProperty("iceCandidates")[0].GetProperty("candidate").GetString());
+    });
+
+    /// <summary>The room's rows as the room data providers return them.</summary>
+    private static Action<IServiceCollection> Room(RoomData room, Func<List<Guid>> participants) => services => services
+        .AddSingleton(Stub.Of<IRoomDataProvider>((m, a) => m == "GetRoomByRoomId" && (Guid)a[0] == room.Id ? new[] { room }.AsEnumerable() : null))
+        .AddSingleton(Stub.Of<IRoomParticipantDataProvider>((m, _) => m == "GetByRoomIdAsync" ? participants() : null));
+
+    [Fact]
+    public async Task RoomRequestIsAnsweredByTheRoomHandler()
+    {
+        var room = new RoomData { Id = Guid.NewGuid(), Name = "support", RoomType = 0 };
+        var member = Guid.NewGuid();
+        await WithChannel(Room(room, () => [member]), async channel =>
+        {
+            using var client = await SignalingClient.ConnectAsync(channel);
+
+            await client.SendAsync("ROOM_GET_BY_ID", 0, new { roomId = room.Id });
+            var reply = await client.ReceiveAsync("ROOM_GET_BY_ID");
+
+            Assert.Equal(200, reply.GetProperty("status").GetInt32());
+            Assert.Equal(room.Id, reply.GetProperty("body").GetProperty("room").GetProperty("id").GetGuid());
+            Assert.Equal("support", reply.GetProperty("body").GetProperty("room").GetProperty("nm").GetString());
+        });
+    }
+
+    [Fact]
+    public async Task ChatMessageIsStoredDeliveredToTheRoomAndAcknowledged()
+    {
+        var room = new RoomData { Id = Guid.NewGuid(), Name = "chat", RoomType = 0 };
+        SignalingClient a = null, b = null;
+        var stored = new List<ChatMessage>();
+        await WithChannel(services =>
+        {
+            Room(room, () => [a.UserId, b.UserId])(services);
+            services.AddSingleton(Stub.Of<IChatServiceDataProvider>((m, args) => { if (m == "AddMessage") lock (stored) stored.Add((ChatMessage)args[0]); return null; }));
+        }, async channel =>
+        {
+            using var sender = a = await SignalingClient.ConnectAsync(channel);
+            using var receiver = b = await SignalingClient.ConnectAsync(channel);
+
+            await a.SendAsync("CHAT_MESSAGE", 0, new { chatMessage = new { roomId = room.Id, content = "hello", timestamp = 1 } });
+            var delivered = await b.ReceiveAsync("CHAT_MESSAGE");
+            var toSender = new[] { await a.ReceiveAsync("CHAT_MESSAGE"), await a.ReceiveAsync("CHAT_MESSAGE") };
+
+            Assert.Equal("hello", delivered.GetProperty("body").GetProperty("chatMessage").GetProperty("content").GetString());
+            Assert.Equal(a.UserId, delivered.GetProperty("body").GetProperty("chatMessage").GetProperty("src").GetGuid());
+            var ack = Assert.Single(toSender, m => m.GetProperty("knd").GetInt32() == 1);
+            Assert.Equal(200, ack.GetProperty("status").GetInt32());
+            Assert.Equal("hello", ((TextChatMessage)Assert.Single(stored)).Content);
+        });
+    }
+
+    [Fact]
+    public async Task PresenceRequestIsAnsweredByThePresenceHandler()
+    {
+        var user = Guid.NewGuid();
+        await WithChannel(services => services.AddSingleton(Stub.Of<IPresenceDataProvider>((m, a) => m == "GetUsersStatesAsync"
+            ? ((IEnumerable<Guid>)a[0]).Select(id => new PresenceData { UserId = id, Status = PresenceStatus.Busy })
+            : null)), async channel =>
+        {
+            using var client = await SignalingClient.ConnectAsync(channel);
+
+            await client.SendAsync("PR_GET", 0, new { pids = new[] { user } });
+            var state = (await client.ReceiveAsync("PR_GET")).GetProperty("body").GetProperty("states")[0];
+
+            Assert.Equal(user, state.GetProperty("userId").GetGuid());
+            Assert.Equal((int)PresenceStatus.Busy, state.GetProperty("status").GetInt32());
+        });
     }
 }
