@@ -168,7 +168,7 @@ internal class PositionCoordinator : IPositionCoordinator
             return result;
         }
 
-        var indoorPosition = await _repository.GetLastKnownIndoorPosition(deviceId);
+        var indoorPosition = await _repository.GetLastKnownIndoorPosition(deviceId, CancellationToken.None);
         if (indoorPosition == null)
         {
             _logger.LogTrace("Could not find a position for device with ID {DeviceId}. Stopping process.", deviceId);

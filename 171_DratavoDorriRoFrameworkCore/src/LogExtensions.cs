@@ -97,11 +97,13 @@ namespace Dratavo.DorriRo.Framework.Core
         /// Writes a trace message marking the beginning of a block to the logger.
         /// </summary>
         /// <param name="log">The log.</param>
-        public static void TraceBegin(this ILoggerWrapper log)
+        /// <returns>A scope that writes the block's end marker when disposed.</returns>
+        public static IDisposable TraceBegin(this ILoggerWrapper log)
         {
             // The opening brace written at trace level marks the start of a block for readers of
             // the log.
             Trace(log, "{");
+            return new TraceScope(log);
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ internal class MobiControlCredentialGenerator : BasicCredentialGenerator
         // A new lowercase GUID key is used only when there is no provider or key. The secret is
         // always new.
         var credentialKey = existingKey ?? Guid.NewGuid().ToString().ToLowerInvariant();
-        var secret = GenerateKey.GenerateUniqueKey();
+        var secret = GenerateKey.GenerateUniqueKey(CredentialLength);
 
         return new DataProviderCredential(type, credentialKey, secret);
     }

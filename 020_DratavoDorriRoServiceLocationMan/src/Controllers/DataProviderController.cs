@@ -549,12 +549,9 @@ public sealed class DataProviderController : UserInfoController<DataProvider>
         }
         else
         {
-            // The empty `with` makes a copy first, so Key and Secret are changed on the copy and
-            // the record held in the loaded provider is left untouched until the assignment below
-            // replaces it.
-            dataProviderCredential = dataProviderCredential with { };
-            dataProviderCredential.Key = update.Key;
-            dataProviderCredential.Secret = update.Secret;
+            // The `with` makes a copy carrying the new Key and Secret, so the record held in the
+            // loaded provider is left untouched until the assignment below replaces it.
+            dataProviderCredential = dataProviderCredential with { Key = update.Key, Secret = update.Secret };
         }
 
         // Both branches share these stamps, so a new credential and an overwritten one get the

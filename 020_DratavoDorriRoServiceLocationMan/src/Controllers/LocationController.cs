@@ -21,7 +21,6 @@ using Dratavo.DorriRo.LocationService.Database.Access.Statistics;
 using Dratavo.DorriRo.LocationService.Framework.Contracts;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.AccessPoints;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Devices;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 using Dratavo.DorriRo.Service.Contracts.Building;
 using Dratavo.DorriRo.Service.Contracts.Location;
@@ -294,7 +293,7 @@ namespace Dratavo.DorriRo.Service.LocationManager.Api.Controllers
                     Log.DebugFormat("Floor(s) {Ids} are deleted.", string.Join(',', floorIds));
                 }
 
-                return StatusCode((int)HttpStatusCode.NoContent);
+                return StatusCode(HttpStatusCode.NoContent);
             }
             finally
             {
@@ -398,7 +397,7 @@ namespace Dratavo.DorriRo.Service.LocationManager.Api.Controllers
                 // there are no floors but statistics exist, the result is 200 with an empty list.
                 if (floorResponse.IsNullOrEmpty() && floorStatisticsResponse.IsNullOrEmpty())
                 {
-                    return StatusCode((int)HttpStatusCode.NoContent);
+                    return StatusCode(HttpStatusCode.NoContent);
                 }
 
                 var responseModel = BuildFloorDetailsResponseModel(floorResponse, floorStatisticsResponse);

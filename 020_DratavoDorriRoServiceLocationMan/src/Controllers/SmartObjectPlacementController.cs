@@ -25,7 +25,7 @@ namespace Dratavo.DorriRo.Service.LocationManager.Api.Controllers
 {
     [Authorize]
     [Route("smartobjectplacement")]
-    [LicenseAuthorize(rights: LicenseStatus.SingleSite)]
+    [LicenseAuthorize(LicenseStatus.SingleSite)]
     public sealed class SmartObjectPlacementController : BaseController
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(SmartObjectPlacementController));

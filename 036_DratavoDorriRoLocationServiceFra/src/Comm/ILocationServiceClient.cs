@@ -22,6 +22,12 @@ public interface ILocationServiceClient
     Task<TService?> GetService<TService>() where TService : class => GetService<TService>(0);
 
     /// <summary>
+    /// The server id to ask for services (0, the primary, as <see cref="GetService{TService}()"/> uses) while
+    /// connected to the communication backend; null when no server is available.
+    /// </summary>
+    int? GetAvailableServer() => IsConnected ? 0 : null;
+
+    /// <summary>
     /// Unique identifier for the client instance.
     /// </summary>
     LocationServiceClientId ClientId { get; }

@@ -11,5 +11,6 @@ public enum DbOperationType
     None = 0,
     Create = 1,
     Update = 2,
-    Delete = 3
+    Delete = 3,
+    AddNew = Create
 }

@@ -22,6 +22,8 @@ public enum CredentialType : short
     UrlAddress = 12,
     Organization = 13,
     Streaming = 14,
+    Ingress = 15,
+    EgressIngress = 16,
 
     /// <summary>
     /// NOT an actual credential (the null credential).

@@ -29,4 +29,14 @@ public enum Status : short
     /// Could be due to decryption error...
     /// </summary>
     AttentionRequired = 5,
+
+    /// <summary>
+    /// Data provider type without a public URL.
+    /// </summary>
+    Preview = 6,
+
+    /// <summary>
+    /// Data provider type with a public URL.
+    /// </summary>
+    Development = 7,
 }

@@ -39,5 +39,6 @@ public enum HealthCheckResult
     Unknown = None,
     Healthy = Ok,
     Degraded = Warning,
-    Unhealthy = Error
+    Unhealthy = Error,
+    Failed = Failure
 }

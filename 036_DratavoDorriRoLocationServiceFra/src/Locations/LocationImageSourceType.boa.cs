@@ -20,5 +20,8 @@ public enum LocationImageSourceType : short
     /// <summary>
     /// Design Studio upload.
     /// </summary>
-    DesignStudio
+    DesignStudio,
+
+    // Name the callers use for a local upload.
+    UserProvided = Local
 }

@@ -13,6 +13,7 @@ namespace Dratavo.DorriRo.Framework.Client.Models
         Warning = AtRisk,
         Unhealthy = 2,
         Error = Unhealthy,
-        Bad = Unhealthy
+        Bad = Unhealthy,
+        Failed = Unhealthy
     }
 }
