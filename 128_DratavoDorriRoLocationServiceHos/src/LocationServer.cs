@@ -41,7 +41,7 @@ namespace Dratavo.DorriRo.LocationService.Hosting.Server
             // With no configured ports the server listens on 9450 alone. The list is then checked
             // against the range 1024 to 65535.
             _ports = [.. _config.Value.Ports.DefaultIfEmpty(9450)];
-            _ports.Validate(1024, 65535);
+            ConfigSettingsValidator.Validate(_ports, 1024, 65535);
             _serviceInstanceRepository = serviceInstanceRepository;
             _serviceProvider = serviceProvider;
             _logger = logger;

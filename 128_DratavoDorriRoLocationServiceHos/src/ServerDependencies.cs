@@ -28,6 +28,7 @@ using Dratavo.DorriRo.LocationService.Hosting.Server.EventProcessing.Telemetry;
 using Dratavo.DorriRo.LocationService.Hosting.Server.EventRouting.Telemetry;
 using Dratavo.DorriRo.LocationService.Hosting.Server.FindDevice;
 using Dratavo.DorriRo.LocationService.Hosting.Server.LiveView;
+using Dratavo.DorriRo.LocationService.Hosting.Server.Services.EventProcessing;
 using System.Threading.Channels;
 
 namespace Dratavo.DorriRo.LocationService.Hosting.Server
@@ -174,7 +175,7 @@ namespace Dratavo.DorriRo.LocationService.Hosting.Server
             // The capacity comes from EventProcessingSettings.ChannelCapacity. With capacity 100
             // and DropOldest mode, a 101st write discards the oldest queued event and runs the
             // callback below. In Wait mode, writers wait and the callback is not called.
-            return Channel.CreateBounded(
+            return Channel.CreateBounded<TEvent>(
                 new BoundedChannelOptions(settings.ChannelCapacity)
                 {
                     FullMode = settings.ThrowOnOverflow ? BoundedChannelFullMode.DropOldest : BoundedChannelFullMode.Wait,
@@ -191,7 +192,7 @@ namespace Dratavo.DorriRo.LocationService.Hosting.Server
 
                     logger.LogTrace("Dropping {@OldEvent} due to the queue overflow", item);
                     // Each dropped event is counted once, as non-priority.
-                    meter.Update(isPriority: false, 1);
+                    meter.Update(success: false, 1);
                 });
         }
     }

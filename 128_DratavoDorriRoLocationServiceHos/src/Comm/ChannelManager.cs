@@ -4,7 +4,6 @@ using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
 using Dratavo.DorriRo.LocationService.Framework.Core.Certificates;
-using Dratavo.DorriRo.LocationService.Framework.Core.Extensions;
 using Dratavo.DorriRo.LocationService.Hosting.Client.Comm;
 using Dratavo.DorriRo.LocationService.Hosting.Server.Comm.Telemetry;
 using System;

@@ -97,7 +97,7 @@ namespace Dratavo.DorriRo.LocationService.Hosting.Server.Comm
             init
             {
                 ConfigSettingsValidator.Validate(value, minValue: StatusUpdateFrequencySecondsMinValue
-                    , propertyName: nameof(StatusUpdateFrequencySeconds));
+                    , settingName: nameof(StatusUpdateFrequencySeconds));
 
                 _statusUpdateFrequencySeconds = value;
             }

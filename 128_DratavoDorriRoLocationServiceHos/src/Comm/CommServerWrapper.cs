@@ -32,7 +32,7 @@ public class CommServerWrapper : ICommServer
         // Log.LogWriter is static, so this redirect affects all comm logging in the process. It is
         // installed only when Debug is enabled for this logger, together with verbose protocol and
         // message detail logging.
-        if (logger.IsEnabled(LogLevel.Debug))
+        if (logger.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Debug))
         {
             Log.LogWriter = new CommLogger(logger);
             _server.Protocol.DebugLevel = 3;

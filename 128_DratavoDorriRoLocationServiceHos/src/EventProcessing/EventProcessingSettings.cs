@@ -37,7 +37,7 @@ internal record EventProcessingSettings
         get => _channelCapacity;
         set
         {
-            ConfigSettingsValidator.Validate(value, ChannelCapacityMinValue, argumentName: nameof(ChannelCapacity));
+            ConfigSettingsValidator.Validate(value, ChannelCapacityMinValue, settingName: nameof(ChannelCapacity));
             _channelCapacity = value;
         }
     }
@@ -59,7 +59,7 @@ internal record EventProcessingSettings
                 return;
             }
 
-            ConfigSettingsValidator.Validate(value, MaxThreadCountMinValue, argumentName: nameof(MaxThreadCount));
+            ConfigSettingsValidator.Validate(value, MaxThreadCountMinValue, settingName: nameof(MaxThreadCount));
             _maxThreadCount = value;
         }
     }
@@ -74,7 +74,7 @@ internal record EventProcessingSettings
         set
         {
             // At least 1, since a zero limit would make every batch empty.
-            ConfigSettingsValidator.Validate(value, BatchSizeLimitMinValue, argumentName: nameof(BatchSizeLimit));
+            ConfigSettingsValidator.Validate(value, BatchSizeLimitMinValue, settingName: nameof(BatchSizeLimit));
             _batchSizeLimit = value;
         }
     }

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Account;
 using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Caching;
 using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Filtering;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Positions;

@@ -76,15 +76,15 @@ public class LiveViewSessionTracker : ILiveViewSessionTracker, ILiveViewSessionP
         visibility = _devicePositionCache.GetLastKnownVisiblePositions(filter.DeviceIds, filter.FloorId);
         var dataToPublish = visibility
             .Select(d => new LiveViewIndoorPosition(
-                   mcDeviceId: d.McDeviceId,
-                   dateTime: d.Position.TimedPosition.DateTime,
-                   latitude: d.Position.GeoCoordinate.Latitude,
-                   longitude: d.Position.GeoCoordinate.Longitude,
-                   isAccurate: true,
-                   deviceId: d.DeviceId,
-                   connectionId: d.McConnectionId,
-                   internalFloorId: d.InternalFloorId,
-                   dataProviderType: d.DataProviderType))
+                   McDeviceId: d.McDeviceId,
+                   Timestamp: d.Position.TimedPosition.DateTime,
+                   Latitude: d.Position.GeoCoordinate.Latitude,
+                   Longitude: d.Position.GeoCoordinate.Longitude,
+                   IsTracked: true,
+                   DeviceId: d.DeviceId,
+                   McInstanceId: d.McConnectionId,
+                   LocationId: d.InternalFloorId,
+                   DataProviderType: d.DataProviderType))
             .ToArray();
         return Task.FromResult(LiveViewStartSessionResult.CreateSuccess(dataToPublish));
     }

@@ -18,5 +18,20 @@ public enum DeviceTransitionType
     /// <summary>
     ///     Device has exited an outdoor location and entered an indoor location.
     /// </summary>
-    Inside
+    Inside,
+
+    /// <summary>
+    ///     Device has left its floor.
+    /// </summary>
+    FloorExit,
+
+    /// <summary>
+    ///     Device is off premise (no indoor position).
+    /// </summary>
+    OffPremise,
+
+    /// <summary>
+    ///     No transition: same as <see cref="Unchanged"/>.
+    /// </summary>
+    None = Unchanged
 }

@@ -1,0 +1,124 @@
+using System.Net;
+using System.Net.Sockets;
+using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.FindDevice;
+using Dratavo.DorriRo.LocationService.Framework.Core.Caching;
+using Dratavo.DorriRo.LocationService.Hosting.Client;
+using Dratavo.DorriRo.LocationService.Hosting.Server;
+using Dratavo.DorriRo.LocationService.Hosting.Server.Comm;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace Backend.Tests.LocationServer;
+
+public class LocationServerCommTests
+{
+    // Fake of the ServiceInstances table: one primary server on loopback.
+    private sealed class FakeServiceInstances(int port) : IServiceInstanceRepository
+    {
+        public List<(int ServerId, bool IsOnline)> Updates { get; } = [];
+        public Task UpdateStatus(int serverId, bool isOnline, int updateFrequency, CancellationToken cancellationToken = default)
+        {
+            lock (Updates) Updates.Add((serverId, isOnline));
+            return Task.CompletedTask;
+        }
+        public Task<IList<ServiceInstance>> GetServers() => Task.FromResult<IList<ServiceInstance>>(
+        [
+            new ServiceInstance { Id = 1, IsOnline = true, IsPrimary = true, Dnses = [new ServiceInstanceDns { ServiceInstanceId = 1, HostName = "127.0.0.1", Port = port }] },
+        ]);
+        public Task<IList<ServiceInstanceHistory>> GetHistory(DateTime from, DateTime to, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<ServiceInstanceHistory> GetHistory(Guid locationId, DateTime at, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task UpdateDnses(int serverId, IList<ServiceInstanceDns> dnses, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task MakeServiceInstancePrimary(int serverId, CancellationToken token) => Task.CompletedTask;
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    [Fact]
+    public async Task Server_listens_on_its_comm_port_and_a_client_connects_and_registers()
+    {
+        int port = FreePort();
+        var repository = new FakeServiceInstances(port);
+        IConfiguration config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["CommConfiguration:Ports:0"] = port.ToString(),
+            ["CommConfiguration:ServerId"] = "1",
+            ["EventProcessingSettings:DeviceArrivedEvent:FilteringPipelineCachingConfig:CacheExpirationRandomOffsetSeconds"] = "1",
+            ["ClientConfiguration:UseSsl"] = "false",
+            // Data access objects are built (never opened) from these; SQL Server is not needed to register.
+            ["ConnectionStrings:LocationService"] = "Server=127.0.0.1;Database=none",
+            ["ConnectionStrings:InsightCookDatabaseConnection"] = "Server=127.0.0.1;Database=none",
+            ["ConnectionStrings:SystemDatabaseConnection"] = "Server=127.0.0.1;Database=none",
+            ["ClientConfiguration:SecureConnectionOnly"] = "false",
+        }).Build();
+
+        var serverServices = new ServiceCollection();
+        serverServices.AddLogging();
+        serverServices.AddSingleton<IHostApplicationLifetime, Microsoft.Extensions.Hosting.Internal.ApplicationLifetime>();
+        serverServices.AddSingleton(config);
+        serverServices.AddLocationServer(config);
+        serverServices.AddSingleton<IServiceInstanceRepository>(repository);
+        await using var serverProvider = serverServices.BuildServiceProvider();
+        // Only the comm server is started; the other hosted services need SQL Server.
+        var server = ActivatorUtilities.CreateInstance<Dratavo.DorriRo.LocationService.Hosting.Server.LocationServer>(serverProvider);
+
+        var clientServices = new ServiceCollection();
+        clientServices.AddLogging();
+        clientServices.AddSingleton<IHostApplicationLifetime, Microsoft.Extensions.Hosting.Internal.ApplicationLifetime>();
+        clientServices.AddInMemoryCache();
+        clientServices.AddLocationServiceClient(config, ServerType.Primary);
+        clientServices.AddSingleton<IServiceInstanceRepository>(repository);
+        await using var clientProvider = clientServices.BuildServiceProvider();
+        var client = clientProvider.GetRequiredService<ILocationServiceClient>();
+        var clientHost = clientProvider.GetServices<IHostedService>().Single();
+
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        await server.StartAsync(cts.Token);
+        try
+        {
+            // ExecuteAsync runs in the background: wait until the comm port accepts connections.
+            while (true)
+            {
+                using var probe = new TcpClient();
+                try
+                {
+                    await probe.ConnectAsync(IPAddress.Loopback, port, cts.Token);
+                    break;
+                }
+                catch (SocketException)
+                {
+                    if (server.ExecuteTask is { IsFaulted: true } failed) await failed;
+                    await Task.Delay(100, cts.Token);
+                }
+            }
+
+            await clientHost.StartAsync(cts.Token);
+            while (!client.IsConnected)
+            {
+                await Task.Delay(100, cts.Token);
+            }
+
+            Assert.True(client.IsConnected);
+            // The server keeps the registered connection, so events can be pushed back to this client.
+            var channels = serverProvider.GetRequiredService<IServerChannelManager>();
+            Assert.NotNull(channels.GetService<IFindDeviceIndoorService>(client.ClientId));
+            Assert.Null(channels.GetService<IFindDeviceIndoorService>(new LocationServiceClientId(Guid.NewGuid(), ServerType.Primary)));
+            Assert.Contains((1, true), repository.Updates);
+            await clientHost.StopAsync(CancellationToken.None);
+        }
+        finally
+        {
+            await server.StopAsync(CancellationToken.None);
+        }
+    }
+}
