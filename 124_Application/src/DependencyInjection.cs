@@ -1,3 +1,4 @@
+using Dratavo.Comm;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

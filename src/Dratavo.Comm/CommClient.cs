@@ -9,7 +9,7 @@ namespace Dratavo.Comm
     /// A client holding one TLS comm connection to a server, with waits for messages of a type
     /// and the tunnel traffic of the connection.
     /// </summary>
-    public class CommClient : CommEnvironment
+    public partial class CommClient : CommEnvironment
     {
         private readonly ConcurrentDictionary<int, ConcurrentQueue<TaskCompletionSource<Message>>> _waits = new();
         private ICommConnection _connection;

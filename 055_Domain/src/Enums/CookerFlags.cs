@@ -16,5 +16,9 @@ public enum CookerFlags
     CELLULAR =          16,
     WIFI =              32,
     WEB_APP =           64,
-    VPN =               128
+    VPN =               128,
+    // Names the collectors use
+    Battery = BATTERY,
+    Foreground = APP,
+    Network = DATA
 }

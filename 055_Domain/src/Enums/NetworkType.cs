@@ -8,5 +8,6 @@ public enum NetworkType {
     WIFI,
     ETHERNET,
     OTHER,
-    Wifi = WIFI
+    Wifi = WIFI,
+    Cellular = MOBILE
 }

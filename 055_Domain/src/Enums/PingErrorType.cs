@@ -15,5 +15,6 @@ public enum PingErrorType
     TimeOut = TimedOut,
     DestinationProhibited = 7,
     NoReply = 8,
-    UnknownError = Other
+    UnknownError = Other,
+    Unavailable = 9
 }

@@ -10,4 +10,5 @@ public enum NetworkChangeEventType
     DISCONNECT,
     STRENGTH_CHANGED,
     Active,
+    Connect = CONNECT,
 }

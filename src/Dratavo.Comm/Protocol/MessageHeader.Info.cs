@@ -7,6 +7,7 @@ namespace Dratavo.Comm.Protocol
     /// </summary>
     public enum CommVersion : byte
     {
+        V2_08 = MessageHeader.CurrentVersion
     }
 
     public readonly partial struct MessageHeader

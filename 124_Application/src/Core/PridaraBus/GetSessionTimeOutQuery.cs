@@ -1,3 +1,4 @@
+using Application.Core.PridaraBus.Models;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;

@@ -1,3 +1,4 @@
+using Application.Core.PridaraBus.Models;
 using MediatR;
 using Application.Features.FMD.Cache;
 using Application.Abstractions;

@@ -73,7 +73,7 @@ internal class SendAgentStatusCommandHandler : IRequestHandler<SendAgentStatusCo
     public async Task Handle(SendAgentStatusCommand request, CancellationToken token)
     {
         // get device details
-        var status = new IpcMessage { Kind = "agent_status" };
+        var status = new IpcMessage { Kind = "agent_status", Data = null };
         var mobiCore = await _sender.Send(new GetMobiControlConfigQuery(), token);
         var sessionTimeOut = await _sender.Send(new GetSessionTimeOutCommand(), token);
         var systemDetails = await _systemDetails.GetSystemDetails();

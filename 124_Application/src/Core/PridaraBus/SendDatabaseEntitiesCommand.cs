@@ -3,7 +3,6 @@ using Application.Core.PridaraBus.Models;
 using MediatR;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Domain.Entities.XAGDB;
 
 namespace Application.Core.PridaraBus;
 

@@ -38,7 +38,7 @@ internal class SendDeviceListByFilterCommandHandler : IRequestHandler<SendDevice
             Data = request.DeviceList
         };
         
-        await ((IAppConnection)_pipe).Write(message, cancellationToken);
+        await _pipe.Write(message, cancellationToken);
     }
 
     private async Task CheckIfOwnDevice(List<GroupDeviceInfo> DeviceList)

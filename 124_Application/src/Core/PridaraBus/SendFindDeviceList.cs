@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Application.Abstractions;
 using Application.Core.PridaraBus.Models;
 using Application.Features.FMD.Cache;
 using Application.Features.FMD.FindMessages;

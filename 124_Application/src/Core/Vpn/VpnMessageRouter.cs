@@ -76,6 +76,6 @@ public class VpnMessageRouter
         // CookerPeriod of 15 gives a run every 15 minutes.
         var interval = TimeSpan.FromMinutes(_cookOptions.CurrentValue.CookerPeriod);
         // Runs once immediately, then on the interval.
-        _scheduler.ScheduleJob<VpnCookJob>(interval, immediateTrigger: true);
+        _scheduler.ScheduleJob<VpnCookJob>(interval, true);
     }
 }

@@ -24,7 +24,7 @@ internal class SendFlashActionCommandHandler : IRequestHandler<SendFlashActionCo
         // Only the flag is sent; the tray helper decides how to flash.
         var message = new IpcMessage
         {
-            Kind = Models.WinTrayXmsgKind.FLASH_ACTION,
+            Kind = WinTrayXmsgKind.FLASH_ACTION,
             Data = request.Start
         };
 

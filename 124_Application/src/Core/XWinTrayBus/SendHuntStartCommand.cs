@@ -49,7 +49,7 @@ internal class SendHuntStartCommandHandler : IRequestHandler<SendHuntStartComman
         // deserialization.
         var dataStoreResult = await _dataStore.Get("last_session_data", cancellationToken) ?? string.Empty;
         SessionData? sessionData = string.IsNullOrWhiteSpace(dataStoreResult) ? null :
-                                        JsonSerializer.Deserialize<PridaraBus.SessionData>(dataStoreResult);
+                                        JsonSerializer.Deserialize<PridaraBus.Models.SessionData>(dataStoreResult);
 
         var shouldAcceptHunt = false;
         // Cache limits apply only with no stored session or one that never expires.

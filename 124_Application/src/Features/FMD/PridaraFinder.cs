@@ -145,7 +145,7 @@ public class PridaraFinder : IFinderListener
             {
                 // Each start replaces the watchdog without disposing the previous one. With no
                 // signal for 20000 ms, the Bluetooth strategy stops.
-                _bleTimeoutHelper = new BleTimeOutHelper(timeoutMs: 20000, // 20 seconds
+                _bleTimeoutHelper = new BleTimeOutHelper(timeoutDuration: 20000, // 20 seconds
                     onTimeout: () =>
                     {
                         // Skips the stop once the hunt has ended, when StopFinder has cleared

@@ -121,7 +121,7 @@ public partial class LiveViewSessionController(
             return;
         }
 
-        var feed = _datastore.GetTopics(msg.SessionId, displayOnly: false, save: true, forceUpdate: true)
+        var feed = _datastore.GetTopics(msg.SessionId, displayOnly: false)
             .ToList();
         var output = new LvSaveSessionFeed(msg.SessionId, msg.SaveId, feed, _options.CurrentValue.WindowSize);
         await _feeder.SendLiveViewMessage(output);
@@ -237,10 +237,9 @@ public partial class LiveViewSessionController(
         var feed = new LvFeed(
             msg.SessionId,
             "all,all,dev",
-            _datastore.GetTopics(msg.SessionId, displayOnly: false, save: true, forceUpdate: true),
+            _datastore.GetTopics(msg.SessionId, displayOnly: false),
             _options.CurrentValue.WindowSize,
-            SerialiseData: true,
-            Mode: "resp"
+            mode: "resp"
         );
         await _feeder.SendLiveViewMessage(feed);
     }

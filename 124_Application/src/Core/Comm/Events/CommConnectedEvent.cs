@@ -2,7 +2,7 @@ using MediatR;
 
 using Microsoft.Extensions.Logging;
 
-using static Application.Core.PridaraBus;
+using Application.Core.PridaraBus;
 
 namespace Application.Core.Comm.Events;
 
@@ -77,7 +77,7 @@ internal sealed class ResetMultiLandanixServerInfosNotificationHandler(ICommMana
 	{
 		if (notification.Connected)
 		{
-			_ = await _comm.StockServerInfos().ConfigureAwait(false);
+			await _comm.StockServerInfos().ConfigureAwait(false);
 		}
 	}
 }

@@ -41,4 +41,7 @@ public record SessionData
 
     [JsonPropertyName("configId")]
     public string ConfigId { get; set; } = string.Empty;
+
+    [JsonPropertyName("group")]
+    public List<Application.Features.FMD.FindMessages.Filter> Group { get; set; }
 }

@@ -1,6 +1,6 @@
 using OneOf;
 
-namespace Application.Features.FMD.Abstractions;
+namespace Application.Features.FMD.Interfaces;
 
 public interface IBluetoothLEAdvertiser
 {

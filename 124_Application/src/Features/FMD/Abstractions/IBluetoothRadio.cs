@@ -1,4 +1,4 @@
-namespace Application.Features.FMD.Abstractions;
+namespace Application.Features.FMD.Interfaces;
 
 /// <summary>
 /// Represents Bluetooth radio capabilities.

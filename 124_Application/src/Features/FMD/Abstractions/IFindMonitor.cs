@@ -1,8 +1,8 @@
-namespace Application.Features.FMD.Abstractions;
+namespace Application.Features.FMD.Interfaces;
 
 public interface IFindMonitor
 {
-    Task Initialize();
+    Task Initialize() => Task.CompletedTask;
     
     string GetMonitorType();
 

@@ -352,7 +352,7 @@ public class MonitorController
     }
     private async Task NotifyLowBatteryIfNeeded(int batteryLevel)
     {
-        await _notifier.BatteryLow(batteryLevel: batteryLevel, batteryLow: IsBatteryLow(batteryLevel), config: _findSummaryProfile.BatteryMsgConfig);
+        await _notifier.BatteryLow(batteryLevel: batteryLevel, isLow: IsBatteryLow(batteryLevel), config: _findSummaryProfile.BatteryMsgConfig);
     }
     private async Task NotifyOutOfHomeIfNeeded()
     {

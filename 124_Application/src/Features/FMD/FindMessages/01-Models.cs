@@ -1,4 +1,3 @@
-using Application.Features.Common;
 using System.Text.Json.Serialization;
 
 namespace Application.Features.FMD.FindMessages;
@@ -76,7 +75,7 @@ internal record GetGroupInfo : FindMessage
 	public required string DeviceId { get; set; }
 
 	[JsonPropertyName("refIds")]
-	public required List<string> ReferenceIds { get; set; } = [];
+	public List<string> ReferenceIds { get; set; } = [];
 }
 
 public record GroupSearch : FindMessage

@@ -6,7 +6,7 @@ namespace Application.Features.FMD.FindMessages;
 /// Locator request. The dId, hdId and cmd JSON names match TrkStartResp so replies can echo them.
 /// BleAutoOff is 0 when the request omits it.
 /// </summary>
-public record TrkStartReq : FindMessage
+public partial record TrkStartReq : FindMessage
 {
     [JsonPropertyName("dId")] public required string DeviceId { get; set; }
 

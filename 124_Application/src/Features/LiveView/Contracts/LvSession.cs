@@ -121,7 +121,7 @@ namespace Application.Features.LiveView.Contracts {
         }
         
         public IEnumerable<TopicIdentifier> GetEventTopics() {
-            var dataTypes = Topics.Where(x => x.DataType == DataTypeKind.Event);
+            var dataTypes = Topics.Where(x => x.DataType == (int)DataTypeKind.Event);
 
             foreach (var topic in dataTypes) {
                 yield return topic.ToTopicIdentifier();

@@ -9,7 +9,7 @@ namespace Application.Core.Comm.Contracts.DeviceConnect;
 /// </summary>
 public sealed class DeviceConnectMessage() : BaseDorriRoMessage(BaseDorriRoMsgKind.DEVICE_CONNECT_MSG)
 {
-    public required string JsonString { get; set; }
+    public string JsonString { get; set; }
     public string DeviceId { get; set; } = "";
     string? ServerUrl { get; set; } = "";
 

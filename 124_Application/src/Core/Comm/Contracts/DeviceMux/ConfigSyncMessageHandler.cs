@@ -116,7 +116,7 @@ internal sealed class ConfigSyncMessageHandler(ILogger<ConfigSyncMessageHandler>
 
 		// The reply carries the current config state and is flagged as a response to this sync.
 		var replyPayload = await _sender.Send(new GetConfigSyncMessagePayload());
-		replyPayload.IsResponse = true;
+		replyPayload.Flags |= Dratavo.Comm.Protocol.MessageFlags.Response;
 		await _comm.SendMuxMessage(replyPayload);
 	}
 

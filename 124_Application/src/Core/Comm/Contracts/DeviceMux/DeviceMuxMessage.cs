@@ -12,8 +12,8 @@ namespace Application.Core.Comm.Contracts.DeviceMux;
 /// </summary>
 public sealed class DeviceMuxMessage : BaseDorriRoMessage
 {
-    public required DeviceMuxMessageKind MessageType { get; set; }
-    public required DeviceMuxPayload Payload { get; set; }
+    public DeviceMuxMessageKind MessageType { get; set; }
+    public DeviceMuxPayload Payload { get; set; }
 
     public DeviceMuxMessage() : base(BaseDorriRoMsgKind.DEVICE_MUX_MSG) { }
 

@@ -51,6 +51,6 @@ public class FindDdsMessenger
                 _logger.LogError("Unexpected priority value: {priority}. Using default priority.", priority);
                 break;
         }
-        _messageQueue.Push(new Message(data));
+        _messageQueue.Push(new Core.DDS.Model.Message(data));
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
 using Application.Core.MobiControl;
-using Device.Application.Messaging;
 using Application.Features.LiveView.Contracts.Primitives;
 
 namespace Application.Features.LiveView.Contracts.Outgoing;

@@ -70,7 +70,7 @@ public sealed class BatteryEventMonitor
     private async Task UnsafeOnEvent()
     {
         var now = DateTimeOffset.Now;
-        var period = new Cook.TimePeriod
+        var period = new OI.Cook.TimePeriod
         {
             StartTime = now.Subtract(TimeSpan.FromHours(1)),
             EndTime = now

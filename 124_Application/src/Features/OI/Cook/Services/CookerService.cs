@@ -164,7 +164,7 @@ namespace Application.Features.OI.Cook.Services
         return new CommNotAuthenticatedError();
       }
 
-      if (comm.AgentStatus < Domain.ValueObjects.AgentStatusEx.Compatible)
+      if (comm.AgentStatus < AgentStatusKind.COMPATIBLE)
       {
         return new IncompatibleAgentError();
       }
@@ -212,7 +212,7 @@ namespace Application.Features.OI.Cook.Services
       using var scope = _sp.CreateScope();
 
       // Hour buckets, with a shorter final bucket when the window is not a whole number of hours.
-      var timePeriods = globalContext.Period.Split(_cookBucketSize, includeRemainder: true);
+      var timePeriods = globalContext.Period.Split(_cookBucketSize, fullPeriodsOnly: false);
 
       var result = new CookResult();
       var firstCook = globalContext.IsFirstCook;

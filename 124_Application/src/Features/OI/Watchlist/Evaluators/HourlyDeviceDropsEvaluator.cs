@@ -1,5 +1,5 @@
 using Application.Abstractions;
-using Application.Core.Options.ServerConfigs.WatchListProfile;
+using static Application.Core.Options.ServerConfigs.WatchListProfile;
 using Application.Features.OI.Collection.Abstractions;
 using Application.Features.OI.Watchlist.Evaluators.Abstractions;
 using Application.Features.OI.Watchlist.Services;

@@ -1,4 +1,4 @@
-using Application.Core.Options.ServerConfigs.WatchListProfile;
+using static Application.Core.Options.ServerConfigs.WatchListProfile;
 using Application.Features.OI.Watchlist.Evaluators.Abstractions;
 
 namespace Application.Features.OI.Watchlist.Evaluators;

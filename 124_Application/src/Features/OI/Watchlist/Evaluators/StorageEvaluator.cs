@@ -41,7 +41,7 @@ public sealed class StorageEvaluator : IWatchlist
         int consecutiveNumber = 0;
         // A run counts only readings strictly above ThresholdPercentage; a reading at or below it
         // restarts the count.
-        foreach (var storageInfo in entities.Select(x => x.FromEntity()))
+        foreach (var storageInfo in entities.Select(x => Domain.Extensions.StorageInfoExtensions.FromEntity(x)))
         {
             if (storageInfo.UsedPercentage > _args.ThresholdPercentage)
             {

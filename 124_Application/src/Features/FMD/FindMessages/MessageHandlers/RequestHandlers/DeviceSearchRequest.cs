@@ -1,3 +1,4 @@
+using Application.Core.PridaraBus.Models;
 using System.Text.Json;
 using Application.Abstractions;
 using Application.Core.MobiControl;

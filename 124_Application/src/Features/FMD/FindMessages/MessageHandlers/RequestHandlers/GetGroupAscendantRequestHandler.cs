@@ -1,4 +1,5 @@
 #pragma warning disable CA1852
+using Application.Core.PridaraBus.Models;
 using Application.Abstractions;
 using Application.Core.MobiControl;
 using Application.Core.PridaraBus;

@@ -1,3 +1,4 @@
+using Application.Core.PridaraBus.Models;
 using Application.Abstractions;
 using Application.Core.MobiControl;
 using Application.Core.PridaraBus;

@@ -1,5 +1,4 @@
 using Application.Abstractions;
-using Application.Domain.Models;
 using Domain.Entities;
 using MediatR;
 

@@ -1,0 +1,47 @@
+using System.Linq.Expressions;
+using Application.Abstractions;
+using Application.Core.Options.ServerConfigs;
+using Application.Features.OI.Cook;
+using Application.Features.OI.Watchlist.Evaluators;
+using Application.Features.OI.Watchlist.Evaluators.Abstractions;
+using Domain.Entities;
+using Xunit;
+
+namespace Backend.Tests.Pridara;
+
+public class WatchlistTests
+{
+    private sealed class FakeBatteryRepository(params BatteryEntity[] rows) : IGenericRepository<BatteryEntity>
+    {
+        public Task<List<BatteryEntity>> Find(Expression<Func<BatteryEntity, bool>> predicate, CancellationToken token = default)
+            => Task.FromResult(rows.Where(predicate.Compile()).ToList());
+        public Task<int> Insert(BatteryEntity entity, CancellationToken token = default) => throw new NotSupportedException();
+        public Task<int> DeleteById(Guid id, CancellationToken token = default) => throw new NotSupportedException();
+        public Task<BatteryEntity> GetById(Guid id, CancellationToken token = default) => throw new NotSupportedException();
+        public Task<List<BatteryEntity>> GetAll(CancellationToken token = default) => throw new NotSupportedException();
+        public Task<List<BatteryEntity>> GetByPeriod(TimePeriod period, CancellationToken token = default) => throw new NotSupportedException();
+        public Task<int> Count(CancellationToken token = default) => throw new NotSupportedException();
+        public Task<int> DeleteAll(CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<BatteryEntity> GetBeforeOrAt(DateTimeOffset time, CancellationToken token = default) => throw new NotSupportedException();
+        public Task<BatteryEntity> GetBefore(DateTimeOffset time, CancellationToken token = default) => throw new NotSupportedException();
+        public Task<int> DeleteBefore(DateTimeOffset before, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+    }
+
+    private static BatteryEntity Reading(int level, DateTimeOffset at)
+        => new() { Level = level, Health = 2, Plugged = 0, Temperature = 300, CreatedAt = at };
+
+    [Fact]
+    public async Task BatteryEvaluator_NewestReadingBelowThreshold_IsViolated()
+    {
+        var now = DateTimeOffset.UtcNow;
+        // The older reading is above the threshold; only the newest one counts.
+        var evaluator = new BatteryEvaluator(new FakeBatteryRepository(Reading(80, now.AddMinutes(-10)), Reading(15, now.AddMinutes(-1))));
+        await evaluator.Start(new WatchListProfile.Topic { TopicId = 7, Configs = new() { Values = [20] } });
+
+        var result = await evaluator.Evaluate(new WatchListContext { EvaluationTime = now }, CancellationToken.None);
+
+        Assert.True(result.Violated);
+        Assert.Equal(7, result.TopicId);
+        Assert.Equal("battery level below 20%", evaluator.WatchlistThresholdString());
+    }
+}
