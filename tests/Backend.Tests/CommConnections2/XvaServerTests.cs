@@ -11,6 +11,15 @@ using Dratavo.DorriRo.VideoAgent.Contracts.Models.PTZ;
 using Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
 using Dratavo.MobiControl.DataTypes;
 using Dratavo.MobiControl.DeploymentServer;
+using Dratavo.DorriRo.VideoAgent.Comm;
+using Dratavo.DorriRo.VideoAgent.Comm.Client;
+using Dratavo.DorriRo.VideoAgent.Comm.Server;
+using Dratavo.DorriRo.VideoAgent.Configuration.Options;
+using Dratavo.DorriRo.VideoAgent.Configuration.Registry;
+using Dratavo.DorriRo.VideoAgent.Hosting;
+using Dratavo.DorriRo.VideoAgent.RTSP.SharpRtsp;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using Xunit;
 using static Backend.Tests.CommConnections.CommPeers;
 
@@ -64,6 +73,37 @@ public class XvaServerTests : IDisposable
         Assert.False(marked.IsRunning);
         Assert.Equal(XvaInstanceDataColumns.None, ignoredColumns & XvaInstanceDataColumns.IsRunning);
         Assert.False(result.Result);
+    }
+
+    [Fact]
+    public async Task TheVideoAgentRegistersOverItsConnectionAndAnswersTheServersCall()
+    {
+        CommConnectionsHelper.InitializeSigningKey(System.Text.Encoding.UTF8.GetBytes(SigningKey));
+        var settings = new SettingsStore { ["Token"] = CommConnectionsHelper.GenerateToken("device-1") };
+        var connections = new XdsConnectionManager(NullLogger<XdsConnectionManager>.Instance, new ServiceChannelFactoryWrapper(),
+            Options.Create(new CommConnectionOptions { DelayMilliseconds = 200 }),
+            Options.Create(new ConnectionOptions { ServerAddresses = $"127.0.0.1:{_port}", ComponentId = _instance.ComponentId.ToString() }),
+            Options.Create(new MobiControlPdbDeviceOptions { DeviceId = "device-1" }), settings, new Log4NetLogWriter());
+        var streams = new CameraStreamManager(NullLogger<CameraStreamManager>.Instance, NullLoggerFactory.Instance,
+            new SharpRtspStreamSessionFactory(NullLoggerFactory.Instance), null, new CameraMovementService(NullLogger<CameraMovementService>.Instance));
+        var agent = new VideoAgentBackgroundService(NullLogger<VideoAgentBackgroundService>.Instance,
+            new XvaServerChannel(NullLogger<XvaServerChannel>.Instance, connections, streams, null), connections);
+        var registered = new TaskCompletionSource<bool>();
+        connections.OnServiceConnectionChanged += (_, up) => registered.TrySetResult(up);
+
+        await agent.StartAsync(CancellationToken.None);
+        try
+        {
+            Assert.True(await registered.Task.WaitAsync(Limit));
+            var result = await _manager.StartCameraStreamAsync(_instance.ComponentId, 7).WaitAsync(Limit);
+
+            Assert.True(_database.Inserted.IsRunning);
+            Assert.Equal(StreamSetupEventCode.FailedToCreateStream, Assert.Single(result.Events).Code);
+        }
+        finally
+        {
+            await agent.StopAsync(CancellationToken.None);
+        }
     }
 
     private async Task<(Dratavo.Comm.Protocol.ICommConnection Connection, RegisterResponse Response)> RegisterAgentAsync()
@@ -151,5 +191,12 @@ public class XvaServerTests : IDisposable
         public void ClearRunningStatus() => throw new NotSupportedException();
 
         public Task ClearRunningStatusAsync(CancellationToken cancellationToken) => throw new NotSupportedException();
+    }
+
+    private sealed class SettingsStore : Dictionary<string, string>, IConnectionSettingsStore
+    {
+        public string GetValue(string valueName) => TryGetValue(valueName, out var value) ? value : null;
+
+        public void SetValue(string valueName, string value) => this[valueName] = value;
     }
 }
