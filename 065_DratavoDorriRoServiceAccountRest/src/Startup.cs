@@ -7,11 +7,15 @@ using Dratavo.IdentityServer4.Hosting;
 using Dratavo.IdentityServer4.Services;
 using Dratavo.IdentityServer4.Stores;
 using Dratavo.IdentityServer4.Validation;
+using Dratavo.DorriRo.Framework.Configuration.Database.Interface;
+using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.SelfHost;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Framework.Security.Providers;
 using Dratavo.DorriRo.Service.Account.RestApi.Authentication;
 using Dratavo.DorriRo.Service.Account.RestApi.Handlers;
+using Dratavo.DorriRo.Service.Account.RestApi.Providers;
+using Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers;
 using Unity;
 using Unity.Lifetime;
 
@@ -37,10 +41,13 @@ namespace Dratavo.DorriRo.Service.Account.RestApi
             container.RegisterFactory<IIdentity>(c => c.Resolve<ClaimsIdentity>());
             container.RegisterFactory<System.Security.Principal.IPrincipal>(c => new ClaimsPrincipal(c.Resolve<ClaimsIdentity>()));
             container.RegisterType<ILicenseAutoUpdateHandler, LicenseAutoUpdateHandler>(new ContainerControlledLifetimeManager());
+            container.RegisterFactory<IConfigDbProvider>(c => new SqlConfigDbProvider(c.Resolve<string>("SystemDatabaseConnection"),
+                c.Resolve<ISettingsDataProvider>(), c.Resolve<IApiClientProvider>(), c.Resolve<IIdentity>()));
+            container.RegisterType<IServiceLevelAgreementProvider, ServiceLevelAgreementProvider>();
             if (!container.IsRegistered<IPersistedGrantDataProvider>())
             {
                 container.RegisterFactory<IPersistedGrantDataProvider>(c => new SqlPersistedGrantDataProvider(
-                    c.Resolve<Dratavo.DorriRo.Framework.Core.Configuration.IConfigurationManager>().GetConnectionString("AccountDatabaseConnection")));
+                    c.Resolve<IConfigurationManager>().GetConnectionString("AccountDatabaseConnection")));
             }
         }
 

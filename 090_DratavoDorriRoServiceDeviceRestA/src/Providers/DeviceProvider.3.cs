@@ -640,7 +640,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     Model = mobiDevice.Model,
                     Imei = mobiDevice.IMEI_MEID_ESN,
                     PhoneNumber = mobiDevice.PhoneNumber,
-                    IsRemoteViewOnly = IsRemoteViewOnly(mobiDevice),
+                    IsRemoteViewOnly = SupportedDeviceApis(mobiDevice),
                     LastCheckInTime = mobiDevice.LastCheckInTime,
                     McVersion = mcVersion.ToString(),
                     HardwareSerialNumber = mobiDevice.HardwareSerialNumber ?? mobiDevice.ManufacturerSerialNumber,

@@ -488,7 +488,7 @@ public partial class DeviceProvider : IDeviceProvider
         }
         if (mcDevice.Source == DeviceSource.MobiControl)
         {
-            IMcPrivateService mcPrivateService = GetMcPrivateService(assumeRoleTokenId, sessionId);
+            IMcPrivateService mcPrivateService = GetDefaultMcPrivateServiceClient();
             string mcSessionId = Session.GetRelatedProductSessionId(new Guid(sessionId), ProductId).ToString();
 
             var result = await GetDeviceRequestTimeoutAsync(mcPrivateService, mcSessionId, deviceId);

@@ -136,8 +136,8 @@ public partial class DeviceProvider : IDeviceProvider
             throw new Exception("Legacy permissions API is not supported for assume role flow");
 
         var privateService = isExternalTenant
-            ? GetMcPrivateService(mcConnectionId.Value)
-            : GetMcPrivateService();
+            ? GetPrivateClientForConnectionId(mcConnectionId.Value)
+            : GetDefaultMcPrivateServiceClient();
 
         if (privateService == null)
         {
@@ -178,7 +178,7 @@ public partial class DeviceProvider : IDeviceProvider
             // clients, or a numeric connection id of another server.
             if (token.Key.Equals(McConnectionModel.DefaultMcConnectionId.ToString(CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase))
             {
-                devices = await SearchDevicesAsync(searchDeviceName, GetMcPrivateService(), GetMcPublicService(assumeRoleTokenId), mcConnectionId: null, order: order, skip: skip, take: desiredCount);
+                devices = await SearchDevicesAsync(searchDeviceName, GetDefaultMcPrivateServiceClient(), GetMcPublicService(assumeRoleTokenId), mcConnectionId: null, order: order, skip: skip, take: desiredCount);
             }
             else
             {
@@ -194,7 +194,7 @@ public partial class DeviceProvider : IDeviceProvider
                     }
                     else
                     {
-                        var mcPrivateService = GetMcPrivateService(parsedConnectionId, token.Value);
+                        var mcPrivateService = GetPrivateClientForConnectionId(parsedConnectionId, token.Value);
 
                         if (mcPrivateService.IsNotNull())
                         {

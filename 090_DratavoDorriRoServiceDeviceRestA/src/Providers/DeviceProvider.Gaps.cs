@@ -69,20 +69,10 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private IMcPublicService GetSystemMcPublicService(int mcConnectionId) => GetMcPublicServiceNoLicenseCheck(mcConnectionId);
 
-        private IMcPrivateService GetMcPrivateService() => GetDefaultMcPrivateServiceClient();
-
-        private IMcPrivateService GetMcPrivateService(int mcConnectionId) => GetPrivateClientForConnectionId(mcConnectionId);
-
-        private IMcPrivateService GetMcPrivateService(int mcConnectionId, string token) => GetPrivateClientForConnectionId(mcConnectionId, token);
-
-        private IMcPrivateService GetMcPrivateService(string assumeRoleTokenId, string sessionId) => GetDefaultMcPrivateServiceClient();
-
         private Task<long> GetDevicePermissions(string sessionId, string deviceId, Dictionary<string, string> externalMcTokens, string assumeRoleTokenId)
             => GetDevicePermissionsAsync(deviceId, assumeRoleTokenId, externalMcTokens, sessionId);
 
         private static Task<IEnumerable<DeviceGroupModel>> GetDeviceGroupModels(IMcPublicService service, string parentPath) => GetDeviceGroupsAsync(service, parentPath);
-
-        private static bool IsRemoteViewOnly(McDeviceModel mobiDevice) => SupportedDeviceApis(mobiDevice);
 
         private IEnumerable<DeviceModel> PrepareDevicesResult(IEnumerable<DeviceModel> devices) => AddNotLicensedAppPackageEntries(ApplyDefaultConnectionFilterIfRequired(devices));
 
@@ -104,7 +94,8 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         private Task<DeviceModel> AddLicenseInfoInternalAsync(DeviceModel device, int? mcConnectionId, bool bypassLicenseCheck)
             => GetInstalledApplicationsAsync(mcConnectionId, device, bypassLicenseCheck);
 
-        private Task<DeviceModel> AddTeamInfoInternalAsync(DeviceModel device) => AddSpecsIfRequired(device);
+        /// <summary>This version has no team service or contract and DeviceModel no team fields, so the device stays as it is.</summary>
+        private Task<DeviceModel> AddTeamInfoInternalAsync(DeviceModel device) => Task.FromResult(device);
 
         /// <summary>The ids of every MC connection, the default one as "0" (callers pass no ids to mean all).</summary>
         private async Task<IEnumerable<string>> AllConnectionIdsAsync()

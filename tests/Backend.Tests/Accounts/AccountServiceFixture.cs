@@ -11,15 +11,10 @@ using Xunit;
 using Unity.Microsoft.DependencyInjection;
 using Backend.Tests.SelfHost;
 using Dratavo.IdentityServer4.Validation;
-using Dratavo.DorriRo.Framework.Client.Connection;
+using Dratavo.DorriRo.Framework.Configuration.Database.Interface;
 using Dratavo.DorriRo.Framework.Configuration.Providers;
-using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
-using Dratavo.DorriRo.Framework.Messaging;
-using Dratavo.DorriRo.Framework.Messaging.Configuration;
 using Dratavo.DorriRo.Framework.MobiControl;
-using Dratavo.DorriRo.Framework.RestApi.Providers;
-using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.Security.Models;
@@ -31,6 +26,7 @@ using Dratavo.DorriRo.Framework.Session.Services;
 using Dratavo.DorriRo.Service.Account.RestApi;
 using Dratavo.DorriRo.Service.Account.RestApi.Providers;
 using Dratavo.DorriRo.Service.Contracts.Account;
+using Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers;
 using Host = Dratavo.DorriRo.Framework.SelfHost.Host;
 using StartupBase = Dratavo.DorriRo.Framework.SelfHost.StartupBase;
 
@@ -46,38 +42,33 @@ public sealed class AccountServiceFixture : IDisposable
 {
     public AccountServiceFixture()
     {
+        var testHost = new TestServerHost();
+        var container = testHost.Container;
+        var configurationManager = testHost.ConfigurationManager;
         var tokenKey = RandomNumberGenerator.GetBytes(64);
         Keys = FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => tokenKey),
             ("GetEncryptionKey", (_, _) => FakeOf.Create<IEncryptionKey>(("Encrypt", (_, a) => a[0]), ("Decrypt", (_, a) => a[0]))));
-        Audience = new JwtAudience { Name = "DefaultApiClient", ClientId = "dorriro", Issuer = "https://127.0.0.1/" };
-        var configurationManager = new ConfigurationManager();
+        Audience = container.Resolve<JwtAudience>();
         var apiClient = new ApiClientModel { ClientId = "dorriro", Name = "DorriRo", AllowedGrantTypes = ApiClientGrantTypes.ResourceOwnerPasswordGrantType };
 
-        var container = new UnityContainer();
-        container.RegisterInstance<IConfigurationManager>(configurationManager);
         // As the program's bootstrapper: the caller's identity comes from the request.
         container.RegisterSingleton<Microsoft.AspNetCore.Http.IHttpContextAccessor, Microsoft.AspNetCore.Http.HttpContextAccessor>();
         container.RegisterFactory<ClaimsIdentity>(c => c.Resolve<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext?.User?.Identity as ClaimsIdentity ?? new ClaimsIdentity());
         container.RegisterInstance(Keys);
         OAuth = new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600, TokenExpireTimeInSeconds = 600 }, ValraNixClient = Audience };
         container.RegisterInstance(OAuth);
-        container.RegisterInstance(Audience);
-        container.RegisterInstance(FakeOf.Create<IAudienceDictionary>(("get_Item", (_, _) => Audience)));
-        container.RegisterInstance(new LicenseDetails());
-        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
-        container.RegisterInstance(new RestMessageTransportConfig());
-        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
         container.RegisterInstance(FakeOf.Create<IReadOnlyApiClientProvider>(("GetByClientIdAsync", (_, a) => Task.FromResult((string)a[0] == "dorriro" ? apiClient : null))));
         container.RegisterInstance(FakeOf.Create<ISessionService>());
-        container.RegisterInstance(FakeOf.Create<ILogoutProvider>());
-        container.RegisterInstance(FakeOf.Create<ISecurityHeadersProvider>());
         container.RegisterInstance(FakeOf.Create<IAccessControlService>(
             ("IsUserSystemAdmin", (_, _) => Task.FromResult(true)),
             ("IsAllowedToAnyFeatureInResource", (_, a) => Task.FromResult((int)a[2] == 5)),
             ("GetResourcePermission", (_, _) => Task.FromResult<IEnumerable<string>>(new[] { "ViewTickets", "EditTickets" }))));
         container.RegisterInstance(Settings);
-        container.RegisterInstance(FakeOf.Create<IConfigDbProvider>());
+        container.RegisterInstance("SystemDatabaseConnection", "Server=127.0.0.1;Database=System;Integrated Security=true");
+        container.RegisterInstance(FakeOf.Create<ISettingsDataProvider>(
+            ("GetAll", (_, _) => StoredSettings.ToList()),
+            ("Update", (_, a) => { StoredSettings.AddRange((IEnumerable<SettingsData>)a[0]); return null; })));
+        container.RegisterInstance(FakeOf.Create<IApiClientProvider>());
         container.RegisterInstance(FakeOf.Create<ISecurityProvider<Dratavo.DorriRo.Service.Account.RestApi.Models.ServiceLevelAgreementConfig>>());
         container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Service.Account.RestApi.Handlers.IChatConfigurationHandler>());
         container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Framework.TorreRel.ITorreRelConfigurationHandler>());
@@ -125,6 +116,9 @@ public sealed class AccountServiceFixture : IDisposable
 
     /// <summary>The time before which the grant cleanup last deleted expired grants.</summary>
     public TaskCompletionSource<DateTime> GrantsExpiredBefore { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    /// <summary>The rows of the settings store (user settings).</summary>
+    public List<SettingsData> StoredSettings { get; } = new();
 
     /// <summary>The group and system settings, by setting name.</summary>
     public Dictionary<Type, object> SettingsStore { get; } = new();

@@ -134,6 +134,18 @@ public class AccountServiceTests : IClassFixture<AccountServiceFixture>
     }
 
     [Fact]
+    public async Task AUsersOnboardingStateIsWrittenAndReadBackFromTheSettingsStore()
+    {
+        var put = await _account.Client.SendAsync(_account.AdminRequest(HttpMethod.Put, "config/onboarding", "{\"step\":3}"));
+        Assert.Equal(HttpStatusCode.OK, put.StatusCode);
+
+        var get = await _account.Client.SendAsync(_account.AdminRequest(HttpMethod.Get, "config/onboarding"));
+        Assert.Equal(HttpStatusCode.OK, get.StatusCode);
+        Assert.Equal(3, JToken.Parse(await get.Content.ReadAsStringAsync())["step"].Value<int>());
+        Assert.Contains(_account.StoredSettings, s => s.Name == "OnboardingConfig" && s.UserId != null);
+    }
+
+    [Fact]
     public async Task ThePermissionsOfAResourceAreListedForAUserWithAccess()
     {
         var response = await _account.Client.SendAsync(_account.AdminRequest(HttpMethod.Get, "permission/Group/5/"));

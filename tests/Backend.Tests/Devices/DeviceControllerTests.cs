@@ -15,7 +15,6 @@ using Unity.Microsoft.DependencyInjection;
 using Xunit;
 using Backend.Tests.FrameworkClient;
 using Backend.Tests.SelfHost;
-using Backend.Tests.Tickets;
 using Dratavo.DorriRo.Framework.Caching.CacheStorage;
 using Dratavo.DorriRo.Framework.Client.Providers;
 using Dratavo.DorriRo.Framework.Configuration.Providers;
