@@ -10,8 +10,9 @@ using Dratavo.DorriRo.Service.Account.RestApi.Models;
 namespace Dratavo.DorriRo.Service.Account.RestApi.Providers
 {
     /// <summary>
-    /// The service level agreement of the group the request names in its "hd-group-id" header, kept
-    /// as that group's settings. The settings hold the current agreement only, so every date reads it.
+    /// The service level agreement, read and written through the settings of the group the request
+    /// names in its "hd-group-id" header (the setting is not marked as a group setting, so the groups
+    /// share it). The settings hold the current agreement only, so every date reads it.
     /// </summary>
     public sealed class ServiceLevelAgreementProvider : IServiceLevelAgreementProvider
     {
