@@ -12,8 +12,10 @@ internal record BaselineMapping(string Id, ReportType ReportType, OIPathFormat P
 internal static class Constants
 {
     /// <summary>
-    /// Baselines that changed, by their old id. The tree names no such baseline, so the map is
-    /// empty and report upgrades keep stored baselines as they are.
+    /// Baselines that changed, by their old id. Which baselines a release changed is data this tree
+    /// does not hold (only the left-out ReportsService.6.cs of another version folds the shift
+    /// baselines into app usage, by its own rework), so the map is empty and report upgrades keep
+    /// stored baselines as they are.
     /// </summary>
     public static IReadOnlyDictionary<string, BaselineMapping> BaselineMappings { get; } = new Dictionary<string, BaselineMapping>();
 }

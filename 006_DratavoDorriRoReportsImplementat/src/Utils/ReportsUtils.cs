@@ -374,9 +374,6 @@ namespace Dratavo.DorriRo.Reports.Implementation.Utils
       return string.Join("_", parts);
     }
 
-    /// <summary>
-    /// Escapes a value for CSV output.
-    /// </summary>
     /// <inheritdoc/>
     /// <remarks>The profiles' custom-report settings are stored nowhere in this tree.</remarks>
     public Task UpdateCustomReportSetting(string name, int profileId, string baselineId, bool isPinnedToDashboard)
@@ -387,6 +384,9 @@ namespace Dratavo.DorriRo.Reports.Implementation.Utils
     public void AddDashboardsToCustomReport(int profileId, ProfileType profileTypeId, string name, OIReportDefinition definition)
       => throw new NotSupportedException("Custom report settings are not stored by this build.");
 
+    /// <summary>
+    /// Escapes a value for CSV output.
+    /// </summary>
     private static string EscapeCsv(string value)
     {
       var safe = value ?? string.Empty;

@@ -2,6 +2,8 @@ using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Providers;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Providers.Transformations;
 using Dratavo.DorriRo.Service.Ticket.RestApi.Services;
+using Dratavo.DorriRo.Service.Ticket.Snapshot.Database;
+using Dratavo.DorriRo.Service.Ticket.Snapshot.Database.Interface;
 using Unity;
 using Unity.Injection;
 using Unity.Lifetime;
@@ -32,6 +34,10 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi
             container.RegisterType<ITicketsService, TicketsService>();
             container.RegisterType<ISectionHelper, SectionHelper>();
             container.RegisterType<ISnapshotTransformationProvider, SnapshotTransformationProvider>();
+            container.RegisterType<ISnapshotDataProvider, SnapshotDataProvider>(new ContainerControlledLifetimeManager(), connection);
+            container.RegisterType<ISnapshotSectionDataProvider, SnapshotSectionDataProvider>(new ContainerControlledLifetimeManager(), connection);
+            container.RegisterType<ISnapshotAcquisitionProvider, SnapshotAcquisitionProvider>();
+            container.RegisterType<ISnapshotProvider, SnapshotProvider>();
         }
     }
 }

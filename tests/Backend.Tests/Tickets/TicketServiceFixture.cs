@@ -132,11 +132,8 @@ public sealed class TicketServiceFixture : IAsyncLifetime
         container.RegisterInstance(Fake<ISessionService>());
         container.RegisterInstance(Fake<IParticipantAnonymizationService>());
         container.RegisterInstance(Fake<IMCPermissionService>());
-        container.RegisterInstance(Fake<ISnapshotAcquisitionProvider>());
-        container.RegisterInstance(Fake<ISnapshotTransformationProvider>());
         container.RegisterInstance(Fake<Dratavo.DorriRo.Service.Ticket.Snapshot.Database.Interface.ISnapshotDataProvider>());
         container.RegisterInstance(Fake<Dratavo.DorriRo.Service.Ticket.Snapshot.Database.Interface.ISnapshotSectionDataProvider>());
-        container.RegisterType<ISnapshotProvider, SnapshotProvider>();
         container.RegisterType<ITicketsAuthorizationService, TicketsAuthorizationService>();
         container.RegisterType<TicketContextFilter>();
 
