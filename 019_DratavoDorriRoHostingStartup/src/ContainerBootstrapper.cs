@@ -80,6 +80,7 @@ using Dratavo.DorriRo.Service.Insight.TlaInfrastructure;
 using Dratavo.DorriRo.Service.SystemManagement.Database.Interface;
 using Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers;
 using Dratavo.DorriRo.Service.Ticket.RestApi;
+using Dratavo.DorriRo.Service.UserInfo;
 using Dratavo.DorriRo.Service.UserInfo.RestApi;
 
 using Microsoft.AspNetCore.Http;
@@ -352,6 +353,7 @@ namespace Dratavo.DorriRo.Hosting.Startup
             f.AddReports();
             f.AddModelContextProtocol();
             f.RegisterType<IMobiControlIdentityProvider, MobiControlIdentityProvider>();
+            f.RegisterFactory<IXSightUserService>(c => new XSightUserService(c.Resolve<IMobiControlClientProvider>(), c.Resolve<string>("UserInfoDatabaseConnection")));
             f.RegisterFactory<IApiClientProvider>(c =>
             {
                 var encryptionKey = c.Resolve<IEncryptionManager>().GetEncryptionKey(EncryptionKeyName.CachedApiKey);

@@ -20,6 +20,7 @@ using Dratavo.DorriRo.Framework.Security.Models;
 using DorriRoConfigManager = Dratavo.DorriRo.Framework.Core.Configuration.ConfigurationManager;
 using Dratavo.DorriRo.Framework.SelfHost;
 using Host = Dratavo.DorriRo.Framework.SelfHost.Host;
+using IHost = Microsoft.Extensions.Hosting.IHost;
 using StartupBase = Dratavo.DorriRo.Framework.SelfHost.StartupBase;
 using Dratavo.DorriRo.LiveSupport.Host.Common;
 using Dratavo.DorriRo.LiveSupport.Integration.Common;

@@ -13,6 +13,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// </summary>
         void StoreSavedSession(LiveViewSavedSession session);
         bool TryGetValue(int sessionId, out LiveViewSession session);
+        bool TryGetKey(int sessionId, out IConnection connection);
         /// <summary>
         /// Lets socket handlers find a session from the connection alone.
         /// </summary>

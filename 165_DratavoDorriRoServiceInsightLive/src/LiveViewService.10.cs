@@ -32,7 +32,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 Guid bundleGuid = WriteApPasswordFromModal(message);
                 _log.Info($"{connectionId}: LiveView service GetAgentPermissionsConfigBundleById()");
                 string bundle = await _securityLiveViewService.GetBundleById(bundleGuid, message.ProfileId, ResourceType.AgentPermissions);
-                JsonElement agentConfig = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(bundle)).AgentConfig;
+                JsonElement agentConfig = (JsonElement)LiveViewMessage.FromJson(LiveViewMessage.HandleXml(bundle)).AgentConfig;
 
                 // Only the Ccp value under fdConf of the stored bundle is kept. The rest of that
                 // bundle's agent config is discarded.
@@ -62,7 +62,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             );
             }
 
-            JsonElement agentConfigJson = message.AgentConfig;
+            JsonElement agentConfigJson = (JsonElement)message.AgentConfig;
             var fdConfigNode = JsonNode.Parse(agentConfigJson.GetRawText()).AsObject();
             // fdConf is replaced by the serialized configuration only when a Ccp was found;
             // otherwise it is set to null. This means a save without ApPasswordExists clears
@@ -222,7 +222,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async Task SaveSession(LiveViewMessage message, LiveViewSession session)
     {
-        JsonElement? savedList = message.SavedList;
+        JsonElement? savedList = (JsonElement?)message.SavedList;
         var listLength = savedList?.GetArrayLength();
         // Only the last entry of SavedList is used. A missing or empty list leaves element null
         // and the method returns early.

@@ -11,50 +11,12 @@ using System.Security.Claims;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Dratavo.Comm;
-using Dratavo.Comm.Exceptions;
 using Dratavo.DorriRo.Framework.Configuration;
-using Dratavo.DorriRo.Framework.Configuration.Models;
-using Dratavo.DorriRo.Framework.CrossCutting.Constants.Nats;
-using Dratavo.DorriRo.Framework.CrossCutting.Constants.Security;
-using Dratavo.DorriRo.Framework.CrossCutting.SecurityAccess;
-using Dratavo.DorriRo.Framework.RestApi.Attributes;
 using Dratavo.DorriRo.Framework.RestApi.Models;
-using Dratavo.DorriRo.Framework.SelfHost.Attributes;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
-using Dratavo.DorriRo.Framework.Service.WebApiHosting.Models.Requests;
-using Dratavo.DorriRo.Framework.Session.Models;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Services.Locations;
-using Dratavo.DorriRo.Service.ConnectionDataHub.RestApi.RestApiControllers;
-using Dratavo.DorriRo.Service.Insight.LiveView.Utilities;
-using Dratavo.DorriRo.Service.Insight.LiveView.Utilities.Scenarios;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Rules;
-using Dratavo.DorriRo.Service.NatsMessaging.DataCallers;
-using Dratavo.DorriRo.Service.ScheduledReports.RestApi.RestApiControllers;
-using Dratavo.DorriRo.Service.Scheduler.Handlers;
-using Dratavo.DorriRo.Service.Security;
-using Dratavo.DorriRo.Service.Security.RestApi.RestApiControllers;
-using Dratavo.DorriRo.Service.Landanix.LiveView;
-using Dratavo.DorriRo.Service.Xds.AppDbContext;
-using Dratavo.DorriRo.Service.Xds.FeatureControl;
-using Dratavo.DorriRo.Service.Xds.LiveView;
-using Dratavo.DorriRo.Service.Xds.LiveView.AirStatus;
-using Dratavo.DorriRo.Service.Xds.LiveView.DataSkid;
-using Dratavo.DorriRo.Service.Xds.QueryService;
-using Dratavo.DorriRo.Service.Xds.ScheduledReports;
-using Dratavo.DorriRo.Service.Xds.ScheduledReports.Entity;
-using Dratavo.DorriRo.Utility;
-using Dratavo.DorriRo.Utility.Url;
-using Dratavo.DorriRo.Xap.Contracts;
-using DRATAVO.DorriRo.Service.Landanix.Contracts;
 using Landanix.Contracts;
-using Dratavo.DorriRo.Service.Insight.LiveView.Utilities.SharedTopics;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.RestQuery;
-using Dratavo.DorriRo.Utility.Logging;
 using Microsoft.AspNetCore.Builder;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Config;
-using Dratavo.DorriRo.Service.ConnectionDataHub.Internal;
-using Dratavo.DorriRo.Service.Xds.DataContracts.LiveView;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
@@ -84,7 +46,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 {
                     RoleId = r.Key,
                     IdentityIds = r.Select(i => i.IdentityId).ToList(),
-                    ResourcesType = (DorriRo.Framework.Security.Models.ResourceType)viewType
+                    ResourcesType = (ResourceType)viewType
                 }));
 
                 var dashboardList = await _liveViewDataProvider.GetSavedSessionList(userId);

@@ -4,7 +4,6 @@ using System.Dynamic;
 using System.Security.Claims;
 using System.Security.Principal;
 using log4net;
-using MobiControl;
 using Dratavo.Comm;
 using Dratavo.MobiControl.DataTypes;
 using Dratavo.DorriRo.Framework.Configuration;
@@ -95,7 +94,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
                 (int newSessionId, string newView, string newLegend, string newDeviceInfo) = viewType switch
                 {
-                    0 => await this.dataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType),
+                    0 => await this.dataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType, null, null),
                     _ => await this.dataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType, filter.ToJson(), message.ProfileId)
                 };
 

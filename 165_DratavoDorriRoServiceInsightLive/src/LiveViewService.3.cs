@@ -101,7 +101,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// <inheritdoc/>
         public Task<IList<int>> ProcessUpdate(LiveViewPositionUpdate update)
         {
-            br.Increment<int>("LiveView", "Positions.Updates.All");
+            br.Increment("LiveView", "Positions.Updates.All", 1);
             var unknownSessions = new List<int>();
 
             // Each pair maps a session id to the payload for that session; ids with no entry in aw
@@ -111,12 +111,12 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 if (aw.TryGetValue(kvp.Key, out var session))
                 {
                     session.WebSocket.Send(kvp.Value);
-                    br.Increment<int>("LiveView", "Positions.Updates.KnownSessions");
+                    br.Increment("LiveView", "Positions.Updates.KnownSessions", 1);
                 }
                 else
                 {
                     unknownSessions.Add(kvp.Key);
-                    br.Increment<int>("LiveView", "Positions.Updates.UnknownSessions");
+                    br.Increment("LiveView", "Positions.Updates.UnknownSessions", 1);
                 }
             }
 

@@ -11,7 +11,6 @@ using Dratavo.Comm;
 using Dratavo.DorriRo.Framework.Security.Extensions;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Services;
 
 using Landanix.Contracts;
 
@@ -41,7 +40,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         _log.InfoFormat($"LiveView API query: {query}");
 
-        var currentUserId = ((ClaimsIdentity?)user?.Identity)?.GetClaimValue("UserId");
+        var currentUserId = ((ClaimsIdentity?)user?.Identity)?.GetClaimValue("UserId", false);
 
         var apiQuery = _queryParser.Parse(query);
 

@@ -11,18 +11,15 @@ using Dratavo.Utilities.Extensions;
 using Dratavo.DorriRo.Framework.Client.Connection;
 using Dratavo.DorriRo.Framework.CommConnections.Common;
 using Dratavo.DorriRo.Framework.CommConnections.LandanixClient;
-using Dratavo.DorriRo.Framework.Core.Event;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
-using Dratavo.DorriRo.LocationService.Hosting.Client.Proxy.LiveView;
 using Dratavo.DorriRo.Service.Contracts.Building;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.MobiControl;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
-using Dratavo.MobiControl.DataTypes.LiveView;
-using Dratavo.DorriRo.Framework.RestApi.Session;
 using Dratavo.DorriRo.Service.Contracts;
 using Landanix.Contracts;
+using DeviceInfo = Landanix.Contracts.DeviceInfo;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 {
@@ -147,7 +144,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     var entry = zipArchive.GetEntry("META-INF/CERT.RSA") ?? zipArchive.Entries.FirstOrDefault(elem => elem.Name.Contains(".RSA", StringComparison.OrdinalIgnoreCase));
 
                     using var certStream = entry.Open();
-                    var cert = new X509Certificate2(certStream.ToArray());
+                    using var certBytes = new MemoryStream();
+                    certStream.CopyTo(certBytes);
+                    var cert = new X509Certificate2(certBytes.ToArray());
                     using var sha256 = SHA256.Create();
                     // The fingerprint is the SHA-256 of the certificate's raw DER bytes as
                     // uppercase hex with no separators: 32 bytes give 64 characters, e.g.

@@ -1,21 +1,13 @@
-using MobiControl;
-using MobiControl.Implementation;
 using Dratavo.Comm;
 using Dratavo.Utilities.Extensions;
-using Dratavo.DorriRo.Framework.RestApi.Service;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
-using Dratavo.DorriRo.Insight.LiveView.Shared;
-using Dratavo.DorriRo.Insight.LiveView.Shared.Models;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.CommConnection;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Extensions;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Claims;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using Landanix.Common;
 using Landanix.Contracts;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds

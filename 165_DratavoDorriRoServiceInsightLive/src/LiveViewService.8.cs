@@ -7,39 +7,22 @@ using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
 using Dratavo.DorriRo.Framework.Session;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
-using Dratavo.DorriRo.Service.Contracts.Dna.Models;
-using Dratavo.DorriRo.Service.Contracts.LiveView;
-using Dratavo.DorriRo.Service.Contracts.LiveView.Models;
-using Dratavo.DorriRo.Service.Contracts.Xm;
-using Dratavo.DorriRo.Service.Insight.LiveView.LiveViewServices;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
-using Dratavo.DorriRo.LocationService.Hosting.Client.Configuration;
 using System.Threading.Tasks;
 using System;
 using Microsoft.Extensions.Caching.Distributed;
-using Dratavo.Utilities.Configuration;
-using AIAssistantService.Interfaces;
 using Dratavo.DorriRo.Service.Contracts;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
 using System.Text.Json.Nodes;
 using Landanix.Contracts;
 using System.Collections.Concurrent;
 using System.Xml.Serialization;
-using Dratavo.DorriRo.Framework.RestApi.Exceptions;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView.Models;
-using Dratavo.DorriRo.LocationService.Hosting.Client.Contracts;
-using Dratavo.DorriRo.Service.Contracts.LiveView.Landanix;
 using System.Net.WebSockets;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using log4net;
-using Dratavo.DorriRo.Service.Contracts.Xm.Enums;
-using Dratavo.DorriRo.Service.Insight.Core.LiveView.IndoorLocation;
-using Dratavo.DorriRo.Service.Insight.Core.LiveView.IndoorLocation.Models;
 using Microsoft.Data.SqlClient;
 using Dratavo.DorriRo.Framework.CommConnections.Common;
-using Dratavo.DorriRo.Framework.Security.Models.ComponentPermissions;
-using Dratavo.DorriRo.Framework.Types;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 {
@@ -134,7 +117,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             // isLatest: false selects the stored entry rather than the newest one; no saved data
             // falls back to asking the agent as for a live session.
-            var liveViewSavedSessionData = liveViewSavedSession.GetDevice( "response", message.DeviceId, isLatest: false )?.ToString();
+            var liveViewSavedSessionData = liveViewSavedSession.GetDevice( "response", message.DeviceId, false, 1 )?.ToString();
             if (!string.IsNullOrEmpty( liveViewSavedSessionData ))
             {
                 var responseData = JsonNode.Parse(liveViewSavedSessionData);

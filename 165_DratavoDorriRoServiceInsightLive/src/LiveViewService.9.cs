@@ -7,12 +7,7 @@ using System.Security.Claims;
 using System.Text.Json;
 using System.Threading.Tasks;
 using log4net;
-using MobiControl;
-using MobiControl.Implementation;
 using Dratavo.Utilities.Extensions;
-using Dratavo.DorriRo.Framework.Core.Extensions;
-using Dratavo.DorriRo.Framework.Core.Interfaces.Security;
-using Dratavo.DorriRo.Framework.Core.Models;
 using Dratavo.DorriRo.Framework.Configuration;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
 using Dratavo.DorriRo.Framework.SelfHost;
@@ -134,7 +129,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     // ManageSharedTopicAccess permission. All other types with a registered
                     // handler run without a permission check here.
                     var isHandlerAuthorized = !_authenticatedMessageTypes.Contains(message.Type) ||
-                                              await _securityService.IsUserAllowed(message.GetUserClaimIdentity(), new[] { Permission.ManageSharedTopicAccess });
+                                              await _securityService.IsUserAllowed(message.GetUserClaimIdentity(), new[] { "ManageSharedTopicAccess" });
 
                     if (!isHandlerAuthorized)
                     {

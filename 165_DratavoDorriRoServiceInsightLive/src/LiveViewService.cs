@@ -23,7 +23,6 @@ using Dratavo.DorriRo.Framework.CommConnections.Common;
 using Dratavo.DorriRo.Framework.CommConnections.Common.Tracer;
 using Dratavo.DorriRo.Framework.CommConnections.LandanixClient;
 using Dratavo.DorriRo.Framework.CommConnections.XdsToXds;
-using Dratavo.DorriRo.Framework.Core.Extensions;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.Security.Extensions;
 using Dratavo.DorriRo.Framework.Security.UserAccessControl;
@@ -34,13 +33,11 @@ using Dratavo.DorriRo.LocationService.Hosting.Client;
 using Dratavo.DorriRo.Service.Contracts.Location;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Controllers;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.DTO;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Exceptions;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Extensions;
-using Dratavo.DorriRo.Service.Insight.LiveView.Xds.InsightApi.Healthcheck.Models;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.LiveViewApi;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.MobiControl;
 using Landanix.Contracts;
+using DeviceInfo = Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models.DeviceInfo;
 
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds;
 
@@ -142,52 +139,52 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         // handler, for example the XDS API and forwarding types.
         m_Routes = new()
                    {
-                       { "GetView", GetView },
-                       { "GetFilterInfo", GetFilterInfoAsync },
+                       { "GetView", ProcessGetLvViewByIdMessage },
+                       { "GetFilterInfo", GetReferenceData },
                        { "SaveView", SaveView },
                        { "SaveViewDraft", SaveViewDraft },
                        { "RenameView", RenameView },
                        { "DuplicateView", DuplicateView },
                        { "DeleteView", DeleteView },
                        { "DeleteSavedSession", DeleteSavedSession },
-                       { "Start", StartSession },
-                       { "Stop", StopSession },
-                       { "Pause", PauseSession },
-                       { "Resume", ResumeSession },
+                       { "Start", Start },
+                       { "Stop", Stop },
+                       { "Pause", SessionPause },
+                       { "Resume", SessionResume },
                        { "Feed", ProcessFeed },
                        { "GetDeviceDetails", GetDeviceDetails },
-                       { "GetTimeSlice", GetTimeSlice },
-                       { "SaveSess", SaveSession },
+                       { "GetTimeSlice", ProcessGetTimesliceMessage },
+                       { "SaveSess", Save },
                        { "BuildTable", BuildDeviceTable },
                        { "GetDeviceTable", GetDeviceTable },
                        { "KeepAlive", KeepAlive },
-                       { "SaveDevFlag", SaveFlagForDevice },
-                       { "GetDevFlag", GetFlagForDevice },
-                       { "GetLVCfgBndLst", GetLVCfgBndListAsync },
-                       { "GetLVCfgBnd", GetLVCfgBndAsync },
-                       { "DelLVCfgBnd", DelLVCfgBndAsync },
-                       { "SetLVCfgBnd", SetLVCfgBndAsync },
+                       { "SaveDevFlag", SaveDeviceFlags },
+                       { "GetDevFlag", GetDeviceFlags },
+                       { "GetLVCfgBndLst", ProcessGetLvBundleListMessage },
+                       { "GetLVCfgBnd", ProcessGetLvBundleByIdMessage },
+                       { "DelLVCfgBnd", DeleteLvConfigBundle },
+                       { "SetLVCfgBnd", SaveLvConfigBundle },
                        { "GetFeed", GetFeed },
                        { "GetShTopBndLst", GetXdsApiAsync },
                        { "GetShTopBnd", GetXdsApiAsync },
                        { "GetAppSignature", GetXdsApiAsync },
                        { "DeleteShTopBnd", GetXdsApiAsync },
                        { "SaveShTopBnd", GetXdsApiAsync },
-                       { "GetXTSchema", GetXTSchemaAsync },
-                       { "GetDevicesByFilter", GetDevicesByFilterAsync },
-                       { "GetLVDefTopicInfo", GetLVDefTopicInfo },
-                       { "GetHover", GetHoverAsync },
+                       { "GetXTSchema", RequestAction },
+                       { "GetDevicesByFilter", GetDevicesByFilter },
+                       { "GetLVDefTopicInfo", ProcessGetLvDefaultTopicInfoMessage },
+                       { "GetHover", ProcessGetHoverTextMessage },
                        { "Err", ProcessError },
                        { "NetTrkStart", ProcessUnsupported },
                        { "NetTrkStop", ProcessUnsupported },
                        { "NetTest", ProcessUnsupported },
-                       { "GetHistoricalLocation", ForwardToXds },
+                       { "GetHistoricalLocation", GetHistoricalLocation },
                        { "RefLoc", ForwardToXds },
-                       { "GetViewByViewType", GetViewByViewType },
-                       { "GetAPCfgBndLst", GetPoiProvidersInfoAsync },
-                       { "GetAPCfgBnd", GetPoiProvidersInfoAsync },
-                       { "DelAPfgBnd", DeleteAPSettingsAsync },
-                       { "GetDeviceTarget", GetDeviceTargetAsync },
+                       { "GetViewByViewType", ProcessGetLvViewByViewTypeMessage },
+                       { "GetAPCfgBndLst", GetAgentPermissionsConfigBundleList },
+                       { "GetAPCfgBnd", GetAgentPermissionsConfigBundleById },
+                       { "DelAPfgBnd", DeleteAgentPermissionsConfigBundle },
+                       { "GetDeviceTarget", GetDeviceTarget },
                    };
 
         // The XDS-facing service requires an authenticated connection. The indoor service instead
@@ -242,7 +239,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     private void landanixServiceClient_OnServerDisconnected(object _, int id)
     {
         // The key may already be absent. TryRemove makes a repeated disconnect harmless.
-        _landanixServices.TryRemove(id, out _);
+        _landanixServices.TryRemove(id, out var _);
         m_Logger.Info($"LiveView disconnected from LANDANIX {id}");
     }
 
@@ -272,7 +269,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         // Reads only the bytes from the current position to the end, so a stream that was partly
         // consumed upstream is not re-read from the start. The length is cast to int, so the
         // payload must fit in an int.
-        var bytes = StreamExtension.ReadBytes(stream, (int)(stream.Length - stream.Position));
+        var bytes = StreamExtensions.ReadBytes(stream, (int)(stream.Length - stream.Position));
         var text = Encoding.UTF8.GetString(bytes.Array, 0, bytes.Count);
         m_CommTracerSettingsManager.LogWsToTracer(text, CommDebugMsg.DebugFlags.LvMsgHnd, connection);
         // The text is logged to the tracer before parsing, so a payload that fails to parse is
@@ -298,26 +295,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                                  bool includeOffline = false,
                                  string azureToken = null)
     {
-        var apiQuery = _IApiQueryParser.Parse(query);
-
-        var liveViewRequests = _IApiRequestBuilder.Build(apiQuery, waitingTimes, includeOffline, query);
-
-        var apiSession = await _liveViewMessageHandler.StartApiSessionAsync(user, liveViewRequests, query, azureToken);
-
-        apiSession.OnSessionGroupStop += OnApiSessionStop;
-
-        var results = await apiSession.WaitForResultAsync();
-
-        // The stop handler is detached only when a result arrived or the session expired.
-        // Otherwise it stays subscribed so a later group stop still reaches OnApiSessionStop.
-        if (results is not null || apiSession.IsExpired)
-        {
-            apiSession.OnSessionGroupStop -= OnApiSessionStop;
-        }
-
-        // Addresses are resolved against the original query text and the token captured on the
-        // session, not the values passed to this call.
-        return await _locToAddressService.GetAddressAsync(apiSession.OriginalQuery, results, apiSession.AzureToken);
+        return await CreateLiveViewSession(query, user, azureToken, waitingTimes, includeOffline);
     }
 
     /// <summary>
@@ -553,7 +531,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         }
 
         // Removal happens after the Stop attempt whether or not it was sent.
-        m_SessionStorage.Remove(connection);
+        m_SessionStorage.TryRemove(connection, out _);
     }
 
     private async Task RemoveSession(int sessionId)
@@ -565,16 +543,11 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         LiveViewSessionStorage.TryGetValue(conn, out var session);
 
-        // Cleanup of device feed data and the container registration still runs when no session
-        // object is found for the connection.
         if (session is not null)
         {
             await OnConnectionClosed(session.WebSocket);
         }
 
-        DeviceFeedSessionDataManager.RemoveSessionFromExistingSessionDataForAllDevicesInTheSessionData(session);
-        DependencyResolver.ContainerResolveMethod.DeRegister(sessionId);
-        
         m_Logger.Info($"LiveView RemoveSession() sessionId {sessionId}");
     }
 

@@ -58,6 +58,12 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             return sessionIdToLiveViewSession.TryGetValue(sessionId, out session);
         }
 
+        public bool TryGetKey(int sessionId, out IConnection connection)
+        {
+            connection = sessionIdToLiveViewSession.TryGetValue(sessionId, out var session) ? session.WebSocket : null;
+            return connection != null;
+        }
+
         public bool TryGetValue(IConnection connection, out LiveViewSession session)
         {
             return connectionLiveViewSessions.TryGetValue(connection, out session);

@@ -9,7 +9,7 @@ namespace Dratavo.DorriRo.Service.Contracts.Insight;
 /// </summary>
 [ServiceClient("deviceAnalysis")]
 [RoutePrefix("batchimport")]
-public interface IBatchImportService
+public interface IBatchImportService : IBasicConnection
 {
     [HttpPut]
     [Route("sync")]

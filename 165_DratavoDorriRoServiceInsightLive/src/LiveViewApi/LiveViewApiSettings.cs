@@ -6,4 +6,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.LiveViewApi;
 internal sealed class LiveViewApiSettings
 {
     public TimeSpan ApiTimeout { get; set; } = TimeSpan.FromSeconds(10);
+
+    public int DefaultSaveSessionWindow { get; set; } = 480;
+
+    public Task<int> GetDefaultSaveSessionWindow() => Task.FromResult(DefaultSaveSessionWindow);
 }

@@ -57,7 +57,7 @@ public class PanasonicSocketTests
         File.WriteAllText(Path.Combine(bat, "energy_now"), "10000000");
         File.WriteAllText(Path.Combine(bat, "cycle_count"), "12");
         DeviceManager.PowerSupplyRoot = root;
-        Program.IsSmartBattery = true;
+        PanasonicSocket.Program.IsSmartBattery = true;
 
         using var host = await StartPlugin("PRIDARA.Service");
         try

@@ -55,7 +55,7 @@ public sealed class LiveViewTests
         Assert.Equal([3, 7], query.TopicIds);
     }
 
-    private static async Task<IHost> StartAsync(ILiveViewService service)
+    internal static async Task<IHost> StartAsync(ILiveViewService service)
     {
         var host = new HostBuilder()
             .ConfigureWebHost(web => web
@@ -67,7 +67,7 @@ public sealed class LiveViewTests
                     services.AddAuthorization();
                     services.AddControllers().AddApplicationPart(typeof(LiveViewController).Assembly);
                 })
-                .Configure(app => app.UseRouting().UseAuthentication().UseAuthorization().UseEndpoints(endpoints => endpoints.MapControllers())))
+                .Configure(app => app.UseWebSockets().UseRouting().UseAuthentication().UseAuthorization().UseEndpoints(endpoints => endpoints.MapControllers())))
             .Build();
         await host.StartAsync();
         return host;

@@ -1,7 +1,6 @@
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Security.Claims;
-using System.Security.Cryptography;
 using Backend.Tests.SelfHost;
 using Backend.Tests.Signaling;
 using Dratavo.DorriRo.Framework.Client.Connection;
@@ -13,14 +12,9 @@ using Dratavo.DorriRo.Framework.Configuration.DirectoryAccessor;
 using Dratavo.DorriRo.Framework.Core;
 using FeatureToggles = Dratavo.DorriRo.Framework.Core.FeatureToggles;
 using Dratavo.DorriRo.Framework.Core.Configuration;
-using Dratavo.DorriRo.Framework.Core.Cryptography;
-using Dratavo.DorriRo.Framework.Messaging;
-using Dratavo.DorriRo.Framework.Messaging.Configuration;
 using Dratavo.DorriRo.Framework.RestApi.Providers;
-using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Models;
-using Dratavo.DorriRo.Framework.Security.Providers;
 using Dratavo.DorriRo.Framework.SelfHost;
 using Dratavo.DorriRo.Framework.Session.Model;
 using Dratavo.DorriRo.Service.Contracts.Device;
@@ -72,9 +66,8 @@ public class XdsStartupSignalingTests
     /// <summary>What the program's bootstrapper registers in the host container.</summary>
     private static UnityContainer HostContainer()
     {
-        var tokenKey = RandomNumberGenerator.GetBytes(64);
-        var audience = new JwtAudience { Name = "DefaultApiClient", ClientId = "dorriro", Issuer = "https://127.0.0.1/" };
-        var container = new UnityContainer();
+        // The program's container as TestServerHost fakes it, with this host's own registrations.
+        var container = new TestServerHost().Container;
         container.RegisterInstance(Stub.Of<IConfigurationManager>((m, _) => m switch
         {
             "GetConnectionString" => Unreachable,
@@ -82,18 +75,6 @@ public class XdsStartupSignalingTests
             "get_AppSettings" => new NameValueCollection(),
             _ => null,
         }));
-        container.RegisterInstance(FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => tokenKey)));
-        container.RegisterInstance(new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600 }, ValraNixClient = audience });
-        container.RegisterInstance(audience);
-        container.RegisterInstance(FakeOf.Create<IAudienceDictionary>(("get_Item", (_, _) => audience)));
-        container.RegisterInstance(new LicenseDetails());
-        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
-        container.RegisterInstance(new RestMessageTransportConfig());
-        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
-        container.RegisterInstance(FakeOf.Create<IReadOnlyApiClientProvider>());
-        container.RegisterInstance(FakeOf.Create<ILogoutProvider>());
-        container.RegisterInstance(FakeOf.Create<ISecurityHeadersProvider>());
         container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Framework.Security.UserAccessControl.IAccessControlService>());
         // The session of the signed-in user is valid.
         container.RegisterInstance(FakeOf.Create<ISessionService>(("GetSession", (_, _) =>

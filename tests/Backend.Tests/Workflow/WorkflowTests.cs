@@ -4,11 +4,6 @@ using Unity;
 using Backend.Tests.FrameworkClient;
 using Backend.Tests.SelfHost;
 using Dratavo.DorriRo.Framework.Client.Connection;
-using Dratavo.DorriRo.Framework.Core.Configuration;
-using Dratavo.DorriRo.Framework.Core.Cryptography;
-using Dratavo.DorriRo.Framework.Messaging;
-using Dratavo.DorriRo.Framework.Messaging.Configuration;
-using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Service.Contracts.Notification;
 using Dratavo.DorriRo.Service.Contracts.Ticket;
@@ -36,15 +31,9 @@ public class WorkflowTests
 
     private static (IUnityContainer Container, IWorkflowEngine Engine) NewWorkflowService(params Action<IUnityContainer>[] fakes)
     {
-        var container = new UnityContainer();
-        container.RegisterInstance<IConfigurationManager>(new ConfigurationManager());
+        // The program's container as TestServerHost fakes it, with the workflow service's own clients.
+        var container = new TestServerHost().Container;
         container.RegisterInstance(FakeOf.Create<ITokenGenerator>(("GenerateHelpDeskToken", (_, _) => "token")));
-        container.RegisterInstance(new JwtAudience());
-        container.RegisterInstance(FakeOf.Create<IEncryptionManager>(("GetTokenKey", (_, _) => new byte[64])));
-        container.RegisterInstance(new MessagingConfig { TransportsEnabled = false });
-        container.RegisterInstance(new RestMessageTransportConfig());
-        container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>());
         container.RegisterInstance(FakeOf.Create<IUserInfoService>(("get_Connection", (_, _) => Connection())));
         foreach (var fake in fakes)
         {

@@ -8,6 +8,7 @@ namespace Dratavo.DorriRo.Framework.Security.Models.AccessControl
     public class MobiControlConnectionRole
     {
         public int RoleId { get; set; }
+        public int IdentityId { get; set; }
         public string RoleName { get; set; }
         public bool IsSystemAdmin { get; set; }
         public string GroupKind { get; set; }

@@ -9,5 +9,7 @@ namespace Dratavo.DorriRo.Framework.Security.Models.AccessControl
     {
         public int RoleId { get; set; }
         public IEnumerable<PermissionUpdate> Permissions { get; set; }
+        public IEnumerable<int> IdentityIds { get; set; }
+        public ResourceType ResourcesType { get; set; }
     }
 }

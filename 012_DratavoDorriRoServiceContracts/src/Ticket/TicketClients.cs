@@ -1,0 +1,11 @@
+using Dratavo.DorriRo.Framework.Client.Connection;
+
+namespace Dratavo.DorriRo.Service.Contracts.Ticket;
+
+/// <summary>
+/// REST client of the ticket service, created through IServiceClientFactory.
+/// </summary>
+[ServiceClient("ticket")]
+public interface ITicketTagsService : IBasicConnection
+{
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Net.WebSockets;
+using System.Security.Claims;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Backend.Tests.RestApi;
+using Backend.Tests.SelfHost;
+using Dratavo.Comm.Protocol;
+using Dratavo.DorriRo.Framework.Client.Models;
+using Dratavo.DorriRo.Framework.Client.Providers;
+using Dratavo.DorriRo.Framework.CommConnections.Common.Tracer;
+using Dratavo.DorriRo.Framework.CommConnections.XdsToXds;
+using Dratavo.DorriRo.Framework.Core.Configuration;
+using Dratavo.DorriRo.Framework.MobiControl;
+using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
+using Dratavo.DorriRo.Framework.Security.UserAccessControl;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.MobiControl;
+using Dratavo.DorriRo.LocationService.Framework.Core.Telemetry;
+using Dratavo.DorriRo.Service.Contracts.Location;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds;
+using Dratavo.DorriRo.Service.Insight.LiveView.Xds.MobiControl;
+using Dratavo.DorriRo.Framework.CommConnections.LandanixClient;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Hosting;
+using Unity;
+using Xunit;
+
+namespace Backend.Tests.Insight;
+
+/// <summary>
+/// Live-view sessions (165) over the controller's web socket, through the service as
+/// LiveViewTypeRegistration registers it. The SQL data provider, the access-control and role
+/// services, the host's settings and the LANDANIX/location/MobiControl clients are fakes.
+/// </summary>
+public sealed class LiveViewSessionTests : IAsyncLifetime
+{
+    private readonly ConcurrentQueue<string> _calls = new();
+    private bool _systemAdmin = true;
+    private IHost _host;
+    private WebSocket _socket;
+
+    public async Task InitializeAsync()
+    {
+        var container = new UnityContainer();
+        LiveViewTypeRegistration.Register(container, "Server=127.0.0.1;Database=InsightLv", "Server=127.0.0.1;Database=InsightDw");
+
+        container.RegisterInstance(FakeOf.Create<ILiveViewDataProvider>(
+            ("NewSession", (_, a) => Record($"NewSession {a[0]}", Task.FromResult((42, "{\"vId\":5,\"vName\":\"Map\"}", "{}", "{}")))),
+            ("SaveSession", (_, a) => Record($"SaveSession {a[0]} {a[1]} {a[2]}", Task.FromResult((7, 5, 1)))),
+            ("GetSavedSessionList", (_, _) => Task.FromResult("{\"savLst\":[{\"savId\":7,\"sName\":\"Morning\"}]}")),
+            ("GetDeviceDetails", (_, _) => Task.FromResult("{}")),
+            ("RenameView", (_, a) => Record($"RenameView {a[0]} {a[1]} {a[2]}", Task.CompletedTask)),
+            ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask))));
+        container.RegisterInstance(FakeOf.Create<IAccessControlService>(
+            ("IsUserSystemAdmin", (_, _) => Task.FromResult(_systemAdmin)),
+            ("IsUserAllowed", (_, _) => Task.FromResult(_systemAdmin))));
+        container.RegisterInstance(FakeOf.Create<IXSightRoleService>(
+            ("GetResourceRolePermissions", (_, _) => Task.FromResult<IEnumerable<MobiControlConnectionRole>>([]))));
+        container.RegisterInstance(FakeOf.Create<IReadOnlyHostProvider>(
+            ("get_CurrentHost", (_, _) => new HostModel { HostId = 1, HostPublicId = Guid.NewGuid() })));
+        container.RegisterInstance(FakeOf.Create<IConfigurationManager>(
+            ("get_AppSettings", (_, _) => new NameValueCollection
+            {
+                ["GetTowerInfoServiceUrl"] = "http://127.0.0.1/tower",
+                ["GetTowerInfoBulkServiceUrl"] = "http://127.0.0.1/tower/bulk",
+                ["GetTowerInfoByIdServiceUrl"] = "http://127.0.0.1/tower/id",
+            })));
+        container.RegisterInstance(FakeOf.Create<ILocationClient>());
+        container.RegisterInstance(FakeOf.Create<ITokenGenerator>());
+        container.RegisterInstance(FakeOf.Create<IXdsServiceClient>());
+        container.RegisterInstance(FakeOf.Create<ILandanixServiceClient>());
+        container.RegisterInstance(FakeOf.Create<IPositionCoordinator>());
+        container.RegisterInstance(FakeOf.Create<ITelemetryPublisher>());
+        container.RegisterInstance(FakeOf.Create<IMobiControlLocationClientFactory>());
+        container.RegisterInstance(FakeOf.Create<IMcConnectionsProvider>());
+        container.RegisterInstance(FakeOf.Create<IMobiControlLiveViewClientFactory>());
+        container.RegisterInstance<IMemoryCache>(new MemoryCache(new MemoryCacheOptions()));
+        container.RegisterInstance(new ClaimsIdentity());
+        container.RegisterInstance(new CommTracerSettingsManager(new DebugHandler(), FakeOf.Create<ICommTracerSettingsProvider>(), DebuggableCommConnection.Server));
+
+        _host = await LiveViewTests.StartAsync(container.Resolve<ILiveViewService>());
+        _socket = await _host.GetTestServer().CreateWebSocketClient().ConnectAsync(new Uri("ws://localhost/liveview"), CancellationToken.None);
+    }
+
+    public async Task DisposeAsync()
+    {
+        _socket?.Abort();
+        await _host.StopAsync();
+        _host.Dispose();
+    }
+
+    private T Record<T>(string call, T result)
+    {
+        _calls.Enqueue(call);
+        return result;
+    }
+
+    private async Task<JsonElement> Send(string json, string type, string mode = "resp")
+    {
+        await _socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Binary, true, CancellationToken.None);
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+        var buffer = new byte[64 * 1024];
+        while (true)
+        {
+            var received = await _socket.ReceiveAsync(buffer, timeout.Token);
+            var reply = JsonDocument.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count)).RootElement;
+            if (reply.GetProperty("typ").GetString() == type && reply.GetProperty("mode").GetString() == mode)
+            {
+                return reply;
+            }
+        }
+    }
+
+    private Task<JsonElement> Start() => Send("{\"typ\":\"Start\",\"mode\":\"req\",\"vId\":5,\"vTyp\":1}", "Start");
+
+    [Fact]
+    public async Task StartedSession_IsSavedUnderTheUsersName()
+    {
+        var started = await Start();
+        Assert.Equal(42, started.GetProperty("sId").GetInt32());
+
+        var saved = await Send("{\"typ\":\"SaveSess\",\"mode\":\"req\",\"sName\":\"Morning\"}", "SaveSess");
+
+        Assert.Equal("ok", saved.GetProperty("status").GetString());
+        Assert.Equal(7, saved.GetProperty("savId").GetInt32());
+        Assert.Contains($"SaveSession {TestAuthenticationHandler.UserId} 42 Morning", _calls);
+    }
+
+    [Fact]
+    public async Task SaveWithoutAStartedSession_AnswersNoActiveSession()
+    {
+        var saved = await Send("{\"typ\":\"SaveSess\",\"mode\":\"req\",\"sName\":\"Morning\"}", "SaveSess");
+
+        Assert.Equal("No active session", saved.GetProperty("status").GetString());
+        Assert.DoesNotContain(_calls, c => c.StartsWith("SaveSession"));
+    }
+
+    [Fact]
+    public async Task View_IsRenamed()
+    {
+        var renamed = await Send("{\"typ\":\"RenameView\",\"mode\":\"req\",\"vId\":5,\"vName\":\"Evening\"}", "RenameView");
+
+        Assert.Equal("ok", renamed.GetProperty("status").GetString());
+        Assert.Contains("RenameView 5 Evening False", _calls);
+    }
+
+    [Fact]
+    public async Task RenameByAUserWhoIsNoAdmin_IsRefused()
+    {
+        _systemAdmin = false;
+
+        var renamed = await Send("{\"typ\":\"RenameView\",\"mode\":\"req\",\"vId\":5,\"vName\":\"Evening\"}", "RenameView");
+
+        Assert.Equal("Unauthorized", renamed.GetProperty("status").GetString());
+        Assert.DoesNotContain(_calls, c => c.StartsWith("RenameView"));
+    }
+
+    [Fact]
+    public async Task StoppedSession_IsClosedOnce()
+    {
+        await Start();
+
+        var stopped = await Send("{\"typ\":\"Stop\",\"mode\":\"req\"}", "Stop");
+        var stoppedAgain = await Send("{\"typ\":\"Stop\",\"mode\":\"req\"}", "Stop");
+
+        Assert.Equal("ok", stopped.GetProperty("status").GetString());
+        Assert.Equal("No active session", stoppedAgain.GetProperty("status").GetString());
+        Assert.Single(_calls, "CloseSession 42");
+    }
+}
