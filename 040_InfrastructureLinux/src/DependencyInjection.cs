@@ -1,5 +1,6 @@
 using Domain.ValueObjects;
 using Application.Abstractions;
+using Application.Core.PridaraBus;
 using Application.Features.FMD.AbstractionLayer.Abstractions;
 using Application.Features.FMD.Interfaces;
 using Application.Features.FMD.Strategies.Bluetooth.Abstractions;
@@ -49,7 +50,7 @@ public static class DependencyInjection
         // directly.
         services.AddTransient<Infrastructure.Linux.Utils.ShellRunner>();
 
-        services.AddTransient<Application.Abstractions.IPridaraConnection, MockUiConnection>();
+        services.AddTransient<IPridaraConnection, MockUiConnection>();
         services.AddTransient<Application.Abstractions.IXacConnection, MockMellerexConnection>();
         services.AddTransient<Application.Abstractions.ISystemDetailsApi, Infrastructure.Linux.Api.LinuxSystemDetailsApi>();
         services.AddTransient<Application.Abstractions.ISleepWatcher, LinuxSleepApi>();

@@ -17,7 +17,7 @@ public sealed class LinuxBatteryApi : IExternalApi<BatteryInfo>
 
     private static async Task<BatteryInfo> GetBatteryReport()
     {
-        var info = new BatteryInfo { Level = 0, Health = 0, Plugged = BatteryStatus.None, DesignCapacity = 0 };
+        var info = new BatteryInfo { Level = 0, Health = 0, Plugged = BatteryStatus.NotPresent, DesignCapacity = 0 };
 
         // Machines without a power-supply class (many desktops, containers) get the zeroed report
         // instead of an exception.
@@ -63,9 +63,9 @@ public sealed class LinuxBatteryApi : IExternalApi<BatteryInfo>
         var batteryStatus = plugged switch
         {
             "Charging" => BatteryStatus.Charging,
-            "Discharging" => BatteryStatus.Charging,
-            "Full" => BatteryStatus.Full,
-            _ => BatteryStatus.None
+            "Discharging" => BatteryStatus.Discharging,
+            "Full" => BatteryStatus.Idle,
+            _ => BatteryStatus.NotPresent
         };
 
         return new BatteryInfo { Level = level, Health = capacity, Plugged = batteryStatus, DesignCapacity = 0 };

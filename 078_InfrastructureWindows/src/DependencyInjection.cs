@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Application.Abstractions;
+using Application.Core.PridaraBus;
 using Application.Features.FMD.AbstractionLayer.Abstractions;
 using Application.Features.FMD.Interfaces;
 using Application.Features.FMD.Strategies.Bluetooth.Abstractions;

@@ -16,7 +16,6 @@ using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing;
 using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Caching;
 using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Credentials;
 using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Generators;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Configuration;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
 using Dratavo.DorriRo.LocationService.Framework.Core.Configuration;
 

@@ -201,6 +201,9 @@ public static class DependencyInjection
         // consumer of IEventMonitor<T> for the life of the process.
         services.AddSingleton<IEventMonitor<Domain.ValueObjects.BatteryInfo>, BatteryEventMonitor>();
         services.AddSingleton<IEventMonitor<Domain.ValueObjects.DeviceDropInfo>, DeviceDropEventMonitor>();
+        // The drop monitor takes its source under this key; it is the platform's registered source.
+        services.AddKeyedTransient<IEventApi<Domain.ValueObjects.DeviceDropInfo>>(ModuleMonitorKind.DeviceDropEntryProd,
+            (sp, _) => sp.GetRequiredService<IEventApi<Domain.ValueObjects.DeviceDropInfo>>());
         services.AddSingleton<IEventMonitor<Domain.ValueObjects.ForegroundAppInfo>, ForegroundEventMonitor>();
     }
 

@@ -9,6 +9,7 @@ using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing;
 using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Generators;
 using Dratavo.DorriRo.LocationService.Framework.Core.EventProcessing;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.EventRouting;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
 
 namespace Dratavo.DorriRo.LocationService.DataAdapters.Cisco.Position;
 

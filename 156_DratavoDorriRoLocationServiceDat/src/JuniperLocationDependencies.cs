@@ -14,12 +14,13 @@ public static class JuniperLocationDependencies
     /// <summary>
     /// Call once while building the container; a second call adds duplicate registrations.
     /// </summary>
-    public static void AddJuniperLocationDataAdapters(this IServiceCollection services)
+    public static IServiceCollection AddJuniperLocationDataAdapters(this IServiceCollection services)
     {
         // Each AddSingleton with a concrete type creates its own instance, so the two interfaces
         // resolve to two different JuniperAdapter objects.
         services.AddSingleton<ILocationDataAdapterInternal, JuniperAdapter>();
         services.AddSingleton<IJuniperAdapter, JuniperAdapter>();
         services.AddSingleton<IDataProviderCredentialGenerator, JuniperCredentialGenerator>();
+        return services;
     }
 }

@@ -28,7 +28,7 @@ public static class UnitConverter
     /// <summary>
     /// Conversion to the internal UOM <see cref="InternalUom"/>.
     /// </summary>
-    public static float Convert(float value, UnitOfMeasurement from) => Convert(value, from, InternalUom, false);
+    public static float Convert(this float value, UnitOfMeasurement from) => Convert(value, from, InternalUom, false);
 
     /// <summary>
     /// Convert <paramref name="value"/> from <paramref name="from"/> to <paramref name="to"/> unit of measurement.

@@ -144,7 +144,7 @@ public static class ArubaConfidenceFactorConverter
             return 0;
 
         // convert from the unit the user uses when configuring DorriRo to the units of Aruba's table
-        var meters = UnitConverter.Convert(errorLevel, unit, UnitOfMeasurement.Meter, checkedResult: true);
+        var meters = UnitConverter.Convert(errorLevel, unit, UnitOfMeasurement.Meter, returnUndefinedIfConversionFails: true);
         // The unit conversion can turn a finite input into a non-finite value, so the result is
         // checked again before it reaches the table search.
         if (!float.IsFinite(meters))

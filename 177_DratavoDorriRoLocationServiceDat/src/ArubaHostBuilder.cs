@@ -85,7 +85,7 @@ public static class ArubaHostBuilder
         // arubaSettings.json supplies the ConnectionSettings, ExitEventGeneratorSettings and
         // PositionPreloadSettings sections read above.
         builder.ConfigureAppConfiguration((context, builder) => 
-            DataProviderHostBuilder.AddConfigFiles(builder, context.HostingEnvironment, ["arubaSettings.json"])
+            DataProviderHostBuilder.AddConfigFiles(builder, context.HostingEnvironment, "arubaSettings.json")
         );
 
         // This uses the globally configured Serilog logger; no logger is configured here.

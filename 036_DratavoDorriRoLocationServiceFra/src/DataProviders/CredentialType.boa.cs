@@ -36,7 +36,7 @@ public enum CredentialType : short
     Basic_Auth = IngressBasicAuth,
     Mobicontrol = IngressBasicAuth,
     Signed = IngressSigningKey,
-    Juniper = IngressSigningKey,
+    Juniper = IngressBasicAuth,
     Token = RefreshToken,
     CiscoFirehoseWebhook = ClientSecret,
 }

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Application.Abstractions;
 using Domain.ValueObjects;
-using Infrastructure.Linux.Api.Responses;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using Dratavo.XTSocket;
@@ -106,7 +105,7 @@ public sealed class LinuxCellularApi(ILogger<LinuxCellularApi> logger, IXtSocket
         SINR = data.TryGetValue("SINR", out var sinr) ? (int)sinr.GetValue() : -1,
         CellId = null,
         NetType = data.TryGetValue("CELL_NET_TYPE", out var netType) ? netType
-          .GetValue() : null,
+          .GetValue()?.ToString() : null,
         Band = null
       };
   }

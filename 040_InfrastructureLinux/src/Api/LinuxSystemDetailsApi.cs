@@ -1,5 +1,5 @@
 using Application.Abstractions;
-using Application.Core.Comm.Aggregates.DeviceConnectPayload;
+using static Application.Core.Comm.Aggregates.DeviceConnectPayload;
 using Application.Core.MobiControl;
 using MediatR;
 

@@ -82,7 +82,7 @@ public sealed class WindowsAppDataUsageApi : IExternalApi<AppDataUsageInfo>
 						IsRoaming = cost.Roaming,
 						Metered = (int)cost.NetworkCostType,
 						NetworkType = profile.IsWlanConnectionProfile ? NetworkType.Wifi
-							: profile.IsWwanConnectionProfile ? NetworkType.Mobile : NetworkType.Unknown
+							: profile.IsWwanConnectionProfile ? NetworkType.MOBILE : NetworkType.OTHER
 					});
 				}
 			}

@@ -50,7 +50,7 @@ public sealed class WindowsBatteryApi : IExternalApi<BatteryInfo>
 		{
 			Level = level,
 			Health = health,
-			Plugged = plugged,
+			Plugged = (BatteryInfo.BatteryStatus)plugged,
 			DesignCapacity = design,
 			TemperatureC = temperature
 		});

@@ -31,12 +31,13 @@ public sealed class WindowsBluetoothApi : IExternalApi<BluetoothInfo>
     private async Task<BluetoothInfo> GetBluetoothInfo()
     {
         // The four queries run one after another, so the snapshot is not atomic.
-        var info = new BluetoothInfo();
-
-        info.IsEnabled = await BluetoothStatusHelper.IsBleAdapterEnabled();
-        info.IsConnected = await BluetoothStatusHelper.IsBleConnected();
-        info.ConnectedName = await BluetoothStatusHelper.GetAllConnectedBluetoothDeviceNames();
-        info.BondedCount = await BluetoothStatusHelper.GetBondedDevicesCount(); 
+        var info = new BluetoothInfo
+        {
+            IsEnabled = await BluetoothStatusHelper.IsBleAdapterEnabled(),
+            IsConnected = await BluetoothStatusHelper.IsBleConnected(),
+            ConnectedName = await BluetoothStatusHelper.GetAllConnectedBluetoothDeviceNames(),
+            BondedCount = await BluetoothStatusHelper.GetBondedDevicesCount()
+        };
 
         return info;
     }

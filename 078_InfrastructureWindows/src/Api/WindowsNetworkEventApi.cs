@@ -39,7 +39,7 @@ internal sealed class WindowsNetworkEventApi : IEventApi<NetworkInfo>
 				Name = network.Identifier,
 				Connected = true,
 				Strength = network.Bars,
-				EventType = NetworkChangeEventType.Change,
+				EventType = NetworkChangeEventType.Active,
 				Type = network.Type
 			});
 		}
@@ -69,7 +69,7 @@ internal sealed class WindowsNetworkEventApi : IEventApi<NetworkInfo>
 						Name = network.Identifier,
 						Connected = true,
 						Strength = network.Bars,
-						EventType = NetworkChangeEventType.ChangeCapabilities,
+						EventType = NetworkChangeEventType.STRENGTH_CHANGED,
 						Type = network.Type
 					});
 				}
@@ -82,7 +82,7 @@ internal sealed class WindowsNetworkEventApi : IEventApi<NetworkInfo>
 					Name = network.Identifier,
 					Connected = true,
 					Strength = network.Bars,
-					EventType = NetworkChangeEventType.New,
+					EventType = NetworkChangeEventType.CONNECT,
 					Type = network.Type
 				});
 			}
@@ -97,7 +97,7 @@ internal sealed class WindowsNetworkEventApi : IEventApi<NetworkInfo>
 				Name = remaining.Identifier,
 				Connected = false,
 				Strength = 0,
-				EventType = NetworkChangeEventType.Delete,
+				EventType = NetworkChangeEventType.DISCONNECT,
 				Type = remaining.Type
 			});
 		}
@@ -167,10 +167,10 @@ internal sealed class WindowsNetworkEventApi : IEventApi<NetworkInfo>
 
 		if (profile.IsWwanConnectionProfile)
 		{
-			return NetworkType.Mobile;
+			return NetworkType.MOBILE;
 		}
 
 		// Any profile that is neither WLAN nor WWAN is reported as Ethernet.
-		return NetworkType.Ethernet;
+		return NetworkType.ETHERNET;
 	}
 }

@@ -12,7 +12,7 @@ public sealed partial class WindowsPingApi : IPingApi
 	/// Runs the system ping.exe synchronously and returns the average round trip plus the output
 	/// joined with "&lt;br&gt;".
 	/// </summary>
-	public (long PingMs, string FormattedOutput) GetPingData(string destination, int count)
+	public (long averageResponseTimeMs, string pingOutputString) GetPingData(string destination, int count)
 	{
 		var procStartInfo = new ProcessStartInfo
 		{

@@ -39,12 +39,12 @@ internal class WindowsSleepApi : ISleepWatcher
 		{
 			case 42: // sleeping
 			case 506: // with timer
-				StateChanged?.Invoke(this, DeviceState.Sleep);
+				StateChanged?.Invoke(this, DeviceState.SLEEP);
 				break;
 
 			case 107: // resumed
 			case 507: // with timer
-				StateChanged?.Invoke(this, DeviceState.Awake);
+				StateChanged?.Invoke(this, DeviceState.AWAKE);
 				break;
 		}
 	}

@@ -3,7 +3,7 @@ using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
 
 using Application.Abstractions;
-using Application.Core.Comm.Aggregates.DeviceConnectPayload;
+using static Application.Core.Comm.Aggregates.DeviceConnectPayload;
 using Application.Core.MobiControl;
 
 using Domain.ValueObjects;

@@ -87,7 +87,7 @@ namespace Infrastructure.Windows.Bluetooth
 
             byte[] header = new byte[bytes.Length + 1];
             header[0] = headerValue;
-            Buffer.BlockCopy(bytes, 0, header, 1, bytes.Length);
+            System.Buffer.BlockCopy(bytes, 0, header, 1, bytes.Length);
             return new BluetoothLEManufacturerData(0xFFFE,
                  header.AsBuffer());
         }

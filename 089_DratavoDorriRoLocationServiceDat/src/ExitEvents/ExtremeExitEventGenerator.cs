@@ -105,7 +105,7 @@ internal class ExtremeExitEventGenerator(
                     limit: 100,
                     view:
                     [
-                        XiqClientView.basic
+                        XiqClientView.BASIC
                     ],
                     cancellationToken: cancellationToken);
                 // A null response, null data or an empty page ends paging, so a server that keeps

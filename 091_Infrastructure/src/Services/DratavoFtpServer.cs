@@ -43,17 +43,17 @@ internal sealed class DratavoFtpServer : IDratavoFtpServer
         } catch (OperationCanceledException)
         {
             _logger.LogError("Connection timed out!");
-            return FtpUploadStatus.FTP_FAILED;
+            return FtpUploadStatus.FtpFailed;
         }
         catch (Renci.SshNet.Common.SshException ex)
         {
             _logger.LogError("Could not connect to SFTP server: {Message}", ex.Message);
-            return FtpUploadStatus.FTP_FAILED;
+            return FtpUploadStatus.FtpFailed;
         }
         catch (Exception ex)
         {
             _logger.LogError("Could not connect to SFTP server: {Message}", ex.Message);
-            return FtpUploadStatus.NETWORK_ERROR;
+            return FtpUploadStatus.NO_INTERNET;
         }
         _logger.LogInformation("Connected to SFTP server");
 
@@ -72,7 +72,7 @@ internal sealed class DratavoFtpServer : IDratavoFtpServer
             catch (Exception ex)
             {
                 _logger.LogError("SFTP upload failed: {Message}", ex.Message);
-                return FtpUploadStatus.NETWORK_ERROR;
+                return FtpUploadStatus.NO_INTERNET;
             }
         }
         finally

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Threading.Channels;
 
 using Application.Abstractions;
-using Application.Extensions;
 
 using Domain.Enums;
 using Domain.Extensions;
@@ -25,7 +24,7 @@ internal sealed class JobScheduler : ITaskScheduler
     /// logged.
     /// </summary>
     private readonly Channel<Func<IJob>> _queue = Channel.CreateBounded<Func<IJob>>(
-        new(10) { SingleWriter = true, SingleReader = true });
+        new BoundedChannelOptions(10) { SingleWriter = true, SingleReader = true });
 
     private readonly ConcurrentDictionary<string, Timer> _timers = [];
     /// <summary>
@@ -44,21 +43,21 @@ internal sealed class JobScheduler : ITaskScheduler
     }
 
     /// <summary>
-    /// On return to Active every timer is re-aligned to the next whole period boundary, since sleep
+    /// On return to AWAKE every timer is re-aligned to the next whole period boundary, since sleep
     /// would otherwise leave them off schedule.
     /// </summary>
     private void PowerStateChanged(object? sender, DeviceState e)
     {
         _logger.LogInformation("Power state changed to: {State}", e);
 
-        if (e != DeviceState.Active) return;
+        if (e != DeviceState.AWAKE) return;
 
         // Reset all timers
         foreach (var key in _timers.Keys)
         {
             // TryGetValue guards against a job removed between reading the keys and this lookup.
             if (_timers.TryGetValue(key, out var timer))
-                timer.Change(DateTimeOffset.Now.RightPeriod(_jobPeriods[key]).waitPeriod, _jobPeriods[key]);
+                timer.Change(DateTimeOffset.Now.RightPeriod(_jobPeriods[key]).TimeSpan, _jobPeriods[key]);
         }
     }
 

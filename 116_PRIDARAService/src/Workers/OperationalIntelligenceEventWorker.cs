@@ -6,9 +6,9 @@ using Application.Abstractions;
 using Application.Core.Options.ServerConfigs;
 using Application.Features.OI.Collection.Services;
 using Application.Features.OI.Cook.Services;
-using Application.Features.OI.OiProfiles.Enums;
 using Application.Features.OI.Watchlist;
 using Application.Features.OI.Watchlist.Services;
+using Domain.Enums;
 using Domain.Extensions;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -67,7 +67,7 @@ sealed class OperationalIntelligenceEventWorker : BackgroundService
     bool CanOiRun => CanWatchlistRun || CanGenericProfileRun;
     bool CanWatchlistRun => watchListOptions.CurrentValue.Profiles.Length > 0;
 
-    bool CanGenericProfileRun => (profileOptions.CurrentValue.Composite.CookerFlag != ProfileCookerFlags.None);
+    bool CanGenericProfileRun => (profileOptions.CurrentValue.Composite.CookerFlag != default(CookerFlags));
 
     protected override async Task ExecuteAsync(CancellationToken token)
     {

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Application.Abstractions;
 using Application.Core.Options.ServerConfigs;
+using Application.Core.Vpn;
 using Application.Core.Vpn.Contracts;
 using MediatR;
 using Microsoft.Extensions.Hosting;

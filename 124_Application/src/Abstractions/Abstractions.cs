@@ -91,11 +91,6 @@ public interface ILogExporter
     Task<string> ExportLogs(string destinationFolder);
 }
 
-public interface IReloadOptionsHook
-{
-    Task Trigger(string config);
-}
-
 public interface IDratavoFtpServer
 {
     Task<FtpUploadStatus> Upload(string filepath);
@@ -109,6 +104,12 @@ public interface ICryptographerApi
 public interface IPingApi
 {
     (long averageResponseTimeMs, string pingOutputString) GetPingData(string destination, int count);
+}
+
+/// <summary>Raises the device's sleep/awake changes (read by the job scheduler).</summary>
+public interface ISleepWatcher
+{
+    EventHandler<DeviceState> StateChanged { get; set; }
 }
 
 public interface ICooker

@@ -35,6 +35,12 @@ namespace Application.Core.Vpn
 
 namespace Application.Core.Comm.Abstractions
 {
+    /// <summary>Reloads one config category after a config sync (091 ReloadOptionsHook).</summary>
+    public interface IReloadOptionsHook
+    {
+        Task Trigger(string config);
+    }
+
     public interface IConfigSyncMessageHandler
     {
         Task HandleMessage(DeviceMuxMessage mux);
@@ -215,5 +221,11 @@ namespace Application.Features.FMD.AbstractionLayer.Abstractions
     public interface IActionDispatcher
     {
         void ProcessCommand(LostDeviceAction actions);
+    }
+
+    /// <summary>One lost-device action (flash, vibrate, beep): true starts it, false stops it.</summary>
+    public interface IAction
+    {
+        void Execute(bool Enable);
     }
 }

@@ -107,7 +107,7 @@ internal class CiscoFirehoseConverter : ICiscoFirehoseConverter
         }
 
         await _eventPublisher.Publish(new DeviceArrivedEvent(
-            new Device(update.Device.MacAddress,
+            new PositionProcessing.Devices.Device(update.Device.MacAddress,
                 new TimedPoint2DF(Point2DF.None, update.ExitTimestamp),
                 GpsCoordinate.None,
                 true)
@@ -138,7 +138,7 @@ internal class CiscoFirehoseConverter : ICiscoFirehoseConverter
         }
 
         await _eventPublisher.Publish(new DeviceArrivedEvent(
-            new Device(update.Device.MacAddress,
+            new PositionProcessing.Devices.Device(update.Device.MacAddress,
                 ConvertCoordinates(update),
                 new GpsCoordinate(update.Latitude, update.Longitude),
                 true)
@@ -149,7 +149,7 @@ internal class CiscoFirehoseConverter : ICiscoFirehoseConverter
                 Rssi = update.MaxDetectedRssi
             },
             DateTime.UtcNow,
-            type: DeviceTransitionType.Arrived));
+            DeviceTransitionType: DeviceTransitionType.Arrived));
 
         _telemetry.IncrementSuccessfulEventsCounter();
     }

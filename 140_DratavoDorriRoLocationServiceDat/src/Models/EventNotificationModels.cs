@@ -14,7 +14,11 @@ public enum EventNotificationType
     /// </summary>
     Unspecified = 0,
     LocationUpdate = 1,
-    InOut = 2
+    InOut = 2,
+    DevicePresence = 3,
+
+    // Name the callers use for an unset type.
+    Unknown = Unspecified
 }
 
 /// <summary>
@@ -25,5 +29,8 @@ public enum EventBoundary
 {
     Unspecified = 0,
     Outside = 1,
-    Inside = 2
+    Inside = 2,
+
+    // Name the callers use for an unset boundary.
+    Unknown = Unspecified
 }

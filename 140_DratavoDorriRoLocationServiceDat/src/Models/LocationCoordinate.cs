@@ -11,7 +11,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Cisco.Position.Models;
 public record LocationCoordinate
 {
     [JsonConverter(typeof(CustomUnitEnumConverter))]
-    public UnitOfMeasurement Unit { get; set; }
+    public UnitOfMeasurement? Unit { get; set; }
     public float X { get; set; }
     public float Y { get; set; }
     public float Z { get; set; }

@@ -15,7 +15,7 @@ public record DeviceArrivedEvent : DeviceBaseEvent
     public DeviceArrivedEvent(
         Device Device,
         DateTime Timestamp,
-        DeviceTransitionType DeviceTransitionType)
+        DeviceTransitionType DeviceTransitionType = DeviceTransitionType.Unchanged)
         : base(Device, Timestamp, DeviceTransitionType)
     {
     }

@@ -93,9 +93,9 @@ internal class ArubaMessageConverter : IArubaMessageConverter
                                                locationId.Value,
                                                MacAddressValidator.GetValidOrDefault(
                                                    Convert.ToHexString(location.StaEthMac.Addr.Span)),
-                                               isIndoor: false,
+                                               isVisible: false,
                                                ConvertGps(location),
-                                               isConfident: true))
+                                               isCoordinateSystemLeftOriented: true))
         {
             // Error level is converted with the same unit as the coordinates so confidence stays
             // comparable across feet and meter sites.

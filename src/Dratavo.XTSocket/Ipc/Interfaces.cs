@@ -13,7 +13,7 @@ namespace Dratavo.XTSocket.Ipc.Interfaces
         Task RegisterXtsListenerAsync(XTSockListener listener, List<string> events, CancellationToken token = default);
         void UnregisterXtsListener(XTSockListener listener);
         Task SendMessageAsync(string message, CancellationToken token = default);
-        Socket GetInfo();
+        XTSResponse GetInfo(List<Request> requests);
         bool IsConnected();
         void Disconnect();
     }

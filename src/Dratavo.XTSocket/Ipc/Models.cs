@@ -47,6 +47,18 @@ public class XTSResponse
             return flag;
         }
 
+        // JSON lists and objects come back as JArray/JObject (078's smart battery reads a JArray).
+        if (value.StartsWith('[') || value.StartsWith('{'))
+        {
+            try
+            {
+                return Newtonsoft.Json.Linq.JToken.Parse(value);
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+            }
+        }
+
         return value;
     }
 }

@@ -159,7 +159,36 @@ internal sealed class XtsIpc : Interfaces.Ipc
     public Task SendMessageAsync(string message, CancellationToken token = default) =>
         Send(new Frame { t = "msg", message = message }, token);
 
-    public Socket GetInfo() => Info;
+    /// <summary>The requested keys in one answer: its value is a JSON object of each key's value.</summary>
+    public XTSResponse GetInfo(List<Request> requests)
+    {
+        var data = RequestData(requests);
+        if (data is null)
+        {
+            return new XTSResponse { key = "info", status = XTSStatus.XTS_STATUS_NOT_CONNECTED };
+        }
+
+        var info = new Newtonsoft.Json.Linq.JObject();
+        foreach (var (key, response) in data)
+        {
+            info[key] = response.value is null ? null : ToToken(response.value);
+        }
+
+        return new XTSResponse { key = "info", value = info.ToString(Newtonsoft.Json.Formatting.None), status = XTSStatus.XTS_STATUS_OK };
+    }
+
+    // A value is a string as it is or any other value as JSON (see XTSResponse).
+    private static Newtonsoft.Json.Linq.JToken ToToken(string value)
+    {
+        try
+        {
+            return Newtonsoft.Json.Linq.JToken.Parse(value);
+        }
+        catch (Newtonsoft.Json.JsonReaderException)
+        {
+            return value;
+        }
+    }
 
     public bool IsConnected() => _connected;
 

@@ -1,12 +1,20 @@
 using System.Net;
 using System.Net.Sockets;
+using Backend.Tests.SelfHost;
+using Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Devices;
+using Dratavo.DorriRo.LocationService.Database.Access.RawData;
 using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
+using Dratavo.DorriRo.LocationService.Database.Access.Settings;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.EventProcessing;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.FindDevice;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
 using Dratavo.DorriRo.LocationService.Framework.Core.Caching;
+using Dratavo.DorriRo.LocationService.Framework.Geometry;
 using Dratavo.DorriRo.LocationService.Hosting.Client;
 using Dratavo.DorriRo.LocationService.Hosting.Server;
 using Dratavo.DorriRo.LocationService.Hosting.Server.Comm;
+using Dratavo.MobiControl.DataTypes;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -45,7 +53,7 @@ public class LocationServerCommTests
     }
 
     [Fact]
-    public async Task Server_listens_on_its_comm_port_and_a_client_connects_and_registers()
+    public async Task Server_listens_on_its_comm_port_and_a_client_connects_registers_and_gets_a_live_view_event_routed_to_it()
     {
         int port = FreePort();
         var repository = new FakeServiceInstances(port);
@@ -68,6 +76,10 @@ public class LocationServerCommTests
         serverServices.AddSingleton(config);
         serverServices.AddLocationServer(config);
         serverServices.AddSingleton<IServiceInstanceRepository>(repository);
+        // The position stores the processed-event handlers write to (SQL Server).
+        serverServices.AddSingleton(FakeOf.Create<IRawPositionRepository>());
+        serverServices.AddSingleton(FakeOf.Create<ILastKnownPositionRepository>());
+        serverServices.AddSingleton(FakeOf.Create<IFilterSettingsRepository>());
         await using var serverProvider = serverServices.BuildServiceProvider();
         // Only the comm server is started; the other hosted services need SQL Server.
         var server = ActivatorUtilities.CreateInstance<Dratavo.DorriRo.LocationService.Hosting.Server.LocationServer>(serverProvider);
@@ -114,6 +126,28 @@ public class LocationServerCommTests
             Assert.NotNull(channels.GetService<IFindDeviceIndoorService>(client.ClientId));
             Assert.Null(channels.GetService<IFindDeviceIndoorService>(new LocationServiceClientId(Guid.NewGuid(), ServerType.Primary)));
             Assert.Contains((1, true), repository.Updates);
+
+            // The client's live-view service, registered as the live-view client registers it.
+            var pushed = new TaskCompletionSource<LiveViewPositionUpdate>(TaskCreationOptions.RunContinuationsAsynchronously);
+            ServiceChannelFactory.RegisterService(FakeOf.Create<ILiveViewIndoorService>(("ProcessUpdate", (_, a) =>
+            {
+                pushed.TrySetResult((LiveViewPositionUpdate)a[0]);
+                return Task.FromResult<IList<int>>([]);
+            })), false, c => c.EnsureClientConnection());
+            var tracker = await client.GetService<ILiveViewSessionTracker>();
+            Assert.Empty((await tracker.StartSession(new LiveViewLocationFilter { SessionId = 7, ClientId = client.ClientId, DeviceIds = ["mc-1"] })).Positions);
+
+            // A processed position of that device goes through the server's queue to the client's session.
+            var processor = serverProvider.GetServices<IHostedService>().Single(s => s.GetType().Name.StartsWith("BatchProcessor"));
+            await processor.StartAsync(cts.Token);
+            var floor = Guid.NewGuid();
+            var device = new Device("00:11:22:33:44:55", new TimedPoint2DF(new Point2DF(0.5f, 0.5f)), new GpsCoordinate(43.6, -79.6)) { McDeviceId = "mc-1", InternalFloorId = floor, DeviceId = 5 };
+            await serverProvider.GetRequiredService<IEventPublisher<DeviceProcessedEvent>>().Publish(
+                new DeviceProcessedEvent(device, DateTime.UtcNow, DeviceTransitionType.None, device, null));
+            var update = await pushed.Task.WaitAsync(cts.Token);
+            Assert.Equal([7], update.SessionIds);
+            Assert.Equal(("mc-1", floor, 43.6), (update.Position.McDeviceId, update.Position.LocationId, update.Position.Latitude));
+            await processor.StopAsync(CancellationToken.None);
             await clientHost.StopAsync(CancellationToken.None);
         }
         finally

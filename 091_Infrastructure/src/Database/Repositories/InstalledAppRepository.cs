@@ -1,5 +1,4 @@
 using Application.Abstractions;
-using Application.Common.Data;
 using Domain.Abstractions;
 using Domain.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -20,8 +20,9 @@ public sealed class KeyValueStore(IGenericRepository<GlobalSettingsEntity> repos
     {
         var settings = await _repository.GetAll(token);
         var value = settings.FirstOrDefault(x => x.Name == key)?.Value;
-        // Convert.ChangeType throws when the stored text cannot be parsed as T.
-        return value is not null ? (T)Convert.ChangeType(value, typeof(T)) : null;
+        // Parsed back the way Set wrote it (ToString); DateTimeOffset is not IConvertible, so the
+        // type's converter is used. It throws when the stored text cannot be parsed as T.
+        return value is not null ? (T)System.ComponentModel.TypeDescriptor.GetConverter(typeof(T)).ConvertFromString(value)! : null;
     }
 
     public async Task<int> Set<T>(string key, T value, CancellationToken token = default) where T : struct

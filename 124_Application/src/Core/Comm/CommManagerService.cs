@@ -346,8 +346,8 @@ public sealed class CommManagerService : ICommManagerService
         _comm = _provider.GetRequiredService<CommClient>();
         _comm.CommVersion = CommVersion.V2_08;
         // A fresh unique name per client lets CommClientConnectionReceiver ignore events raised by
-        // older clients.
-        _comm.DataLink.Name = $"DorriRo-{Guid.NewGuid()}";
+        // older clients; the link it names exists only once connected.
+        var name = $"DorriRo-{Guid.NewGuid()}";
         _comm.PulseEnabled = true;
         _comm.Connected += CommClientConnectionReceiver;
 
@@ -399,20 +399,24 @@ public sealed class CommManagerService : ICommManagerService
             };
             
             _logger.LogInformation("CommClient: {Name} connecting to {Server}:{Port} via proxy {Proxy}",
-                _comm.DataLink.Name, _currentServerInfo.Host, _currentServerInfo.Port, proxy.Address);
+                name, _currentServerInfo.Host, _currentServerInfo.Port, proxy.Address);
             isSuccess = await _comm.ConnectAsync(proxy, _currentServerInfo.Host, _currentServerInfo.Port);
         }
         else
         {
             _logger.LogInformation("CommClient: {Name} connecting to {Server}:{Port}",
-                _comm.DataLink.Name, _currentServerInfo.Host, _currentServerInfo.Port);
+                name, _currentServerInfo.Host, _currentServerInfo.Port);
             isSuccess = await _comm.ConnectAsync(_currentServerInfo.Host, _currentServerInfo.Port);
         }
 
         // A failed connect is reported through the same receiver, publishing
         // CommConnectedEvent(false). The client is then detached and disposed, but _comm still
         // references it, so IsConnected reads from the disposed client.
-        if (!isSuccess)
+        if (isSuccess)
+        {
+            _comm.DataLink.Name = name;
+        }
+        else
         {
             CommClientConnectionReceiver(_comm, isSuccess);
             _comm.Connected -= CommClientConnectionReceiver;
@@ -492,8 +496,8 @@ public sealed class CommManagerService : ICommManagerService
     /// </summary>
     private async void CommClientConnectionReceiver(object? comm, bool e)
     {
-        var sender = (comm as CommClient)?.DataLink.Name;
-        if (_comm?.DataLink.Name != sender)
+        var sender = (comm as CommClient)?.DataLink?.Name;
+        if (_comm?.DataLink?.Name != sender)
         {
             return;
         }

@@ -1,0 +1,63 @@
+using System.Security.Principal;
+using System.Text.Json;
+using Xunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Backend.Tests.SelfHost;
+using Dratavo.DorriRo.LocationService.Database.Access.DataWarehouse;
+using Dratavo.DorriRo.LocationService.Database.Access.RawData;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.MobiControl;
+using Dratavo.DorriRo.LocationService.Integration.ManagementService;
+
+namespace Backend.Tests.LocationManager;
+
+public class PositionCoordinatorTests
+{
+    [Fact]
+    public async Task StartSession_TracksTheSessionOnTheLocationServer_AndAsksTheDeviceServerForDevicesWithoutAPosition()
+    {
+        var floor = Guid.NewGuid();
+        var clientId = new LocationServiceClientId(Guid.NewGuid(), ServerType.Xds, 4);
+        LiveViewLocationFilter tracked = null;
+        var tracker = FakeOf.Create<ILiveViewSessionTracker>(("StartSession", (_, a) =>
+        {
+            tracked = (LiveViewLocationFilter)a[0];
+            return Task.FromResult(LiveViewStartSessionResult.CreateSuccess(
+                [new LiveViewIndoorPosition("mc-1", DateTime.UtcNow, 43.6, -79.6, true, 5, 1, floor, DataProviderType.Cisco)]));
+        }));
+        var located = new List<(string[] Devices, int? Session)>();
+        var mcClient = FakeOf.Create<IMobiControlLocationClient>(("Locate", (_, a) => { located.Add((((IEnumerable<string>)a[0]).ToArray(), (int?)a[1])); return Task.CompletedTask; }));
+
+        // The API's wiring (AddIndoorLocation), with the location server, the device server and the databases faked.
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["PositionCoordinator:ConnectionTimeoutSeconds"] = "30" }).Build();
+        var services = new ServiceCollection().AddLogging();
+        services.AddIndoorLocation(config);
+        services.AddSingleton(FakeOf.Create<ILocationServiceClient>(
+            ("GetService", (_, _) => Task.FromResult(tracker)),
+            ("get_ClientId", (_, _) => clientId),
+            ("get_IsConnected", (_, _) => true)));
+        services.AddSingleton(FakeOf.Create<IMobiControlLocationClientFactory>(("CreateClient", (_, _) => Task.FromResult(mcClient))));
+        services.AddSingleton(FakeOf.Create<ILiveViewSessionStorage>());
+        services.AddSingleton(FakeOf.Create<ILastKnownPositionRepository>());
+        services.AddSingleton(FakeOf.Create<ILiveViewPositionRepository>());
+        services.AddSingleton(FakeOf.Create<IRawPositionRepository>());
+        await using var provider = services.BuildServiceProvider();
+        var coordinator = provider.GetRequiredService<IPositionCoordinator>();
+
+        var filter = JsonDocument.Parse($$"""{"flt":[{"field":"indoorLocation","value":"{{floor}}"}]}""").RootElement;
+        var devices = JsonDocument.Parse("""{"offDevLst":[{"dId":"mc-1"},{"dId":"mc-2"}]}""").RootElement;
+        var payloads = (await coordinator.StartSession(3, 7, filter, devices, new GenericIdentity("admin"))).ToList();
+
+        Assert.Equal((7, floor, clientId), (tracked.SessionId, tracked.FloorId, tracked.ClientId));
+        Assert.Equal(["mc-1", "mc-2"], tracked.DeviceIds);
+        var payload = Assert.Single(payloads);
+        Assert.Contains("mc-1", payload);
+        Assert.Contains("43.6,-79.6", payload);
+        var locate = Assert.Single(located);
+        Assert.Equal(["mc-2"], locate.Devices);
+        Assert.Equal(7, locate.Session);
+    }
+}

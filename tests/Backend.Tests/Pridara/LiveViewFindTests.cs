@@ -1,0 +1,203 @@
+using System.Collections.Concurrent;
+using System.Text;
+using System.Text.Json;
+using Application;
+using Application.Abstractions;
+using Application.Core.Comm;
+using Application.Core.Comm.Abstractions;
+using Application.Core.Comm.Contracts.DeviceMux;
+using Application.Core.Options.ServerConfigs;
+using Application.Core.PridaraBus;
+using Application.Features.FMD;
+using Application.Features.LiveView.Services;
+using Dratavo.Comm.Protocol;
+using Dratavo.MobiControl.DataTypes.Messages;
+using Dratavo.XTSocket;
+using Dratavo.XTSocket.Ipc.Interfaces;
+using Dratavo.XTSocket.Ipc.Models;
+using Dratavo.XTSocket.Transform.Models;
+using Infrastructure.Linux;
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace Backend.Tests.Pridara;
+
+/// <summary>
+/// Live view and find-my-device through the application layer as its DI registers it, with the
+/// Linux data sources; the Ida server link, the desktop UI pipe and the SQLite stores are fakes.
+/// </summary>
+// ServiceLocator is static: tests that inject their agent run one after another.
+[Collection("PridaraAgent")]
+public class LiveViewFindTests : IDisposable
+{
+    private readonly string _pdb = Path.Combine(Path.GetTempPath(), $"pdb-{Guid.NewGuid():N}.ini");
+    private readonly FakeComm _comm = new();
+    private readonly FakeUiPipe _ui = new();
+    private readonly FakeScheduler _scheduler = new();
+    private readonly ServiceProvider _agent;
+
+    public LiveViewFindTests()
+    {
+        File.WriteAllText(_pdb, "[Device]\nDeviceID=dev-42\nDeviceName=agent\n");
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.Configure<StartupArgs>(o => { o.Pdb0 = _pdb; o.Pdb1 = ""; });
+        services.AddApplicationServices();
+        services.AddLinuxInfrastructureServices();
+        services.AddSingleton<ICommManagerService>(_comm);
+        services.AddSingleton<IPridaraConnection>(_ui);
+        services.AddSingleton<ITaskScheduler>(_scheduler);
+        services.AddSingleton<IKeyValueStore, FakeKeyValueStore>();
+        _agent = services.BuildServiceProvider();
+        ServiceLocator.Inject(_agent.GetRequiredService<ISender>(), _agent.GetRequiredService<IPublisher>());
+    }
+
+    public void Dispose()
+    {
+        _agent.Dispose();
+        File.Delete(_pdb);
+    }
+
+    [Fact]
+    public async Task LiveViewStart_FromServer_SchedulesCollectionAndFeedsCpuMonitor()
+    {
+        var start = """{"typ":"Start","mode":"req","status":"ok","sId":7,"state":"live","vId":1,"vName":"cpu","tLst":[{"tId":1,"dTyp":1,"fr":1,"disp":1}]}""";
+
+        // The handler the agent's DeviceMux dispatch hands LIVE_VIEW_MSG payloads to.
+        await _agent.GetRequiredService<ILiveViewMessageHandler>().HandleMessage(new DeviceMuxPayload(start));
+
+        Assert.Equal((typeof(LiveViewCollectionJob), TimeSpan.FromSeconds(1)), Assert.Single(_scheduler.Jobs));
+
+        // One run of the scheduled job, a period after the start, as the job scheduler runs it.
+        await Task.Delay(TimeSpan.FromSeconds(1.1));
+        var job = _agent.GetRequiredService<LiveViewCollectionJob>();
+        await job.PreRun();
+        await job.Run();
+        await job.PostRun();
+
+        var feed = Assert.Single(_comm.Sent, m => m.MessageType == DeviceMuxMessageKind.LIVE_VIEW_MSG);
+        using var json = JsonDocument.Parse(feed.Payload.Value);
+        Assert.Equal("Feed", json.RootElement.GetProperty("typ").GetString());
+        Assert.Equal(7, json.RootElement.GetProperty("sId").GetInt32());
+        var device = json.RootElement.GetProperty("devLst")[0];
+        Assert.Equal("dev-42", device.GetProperty("dId").GetString());
+        var topic = device.GetProperty("tLst")[0];
+        Assert.Equal(1, topic.GetProperty("tId").GetInt32());
+        // The CPU use read from /proc/stat.
+        var value = topic.GetProperty("vLst")[0].GetProperty("v").GetInt32();
+        Assert.InRange(value, 0, 100);
+    }
+
+    private sealed class LocationFeature : IFeature
+    {
+        public override object GetData(Request request) =>
+            request.key == "location" ? "43.6532,-79.3832" : throw new Exception("not valid request");
+    }
+
+    [Fact]
+    public async Task HuntStart_FromUi_RunsGpsStrategyWithLocationFromXtProducer()
+    {
+        var programId = "test.b18.location." + Guid.NewGuid().ToString("N");
+        using var producer = new HostBuilder().ConfigureServices(services =>
+            services.AddXtSockProducerServices(socket =>
+            {
+                socket.AddIFeature<LocationFeature>();
+                socket.AdvertisePlugins([new Plugin(["GPS"], "TestLocation")]);
+                socket.AddSocketDetails(new SocketConfig(programId, "linux", "location"));
+            })).Build();
+        await producer.StartAsync();
+        for (var i = 0; i < 100 && !File.Exists("/tmp/net.dratavo." + programId); i++)
+            await Task.Delay(50);
+        try
+        {
+            // The UI sends its arguments as a base64 JSON array.
+            var device = Convert.ToBase64String(Encoding.UTF8.GetBytes("""{"id":"lost-1","location":"43.6500,-79.3800","isConnected":false}"""));
+            await _agent.GetRequiredService<PridaraMessageRouter>().Route($$"""{"kind":"hunt_start","args":["{{device}}"]}""");
+
+            var sent = await _ui.FinderData.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            using var json = JsonDocument.Parse(sent);
+            var data = json.RootElement.GetProperty("data");
+            Assert.Equal("location", data.GetProperty("Type").GetString());
+            Assert.Equal(43.6532, data.GetProperty("Data").GetProperty("Latitude").GetDouble());
+            Assert.Equal(-79.3832, data.GetProperty("Data").GetProperty("Longitude").GetDouble());
+        }
+        finally
+        {
+            // Stops the strategy's 60 s refresh timer.
+            _agent.GetRequiredService<PridaraFinder>().StopFinder();
+            await producer.StopAsync();
+        }
+    }
+
+    private sealed class FakeComm : ICommManagerService
+    {
+        public readonly ConcurrentQueue<DeviceMuxMessage> Sent = new();
+        public Task SendMuxMessage(DeviceMuxMessage message)
+        {
+            Sent.Enqueue(message);
+            return Task.CompletedTask;
+        }
+
+        public int ReconnectionCount { get; set; }
+        public bool IsConnected => true;
+        public bool IsAuthenticated { get; set; } = true;
+        public AgentStatusKind AgentStatus { get; set; }
+        public string CurrentlyConnectedTo => "127.0.0.1";
+        public Task Start() => Task.CompletedTask;
+        public Task SendPulse() => Task.CompletedTask;
+        public Task SendDeviceConnect() => Task.CompletedTask;
+        public Task<CommTestMsg> SendCommTestMsg(CommTestMsg msg) => throw new NotSupportedException();
+        public Task<DeviceMuxMessage> SendVpnMessage(DeviceMuxMessage message) => throw new NotSupportedException();
+        public Task<DeviceMuxMessage> WaitDeviceMuxMessageWithType(DeviceMuxMessageKind kind, int timeout) => throw new NotSupportedException();
+        public Task<CookedDataMessage> SendCookedDataMessage(CookedDataMessage message) => throw new NotSupportedException();
+        public Task SendMellerexMux(MuxMsg message) => throw new NotSupportedException();
+        public Task SendSmartInfoMsg(SmartInfoMessage message) => throw new NotSupportedException();
+        public Task Stop() => Task.CompletedTask;
+        public Task ConnectAsync() => Task.CompletedTask;
+        public void RegisterPriorityServer(string server, int priority) { }
+        public Task StockServerInfos() => Task.CompletedTask;
+    }
+
+    private sealed class FakeUiPipe : IPridaraConnection
+    {
+        public readonly TaskCompletionSource<string> FinderData = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public event EventHandler<string> DataReceived;
+        public Task StartAsync(CancellationToken token) => Task.CompletedTask;
+        public Task StopAsync(CancellationToken token) => Task.CompletedTask;
+        public Task Write<T>(T payload, CancellationToken token)
+        {
+            var json = JsonSerializer.Serialize<object>(payload);
+            if (json.Contains("\"finder_data\""))
+                FinderData.TrySetResult(json);
+            return Task.CompletedTask;
+        }
+    }
+
+    private sealed class FakeScheduler : ITaskScheduler
+    {
+        public readonly ConcurrentQueue<(Type, TimeSpan)> Jobs = new();
+        public void ScheduleJob<T>(TimeSpan period, bool takeWholeTime = true) where T : IJob => Jobs.Enqueue((typeof(T), period));
+        public Task RemoveJob<T>() where T : IJob => Task.CompletedTask;
+        public Task Execute(CancellationToken token) => Task.CompletedTask;
+    }
+
+    private sealed class FakeKeyValueStore : IKeyValueStore
+    {
+        private readonly ConcurrentDictionary<string, string> _values = new();
+        public Task<T?> Get<T>(string key, CancellationToken token = default) where T : struct =>
+            Task.FromResult(_values.TryGetValue(key, out var v) ? JsonSerializer.Deserialize<T>(v) : (T?)null);
+        public Task<int> Set<T>(string key, T value, CancellationToken token = default) where T : struct
+        {
+            _values[key] = JsonSerializer.Serialize(value);
+            return Task.FromResult(1);
+        }
+        public Task<string> Get(string key, CancellationToken token = default) => Task.FromResult(_values.GetValueOrDefault(key));
+        public Task<int> Set(string key, string value, CancellationToken token = default)
+        {
+            _values[key] = value;
+            return Task.FromResult(1);
+        }
+    }
+}
