@@ -402,7 +402,7 @@ namespace Dratavo.DorriRo.Hosting.Startup
             f.RegisterType<ISecurityHeadersProvider, SecurityHeadersProvider>(new ContainerControlledLifetimeManager());
             f.RegisterType<IXSightUserReferenceService, DorriRoUserReferenceService>();
             f.RegisterType<IRoleCache, RoleCache>(new ContainerControlledLifetimeManager());
-            f.RegisterType<IXSightRoleService, DorriRoRoleService>();
+            f.RegisterType<IXSightRoleService, DorriRoRoleService>(new InjectionConstructor(new ResolvedParameter<IRoleCache>(), new ResolvedParameter<string>("SystemDatabaseConnection")));
 
             // This builds the host provider during startup, so HostConfig and the host data are
             // read here. It uses its own new ConfigurationManager, separate from the registered

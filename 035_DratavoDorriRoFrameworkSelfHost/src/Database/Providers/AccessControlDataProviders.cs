@@ -1,14 +1,14 @@
-using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Threading.Tasks;
+using Microsoft.Data.SqlClient;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
 
 namespace Dratavo.DorriRo.Framework.SelfHost.Database.Providers
 {
     /// <summary>
-    /// Data providers of the access-control tables of the system database. Their stored
-    /// procedures are not in the first commit: each keeps its connection string, and a read fails
-    /// with NotSupportedException.
+    /// Data providers of the access-control tables of the system database; each keeps its
+    /// connection string and reads through the database's im_* stored procedures.
     /// </summary>
     public abstract class AccessControlDataProvider
     {
@@ -18,9 +18,6 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Database.Providers
         }
 
         protected string ConnectionString { get; }
-
-        protected static NotSupportedException NotAvailable() =>
-            new NotSupportedException("The access-control procedures of the system database are not in the first commit.");
     }
 
     public interface IRoleDataProvider
@@ -41,7 +38,38 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Database.Providers
     {
         public PermissionDataProvider(string connectionString) : base(connectionString) { }
 
-        public Task<IReadOnlyCollection<PermissionEntity>> GetPermissions() => throw NotAvailable();
+        /// <summary>
+        /// Every permission the system knows, not allowed until a role grants it.
+        /// </summary>
+        public async Task<IReadOnlyCollection<PermissionEntity>> GetPermissions()
+        {
+            using (var connection = new SqlConnection(ConnectionString))
+            {
+                await connection.OpenAsync();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandType = CommandType.StoredProcedure;
+                    command.CommandText = "im_GetPermissions";
+                    using (var reader = await command.ExecuteReaderAsync())
+                    {
+                        var permissions = new List<PermissionEntity>();
+                        while (await reader.ReadAsync())
+                        {
+                            permissions.Add(new PermissionEntity
+                            {
+                                Id = (int)reader["Id"],
+                                Name = reader["Name"] as string,
+                                ResourceType = (ResourceType)(int)reader["ResourceType"],
+                                ParentId = reader["ParentId"] as int?,
+                                Category = reader["Category"] as string,
+                            });
+                        }
+
+                        return permissions;
+                    }
+                }
+            }
+        }
     }
 
     public interface IResourceDataProvider
