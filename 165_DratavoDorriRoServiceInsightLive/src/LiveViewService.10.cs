@@ -24,14 +24,14 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             message.GetUserClaimIdentity(),
             message))
         {
-            _log.Info($"{connectionId}: LiveView service SaveAgentPermissionsConfigBundle()");
+            m_Logger.Info($"{connectionId}: LiveView service SaveAgentPermissionsConfigBundle()");
 
             JsonNode? ccp = null;
             if (message.ApPasswordExists is true)
             {
                 Guid bundleGuid = WriteApPasswordFromModal(message);
-                _log.Info($"{connectionId}: LiveView service GetAgentPermissionsConfigBundleById()");
-                string bundle = await _securityLiveViewService.GetBundleById(bundleGuid, message.ProfileId, ResourceType.AgentPermissions);
+                m_Logger.Info($"{connectionId}: LiveView service GetAgentPermissionsConfigBundleById()");
+                string bundle = await m_LiveViewDataProvider.GetBundleById(bundleGuid, message.ProfileId, ResourceType.AgentPermissions);
                 JsonElement agentConfig = (JsonElement)LiveViewMessage.FromJson(LiveViewMessage.HandleXml(bundle)).AgentConfig;
 
                 // Only the Ccp value under fdConf of the stored bundle is kept. The rest of that
@@ -83,11 +83,11 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
             // SetBundle returns an object holding the new bundle ID. It is converted to Int32 for
             // the role update and the reply.
-            object nBId = await _securityLiveViewService.SetBundle(liveViewMessage.ToJson(), ResourceType.AgentPermissions);
+            object nBId = await m_LiveViewDataProvider.SetBundle(liveViewMessage.ToJson(), ResourceType.AgentPermissions);
 
             // This call has no null check on RolePermissions, unlike the LiveView configuration
             // save.
-            await _roleService.UpdateResourcesRolePermissions(Convert.ToInt32(nBId), ResourceType.AgentPermissions, message.RolePermissions);
+            await m_RoleService.UpdateResourcesRolePermissions(Convert.ToInt32(nBId), ResourceType.AgentPermissions, message.RolePermissions);
             message.BId = Convert.ToInt32(nBId);
             message.SendOkResponse();
         }
@@ -106,7 +106,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             message.GetUserClaimIdentity(),
             message))
         {
-            _log.Info($"{connectionId}: LiveView service SaveLvConfigBundle()");
+            m_Logger.Info($"{connectionId}: LiveView service SaveLvConfigBundle()");
 
             var liveViewMessage = new LiveViewMessage
             {
@@ -119,13 +119,13 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 IsEnabled = true
             };
 
-            object nBId = await _securityLiveViewService.SetBundle(liveViewMessage.ToJson(), ResourceType.LiveViewConfiguration);
+            object nBId = await m_LiveViewDataProvider.SetBundle(liveViewMessage.ToJson(), ResourceType.LiveViewConfiguration);
 
             // Role permissions are only updated when the message carries them; otherwise the
             // existing roles stay as they are.
             if (message.RolePermissions != null)
             {
-                await _roleService.UpdateResourcesRolePermissions(Convert.ToInt32(nBId), ResourceType.LiveViewConfiguration, message.RolePermissions);
+                await m_RoleService.UpdateResourcesRolePermissions(Convert.ToInt32(nBId), ResourceType.LiveViewConfiguration, message.RolePermissions);
             }
 
             message.BId = Convert.ToInt32(nBId);
@@ -139,9 +139,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     public async Task SaveDeviceFlags(LiveViewMessage message)
     {
-        _log.Info($"{message.Connection}: LiveView service SaveDeviceFlags()");
+        m_Logger.Info($"{message.Connection}: LiveView service SaveDeviceFlags()");
 
-        if (_liveViewSessions.TryGetValue(message.Connection, out var session))
+        if (m_SessionStorage.TryGetValue(message.Connection, out var session))
         {
             // Refreshing LastActivity keeps the session's end time current. SaveSession uses it as
             // the end of the offline window.
@@ -153,12 +153,12 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 FlagInfo = message.FlagInfo
             };
 
-            var (FlagSumIdx, FlagInfo, RevisedList) = await _securityLiveViewService.SaveDeviceFlags(message.DeviceId, message2.ToJson());
+            var (FlagSumIdx, FlagInfo, RevisedList) = await m_LiveViewDataProvider.SaveDeviceFlags(message.DeviceId, message2.ToJson());
 
             message.FlagInfo = FlagInfo;
             message.FlagSumIdx = FlagSumIdx;
 
-            UpdateLiveViewFlags(message.DeviceId, FlagSumIdx, _liveViewSessions.SessionIds);
+            UpdateLiveViewFlags(message.DeviceId, FlagSumIdx, m_SessionStorage.SessionIds);
 
             // The client gets its OK before peer servers are updated, so a peer failure does not
             // change the response.
@@ -195,9 +195,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 {
                     // This host's sessions were already updated locally above, so only the other
                     // servers are sent the flags.
-                    if (_liveViewXdsService.CurrentHost.HostId != pair.Key)
+                    if (m_HostProvider.CurrentHost.HostId != pair.Key)
                     {
-                        var toServer = _xdsConnectionService.GetXdsServer(pair.Key);
+                        var toServer = m_XdsServiceClient.GetXdsServer(pair.Key);
                         if (toServer != null)
                         {
                             toServer.UpdateLiveViewFlags(message.DeviceId, FlagSumIdx, pair.Value);
@@ -206,7 +206,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                         {
                             // A missing peer connection is logged and skipped, so the remaining
                             // servers are still updated.
-                            _log.Error($"{message.Connection}: XDS connection to server {pair.Key} not found");
+                            m_Logger.Error($"{message.Connection}: XDS connection to server {pair.Key} not found");
                         }
                     }
                 }
@@ -214,7 +214,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         }
         else
         {
-            _log.Error($"{message.Connection}: LiveView service error: No active session");
+            m_Logger.Error($"{message.Connection}: LiveView service error: No active session");
 
             message.SendInactiveResponse();
         }
@@ -233,7 +233,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         if (!sessionDetail.HasValue)
         {
-            _log.Info("SaveSession could not be found for fetching offline devices.");
+            m_Logger.Info("SaveSession could not be found for fetching offline devices.");
             return;
         }
 
@@ -247,14 +247,14 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         try
         {
             // Without an MCId, 1 is used.
-            var keys = await _positionCoordinator.GetOfflinePositions(message.MCId ?? 1, session.SessionId, fromTime, sessionEndTime);
+            var keys = await LiveViewClientPositionCoordinator.GetOfflinePositions(message.MCId ?? 1, session.SessionId, fromTime, sessionEndTime);
             await SaveSessionPositionTitle(keys, sessionDetail.Value.SessionId);
         }
         catch (Exception ex)
         {
             // A failure here is only logged, so the caller's save is not stopped by offline
             // position errors.
-            _log.Error($"Error while retrieving offline data for LiveView Session {session.SessionId}", ex);
+            m_Logger.Error($"Error while retrieving offline data for LiveView Session {session.SessionId}", ex);
         }
     }
 
@@ -273,7 +273,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 continue;
             }
 
-            await _securityLiveViewService.SaveSessionDevice(sessionId, payload);
+            await m_LiveViewDataProvider.SaveSessionDevice(sessionId, payload);
         }
     }
 }

@@ -28,28 +28,28 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             var userId = message.GetUserId();
             if (await CheckPermission(ResourceType.Bundle, message.GetUserClaimIdentity(), message))
             {
-                _logger.Info($"{message.Connection}: LiveView service Save(${message.SessionName})");
-                if (!_sessions.TryGetValue(message.Connection, out var session))
+                m_Logger.Info($"{message.Connection}: LiveView service Save(${message.SessionName})");
+                if (!m_SessionStorage.TryGetValue(message.Connection, out var session))
                 {
-                    _logger.Error($"{message.Connection}: LiveView service error: No active session");
+                    m_Logger.Error($"{message.Connection}: LiveView service error: No active session");
                     message.SendInactiveResponse();
                     return;
                 }
 
                 if (session.IsSaved) return;
                 session.LastActivity = DateTime.Now;
-                var (sessionDbId, viewId, viewType) = await _liveViewDataProvider.SaveSession(userId, session.SessionId, message.SessionName);
+                var (sessionDbId, viewId, viewType) = await m_LiveViewDataProvider.SaveSession(userId, session.SessionId, message.SessionName);
                 message.SessionId = session.SessionId;
                 message.SavedSessionId = sessionDbId;
-                var roles = await _accessControlProvider.GetResourceRolePermissions(ResourceType.Savedview, viewId);
-                await _accessControlProvider.UpdateResourcesRolePermissions(sessionDbId, ResourceType.Bundle, roles.GroupBy(r => r.RoleId).Select(r => new UpdateResourceRolesEntity
+                var roles = await m_RoleService.GetResourceRolePermissions(ResourceType.Savedview, viewId);
+                await m_RoleService.UpdateResourcesRolePermissions(sessionDbId, ResourceType.Bundle, roles.GroupBy(r => r.RoleId).Select(r => new UpdateResourceRolesEntity
                 {
                     RoleId = r.Key,
                     IdentityIds = r.Select(i => i.IdentityId).ToList(),
                     ResourcesType = (ResourceType)viewType
                 }));
 
-                var dashboardList = await _liveViewDataProvider.GetSavedSessionList(userId);
+                var dashboardList = await m_LiveViewDataProvider.GetSavedSessionList(userId);
                 message.SavedList = LiveViewMessage.FromJson(dashboardList).SavedList;
                 var payload = message.ToJson();
                 Multicast((_, client) => client.SavedSessionIds(payload));
@@ -66,17 +66,17 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             if (await CheckPermission(ResourceType.Savedview, message.GetUserClaimIdentity(), message))
             {
-                _logger.Info($"{message.Connection}: LiveView service SaveView({message.ViewId}, {message.ViewName})");
+                m_Logger.Info($"{message.Connection}: LiveView service SaveView({message.ViewId}, {message.ViewName})");
 
                 var msg = new LiveViewMessage();
                 CopyPropertiesToMessage(msg, message);
 
                 var json = msg.ToJson();
-                var id = await _liveViewDataProvider.SaveView(json, msg.ViewId != 0 ? msg.ViewId : null, msg.ViewVersion != 0 ? msg.ViewVersion : null, message.IsDynamic);
+                var id = await m_LiveViewDataProvider.SaveView(json, msg.ViewId != 0 ? msg.ViewId : null, msg.ViewVersion != 0 ? msg.ViewVersion : null, message.IsDynamic);
 
                 if (message.RolePermissions != null)
                 {
-                    await _accessControlProvider.UpdateResourcesRolePermissions(id, ResourceType.Savedview,
+                    await m_RoleService.UpdateResourcesRolePermissions(id, ResourceType.Savedview,
                     message.RolePermissions);
                 }
                 
@@ -91,13 +91,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             if (await CheckPermission(ResourceType.Savedview, message.GetUserClaimIdentity(), message))
             {
-                _logger.Info($"{message.Connection}: LiveView service SaveViewDraft({message.ViewId}");
+                m_Logger.Info($"{message.Connection}: LiveView service SaveViewDraft({message.ViewId}");
                 var msg = new LiveViewMessage();
                 CopyPropertiesToMessage(msg, message);
 
                 var json = msg.ToJson();
-                var viewId = await _liveViewDataProvider.SaveViewDraft(json, msg.ViewId != 0 ? msg.ViewId : null, msg.ViewVersion != 0 ? msg.ViewVersion : null);
-                await _accessControlProvider.UpdateResourcesRolePermissions(viewId, ResourceType.Savedview, message.RolePermissions);
+                var viewId = await m_LiveViewDataProvider.SaveViewDraft(json, msg.ViewId != 0 ? msg.ViewId : null, msg.ViewVersion != 0 ? msg.ViewVersion : null);
+                await m_RoleService.UpdateResourcesRolePermissions(viewId, ResourceType.Savedview, message.RolePermissions);
                 message.SendOkResponse();
                 return;
             }
@@ -122,7 +122,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         public async Task SetSharedTopicsBundle(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: Shared Topics service SetBundle()");
+            m_Logger.Info($"{message.Connection}: Shared Topics service SetBundle()");
             var bundle = new LiveViewMessage
             {
                 ProfileName = message.BName,
@@ -137,7 +137,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 PlatformId = message.PlatformId,
                 IsEnabled = true
             };
-            var bundleId = await _liveViewDataProvider.SetBundle(bundle.ToJson(), 10);
+            var bundleId = await m_LiveViewDataProvider.SetBundle(bundle.ToJson(), 10);
             message.BId = Convert.ToInt32(bundleId);
             message.SendOkResponse();
         }

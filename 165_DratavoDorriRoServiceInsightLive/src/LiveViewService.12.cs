@@ -24,7 +24,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         bool saved = sessionId != 0 && message.State == "saved";
         int viewType = message.ViewType;
 
-        bool allowed = viewType == 1 || await this.liveViewAccessControlService.IsUserSystemAdmin(message.GetUserId());
+        bool allowed = viewType == 1 || await this.m_AccessControlService.IsUserSystemAdmin(message.GetUserId());
         if (!allowed)
         {
             IEnumerable<string> features;
@@ -37,7 +37,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 features = ["LvViewAccess", "LvViewFullAccess"];
             }
 
-            allowed = await this.liveViewAccessControlService.IsUserAllowedFeature(
+            allowed = await this.m_AccessControlService.IsUserAllowedFeature(
                 message.GetUserClaimIdentity(),
                 saved ? ResourceType.LiveViewSavedSession : ResourceType.LiveView,
                 saved ? sessionId : message.ViewId,
@@ -50,7 +50,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             return;
         }
 
-        this.logger.Info(message.Connection + ": LiveView service Start(" + message.ViewId + ", " + message.SessionId + ")");
+        this.m_Logger.Info(message.Connection + ": LiveView service Start(" + message.ViewId + ", " + message.SessionId + ")");
 
         string view = null;
         bool isNew = false;
@@ -58,9 +58,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         if (saved)
         {
-            this.logger.Info(message.Connection + ": LiveView get saved session (" + sessionId + "). generating data.");
+            this.m_Logger.Info(message.Connection + ": LiveView get saved session (" + sessionId + "). generating data.");
 
-            var dataTuple = await this.dataProvider.GetSavedSession(sessionId);
+            var dataTuple = await this.m_LiveViewDataProvider.GetSavedSession(sessionId);
             EncodeView(message, dataTuple.Item1);
 
             LiveViewMessage legend = LiveViewMessage.FromJson(dataTuple.Item2);
@@ -69,17 +69,17 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             message.LegendInfo = legend.LegendInfo;
             message.DeviceInfo = devices.DeviceInfo;
 
-            this.sessionTable.StoreSession(session);
-            string bulk = await this.dataProvider.GetSavedSessionDeviceBulkData(sessionId);
+            this.m_SessionStorage.StoreSession(session);
+            string bulk = await this.m_LiveViewDataProvider.GetSavedSessionDeviceBulkData(sessionId);
 
-            var savedSession = new LiveViewSavedSession(sessionId, bulk, this.logger);
+            var savedSession = new LiveViewSavedSession(sessionId, bulk, this.m_Logger);
 
-            this.sessionTable.StoreSavedSession(savedSession);
+            this.m_SessionStorage.StoreSavedSession(savedSession);
         }
         else
         {
             LiveViewSession oldSession;
-            if (this.sessionTable.TryGetValue(sessionId, out oldSession))
+            if (this.m_SessionStorage.TryGetValue(sessionId, out oldSession))
             {
                 EncodeView(message, oldSession.View);
                 this.FilterMessageDevices(message);
@@ -94,8 +94,8 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
                 (int newSessionId, string newView, string newLegend, string newDeviceInfo) = viewType switch
                 {
-                    0 => await this.dataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType, null, null),
-                    _ => await this.dataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType, filter.ToJson(), message.ProfileId)
+                    0 => await this.m_LiveViewDataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType, null, null),
+                    _ => await this.m_LiveViewDataProvider.NewSession(message.ViewId, user, appInstance, message.MCId, viewType, filter.ToJson(), message.ProfileId)
                 };
 
                 sessionId = newSessionId;
@@ -111,14 +111,14 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 message.DeviceInfo = deviceInfo.DeviceInfo;
                 message.ViewType = viewType;
 
-                this.logger.Info(message.Connection + ": LiveView session (" + sessionId + ") created");
+                this.m_Logger.Info(message.Connection + ": LiveView session (" + sessionId + ") created");
 
                 session.LastActivity = DateTime.Now;
                 session.ShowOfflineDevices = message.OfflineDevices == 1;
                 this.FilterMessageDevices(message);
                 session.View = view;
                 session.SessionId = sessionId;
-                this.sessionTable.StoreSession(session);
+                this.m_SessionStorage.StoreSession(session);
                 isNew = true;
             }
         }
@@ -130,7 +130,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         }
 
         LiveViewSavedSession savedSessionData;
-        if (saved && this.sessionTable.TryGetSavedSession(sessionId, out savedSessionData))
+        if (saved && this.m_SessionStorage.TryGetSavedSession(sessionId, out savedSessionData))
         {
             LiveViewMessage feed = new LiveViewMessage()
             {
@@ -153,7 +153,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async Task Stop(LiveViewMessage message)
     {
-        this.logger.Info(message.Connection + ": LiveView service Stop()");
+        this.m_Logger.Info(message.Connection + ": LiveView service Stop()");
 
         bool stopped = await this.RemoveSession(message.Connection);
 
@@ -174,7 +174,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         {
             ClaimsIdentity user = message.GetUserClaimIdentity();
 
-            IEnumerable<string> addOfflineDevs = await this.injectorPositionCoordinator.StartSession(
+            IEnumerable<string> addOfflineDevs = await this.LiveViewClientPositionCoordinator.StartSession(
                 message.MCId ?? 1,
                 message.SessionId,
                 message.Filter,
@@ -182,7 +182,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 user
             );
 
-            if (this.sessionTable.TryGetValue(message.SessionId, out var session))
+            if (this.m_SessionStorage.TryGetValue(message.SessionId, out var session))
             {
                 this.LogOfflineDevices(session.WebSocket, addOfflineDevs);
             }
@@ -191,10 +191,10 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async Task<ILiveViewLandanixService> TryGetLandanixByDeviceId(string deviceId)
     {
-        int landanixId = await this.dataProvider.TryGetDeviceLandanixId(deviceId);
+        int landanixId = await this.m_LiveViewDataProvider.TryGetDeviceLandanixId(deviceId);
         if (landanixId == -1)
         {
-            this.logger.Error("TryGetLandanixByDeviceId(): failed to find device " + deviceId);
+            this.m_Logger.Error("TryGetLandanixByDeviceId(): failed to find device " + deviceId);
             return null;
         }
 

@@ -85,7 +85,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         private Guid GetHostPublicId()
         {
-            return az.CurrentHost.HostPublicId;
+            return m_HostProvider.CurrentHost.HostPublicId;
         }
 
         /// <summary>
@@ -101,22 +101,22 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// <inheritdoc/>
         public Task<IList<int>> ProcessUpdate(LiveViewPositionUpdate update)
         {
-            br.Increment("LiveView", "Positions.Updates.All", 1);
+            _telemetry.Increment("LiveView", "Positions.Updates.All", 1);
             var unknownSessions = new List<int>();
 
-            // Each pair maps a session id to the payload for that session; ids with no entry in aw
+            // Each pair maps a session id to the payload for that session; ids with no entry in m_SessionStorage
             // are returned so the caller can act on sessions this host does not hold.
-            foreach (var kvp in bq.ProcessUpdate(update))
+            foreach (var kvp in LiveViewClientPositionCoordinator.ProcessUpdate(update))
             {
-                if (aw.TryGetValue(kvp.Key, out var session))
+                if (m_SessionStorage.TryGetValue(kvp.Key, out var session))
                 {
                     session.WebSocket.Send(kvp.Value);
-                    br.Increment("LiveView", "Positions.Updates.KnownSessions", 1);
+                    _telemetry.Increment("LiveView", "Positions.Updates.KnownSessions", 1);
                 }
                 else
                 {
                     unknownSessions.Add(kvp.Key);
-                    br.Increment("LiveView", "Positions.Updates.UnknownSessions", 1);
+                    _telemetry.Increment("LiveView", "Positions.Updates.UnknownSessions", 1);
                 }
             }
 
@@ -125,25 +125,25 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         private Task PauseSessionAsync(LiveViewSession session)
         {
-            // Sessions that do not show offline devices return a completed task at once, so bq is
+            // Sessions that do not show offline devices return a completed task at once, so LiveViewClientPositionCoordinator is
             // never asked to pause them.
             if (!session.ShowOfflineDevices)
             {
                 return Task.CompletedTask;
             }
 
-            return bq.PauseSession(session.SessionId);
+            return LiveViewClientPositionCoordinator.PauseSession(session.SessionId);
         }
 
         private Task StopSessionAsync(LiveViewSession session)
         {
-            // Same rule as pausing: only sessions showing offline devices are stopped in bq.
+            // Same rule as pausing: only sessions showing offline devices are stopped in LiveViewClientPositionCoordinator.
             if (!session.ShowOfflineDevices)
             {
                 return Task.CompletedTask;
             }
 
-            return bq.StopSession(session.SessionId);
+            return LiveViewClientPositionCoordinator.StopSession(session.SessionId);
         }
 
         private void SendPayloads(IConnection connection, IEnumerable<string> payloads)

@@ -38,19 +38,19 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     {
         ArgumentNullException.ThrowIfNull(query);
 
-        _log.InfoFormat($"LiveView API query: {query}");
+        m_Logger.InfoFormat($"LiveView API query: {query}");
 
         var currentUserId = ((ClaimsIdentity?)user?.Identity)?.GetClaimValue("UserId", false);
 
-        var apiQuery = _queryParser.Parse(query);
+        var apiQuery = _IApiQueryParser.Parse(query);
 
-        var parsed = await _payloadResolver.BuildAsync(apiQuery, azureToken);
+        var parsed = await _IApiRequestBuilder.BuildAsync(apiQuery, azureToken);
         // Topic-metadata queries return straight away. No session is stored, no LANDANIX is contacted
         // and no timeout applies.
         if (parsed.Kind == TopicMetadata)
         {
             // new Guid throws if the claim is missing or is not a valid GUID.
-            var decodedTopics = _lvController.StartApiSessionForTopics(string.Join(",", parsed.TopicFields!), string.Join<int>(",", parsed.TopicIds!), new Guid(currentUserId!));
+            var decodedTopics = m_LiveViewDataProvider.StartApiSessionForTopics(string.Join(",", parsed.TopicFields!), string.Join<int>(",", parsed.TopicIds!), new Guid(currentUserId!));
             return LiveViewMessage.HandleXml(await decodedTopics);
 
         }
@@ -58,7 +58,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         var filterJson = JsonSerializer.Serialize(payload);
         if (parsed.Kind == CountDevices)
         {
-            return JsonSerializer.Serialize(new { result = await _lvController.CountDevices(filterJson, new Guid(currentUserId!)) });
+            return JsonSerializer.Serialize(new { result = await m_LiveViewDataProvider.CountDevices(filterJson, new Guid(currentUserId!)) });
         }
 
         var viewMessage = new LiveViewMessage
@@ -69,7 +69,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             State = "live",
             ViewId = -1,
             ViewVersion = -1,
-            Time = (int)(waitingTimes != null ? waitingTimes["LANDANIX_wait"] * 1000 : LiveViewConnectionSetting.ApiTimeout.TotalMilliseconds),
+            Time = (int)(waitingTimes != null ? waitingTimes["LANDANIX_wait"] * 1000 : _liveViewApiSettings.ApiTimeout.TotalMilliseconds),
             ViewName = "LV API Call",
             ViewType = 10,
             TopicList = parsed.Topics,
@@ -78,19 +78,19 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         // Every path below this point needs a user id; an absent "UserId" claim fails here with
         // InvalidOperationException before any session is created or stored.
-        var (sessionId, offlineDevices) = await _lvController.StartApiSession(filterJson, new Guid(currentUserId ?? throw new InvalidOperationException()), LiveViewServiceSetting.CurrentHost.HostPublicId, includeOffline);
+        var (sessionId, offlineDevices) = await m_LiveViewDataProvider.StartApiSession(filterJson, new Guid(currentUserId ?? throw new InvalidOperationException()), m_HostProvider.CurrentHost.HostPublicId, includeOffline);
         var session = new LiveViewSession(sessionId);
-        _sessionStore.StoreSession(session);
+        m_SessionStorage.StoreSession(session);
 
         viewMessage.SessionId = sessionId;
         if (includeOffline)
         {
             session.AddOffLineDevices(offlineDevices);
         }
-        _log.InfoFormat($"LiveView API session {sessionId} starts");
+        m_Logger.InfoFormat($"LiveView API session {sessionId} starts");
 
         var landanixCount = 0;
-        foreach (var operatorConnection in _operatorConnections)
+        foreach (var operatorConnection in _landanixServices)
         {
             try
             {
@@ -98,7 +98,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                 // below.
                 if (!IsValidLandanixSession(operatorConnection.Value))
                 {
-                    _log.Error($"LiveView service error: LANDANIX {operatorConnection.Key} not connected");
+                    m_Logger.Error($"LiveView service error: LANDANIX {operatorConnection.Key} not connected");
                     continue;
                 }
 
@@ -107,8 +107,8 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             }
             catch (IOException ex)
             {
-                _log.Error($"LiveView service error: LANDANIX {operatorConnection.Key} error");
-                _log.Error(ex);
+                m_Logger.Error($"LiveView service error: LANDANIX {operatorConnection.Key} error");
+                m_Logger.Error(ex);
             }
         }
 
@@ -123,7 +123,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             // The XDS wait defaults to the API timeout plus 10 seconds, so it outlasts the LANDANIX
             // wait in the message. With waitingTimes given, "XDS_wait" must be present or the
             // indexer throws KeyNotFoundException; {"XDS_wait": 5} gives 5000 ms.
-            var sleepInterval = (int)(waitingTimes != null ? waitingTimes["XDS_wait"] * 1000 : (LiveViewConnectionSetting.ApiTimeout.Add(TimeSpan.FromSeconds(10))).TotalMilliseconds);
+            var sleepInterval = (int)(waitingTimes != null ? waitingTimes["XDS_wait"] * 1000 : (_liveViewApiSettings.ApiTimeout.Add(TimeSpan.FromSeconds(10))).TotalMilliseconds);
             // Whichever finishes first wins: the completed ApiTask when all expected LANDANIX responses
             // arrive, otherwise the delay. On timeout, Report() returns whatever partial result
             // the session has gathered so far.
@@ -133,7 +133,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             }
             else
             {
-                _log.Error($"LiveView API session {sessionId} timed out.");
+                m_Logger.Error($"LiveView API session {sessionId} timed out.");
                 result = session.Report();
             }
         }
@@ -169,7 +169,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         if (parsed.IncludeLocaddr == true)
         {
-            result = await _locationResolver.AddAddressesAsync(result, azureToken);
+            result = await _locToAddressService.AddAddressesAsync(result, azureToken);
         }
 
         return result;
@@ -184,11 +184,11 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     /// <returns>Task.</returns>
     public async Task UpdateGeoAddressByDeviceId(Guid userId, string deviceId, LiveViewMessage message)
     {
-        var deviceDetailsTask = _lvController.GetDeviceDetails(userId, deviceId);
+        var deviceDetailsTask = m_LiveViewDataProvider.GetDeviceDetails(userId, deviceId);
         var deviceInfo = JsonNode.Parse(await deviceDetailsTask)?.AsObject();
 
-        var offlineDeviceInfo = JsonNode.Parse(await _lvController.GetOfflineDeviceInfo(userId, deviceId))?.AsObject();
-        message.DeviceInfo = await _deviceDetailsProcessor.ProcessDeviceDetails(offlineDeviceInfo, deviceInfo);
+        var offlineDeviceInfo = JsonNode.Parse(await m_LiveViewDataProvider.GetOfflineDeviceInfo(userId, deviceId))?.AsObject();
+        message.DeviceInfo = await LiveViewClientPositionCoordinator.ProcessDeviceDetails(offlineDeviceInfo, deviceInfo);
     }
 
     /// <summary>
@@ -200,7 +200,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     {
         // Only a connection that still owns a session is closed. A second Close for the same
         // connection returns false without broadcasting again.
-        if (_sessionStore.TryRemove(connection, out LiveViewSession? session))
+        if (m_SessionStorage.TryRemove(connection, out LiveViewSession? session))
         {
             var stopMsg = new LiveViewMessage() {
                 Type = "Stop",
@@ -213,15 +213,15 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
             try
             {
-                await _lvController.CloseSession(session.SessionId);
-                _log.Info($"{connection}: LiveView session {session.SessionId} closed.");
+                await m_LiveViewDataProvider.CloseSession(session.SessionId);
+                m_Logger.Info($"{connection}: LiveView session {session.SessionId} closed.");
             }
             catch (SqlException e)
             {
-                _log.Error($"{connection}: LiveView: Error closing session.");
-                _log.Error(e);
+                m_Logger.Error($"{connection}: LiveView: Error closing session.");
+                m_Logger.Error(e);
             }
-            _log.Info($"{connection}: LiveView session closed");
+            m_Logger.Info($"{connection}: LiveView session closed");
             return true;
         }
         return false;
@@ -236,7 +236,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     {
         // The store entry may already be gone; the Stop broadcast and the database close happen
         // regardless.
-        _sessionStore.TryRemove(sessionId, out _);
+        m_SessionStorage.TryRemove(sessionId, out _);
 
         var stopMsg = new LiveViewMessage() {
             Type = "Stop",
@@ -247,13 +247,13 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         try
         {
-            await _lvController.CloseSession(sessionId);
-            _log.Info($"LiveView API session {sessionId} closed.");
+            await m_LiveViewDataProvider.CloseSession(sessionId);
+            m_Logger.Info($"LiveView API session {sessionId} closed.");
         }
         catch (SqlException e)
         {
-            _log.Error("LiveView API session: Error closing session.");
-            _log.Error(e);
+            m_Logger.Error("LiveView API session: Error closing session.");
+            m_Logger.Error(e);
         }
     }
 }

@@ -25,9 +25,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         
         if (await IsAuthorized(ResourceType.AgentPermissionsConfigBundle, claimIdentity, message))
         {
-            _log.Info($"{message.Connection}: LiveView service DeleteAgentPermissionsConfigBundle()");
-            await _service.DeleteBundle(message.ProfileId, ResourceType.AgentPermissionsConfigBundle);
-            await _permissionService.DeleteResourcePermissions(message.ProfileId!.Value, ResourceType.AgentPermissionsConfigBundle);
+            m_Logger.Info($"{message.Connection}: LiveView service DeleteAgentPermissionsConfigBundle()");
+            await m_LiveViewDataProvider.DeleteBundle(message.ProfileId, ResourceType.AgentPermissionsConfigBundle);
+            await m_RoleService.DeleteResourcePermissions(message.ProfileId!.Value, ResourceType.AgentPermissionsConfigBundle);
             message.SendOkResponse();
         }
         else
@@ -42,9 +42,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         
         if (await IsAuthorized(ResourceType.LvConfigBundle, claimIdentity, message))
         {
-            _log.Info($"{message.Connection}: LiveView service DeleteLvConfigBundle()");
-            await _service.DeleteBundle(message.ProfileId, ResourceType.LvConfigBundle);
-            await _permissionService.DeleteResourcePermissions(message.ProfileId!.Value, ResourceType.LvConfigBundle);
+            m_Logger.Info($"{message.Connection}: LiveView service DeleteLvConfigBundle()");
+            await m_LiveViewDataProvider.DeleteBundle(message.ProfileId, ResourceType.LvConfigBundle);
+            await m_RoleService.DeleteResourcePermissions(message.ProfileId!.Value, ResourceType.LvConfigBundle);
             message.SendOkResponse();
         }
         else
@@ -59,9 +59,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         
         if (await IsAuthorized(ResourceType.SavedSession, claimIdentity, message))
         {
-            _log.Info($"{message.Connection}: LiveView service DeleteSavedSession({message.SavedSessionId})");
-            await _service.DeleteSavedSession(message.SavedSessionId);
-            await _permissionService.DeleteResourcePermissions(message.SavedSessionId, ResourceType.SavedSession);
+            m_Logger.Info($"{message.Connection}: LiveView service DeleteSavedSession({message.SavedSessionId})");
+            await m_LiveViewDataProvider.DeleteSavedSession(message.SavedSessionId);
+            await m_RoleService.DeleteResourcePermissions(message.SavedSessionId, ResourceType.SavedSession);
             message.SendOkResponse();
         }
         else
@@ -72,8 +72,8 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async Task DeleteBundle(LiveViewMessage message)
     {
-        _log.Info($"{message.Connection}: Shared Topics service DeleteBundle()");
-        await _service.DeleteBundle(message.BId, ResourceType.SavedSession);
+        m_Logger.Info($"{message.Connection}: Shared Topics service DeleteBundle()");
+        await m_LiveViewDataProvider.DeleteBundle(message.BId, ResourceType.SavedSession);
         message.SendOkResponse();
     }
 
@@ -83,9 +83,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         
         if (await IsAuthorized(ResourceType.LvView, claimIdentity, message))
         {
-            _log.Info($"{message.Connection}: LiveView service DeleteView({message.ViewId})");
-            await _service.DeleteView(message.ViewId);
-            await _permissionService.DeleteResourcePermissions(message.ViewId, ResourceType.LvView);
+            m_Logger.Info($"{message.Connection}: LiveView service DeleteView({message.ViewId})");
+            await m_LiveViewDataProvider.DeleteView(message.ViewId);
+            await m_RoleService.DeleteResourcePermissions(message.ViewId, ResourceType.LvView);
             message.SendOkResponse();
         }
         else
@@ -97,12 +97,12 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     private async Task DuplicateView(LiveViewMessage message)
     {
         var claimIdentity = message.GetUserClaimIdentity();
-        var isAllowedFullAccess = await _accessControlService.IsUserAllowedFeature(claimIdentity, ResourceType.LvView, message.ViewId, ["LvViewFullAccess"]);
+        var isAllowedFullAccess = await m_AccessControlService.IsUserAllowedFeature(claimIdentity, ResourceType.LvView, message.ViewId, ["LvViewFullAccess"]);
         
         if (isAllowedFullAccess && await IsAuthorized(claimIdentity, "LvViewCreateAccess"))
         {
-            _log.Info($"{message.Connection}: LiveView service DuplicateView({message.ViewId})");
-            await _service.DuplicateView(message.ViewId, message.ViewName);
+            m_Logger.Info($"{message.Connection}: LiveView service DuplicateView({message.ViewId})");
+            await m_LiveViewDataProvider.DuplicateView(message.ViewId, message.ViewName);
             message.SendOkResponse();
         }
         else
@@ -118,11 +118,11 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async Task ForwardToSession(LiveViewMessage message)
     {
-        if (_sessions.TryGetValue(message.SessionId, out var session))
+        if (m_SessionStorage.TryGetValue(message.SessionId, out var session))
         {
             if (message.Style == "dc" && session.ShowOfflineDevices)
             {
-                var dc = await _service.GetOfflineDeviceInfo(message.GetUserId(), message.DeviceId);
+                var dc = await m_LiveViewDataProvider.GetOfflineDeviceInfo(message.GetUserId(), message.DeviceId);
                 message.DeviceInfo = LiveViewMessage.FromJson(dc).DeviceInfo;
             }
 
@@ -138,8 +138,8 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         {
             var bId = GenerateGuid(message);
 
-            _log.Info($"{message.Connection}: LiveView service GetAgentPermissionsConfigBundleById()");
-            var resultJson = await _service.GetBundleById(bId, message.ProfileId, ResourceType.AgentPermissionsConfigBundle);
+            m_Logger.Info($"{message.Connection}: LiveView service GetAgentPermissionsConfigBundleById()");
+            var resultJson = await m_LiveViewDataProvider.GetBundleById(bId, message.ProfileId, ResourceType.AgentPermissionsConfigBundle);
             var msg = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(resultJson));
             
             message.AgentConfig = msg.AgentConfig;

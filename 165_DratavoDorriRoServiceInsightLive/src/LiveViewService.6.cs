@@ -27,11 +27,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     {
         public async Task GetDeviceTable(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: LiveView service GetDeviceTable()");
+            m_Logger.Info($"{message.Connection}: LiveView service GetDeviceTable()");
 
-            if (!_sessions.TryGetValue(message.Connection, out LiveViewSession session))
+            if (!m_SessionStorage.TryGetValue(message.Connection, out LiveViewSession session))
             {
-                _logger.Error($"{message.Connection}: LiveView service error: No active session");
+                m_Logger.Error($"{message.Connection}: LiveView service error: No active session");
                 message.SendInactiveResponse();
                 return;
             }
@@ -40,7 +40,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // session do this.
             session.LastActivity = DateTime.Now;
 
-            string result = await _liveViewClient.GetDeviceTable(message.SessionId, message.Sort, message.Skip, message.Take);
+            string result = await m_LiveViewDataProvider.GetDeviceTable(message.SessionId, message.Sort, message.Skip, message.Take);
 
             // The raw result is unwrapped from XML before the JSON is parsed; only the count and
             // list are copied from it.
@@ -55,10 +55,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         public async Task GetDeviceDetails(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: LiveView service GetDeviceDetails({message.DeviceId})");
-            if (!_sessions.TryGetValue(message.Connection, out LiveViewSession session))
+            m_Logger.Info($"{message.Connection}: LiveView service GetDeviceDetails({message.DeviceId})");
+            if (!m_SessionStorage.TryGetValue(message.Connection, out LiveViewSession session))
             {
-                _logger.Error($"{message.Connection}: LiveView service error: No active session");
+                m_Logger.Error($"{message.Connection}: LiveView service error: No active session");
                 message.SendInactiveResponse();
                 return;
             }
@@ -66,7 +66,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             // A saved session is used only when the session says so and a saved state can still be
             // found for its id; otherwise this falls back to the live screenshot path.
-            if (session.IsSaved && _sessions.TryGetSavedSession(session.SessionId, out LiveViewSavedSession sessionWithState))
+            if (session.IsSaved && m_SessionStorage.TryGetSavedSession(session.SessionId, out LiveViewSavedSession sessionWithState))
             {
                 await FetchAppInformationForSavedScreenshot(sessionWithState, session, message);
             }
@@ -78,10 +78,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         public async Task GetDeviceFlags(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: LiveView service GetDeviceFlags()");
-            if (!_sessions.TryGetValue(message.Connection, out LiveViewSession session))
+            m_Logger.Info($"{message.Connection}: LiveView service GetDeviceFlags()");
+            if (!m_SessionStorage.TryGetValue(message.Connection, out LiveViewSession session))
             {
-                _logger.Error($"{message.Connection}: LiveView service error: No active session");
+                m_Logger.Error($"{message.Connection}: LiveView service error: No active session");
                 message.SendInactiveResponse();
                 return;
             }
@@ -89,7 +89,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             // The 0 argument is passed through unchanged; the saved flag is true only when State
             // is exactly "saved", compared case-sensitively.
-            string flagInfo = await _liveViewClient.GetDeviceFlags(message.DeviceId, 0, message.SessionId, message.State == "saved");
+            string flagInfo = await m_LiveViewDataProvider.GetDeviceFlags(message.DeviceId, 0, message.SessionId, message.State == "saved");
             message.FlagInfo = flagInfo;
             message.SendOkResponse();
         }
@@ -97,15 +97,15 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         public async Task GetAgentPermissionsConfigBundleList(LiveViewMessage message)
         {
             // Permission is checked before anything is logged or fetched, so an unauthorized
-            // caller gets no bundle data and leaves no info log entry.
+            // caller gets no bundle data and leaves no info m_Logger entry.
             var hasPermission = await ValidatePermissionsAsync(message.GetUserClaimIdentity(),
                 new[] { "ManageAgentPermission" });
             if (hasPermission)
             {
                 var userId = GetUserIdFromClaims(message);
-                _logger.Info($"{message.Connection}: LiveView service GetAgentPermissionsConfigBundleList()");
+                m_Logger.Info($"{message.Connection}: LiveView service GetAgentPermissionsConfigBundleList()");
                 // The 12 argument is passed through unchanged to the bundle query.
-                var result = await _liveViewClient.GetBundleList(userId, 12);
+                var result = await m_LiveViewDataProvider.GetBundleList(userId, 12);
                 var handleXml = LiveViewMessage.HandleXml(result);
                 message.BundleList = JsonSerializer.Deserialize<object[]>(handleXml);
                 message.SendOkResponse();
@@ -171,8 +171,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         public async Task GetDeviceTarget(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: Shared Topics service GetDeviceTarget()");
-            string result = await _liveViewClient.GetDeviceTarget();
+            m_Logger.Info($"{message.Connection}: Shared Topics service GetDeviceTarget()");
+            string result = await m_LiveViewDataProvider.GetDeviceTarget();
             var liveViewMessage = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(result));
             message.PlatformList = liveViewMessage.PlatformList;
             message.MCList = liveViewMessage.MCList;
@@ -183,7 +183,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             var userId = message.GetUserId();
 
-            string result = await _liveViewClient.GetFilterInfo(userId, message.PlatformId, message.MCId);
+            string result = await m_LiveViewDataProvider.GetFilterInfo(userId, message.PlatformId, message.MCId);
             var liveViewMessage = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(result));
             message.DeviceGroups = liveViewMessage.DeviceGroups;
             message.Manufacturers = liveViewMessage.Manufacturers;
@@ -191,15 +191,15 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // reply still goes out ok with device groups and manufacturers filled.
             try
             {
-                var helpDeskToken = _tokenService.GenerateHelpDeskToken(message.GetUserClaimIdentity());
+                var helpDeskToken = m_ActivationTokenGenerator.GenerateHelpDeskToken(message.GetUserClaimIdentity());
                 // The token is applied to the shared building-service connection before the call,
                 // so each request overwrites whatever token an earlier request set.
-                _buildingService.Connection.ApplyToken(helpDeskToken);
-                message.Locations = await _buildingService.GetLocations();
+                m_LocationClient.Connection.ApplyToken(helpDeskToken);
+                message.Locations = await m_LocationClient.GetLocations();
             }
             catch (Exception ex)
             {
-                _logger.Error("Error while populating locations filter.", ex);
+                m_Logger.Error("Error while populating locations filter.", ex);
             }
             message.SendOkResponse();
         }
@@ -208,7 +208,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             var userId = message.GetUserId();
             var landanixQuery = JsonSerializer.Serialize(message.Filter);
-            var result = await _liveViewClient.GetDevicesByFilter(userId, message.PlatformId, message.MCId, landanixQuery);
+            var result = await m_LiveViewDataProvider.GetDevicesByFilter(userId, message.PlatformId, message.MCId, landanixQuery);
             var devices = JsonSerializer.Deserialize<List<DeviceInfo>>(result);
             message.DeviceInfoList = devices;
             message.SendOkResponse();
@@ -226,7 +226,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             var claimsIdentity = message.GetUserClaimIdentity();
             // The client is created from MCId.Value, which throws if MCId has no value, and this
             // happens before the device id and dates are checked.
-            var mobiControlClient = await _liveViewClientFactory.CreateClient(message.MCId.Value, claimsIdentity);
+            var mobiControlClient = await m_MobiControlLiveViewClientFactory.CreateClient(message.MCId.Value, claimsIdentity);
 
             string deviceId = message.DeviceId;
             string startDate = message.StartDate;

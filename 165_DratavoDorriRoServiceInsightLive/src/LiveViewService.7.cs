@@ -29,7 +29,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 // The two-second match timeout bounds regex evaluation on long hover text; a match
                 // of %( followed by anything but ) and then )% counts as a placeholder.
                 var placeholderRegex = new Regex(@"%\([^\)]*\)%", RegexOptions.None, TimeSpan.FromSeconds(2));
-                var hoverText = await liveViewDataProvider.GetHoverText(message.IconConfig, message.DeviceId);
+                var hoverText = await m_LiveViewDataProvider.GetHoverText(message.IconConfig, message.DeviceId);
 
                 // IconConfig is overwritten before the placeholder check so that both the direct
                 // reply and the forwarded JSON carry the fetched hover text rather than the
@@ -47,7 +47,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     // returned, so the client always gets an answer rather than waiting.
                     if (landanixService.IsNull())
                     {
-                        log.Error($"{message.Connection}: LANDANIX not found");
+                        m_Logger.Error($"{message.Connection}: LANDANIX not found");
                         message.SendOkResponse();
                     }
                     else
@@ -64,7 +64,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             {
                 // A reply is still sent when no active session matches SessionId; Connection is
                 // then null, so the response goes nowhere.
-                message.Connection = activeConnections.TryGetValue(message.SessionId, out var session)
+                message.Connection = m_SessionStorage.TryGetValue(message.SessionId, out var session)
                     ? session.WebSocket
                     : null;
                 message.SendOkResponse();
@@ -74,12 +74,12 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         private async Task ProcessGetTimesliceMessage(LiveViewMessage message)
         {
-            log.Info($"{message.Connection}: LiveView service GetTimeslice({message.Time})");
+            m_Logger.Info($"{message.Connection}: LiveView service GetTimeslice({message.Time})");
             LiveViewSavedSession session;
 
-            if (!activeConnections.TryGetValue(message.Connection, out var activeSession))
+            if (!m_SessionStorage.TryGetValue(message.Connection, out var activeSession))
             {
-                log.Error($"{message.Connection}: LiveView service error: No active session");
+                m_Logger.Error($"{message.Connection}: LiveView service error: No active session");
                 message.SendInactiveResponse();
                 return;
             }
@@ -89,10 +89,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             if (activeSession.IsSaved)
             {
                 // If the saved session is not found, nothing is sent and the client gets no reply.
-                if (activeConnections.TryGetSavedSession(activeSession.SessionId, out session))
+                if (m_SessionStorage.TryGetSavedSession(activeSession.SessionId, out session))
                 {
                     var time = session.GetDevicesDispTimeSlice(message.Time);
-                    var flagsSaved = await liveViewDataProvider.GetSavedSessionFlags(message.SessionId);
+                    var flagsSaved = await m_LiveViewDataProvider.GetSavedSessionFlags(message.SessionId);
 
                     message.FlagInfo = flagsSaved;
                     // The OK response goes out before the raw time-slice payload, so the client
@@ -106,7 +106,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 // Touching LastActivity keeps a live session that only requests time slices from
                 // looking idle.
                 activeSession.LastActivity = DateTime.Now;
-                var flags = await liveViewDataProvider.GetSessionFlags(message.SessionId);
+                var flags = await m_LiveViewDataProvider.GetSessionFlags(message.SessionId);
 
                 message.FlagInfo = flags;
                 message.SendOkResponse();
@@ -126,12 +126,12 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             try
             {
                 // A missing MCId falls back to 1.
-                await offlineDevicesProcessor.ProcessTimeSlice(message.MCId.GetValueOrDefault(1), session.SessionId,
+                await LiveViewClientPositionCoordinator.ProcessTimeSlice(message.MCId.GetValueOrDefault(1), session.SessionId,
                     message.Time, token);
             }
             catch (Exception e)
             {
-                log.Error("Error while processing offline devices time slice.", e);
+                m_Logger.Error("Error while processing offline devices time slice.", e);
             }
         }
 
@@ -142,13 +142,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             // System admins skip the per-view feature check; everyone else needs view or full
             // access on this specific ViewId.
-            if (await (await resourceManager.IsUserSystemAdmin(message.GetUserId())
+            if (await (await m_AccessControlService.IsUserSystemAdmin(message.GetUserId())
                     ? Task.FromResult(true)
-                    : resourceManager.IsUserAllowedFeature(identity, ResourceType.LiveView, message.ViewId,
+                    : m_AccessControlService.IsUserAllowedFeature(identity, ResourceType.LiveView, message.ViewId,
                         new[] { "LvViewAccess", "LvViewFullAccess" })))
             {
-                log.Info($"{message.Connection}: LiveView service GetViewById({message.ViewId})");
-                var view = await liveViewDataProvider.GetViewById(message.ViewId);
+                m_Logger.Info($"{message.Connection}: LiveView service GetViewById({message.ViewId})");
+                var view = await m_LiveViewDataProvider.GetViewById(message.ViewId);
 
                 TransformView(message, LiveViewMessage.HandleXml(view));
                 message.SendOkResponse();
@@ -165,7 +165,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // The user id comes from GetLvConfigUserId rather than the message's own user, unlike
             // the other handlers.
             var userId = GetLvConfigUserId(message);
-            var view = await liveViewDataProvider.GetViewByViewType(userId, message.ViewType, message.MCId);
+            var view = await m_LiveViewDataProvider.GetViewByViewType(userId, message.ViewType, message.MCId);
 
             // A null view is reported as unauthorized, not as not found.
             if (view != null)
@@ -184,15 +184,15 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             var identity = message.GetUserClaimIdentity();
 
-            if (await resourceManager.IsUserAllowedAnyFeature(identity, ResourceType.LiveViewConfiguration,
+            if (await m_AccessControlService.IsUserAllowedAnyFeature(identity, ResourceType.LiveViewConfiguration,
                     new[] { "LvConfigurationViewAccess", "LvConfigurationFullAccess" }))
             {
                 var userId = message.GetUserId();
 
-                log.Info($"{message.Connection}: LiveView service GetLvConfigBundleById()");
+                m_Logger.Info($"{message.Connection}: LiveView service GetLvConfigBundleById()");
                 // Bundle type 11 selects configuration bundles; type 10 is used for shared display
                 // topic bundles below.
-                var profileData = await liveViewDataProvider.GetBundleById(userId, message.ProfileId, 11);
+                var profileData = await m_LiveViewDataProvider.GetBundleById(userId, message.ProfileId, 11);
                 // Only the listed bundle fields are copied back; everything else on the message
                 // keeps its request values.
                 var bundleData = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(profileData));
@@ -215,13 +215,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             var identity = message.GetUserClaimIdentity();
 
-            if (await resourceManager.IsUserAllowedAnyFeature(identity, ResourceType.LiveViewConfiguration,
+            if (await m_AccessControlService.IsUserAllowedAnyFeature(identity, ResourceType.LiveViewConfiguration,
                     new[] { "LvConfigurationViewAccess", "LvConfigurationFullAccess" }))
             {
                 var userId = message.GetUserId();
 
-                log.Info($"{message.Connection}: LiveView service GetLvConfigBundleList()");
-                var bundleJson = await liveViewDataProvider.GetBundleList(userId, 11);
+                m_Logger.Info($"{message.Connection}: LiveView service GetLvConfigBundleList()");
+                var bundleJson = await m_LiveViewDataProvider.GetBundleList(userId, 11);
                 var cleaned = LiveViewMessage.HandleXml(bundleJson);
 
                 message.BundleList = JsonSerializer.Deserialize<object[]>(cleaned);
@@ -236,8 +236,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         async Task ProcessGetLvDefaultTopicInfoMessage(LiveViewMessage message)
         {
-            log.Info($"{message.Connection}: LiveView service GetLVDefaultTopicInfo");
-            var jsonString = await liveViewDataProvider.GetLvDefaultTopicInfo();
+            m_Logger.Info($"{message.Connection}: LiveView service GetLVDefaultTopicInfo");
+            var jsonString = await m_LiveViewDataProvider.GetLvDefaultTopicInfo();
             var defaultConfig = JsonSerializer.Deserialize<DefaultConfig>(jsonString);
 
             // Throws if the stored default info lacks a Config section, since Deserialize may
@@ -252,8 +252,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             var userId = message.GetUserId();
 
-            log.Info($"{message.Connection}: Shared Topics service GetBundleList()");
-            var bundleJson = await liveViewDataProvider.GetBundleList(userId, 10);
+            m_Logger.Info($"{message.Connection}: Shared Topics service GetBundleList()");
+            var bundleJson = await m_LiveViewDataProvider.GetBundleList(userId, 10);
             var cleanedJson = LiveViewMessage.HandleXml(bundleJson);
 
             // Elements are kept as raw JsonElement so bundles pass through unchanged apart from
@@ -288,10 +288,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             var userId = message.GetUserId();
 
-            log.Info($"{message.Connection}: Shared Topics service GetBundleById()");
+            m_Logger.Info($"{message.Connection}: Shared Topics service GetBundleById()");
             // BId, not ProfileId, identifies topic bundles; BVer is copied as well so the client
             // receives the bundle version.
-            var profileData = await liveViewDataProvider.GetBundleById(userId, message.BId, 10);
+            var profileData = await m_LiveViewDataProvider.GetBundleById(userId, message.BId, 10);
             var topicBundleData = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(profileData));
 
             message.ProfileConfig = topicBundleData.ProfileConfig;

@@ -36,12 +36,12 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             try
             {
-                var savedSessionWindowGap = await _configuration.GetDefaultSaveSessionWindow();
+                var savedSessionWindowGap = await _liveViewApiSettings.GetDefaultSaveSessionWindow();
                 return savedSessionWindowGap > 0 ? savedSessionWindowGap : 480;
             }
             catch (Exception ex)
             {
-                _log.Error("Error while attempting to fetch the default save session window size", ex);
+                m_Logger.Error("Error while attempting to fetch the default save session window size", ex);
                 return 480;
             }
         }
@@ -56,14 +56,14 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         {
             if (message.Mode == "req")
             {
-                _log.Info($"{message.Connection}: LiveView service GetXtSchema()");
+                m_Logger.Info($"{message.Connection}: LiveView service GetXtSchema()");
                 // The session id must be set before serializing, since the LANDANIX reply is matched
                 // back by it.
                 message.SessionId = GetSession(message);
                 var liveViewLandanixService = await GetLiveViewLandanixServiceOrNull(message.DeviceId);
                 if (liveViewLandanixService.IsNull())
                 {
-                    _log.Error($"{message.Connection}: LANDANIX not found");
+                    m_Logger.Error($"{message.Connection}: LANDANIX not found");
                     message.SendResponse("Device not found");
                     return;
                 }
@@ -86,7 +86,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// </summary>
         public async Task RequestAgentInfo(LiveViewMessage message, LiveViewSession session)
         {
-            var deviceDetails = await _deviceService.GetDeviceDetails(message.GetUserId(), message.DeviceId);
+            var deviceDetails = await m_LiveViewDataProvider.GetDeviceDetails(message.GetUserId(), message.DeviceId);
             if (string.IsNullOrEmpty(deviceDetails) || deviceDetails == "{}")
             {
                 message.SendUnauthorizedResponse();
@@ -121,7 +121,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             if (!string.IsNullOrEmpty( liveViewSavedSessionData ))
             {
                 var responseData = JsonNode.Parse(liveViewSavedSessionData);
-                var deviceDetails = await _deviceService.GetDeviceDetails(message.GetUserId(), message.DeviceId);
+                var deviceDetails = await m_LiveViewDataProvider.GetDeviceDetails(message.GetUserId(), message.DeviceId);
                 if (string.IsNullOrEmpty(deviceDetails) || deviceDetails == "{}")
                 {
                     message.SendUnauthorizedResponse();
@@ -157,7 +157,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// </summary>
         private async Task<bool> PermittedForMessage(ClaimsIdentity userClaims, LiveViewMessage message, ResourceType resourceType)
         {
-            if (await _accessControlService.IsUserSystemAdmin(message.GetUserId()))
+            if (await m_AccessControlService.IsUserSystemAdmin(message.GetUserId()))
             {
                 return true;
             }
@@ -166,18 +166,18 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             {
                 ResourceType.LiveView => message.ViewId == 0
                     ? await ValidateGroupPermission(userClaims, "LvViewCreateAccess")
-                    : await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveView, message.ViewId, new[] { "LvViewFullAccess" }),
+                    : await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveView, message.ViewId, new[] { "LvViewFullAccess" }),
                 ResourceType.LiveViewSavedSession => message.SavedSessionId == 0
                     ? await ValidateGroupPermission(userClaims, "LvSavedSessionCreateAccess")
-                    : await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewSavedSession, message.SavedSessionId, new[] { "LvSavedSessionFullAccess" }),
+                    : await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewSavedSession, message.SavedSessionId, new[] { "LvSavedSessionFullAccess" }),
                 ResourceType.LiveViewConfiguration => (message.ProfileId is null or 0)
                     ? await ValidateGroupPermission(userClaims, "LvConfigurationCreateAccess")
-                    : await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewConfiguration, message.ProfileId.Value, new[] { "LvConfigurationFullAccess" }),
+                    : await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewConfiguration, message.ProfileId.Value, new[] { "LvConfigurationFullAccess" }),
                 ResourceType.LiveViewAgentPermissionConfiguration =>
                     await ValidateGroupPermission(userClaims, "ManageAgentPermission")
                     && (message.ProfileId is null or 0
                         ? await ValidateGroupPermission(userClaims, "CreateAgentPermissionConfiguration")
-                        : await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewAgentPermissionConfiguration, message.ProfileId.Value, new[] { "AgentPermissionConfigurationFullAccess" })),
+                        : await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewAgentPermissionConfiguration, message.ProfileId.Value, new[] { "AgentPermissionConfigurationFullAccess" })),
                 _ => false
             };
         }
@@ -189,7 +189,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// </summary>
         private async Task<bool> PermittedForExistingResource(ClaimsIdentity userClaims, LiveViewMessage message, ResourceType resourceType)
         {
-            if (await _accessControlService.IsUserSystemAdmin(GetUserIdFromMessage(message)))
+            if (await m_AccessControlService.IsUserSystemAdmin(GetUserIdFromMessage(message)))
             {
                 return true;
             }
@@ -197,14 +197,14 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             return resourceType switch
             {
                 ResourceType.LiveView =>
-                    await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveView, message.ViewId, new[] { "LvViewFullAccess" }),
+                    await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveView, message.ViewId, new[] { "LvViewFullAccess" }),
                 ResourceType.LiveViewSavedSession =>
-                    await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewSavedSession, message.SavedSessionId, new[] { "LvSavedSessionFullAccess" }),
+                    await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewSavedSession, message.SavedSessionId, new[] { "LvSavedSessionFullAccess" }),
                 ResourceType.LiveViewConfiguration =>
-                    await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewConfiguration, message.ProfileId.Value, new[] { "LvConfigurationFullAccess" }),
+                    await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewConfiguration, message.ProfileId.Value, new[] { "LvConfigurationFullAccess" }),
                 ResourceType.LiveViewAgentPermissionConfiguration =>
                     await ValidateGroupPermission(userClaims, "ManageAgentPermission")
-                    && await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewAgentPermissionConfiguration, message.ProfileId.Value, new[] { "AgentPermissionConfigurationFullAccess" }),
+                    && await m_AccessControlService.IsUserAllowedFeature(userClaims, ResourceType.LiveViewAgentPermissionConfiguration, message.ProfileId.Value, new[] { "AgentPermissionConfigurationFullAccess" }),
                 _ => false
             };
         }

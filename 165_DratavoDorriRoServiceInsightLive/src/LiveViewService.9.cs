@@ -27,7 +27,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     /// </summary>
     internal sealed partial class LiveViewService : IProtocolHandler, ILiveViewService, ILiveViewXdsService, ILiveViewIndoorService
     {
-        public async Task<bool> IsUserAllowed(ClaimsIdentity userClaims, string[] permissions) => await _securityService.IsUserAllowed(userClaims, permissions);
+        public async Task<bool> IsUserAllowed(ClaimsIdentity userClaims, string[] permissions) => await m_AccessControlService.IsUserAllowed(userClaims, permissions);
 
         /// <summary>
         /// The method is async void, so the caller gets no task to observe. Every exception must
@@ -35,22 +35,22 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// </summary>
         public async void Shutdown()
         {
-            _logger.Info($"Service app is shutting down.");
+            m_Logger.Info($"Service app is shutting down.");
             try
             {
                 var hostSessionId = GetCurrentProcessSessionId();
 
-                await _liveViewSessionMongoHandlerClient.CloseHostSessions(hostSessionId);
+                await m_LiveViewDataProvider.CloseHostSessions(hostSessionId);
             }
             catch (Exception ex)
             {
-                _logger.Error($"Error while shutting down sessions.", ex);
+                m_Logger.Error($"Error while shutting down sessions.", ex);
                 // Returning here means the completion message is logged only when host sessions
                 // closed without error.
                 return;
             }
 
-            _logger.Info("Service app has been shut down.");
+            m_Logger.Info("Service app has been shut down.");
         }
 
         private async Task<Task> RunSpeedTest(LiveViewMessage message)
@@ -63,9 +63,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
                 if (landanixService.IsNull())
                 {
-                    _logger.Error($"{message.Connection}: LANDANIX not found");
+                    m_Logger.Error($"{message.Connection}: LANDANIX not found");
                     // The caller still gets an OK reply, and the missing LANDANIX shows only in the
-                    // log.
+                    // m_Logger.
                     message.SendOkResponse();
                     return Task.CompletedTask;
                 }
@@ -81,7 +81,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
                 landanixService.Process(message.ToJson());
             }
-            else if (message.Mode == "resp" && _sessions.TryGetValue(message.SessionId, out var session))
+            else if (message.Mode == "resp" && m_SessionStorage.TryGetValue(message.SessionId, out var session))
             {
                 session.WebSocket.Send(message);
             }
@@ -94,22 +94,22 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             try
             {
                 // A session ID with no live session is ignored without logging.
-                if (_sessions.TryGetValue(sessionId, out var session))
+                if (m_SessionStorage.TryGetValue(sessionId, out var session))
                 {
                     await ResumeIndoorPositionSession(session);
                 }
             }
             catch (Exception ex)
             {
-                _logger.Error($"Error while resuming indoor sessions.", ex);
+                m_Logger.Error($"Error while resuming indoor sessions.", ex);
             }
         }
 
         private async Task SessionPause(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: LiveView service Pause()");
+            m_Logger.Info($"{message.Connection}: LiveView service Pause()");
 
-            if (_sessions.TryGetValue(message.Connection, out var session))
+            if (m_SessionStorage.TryGetValue(message.Connection, out var session))
             {
                 session.LastActivity = DateTime.Now;
             }
@@ -121,15 +121,15 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         public async Task Process(LiveViewMessage message)
         {
-            if (_messageHandlers.TryGetValue(message.Type, out var handler))
+            if (m_Routes.TryGetValue(message.Type, out var handler))
             {
                 try
                 {
-                    // Only message types listed in _authenticatedMessageTypes need the
+                    // Only message types listed in m_LandanixServices need the
                     // ManageSharedTopicAccess permission. All other types with a registered
                     // handler run without a permission check here.
-                    var isHandlerAuthorized = !_authenticatedMessageTypes.Contains(message.Type) ||
-                                              await _securityService.IsUserAllowed(message.GetUserClaimIdentity(), new[] { "ManageSharedTopicAccess" });
+                    var isHandlerAuthorized = !m_LandanixServices.Contains(message.Type) ||
+                                              await m_AccessControlService.IsUserAllowed(message.GetUserClaimIdentity(), new[] { "ManageSharedTopicAccess" });
 
                     if (!isHandlerAuthorized)
                     {
@@ -140,8 +140,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 }
                 catch (Exception e)
                 {
-                    _logger.Error($"LiveView: Error processing message {message.Type} on connection {message.Connection}");
-                    _logger.Error(e);
+                    m_Logger.Error($"LiveView: Error processing message {message.Type} on connection {message.Connection}");
+                    m_Logger.Error(e);
 
                     // An error reply goes back only for requests on a known connection. Other
                     // failures are only logged.
@@ -155,7 +155,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             {
                 // Types with no registered handler are passed unchanged to the data provider, with
                 // no permission check at this level.
-                await _dataProvider.Process(message);
+                await _liveViewMessageHandler.Process(message);
             }
         }
 
@@ -178,7 +178,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             {
                 var deviceIds = message.DeviceIds ?? Array.Empty<string>();
 
-                IMobiControlLocationClient locator = await mcLocClientFactory.CreateSystemClient(message.MCId.GetValueOrDefault());
+                IMobiControlLocationClient locator = await m_LocationClientFactory.CreateSystemClient(message.MCId.GetValueOrDefault());
 
                 await locator.Locate(deviceIds, message.SessionId);
             }
@@ -192,8 +192,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             if (hasAccess)
             {
-                _logger.Info($"{message.Connection}: LiveView service RenameView({message.ViewId}, {message.ViewName})");
-                await _liveViewSessionMongoHandlerClient.RenameView(message.ViewId, message.ViewName, message.IsSession);
+                m_Logger.Info($"{message.Connection}: LiveView service RenameView({message.ViewId}, {message.ViewName})");
+                await m_LiveViewDataProvider.RenameView(message.ViewId, message.ViewName, message.IsSession);
                 
                 message.SendOkResponse();
             }
@@ -205,9 +205,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         private async Task SessionResume(LiveViewMessage message)
         {
-            _logger.Info($"{message.Connection}: LiveView service Resume()");
+            m_Logger.Info($"{message.Connection}: LiveView service Resume()");
             
-            if (_sessions.TryGetValue(message.Connection, out var session))
+            if (m_SessionStorage.TryGetValue(message.Connection, out var session))
             {
                 session.LastActivity = DateTime.Now;
             }
@@ -216,7 +216,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             // Flags are loaded before the OK reply so that the reply carries them. The session
             // state is sent after the reply, and offline devices are resumed last.
-            var sessionFlags = await _liveViewSessionMongoHandlerClient.GetSessionFlags(message.SessionId);
+            var sessionFlags = await m_LiveViewDataProvider.GetSessionFlags(message.SessionId);
             message.FlagInfo = sessionFlags;
             
             message.SendOkResponse();
@@ -234,11 +234,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 return;
             }
 
-            var offlineDeviceIds = await _liveViewSessionMongoHandlerClient.GetOfflineDeviceIds(liveViewSession.SessionId);
+            var offlineDeviceIds = await m_LiveViewDataProvider.GetOfflineDeviceIds(liveViewSession.SessionId);
 
             // Only the IDs that the location service reports as resumed are sent to the socket.
             // This can be fewer than the stored offline IDs.
-            var resumedDeviceIds = await _liveViewLocationService.ResumeSession(liveViewSession.SessionId, offlineDeviceIds);
+            var resumedDeviceIds = await LiveViewClientPositionCoordinator.ResumeSession(liveViewSession.SessionId, offlineDeviceIds);
 
             SendResumedDevices(liveViewSession.WebSocket, resumedDeviceIds);
         }

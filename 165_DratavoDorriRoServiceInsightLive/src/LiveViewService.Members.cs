@@ -24,66 +24,11 @@ using Landanix.Contracts;
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds;
 
 /// <summary>
-/// Names the .3-.12 pieces use for members the main file holds under other names, and the few
+/// Names the .3-.12 pieces use for methods the main file holds under other names, and the few
 /// helpers they call that no piece holds.
 /// </summary>
 internal sealed partial class LiveViewService
 {
-    private ILog _log => m_Logger;
-    private ILog _logger => m_Logger;
-    private ILog log => m_Logger;
-    private ILog logger => m_Logger;
-
-    private ILiveViewSessionStorage _sessions => m_SessionStorage;
-    private ILiveViewSessionStorage sessionTable => m_SessionStorage;
-    private ILiveViewSessionStorage _sessionStore => m_SessionStorage;
-    private ILiveViewSessionStorage _liveViewSessions => m_SessionStorage;
-    private ILiveViewSessionStorage activeConnections => m_SessionStorage;
-    private ILiveViewSessionStorage aw => m_SessionStorage;
-
-    private ILiveViewDataProvider _lvController => m_LiveViewDataProvider;
-    private ILiveViewDataProvider _service => m_LiveViewDataProvider;
-    private ILiveViewDataProvider _liveViewClient => m_LiveViewDataProvider;
-    private ILiveViewDataProvider liveViewDataProvider => m_LiveViewDataProvider;
-    private ILiveViewDataProvider dataProvider => m_LiveViewDataProvider;
-    private ILiveViewDataProvider _liveViewDataProvider => m_LiveViewDataProvider;
-    private ILiveViewDataProvider _securityLiveViewService => m_LiveViewDataProvider;
-    private ILiveViewDataProvider _liveViewSessionMongoHandlerClient => m_LiveViewDataProvider;
-    private ILiveViewDataProvider _deviceService => m_LiveViewDataProvider;
-    private ILiveViewMessageHandler _dataProvider => _liveViewMessageHandler;
-
-    private IAccessControlService _accessControlService => m_AccessControlService;
-    private IAccessControlService liveViewAccessControlService => m_AccessControlService;
-    private IAccessControlService resourceManager => m_AccessControlService;
-    private IAccessControlService _securityService => m_AccessControlService;
-    private IXSightRoleService _roleService => m_RoleService;
-    private IXSightRoleService _accessControlProvider => m_RoleService;
-    private IXSightRoleService _permissionService => m_RoleService;
-
-    private IReadOnlyHostProvider az => m_HostProvider;
-    private IReadOnlyHostProvider LiveViewServiceSetting => m_HostProvider;
-    private IReadOnlyHostProvider _liveViewXdsService => m_HostProvider;
-    private IXdsServiceClient _xdsConnectionService => m_XdsServiceClient;
-    private ITelemetryPublisher br => _telemetry;
-
-    private IPositionCoordinator bq => LiveViewClientPositionCoordinator;
-    private IPositionCoordinator _positionCoordinator => LiveViewClientPositionCoordinator;
-    private IPositionCoordinator injectorPositionCoordinator => LiveViewClientPositionCoordinator;
-    private IPositionCoordinator offlineDevicesProcessor => LiveViewClientPositionCoordinator;
-    private IPositionCoordinator _liveViewLocationService => LiveViewClientPositionCoordinator;
-    private IPositionCoordinator _deviceDetailsProcessor => LiveViewClientPositionCoordinator;
-    private IMobiControlLocationClientFactory mcLocClientFactory => m_LocationClientFactory;
-
-    private IApiQueryParser _queryParser => _IApiQueryParser;
-    private IApiRequestBuilder _payloadResolver => _IApiRequestBuilder;
-    private ILocToAddressService _locationResolver => _locToAddressService;
-    private LiveViewApiSettings LiveViewConnectionSetting => _liveViewApiSettings;
-
-    private IDictionary<int, ILiveViewLandanixService> _operatorConnections => _landanixServices;
-    private Dictionary<string, Func<LiveViewMessage, Task>> _messageHandlers => m_Routes;
-    // The shared-topic message types are the ones that need the shared-topic permission.
-    private List<string> _authenticatedMessageTypes => m_LandanixServices;
-
     // Shared-topic bundle messages go to their handler by type.
     private Task GetXdsApiAsync(LiveViewMessage message) => message.Type switch
     {
@@ -160,12 +105,6 @@ internal sealed partial class LiveViewService
     private static void EncodeView(LiveViewMessage message, string view) => ApplyViewSettings(message, view);
     private static void TransformView(LiveViewMessage message, string view) => ApplyViewSettings(message, view);
     private static void CopyPropertiesToMessage(LiveViewMessage target, LiveViewMessage source) => ApplyViewSettings(target, source);
-
-    private IMobiControlLiveViewClientFactory _liveViewClientFactory => m_MobiControlLiveViewClientFactory;
-    private ITokenGenerator _tokenService => m_ActivationTokenGenerator;
-    private ILocationClient _buildingService => m_LocationClient;
-    private LiveViewApiSettings _configuration => _liveViewApiSettings;
-    private ILiveViewSessionStorage LiveViewSessionStorage => m_SessionStorage;
 
     // Requests forwarded to a device's LANDANIX server, by the id its reply carries back.
     private readonly ConcurrentDictionary<int, LiveViewSession> _webSocketByConnectionId = new();

@@ -536,12 +536,12 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async Task RemoveSession(int sessionId)
     {
-        if (!LiveViewSessionStorage.TryGetKey(sessionId, out var conn))
+        if (!m_SessionStorage.TryGetKey(sessionId, out var conn))
         {
             return;
         }
 
-        LiveViewSessionStorage.TryGetValue(conn, out var session);
+        m_SessionStorage.TryGetValue(conn, out var session);
 
         if (session is not null)
         {
