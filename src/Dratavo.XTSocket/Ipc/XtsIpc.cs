@@ -171,23 +171,10 @@ internal sealed class XtsIpc : Interfaces.Ipc
         var info = new Newtonsoft.Json.Linq.JObject();
         foreach (var (key, response) in data)
         {
-            info[key] = response.value is null ? null : ToToken(response.value);
+            info[key] = response.value is null ? null : Newtonsoft.Json.Linq.JToken.FromObject(response.GetValue());
         }
 
         return new XTSResponse { key = "info", value = info.ToString(Newtonsoft.Json.Formatting.None), status = XTSStatus.XTS_STATUS_OK };
-    }
-
-    // A value is a string as it is or any other value as JSON (see XTSResponse).
-    private static Newtonsoft.Json.Linq.JToken ToToken(string value)
-    {
-        try
-        {
-            return Newtonsoft.Json.Linq.JToken.Parse(value);
-        }
-        catch (Newtonsoft.Json.JsonReaderException)
-        {
-            return value;
-        }
     }
 
     public bool IsConnected() => _connected;
