@@ -90,7 +90,9 @@ public class LocationServerCommTests
         clientServices.AddInMemoryCache();
         clientServices.AddLocationServiceClient(config, ServerType.Primary);
         clientServices.AddSingleton<IServiceInstanceRepository>(repository);
-        await using var clientProvider = clientServices.BuildServiceProvider();
+        // Not disposed: the client's disconnect handler (async void) can still run after the server stops and waits on
+        // the client's semaphore, which disposing the provider would dispose under it.
+        var clientProvider = clientServices.BuildServiceProvider();
         var client = clientProvider.GetRequiredService<ILocationServiceClient>();
         var clientHost = clientProvider.GetServices<IHostedService>().Single();
 
