@@ -24,7 +24,7 @@ public static class AgentServiceDependencies
             services.AddInMemoryCache();
             services.AddDatabaseAccess();
             services.AddSingleton<IServerDiscoverer, LandanixServerDiscoverer>();
-            services.AddLocationServiceClient(config);
+            services.AddLocationServiceClient(config, null);
             services.AddSingleton(TimeProvider.System);
 
             services.Configure<LocationInspectorConfiguration>(config.GetSection("LocationInspector"));

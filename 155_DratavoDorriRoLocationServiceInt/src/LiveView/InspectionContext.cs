@@ -102,7 +102,7 @@ internal static class InspectionContextExtensions
         // exit position in play rather than dropping it as inactive. Callers should pass the exit
         // time from GetUtcNow(), so that a custom TimeProvider in tests also controls this
         // timestamp.
-        return new LiveViewIndoorPosition(context.Device.Id, time, 0d, 0d, false, context.DeviceId, context.McInstanceId)
+        return new LiveViewIndoorPosition(context.Device.Id, time, 0d, 0d, false, context.DeviceId, context.McInstanceId, context.FloorId, Framework.Contracts.DataProviders.DataProviderType.None)
         {
             IsActive = true
         };

@@ -126,7 +126,7 @@ namespace Dratavo.DorriRo.LocationService.Integration.AgentService.LiveView
             if (!_started)
             {
                 _logger.LogWarning("Session not started, will ignore update request. Session {SessionId}.", _sessionId);
-                return new UpdateResult(isDataIgnorable: true);
+                return new UpdateResult(null, null, IsActive: true);
             }
 
             // Positions from another floor are pinned to the session floor and marked untracked,
@@ -145,7 +145,7 @@ namespace Dratavo.DorriRo.LocationService.Integration.AgentService.LiveView
                     "Old position received for {DeviceId}, will ignore it. Session: {SessionId}",
                     position.McDeviceId,
                     _sessionId);
-                return new UpdateResult(isDataIgnorable: true);
+                return new UpdateResult(null, null, IsActive: true);
             }
             
             // statusChange is true only when the tracked flag flips: entering after an untracked
@@ -719,7 +719,7 @@ namespace Dratavo.DorriRo.LocationService.Integration.AgentService.LiveView
             }
             
             // A filtered-out device gets no position lookup unless the style is historical.
-            if (context.Style.TimeStyle != LiveViewTimeStyle.Historical && context.Device.FilteredOut)
+            if (context.Style.TimeStyle != LiveViewTimeStyle.AllRecords && context.Device.FilteredOut)
             {
                 return;
             }
@@ -753,7 +753,7 @@ namespace Dratavo.DorriRo.LocationService.Integration.AgentService.LiveView
                     "WindowSize was not defined in the device feed, using default value.");
             }
 
-            if (context.Style.TimeStyle == LiveViewTimeStyle.Historical)
+            if (context.Style.TimeStyle == LiveViewTimeStyle.AllRecords)
             {
                 await _historyProvider.FillMultipleHistoricalPositions(context);    
             }

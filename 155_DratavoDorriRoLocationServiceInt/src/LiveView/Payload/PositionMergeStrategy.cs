@@ -50,7 +50,7 @@ internal class PositionMergeStrategy : PositionUpdateStrategy
             // On equal times the indoor entry wins, being taken first.
             if (deviceTime < indoorTime)
             {
-                isMoving = deviceEnumerator.Current.IsOutdoorExitEvent() == false;
+                isMoving = Framework.Core.LiveView.LiveViewPayload.IsOutdoorExitEvent(deviceEnumerator.Current) == false;
                 // A skipped device entry (tracked and moving) is stood in for by the held indoor
                 // entry, stamped with the device entry's time.
                 if (!AddDevicePosition(elements, deviceEnumerator.Current, isMoving, isTracked) && delayedIndoorPosition != null)

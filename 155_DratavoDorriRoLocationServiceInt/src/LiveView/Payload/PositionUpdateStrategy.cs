@@ -51,7 +51,7 @@ internal abstract class PositionUpdateStrategy
 
         // Past views merge when no floor filter is set or history exists; everything else is
         // replaced.
-        if (context.Style.TimeStyle == LiveViewTimeStyle.Past && (context.FloorId == Guid.Empty || context.HistoricalPositions is { Count: > 0 }))
+        if (context.Style.TimeStyle == LiveViewTimeStyle.Specified && (context.FloorId == Guid.Empty || context.HistoricalPositions is { Count: > 0 }))
         {
             return new PositionMergeStrategy(context);
         }
