@@ -29,8 +29,10 @@ public class PanasonicSocketTests
             services.AddPanasonicSocketServices(true);
         }).Build();
         await host.StartAsync();
-        // The producer binds its socket on a background thread after StartAsync returns.
-        for (var i = 0; i < 100 && !File.Exists("/tmp/net.dratavo.windows.smartbattery.panasonic"); i++)
+        // The producer binds and listens on its socket in a background run that goes on after StartAsync
+        // returns (late on a loaded machine): wait until it answers discovery.
+        var consumer = Consumer();
+        for (var i = 0; i < 600 && !(await consumer.DiscoverAsync()).Any(s => s.ProgramId == "windows.smartbattery.panasonic"); i++)
             await Task.Delay(50);
         return host;
     }

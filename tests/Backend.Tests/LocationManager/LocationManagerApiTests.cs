@@ -32,6 +32,8 @@ namespace Backend.Tests.LocationManager;
 /// registrations (016's AddIndoorLocation, the vendor adapters); the location database's
 /// repositories, which need SQL Server, are an in-memory store.
 /// </summary>
+// Its host reads the process-wide feature toggles (anti-forgery, content security policy) that other tests set.
+[Collection(Backend.Tests.SystemManagement.SystemServiceCollection.Name)]
 public sealed class LocationManagerApiTests : IDisposable
 {
     private readonly Dictionary<Guid, object> _stored = new();

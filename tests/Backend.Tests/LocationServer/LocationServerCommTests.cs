@@ -22,8 +22,13 @@ using Xunit;
 
 namespace Backend.Tests.LocationServer;
 
+// The test registers its live-view service in ServiceChannelFactory's process-wide registry, which other
+// tests' services (e.g. Insight's LiveViewService) replace when built in parallel: it runs alone.
+[Collection(Name)]
 public class LocationServerCommTests
 {
+    internal const string Name = "Location server comm";
+
     // Fake of the ServiceInstances table: one primary server on loopback.
     private sealed class FakeServiceInstances(int port) : IServiceInstanceRepository
     {
@@ -158,3 +163,6 @@ public class LocationServerCommTests
         }
     }
 }
+
+[CollectionDefinition(LocationServerCommTests.Name, DisableParallelization = true)]
+public class LocationServerCommCollection;

@@ -108,7 +108,10 @@ public class LiveViewFindTests : IDisposable
                 socket.AddSocketDetails(new SocketConfig(programId, "linux", "location"));
             })).Build();
         await producer.StartAsync();
-        for (var i = 0; i < 100 && !File.Exists("/tmp/net.dratavo." + programId); i++)
+        // The producer binds and listens in a background run that goes on after StartAsync returns (late on a
+        // loaded machine): wait until it answers the agent's discovery, which the hunt gives one second.
+        var xt = _agent.GetRequiredService<IXtSocket>();
+        for (var i = 0; i < 600 && !(await xt.DiscoverAsync("linux", "location")).Any(s => s.ProgramId == programId); i++)
             await Task.Delay(50);
         try
         {

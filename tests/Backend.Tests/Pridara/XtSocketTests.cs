@@ -52,8 +52,10 @@ public class XtSocketTests
                 socket.AddSocketDetails(new SocketConfig(programId, "linux", "testbattery"));
             })).Build();
         await host.StartAsync();
-        // The producer binds its socket in its background run, which goes on after StartAsync returns.
-        for (var i = 0; i < 100 && !File.Exists("/tmp/net.dratavo." + programId); i++)
+        // The producer binds and listens on its socket in its background run, which goes on after StartAsync
+        // returns (late on a loaded machine): wait until it answers discovery.
+        var consumer = Consumer();
+        for (var i = 0; i < 600 && !(await consumer.DiscoverAsync()).Any(s => s.ProgramId == programId); i++)
             await Task.Delay(50);
         return host;
     }

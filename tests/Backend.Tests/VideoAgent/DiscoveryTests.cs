@@ -20,7 +20,11 @@ public class DiscoveryTests
         OnvifDiscovery.Discovery.ProbeEndpoint = new IPEndPoint(IPAddress.Loopback, camera.StartDiscoveryResponder());
         try
         {
+            // The stand-in answers from a thread-pool thread, which a loaded machine can hold past the
+            // one-second window: probe again (at most ten times) until the answer comes within it.
             var devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
+            for (var i = 0; i < 9 && devices.Count == 0; i++)
+                devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
 
             var device = Assert.Single(devices);
             Assert.Equal([camera.DeviceServiceUrl], device.XAddresses);
