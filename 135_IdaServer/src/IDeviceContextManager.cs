@@ -10,7 +10,7 @@ namespace Ida.Server
     {
         void Cleanup(ICommConnection connection);
 
-        Task RegisterDevice(DeviceContext context, bool configRequest, int? timeZone = null);
+        Task RegisterDevice(DeviceContext context, bool configRequest = false, int? timeZone = null);
 
         DeviceContext GetContext(string deviceId);
 

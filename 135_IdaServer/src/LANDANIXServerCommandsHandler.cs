@@ -3,7 +3,6 @@ using Ida.Server.McDsServiceClient;
 using Ida.Server.McMessages;
 using Ida.Server.Services;
 using Ida.Server.Utils;
-using McServerApi;
 using Microsoft.Extensions.Logging;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes;

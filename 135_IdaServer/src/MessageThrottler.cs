@@ -61,7 +61,7 @@ namespace Ida.Server
             }
         }
 
-        public static async Task<IDisposable> WaitAsync(CancellationToken cancellationToken)
+        public static async Task<IDisposable> WaitAsync(CancellationToken cancellationToken = default)
         {
             var throttler = Instance;
             var semaphore = throttler?._semaphore;

@@ -23,6 +23,7 @@ using log4net;
 using Ida.Server.Common;
 using Ida.Server.Utils;
 using Ida.Server.Logging;
+using FileLogWriter = Ida.Server.Logging.FileLogWriter;
 using Ida.Server.McMessages;
 using Ida.Server.McDsServiceClient;
 

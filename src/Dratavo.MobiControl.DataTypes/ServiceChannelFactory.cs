@@ -63,6 +63,16 @@ namespace Dratavo.MobiControl.DataTypes
         }
 
         /// <summary>
+        /// The form the device servers call; the channel is the same for every kind of peer the
+        /// flags name, so they choose nothing here.
+        /// </summary>
+        public static T CreateChannel<T>(ICommConnection connection, bool isStandAlone, bool isLog, bool isXds, bool useKeepAlive)
+            where T : class
+        {
+            return connection.CreateChannel<T>();
+        }
+
+        /// <summary>
         /// Makes <paramref name="service"/> answer the calls peers make through channels of
         /// <typeparamref name="T"/>, under the interface's simple and full names.
         /// </summary>

@@ -12,9 +12,9 @@ namespace Dratavo.DorriRo.Framework.Security.Models
 
         string BaseUri { get; }
 
-        int PortNumber { get; }
+        int PortNumber { get; set; }
 
-        string CertificatePath { get; }
+        string CertificatePath { get; set; }
 
         string CertificateSerialNumber { get; }
 

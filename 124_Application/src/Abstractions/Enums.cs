@@ -1,10 +1,10 @@
 // Enums the callers name that stood nowhere. Values come from their twins (135 DeviceMessageSubtypeCode,
-// 005 NotifyConfig/WatchlistNotifier topic ids, 134 LostDeviceAction, 135 CookedDataMcMsg = 240, MessageType.Mux = 28);
+// 005 NotifyConfig/WatchlistNotifier topic ids, 134 LostDeviceAction, 135's LandanixMessageType and check-in reply);
 // other members take the next free values.
 
 namespace Application.Core.Comm
 {
-    public enum AgentStatusKind { UNKNOWN, INCOMPATIBLE, COMPATIBLE }
+    public enum AgentStatusKind { INCOMPATIBLE = -1, UNKNOWN = 0, COMPATIBLE = 1 }
 
     public enum HeartHealthKind { UNREADY, BEATING, DEAD, NoClient, NoHeartBeat, GoodHeartBeat, BadHeartBeat }
 }
@@ -13,11 +13,11 @@ namespace Application.Core.Comm.Abstractions
 {
     public enum BaseDorriRoMsgKind
     {
-        DEVICE_MUX_MSG = 28,
+        DEVICE_MUX_MSG = 244,
         COOK_DATA_MSG = 240,
-        DEVICE_CONNECT_MSG = 241,
+        DEVICE_CONNECT_MSG = 243,
         PULSE_MSG = 242,
-        SMART_INFO_MSG = 243
+        SMART_INFO_MSG = 241
     }
 }
 
@@ -39,7 +39,7 @@ namespace Application.Core.Comm.Contracts.DeviceMux
 
 namespace Application.Core.Comm.Contracts.DeviceConnect
 {
-    public enum ErrorKind { OK, UNAUTHORIZED }
+    public enum ErrorKind { OK = 200, UNAUTHORIZED = 401 }
 }
 
 namespace Application.Features.FMD.Models

@@ -29,7 +29,7 @@ internal sealed class ConfigurationService : IConfigurationService
 
         try
         {
-            var managedConfiguration = new ConfigurationManager();
+            var managedConfiguration = new Dratavo.DorriRo.Framework.Core.Configuration.ConfigurationManager();
             // A missing connection-string name yields null here, so the dictionary build below
             // throws and is rewrapped by the catch.
             var connectionString2 = managedConfiguration.ConnectionStrings["InsightCookDatabaseConnection"];

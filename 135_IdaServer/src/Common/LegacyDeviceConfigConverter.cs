@@ -29,7 +29,7 @@ internal static class LegacyDeviceConfigConverter
         "uploadRoaming"
         ];
 
-    private static readonly ILogger Tracer = AppServices.GetRequiredService<ILogger>();
+    private static readonly ILogger Tracer = Utils.Container.ApplicationServices.GetRequiredService<ILogger>();
 
     /// <summary>
     /// Converts legacy configurations to a new format .

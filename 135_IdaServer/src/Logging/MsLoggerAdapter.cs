@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Ida.Server.Utils;
 using static Dratavo.Comm.Log;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 
 namespace Ida.Server.Logging;
 

@@ -98,7 +98,7 @@ namespace Ida.Server.McDsServiceClient
             {
                 FileTransferRequest request = new FileTransferRequest
                 {
-                    Destination = isUpload ? FileTransferDestination.DestinationDevice : FileTransferDestination.DestinationServer,
+                    Destination = isUpload ? FileTransferDestination.Device : FileTransferDestination.Backend,
                     DeviceId = deviceId,
                     SourcePath = srcPath,
                     DestinationPath = dstPath,

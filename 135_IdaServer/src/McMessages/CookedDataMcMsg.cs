@@ -6,8 +6,7 @@ using Ida.Server.Utils;
 using System.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using Dratavo.Comm.Protocol;
-using Dratavo.Comm.Protocol.Extension;
-using Dratavo.DorriRo.Framework.CommService;
+using static Dratavo.Comm.Protocol.Extension;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -93,15 +92,15 @@ internal sealed class CookedDataMcMsg : Message
          m_phoneNumber = reader.ReadDratavoString();
 
          m_deviceData = Deserialize( reader, DeviceData.Deserialize, CookedDataType.DeviceData );
-         m_batteryData = Deserialize( reader, m_agentVersion >= 261000000 ? SmartBatteryData.Deserialize : SmartBatteryData.DeserializeLegacy, CookedDataType.BatteryData );
-         m_appData = Deserialize( reader, m_agentVersion >= 260000000 ? AppData.Deserialize : AppData.DeserializeLegacy, CookedDataType.AppData );
-         m_appAddedRemoved = Deserialize( reader,
+         m_batteryData = Deserialize<SmartBatteryData>( reader, m_agentVersion >= 261000000 ? SmartBatteryData.Deserialize : SmartBatteryData.DeserializeLegacy, CookedDataType.BatteryData );
+         m_appData = Deserialize<AppData>( reader, m_agentVersion >= 260000000 ? AppData.Deserialize : AppData.DeserializeLegacy, CookedDataType.AppData );
+         m_appAddedRemoved = Deserialize<AppUnlistedData>( reader,
             m_agentVersion >= 261000000 ? AppUnlistedData.Deserialize : AppUnlistedData.DeserializeLegacy,
             CookedDataType.AppData,
             minAgentVersion: 260000000 );
          m_appEvent = DeserializeLegacyAppEvents( reader );
 
-         m_locations = Deserialize( reader, m_agentVersion > 250000000 ? Location.Deserialize : Location.DeserializeLegacy, CookedDataType.Location );
+         m_locations = Deserialize<Location>( reader, m_agentVersion > 250000000 ? Location.Deserialize : Location.DeserializeLegacy, CookedDataType.Location );
          m_wifiInfo = Deserialize( reader, WifiInfo.Deserialize, CookedDataType.Wifi, minAgentVersion: 250000000 );
          m_wifi = Deserialize( reader, Wifi.Deserialize, CookedDataType.Wifi, minAgentVersion: 250000000 );
 

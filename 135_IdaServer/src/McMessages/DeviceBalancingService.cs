@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ida.Server.Common;
 using Dratavo.MobiControl.DeploymentServer;
-using Dratavo.DorriRo.LiveSupport.Integration.Common.Connection.Extensions;
 using Dratavo.Comm;
 
 namespace Ida.Server.McMessages

@@ -12,7 +12,6 @@ using Microsoft.Extensions.Logging;
 using Dratavo.Comm;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DeploymentServer;
-using Dratavo.DorriRo.Framework.Core.Service;
 using Dratavo.DorriRo.Framework.Intercom;
 using System.Text.Json;
 using Microsoft.Data.SqlClient;

@@ -6,6 +6,7 @@ namespace Ida.Server.McMessages
         /// None is 0, so it is also the enum's default value.
         /// </summary>
         None = 0,
+        Unknown = None,
         DeviceRebalanceMsg = 1,
         LiveViewMsg = 2,
         ConfigSyncMsg = 3,

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Ida.Server.InsightDB.Interfaces;
 using Ida.Server.McMessages;
-using Ida.Server.TypeSystem;
 using log4net;
 using System.Linq;
 using Microsoft.Extensions.Logging;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Ida.Server.Common;
-using Ida.Server.Domain;
 using Microsoft.Data.SqlClient;
 
 namespace Ida.Server.Services;

@@ -16,6 +16,7 @@ namespace Ida.Server.Services
     using Dratavo.Comm;
     using Dratavo.MobiControl.DataTypes;
     using Landanix.Contracts;
+    using DeviceContext = Ida.Server.DeviceContext;
 
     internal sealed class DeviceConfigurationService : IDeviceConfigurationService
     {

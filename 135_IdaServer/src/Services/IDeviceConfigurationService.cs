@@ -8,6 +8,6 @@ namespace Ida.Server.Services
         /// <summary>
         /// waitForUpdate chooses whether to wait; the result is a bool.
         /// </summary>
-        Task<bool> QueueConfigurationUpdate(bool waitForUpdate);
+        Task<bool> QueueConfigurationUpdate(bool waitForUpdate = false);
     }
 }

@@ -98,7 +98,7 @@ namespace Ida.Server.Services
 
 		public async Task<IList<int>> ProcessUpdate(LiveViewPositionUpdate update)
 		{
-			_telemetryPublisher.Increment<int>("LiveView", "Positions.Updates.All");
+			_telemetryPublisher.Increment<int>("LiveView", "Positions.Updates.All", 1);
 			IList<int> inactiveSessions = new List<int>();
 			foreach (var sessionId in update.SessionIds)
 			{

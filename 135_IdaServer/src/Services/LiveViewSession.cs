@@ -10,6 +10,7 @@ using Ida.Server.Utils;
 using Microsoft.Extensions.Logging;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes;
+using Dratavo.MobiControl.DataTypes.Messages;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
 using Dratavo.DorriRo.LocationService.Integration.AgentService.LiveView;
 using Landanix.Contracts;
@@ -207,13 +208,13 @@ namespace Ida.Server.Services
                 message.DeviceList);
 
             // Do not forward to Clients
-            if (result.Action == InspectionAction.Skip)
+            if (result.Action == InspectionAction.Suppress)
             {
                 return true;
             }
 
             // Replace with Result Only
-            if (result.Action == InspectionAction.Replace)
+            if (result.Action == InspectionAction.Update)
             {
                 message.DeviceList = result.DeviceList;
 

@@ -12,7 +12,7 @@ internal sealed class AssistTokenProvider
 {
     public string GetAccessToken(IEncryptionManager encryptionManager)
     {
-        var configurationManager = new ConfigurationManager();
+        var configurationManager = new Dratavo.DorriRo.Framework.Core.Configuration.ConfigurationManager();
         var dratavoServiceRestApi = configurationManager.GetSection<OAuthConfigSection>("oAuthConfig")?.ValraNixClient;
         var accessToken = new TokenGenerator(configurationManager, dratavoServiceRestApi, encryptionManager);
 

@@ -9,7 +9,6 @@ using Ida.Server.McMessages;
 using Ida.Server.Services;
 using Ida.Server.Services.Chat;
 using Ida.Server.Services.FindDevice;
-using McServerApi;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -120,6 +119,11 @@ public static class ContainerExtensions
         services.AddSingleton<IDsClientCertificateDataProvider>(new DsClientCertificateDataProvider(imDbConnectionString));
         services.AddSingleton<IDsClientCertificateProvider>(sp => new DsClientCertificateProvider(sp.GetService<ILogger<DsClientCertificateProvider>>(), encryptionManager, sp.GetService<IDsClientCertificateDataProvider>()));
 
+        // Start offers the XSight commands whether or not chat integration is on.
+        services.AddSingleton<McDsServiceClient.McDsServiceClient>();
+        services.AddSingleton<IMcDsServiceClient>(sp => sp.GetService<McDsServiceClient.McDsServiceClient>());
+        services.AddSingleton<IXSightCommands>(sp => sp.GetService<McDsServiceClient.McDsServiceClient>());
+
         if (!ChatIntegrationConfig.IsEnabled)
         {
             services.AddSingleton<IChatMuxMessageService, DummyChatMuxMessageService>();
@@ -141,10 +145,6 @@ public static class ContainerExtensions
             };
             return Task.FromResult<ChatConfiguration>(chatConfiguration);
         });
-        
-        services.AddSingleton<McDsServiceClient.McDsServiceClient>();
-        services.AddSingleton<IMcDsServiceClient>(sp => sp.GetService<McDsServiceClient.McDsServiceClient>());
-        services.AddSingleton<IXSightCommands>(sp => sp.GetService<McDsServiceClient.McDsServiceClient>());
     }
 
     private static RestApiConfigModel GetRestApiConfigModel(Configuration options, string endpoint)

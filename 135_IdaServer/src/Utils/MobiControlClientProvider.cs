@@ -130,13 +130,13 @@ internal sealed class MobiControlClientProvider
                     "CreateMobiControlClient: Creating new MobiControl client for connection {McConnectionId} device {DeviceId}", mcConnectionId,
                     deviceId);
 
-                var serviceClientFactory = new ServiceClientFactory(new ConfigurationManager());
-                using var accountService = serviceClientFactory.CreateServiceClient<IAccountService>();
+                var serviceClientFactory = new ServiceClientFactory(new Dratavo.DorriRo.Framework.Core.Configuration.ConfigurationManager());
+                var accountService = serviceClientFactory.CreateServiceClient<IAccountService>();
                 var accessToken = _assistTokenProvider.GetAccessToken(_encryptionManager);
 
                 accountService.Connection.ApplyToken(accessToken);
 
-                using var mcConnectionsService = serviceClientFactory.CreateServiceClient<IMcConnectionsService>();
+                var mcConnectionsService = serviceClientFactory.CreateServiceClient<IMcConnectionsService>();
 
                 mcConnectionsService.Connection.ApplyToken(accessToken);
 

@@ -14,7 +14,7 @@ internal static class TimeConverter
     /// <param name="unixTimeStamp">The Unix timestamp, in milliseconds since 1970-01-01T00:00:00Z. Must represent a valid date and time within
     /// the supported range.</param>
     /// <returns>A <see cref="DateTime"/> object representing the Unix timestamp as a UTC date and time.</returns>
-    public static DateTime UnixTimeStampToDateTime(long unixTimeStamp) => DateTimeOffset.FromUnixTimeMilliseconds(unixTimeStamp).DateTime;
+    public static DateTime UnixTimeStampToDateTime(this long unixTimeStamp) => DateTimeOffset.FromUnixTimeMilliseconds(unixTimeStamp).DateTime;
 
     /// <summary>
     /// Converts a specified UTC date and time to its equivalent number of milliseconds since the Unix epoch.

@@ -23,6 +23,8 @@ namespace Dratavo.MobiControl.Integration.DorriRo.RPC.Model
 
         DeviceIncompatible,
 
-        FinishedWithSuccess
+        FinishedWithSuccess,
+
+        UnknownError
     }
 }

@@ -1,3 +1,4 @@
+using System.Net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
     /// A client with no calls of its own, for use of the connection alone, and the base of the
     /// REST clients that build their connection with <see cref="InitConnectionWithDefaults"/>.
     /// </summary>
-    public class BasicConnection : IBasicConnection
+    public class BasicConnection : IBasicConnection, IDisposable
     {
         public BasicConnection(IConnection connection)
         {
@@ -53,6 +54,19 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
         /// <summary>
         /// Adds the parameter to a call's query parameters.
         /// </summary>
+        /// <summary>
+        /// Text for a failed call: the response's reason phrase, else the status code's name.
+        /// </summary>
+        public static string HttpErrorCodeToString(HttpStatusCode statusCode, string reasonPhrase)
+        {
+            return string.IsNullOrEmpty(reasonPhrase) ? statusCode.ToString() : reasonPhrase;
+        }
+
+        public void Dispose()
+        {
+            (Connection as IDisposable)?.Dispose();
+        }
+
         public static void AddParam(IDictionary<string, object> parameters, string name, object value)
         {
             parameters[name] = value;

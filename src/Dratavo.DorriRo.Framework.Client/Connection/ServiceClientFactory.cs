@@ -22,6 +22,14 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
             HostProvider = hostProvider ?? throw new ArgumentNullException(nameof(hostProvider));
         }
 
+        /// <summary>
+        /// Addresses the services on this machine, for a process that has no host list.
+        /// </summary>
+        public ServiceClientFactory(IConfigurationManager configurationManager)
+        {
+            ConfigurationManager = configurationManager ?? throw new ArgumentNullException(nameof(configurationManager));
+        }
+
         public IReadOnlyHostProvider HostProvider { get; }
 
         private IConfigurationManager ConfigurationManager { get; }
@@ -38,7 +46,7 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
 
         public IBasicConnection CreateServiceClient(Type type)
         {
-            return CreateServiceClient(type, HostProvider.CurrentHost);
+            return CreateServiceClient(type, HostProvider?.CurrentHost ?? new HostModel { Host = "localhost" });
         }
 
         public IBasicConnection CreateServiceClient(Type type, HostModel host)

@@ -35,12 +35,11 @@ namespace Dratavo.MobiControl.DataTypes.Messages
         public bool IsMessagePayload => PayloadType == MessagePayload;
 
         /// <summary>
-        /// Appends binary data, after the 'B' byte that marks binary data.
+        /// Appends binary data.
         /// </summary>
         public void AddBinaryPayload(byte[] data)
         {
             PayloadType = BinaryPayload;
-            Payload.WriteByte((byte)'B');
             Payload.Write(data, 0, data.Length);
         }
 

@@ -33,7 +33,7 @@ public class Program
     {
         var host = CreateHostBuilder(args).Build();
         // Configure service provider
-        host.Services.Init();
+        ContainerExtensions.Init(host.Services);
 
         // Runs after Init so the handlers are attached once the service container is ready, but
         // before the host starts running.

@@ -1,4 +1,3 @@
-using Ida.Server.Utils.JsonConverters;
 
 using System;
 using System.Text.Json.Serialization;

@@ -28,6 +28,20 @@ internal abstract class FindDeviceMessageProcessorBase : IFindDeviceMessageProce
     public abstract Task ProcessMessage(FindDeviceBaseMessage message, ICommConnection connection);
 
     /// <summary>
+    /// The message as the request type the processor handles, or null (logged) when it is another type.
+    /// </summary>
+    protected T CastMessage<T>(FindDeviceBaseMessage message, ICommConnection connection) where T : FindDeviceBaseMessage
+    {
+        if (message is T request)
+        {
+            return request;
+        }
+
+        Logger.LogError("{Connection}: {MessageType} expects {Expected}, got {Actual}", connection, MessageType, typeof(T).Name, message?.GetType().Name);
+        return null;
+    }
+
+    /// <summary>
     /// Sends up the connection
     /// </summary>
     protected void SendReply(string messageJson, ICommConnection connection)

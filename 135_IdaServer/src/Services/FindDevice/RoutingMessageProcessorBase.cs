@@ -3,8 +3,6 @@ using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DeploymentServer;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.LocationService.Integration.AgentService.FindDevice;
-using Dratavo.DorriRo.LocationService.Framework.Core.Components.Geofencing;
-using Dratavo.DorriRo.LocationService.Framework.Core.Communication;
 using Dratavo.DorriRo.LocationService.Framework.Core.Security;
 using Landanix.Contracts;
 using Landanix.Contracts.Messages;

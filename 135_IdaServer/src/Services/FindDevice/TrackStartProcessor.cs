@@ -1,6 +1,5 @@
 using Ida.Server.InsightDB.Interfaces;
 using Microsoft.Extensions.Logging;
-using Dratavo.DorriRo.LocationService.Framework.Contracts.Components;
 using Dratavo.Comm.Protocol;
 using Dratavo.DorriRo.LocationService.Integration.AgentService.FindDevice;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.FindDevice;
@@ -11,9 +10,7 @@ using Landanix.Contracts;
 using Microsoft.Extensions.Configuration;
 
 using Landanix.Contracts.Messages;
-using Dratavo.DorriRo.LocationService.Framework.Core.Components.Geofencing;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
-using Dratavo.DorriRo.LocationService.Framework.Core.Communication;
 
 using Ida.Server.Services;
 
