@@ -27,7 +27,14 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common
             InvalidCertificateDataInDb = DataCorrupted,
             MobiControlConnectionError = MobiControlConnectionDataMissing,
             CommunicationsError = MobiControlCertSignApiFailure,
-            DeploymentServersError = MobiControlDsListFetchFailure
+            DeploymentServersError = MobiControlDsListFetchFailure,
+
+            // Other names of the same errors, as the admin utility names them.
+            CertificateMissing = DataMissing,
+            InvalidCertificateKey = DataCorrupted,
+            ConnectionError = MobiControlConnectionDataMissing,
+            MissingMobiControlConnectionStringsTable = MobiControlConnectionDataMissing,
+            DsCollectionError = MobiControlDsListFetchFailure
         }
 
         public DsClientCertificateError Error { get; }

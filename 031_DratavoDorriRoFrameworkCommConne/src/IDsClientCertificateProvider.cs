@@ -20,9 +20,9 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common
         Task<IEnumerable<string>> TestCertificate(X509Certificate2 certificate);
 
         /// <summary>
-        /// With noExceptions set, the result is reported through the return value.
+        /// With isManualTest set (the default), the result is reported through the return value.
         /// </summary>
-        bool CheckMobiControlVersion(bool noExceptions);
+        bool CheckMobiControlVersion(bool isManualTest = true);
 
         Task UpdateFileTransferParameters(string rootPath, string userName, string password);
     }

@@ -78,9 +78,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Application
                 MessageBox.Show(
                     string.Format(
                         CultureInfo.CurrentCulture,
-                        Properties.Resources.Error_Unhandled_Exception,
+                        Application.Properties.Resources.Error_Unhandled_Exception,
                         e.Exception.Message),
-                    Properties.Resources.Error,
+                    Application.Properties.Resources.Error,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }
@@ -113,7 +113,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Application
             {
                 UseShellExecute = true,
                 WorkingDirectory = Environment.CurrentDirectory,
-                FileName = AppDomain.CurrentDomain.FriendlyName,
+                // On .NET the domain's friendly name is the assembly name without ".exe", which the shell can't start.
+                FileName = Environment.ProcessPath,
                 Verb = "runas"
             };
 

@@ -56,6 +56,7 @@ using Unity.Microsoft.DependencyInjection;
 using Application = System.Windows.Application;
 using Help = System.Windows.Forms.Help;
 using ConfigurationManager = Dratavo.DorriRo.Framework.Core.Configuration.ConfigurationManager;
+using IConfigurationManager = Dratavo.DorriRo.Framework.Core.Configuration.IConfigurationManager;
 using ConfigurationBuilder = Microsoft.Extensions.Configuration.ConfigurationBuilder;
 using IConfigurationProvider = Dratavo.DorriRo.Framework.Configuration.Providers.IConfigurationProvider;
 
@@ -301,9 +302,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework
             container.RegisterType<IMessenger,DummyMessenger>();
             // The named admin check always reports true for any identity.
             container.RegisterFactory<Func<IIdentity, Task<bool>>>("IsSystemAdminFunc", y => new Func<IIdentity, Task<bool>>(_ => Task.FromResult(true)));
-            container.ConfigureCacheStorage("ApiClients", TimeSpan.FromMinutes(10), absoluteExpiration: false);
+            container.ConfigureCacheStorage("ApiClients", TimeSpan.FromMinutes(10), useSlidingExpiry: true);
             // Resolved after ConfigureCacheStorage("ApiClients", ...) so the named instance
-            // exists. This one cache, with a 10-minute sliding expiry (absoluteExpiration: false),
+            // exists. This one cache, with a 10-minute sliding expiry (useSlidingExpiry: true),
             // is shared by the three static Cache fields below.
             ICacheStorage cacheStorage = container.Resolve<ICacheStorage>("ApiClients");
             DatabaseSettingsVerification.Cache = cacheStorage;

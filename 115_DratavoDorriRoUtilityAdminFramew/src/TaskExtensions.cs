@@ -10,8 +10,8 @@ public static class TaskExtensions
     /// </summary>
     public static async Task AwaitWithTimeout(this Task task,
         int timeout,
-        Action success,
-        Action failure)
+        Action success = null,
+        Action onTimeout = null)
     {
         var delay = Task.Delay(timeout);
         var t = await Task.WhenAny(task, delay);
@@ -23,8 +23,8 @@ public static class TaskExtensions
         }
         else
         {
-            // A timeout is reported only through failure, and no exception is thrown.
-            failure?.Invoke();
+            // A timeout is reported only through onTimeout, and no exception is thrown.
+            onTimeout?.Invoke();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using log4net;
 using Dratavo.DorriRo.Framework.Core;
+using Dratavo.DorriRo.Utility.Admin.Framework.ViewModels;
 using Unity;
 
 namespace Dratavo.DorriRo.Utility.Admin.Framework;

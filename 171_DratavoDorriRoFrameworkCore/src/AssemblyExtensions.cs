@@ -1,8 +1,10 @@
 namespace Dratavo.DorriRo.Framework.Core
 {
     using System;
+    using System.Globalization;
     using System.Linq;
     using System.Reflection;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Helpers over the loaded assemblies.
@@ -36,6 +38,16 @@ namespace Dratavo.DorriRo.Framework.Core
             {
                 initialize.Invoke(null, null);
             }
+        }
+
+        /// <summary>
+        /// Gets the last four-digit year of the assembly's copyright notice, or null when it has none.
+        /// </summary>
+        public static int? GetCopyrightYear(this Assembly assembly)
+        {
+            string copyright = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright;
+            Match year = copyright == null ? Match.Empty : Regex.Matches(copyright, @"\b\d{4}\b").LastOrDefault() ?? Match.Empty;
+            return year.Success ? int.Parse(year.Value, CultureInfo.InvariantCulture) : null;
         }
     }
 }

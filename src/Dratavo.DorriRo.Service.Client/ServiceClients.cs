@@ -1,6 +1,7 @@
 using System.Reflection;
 using Dratavo.DorriRo.Framework.Client.Connection;
 using Dratavo.DorriRo.Framework.Client.Models;
+using Dratavo.DorriRo.Framework.Client.Services;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Service.Contracts.Activity;
 using Dratavo.DorriRo.Service.Contracts.Attachment;
@@ -81,5 +82,19 @@ namespace Dratavo.DorriRo.Service.Client
 
         public Task<IEnumerable<DeviceModel>> GetDevices(IEnumerable<string> deviceIds = null, int? mcConnectionId = null, IEnumerable<string> mcDeviceIds = null, string searchText = null, IEnumerable<string> connectionIds = null, IEnumerable<string> excludeIds = null, string order = null, int? skip = null, int? take = null)
             => Client.GetDevices(deviceIds, mcConnectionId, mcDeviceIds, searchText, connectionIds, excludeIds, order, skip, take);
+    }
+
+    /// <summary>
+    /// Client of the system service's hosts, addressed by its "restApis" entry.
+    /// </summary>
+    public class HostsClient : RestApiServiceClient<IHostService>, IHostService, IDisposable
+    {
+        public HostsClient(IRestApiConfig restApiConfig) : base(restApiConfig)
+        {
+        }
+
+        public Task<IEnumerable<HostModel>> GetHosts() => Client.GetHosts();
+
+        public void Dispose() => (Connection as IDisposable)?.Dispose();
     }
 }

@@ -3,7 +3,7 @@ using log4net;
 using Dratavo.Comm;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DeploymentServer;
-using Dratavo.DorriRo.Utility.Admin.Framework.ViewModels;
+using ServerConnectionManager = Dratavo.MobiControl.DeploymentServer.ServerConnectionManager;
 
 namespace Dratavo.DorriRo.Utility.Admin.Experimental.CommConnectionTest;
 
@@ -13,7 +13,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.CommConnectionTest;
 /// </summary>
 public class CommClient : IDisposable
 {
-    private readonly ILog log = LogManager.GetLogger(typeof(DorriRoServiceSettingsViewModel));
+    private readonly ILog log = LogManager.GetLogger(typeof(CommClient));
 
     /// <summary>
     /// Keys are 1-based positions that match row order in Connections, so key N lives at Rows[N -
@@ -211,7 +211,7 @@ public class CommClient : IDisposable
             if (!isSecureConnection)
             {
                 log.ErrorFormat("Connected to server at {0}:{1}, but connection is not secure. Certificate status: {2}",
-                    value.Host, value.CommPort, e.DataLink.RemoteCertificateStatus);
+                    value.Host, value.CommPort, e.DataLink.SslError);
             }
         }
     }

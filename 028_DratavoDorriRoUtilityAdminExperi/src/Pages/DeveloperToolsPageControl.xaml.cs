@@ -6,8 +6,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.Pages;
 public partial class DeveloperToolsPageControl : UserControl
 {
     /// <summary>
-    /// Empty page; the paired markup declares no content, so this only loads the generated
-    /// component.
+    /// Page view only; content comes from the XAML.
     /// </summary>
     public DeveloperToolsPageControl()
     {

@@ -143,8 +143,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
                 ["Server"] = this.DbServerName,
                 ["Database"] = this.DbPrefix + "DRATAVO_DorriRo_im",
                 IntegratedSecurity = this.DbUseWindowsAuthentication,
-                UserID = this.DbUserName,
-                Password = this.DbPassword,
+                UserID = this.DbUserName ?? string.Empty,
+                Password = this.DbPassword ?? string.Empty,
                 Encrypt = true
             }.ConnectionString;
 
@@ -158,8 +158,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
                 ["Server"] = this.DbServerName,
                 ["Database"] = this.DbPrefix + "DRATAVO_DorriRo_dw",
                 IntegratedSecurity = this.DbUseWindowsAuthentication,
-                UserID = this.DbUserName,
-                Password = this.DbPassword,
+                UserID = this.DbUserName ?? string.Empty,
+                Password = this.DbPassword ?? string.Empty,
                 Encrypt = true
             }.ConnectionString;
 

@@ -9,6 +9,7 @@ using Prism.Events;
 using Dratavo.DorriRo.Utility.Admin.Framework;
 using Dratavo.DorriRo.Utility.Admin.Framework.Config;
 using Dratavo.DorriRo.Utility.Admin.Framework.Services;
+using Dratavo.DorriRo.Utility.Admin.Framework.Utilities;
 using Dratavo.DorriRo.Utility.Admin.Framework.ViewModels;
 
 namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
@@ -105,9 +106,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
             }
             else
             {
-                // sc requires the "binPath=" and "DisplayName=" option forms, and the quotes keep
-                // paths and names with spaces as single arguments.
-                string args = string.Format(CultureInfo.InvariantCulture, "create \"{0}\" binPath=\"{1}\" DisplayName=\"{2}\"", serviceName, pathToExe, displayName);
+                // sc requires the "binPath=" and "DisplayName=" option forms with a space before the
+                // value, and the quotes keep paths and names with spaces as single arguments.
+                string args = string.Format(CultureInfo.InvariantCulture, "create \"{0}\" binPath= \"{1}\" DisplayName= \"{2}\"", serviceName, pathToExe, displayName);
                 var startInfo = new ProcessStartInfo(scPath, args);
                 var process = Process.Start(startInfo);
                 bool success = false;

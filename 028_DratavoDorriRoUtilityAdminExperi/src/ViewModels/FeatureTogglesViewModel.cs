@@ -33,7 +33,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
         /// <summary>
         /// Built once in the constructor, so toggles added to the config later do not appear here.
         /// </summary>
-        internal List<FeatureToggleItem> FeatureToggles { get; private set; }
+        public List<FeatureToggleItem> FeatureToggles { get; private set; }
 
         private bool featureTogglesChanged = false;
         public bool TogglesChanged
@@ -50,7 +50,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
         /// Holds only the toggle's Id and looks the element up again on every access, so it always
         /// reflects the current config object.
         /// </summary>
-        internal class FeatureToggleItem
+        public class FeatureToggleItem
         {
             private readonly string id;
             private FeatureTogglesViewModel viewModel;

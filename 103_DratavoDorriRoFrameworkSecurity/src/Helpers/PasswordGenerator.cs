@@ -60,6 +60,14 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
             /// Space ' '
             /// </summary>
             Space = 0x10,
+
+            // Other names of the sets above, as the admin utility names them.
+            Lowercase = SmallLetters,
+            Uppercase = CapitalLetters,
+            Numeric = Digits,
+            Special = SpecialCharacters,
+            Any = Alphanumeric | SpecialCharacters,
+            AnyExceptDiacritics = Alphanumeric | SpecialCharacters,
         }
 
         /// <summary>

@@ -50,6 +50,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
             // The live copy must be the concrete LiveHelpDeskConfig; any other implementation, or
             // null, fails here rather than later in Save.
             LiveConfig = liveConfig as LiveHelpDeskConfig ?? throw new ArgumentNullException(nameof(liveConfig));
+            LiveTunnelConfig = liveTunnelConfig;
         }
 
         /// <summary>

@@ -8,8 +8,6 @@ using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
 using Dratavo.DorriRo.Utility.Admin.Framework.Helpers;
 using Dratavo.DorriRo.Utility.Admin.Framework.Models;
-using Dratavo.DorriRo.Utility.Admin.Framework.Providers.Microservice;
-using Dratavo.DorriRo.Utility.Admin.Framework.Providers.SslCertificates.DataProviderCertificate;
 using Dratavo.DorriRo.Utility.Admin.Framework.Services;
 
 namespace Dratavo.DorriRo.Utility.Admin.Framework.Config

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using Dratavo.DorriRo.Framework.Messaging.Models;
 using System.Text;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Core;

@@ -1,7 +1,6 @@
 using log4net;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.SelfHost.Configuration;
-using Dratavo.DorriRo.Utility.Admin.Framework.Providers.SslCertificates.Tunnel;
 using Dratavo.DorriRo.Utility.Admin.Framework.Services;
 using System;
 

@@ -14,6 +14,7 @@ using Dratavo.DorriRo.Framework.Core.Cryptography;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Service.Client;
 using Dratavo.DorriRo.Service.SystemManagement.Database.Interface;
 using Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers;
@@ -342,9 +343,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
 
         }
 
-        private IBasicConnection BuildConnection(string restApi)
+        private BasicConnection BuildConnection(string restApi)
         {
-            return new BasicConnection(Config.RestApis.RestApis.GetConfig(restApi));
+            return new BasicConnection(Config.RestApis.GetConfig(restApi));
         }
     }
 }

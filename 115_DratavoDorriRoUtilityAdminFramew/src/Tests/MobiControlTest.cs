@@ -37,7 +37,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
                 throw new InvalidOperationException(Resources.Error_MobiControl_NotConfigured);
             }
 
-            var client = new McPublicServiceClient(apiVersion: 1, new Version(), restApiConfig, () => true, new Microsoft.Extensions.Caching.Memory.MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions()));
+            var client = new McPublicServiceClient(mcConnectionId: 1, new Version(), restApiConfig, () => true, new Microsoft.Extensions.Caching.Memory.MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions()));
             var response = await client.HealthCheck();
             if (response.Status != HealthStatus.Healthy)
             {

@@ -18,7 +18,6 @@ using Dratavo.DorriRo.Framework.Client.Providers;
 using Dratavo.DorriRo.Framework.CommConnections.Common;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
-using Dratavo.DorriRo.Framework.Core.Utils;
 using Dratavo.DorriRo.Framework.MobiControl;
 using Dratavo.DorriRo.Framework.MobiControl.Providers;
 using Dratavo.DorriRo.Framework.Security.Formats;
@@ -1156,6 +1155,11 @@ public class DorriRoServiceSettingsViewModel : HelpDeskPageViewModel
     /// <summary>
     /// Runs the port test.
     /// </summary>
+    private async Task OnRunHealthChecks()
+    {
+        await Task.WhenAll(OnRunPortTest(), OnRunKeysTest(), OnRunCertificatesTest());
+    }
+
     private async Task OnRunPortTest()
     {
         if (TestPortStatus.Running)

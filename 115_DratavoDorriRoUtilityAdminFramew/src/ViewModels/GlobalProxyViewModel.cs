@@ -130,7 +130,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
                 if (_domainExceptions != value)
                 {
                     _domainExceptions = value;
-                    _mutableConfig.GlobalProxyConfiguration.BypassList = StringToDomainExceptions(_domainExceptions);
+                    _mutableConfig.GlobalProxyConfiguration.BypassList = StringToDomainExceptions(_domainExceptions).ToArray();
 
                     NotifyPropertyChanged(nameof(DomainExceptions));
                 }

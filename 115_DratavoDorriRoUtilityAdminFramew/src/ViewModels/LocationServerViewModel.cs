@@ -26,6 +26,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
     /// <summary>
     ///   View model for LocationServer Settings.
     /// </summary>
+    [ExportViewModel]
     public class LocationServerViewModel : HelpDeskPageViewModel
     {
         private const string ForwardSlash = "/";
@@ -37,6 +38,36 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
         private int? _primaryPort;
         private int? _alternatePort;
         private bool _isAlternatePortSet;
+
+        public LocationServerViewModel(
+            IEventAggregator eventAggregator,
+            IMutableHelpDeskConfig mutableConfig,
+            IMutableLocationServiceConfig mutableLocationServiceConfig,
+            ILiveLocationServiceConfig liveLocationServiceConfig,
+            Services.ILocationServiceMonitor locationServiceMonitor,
+            ILocationServiceCertificateProvider locationCertificateProvider,
+            IHelpdeskCertificateProvider helpDeskCertificateProvider,
+            IServiceInstanceRepository serviceInstanceRepository)
+            : base(eventAggregator, mutableConfig, null, null, mutableLocationServiceConfig, null, null, locationServiceMonitor, null)
+        {
+            LiveLocationServiceConfig = liveLocationServiceConfig;
+            LocationCertificateProvider = locationCertificateProvider;
+            HelpDeskCertificateProvider = helpDeskCertificateProvider;
+            ServiceInstanceRepository = serviceInstanceRepository;
+
+            // The page edits the primary and the alternate URL the service is reached at.
+            IndoorLocationServerModel = new LocationServerModel
+            {
+                ClientCertificate = CertificateHelper.GetCertificateByThumbprint(mutableLocationServiceConfig.ClientCertificateThumbprint)
+            };
+            var fqdns = mutableLocationServiceConfig.LocationServiceFqdns ?? new List<Uri>();
+            for (int i = 0; i < IndoorLocationServerModel.Urls.Length && i < fqdns.Count; i++)
+            {
+                IndoorLocationServerModel.Urls[i] = fqdns[i];
+            }
+
+            GenerateClientCertificateCommand = new DelegateCommand(GenerateLocationClientCertificate);
+        }
 
         /// <summary>
         /// The primary host name is read from Urls[0] on first use and then cached; later changes

@@ -202,9 +202,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
         {
             try
             {
-                // Unlike the other tests, this one is built with isManualTest true and its
+                // Unlike the other tests, this one is built with localServiceOnly true and its
                 // failures are also logged.
-                await LocationServiceHealthTest.RunTest(new LocationServiceTest(LiveLocationConfig, LiveConfig, _httpClient, _serviceInstanceRepository, isManualTest: true));
+                await LocationServiceHealthTest.RunTest(new LocationServiceTest(LiveLocationConfig, LiveConfig, _httpClient, _serviceInstanceRepository, localServiceOnly: true));
             }
             catch (Exception ex)
             {

@@ -25,5 +25,20 @@ namespace Dratavo.DorriRo.Framework.Client.Models
         {
             return results?.Select(result => result.Status).DefaultIfEmpty(HealthStatus.Healthy).Max() ?? HealthStatus.Healthy;
         }
+
+        /// <summary>
+        /// This result followed by all of its nested results, depth first.
+        /// </summary>
+        public IEnumerable<HealthCheckResult> Flatten()
+        {
+            yield return this;
+            foreach (var result in Results ?? Enumerable.Empty<HealthCheckResult>())
+            {
+                foreach (var nested in result.Flatten())
+                {
+                    yield return nested;
+                }
+            }
+        }
     }
 }

@@ -14,6 +14,9 @@ namespace Dratavo.DorriRo.Framework.Client.Models
         Unhealthy = 2,
         Error = Unhealthy,
         Bad = Unhealthy,
-        Failed = Unhealthy
+        Failed = Unhealthy,
+        Pass = Healthy,
+        Warn = Warning,
+        Fail = Unhealthy
     }
 }

@@ -14,5 +14,19 @@ namespace Dratavo.Utilities.Extensions
         {
             return string.IsNullOrEmpty(value);
         }
+
+        /// <summary>
+        /// Reads a stored flag: "true"/"false" in any case, or a number (non-zero is true); anything
+        /// else is false.
+        /// </summary>
+        public static bool ToBoolean(this string value)
+        {
+            if (bool.TryParse(value?.Trim(), out var result))
+            {
+                return result;
+            }
+
+            return int.TryParse(value, out var number) && number != 0;
+        }
     }
 }
