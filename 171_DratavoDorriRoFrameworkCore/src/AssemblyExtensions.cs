@@ -28,7 +28,7 @@ namespace Dratavo.DorriRo.Framework.Core
         {
             var initializers = AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => !a.IsDynamic && a.GetName().Name.StartsWith("Dratavo.", StringComparison.Ordinal))
-                .SelectMany(a => a.GetTypes())
+                .SelectMany(LoadableTypes)
                 .Where(t => t.Name == ModuleInitializerTypeName)
                 .Select(t => t.GetMethod(InitializeMethodName, BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null))
                 .Where(m => m != null)
@@ -37,6 +37,22 @@ namespace Dratavo.DorriRo.Framework.Core
             foreach (MethodInfo initialize in initializers)
             {
                 initialize.Invoke(null, null);
+            }
+        }
+
+        /// <summary>
+        /// The types of an assembly that load here: a loaded assembly may hold types over a
+        /// framework this process lacks (the WPF admin pages on Linux), which are skipped.
+        /// </summary>
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null).ToArray();
             }
         }
 
