@@ -11,13 +11,14 @@ namespace Application.Core.Comm
 
 namespace Application.Core.Comm.Abstractions
 {
+    // The numbers the device server (135) reads are taken from its LandanixMessageType, so the two sides can't drift.
     public enum BaseDorriRoMsgKind
     {
-        DEVICE_MUX_MSG = 244,
+        DEVICE_MUX_MSG = Dratavo.DorriRo.Framework.Intercom.LandanixMessageType.DeviceMux,
         COOK_DATA_MSG = 240,
-        DEVICE_CONNECT_MSG = 243,
+        DEVICE_CONNECT_MSG = Dratavo.DorriRo.Framework.Intercom.LandanixMessageType.DeviceConnect,
         PULSE_MSG = 242,
-        SMART_INFO_MSG = 241
+        SMART_INFO_MSG = Dratavo.DorriRo.Framework.Intercom.LandanixMessageType.SmartBatteryInfo
     }
 }
 
