@@ -29,30 +29,33 @@ namespace Backend.Tests.Pridara;
 public class AgentHostCollection;
 
 /// <summary>
-/// The agent's host as its Program builds it on Linux. Its database path is fixed by the agent's
-/// Linux defaults (/usr/opt/DorriRo/DorriRoDB.db) and Program sets the static ServiceLocator, so
-/// these tests run alone, one after another.
+/// The agent's host as its Program builds it on Linux, with a database of its own in the test's
+/// folder (the command line's connection string over the Linux defaults). Program sets the static
+/// ServiceLocator, so these tests run alone, one after another.
 /// </summary>
 [Collection(nameof(AgentHostTests))]
 public class AgentHostTests : IDisposable
 {
-    private const string Database = "/usr/opt/DorriRo/DorriRoDB.db";
     private readonly string _dir = Directory.CreateTempSubdirectory("pridara-").FullName;
+    private string Database => Path.Combine(_dir, "db", "DorriRoDB.db");
     private readonly FakeComm _comm = new();
     private readonly FakeTray _tray = new();
 
     public AgentHostTests()
     {
         File.WriteAllText(Path.Combine(_dir, "pdb.ini"), "[Device]\nDeviceID=DEV-1\n");
-        SqliteConnection.ClearAllPools();
-        File.Delete(Database);
     }
 
-    public void Dispose() => Directory.Delete(_dir, true);
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        Directory.Delete(_dir, true);
+    }
 
     private IHost Build(Action<IServiceCollection> configure = null, params string[] args) =>
         PRIDARA.Service.Program.Build([
             $"--AgentArgs:Pdb0={Path.Combine(_dir, "pdb.ini")}",
+            $"--ConnectionStrings:DefaultConnection=Data Source={Database}",
             "--Serilog:Using:0=Serilog.Sinks.File",
             "--Serilog:MinimumLevel:Default=Debug",
             "--Serilog:WriteTo:0:Name=File",

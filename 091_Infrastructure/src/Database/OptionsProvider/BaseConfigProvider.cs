@@ -14,6 +14,12 @@ namespace Infrastructure.Database.OptionsProvider
     {
         private string _configType;
 
+        /// <summary>
+        /// The agent's database as its configuration names it (command line and settings over the
+        /// per-OS defaults), the one its repositories write; set as the sources are added.
+        /// </summary>
+        internal static string ConnectionString { get; set; }
+
         protected abstract IDictionary<string, string> GetData(List<ConfigEntity> entities);
 
         protected BaseConfigProvider(string name)
@@ -23,9 +29,7 @@ namespace Infrastructure.Database.OptionsProvider
 
         private async Task<List<ConfigEntity>> GetPayloads()
         {
-            // The connection string comes from startup arguments rather than from this provider's
-            // own configuration.
-            var connectionStrings = DorriRoAgentStartupArgs.Current["ConnectionStrings:DefaultConnection"];
+            var connectionStrings = ConnectionString;
 
             var connBuilder = new SqliteConnectionStringBuilder(connectionStrings);
 

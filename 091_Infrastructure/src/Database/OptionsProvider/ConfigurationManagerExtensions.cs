@@ -9,6 +9,7 @@ namespace Infrastructure.Database.OptionsProvider
             // The cast exposes the Add overload from IConfigurationBuilder. Sources added later
             // override same keys from earlier ones.
             IConfigurationBuilder builder = manager;
+            BaseConfigProvider.ConnectionString = manager.GetConnectionString("DefaultConnection");
 
             builder.Add(new MellerexConfigSource());
             builder.Add(new MellerexQueueConfigSource());
