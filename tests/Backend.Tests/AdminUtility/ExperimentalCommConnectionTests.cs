@@ -14,8 +14,6 @@ namespace Backend.Tests.AdminUtility
         public async Task CommTest_ListsTheHostsWithAPortAndMarksTheRowOfTheHostItReaches()
         {
             int port = CommPeers.FreePort();
-            // The first deployment server made becomes Server.Instance, which the Ida server tests use: it is put back below.
-            var instance = Server.Instance;
             using var dsHost = new Server(false);
             dsHost.Configuration.LocalCertificate = CommPeers.Certificate;
             dsHost.Configuration.RequireClientCertificate = false;
@@ -27,7 +25,6 @@ namespace Backend.Tests.AdminUtility
                 new HostModel { ServerType = "XDS", HostId = "broken", Host = "127.0.0.1", CommPort = 0 },
                 new HostModel { ServerType = "XDS", HostId = "ds", Host = "127.0.0.1", CommPort = port },
             }));
-            Server.Instance = instance;
 
             var row = Assert.Single(commClient.Connections.Rows.Cast<DataRow>());
             Assert.Equal((1, "ds"), ((int)row["Id"], (string)row["PublicId"]));

@@ -39,6 +39,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
+using CommNotifyMsg = Dratavo.Comm.Protocol.CommNotifyMsg;
 
 namespace Backend.Tests.IdaServer;
 
@@ -60,6 +61,9 @@ public sealed class IdaServerFixture : IAsyncLifetime
 
     private readonly string _dir = Directory.CreateTempSubdirectory("ida-server-").FullName;
     private Ida.Server.Server _server;
+
+    /// <summary>Links the server opened whose closing it has not yet finished processing.</summary>
+    private int _serverLinks;
 
     public int Port { get; } = CommPeers.FreePort();
     public IConfigurationRoot AppConfiguration { get; private set; }
@@ -105,7 +109,7 @@ public sealed class IdaServerFixture : IAsyncLifetime
         var services = new ServiceCollection();
         services.AddLogging();
         services.AddSingleton<IConfigurationService>(new FixedConfiguration(configuration));
-        services.AddSingleton<IDeviceContextManager>(sp => new InMemoryDeviceStatus(new DeviceContextManager(sp.GetRequiredService<IConfigurationService>())));
+        services.AddSingleton<IDeviceContextManager>(sp => new InMemoryDeviceStatus(new DeviceContextManager(sp.GetRequiredService<IConfigurationService>()), () => Interlocked.Decrement(ref _serverLinks)));
         services.AddSingleton<IDeviceBalancingService, DeviceBalancingService>();
         services.AddSingleton<IDeviceConfigurationRepository, NoConfigurations>();
         services.AddSingleton<IDeviceConfigurationService, DeviceConfigurationService>();
@@ -153,6 +157,10 @@ public sealed class IdaServerFixture : IAsyncLifetime
         Container.Init(Services);
         ApplicationLogging.LoggerFactory = Services.GetRequiredService<Microsoft.Extensions.Logging.ILoggerFactory>();
 
+        // The first deployment server made becomes Server.Instance, whose device pool the server's
+        // code uses; one that another test left there (the location server's, which nothing
+        // disposes) would take the place of this one.
+        Dratavo.MobiControl.DeploymentServer.Server.Instance = null;
         _server = new Ida.Server.Server();
         try
         {
@@ -162,14 +170,27 @@ public sealed class IdaServerFixture : IAsyncLifetime
         {
             // landanix_StartService, after the server listens, needs SQL Server.
         }
+
+        // The queue is told of each link as it opens and as it closes; a link the peer closed is
+        // cleaned up (DeviceContextManager.Cleanup), and the others need nothing more.
+        Dratavo.MobiControl.DeploymentServer.Server.Instance.Protocol.Queue.Preprocessor += message =>
+        {
+            if (message is CommNotifyMsg notify && notify.NotifyType != CommNotifyMsg.NotifyTypes.SocketDisconnected)
+            {
+                Interlocked.Add(ref _serverLinks, notify.NotifyType == CommNotifyMsg.NotifyTypes.Connected ? 1 : -1);
+            }
+        };
     }
 
-    public Task DisposeAsync()
+    public async Task DisposeAsync()
     {
+        // A cleanup still to run when Stop disposes the device pool throws out of its async void
+        // method and ends the test host, so the server first finishes with the links the tests
+        // closed.
+        await CommPeers.WaitFor(() => Volatile.Read(ref _serverLinks), links => links == 0);
         _server?.Stop();
         Services?.Dispose();
         Directory.Delete(_dir, true);
-        return Task.CompletedTask;
     }
 
     /// <summary>A token as the console issues it to a device (IssueTokenAsync).</summary>
@@ -286,11 +307,15 @@ public sealed class IdaServerFixture : IAsyncLifetime
 
     /// <summary>
     /// DeviceContextManager whose landanix_DeviceConnect procedure (RegisterDevice) succeeds with no
-    /// configurations or live view sessions for the device.
+    /// configurations or live view sessions for the device, and that tells when a cleanup has run.
     /// </summary>
-    private sealed class InMemoryDeviceStatus(DeviceContextManager manager) : IDeviceContextManager
+    private sealed class InMemoryDeviceStatus(DeviceContextManager manager, Action cleanedUp) : IDeviceContextManager
     {
-        public void Cleanup(ICommConnection connection) => manager.Cleanup(connection);
+        public void Cleanup(ICommConnection connection)
+        {
+            manager.Cleanup(connection);
+            cleanedUp();
+        }
 
         public Task RegisterDevice(DeviceContext context, bool configRequest = false, int? timeZone = null) => Task.CompletedTask;
 

@@ -155,10 +155,12 @@ public class LocationServerCommTests
             Assert.Equal([7], update.SessionIds);
             Assert.Equal(("mc-1", floor, 43.6), (update.Position.McDeviceId, update.Position.LocationId, update.Position.Latitude));
             await processor.StopAsync(CancellationToken.None);
-            await clientHost.StopAsync(CancellationToken.None);
         }
         finally
         {
+            // The client stops first, also when the test fails: one left running reconnects to this port for the rest of
+            // the run, and its connect handler (async void) throws past the test host on a server that refuses it.
+            await clientHost.StopAsync(CancellationToken.None);
             await server.StopAsync(CancellationToken.None);
         }
     }
