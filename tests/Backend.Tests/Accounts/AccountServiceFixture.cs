@@ -86,7 +86,7 @@ public sealed class AccountServiceFixture : IDisposable
             var builder = new HostBuilder();
             if (unity != null)
             {
-                builder.UseUnityServiceProvider(unity);
+                builder.UseOwnUnityServiceProvider(unity);
             }
 
             builder.ConfigureWebHost(web => web

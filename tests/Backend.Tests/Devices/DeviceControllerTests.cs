@@ -81,7 +81,7 @@ public sealed class DeviceControllerTests
         container.RegisterFactory<TokenGenerator>(_ => null);
 
         var host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>

@@ -85,7 +85,7 @@ public sealed class ExternalIncidentControllerTests : IAsyncDisposable
         })));
 
         _host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>

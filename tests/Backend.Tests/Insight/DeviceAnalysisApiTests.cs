@@ -58,7 +58,7 @@ public sealed class DeviceAnalysisApiTests
         container.RegisterInstance(FakeOf.Create<ISyncService>());
 
         var host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>

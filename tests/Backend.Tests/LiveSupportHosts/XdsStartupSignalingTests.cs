@@ -135,7 +135,7 @@ public class XdsStartupSignalingTests
         Uri channel = null;
         var chat = new ServiceHost("chat", new Startup(), new ServiceConfigSection { Name = "chat", Port = 1, EndPoint = "dorriro/chat" }, (_, unity, configure, configureServices) =>
         {
-            var builder = new HostBuilder().UseUnityServiceProvider(unity)
+            var builder = new HostBuilder().UseOwnUnityServiceProvider(unity)
                 .ConfigureAppConfiguration((_, config) => config.AddMellerexConfigurations())
                 .ConfigureLogging(logging => logging.ClearProviders())
                 .ConfigureWebHost(web => web.UseKestrel().UseUrls("http://127.0.0.1:0")

@@ -40,7 +40,7 @@ public sealed class McpServiceTests : IAsyncLifetime
         container.AddModelContextProtocol();
 
         _host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>

@@ -24,6 +24,7 @@ using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security.Formats;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Site.Portals;
+using Backend.Tests.SelfHost;
 using Unity;
 using Unity.Microsoft.DependencyInjection;
 using Xunit;
@@ -109,7 +110,7 @@ namespace Backend.Tests.Portals
 
             var startup = new Startup { CustomConfigSectionName = "portalsTestSite" };
             var host = new HostBuilder()
-                .UseUnityServiceProvider(container)
+                .UseOwnUnityServiceProvider(container)
                 .ConfigureWebHostDefaults(web => web
                     .UseTestServer(options => options.BaseAddress = new Uri("https://localhost/"))
                     .ConfigureServices(services =>

@@ -64,7 +64,7 @@ public sealed class RemoteControlServiceTests : IAsyncLifetime
         container.RegisterInstance(FakeOf.Create<IAccessControlService>());
 
         _host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>

@@ -76,7 +76,7 @@ public sealed class TestServerHost : IDisposable
             var builder = new HostBuilder();
             if (unity != null)
             {
-                builder.UseUnityServiceProvider(unity);
+                builder.UseOwnUnityServiceProvider(unity);
             }
 
             builder.ConfigureWebHost(web => web

@@ -44,7 +44,7 @@ public sealed class SearchControllerTests : IAsyncLifetime
         })));
 
         _host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>

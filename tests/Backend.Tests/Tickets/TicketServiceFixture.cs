@@ -138,7 +138,7 @@ public sealed class TicketServiceFixture : IAsyncLifetime
         container.RegisterType<TicketContextFilter>();
 
         _host = new HostBuilder()
-            .UseUnityServiceProvider(container)
+            .UseOwnUnityServiceProvider(container)
             .ConfigureWebHost(web => web
                 .UseTestServer()
                 .ConfigureServices(services =>
