@@ -333,6 +333,13 @@ public class RoomMessagesBackgroundService(
 			return;
 		}
 
+		var requesterId = request.Connection.UserId;
+		if (room.OwnerId != requesterId && (room.Participants is null || !room.Participants.Any(p => p.UserId == requesterId)))
+		{
+			await request.Connection.ReplyForbidden(request.Message);
+			return;
+		}
+
 		var scope = room.RoomType == RoomType.SupportRoom ? "SupportRequest" : "ChatAdhoc";
 
 		var access = await request.Connection.CheckAccess(scope);
@@ -347,7 +354,8 @@ public class RoomMessagesBackgroundService(
 		}
 
 		var roomSetting = await roomSettingsService.GetSettings();
-		if (room.Participants.Count >= roomSetting.ParticipantLimitPerRoom)
+		if (room.Participants.Count >= roomSetting.ParticipantLimitPerRoom
+			|| room.Participants.Count + (participants?.Count() ?? 0) > roomSetting.ParticipantLimitPerRoom)
 		{
 			await request.Connection.ReplyError(request.Message, 403, new RoomParticipantLimitExceeded
 			{

@@ -414,6 +414,10 @@ public class RoomMessagesBackgroundService : BackgroundService
         {
             await request.Connection.ReplyError(request.Message, 400);
         }
+        else if (existingroom.OwnerId != request.Connection.UserId && !existingroom.Participants.Any(p => p.UserId == request.Connection.UserId))
+        {
+            await request.Connection.ReplyForbidden(request.Message);
+        }
         else
         {
             endPointType = existingroom.RoomType == RoomType.SupportRequest ? 
@@ -433,7 +437,8 @@ public class RoomMessagesBackgroundService : BackgroundService
             }
 
             var roomSettings = await this.roomSettingsService.GetSettings(CancellationToken.None);
-            if (existingroom.Participants.Count >= roomSettings.ParticipantLimitPerRoom)
+            if (existingroom.Participants.Count >= roomSettings.ParticipantLimitPerRoom
+                || existingroom.Participants.Count + (participants?.Count() ?? 0) > roomSettings.ParticipantLimitPerRoom)
             {
                 await request.Connection.ReplyError(request.Message, 403,
                     new RoomParticipantLimitExceeded
