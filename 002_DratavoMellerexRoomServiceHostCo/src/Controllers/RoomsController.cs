@@ -88,6 +88,12 @@ public class RoomsController : ControllerBase
             return NotFound();
         }
 
+        var participantId = await _participantService.GetCurrentUserMellerexParticipantId(User);
+        if (t.OwnerId != participantId && !(await _roomService.GetByParticipantAsync(participantId)).Any(r => r.Id == id))
+        {
+            return Forbid();
+        }
+
         await _roomService.RemoveAsync(id);
 
 
