@@ -135,7 +135,7 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
         // Decrypting first checks that the stored record can be decrypted and matches its
         // thumbprint and expiry before any network test. If it does not,
         // InvalidCertificateDataInDb is thrown.
-        var certificate = DecryptClientCertificate(certificateData); // sanity check on internal encryption
+        using var certificate = DecryptClientCertificate(certificateData); // sanity check on internal encryption
         return await TestCertificate(certificate, s_defaultCommConnectionTimeout);
     }
 
@@ -211,7 +211,7 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
     {
         // This key both signs the signing request and is the private key stored with the returned
         // certificate.
-        var rsa = RSA.Create(keySize);
+        using var rsa = RSA.Create(keySize);
         var certificateRequest = new CertificateRequest(
             s_certificateSubject,
             rsa,
@@ -248,9 +248,9 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
             // does not match that key, so a mismatched response fails here, before anything is
             // stored. The combined certificate is discarded.
             certificate = new X509Certificate2(data);
-            var signedRsa = RSA.Create();
+            using var signedRsa = RSA.Create();
             signedRsa.ImportRSAPrivateKey(privateKey, out _);
-            _ = CreateCertificateWithPrivateKey(certificate, signedRsa, true);
+            using var combinedCertificate = CreateCertificateWithPrivateKey(certificate, signedRsa, true);
         }
         catch (Exception e)
         {
@@ -338,8 +338,8 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
 
         try
         {
-            var certificate = new X509Certificate2(encryptedCertificate);
-            var rsa = RSA.Create();
+            using var certificate = new X509Certificate2(encryptedCertificate);
+            using var rsa = RSA.Create();
             rsa.ImportRSAPrivateKey(encryptedPrivateKey, out _);
             // Both the thumbprint and the expiry must match the values stored beside the encrypted
             // blobs. This catches a record whose metadata and certificate do not belong together.
@@ -352,7 +352,7 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
                 throw new DsClientCertificateException(DsClientCertificateException.DsClientCertificateError.InvalidCertificateDataInDb);
             }
 
-            var certificateWithPrivateKey = certificate.CopyWithPrivateKey(rsa);
+            using var certificateWithPrivateKey = certificate.CopyWithPrivateKey(rsa);
             // The PKCS#12 round trip returns a certificate with the storage flags set in
             // CreateX509Certificate2.
             return CreateX509Certificate2(certificateWithPrivateKey);
@@ -391,7 +391,7 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
         // The PKCS#12 export and reimport produce a new certificate object whose key is imported
         // with these flags. The key is therefore exportable and kept in the machine key set. The
         // null password applies to both the export and the import.
-        const X509KeyStorageFlags storageFlags = X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet;
+        const X509KeyStorageFlags storageFlags = X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable;
         string? certPassword = null;
         return new X509Certificate2(certificateWithPrivateKey.Export(X509ContentType.Pkcs12, certPassword), certPassword, storageFlags);
     }
@@ -467,21 +467,27 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
 
         var commEnvironment = CreateDefaultCommEnvironment();
         var testTasks = new Dictionary<string, Task<bool>>();
-        foreach (var dsServer in deploymentServers.DeploymentServers)
+        try
         {
-            var dsAddress = dsServer.PrimaryManagementAddress;
-            // Dictionary.Add throws ArgumentException if two deployment servers report the same
-            // primary management address.
-            testTasks.Add(dsAddress, TestCertificate(commEnvironment, dsAddress, certificate, commConnectionTimeout));
-        }
+            foreach (var dsServer in deploymentServers.DeploymentServers)
+            {
+                var dsAddress = dsServer.PrimaryManagementAddress;
+                // Dictionary.Add throws ArgumentException if two deployment servers report the same
+                // primary management address.
+                testTasks.Add(dsAddress, TestCertificate(commEnvironment, dsAddress, certificate, commConnectionTimeout));
+            }
 
-        // Each per-server test catches all exceptions and returns false. WhenAll therefore
-        // completes without faulting, and Result below does not block.
-        await Task.WhenAll(testTasks.Values);
-        // One communication environment is shared by all servers. It is stopped only after every
-        // test has finished.
-        commEnvironment.Stop();
-        commEnvironment.Dispose();
+            // Each per-server test catches all exceptions and returns false. WhenAll therefore
+            // completes without faulting, and Result below does not block.
+            await Task.WhenAll(testTasks.Values);
+        }
+        finally
+        {
+            // One communication environment is shared by all servers. It is stopped only after every
+            // test has finished.
+            commEnvironment.Stop();
+            commEnvironment.Dispose();
+        }
         // Only the addresses whose test failed are returned. An empty result means every server
         // passed, or that no servers were listed.
         return testTasks.Where(t => !t.Value.Result)
