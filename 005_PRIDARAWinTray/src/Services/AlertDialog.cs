@@ -10,6 +10,7 @@ namespace PRIDARA.WinTray.Services
     {
         public async Task ShowAsync(string messageKey, string caption, Func<Task>? onOk = null)
         {
+            Task? okTask = null;
             await Task.Run(() =>
             {
                 var message = Strings.ResourceManager.GetString(messageKey,CultureInfo.CurrentUICulture) ?? messageKey;
@@ -28,7 +29,7 @@ namespace PRIDARA.WinTray.Services
                         if (MessageBox.Show(topmostWindow, message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning) == DialogResult.OK
                             && onOk != null)
                         {
-                            onOk();
+                            okTask = onOk();
                         }
                         topmostWindow.Hide();
                     };
@@ -40,6 +41,10 @@ namespace PRIDARA.WinTray.Services
                     topmostWindow?.Dispose();
                 }
             });
+            if (okTask != null)
+            {
+                await okTask;
+            }
             await Task.CompletedTask;
         }
 
