@@ -33,7 +33,9 @@ public class PridaraTrayPipeServer
     private const int CHUNK_SIZE = 512;
     private readonly StringBuilder _sb = new();
     private readonly byte[] _buffer = new byte[CHUNK_SIZE];
+    private readonly char[] _chars = new char[Encoding.UTF8.GetMaxCharCount(CHUNK_SIZE)];
     private readonly SemaphoreSlim _semaphore = new(1, 1);
+    private volatile bool _stopped;
     public PridaraTrayPipeServer(ILogger<PridaraTrayPipeServer> logger, MediatR.ISender sender)
     {
         _logger = logger;
@@ -77,6 +79,7 @@ public class PridaraTrayPipeServer
 
     public void Start()
     {
+        _stopped = false;
         CreatePipeAndWait();
     }
 
@@ -126,7 +129,15 @@ public class PridaraTrayPipeServer
     private async void OnConnected(IAsyncResult result)
     {
         _logger.LogInformation("Pipe connection with client established");
-        _pipe.EndWaitForConnection(result);
+        try
+        {
+            _pipe.EndWaitForConnection(result);
+        }
+        catch (Exception e)
+        {
+            _logger.LogError("Pipe crashed amidst waiting: {Message}", e.Message);
+            return;
+        }
         var size = new byte[PAYLOAD_SIZE_PREFIX_LENGTH];
         while (_pipe is { IsConnected: true, CanRead: true })
         {
@@ -167,6 +178,7 @@ public class PridaraTrayPipeServer
                 break;
             }
 
+            var decoder = Encoding.UTF8.GetDecoder();
             int remaining = bufsize;
             while (remaining > 0)
             {
@@ -188,9 +200,10 @@ public class PridaraTrayPipeServer
                     break;
                 }
 
-                // Decoding each chunk on its own can split a multi-byte UTF-8 character that
-                // straddles two chunks.
-                _sb.Append(Encoding.UTF8.GetString(_buffer.AsSpan()[..bufRead]));
+                // The decoder carries a multi-byte UTF-8 character that straddles two chunks
+                // over to the next chunk.
+                int charCount = decoder.GetChars(_buffer.AsSpan(0, bufRead), _chars, bufRead == remaining);
+                _sb.Append(_chars, 0, charCount);
                 remaining -= bufRead;
             }
 
@@ -211,16 +224,27 @@ public class PridaraTrayPipeServer
             }
             _logger.LogInformation("Buffer reads: {Data}", data);
             // Frames are handled in order; the next prefix is read only after this send completes.
-            await _sender.Send(new IpcMessageReceivedCommand(data));
+            try
+            {
+                await _sender.Send(new IpcMessageReceivedCommand(data));
+            }
+            catch (Exception e)
+            {
+                _logger.LogError("Message handling failed: {Message}", e.Message);
+            }
         }
 
         _logger.LogInformation("Pipe connection with client released");
         await _pipe.DisposeAsync();
-        CreatePipeAndWait();
+        if (!_stopped)
+        {
+            CreatePipeAndWait();
+        }
     }
 
     public void Stop()
     {
+        _stopped = true;
         if (_pipe.IsConnected)
         {
             _pipe.Close();
