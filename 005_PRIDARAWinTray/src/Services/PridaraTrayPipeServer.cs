@@ -29,7 +29,9 @@ public class PridaraTrayPipeServer
     private const int CHUNK_SIZE = 512; //bytes
     private readonly StringBuilder _sb = new ();
     private readonly byte[] _buffer = new byte[CHUNK_SIZE];
+    private readonly char[] _chars = new char[Encoding.UTF8.GetMaxCharCount(CHUNK_SIZE)];
     private readonly SemaphoreSlim _semaphore = new(1,1);
+    private volatile bool _stopped;
 
     public PridaraTrayPipeServer(ILogger<PridaraTrayPipeServer> logger, ISender sender)
     {
@@ -68,6 +70,7 @@ public class PridaraTrayPipeServer
     }
     public void Start()
     {
+        _stopped = false;
         CreatePipeAndWait();
     }
 
@@ -115,7 +118,18 @@ public class PridaraTrayPipeServer
     private async void OnConnected(IAsyncResult result)
     {
         _logger.LogInformation("Pipe connection with client established");
-        _pipe!.EndWaitForConnection(result);
+        try
+        {
+            _pipe!.EndWaitForConnection(result);
+        }
+        catch (ObjectDisposedException)
+        {
+            return; // pipe was disposed by Stop
+        }
+        catch (Exception e)
+        {
+            _logger.LogError("Pipe failed to connect: {Message}", e.Message);
+        }
 
         byte[] size = new byte[4];
         
@@ -125,7 +139,7 @@ public class PridaraTrayPipeServer
             try
             {
                 // first read to check the size of the incoming payload
-                bytesRead = await _pipe.ReadAsync(size);
+                bytesRead = await ReadFullyAsync(size);
             }
             catch (Exception e)
             {
@@ -133,16 +147,22 @@ public class PridaraTrayPipeServer
                 bytesRead = 0;
             }
             _logger.LogDebug("Bytes read: {Bytes}", bytesRead);
+            if (bytesRead < PAYLOAD_SIZE_PREFIX_LENGTH)
+            {
+                _logger.LogDebug("Cannot read size prefix, reached EOS");
+                break;
+            }
             var length = BinaryPrimitives.ReadInt32BigEndian(size);
             
             _logger.LogDebug("Buff alloc: {Size} byte(s)", length);
             
             int iter = (int)Math.Ceiling((double)length / CHUNK_SIZE);
+            var decoder = Encoding.UTF8.GetDecoder();
             for (int i = 0; i < iter; i++)
             {
                 try
                 {
-                    bytesRead = await _pipe.ReadAsync(_buffer.AsMemory(0, Math.Min(CHUNK_SIZE, length - i * CHUNK_SIZE)));
+                    bytesRead = await ReadFullyAsync(_buffer.AsMemory(0, Math.Min(CHUNK_SIZE, length - i * CHUNK_SIZE)));
                 }
                 catch (Exception e)
                 {
@@ -155,7 +175,8 @@ public class PridaraTrayPipeServer
                     break;
                 }
                 
-                _sb.Append(Encoding.UTF8.GetString(_buffer.AsSpan()[..bytesRead]));
+                var charCount = decoder.GetChars(_buffer, 0, bytesRead, _chars, 0, i == iter - 1);
+                _sb.Append(_chars, 0, charCount);
             }
 
             var data = _sb.ToString();
@@ -168,19 +189,52 @@ public class PridaraTrayPipeServer
             
             // notify
             _logger.LogInformation("Buffer reads: {Data}", data);
-            await _sender.Send(new IpcMessageReceivedCommand(data));
+            try
+            {
+                await _sender.Send(new IpcMessageReceivedCommand(data));
+            }
+            catch (Exception e)
+            {
+                _logger.LogError("Failed to handle pipe message: {Message}", e.Message);
+            }
         }
         _logger.LogInformation("Pipe connection with client released");
-        await _pipe.DisposeAsync();
-        CreatePipeAndWait(); // recreate a wait for another
+        try
+        {
+            await _pipe.DisposeAsync();
+        }
+        catch (Exception e)
+        {
+            _logger.LogError("Pipe failed to dispose: {Message}", e.Message);
+        }
+        if (!_stopped)
+        {
+            CreatePipeAndWait(); // recreate a wait for another
+        }
     }
 
     public void Stop()
     {
-        if (_pipe.IsConnected)
+        _stopped = true;
+        if (_pipe?.IsConnected == true)
         {
             _pipe.Close();
         }
-        _pipe.Dispose();
+        _pipe?.Dispose();
+    }
+
+    private async Task<int> ReadFullyAsync(Memory<byte> buffer)
+    {
+        int total = 0;
+        while (total < buffer.Length)
+        {
+            int read = await _pipe!.ReadAsync(buffer[total..]);
+            if (read <= 0)
+            {
+                break;
+            }
+            total += read;
+        }
+        return total;
     }
 }

@@ -17,6 +17,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
     private const int ChunkSize = 512;
     private readonly StringBuilder _sb;
     private readonly byte[] _buffer;
+    private readonly char[] _chars = new char[Encoding.UTF8.GetMaxCharCount(ChunkSize)];
     private readonly SemaphoreSlim _semaphore;
 
     /// <summary>
@@ -126,6 +127,21 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         _logger.LogDebug("Awaiting pipe connection");
         return _pipe.BeginWaitForConnection(OnConnected, null);
     }
+
+    private async Task<int> ReadFullyAsync(Memory<byte> buffer)
+    {
+        int total = 0;
+        while (total < buffer.Length)
+        {
+            int read = await _pipe!.ReadAsync(buffer[total..]);
+            if (read <= 0)
+            {
+                break;
+            }
+            total += read;
+        }
+        return total;
+    }
     /// <summary>
     /// Invoked when the connection with the DorriRo Agent in client mode is established.
     /// </summary>
@@ -143,12 +159,17 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         while (_pipe != null && _pipe.IsConnected && _pipe.CanRead)
         {
             byte[] size = new byte[PayloadSizePrefixLength];
-            await _pipe.ReadAsync(size);
+            if (await ReadFullyAsync(size) < PayloadSizePrefixLength)
+            {
+                _logger.LogDebug("Cannot read size prefix, reached EOS");
+                break;
+            }
 
             int prefix = BinaryPrimitives.ReadInt32BigEndian(size);
 
             _logger.LogDebug("Buff alloc: {Size} byte(s)", prefix);
 
+            var decoder = Encoding.UTF8.GetDecoder();
             int remaining = prefix;
             while (remaining > 0)
             {
@@ -159,7 +180,8 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
                     break;
                 }
 
-                _sb.Append(Encoding.UTF8.GetString(_buffer.AsSpan()[..read]));
+                int charCount = decoder.GetChars(_buffer, 0, read, _chars, 0, read == remaining);
+                _sb.Append(_chars, 0, charCount);
 
                 remaining -= read;
             }
@@ -175,7 +197,14 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
 
             _logger.LogInformation("Buffer reads: {Data}", data);
 
-            AgentMessageRecievedEvent?.Invoke(this, data);
+            try
+            {
+                AgentMessageRecievedEvent?.Invoke(this, data);
+            }
+            catch (Exception e)
+            {
+                _logger.LogError("Failed to handle pipe message: {Message}", e.Message);
+            }
         }
 
         await OnDisconnected();

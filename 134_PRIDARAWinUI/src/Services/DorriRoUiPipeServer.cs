@@ -19,6 +19,7 @@ internal sealed class DorriRoUiPipeServer
     private NamedPipeServerStream _pipe;
     private readonly StringBuilder _sb = new();
     private readonly byte[] _buffer = new byte[CHUNK_SIZE];
+    private readonly char[] _chars = new char[Encoding.UTF8.GetMaxCharCount(CHUNK_SIZE)];
     private const int PAYLOAD_SIZE_PREFIX_LENGTH = 4;
     private const int CHUNK_SIZE = 512;
 
@@ -107,7 +108,11 @@ internal sealed class DorriRoUiPipeServer
             var size = new byte[PAYLOAD_SIZE_PREFIX_LENGTH];
             try
             {
-                await _pipe.ReadAsync(size);
+                if (await ReadFullyAsync(size) < PAYLOAD_SIZE_PREFIX_LENGTH)
+                {
+                    _logger.LogDebug("Cannot read size prefix, reached EOS");
+                    break;
+                }
             }
             catch (Exception e)
             {
@@ -125,14 +130,14 @@ internal sealed class DorriRoUiPipeServer
             );
             // read in chunks
             var iter = (int)Math.Ceiling(totalSize / (double)CHUNK_SIZE);
+            var decoder = Encoding.UTF8.GetDecoder();
             for (int i = 0; i < iter; i++)
             {
                 int r;
                 try
                 {
-                    r = await _pipe.ReadAsync(
-                        _buffer.AsMemory(0, CHUNK_SIZE),
-                        CancellationToken.None
+                    r = await ReadFullyAsync(
+                        _buffer.AsMemory(0, Math.Min(CHUNK_SIZE, totalSize - i * CHUNK_SIZE))
                     );
                 }
                 catch (Exception e)
@@ -150,7 +155,8 @@ internal sealed class DorriRoUiPipeServer
                     break;
                 }
 
-                _sb.Append(Encoding.UTF8.GetString(_buffer.AsSpan()[..r]));
+                var charCount = decoder.GetChars(_buffer, 0, r, _chars, 0, i == iter - 1);
+                _sb.Append(_chars, 0, charCount);
             }
 
             var content = _sb.ToString();
@@ -163,7 +169,14 @@ internal sealed class DorriRoUiPipeServer
             else
             {
                 _logger.LogInformation("Buffer reads: {Data}", content);
-                await _sender.Send(new IpcMessageReceivedCommand(content));
+                try
+                {
+                    await _sender.Send(new IpcMessageReceivedCommand(content));
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError("Failed to handle pipe message: {Message}", e.Message);
+                }
             }
         }
 
@@ -194,6 +207,21 @@ internal sealed class DorriRoUiPipeServer
         );
         _logger.LogDebug("Awaiting pipe connection");
         return _pipe.BeginWaitForConnection(OnConnected, null);
+    }
+
+    private async Task<int> ReadFullyAsync(Memory<byte> buffer)
+    {
+        int total = 0;
+        while (total < buffer.Length)
+        {
+            int read = await _pipe.ReadAsync(buffer[total..]);
+            if (read <= 0)
+            {
+                break;
+            }
+            total += read;
+        }
+        return total;
     }
 
     private static PipeSecurity GetPipeSecurity()
