@@ -138,19 +138,23 @@ internal static class TaskSchedulerHelper
             return null;
         }
 
-        for (int i = 0; i < sessionCount; i++){
-            // Steps through the unmanaged array by struct size; the buffer from
-            // WTSEnumerateSessions is never passed to WTSFreeMemory here.
-            var si = Marshal.PtrToStructure<WTS_SESSION_INFO>(sessionInfoPtr + i * Marshal.SizeOf<WTS_SESSION_INFO>());
-            // A disconnected session still has a signed-in user, so it counts; the first matching
-            // session wins, giving no preference to the active one.
-            if (si.State == WTS_CONNECTSTATE_CLASS.WTSActive || si.State == WTS_CONNECTSTATE_CLASS.WTSDisconnected){
-                // Session 0 holds services rather than a desktop user, so it is skipped even when
-                // reported active.
-                if (si.SessionID != 0){
-                    return GetUserName(serverHandle, si.SessionID);
+        try {
+            for (int i = 0; i < sessionCount; i++){
+                // Steps through the unmanaged array by struct size; the buffer from
+                // WTSEnumerateSessions is passed to WTSFreeMemory once the loop ends.
+                var si = Marshal.PtrToStructure<WTS_SESSION_INFO>(sessionInfoPtr + i * Marshal.SizeOf<WTS_SESSION_INFO>());
+                // A disconnected session still has a signed-in user, so it counts; the first matching
+                // session wins, giving no preference to the active one.
+                if (si.State == WTS_CONNECTSTATE_CLASS.WTSActive || si.State == WTS_CONNECTSTATE_CLASS.WTSDisconnected){
+                    // Session 0 holds services rather than a desktop user, so it is skipped even when
+                    // reported active.
+                    if (si.SessionID != 0){
+                        return GetUserName(serverHandle, si.SessionID);
+                    }
                 }
             }
+        } finally {
+            WTSFreeMemory(sessionInfoPtr);
         }
         return null;
     }
@@ -167,19 +171,19 @@ internal static class TaskSchedulerHelper
         string? domain = null;
 
         // Retrieve username
-        if (WTSQuerySessionInformation(serverHandle, sessionId, WTS_INFO_CLASS.WTSUserName, out IntPtr userPtr, out int userBytes)
-            && userBytes > 1)
+        if (WTSQuerySessionInformation(serverHandle, sessionId, WTS_INFO_CLASS.WTSUserName, out IntPtr userPtr, out int userBytes))
         {
-            user = Marshal.PtrToStringAnsi(userPtr);
+            if (userBytes > 1)
+                user = Marshal.PtrToStringAnsi(userPtr);
             // The buffer is freed only on success, after the string has been copied out.
             WTSFreeMemory(userPtr);
         }
 
         // Retrieve domain name
-        if (WTSQuerySessionInformation(serverHandle, sessionId, WTS_INFO_CLASS.WTSDomainName, out IntPtr domainPtr, out int domainBytes)
-            && domainBytes > 1)
+        if (WTSQuerySessionInformation(serverHandle, sessionId, WTS_INFO_CLASS.WTSDomainName, out IntPtr domainPtr, out int domainBytes))
         {
-            domain = Marshal.PtrToStringAnsi(domainPtr);
+            if (domainBytes > 1)
+                domain = Marshal.PtrToStringAnsi(domainPtr);
             WTSFreeMemory(domainPtr);
         }
 
