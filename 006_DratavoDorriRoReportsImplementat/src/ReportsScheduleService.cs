@@ -413,7 +413,7 @@ internal class ReportsScheduleService : IReportsScheduleService
         cmd.CommandType = CommandType.StoredProcedure;
         cmd.Parameters.Add(new SqlParameter("@Id", SqlDbType.Int) { Value = schedule.Id });
         cmd.Parameters.Add(new SqlParameter("@Name", SqlDbType.VarChar, 60) { Value = schedule.Name });
-        cmd.Parameters.Add(new SqlParameter("@Definition", SqlDbType.VarChar) { Value = definition });
+        cmd.Parameters.Add(new SqlParameter("@Definition", SqlDbType.NVarChar) { Value = definition });
         cmd.Parameters.Add(new SqlParameter("@ReportId", SqlDbType.Int) { Value = schedule.ReportId });
         cmd.Parameters.Add(new SqlParameter("@NextRun", SqlDbType.DateTime) { Value = (object?)schedule.NextRun ?? DBNull.Value });
         cmd.Parameters.Add(new SqlParameter("@LastRun", SqlDbType.DateTime) { Value = (object?)schedule.LastRun ?? DBNull.Value });
@@ -519,10 +519,19 @@ internal class ReportsScheduleService : IReportsScheduleService
     )
     {
         var result = WeekFreq(options, lastExecutionInUserZone);
-        // An unparsable interval leaves result null, and GetValueOrDefault then turns it into
-        // DateTime.MinValue before the UTC conversion. The end-date check follows the conversion,
+        // An unparsable interval leaves result null, which gives null so the schedule stops
+        // recurring. The end-date check follows the conversion,
         // so a schedule whose next run lands past endDate gets null and stops recurring.
-        var convertedBack = TimeZoneInfo.ConvertTimeToUtc(result.GetValueOrDefault(), zone);
+        if (result is null)
+        {
+            return null;
+        }
+
+        // A local time skipped by a daylight-saving change is converted with the zone's standard offset.
+        var local = DateTime.SpecifyKind(result.Value, DateTimeKind.Unspecified);
+        var convertedBack = zone.IsInvalidTime(local)
+            ? DateTime.SpecifyKind(local - zone.GetUtcOffset(local), DateTimeKind.Utc)
+            : TimeZoneInfo.ConvertTimeToUtc(result.Value, zone);
         return IsRunEndDateReached(convertedBack, options) ? null : convertedBack;
     }
 

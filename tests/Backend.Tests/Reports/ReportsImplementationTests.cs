@@ -89,6 +89,24 @@ public sealed class ReportsImplementationTests
     }
 
     [Fact]
+    public void NextRun_ForAnIntervalThatIsNoNumber_IsNone()
+    {
+        var schedule = Daily();
+        schedule.frequency.runEvery = "x";
+
+        Assert.Null(ReportsScheduleService.CalculateNextRunBasedOnType(schedule, new DateTime(2026, 3, 7, 17, 0, 0, DateTimeKind.Utc)));
+    }
+
+    [Fact]
+    public void NextRun_InTheSpringForwardGap_TakesTheStandardOffset()
+    {
+        // 02:30 on 8 March does not exist in New York; it is taken as 02:30 EST, 07:30 UTC.
+        var next = ReportsScheduleService.CalculateNextRunBasedOnType(Daily(), new DateTime(2026, 3, 7, 7, 30, 0, DateTimeKind.Utc));
+
+        Assert.Equal(new DateTime(2026, 3, 8, 7, 30, 0), next);
+    }
+
+    [Fact]
     public void AddReports_ResolvesTheReportServices_AndListsTimeZonesByOffset()
     {
         using var container = new UnityContainer();
