@@ -208,9 +208,9 @@ namespace Dratavo.DorriRo.Reports.Implementation
                             : newBaseId.EndsWith("DeviceTable")
                                 ? "deviceName"
                                 : "appName",
-                        SortDirection = chart.Params.SortDirection,
-                        SkipEntries = chart.Params.SkipEntries,
-                        TakeEntries = chart.Params.TakeEntries
+                        SortDirection = chart.Params?.SortDirection ?? default,
+                        SkipEntries = chart.Params?.SkipEntries ?? default,
+                        TakeEntries = chart.Params?.TakeEntries ?? default
                     };
                 }
 
@@ -463,7 +463,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                         MostLeast = c.Params.MostLeast,
                         Name = c.Id.EndsWith("DeviceTable") ? DeviceTableColumnIdMap[c.Params.Name ?? string.Empty] : AppTableColumnIdMap[c.Params.Name ?? string.Empty],
                         TopN = c.Params?.TopN
-                    } : null,
+                    } : c.Params,
                     Title = c.Title
                 };
             }).Where(item => item != null).ToList();
