@@ -9,7 +9,7 @@ internal partial class ReportsService : IReportsService
 {
     public async Task<ReportDBModel[]?> GetUpgradeableReports()
     {
-        // Created before the try so rows added before an exception are still returned.
+        // Created before the try; an exception is rethrown, so no partial rows are returned.
         List<ReportDBModel> upgradeableReports = new();
         try
         {
@@ -54,12 +54,12 @@ internal partial class ReportsService : IReportsService
         }
         catch (Exception ex)
         {
-            // Any failure (connection, missing column, cast, parse) is only written to the console
-            // and not rethrown, so callers cannot tell an error from an empty result.
+            // Any failure (connection, missing column, cast, parse) is written to the console
+            // and rethrown, so callers can tell an error from an empty result.
             Console.WriteLine(ex.ToString());
+            throw;
         }
-        // Always returns an array, never null despite the nullable return type; after a failure it
-        // holds only the rows mapped before the exception, possibly none.
+        // Returns every mapped row when the read completes.
         return upgradeableReports.ToArray();
     }
 }
