@@ -477,7 +477,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                 return table with
                 {
                     Filters = table.Filters with { SortAttribute = "installCount" },
-                    TableAttributes = table.TableAttributes?.Where(col => !newStorageCols.Contains(col)).ToArray() ?? appCols
+                    TableAttributes = table.TableAttributes?.Concat(newStorageCols.Where(col => !table.TableAttributes.Contains(col))).ToArray() ?? appCols
                 };
             })
             ];
