@@ -399,7 +399,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                         var baselineId = resultReport.BaselineId;
                         // When a child page exists, permission is checked against its baseline
                         // instead of the report's own.
-                        if (resultReport.Definition.ChildPageConfig.IsNotNull())
+                        if (resultReport.Definition.ChildPageConfig?.Page is not null)
                         {
                             baselineId = resultReport.Definition.ChildPageConfig.Page.BaselineId;
                         }
@@ -493,6 +493,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
 
                     var upgradedReport = report with
                     {
+                        Definition = JsonSerializer.Serialize(upgradedDefinition, g),
                         ReportType = report.ReportType,
                         BaselineId = upgradedBaselineId!,
                         OsId = report.OsId,
@@ -660,10 +661,9 @@ namespace Dratavo.DorriRo.Reports.Implementation
                 // and child page layout through UpgradeDashboard.
                 if (report.ReportType == ReportType.Standard && baseline.ReportType != report.ReportType)
                 {
-                    // The returned task is discarded, so this setting update runs without being
-                    // awaited and its failures are not seen here. A null ProfileId throws
-                    // InvalidInputException before the call is made.
-                    _ = mReportsUtils.UpdateCustomReportSetting(name: report.Name,
+                    // The setting update is awaited, so its failures stop the conversion here. A
+                    // null ProfileId throws InvalidInputException before the call is made.
+                    await mReportsUtils.UpdateCustomReportSetting(name: report.Name,
                                                               profileId: report.ProfileId ?? throw new InvalidInputException(@"profileId cannot be null."),
                                                               baselineId: report.BaselineId!,
                                                               isPinnedToDashboard: false);
