@@ -299,7 +299,8 @@ namespace Dratavo.DorriRo.Reports.Implementation.Utils
 
           var appsForDevice = deviceElement.Element("Apps")
             ?.Elements("App")
-            .ToDictionary(app => app.Element("AppName")?.Value ?? string.Empty, app => app, StringComparer.OrdinalIgnoreCase)
+            .GroupBy(app => app.Element("AppName")?.Value ?? string.Empty, StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase)
             ?? new Dictionary<string, XElement>(StringComparer.OrdinalIgnoreCase);
 
           var row = new List<string>
