@@ -83,10 +83,13 @@ public class LongPressListener
     /// <param name="e">arguments</param>
     private void TargetElement_PointerReleased(object sender, PointerRoutedEventArgs e)
     {
-        // Releasing stops both timers. A hold shorter than 500 ms adds no count, and the window
-        // pauses between presses.
+        // Releasing stops the hold timer. A hold shorter than 500 ms adds no count, and the window
+        // keeps running between presses once a hold has counted.
         _longPressTimer.Stop();
-        _timer.Stop();
+        if (_pressCount == 0)
+        {
+            _timer.Stop();
+        }
     }
 
     /// <summary>
@@ -99,6 +102,7 @@ public class LongPressListener
         // When the window ends, the partial count is dropped and the user has to start over.
         _pressCount = 0;
         _longPressTimer.Stop();
+        _timer.Stop();
     }
 
     /// <summary>

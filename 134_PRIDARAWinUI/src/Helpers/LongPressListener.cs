@@ -79,10 +79,13 @@ public class LongPressListener
 
     private void TargetElement_PointerReleased(object sender, PointerRoutedEventArgs e)
     {
-        // Releasing before 500 ms cancels the current hold, and stopping the window also stops it
-        // expiring.
+        // Releasing before 500 ms cancels the current hold; once a hold has counted, the window
+        // keeps running between presses.
         longPressTimer.Stop();
-        timer.Stop();
+        if (pressCount == 0)
+        {
+            timer.Stop();
+        }
     }
 
     /// <summary>
