@@ -56,6 +56,7 @@ public class BatteryInfoViewModel : ChangableViewModel
         OnPropertyChanged(nameof(Battery));
         OnPropertyChanged(nameof(Battery1));
         OnPropertyChanged(nameof(Battery2));
+        OnPropertyChanged(nameof(IsSmartBattery));
         return Task.CompletedTask;
     }
 }
