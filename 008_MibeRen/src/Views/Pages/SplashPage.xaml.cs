@@ -33,6 +33,10 @@ namespace MibeRen.Views.Pages
                     }
                 };
                 ViewModel.PropertyChanged += callback;
+                if (ViewModel.CanShowMain)
+                {
+                    continuation.TrySetResult();
+                }
                 // Keeps the splash visible for at least two seconds even if the app becomes ready
                 // earlier.
                 await Task.Delay(2000);
