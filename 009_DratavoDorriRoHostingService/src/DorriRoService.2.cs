@@ -62,6 +62,8 @@ public class DorriRoService : BackgroundService
             // undisposed.
             await DisposeAsync();
         }
+
+        await base.StopAsync(cancellationToken);
     }
 
     public async ValueTask DisposeAsync()

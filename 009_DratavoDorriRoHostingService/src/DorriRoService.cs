@@ -76,6 +76,8 @@ namespace Dratavo.DorriRo.Hosting.Service
             {
                 await DisposeAsync();
             }
+
+            await base.StopAsync(cancellationToken);
         }
 
         public async ValueTask DisposeAsync()
