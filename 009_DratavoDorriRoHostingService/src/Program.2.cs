@@ -39,9 +39,9 @@ internal static class Program
         // Registers code-page encodings that .NET 6 lacks by default; this must happen before
         // anything requests such an encoding.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        // Throws if the LogConfigFile app setting is missing, because FileInfo rejects a null
-        // path.
-        _ = XmlConfigurator.ConfigureAndWatch(new FileInfo(ConfigurationManager.AppSettings["LogConfigFile"]));
+        // Throws if the LogConfigFile app setting is missing, because Path.Combine rejects a null
+        // path. A relative path resolves against the application directory.
+        _ = XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(AppContext.BaseDirectory, ConfigurationManager.AppSettings["LogConfigFile"])));
 
         using var dorriRoService = new Service();
         ServiceBase.Run(dorriRoService);

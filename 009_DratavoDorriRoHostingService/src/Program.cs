@@ -50,7 +50,7 @@ namespace Dratavo.DorriRo.Hosting.Service
             // does not provide by default.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
-            var logConfigfile = new FileInfo(ConfigurationManager.AppSettings["LogConfigFile"]);
+            var logConfigfile = new FileInfo(Path.Combine(AppContext.BaseDirectory, ConfigurationManager.AppSettings["LogConfigFile"]));
             // ConfigureAndWatch applies the log4net configuration again whenever the file changes.
             _ = log4net.Config.XmlConfigurator.ConfigureAndWatch(logConfigfile);
 
