@@ -96,6 +96,7 @@ internal class HiddenWebView2Window : Window
                     {
                         Program.Log.LogError("Neither WebView2 Runtime were found");
                         _ = ProcessResponse("ERROR: Neither WebView2 Runtime were found");
+                        return;
                     }
 
                     ArgumentNullException.ThrowIfNull(_webView, nameof(_webView));
@@ -231,6 +232,12 @@ internal class HiddenWebView2Window : Window
 
     private void CloseApplication()
     {
+        if (!Dispatcher.CheckAccess())
+        {
+            Dispatcher.Invoke(() => CloseApplication());
+            return;
+        }
+
         ArgumentNullException.ThrowIfNull(_webView,nameof(_webView));
 
         _webView.CoreWebView2?.Stop();
@@ -275,7 +282,7 @@ internal class HiddenWebView2Window : Window
         catch (Exception ex)
         {
             Program.Log.LogError(ex, "Failed to set timezone");
-            _ = ProcessResponse($"ERROR: Failed to set timezone: {ex.Message}");
+            throw;
         }
     }
 }
