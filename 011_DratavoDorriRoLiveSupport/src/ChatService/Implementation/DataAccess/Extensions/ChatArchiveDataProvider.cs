@@ -326,7 +326,7 @@ public class ChatArchiveDataProvider : IChatArchiveDataProvider
         // parameters.
         command.Parameters.Add(new SqlParameter("@Id", value.Id));
         command.Parameters.Add(new SqlParameter("@RoomId", value.RoomId));
-        command.Parameters.Add(new SqlParameter("@SenderId", value.SenderId));
+        command.Parameters.Add(new SqlParameter("@SenderId", SqlDbType.UniqueIdentifier) { Value = (object?)value.SenderId ?? DBNull.Value });
         command.Parameters.Add(new SqlParameter("@Type", value.PayloadType));
         command.Parameters.Add(new SqlParameter("@SendTime", value.SendTime));
         command.Parameters.Add(new SqlParameter("@Text", value.Text.ReplaceDbNulls()));
