@@ -206,9 +206,10 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Services
 				ChatArchiveRoom? archivedRoom = null;
 				if (roomContract == null)
 				{
-					// This archive lookup dereferences callerId, so a null caller with no active
-					// room throws. The catch below logs that exception.
-					archivedRoom = (await _chatArchiveService.GetRoom(callerId!.Value, roomId, true, false))?.Room;
+					// With no caller id, the anonymized participant stands in for the caller in the
+					// archive lookup and as the message source below.
+					callerId ??= (await _participantAnonymizationService.GetOrCreateAnonymizedParticipant()).Id;
+					archivedRoom = (await _chatArchiveService.GetRoom(callerId.Value, roomId, true, false))?.Room;
 					if (archivedRoom == null)
 					{
 						_logger.LogError("SendEvent(): failed to get room {RoomId}", roomId);
