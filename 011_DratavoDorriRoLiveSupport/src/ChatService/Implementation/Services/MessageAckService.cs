@@ -39,10 +39,9 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Services
             bool hasAnyUpdates = chatMessages is not null && chatMessages.Any();
             if (chatMessages != null)
             {
-                // Parallel.ForEach with an async lambda does not await the sends, so this method
-                // can return before any notification goes out, and exceptions after the first
-                // await are caught only by the inner try.
-                Parallel.ForEach(chatMessages, async msg =>
+                // The sends run concurrently and are all awaited before this method returns;
+                // exceptions from each send are caught by the inner try.
+                await Task.WhenAll(chatMessages.Select(async msg =>
                 {
                     try
                     {
@@ -71,7 +70,7 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.Services
                     {
                         _logger.LogError(e, "Exception caught during publishing message");
                     }
-                });
+                }));
             }
 
             return hasAnyUpdates;
