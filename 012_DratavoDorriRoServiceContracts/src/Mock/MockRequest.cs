@@ -102,8 +102,8 @@ namespace Dratavo.DorriRo.Service.Contracts.Mock
                     // Keys and values keep their case here, while Equals compares them
                     // case-sensitively too, so the two agree.
                     targetHeadersHashCode += configPair.Key.GetHashCode() * 17;
-                    targetHeadersHashCode += configPair.Value
-                        .Aggregate(0, (hash, val) => hash + (val.GetHashCode() * 17));
+                    targetHeadersHashCode += (configPair.Value ?? Array.Empty<string>())
+                        .Aggregate(0, (hash, val) => hash + ((val?.GetHashCode() ?? 0) * 17));
                 }
             }
             var targetQueryStringParamsHashCode = 0;
@@ -112,8 +112,8 @@ namespace Dratavo.DorriRo.Service.Contracts.Mock
                 foreach (var configPair in QueryStringParams)
                 {
                     targetQueryStringParamsHashCode += configPair.Key.GetHashCode() * 17;
-                    targetQueryStringParamsHashCode += configPair.Value
-                        .Aggregate(0, (hash, val) => hash + (val.GetHashCode() * 17));
+                    targetQueryStringParamsHashCode += (configPair.Value ?? Array.Empty<string>())
+                        .Aggregate(0, (hash, val) => hash + ((val?.GetHashCode() ?? 0) * 17));
                 }
             }
 
