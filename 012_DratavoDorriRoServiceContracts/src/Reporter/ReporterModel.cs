@@ -164,9 +164,9 @@ namespace Dratavo.DorriRo.Service.Contracts.Reporter
 
             if (x != null && y != null)
             {
-                // Both ids must have a value; a null ReporterId on either side throws
-                // InvalidOperationException instead of returning false.
-                return x.ReporterId!.Value == y.ReporterId!.Value;
+                // Ids are compared as nullable values; a null ReporterId on only one side
+                // returns false.
+                return x.ReporterId == y.ReporterId;
             }
             return false;
         }
@@ -185,8 +185,7 @@ namespace Dratavo.DorriRo.Service.Contracts.Reporter
             var hashCode = INIT_VAL_FOR_32BIT_HASH_FNV1a;
             if (obj != null)
             {
-                // A null ReporterId hashes as 0 here, although Equals would throw on the same
-                // object.
+                // A null ReporterId hashes as 0 here, matching how Equals compares null ids.
                 hashCode = hashCode * PRIME_FOR_32BIT_HASH_FNV1a ^ obj.ReporterId.GetHashCode();
             }
             return hashCode;
