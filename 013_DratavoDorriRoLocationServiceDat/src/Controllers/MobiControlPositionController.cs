@@ -234,10 +234,17 @@ public class MobiControlPositionController : ControllerBase
         JsonNode rawRequest, out MobiControlPositionUpdate request)
     {
         // Fields missing from the JSON keep the model defaults (-1, NaN, MinValue), which fail the
-        // checks below. Deserialization errors are not caught here and propagate out of the
-        // request.
-        var deserializedRequest = JsonSerializer.Deserialize<MobiControlPositionUpdate>(rawRequest,
-            JsonSerializerOptions);
+        // checks below. Deserialization errors reject only this report.
+        MobiControlPositionUpdate? deserializedRequest;
+        try
+        {
+            deserializedRequest = JsonSerializer.Deserialize<MobiControlPositionUpdate>(rawRequest,
+                JsonSerializerOptions);
+        }
+        catch (JsonException)
+        {
+            deserializedRequest = null;
+        }
 
         if (deserializedRequest is null)
         {
