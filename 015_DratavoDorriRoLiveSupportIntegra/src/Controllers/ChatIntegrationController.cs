@@ -598,7 +598,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Controllers
             var techParticipant = techId != null
                 ? await _chatIntegrationService.GetParticipantByExternalId(techId.ToString())
                 : null;
-            return await GetErrorResponse(techId.ToString(), device.DeviceName, techParticipant, ChatSessionTypes.HelpDesk);
+            return await GetErrorResponse(deviceDgmId, device.DeviceName, techParticipant, ChatSessionTypes.HelpDesk);
         }
 
         private async Task<ParticipantInSessionContract> GetErrorResponse(
