@@ -247,13 +247,14 @@ public class ChatIntegrationService : IChatIntegrationService
             }
             catch (Exception)
             {
-                // Only the reconnect failed, yet this returns 400 even though the participant was
-                // added; Success is left false.
+                // Only the reconnect failed and the participant was added, so success is reported,
+                // as in room creation.
                 if (!addParticipantTask.IsFaulted)
                 {
+                    addDeviceToRoomResponse.Success = true;
                     return new ObjectResult(addDeviceToRoomResponse)
                     {
-                        StatusCode = StatusCodes.Status400BadRequest
+                        StatusCode = StatusCodes.Status200OK
                     };
                 }
 
