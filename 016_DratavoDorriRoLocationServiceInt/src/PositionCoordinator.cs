@@ -191,12 +191,13 @@ internal class PositionCoordinator : IPositionCoordinator
     public async Task ProcessTimeSlice(int mcInstanceId, int sessionId, int timeSlice,
         CancellationToken token = default)
     {
-        // The read time comes from DateTime.UtcNow, not the injected TimeProvider, so tests that
-        // fake time do not move this window. With a timeSlice of 30 and now at 12:00:00, positions
+        // The read time comes from the injected TimeProvider, so tests that fake time move this
+        // window. With a timeSlice of 30 and now at 12:00:00, positions
         // are read up to 12:00:30.
-        var now = DateTime.UtcNow;
+        var now = _timeProvider.GetUtcNow().UtcDateTime;
         var toDate = now.AddSeconds(timeSlice);
-        var dwResult = await _dwRepository.GetOfflinePositionData(sessionId, toDate, token);
+        var dwResult = (await _dwRepository.GetOfflinePositionData(sessionId, toDate, token))
+            .Where(x => !string.IsNullOrEmpty(x.McDeviceId)).ToList();
         if (dwResult.Count == 0)
         {
             _logger.LogTrace("No offline positions found in Time Slice for session {SessionId} up to {TimeSliceDate}.",
@@ -220,7 +221,7 @@ internal class PositionCoordinator : IPositionCoordinator
     {
         var dwResult = await _dwRepository.GetOfflinePositionData(sessionId, startTime, endTime);
         // Rows with no McDeviceId are dropped here because they could not be matched to a device
-        // id. ProcessTimeSlice has no such filter.
+        // id. ProcessTimeSlice applies the same filter.
         var dwPositions = dwResult.Where(x => !string.IsNullOrEmpty(x.McDeviceId)).ToList();
         if (dwPositions.Count == 0)
         {

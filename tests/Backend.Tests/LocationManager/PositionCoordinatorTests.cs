@@ -10,6 +10,7 @@ using Dratavo.DorriRo.LocationService.Framework.Contracts.Comm;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.LiveView;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.MobiControl;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Positions;
 using Dratavo.DorriRo.LocationService.Integration.ManagementService;
 
 namespace Backend.Tests.LocationManager;
@@ -59,5 +60,37 @@ public class PositionCoordinatorTests
         var locate = Assert.Single(located);
         Assert.Equal(["mc-2"], locate.Devices);
         Assert.Equal(7, locate.Session);
+    }
+
+    private sealed class FixedTime(DateTimeOffset now) : TimeProvider
+    {
+        public override DateTimeOffset GetUtcNow() => now;
+    }
+
+    [Fact]
+    public async Task ProcessTimeSlice_ReadsUpToTheInjectedTimePlusTheSlice_AndSkipsRowsWithoutDeviceId()
+    {
+        var now = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+        DateTime? readTo = null;
+        var sent = 0;
+        var services = new ServiceCollection().AddLogging();
+        services.AddIndoorLocation(new ConfigurationBuilder().Build());
+        services.AddSingleton<TimeProvider>(new FixedTime(now));
+        services.AddSingleton(FakeOf.Create<ILocationServiceClient>());
+        services.AddSingleton(FakeOf.Create<IMobiControlLocationClientFactory>());
+        services.AddSingleton(FakeOf.Create<ILiveViewSessionStorage>(("Send", (_, _) => sent++)));
+        services.AddSingleton(FakeOf.Create<ILastKnownPositionRepository>());
+        services.AddSingleton(FakeOf.Create<ILiveViewPositionRepository>(("GetOfflinePositionData", (_, a) =>
+        {
+            readTo = (DateTime)a[1];
+            return Task.FromResult<IReadOnlyCollection<OfflineDevicePositionData>>([new() { McDeviceId = null, TimeStamp = now, Latitude = 1, Longitude = 1 }, new() { McDeviceId = "mc-1", TimeStamp = now, Latitude = 1, Longitude = 1 }]);
+        })));
+        services.AddSingleton(FakeOf.Create<IRawPositionRepository>(("GetOfflineRawData", (_, _) => Task.FromResult<ICollection<RawManagedDeviceData>>([]))));
+        await using var provider = services.BuildServiceProvider();
+
+        await provider.GetRequiredService<IPositionCoordinator>().ProcessTimeSlice(3, 7, 30);
+
+        Assert.Equal(now.AddSeconds(30), readTo);
+        Assert.Equal(1, sent);
     }
 }
