@@ -220,17 +220,24 @@ namespace Dratavo.DorriRo.Hosting.Startup
                         // only on Windows.
                         if (FeatureToggles.IsEnabled("UseKestrelServer"))
                         {
+                            var urls = new List<string>();
+                            var pathBases = new List<string>();
                             foreach (var endpoint in endpoints)
                             {
                                 var endpointBase = endpoint.LastIndexOf(':');
                                 endpointBase = endpoint.IndexOf('/', endpointBase + 1);
-                                webBuilder.UseUrls(endpoint.Substring(0, endpointBase));
-                                webBuilder.Configure(app =>
-                                {
-                                    app.UsePathBase(endpoint.Substring(endpointBase));
-                                    configure(app);
-                                });
+                                urls.Add(endpoint.Substring(0, endpointBase));
+                                pathBases.Add(endpoint.Substring(endpointBase));
                             }
+                            webBuilder.UseUrls(urls.Distinct().ToArray());
+                            webBuilder.Configure(app =>
+                            {
+                                foreach (var pathBase in pathBases.Distinct())
+                                {
+                                    app.UsePathBase(pathBase);
+                                }
+                                configure(app);
+                            });
                         }
                         else
                         {
@@ -259,7 +266,7 @@ namespace Dratavo.DorriRo.Hosting.Startup
                     .ConfigureLogging((_, logger) => logger.ClearProviders().AddLog4Net(System.Configuration.ConfigurationManager.AppSettings["LogConfigFile"]));
 
                 IHost hostBuilder = host.Build();
-                hostBuilder.StartAsync();
+                hostBuilder.StartAsync().GetAwaiter().GetResult();
 
                 return hostBuilder;
             });

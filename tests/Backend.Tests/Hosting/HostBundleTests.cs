@@ -3,6 +3,10 @@ using System.Reflection;
 using Dratavo.DorriRo.Framework.Core;
 using Dratavo.DorriRo.Framework.SelfHost;
 using Dratavo.DorriRo.Hosting.Startup;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Unity;
 using Xunit;
 
 namespace Backend.Tests.Hosting
@@ -37,6 +41,26 @@ namespace Backend.Tests.Hosting
             using var bundle = new HostBundle();
 
             Assert.Equal(new[] { "group", "saFileServer", "search", "reports", "email", "mock", "notification", "system" }, ServicesOf(bundle));
+        }
+
+        [Fact]
+        public async Task Kestrel_binds_every_endpoint_of_a_service_with_its_own_path_base()
+        {
+            Toggles("EnableAspNetCore", "EnableAspNetCore_GroupService", "UseKestrelServer");
+            using var bundle = new HostBundle();
+            var host = (Host)typeof(HostBundle).GetProperty("Host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bundle);
+            var startWebApp = (Func<IEnumerable<string>, IUnityContainer, Action<IApplicationBuilder>, Action<IServiceCollection>, IDisposable>)
+                typeof(ServiceHost).GetProperty("StartWebApp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Services["group"]);
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}";
+            free.Stop();
+
+            using var web = startWebApp([url + "/a", url + "/b"], null, app => app.Run(c => c.Response.WriteAsync(c.Request.PathBase)), _ => { });
+            using var client = new HttpClient();
+
+            Assert.Equal("/a", await client.GetStringAsync(url + "/a/x"));
+            Assert.Equal("/b", await client.GetStringAsync(url + "/b/x"));
         }
     }
 }
