@@ -106,7 +106,7 @@ namespace Dratavo.DorriRo.Service.LocationManager.Api.Controllers
                     // This logs the local model sent to the repository, not the returned
                     // updatedFilterSettings, so the two can differ if the repository changes
                     // values on save.
-                    Log.DebugFormat("FilterSettings ({FilterSettingsModel}) is updated", FilterSettingsModelToString(filterSettings));
+                    Log.DebugFormat("FilterSettings ({0}) is updated", FilterSettingsModelToString(filterSettings));
                 }
 
                 return Ok(updatedFilterSettings);
