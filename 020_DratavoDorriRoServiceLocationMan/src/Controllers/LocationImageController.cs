@@ -124,7 +124,7 @@ public sealed class LocationImageController : BaseController
                         Image = content,
                         OriginSourceType = LocationImageSourceType.UserProvided,
                         DisplayName = Path.GetFileNameWithoutExtension(file.FileName),
-                        Extension = Path.GetExtension(file.FileName),
+                        Extension = InferName(file.FileName),
                         CreatedBy = userId,
                         ModifiedBy = userId
                     });
