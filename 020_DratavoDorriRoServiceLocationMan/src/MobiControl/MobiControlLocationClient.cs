@@ -141,8 +141,8 @@ internal sealed class MobiControlLocationClient : McPublicServiceClient, IMobiCo
                 },
             };
 
-            // The response is not disposed here, unlike the webhook calls below.
-            var result = await Connection.HttpPostJsonAsync(MultiDeviceActionsEndpoint, msg);
+            // The response is disposed at the end of each batch, like the webhook calls below.
+            using var result = await Connection.HttpPostJsonAsync(MultiDeviceActionsEndpoint, msg);
 
             if (!result.IsSuccessStatusCode)
             {
