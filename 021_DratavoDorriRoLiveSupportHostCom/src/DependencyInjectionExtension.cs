@@ -122,7 +122,7 @@ namespace Dratavo.DorriRo.LiveSupport.Host.Common
 
             foreach ( var configSetting in JsonConfigurations )
             {
-                configurationBuilder.AddJsonFile( Path.Combine( configDirectory, configSetting.FileName ), configSetting.Optional );
+                configurationBuilder.AddJsonFile( Path.Combine( configDirectory, configSetting.FileName ), configSetting.Optional, configSetting.ReloadOnChange );
             }
 
             configurationBuilder.AddEnvironmentVariables();
