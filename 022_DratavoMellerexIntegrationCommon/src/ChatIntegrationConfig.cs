@@ -9,6 +9,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Common
 {
     public static class ChatIntegrationConfig
     {
+        private static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(ChatIntegrationConfig));
         private static readonly object _syncRoot = new object();
         private static readonly Lazy<bool> _isMellerexServerAvailable = new Lazy<bool>(() => !IsAdminDisabled);
 
@@ -35,8 +36,9 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Common
                 {
                     _chatConfiguration = ReadGlobalCofigsFromSystemDatabase();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _logger.Error("Failed to read chat configuration from the system database", ex);
                 }
 
                 return _chatConfiguration;
