@@ -60,7 +60,13 @@ public class RoomTimeoutBackgroundService : BackgroundService
                     {
                         lock (roomIdsScheduled)
                         {
-                            return !roomIdsScheduled.Contains(room.Id);
+                            if (roomIdsScheduled.Contains(room.Id))
+                            {
+                                return false;
+                            }
+
+                            roomIdsScheduled.Add(room.Id);
+                            return true;
                         }
                     })
                     .ToArray();
@@ -75,11 +81,6 @@ public class RoomTimeoutBackgroundService : BackgroundService
                     {
                         var tasks = inactiveRooms.Select(room => Task.Run(async () =>
                         {
-                            lock (roomIdsScheduled)
-                            {
-                                roomIdsScheduled.Add(room.Id);
-                            }
-
                             try
                             {
                                 await _roomService.ScheduleRemovalOfInactiveRoom(room.Id);

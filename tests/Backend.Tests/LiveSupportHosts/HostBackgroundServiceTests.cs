@@ -110,4 +110,22 @@ public class HostBackgroundServiceTests
         Assert.Equal(inactive.Id, removed[0]);
         Assert.Equal(15 * 60000, Assert.Single(data.CallsTo(nameof(IRoomDataProvider.GetAllInactiveAsync)))[0]);
     }
+
+    [Fact]
+    public async Task RoomTimeoutServiceSchedulesARoomOnceWhileItsRemovalRuns()
+    {
+        var rooms = Fake<IRoomService>.Create();
+        rooms.On[nameof(IRoomService.ScheduleRemovalOfInactiveRoom)] = _ => new TaskCompletionSource().Task;
+        var data = Fake<IRoomDataProvider>.Create();
+        data.On[nameof(IRoomDataProvider.GetAllInactiveAsync)] = _ => Task.FromResult<IEnumerable<RoomData>>([new RoomData { Id = Guid.Empty }]);
+        // The room stays due, so the passes follow each other at once, 50 times.
+        var passes = 0;
+        data.On[nameof(IRoomDataProvider.GetNextInactiveAsync)] = _ => Task.FromResult<DateTime?>(++passes < 50 ? DateTime.MinValue : null);
+        var service = new RoomTimeoutBackgroundService(rooms.Object, data.Object, NullLogger<RoomTimeoutBackgroundService>.Instance,
+            Server(SignalingServerType.Xds), null);
+
+        await RunUntil(service, () => rooms.CallsTo(nameof(IRoomService.ScheduleRemovalOfInactiveRoom)).Count > 1);
+
+        Assert.Single(rooms.CallsTo(nameof(IRoomService.ScheduleRemovalOfInactiveRoom)));
+    }
 }
