@@ -53,6 +53,13 @@ public class RoomsController(IRoomService service, ILogger<RoomsController> logg
                 return NotFound();
             }
 
+            var currentParticipantId = await participantService.GetCurrentUserMellerexParticipantId(User);
+
+            if (room.OwnerId != currentParticipantId)
+            {
+                return Forbid();
+            }
+
             await service.RemoveAsync(id);
 
             return NoContent();
