@@ -26,6 +26,8 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
         /// new source.
         /// </summary>
         private CancellationTokenSource _cancellationTokenSource;
+        private readonly object _clearLock = new object();
+        private readonly bool _ownsStorage;
 
         /// <summary>
         ///     Constructor.
@@ -53,6 +55,7 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
             : this(itemLifeTimeSpan, useSlidingExpiry,
                 new MemoryCache(Options.Create(new MemoryCacheOptions())), null)
         {
+            _ownsStorage = true;
         }
 
         /// <summary>
@@ -188,7 +191,7 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
                 }
 
                 // Clear relies on this token to expire the entry, whatever its timed expiry.
-                policy.AddExpirationToken(new CancellationChangeToken(_cancellationTokenSource.Token));
+                policy.AddExpirationToken(CreateClearToken());
 
                 var cacheKey = GetCacheKeyWithPrefix(key);
                 Storage.Set(cacheKey, value, policy);
@@ -235,15 +238,18 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
         {
             // Cancelling fires each entry's change token, so they expire together; the checks skip
             // an already cancelled source.
-            if (_cancellationTokenSource != null
-                && !_cancellationTokenSource.IsCancellationRequested
-                && _cancellationTokenSource.Token.CanBeCanceled
-               )
-                _cancellationTokenSource.Cancel();
+            lock (_clearLock)
+            {
+                if (_cancellationTokenSource != null
+                    && !_cancellationTokenSource.IsCancellationRequested
+                    && _cancellationTokenSource.Token.CanBeCanceled
+                   )
+                    _cancellationTokenSource.Cancel();
 
-            _cancellationTokenSource?.Dispose();
-            // A new source keeps entries written after Clear from starting out expired.
-            _cancellationTokenSource = new CancellationTokenSource();
+                _cancellationTokenSource?.Dispose();
+                // A new source keeps entries written after Clear from starting out expired.
+                _cancellationTokenSource = new CancellationTokenSource();
+            }
         }
 
         #region IDisposable
@@ -269,6 +275,10 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
                 // NullReferenceException when it reads the token.
                 _cancellationTokenSource?.Dispose();
                 _cancellationTokenSource = null;
+                if (_ownsStorage)
+                {
+                    Storage.Dispose();
+                }
             }
         }
 
@@ -281,6 +291,14 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
             return !string.IsNullOrEmpty(_keyPrefix)
                 ? $"{_keyPrefix}.{key}"
                 : key;
+        }
+
+        private IChangeToken CreateClearToken()
+        {
+            lock (_clearLock)
+            {
+                return new CancellationChangeToken(_cancellationTokenSource.Token);
+            }
         }
 
         /// <summary>
@@ -297,7 +315,7 @@ namespace Dratavo.DorriRo.Framework.Caching.Implementation.Services
             {
                 cacheEntry.AbsoluteExpirationRelativeToNow = ItemLifeTimeSpan;
             }
-            cacheEntry.AddExpirationToken(new CancellationChangeToken(_cancellationTokenSource.Token));
+            cacheEntry.AddExpirationToken(CreateClearToken());
             cacheEntry.Value = result;
 
         }
