@@ -62,6 +62,7 @@ public class SupportRequestMessagesBackgroundService : BackgroundService
     {
         SupportRequestMessagesBackgroundServiceLog.LogStartListeningForSupportRequestMessages(_logger, LogLevel.Information);
         SetSubscriptions();
+        stoppingToken.Register(() => _compositeDisposable.Clear());
         return StartSendDashboardUpdate(stoppingToken);
     }
 
@@ -119,6 +120,7 @@ public class SupportRequestMessagesBackgroundService : BackgroundService
         _compositeDisposable.Add(_internalMessagesService
             .On<SupportRequestResolveRequest>()
             .Authorize(x => x.Connection, HandleUnauthorizedAsync)
+            .IsAllowed("SupportRequest")
             .SubscribeAsyncConcurrent(message => SafeOperation.ExecuteSafeAsync(message, HandleSupportRequestResolveMessage, HandleExceptionAsync)));
 
         _compositeDisposable.Add(_internalMessagesService
