@@ -97,10 +97,12 @@ public class CommClient : IDisposable
         ArgumentNullException.ThrowIfNull(hosts, nameof(hosts));
 
         //Silently stop any ongoing connections
-        if (started)
+        if (started || oldServer != null || oldConnectionManager != null)
         {
-            oldServer!.Dispose();
-            oldConnectionManager!.Dispose();
+            oldServer?.Dispose();
+            oldConnectionManager?.Dispose();
+            oldServer = null;
+            oldConnectionManager = null;
             started = false;
         }
         // Clearing both together keeps keys and row positions in step for the new host set.
