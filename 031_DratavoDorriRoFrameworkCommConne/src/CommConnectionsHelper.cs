@@ -121,7 +121,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common
                 using (SqlCommand command = new SqlCommand("xds_GetServiceSecret", connection))
                 {
                     // A null result becomes a null string, which the caller rejects.
-                    return (string) command.ExecuteScalar();
+                    return command.ExecuteScalar() as string;
                 }
             }
         }
