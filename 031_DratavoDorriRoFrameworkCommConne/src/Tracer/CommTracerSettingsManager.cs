@@ -68,10 +68,10 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common.Tracer
 
         public void LogWsToTracer(Comm.Protocol.PocketMessage msg, Comm.Protocol.CommDebugMsg.DebugFlags flags, Comm.IConnection connection)
         {
-            // Both the inbound and the outbound flag must be set; one of them alone forwards
-            // nothing.
-            if ((mHandler.DebugFlags & (Comm.Protocol.CommDebugMsg.DebugFlags) DebugFlagsExtensions.WsInbound) == 0 ||
-                (mHandler.DebugFlags & (Comm.Protocol.CommDebugMsg.DebugFlags) DebugFlagsExtensions.WsOutbound) == 0)
+            // The message is forwarded only if its WebSocket direction flag is enabled on the
+            // handler.
+            if ((mHandler.DebugFlags & flags & ((Comm.Protocol.CommDebugMsg.DebugFlags) DebugFlagsExtensions.WsInbound |
+                (Comm.Protocol.CommDebugMsg.DebugFlags) DebugFlagsExtensions.WsOutbound)) == 0)
             {
                 return;
             }            
