@@ -279,6 +279,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
                 catch (Exception e)
                 {
                     Log.Error("TorreRel Configuration: failed to acquire MobiControl service principal token", e);
+                    throw;
                 }
                 finally
                 {
@@ -286,8 +287,8 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
                 }
             }
 
-            // A failed request is only logged; if no earlier token exists this throws, otherwise
-            // the expired token is returned.
+            // A failed request is logged and rethrown, so only a freshly acquired or still valid
+            // token is returned.
             return mobiControlAccessToken.AccessToken;
         }
 
@@ -304,6 +305,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
             catch (RestRequestException e) when ((int)e.StatusCode == 422)
             {
                 Log.Info("TorreRel is not configured in MobiControl");
+                this.torreRelRootUri = new Lazy<Task<string>>(AcquireTorreRelRootUri);
                 return null;
             }
             catch(Exception exception)
@@ -335,11 +337,12 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
                     catch (Exception exception)
                     {
                         Log.Error("TorreRel Configuration: failed token exchange for TorreRel token", exception);
+                        throw;
                     }
                 }
 
-                // If the exchange failed and no token was cached before, this dereferences null
-                // and the error reaches the caller.
+                // A failed exchange is logged and rethrown, so the error reaches the caller and
+                // only a valid token is returned here.
                 return torreRelAccessToken.AccessToken;
             }
             finally
