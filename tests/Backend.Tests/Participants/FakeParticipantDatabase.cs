@@ -53,7 +53,7 @@ public class FakeParticipantDatabase : IParticipantDataProvider
     }
 
     public Task<IEnumerable<ParticipantData>> GetAllExtendedAsync() => throw new NotSupportedException();
-    public Task<IEnumerable<ParticipantData>> GetByIdsExtendedAsync(IEnumerable<Guid> ids) => throw new NotSupportedException();
+    public Task<IEnumerable<ParticipantData>> GetByIdsExtendedAsync(IEnumerable<Guid> ids) => Task.FromResult<IEnumerable<ParticipantData>>(Rows.Where(r => ids.Contains(r.Id)).ToList());
     public Task<IEnumerable<ParticipantData>> GetAllAsync(CancellationToken cancellationToken) => throw new NotSupportedException();
     public Task<IEnumerable<ParticipantData>> SearchParticipantByDisplayName(string displayName, CancellationToken cancellationToken) => throw new NotSupportedException();
     public Task<IEnumerable<ParticipantData>> GetParticipantByType(int participantType, CancellationToken cancellationToken) => throw new NotSupportedException();

@@ -77,6 +77,15 @@ public class ParticipantServiceTests
     }
 
     [Fact]
+    public async Task AStoredDeviceIsReadAsADevice()
+    {
+        var device = new DeviceParticipantData { Id = Guid.NewGuid(), DisplayName = "Annex Scanner", Type = 0 };
+        _db.Rows.Add(device);
+
+        Assert.Equal(ParticipantType.Device, Assert.Single(await Service.GetByIdsExtended([device.Id])).Type);
+    }
+
+    [Fact]
     public async Task AnonymizingTakesParticipantsOutOfRoomsAndTellsTheServers()
     {
         var known = await Service.GetOrCreateParticipantIdByExternalId("ext-1", "Ann", ParticipantType.User);

@@ -69,14 +69,13 @@ public static class ParticipantDataConverter
         if (participantData == null)
             return null;
 
-        // Type is set to Technician here as well, not taken from the record, so device models
-        // carry the technician type.
+        // Type is taken from the record, so device models carry the stored device type.
         var model = new DeviceParticipant
         {
             Id = participantData.Id,
             DisplayName = participantData.DisplayName,
             ExternalId = participantData.ExternalId,
-            Type = Share.Model.Users.ParticipantType.Technician,
+            Type = (Share.Model.Users.ParticipantType)participantData.Type!.Value,
             OsVersion = participantData.OsVersion,
             McConnectionId = participantData.McConnectionId,
             FamilyId = participantData.FamilyId,

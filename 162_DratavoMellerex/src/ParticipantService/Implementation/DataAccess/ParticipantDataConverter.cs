@@ -60,7 +60,7 @@ public static class ParticipantDataConverter
                 Id = participantData.Id,
                 DisplayName = participantData.DisplayName,
                 ExternalId = participantData.ExternalId,
-                Type = ParticipantType.Technician,
+                Type = (ParticipantType)participantData.Type.Value,
                 OsVersion = participantData.OsVersion,
                 McConnectionId = participantData.McConnectionId,
                 FamilyId = participantData.FamilyId,
