@@ -62,6 +62,18 @@ public class ParticipantServiceTests
     }
 
     [Fact]
+    public async Task ARenamedParticipantIsReadWithItsNewNameAndNotRenamedAgain()
+    {
+        await Service.GetOrCreateParticipantIdByExternalId("ext-1", "Old Name", ParticipantType.User);
+        await Service.GetOrCreateParticipantIdByExternalId("ext-1", "New Name", ParticipantType.User);
+
+        await Service.GetOrCreateParticipantIdByExternalId("ext-1", "New Name", ParticipantType.User);
+
+        Assert.Equal("New Name", (await Service.GetByExternalId("ext-1")).DisplayName);
+        Assert.Single(_db.Renamed);
+    }
+
+    [Fact]
     public async Task SearchReturnsTheMatchingPageAsUserEntities()
     {
         _db.Rows.Add(new TechnicianParticipantData { Id = Guid.NewGuid(), DisplayName = "Anna Technician", Type = 1, Email = "anna@example.test" });

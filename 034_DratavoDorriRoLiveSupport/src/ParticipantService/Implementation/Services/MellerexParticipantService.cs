@@ -294,6 +294,8 @@ public class MellerexParticipantService : IParticipantService, IParticipantAnony
             participant.UserName = displayName;
 
             await _participantProvider.UpdateParticipantName(participant.UserId, displayName, cancellationToken);
+
+            ClearParticipantCache(new[] { participant });
         }
 
         return participant;

@@ -165,6 +165,7 @@ namespace Dratavo.Mellerex.ParticipantService.Implementation.Services
             {
                 participant.UserName = displayName;
                 await _participantProvider.UpdateParticipantName(participant.UserId, displayName!, cancellationToken); 
+                ClearParticipantCache(new[] { participant });
             }
 
             return participant;
