@@ -266,7 +266,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost
                 }
 
                 // The system service is stopped only after the other services.
-                this.SystemService?.StopService();
+                this.SystemService?.StopService().Wait(TIMEOUT_COMM_SERVER);
             }
 
             isDisposed = true;
