@@ -74,8 +74,12 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
             {
                 // Get suffix, e.g, ".example.com" from "*.example.com"
                 string suffix = pattern.Substring(starIndex + 1);
-                // Request origin must end with suffix
-                return origin.EndsWith(suffix, StringComparison.OrdinalIgnoreCase);
+                // Scheme or other text before the wildcard, e.g. "https://"
+                string prefix = pattern.Substring(0, starIndex);
+                // Request origin must start with prefix and end with suffix
+                return origin.Length > prefix.Length + suffix.Length
+                    && origin.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)
+                    && origin.EndsWith(suffix, StringComparison.OrdinalIgnoreCase);
             }
 
             // Otherwise exact match
