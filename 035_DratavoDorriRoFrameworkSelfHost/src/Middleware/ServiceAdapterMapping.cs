@@ -191,6 +191,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
         private static Regex CreateRouteRegex(string routeValue, List<string> placeholders, bool matchSubRoutes)
         {
             StringBuilder regexBuilder = new StringBuilder(routeValue);
+            regexBuilder.Insert(0, routeValue.StartsWith("/", StringComparison.Ordinal) ? "^" : "^/");
 
             foreach (string placeholder in placeholders)
             {
