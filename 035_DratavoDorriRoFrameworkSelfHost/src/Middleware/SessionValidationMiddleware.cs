@@ -79,7 +79,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
                         if(hasMcSessionIdClaim != null && hasMcSessionIdClaim.Value)
                         {
                             var requestSessionId = await sessionService?.GetMobiControlSessionId(userIdentity);           
-                            var requestMcSessionIdClaim = GetMcSessionId(requestSessionId);
+                            var requestMcSessionIdClaim = GetMcSessionId(requestSessionId.Split(';')[0]);
 
                             validation.IsValid = mcSessionIdCookieValue == requestMcSessionIdClaim;
 
@@ -172,7 +172,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
         private static bool IsLoginLogoutRoute(HttpContext context)
         {
             //asp.net new identity doesn't use controllers for the authenticate actions
-            var route = context.Request.GetDisplayUrl();
+            var route = context.Request.PathBase.Value + context.Request.Path.Value;
             return route.Contains("account/connect", StringComparison.OrdinalIgnoreCase) ||
                    route.Contains("/account/login", StringComparison.OrdinalIgnoreCase) ||
                    route.Contains("/account/logout", StringComparison.OrdinalIgnoreCase);
@@ -184,9 +184,9 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
                 claimsIdentity.FindFirst("client_id")?.Value is { } clientId
                 && !string.IsNullOrEmpty(clientId))
             {
-                // A client_id claim with no registered client makes this throw on the null result.
+                // A client_id claim with no registered client is not treated as client credentials.
                 ApiClientModel client = await apiClientProvider.GetByClientIdAsync(clientId);
-                return client.AllowedGrantTypes.HasFlag(ApiClientGrantTypes.ClientCredentials);
+                return client?.AllowedGrantTypes.HasFlag(ApiClientGrantTypes.ClientCredentials) == true;
             }
             return false;
         }

@@ -1,5 +1,6 @@
 using Xunit;
 using System.Net;
+using System.Security.Claims;
 using Backend.Tests.SystemManagement;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.SelfHost.Filters;
@@ -42,6 +43,18 @@ public class ServiceStartupTests
         var response = await _system.Client.GetAsync("/dorriro/system/hosts");
 
         Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task AUserWithoutASessionIsRefusedWhateverTheQueryNames()
+    {
+        var token = _system.Tokens.GenerateHelpDeskToken(new ClaimsIdentity(new[] { new Claim("UserId", Guid.NewGuid().ToString()) }), 600);
+        foreach (var uri in new[] { "/dorriro/system/hosts", "/dorriro/system/hosts?next=/account/login" })
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, uri);
+            request.Headers.Authorization = new("Bearer", token);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _system.Client.SendAsync(request)).StatusCode);
+        }
     }
 
     [Fact]

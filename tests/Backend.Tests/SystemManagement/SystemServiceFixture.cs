@@ -91,6 +91,8 @@ public sealed class SystemServiceFixture : IDisposable
 
     public string AdminToken { get; }
 
+    public TokenGenerator Tokens => _web.Tokens;
+
     public HttpRequestMessage AdminRequest(HttpMethod method, string uri)
     {
         var request = new HttpRequestMessage(method, uri);
