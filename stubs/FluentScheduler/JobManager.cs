@@ -1,5 +1,5 @@
 // Stand-in for FluentScheduler's JobManager (the FluentScheduler package, which no registry serves here):
-// starts the jobs of registries and added jobs on timers, and reports a job's exception through JobException.
+// starts the jobs of registries and added jobs on timers, removes jobs by name, and reports a job's exception through JobException.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,6 +53,19 @@ namespace FluentScheduler
                 {
                     s_pending.Add(jobSchedule);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Removes the jobs of the given name: they run no more, though a run already going on ends as usual.
+        /// </summary>
+        public static void RemoveJob(string name)
+        {
+            lock (s_lock)
+            {
+                s_running.FindAll(schedule => schedule.Name == name).ForEach(schedule => schedule.Stop());
+                s_running.RemoveAll(schedule => schedule.Name == name);
+                s_pending.RemoveAll(schedule => schedule.Name == name);
             }
         }
 

@@ -22,6 +22,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Providers
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(MasterServiceProvider));
         private readonly CancellationToken _ctk;
+        private volatile bool _running;
         private string MasterShutdownMessage { get; }
         private string ServiceName { get; }
         private IServiceHostDataProviderEx DataProvider { get; }
@@ -70,6 +71,8 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Providers
         public async Task ShutdownAsync()
         {
             Log.TraceBegin();
+            _running = false;
+            JobManager.RemoveJob($"{ServiceName}Monitor");
             // The master check has to happen before the delete. Once this host's row is gone,
             // IsMaster would always return false and no shutdown message would be sent.
             var isMaster = IsMaster();
@@ -103,6 +106,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Providers
             Log.TraceBegin();
             OnAcquireMaster = onAcquireMaster;
             OnShutdown = onShutdown;
+            _running = true;
             // The first acquisition inserts this host's row. Later takeover attempts pass false
             // and rely on that row already existing.
             await AcquireMasterServiceAsync();
@@ -191,7 +195,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Providers
 
             // Every subscriber receives the message, including the sender. The sender is skipped
             // so it does not reclaim the role it just gave up.
-            if (message.TypedContent != HostProvider.CurrentHost.HostId)
+            if (_running && message.TypedContent != HostProvider.CurrentHost.HostId)
             {
                 // The result is ignored. Losing the race to another host is a normal outcome.
                 AcquireMasterServiceAsync(false).GetAwaiter().GetResult();
