@@ -52,12 +52,13 @@ namespace Dratavo.DorriRo.Framework.SelfHost
         {
             get
             {
-                if (ServiceConfig is null)
+                Framework.Security.Models.ServiceConfigSection? config = this.Startup.Config ?? this.ServiceConfig;
+                if (config is null)
                 {
                     return string.Empty;
                 }
 
-                string endPoint = ServiceConfig.EndPoint;
+                string endPoint = config.EndPoint;
                 // Only the first listed endpoint is reported, without trimming. For example,
                 // "api,admin" becomes "api".
                 if (endPoint.Contains(","))
