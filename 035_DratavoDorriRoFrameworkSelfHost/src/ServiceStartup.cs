@@ -438,10 +438,10 @@ namespace Dratavo.DorriRo.Framework.SelfHost
             services
                 .AddOptions<JwtBearerOptions>("IdentityServerJwtBearer")
                 .Configure<IAudienceDictionary, ISigningCredentialStore>(
-                    async (jwtBearerOptions, audienceDictionary, signingCredentialsStore) =>
+                    (jwtBearerOptions, audienceDictionary, signingCredentialsStore) =>
                     {
                         var idpAudience = audienceDictionary["DefaultApiClient"];
-                        var signingCredentials = await signingCredentialsStore.GetSigningCredentialsAsync();
+                        var signingCredentials = signingCredentialsStore.GetSigningCredentialsAsync().GetAwaiter().GetResult();
 
                         jwtBearerOptions.TokenValidationParameters = new TokenValidationParameters
                         {
@@ -733,7 +733,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost
             sb.Append("payment=(), ");
             sb.Append("ch-rtt=(), ");
             sb.Append("ch-ua-full-version=(), ");
-            sb.Append("fullscreen=(self); ");
+            sb.Append("fullscreen=(self), ");
             sb.Append("autoplay=(), ");
             sb.Append("cross-origin-isolated=(), ");
             sb.Append("ch-dpr=(), ");
