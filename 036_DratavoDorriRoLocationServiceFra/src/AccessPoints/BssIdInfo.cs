@@ -156,8 +156,8 @@ public record BssIdInfoValidationModel : BssIdInfo
         BssId = bssIdInfo.BssId;
         SsId = bssIdInfo.SsId;
         AccessPointId = bssIdInfo.AccessPointId;
-        // DataSource is not copied, so it keeps its default value, and IsReadOnly may not match
-        // the source entry.
+        // DataSource is copied so that IsReadOnly matches the source entry.
+        DataSource = bssIdInfo.DataSource;
         Id = bssIdInfo.Id;
         CreatedBy = bssIdInfo.CreatedBy;
         CreatedDate = bssIdInfo.CreatedDate;
