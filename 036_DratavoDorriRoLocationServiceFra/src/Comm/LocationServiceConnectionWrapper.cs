@@ -10,6 +10,8 @@ public class LocationServiceConnectionWrapper : ILocationServiceClient
     private readonly ILocationServiceClient _client;
     private readonly ITimer _timer;
     private readonly TimeSpan _timeout;
+    private readonly object _lock = new();
+    private bool _pendingState;
 
     public bool IsConnected { get; private set; }
 
@@ -48,7 +50,14 @@ public class LocationServiceConnectionWrapper : ILocationServiceClient
     {
         // A matching state disarms the timer and cancels a pending flip; a differing state
         // restarts the countdown. If the timer cannot be changed, the flip happens at once.
-        if (!_timer.Change(IsConnected == isConnected ? Timeout.InfiniteTimeSpan : _timeout, Timeout.InfiniteTimeSpan))
+        bool immediate;
+        lock (_lock)
+        {
+            _pendingState = isConnected;
+            immediate = !_timer.Change(IsConnected == isConnected ? Timeout.InfiniteTimeSpan : _timeout, Timeout.InfiniteTimeSpan);
+        }
+
+        if (immediate)
         {
             OnTimeout(null);
         }
@@ -56,9 +65,20 @@ public class LocationServiceConnectionWrapper : ILocationServiceClient
 
     private void OnTimeout(object? _)
     {
-        // Toggles instead of storing a value, which relies on the timer firing only while the
-        // state differs.
-        IsConnected = !IsConnected;
-        OnServiceConnectionChanged?.Invoke(this, IsConnected);
+        // Stores the last reported state; a callback that fires after that state already
+        // matches the current one changes nothing.
+        bool state;
+        lock (_lock)
+        {
+            if (IsConnected == _pendingState)
+            {
+                return;
+            }
+
+            IsConnected = _pendingState;
+            state = IsConnected;
+        }
+
+        OnServiceConnectionChanged?.Invoke(this, state);
     }
 }
