@@ -40,7 +40,7 @@ namespace Dratavo.DorriRo.LocationService.Framework.Contracts.Data
             {
                 // PropertyPath is used so the failure is attached to the property the rule runs
                 // on, unlike the overload without an error code.
-                context.AddFailure(new FluentValidation.Results.ValidationFailure { ErrorCode = errorCode, ErrorMessage = failureText, PropertyName = context.PropertyPath });
+                context.AddFailure(new FluentValidation.Results.ValidationFailure { ErrorCode = errorCode, ErrorMessage = context.MessageFormatter.AppendPropertyName(context.DisplayName).BuildMessage(failureText), PropertyName = context.PropertyPath });
             }
         }
 

@@ -47,6 +47,9 @@ public class ContractValidatorTests
         Assert.False((await validator.ValidateAsync(Provider("taken", "https://vendor.example/api", "s3cret"))).IsValid);
         Assert.Contains((await validator.ValidateAsync(Provider("Cloud", "ftp://vendor.example", "s3cret"))).Errors, e => e.ErrorCode == "URLValidator");
         Assert.Contains((await validator.ValidateAsync(Provider("Cloud", "https://vendor.example/api", ""))).Errors, e => e.ErrorCode == "CredentialValidator");
+        var noCreator = Provider("Cloud", "https://vendor.example/api", "s3cret");
+        noCreator.CreatedBy = null;
+        Assert.Equal("Created By must be specified", Assert.Single((await validator.ValidateAsync(noCreator)).Errors, e => e.PropertyName == "CreatedBy").ErrorMessage);
     }
 
     [Fact]
