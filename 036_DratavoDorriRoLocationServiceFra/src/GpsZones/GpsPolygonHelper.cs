@@ -71,26 +71,18 @@ internal static class GpsPolygonHelper
     private static void AdjustOrientation(double[][] points)
     {
         bool reverse = false;
-        // Only the first non-collinear turn decides the winding; zero cross products skip
-        // collinear points. For (0,0),(1,0),(1,1) crossZ is 1, so no reversal.
-        for (int i = 0; i < points.Length - 2; i++)
+        // The signed (shoelace) area of the whole closed ring decides the winding; a negative
+        // area means clockwise. For (0,0),(1,0),(1,1),(0,0) the area is positive, so no reversal.
+        double area = 0;
+        for (int i = 0; i < points.Length - 1; i++)
         {
-            double ax       = points[i+0][0], ay = points[i+0][1];
-            double bx       = points[i+1][0], by = points[i+1][1];
-            double cx       = points[i+2][0], cy = points[i+2][1];
-            double crossZ   = (bx - ax) * (cy - by) - (cx - bx) * (by - ay);
+            area += points[i][0] * points[i+1][1] - points[i+1][0] * points[i][1];
+        }
 
-            if (crossZ > 0)
-            {
-                break; // No change needed
-            }
-
-            if (crossZ < 0)
-            {
-                // Change needed
-                reverse = true;
-                break;
-            }
+        if (area < 0)
+        {
+            // Change needed
+            reverse = true;
         }
 
         if (reverse)
