@@ -61,10 +61,13 @@ namespace Dratavo.Api.Metadata.Generators
                     var type = radEnum.GetType();
                     var typeName = ConvertToTypeName(type);
                     var name = radEnum.ToString();
-                    // A defined member is written qualified, such as MyEnum.Value. A value with no
-                    // named member prints as its number and is written as a cast: for example, 5
-                    // becomes (MyEnum)5.
-                    return Enum.IsDefined(type, name) ? (typeName + "." + name) : ("(" + typeName + ")" + name);
+                    // A defined member is written qualified, such as MyEnum.Value. Any other value is
+                    // written as a cast of its underlying number: for example, 5 becomes (MyEnum)(5).
+                    return Enum.IsDefined(type, name) ? (typeName + "." + name) : ("(" + typeName + ")(" + string.Format(CultureInfo.InvariantCulture, "{0}", Convert.ChangeType(radEnum, Enum.GetUnderlyingType(type), CultureInfo.InvariantCulture)) + ")");
+                case char rdChar:
+                    return "'\\u" + ((int)rdChar).ToString("x4", CultureInfo.InvariantCulture) + "'";
+                case float rdFloat:
+                    return rdFloat.ToString("R", CultureInfo.InvariantCulture) + "F";
                 default:
                     if(defaultValue.GetType().IsPrimitive)
                     {
