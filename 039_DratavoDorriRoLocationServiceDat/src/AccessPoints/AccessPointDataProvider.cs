@@ -140,14 +140,14 @@ public class AccessPointDataProvider(IDatabase database, ILogger<IDatabase> logg
 
     /// <summary>
     /// Produces well-known text, with Z only when it is finite: X 1.5, Y 2, Z NaN gives "POINT (1.5
-    /// 2)". The numbers are formatted with the current culture, so a comma decimal separator would
-    /// change the text.
+    /// 2)". The numbers are formatted with the invariant culture, so the decimal separator is always
+    /// a dot.
     /// </summary>
     private static string ConvertPositionToString(Point position)
     {
         return double.IsFinite(position.Z) ?
-            $"POINT Z ({position.X} {position.Y} {position.Z})" :
-            $"POINT ({position.X} {position.Y})";
+            FormattableString.Invariant($"POINT Z ({position.X} {position.Y} {position.Z})") :
+            FormattableString.Invariant($"POINT ({position.X} {position.Y})");
     }
 
     /// <summary>
