@@ -102,14 +102,9 @@ internal static class AccessPointExtensions
     /// </summary>
     public static async Task<bool> CleanupAccessPoints(this IDbContext context, CancellationToken token)
     {
+        var placements = context.GetQuery<AccessPointPlacementModel>();
         var deleted = await context.GetQuery<AccessPointDataModel>()
-                                   .GroupJoin(
-                                       context.GetQuery<AccessPointPlacementModel>(),
-                                       ap => ap.Id,
-                                       p => p.AccessPointId,
-                                       (ap, placements) => new { ap, placements })
-                                   .Where(h => !h.placements.Any())
-                                   .Select(h => h.ap)
+                                   .Where(ap => !placements.Any(p => p.AccessPointId == ap.Id))
                                    .ExecuteDeleteAsync(token);
         return 0 < deleted;
     }
