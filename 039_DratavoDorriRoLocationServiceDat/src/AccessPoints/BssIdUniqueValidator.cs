@@ -37,7 +37,7 @@ internal class BssIdUniqueValidator : IAsyncPropertyValidator<BssIdInfoValidatio
             return true;
         }
 
-        var dbContext = _contextFactory.CreateContext();
+        using var dbContext = _contextFactory.CreateContext();
         // Excludes the record's own Id, so saving an existing record with its own unchanged
         // address does not count as a duplicate. The array is compared as one value in the query,
         // not element by element.
