@@ -107,13 +107,12 @@ internal class BulkAccessPointsValidator : IAsyncPropertyValidator<BulkAccessPoi
         // location query.
         var existingBssIds = await context1.ExecuteQueryAsync<BssIdDataModel, List<BssIdDataModel>>(q =>
             q.Where(ap => uniqueBssIds.Contains(ap.BssId)).ToListAsync(cancellation));
-        // Stored BSSIDs are turned back into display strings and compared case-insensitively with
-        // the raw row text, so "AA:BB" and "aa:bb" match, while a row written in a different
-        // format does not.
-        var existingBssIdsHashSet = existingBssIds.Select(bssid =>  bssid.BssId.ConvertToDisplayString()).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        // Stored BSSIDs are compared with the parsed row bytes through BssIdComparer, so the same
+        // address matches whatever format or case the row was written in.
+        var existingBssIdsHashSet = existingBssIds.Select(bssid =>  bssid.BssId).ToHashSet(new BssIdComparer());
 
         var duplicatedBssIdsRows = rows
-            .Where(row => existingBssIdsHashSet.Contains(row.BssId))
+            .Where(row => existingBssIdsHashSet.Contains(row.BssId.ConvertToBytes()))
             .Select(r => r.RowNumber)
             .ToList();
 
