@@ -108,13 +108,14 @@ internal sealed class CameraRepository : ICameraRepository
         // Keyed by RowNumber, so two requests with the same row number fail on Add, and that
         // failure also goes through the cleanup in the catch block.
         var createdCameras = new Dictionary<int, Camera>();
+        var createdPlacements = new List<CameraPlacementModel>();
         using IDbContext context = _dbContextFactory.CreateContext();
         try
         {
             foreach (CameraBulkModel request in validatedRequests)
             {
-                context.AddOrUpdate(request.Camera);
                 createdCameras.Add(request.RowNumber, request.Camera);
+                context.AddOrUpdate(request.Camera);
             }
 
             await context.SaveChangesAsync(token);
@@ -157,6 +158,7 @@ internal sealed class CameraRepository : ICameraRepository
             foreach (CameraPlacementModel cameraPlacementModel in cameraPlacementModels)
             {
                 context.AddOrUpdate(cameraPlacementModel);
+                createdPlacements.Add(cameraPlacementModel);
             }
 
             await context.SaveChangesAsync(token);
@@ -167,12 +169,17 @@ internal sealed class CameraRepository : ICameraRepository
         {
             // Undo for the first save: every camera added to the context is deleted again, and
             // then one general DbUpdateException is thrown in place of the original error.
+            foreach (CameraPlacementModel createdPlacement in createdPlacements)
+            {
+                context.Delete(createdPlacement);
+            }
+
             foreach (KeyValuePair<int, Camera> createdCamera in createdCameras)
             {
                 context.Delete(createdCamera.Value);
             }
 
-            await context.SaveChangesAsync(token);
+            await context.SaveChangesAsync(CancellationToken.None);
             throw new DbUpdateException("Bulk upload failed!");
         }
     }
