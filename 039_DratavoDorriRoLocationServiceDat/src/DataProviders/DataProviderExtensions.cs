@@ -53,7 +53,7 @@ internal static class DataProviderExtensions
             Credential = new() { Secret = credential.Secret, DataProviderCredentialDetailId = credential.Id },
             DataProviderId = dataProvider.Id,
             CreatedBy = credential.CreatedBy ?? dataProvider.CreatedBy ?? defaultModel.CreatedBy,
-            CreatedDate = dataProvider.CreatedDate == default ? defaultDate : dataProvider.CreatedDate,
+            CreatedDate = credential.CreatedDate != default ? credential.CreatedDate : dataProvider.CreatedDate == default ? defaultDate : dataProvider.CreatedDate,
             ModifiedBy = credential.ModifiedBy ?? dataProvider.ModifiedBy ?? defaultModel.ModifiedBy,
         };
     }
