@@ -145,20 +145,19 @@ internal class RawPositionDataProvider : IRawPositionDataProvider
 		return command.ExecuteReaderAsync(ReadCollection, token)!;
 	}
 
-	public Task<ICollection<RawManagedDeviceData>> GetOfflineRawData(int mcInstanceId, IEnumerable<int> deviceIds, DateTime toDate, CancellationToken token = default)
+	public async Task<ICollection<RawManagedDeviceData>> GetOfflineRawData(int mcInstanceId, IEnumerable<int> deviceIds, DateTime toDate, CancellationToken token = default)
 	{
 		// The table-valued parameter must match a database type with a single int Id column. The
-		// using statement disposes it when the method returns the task, which may be before the
-		// reader has finished.
+		// using statement disposes it after the reader has finished.
 		using var deviceIdsData = BuildDeviceIdTable(deviceIds);
 		var command = _database.StoredProcedures["[RawManaged_GetOfflineDeviceTimeSlice]"];
 		command.Parameters.Add("DeviceIds", deviceIdsData, SqlDbType.Structured);
 		command.Parameters.Add("McInstanceId", mcInstanceId);
 		command.Parameters.Add("ToTime", toDate);
-		return command.ExecuteReaderAsync(ReadCollection, token)!;
+		return (await command.ExecuteReaderAsync(ReadCollection, token))!;
 	}
 
-	public Task<ICollection<RawManagedDeviceData>> GetBulkOfflineRawData(int mcInstanceId, IEnumerable<int> deviceIds, DateTime startTime, DateTime endTime, CancellationToken token = default)
+	public async Task<ICollection<RawManagedDeviceData>> GetBulkOfflineRawData(int mcInstanceId, IEnumerable<int> deviceIds, DateTime startTime, DateTime endTime, CancellationToken token = default)
 	{
 		using var deviceIdsData = BuildDeviceIdTable(deviceIds);
 		var command = _database.StoredProcedures["[RawManaged_GetBulkDevicePositions]"];
@@ -166,7 +165,7 @@ internal class RawPositionDataProvider : IRawPositionDataProvider
 		command.Parameters.Add("McInstanceId", mcInstanceId);
 		command.Parameters.Add("StartTime", startTime);
 		command.Parameters.Add("EndTime", endTime);
-		return command.ExecuteReaderAsync(ReadCollection, token)!;
+		return (await command.ExecuteReaderAsync(ReadCollection, token))!;
 	}
 
 	public async Task<int> DeleteExpiredRawManagedData(int intervalSeconds, int pointsToKeep, CancellationToken token = default)
