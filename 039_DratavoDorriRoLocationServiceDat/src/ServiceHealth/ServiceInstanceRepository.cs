@@ -20,9 +20,10 @@ internal partial class ServiceInstanceRepository : IServiceInstanceRepository
     {
         using var context = _dbContextFactory.CreateContext();
 
-        var primaryServerExists = context.ExecuteQueryAsync<ServiceInstance, int>(x => x.CountAsync(y => y.IsPrimary, cancellationToken: cancellationToken));
-
         var serverInstance = await context.ExecuteQueryAsync<ServiceInstance, ServiceInstance?>(x => x.SingleOrDefaultAsync(y => y.Id == serverId, cancellationToken: cancellationToken));
+        _ = serverInstance ?? throw new KeyNotFoundException($"server Instance with serverId {serverId} not found");
+
+        var primaryServerExists = context.ExecuteQueryAsync<ServiceInstance, int>(x => x.CountAsync(y => y.IsPrimary, cancellationToken: cancellationToken));
 
         serverInstance.IsOnline = isOnline;
         serverInstance.UpdatedDateTimeUtc = DateTime.UtcNow;
@@ -102,9 +103,9 @@ internal partial class ServiceInstanceRepository : IServiceInstanceRepository
         using var context = _dbContextFactory.CreateContext();
 
         var serverInstance = context.ExecuteQueryAsync<ServiceInstance, ServiceInstance?>(x => x.SingleOrDefaultAsync(y => y.Id == serverId, cancellationToken: token));
+        var instanceToMakePrimary = await serverInstance;
         var primaryServerExists = context.ExecuteQueryAsync<ServiceInstance, int>(x => x.CountAsync(y => y.IsPrimary, cancellationToken: token));
 
-        var instanceToMakePrimary = await serverInstance;
         if (instanceToMakePrimary is null)
         {
             throw new KeyNotFoundException($"server Instance with serverId {serverId} not found");
