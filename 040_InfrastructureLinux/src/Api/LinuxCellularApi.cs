@@ -78,16 +78,23 @@ public sealed class LinuxCellularApi(ILogger<LinuxCellularApi> logger, IXtSocket
 
     // Each reading missing from the reply falls back to -1, or to null for the network type; the
     // other fields are fixed defaults.
-    var data = await ipc.RequestDataAsync([
-      new Request("RSRP"),
-      new Request("RSRQ"),
-      new Request("SINR"),
-      new Request("CELL_NET_TYPE"),
-      new Request("CELLULAR_SIGNAL")
-    ]);
+    Dictionary<string, XTSResponse>? data;
+    try
+    {
+      data = await ipc.RequestDataAsync([
+        new Request("RSRP"),
+        new Request("RSRQ"),
+        new Request("SINR"),
+        new Request("CELL_NET_TYPE"),
+        new Request("CELLULAR_SIGNAL")
+      ]);
+    }
+    finally
+    {
+      ipc.Disconnect();
+    }
     // A null reply is treated as an empty one, so every field takes its fallback value.
     data ??= new Dictionary<string, XTSResponse>();
-    ipc.Disconnect();
 
     return new CellularInfo
       {

@@ -54,7 +54,7 @@ public sealed class LinuxLocationApi(IXtSocket socket, ILogger<LinuxLocationApi>
         /*
         * Request data from agent
         */
-        var response = await agent.RequestDataAsync([new Request("location")]);
+        var response = await RequestOrDefault(() => agent.RequestDataAsync([new Request("location")]));
 
         // Immediately disconnect from agent after response is received
         response ??= [];
@@ -93,6 +93,19 @@ public sealed class LinuxLocationApi(IXtSocket socket, ILogger<LinuxLocationApi>
         else
         {
             yield return result;
+        }
+    }
+
+    private async Task<T?> RequestOrDefault<T>(Func<Task<T>> request)
+    {
+        try
+        {
+            return await request();
+        }
+        catch (Exception e)
+        {
+            logger.LogError("Failed to request location data: {Error}", e.Message);
+            return default;
         }
     }
 }
