@@ -33,7 +33,7 @@ public sealed partial class LinuxPingApi : IPingApi
         psi.ArgumentList.Add(destination ?? string.Empty);
 
         // Start the process
-        var proc = new Process { StartInfo = psi };
+        using var proc = new Process { StartInfo = psi };
         proc.Start();
 
         // Read and process the output line by line
@@ -59,9 +59,8 @@ public sealed partial class LinuxPingApi : IPingApi
         if (!match.Success)
             return 0;
 
-        // Parsed with the current culture; a locale using a comma decimal separator would read the
-        // dotted value differently.
-        var avgSpeedMs = double.Parse(match.Groups[1].Value);
+        // Parsed with the invariant culture, so the dotted value reads the same under any locale.
+        var avgSpeedMs = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
         return (long) Math.Round(avgSpeedMs);
     }
 
