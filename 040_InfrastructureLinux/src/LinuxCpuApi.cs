@@ -7,9 +7,9 @@ namespace Infrastructure.Linux;
 /// <inheritdoc />
 public sealed class LinuxCpuApi : IExternalApi<CpuInfo>
 {
-    private int _lastWork;
+    private long _lastWork;
 
-    private int _lastTotal;
+    private long _lastTotal;
 
     /// <inheritdoc />
     public async IAsyncEnumerable<CpuInfo> Fetch()
@@ -26,7 +26,8 @@ public sealed class LinuxCpuApi : IExternalApi<CpuInfo>
 
         var work = newWork - _lastWork;
         var total = newTotal - _lastTotal;
-        // Two reads with no tick between them give total zero, making the division produce NaN.
+        // Two reads with no tick between them give total zero, which would make the division produce NaN.
+        if (total == 0) return null;
         var usage = (int)((double)work / total * 100);
 
         _lastWork = newWork;
@@ -35,15 +36,15 @@ public sealed class LinuxCpuApi : IExternalApi<CpuInfo>
         return new(usage);
     }
 
-    private static (int, int)? ParseProcStat(IEnumerable<string> output)
+    private static (long, long)? ParseProcStat(IEnumerable<string> output)
     {
         var fields = output.First().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (fields[0] != "cpu")
             return null;
 
-        var idle = int.Parse(fields[4]); // fields[4] = idle
+        var idle = long.Parse(fields[4]); // fields[4] = idle
         // Sums every numeric column after the label; idle is the fourth of these.
-        var total = fields.Skip(1).Select(int.Parse).Sum();
+        var total = fields.Skip(1).Select(long.Parse).Sum();
         var work = total - idle;
 
         return (work, total);
