@@ -7,13 +7,13 @@ internal sealed class LinuxRootValidator : IAdminAccessValidator
 {
     public async Task<bool> IsAdmin()
     {
-        var process = Process.Start(new ProcessStartInfo("/usr/bin/whoami")
+        using var process = Process.Start(new ProcessStartInfo("/usr/bin/whoami")
         {
             RedirectStandardOutput = true
         });
         if (process is null) return false;
-        // Waits at most 100 ms; if the process has not exited by then, reading ExitCode throws.
-        process.WaitForExit(100);
+        // Waits until the process has exited, since reading ExitCode before then throws.
+        await process.WaitForExitAsync();
         if (process.ExitCode != 0) return false;
         var output = await process.StandardOutput.ReadToEndAsync();
         // whoami ends its output with a newline, which must be trimmed before comparing.
