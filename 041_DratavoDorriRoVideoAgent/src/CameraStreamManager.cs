@@ -40,9 +40,10 @@ public class CameraStreamManager : ICameraStreamManager
         StreamParameters streamParameters)
     {
         _logger.LogInformation("Creating new stream");
+        CameraStreamSessionContext cameraStreamSession = null;
         try
         {
-            var cameraStreamSession = await SetUpCameraStreamAsync(streamSetupResult, cameraInfo, streamParameters);
+            cameraStreamSession = await SetUpCameraStreamAsync(streamSetupResult, cameraInfo, streamParameters);
             var rtspStreamSession = cameraStreamSession.StreamSession;
 
             await rtspStreamSession.SetUpAsync(streamSetupResult);
@@ -55,6 +56,11 @@ public class CameraStreamManager : ICameraStreamManager
         {
             _logger.LogWarning(exception, "Error creating new stream");
             streamSetupResult.AddEvent(StreamSetupEventCode.FX4);
+
+            if (cameraStreamSession != null)
+            {
+                await StopStreamSessionAsync(cameraStreamSession.StreamId);
+            }
         }
     }
 
@@ -101,7 +107,10 @@ public class CameraStreamManager : ICameraStreamManager
             {
                 var containers = new List<Mp4Container>();
 
-                await rtspStreamSession.ContainerChannel.Reader.WaitToReadAsync(cameraStreamSession.CancellationTokenSource.Token);
+                if (!await rtspStreamSession.ContainerChannel.Reader.WaitToReadAsync(cameraStreamSession.CancellationTokenSource.Token))
+                {
+                    break;
+                }
                 var containersSkipped = 0;
                 while (rtspStreamSession.ContainerChannel.Reader.TryRead(out var container))
                 {
