@@ -221,6 +221,7 @@ namespace Dratavo.DorriRo.VideoAgent.Comm.Client
             {
                 _logger.LogError(ex, "Error occurred when connecting to XDS {Connection}",
                     connection.DataLink.RemoteEndPointAsString);
+                await ProcessRegistrationFailureAsync(connection);
             }
         }
 

@@ -115,6 +115,7 @@ public sealed class XdsConnectionManager : IXdsConnectionManager, IDisposable
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error occurred when connecting to XDS {Connection}", connection.DataLink.RemoteEndPointAsString);  
+            await ProcessRegistrationFailureAsync(connection);
         }
     }
 
