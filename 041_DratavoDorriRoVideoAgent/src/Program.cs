@@ -33,8 +33,8 @@ public static class Program
     /// </summary>
     public static async Task Main(string[] args)
     {
-        // Any exception here, including the validation errors below and a missing pdb.ini, is only
-        // logged, so Main returns normally and the process exits without a failure exit code.
+        // Any exception here, including the validation errors below and a missing pdb.ini, is
+        // logged and sets a failure exit code, so the process exits reporting the failure.
         try
         {
             var currentDomain = AppDomain.CurrentDomain;
@@ -56,6 +56,7 @@ public static class Program
         catch (Exception ex)
         {
             Log.Error("Exception while running host", ex);
+            Environment.ExitCode = 1;
         }
     }
 
