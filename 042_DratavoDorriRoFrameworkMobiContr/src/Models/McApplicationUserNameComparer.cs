@@ -32,11 +32,11 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client.Models
         public int GetHashCode(McApplicationUserModel obj)
         {
             // Hashes only the upper-cased Name, so users equal under Equals always share a hash,
-            // and a null Name or null object gives the seed value.
+            // a null object gives the seed value, and a null Name hashes the same as an empty one.
             var hash = unchecked((int)2166136261);
-            if (obj != null && obj.Name != null)
+            if (obj != null)
             {
-                hash = (hash * 16777619) ^ obj.Name.ToUpperInvariant().GetHashCode();
+                hash = (hash * 16777619) ^ (obj.Name ?? string.Empty).ToUpperInvariant().GetHashCode();
             }
 
             return hash;
