@@ -134,7 +134,12 @@ namespace Dratavo.Insight.DeviceAnalysis.Api.Controllers
                     await uploadedFile.CopyToAsync(memoryStream);
                     var byreplace = memoryStream.ToArray();
                     var sbyteToReplace = Encoding.Default.GetString(byreplace);
-                    var startOfCSVFile = sbyteToReplace.Substring(0, sbyteToReplace.IndexOf("\r\n\r\n") + 4);
+                    var headerEnd = sbyteToReplace.IndexOf("\r\n\r\n");
+                    if (headerEnd < 0)
+                    {
+                        return Content(_service.InsertCsvDataIntoTable(byreplace, poolId, this.User.GetUserName()));
+                    }
+                    var startOfCSVFile = sbyteToReplace.Substring(0, headerEnd + 4);
                     var rerultParts = Regex.Split(startOfCSVFile, @"\r\n|\r|\n", RegexOptions.None, TimeSpan.FromSeconds(2)).ToList();
                     var string2 = Regex.Replace(sbyteToReplace, Regex.Escape(startOfCSVFile), "", RegexOptions.None, TimeSpan.FromSeconds(2));
                     var string3 = Regex.Replace(string2, Regex.Escape("\r\n\r\n" + rerultParts[0] + "--"), "", RegexOptions.None, TimeSpan.FromSeconds(2));
