@@ -223,6 +223,10 @@ namespace Dratavo.Insight.DeviceAnalysis.Api.Controllers
         [Route("{id}/{profileTypeId}")]
         public async Task<IActionResult> Delete(int id, ProfileType profileTypeId)
         {
+            if (!User.Identity.IsSystemAdministrator() && !await IsUserAllowedProfileTypeCreation(new ProfileModel { ProfileId = id }, profileTypeId))
+            {
+                return new ForbidResult();
+            }
             profileService.DeleteProfileById(id, profileTypeId);
             var resourceType = ResourceType.Custom;
 
@@ -363,7 +367,7 @@ namespace Dratavo.Insight.DeviceAnalysis.Api.Controllers
                 ElementId = string.Empty,
                 ElementType = "FindDeviceEmailConfig",
                 ElementSource = "Workflow",
-                UserId = Guid.Empty,
+                UserId = GetUserId(),
                 NewValue = null
             };
             messengerQueue.Publish("FindDevice.Configure", notificationEvent);
