@@ -57,8 +57,8 @@ namespace Dratavo.Insight.DeviceAnalysis.Api.Controllers
                 var formData = await this.Request.Content.ReadAsStringAsync();
                 var boundaryPosition = formData.IndexOf("\r\n\r\n");
                 var boundaryContent = Regex.Split(formData.Substring(0, boundaryPosition + 4), "\r\n|\r|\n", RegexOptions.None, TimeSpan.FromSeconds(2)).ToList();
-                formData = Regex.Replace(formData.Substring(boundaryPosition + 4), "\r\n\r\n" + boundaryContent[0] + "--", "", RegexOptions.None, TimeSpan.FromSeconds(2));
-                int extraBoundary = formData.LastIndexOf("------WebKitFormBoundary");
+                formData = Regex.Replace(formData.Substring(boundaryPosition + 4), "\r\n\r\n" + Regex.Escape(boundaryContent[0]) + "--", "", RegexOptions.None, TimeSpan.FromSeconds(2));
+                int extraBoundary = formData.LastIndexOf(boundaryContent[0], StringComparison.Ordinal);
                 if (extraBoundary != -1) 
                 {
                     formData = formData.Substring(0, extraBoundary).TrimEnd();
