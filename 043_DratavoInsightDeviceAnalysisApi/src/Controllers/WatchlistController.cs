@@ -151,12 +151,8 @@ namespace Dratavo.Insight.DeviceAnalysis.Api.Controllers
             response.Headers.Add("Server-Timing", string.Join(",", serverTimings.Select(st => $"{st.Key};dur={st.Value}")));
             response.Headers.Add("Timing-Allow-Origin", "*");
 
-            if (message == null) 
-            {
-                return Content("{}");
-            }
-
-            return Content(message); 
+            response.Content = new StringContent(message ?? "{}", Encoding.UTF8, "application/json");
+            return ResponseToActionResult(response);
         }
 
         private Guid GetUserId()
