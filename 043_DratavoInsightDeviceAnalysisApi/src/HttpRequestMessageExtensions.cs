@@ -10,7 +10,7 @@ namespace Dratavo.Insight.DeviceAnalysis.Api
         {
             var queryCollection = httpRequestMessage.RequestUri.ParseQueryString();
 
-            return queryCollection.AllKeys.ToDictionary(key => key, key => queryCollection[key]);
+            return queryCollection.AllKeys.Where(key => key != null).ToDictionary(key => key, key => queryCollection[key]);
         }
     }
 }
