@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Security.Claims;
 using System.Security.Principal;
+using System.Threading.Tasks;
 using FluentScheduler;
 using LiveView.Xds.Controllers;
 using log4net;
@@ -169,14 +170,16 @@ namespace Dratavo.Insight.DeviceAnalysis.Api
         protected override void PostConfiguration(IApplicationBuilder appBuilder)
         {
             InsightConfiguration.Init(Container.Resolve<TenantService>().LoadTenantInfo().Pages);
-            Container.Resolve<IMasterServiceProvider>().StartupAsync().GetAwaiter().GetResult();
+            var masterServiceProvider = Container.Resolve<IMasterServiceProvider>();
+            masterServiceProvider.StartupAsync().GetAwaiter().GetResult();
 
-            appBuilder.ApplicationServices.GetService<IHostApplicationLifetime>().ApplicationStopping.Register(() => { Container.Resolve<IMasterServiceProvider>().ShutdownAsync().GetAwaiter().GetResult(); });
+            appBuilder.ApplicationServices.GetService<IHostApplicationLifetime>().ApplicationStopping.Register(() => { masterServiceProvider.ShutdownAsync().GetAwaiter().GetResult(); });
         }
 
         public override void PostStartup()
         {
-            Container.Resolve<ISyncService>().RunDataSync(true);
+            Container.Resolve<ISyncService>().RunDataSync(true)
+                .ContinueWith(t => Log.Error("Startup data sync failed.", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         protected override ICollection<Assembly> GetServiceAssemblies()
