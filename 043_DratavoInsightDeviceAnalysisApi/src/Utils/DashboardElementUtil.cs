@@ -16,7 +16,7 @@ namespace Dratavo.Insight.DeviceAnalysis.Api.Utils
         {
             // by design we are filtering by 'starts with' to match the unified id's pattern, this will allow
             // as many versions as we want, virtually future proofing the query
-            return requestDTO.Charts.SingleOrDefault(x => x.Id.StartsWith(chartId, StringComparison.Ordinal));
+            return requestDTO.Charts.FirstOrDefault(x => x.Id.StartsWith(chartId, StringComparison.Ordinal));
         }
     }
 }
