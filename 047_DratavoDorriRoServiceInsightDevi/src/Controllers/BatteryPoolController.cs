@@ -247,6 +247,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
 
         [HttpPost]
         [Route("config/disrate")]
+        [HasAnyGeneralAccess(AppGlobalUserPermissions.ManageChartConfigurations)]
         public async Task<IActionResult> UpdateSbDisRateConfig()
         {
             var json = await Request.Content.ReadAsStringAsync();
