@@ -1,5 +1,6 @@
 namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
 {
+    using System;
     using System.IO;
     using System.Linq;
     using System.Net.Http;
@@ -35,6 +36,12 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
             // Headers
             foreach (var header in this.responseMessage.Headers)
             {
+                // The server applies its own framing to the body it writes.
+                if (string.Equals(header.Key, "Transfer-Encoding", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
                 // Headers.Add throws if the key is already present, so a header repeated between
                 // message and content headers fails the response.
                 context.HttpContext.Response.Headers.Add(header.Key, header.Value.ToArray());
