@@ -497,7 +497,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
             // Expects a JSON object at the root; EnumerateObject throws for an array or scalar,
             // and Parse throws on invalid or empty text, so a malformed proxy config fails the
             // whole package request.
-            var data = JsonDocument.Parse(jsonString).RootElement;
+            using var document = JsonDocument.Parse(jsonString);
+            var data = document.RootElement;
             foreach(var p in data.EnumerateObject())
             {
                 // JSON booleans are written as lowercase "true"/"false" so the ini value reads the
