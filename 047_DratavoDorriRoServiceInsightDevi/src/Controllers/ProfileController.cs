@@ -268,6 +268,9 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
         [HttpDelete]
         public async Task<IActionResult> Delete(int id, DaProfileType profileTypeId)
         {
+            if (!User.Identity.IsSystemAdministrator() && !await HasProfilePermission(new ProfileModel { ProfileId = id }, profileTypeId))
+                return new ForbidResult();
+
             _profileService.DeleteProfileById(id, profileTypeId);
             // Remove all permissions set for this resource if applicable
             var resourceType = ResourceType.None;
@@ -442,7 +445,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
                 ElementId = "",
                 ElementType = "FindDeviceEmailConfig",
                 ElementSource = "Workflow",
-                UserId = global::System.Guid.Empty,
+                UserId = GetCurrentUserId(),
                 NewValue = null
             };
 
