@@ -174,12 +174,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
                 string.Join(",", timings.Select(st => $"{st.Key};dur={st.Value}")));
             response.Headers.Add("Timing-Allow-Origin", "*");
 
-            if (result == null)
-            {
-                return Content("{}");
-            }
-
-            return Content(result);
+            response.Content = new StringContent(result ?? "{}", Encoding.UTF8, "application/json");
+            return ResponseToActionResult(response);
         }
 
         private void SendMessageQueueMessage(WatchlistConfigModel model)

@@ -110,6 +110,20 @@ public sealed class DeviceAnalysisApiTests
     }
 
     [Fact]
+    public async Task WatchlistData_CarriesTheServerTiming()
+    {
+        var (host, client) = await StartAsync();
+        using (host)
+        {
+            var response = await client.GetAsync("/watchlist/data?watchlistId=3");
+
+            Assert.Equal("{}", await response.Content.ReadAsStringAsync());
+            Assert.StartsWith("total;dur=", Assert.Single(response.Headers.GetValues("Server-Timing")));
+            Assert.True(response.Headers.Contains("x-date-created"));
+        }
+    }
+
+    [Fact]
     public async Task BatchImportResult_IsTheLastRunOfTheImport()
     {
         var end = new DateTime(2026, 12, 1, 3, 0, 0);
