@@ -14,8 +14,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
             // Keys repeated in the query string come back as one comma-joined value, so each key
             // maps to one string.
             var queryStringParams = httpRequestMessage.RequestUri.ParseQueryString();
-            // A value with no key gives a null key, which ToDictionary rejects by throwing.
-            return queryStringParams.AllKeys.ToDictionary(key => key, key => queryStringParams[key]);
+            // A value with no key gives a null key, which ToDictionary rejects, so it is skipped.
+            return queryStringParams.AllKeys.Where(key => key != null).ToDictionary(key => key, key => queryStringParams[key]);
         }
 
     }
