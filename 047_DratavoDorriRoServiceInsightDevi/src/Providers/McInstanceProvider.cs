@@ -102,6 +102,10 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Providers
                 string externalMCAuthToken = externalMCTokens?.FirstOrDefault(t => t.Key.Equals(instanceId.ToString(), StringComparison.OrdinalIgnoreCase)).Value;
                 client.Connection.ApplyToken(externalMCAuthToken);
             }
+            else
+            {
+                throw new InvalidOperationException(@"No MobiControl client is available for the connection.");
+            }
 
             try
             {
@@ -126,6 +130,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Providers
                             });
                     }
                 }
+
+                throw;
             }
         }
 
