@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Claims;
 using System.Security.Principal;
+using System.Threading.Tasks;
 using FluentScheduler;
+using log4net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Controllers;
@@ -49,6 +51,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
     public class Startup : ServiceStartup
     {
         public const string ServiceName = "deviceAnalysis";
+        private static readonly ILog Log = LogManager.GetLogger(typeof(Startup));
         public override string ConfigSectionName { get { return ServiceName; } }
         public override bool UseDependencyResolver
         {
@@ -240,11 +243,12 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
             InsightConfiguration.Init(Container.Resolve<TenantService>().LoadTenantInfo().Pages);
             // Blocks until the master service starts; ShutdownAsync is tied to ApplicationStopping
             // so it runs as the host stops.
-            Container.Resolve<IMasterServiceProvider>().StartupAsync().GetAwaiter().GetResult();
+            var masterServiceProvider = Container.Resolve<IMasterServiceProvider>();
+            masterServiceProvider.StartupAsync().GetAwaiter().GetResult();
             appBuilder.ApplicationServices.GetService<IHostApplicationLifetime>().ApplicationStopping.Register(
                 () =>
                 {
-                    Container.Resolve<IMasterServiceProvider>().ShutdownAsync().GetAwaiter().GetResult();
+                    masterServiceProvider.ShutdownAsync().GetAwaiter().GetResult();
                 }
             );
         }
@@ -252,7 +256,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api
         public override void PostStartup()
         {
             // Runs one data sync right after startup.
-            Container.Resolve<ISyncService>().RunDataSync(onStartup: true);
+            Container.Resolve<ISyncService>().RunDataSync(onStartup: true)
+                .ContinueWith(t => Log.Error("Startup data sync failed.", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <inheritdoc />
