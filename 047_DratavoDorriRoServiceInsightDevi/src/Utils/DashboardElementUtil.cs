@@ -8,9 +8,9 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Utils
     {
         public static DashboardElementFilterDto GetChart(DataRequestPostDto requestDTO, string chartId)
         {
-            // Matches by id prefix; no match gives null, and two charts sharing the prefix make
-            // SingleOrDefault throw.
-            return requestDTO.Charts.SingleOrDefault(x => x.Id.StartsWith(chartId, StringComparison.Ordinal));
+            // Matches by id prefix; no match gives null, and of two charts sharing the prefix the
+            // first is taken.
+            return requestDTO.Charts.FirstOrDefault(x => x.Id.StartsWith(chartId, StringComparison.Ordinal));
         }
     }
 }
