@@ -63,9 +63,7 @@ public class InterServiceEventListener : INotificationHandler<RoomParticipantAdd
         var roomId = @event.RoomId;
         _logger.LogDebug("Handle RoomParticipantRemovedEvent: room ID {RoomId}", roomId);
 
-        _ = _roomManager.PublishRoomParticipants(roomId);
-
-        return Task.CompletedTask;
+        return _roomManager.PublishRoomParticipants(roomId);
     }
 
     /// <inheritdoc />
