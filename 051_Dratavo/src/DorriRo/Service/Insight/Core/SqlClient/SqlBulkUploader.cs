@@ -114,14 +114,21 @@ namespace Dratavo.DorriRo.Service.Insight.Core.SqlClient
                     DestinationTableName = TableName
                 };
 
-            // ColumnMapping must be set; keys are source property names and values destination
-            // column names.
-            foreach (var cMap in ColumnMapping)
+            try
             {
-                bulkCopy.ColumnMappings.Add(cMap.Key, cMap.Value);
-            }
+                // ColumnMapping must be set; keys are source property names and values destination
+                // column names.
+                foreach (var cMap in ColumnMapping)
+                {
+                    bulkCopy.ColumnMappings.Add(cMap.Key, cMap.Value);
+                }
 
-            bulkCopy.WriteToServer(dt);
+                bulkCopy.WriteToServer(dt);
+            }
+            finally
+            {
+                ((System.IDisposable)bulkCopy).Dispose();
+            }
         }
 
         #endregion Private Methods
