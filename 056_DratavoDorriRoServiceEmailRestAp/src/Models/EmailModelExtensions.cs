@@ -200,9 +200,9 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
                 throw new ArgumentNullException(nameof(message));
             }
 
-            // First() throws on a message with no From address, and the cast throws when the first
-            // address is a group rather than a mailbox.
-            var sender = (MailboxAddress)message.From.First();
+            // The sender is the first mailbox in the From header, including mailboxes inside a
+            // group; it is null when the header holds no mailbox.
+            var sender = message.From.Mailboxes.FirstOrDefault();
             // The service's own addresses are dropped here, so a message sent to the service does
             // not list it as a recipient.
             var recipients = GetRecipients(inboundConfig, outboundConfig, message.To, message.Cc, message.Bcc);
@@ -252,8 +252,8 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
 
             return new InboundEmailModel {
                 Sender = new EmailAddressModel {
-                    Address = sender.Address,
-                    Name = sender.Name
+                    Address = sender?.Address,
+                    Name = sender?.Name
                 },
                 Recipients = recipients,
                 Subject = message.Subject,

@@ -75,4 +75,17 @@ public class EmailModelTests
         Assert.Contains("cid:photo1", received.Body);
         Assert.DoesNotContain("script", received.Body);
     }
+
+    [Fact]
+    public void AReceivedMessageWithoutASenderStillConverts()
+    {
+        var message = new MimeMessage { Subject = "Printer", Body = new TextPart("plain") { Text = "Jammed" } };
+        message.To.Add(new MailboxAddress("Bob", "bob@example.com"));
+
+        var received = message.ToInboundEmailModel(new InboundEmailConfiguration { Email = "inbox@example.com" }, Outbound, null);
+
+        Assert.Null(received.Sender.Address);
+        Assert.Equal("bob@example.com", received.Recipients.Single().Address);
+        Assert.Equal("Jammed", received.Body);
+    }
 }
