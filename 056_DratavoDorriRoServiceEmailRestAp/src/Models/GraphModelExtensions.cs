@@ -35,7 +35,7 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
             }
 
             var mimeMessage = new MimeMessage {
-                MessageId = graphMessage.Id,
+                MessageId = graphMessage.InternetMessageId ?? graphMessage.Id,
                 Subject = (graphMessage.Subject ?? string.Empty)
             };
 
@@ -132,7 +132,10 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
                             // id is rewritten to match it.
                             linkedResource.ContentId = MimeUtils.GenerateMessageId();
 
-                            graphMessage.Body.Content = graphMessage.Body.Content.Replace(fileAttachment.ContentId, linkedResource.ContentId, StringComparison.Ordinal);
+                            if (!string.IsNullOrEmpty(fileAttachment.ContentId))
+                            {
+                                graphMessage.Body.Content = graphMessage.Body.Content.Replace(fileAttachment.ContentId, linkedResource.ContentId, StringComparison.Ordinal);
+                            }
 
                             break;
                         }
@@ -223,13 +226,13 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
                         {
                             switch (tag.Id)
                             {
-                                case HtmlTagId.Html:
+                                case HtmlTagId.Html when !tag.IsEndTag:
                                     // Text inside <html> is skipped until a body tag turns output
                                     // back on.
                                     ascii = false;
                                     break;
                                 case HtmlTagId.Body when tag.IsEndTag:
-                                    ascii = false;
+                                    ascii = true;
                                     break;
                                 case HtmlTagId.Br:
                                 case HtmlTagId.P:
