@@ -146,7 +146,7 @@ public class LandanixServiceClient : ILandanixServiceClient
         int devicesToDisconnect, 
         Dictionary<string, string[]> balancePriority)
     {
-        GetLandanixClient(serverId).RunDeviceConnectionRebalancing(
+        GetLandanixClient(serverId)?.RunDeviceConnectionRebalancing(
             devicesToDisconnect,
             balancePriority);
     }
@@ -166,7 +166,13 @@ public class LandanixServiceClient : ILandanixServiceClient
             return null;
         }
 
-        var result = await api.GetConnectedDeviceCount();
+        var countTask = api.GetConnectedDeviceCount();
+        if (await Task.WhenAny(countTask, Task.Delay(timeoutMilliseconds)) != countTask)
+        {
+            return null;
+        }
+
+        var result = await countTask;
         return result;
     }
 
