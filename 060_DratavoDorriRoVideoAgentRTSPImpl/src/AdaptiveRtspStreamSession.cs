@@ -120,9 +120,10 @@ namespace Dratavo.DorriRo.VideoAgent.RTSP.Implementation
                 return;
             }
             
-            await _basicRtspStreamSession.StopAsync();
-            await _basicRtspStreamSession.SetUpAsync(new StreamSetupResult());
-            await _basicRtspStreamSession.PlayAsync();
+            await StopStreamAsync();
+            await _basicRtspStreamSession.DisposeAsync();
+            await SetUpAsync(new StreamSetupResult());
+            await PlayAsync();
         }
 
         public async ValueTask DisposeAsync()
