@@ -264,6 +264,7 @@ namespace Dratavo.DorriRo.VideoAgent.RTSP.Implementation
 				catch (Exception ex)
 				{
 					MakeFatalError("Receive operation encountered an error", ex);
+					break;
 				}
 			}
 
@@ -286,6 +287,7 @@ namespace Dratavo.DorriRo.VideoAgent.RTSP.Implementation
 
 		public async Task StopAsync()
 		{
+			var wasStreaming = Status == StreamStatus.Streaming;
 			Status = StreamStatus.TearingDown;
 
 			_receivedFirstIFrame = false;
@@ -307,7 +309,7 @@ namespace Dratavo.DorriRo.VideoAgent.RTSP.Implementation
 
 			_rtspClient?.Dispose();
 
-			if (_stopTaskCompletionSource != null)
+			if (_stopTaskCompletionSource != null && wasStreaming)
 				await _stopTaskCompletionSource.Task;
 
 		}
