@@ -51,7 +51,7 @@ namespace Dratavo.DorriRo.VideoAgent.RTSP.Implementation.MP4
 
                 if (AudioConfig == null)
                 {
-                    int profile = (samples[start + 2] >> 6) & 4;
+                    int profile = ((samples[start + 2] >> 6) & 3) + 1;
                     int freqIndex = (samples[start + 2] & 0x3c) >> 2;          // 4 bits
                     int channelCfg = (samples[start + 2] & 0x01) << 2;         // 1 bit
                     channelCfg |= (samples[start + 3] & 0xc0) >> 6;            // 2 bits
