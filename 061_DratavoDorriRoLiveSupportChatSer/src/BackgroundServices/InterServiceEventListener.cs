@@ -73,20 +73,20 @@ public class InterServiceEventListener : INotificationHandler<RoomParticipantAdd
         }
     }
 
-    public Task Handle(RoomParticipantsRemovedEvent @event, CancellationToken cancellationToken)
+    public async Task Handle(RoomParticipantsRemovedEvent @event, CancellationToken cancellationToken)
     {
-        if (@event.IsRemoteEvent == true) return Task.CompletedTask;
+        if (@event.IsRemoteEvent == true) return;
 
         var roomId = @event.RoomId;
 
         _logger.LogDebug("Handle RoomParticipantRemovedEvent: room ID {RoomId}", roomId);
 
-        _roomManager.PublishRoomParticipants(roomId);
+        await _roomManager.PublishRoomParticipants(roomId);
 
-        if (@event.Participants == null) return Task.CompletedTask;
+        if (@event.Participants == null) return;
 
         // A transfer refreshes the participant list but posts no leave or exclude notices.
-        if (@event.IsTransfer == true) return Task.CompletedTask;
+        if (@event.IsTransfer == true) return;
 
         var requesterId = @event.RequesterId;
 
@@ -98,7 +98,7 @@ public class InterServiceEventListener : INotificationHandler<RoomParticipantAdd
             // with no target. Otherwise it is "excluded" and names the removed participant. For
             // example, A removing B gives ParticipantExcluded with target B, and A removing A
             // gives ParticipantLeft with no target.
-            _chatRoomService.SendInLineSessionEvent(roomId, @event.RequesterId,
+            await _chatRoomService.SendInLineSessionEvent(roomId, @event.RequesterId,
                 new RoomEventPayload
                 {
                     EventType = isRequesterLeaving || requesterId == null
@@ -109,8 +109,6 @@ public class InterServiceEventListener : INotificationHandler<RoomParticipantAdd
                         : null
                 });
         }
-
-        return Task.CompletedTask;
     }
 
     public async Task Handle(RoomCreatedEvent @event, CancellationToken cancellationToken)
