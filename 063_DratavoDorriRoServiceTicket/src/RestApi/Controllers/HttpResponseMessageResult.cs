@@ -39,6 +39,11 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
 
             if (m_responseMessage.Content != null)
             {
+                foreach (var contentHeader in m_responseMessage.Content.Headers)
+                {
+                    context.HttpContext.Response.Headers[contentHeader.Key] = new Microsoft.Extensions.Primitives.StringValues(System.Linq.Enumerable.ToArray(contentHeader.Value));
+                }
+
                 using (var stream = await m_responseMessage.Content.ReadAsStreamAsync())
                 {
                     await stream.CopyToAsync(context.HttpContext.Response.Body);
