@@ -80,6 +80,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
             if (activity is null)
             {
                 s_log.Error("Requested activity not found");
+                return NotFound();
             }
 
             s_log.TraceEnd();
