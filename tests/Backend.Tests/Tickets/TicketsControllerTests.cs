@@ -88,6 +88,18 @@ public sealed class TicketsControllerTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task DeleteActivity_RefusesAnActivityOfAnotherTicket()
+    {
+        // Activity 9 belongs to ticket 18.
+        _t.Answers["GetActivity"] = args => args[0] is null or 18 ? new[] { new ActivityEntity { ActivityId = 9, ParentActivityId = 18, ActivityType = "note" } } : [];
+
+        using var response = await Client.DeleteAsync("/17/activities/9");
+
+        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        Assert.DoesNotContain(_t.Calls, c => c.Method == "DeleteActivity");
+    }
+
+    [Fact]
     public async Task SubmitStatus_SetsTheStatus()
     {
         _t.Answers["SubmitTicket"] = _ => 1;

@@ -727,7 +727,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 return Guid.Parse(userId);
             }
 
-            var subjectClaimValue = ((ClaimsIdentity)User.Identity).Claims.FirstOrDefault(claim => claim.Type == "UserId")?.Value;
+            var subjectClaimValue = ((ClaimsIdentity)User.Identity).Claims.FirstOrDefault(claim => claim.Type == "sub")?.Value;
             if (!string.IsNullOrEmpty(subjectClaimValue))
             {
                 return Guid.Parse(subjectClaimValue);
@@ -944,7 +944,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 Log.Error($"Not able to create activity");
             }
 
-            if (emailNotification)
+            if (emailNotification && result is not null)
             {
                 PublishActivityCreated(result, activityModel, false);
             }
@@ -1106,6 +1106,11 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 return new ForbidResult();
             }
 
+            if ((await m_dorriroTicketService.GetActivity(ticketId, activityId)).FirstOrDefault() is null)
+            {
+                return NotFound();
+            }
+
             var activityTypeId = await GetActivityType(activityId);
 
             if (activityTypeId == (int)ActivityType.Attachment)
@@ -1203,7 +1208,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 return true;
             }
 
-            int? groupId = activityModel?.GroupId ?? await GetTicketIdOfActivity(ticketId);
+            int? groupId = await GetTicketIdOfActivity(ticketId);
             if (!groupId.HasValue)
             {
                 return false;
@@ -1296,10 +1301,11 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
 
         private static ActivityModel ProduceSanitizedActivityForNotification(ActivityModel activity)
         {
-            if (activity is not OutboundEmailActivityModel emailActivity)
+            if (activity is not OutboundEmailActivityModel sourceActivity)
             {
                 return activity;
             }
+            var emailActivity = JsonConvert.DeserializeObject<OutboundEmailActivityModel>(JsonConvert.SerializeObject(sourceActivity));
             dynamic emailBody = JsonConvert.DeserializeObject(emailActivity.Body);
             var firstInsert = emailBody.body.ops[0].insert;
             if (firstInsert.Type == JTokenType.String)
