@@ -151,6 +151,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
             }
 
             DeleteAttachment(StreamProvider.UniqueFileName);
+            throw exception;
         }
 
         /// <inheritdoc />
