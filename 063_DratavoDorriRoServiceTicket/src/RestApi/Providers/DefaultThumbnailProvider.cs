@@ -172,7 +172,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
 
                         if (screenShot is not null)
                         {
-                            thumbImage = CreateImageThumbnail(videoImage.Width, videoImage.Height,
+                            thumbImage = CreateImageThumbnail(width, height,
                                 screenShot);
                         }
                     }
@@ -183,11 +183,16 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
                     thumbImage = videoImage;
                     isValid = false;
                 }
+                finally
+                {
+                    screenShot?.Dispose();
+                }
             }
 
             if (thumbImage == null)
             {
                 thumbImage = Resources.Video;
+                isValid = false;
             }
 
             Log.TraceEnd();
@@ -275,9 +280,11 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
                 throw new ArgumentNullException("image");
             }
 
+            Image ownedImage = null;
+
             if (!FeatureToggles.IsEnabled("GifThumbnail"))
             {
-                attachmentImage = attachmentImage.GetThumbnailImage(attachmentImage.Width, attachmentImage.Height,
+                attachmentImage = ownedImage = attachmentImage.GetThumbnailImage(attachmentImage.Width, attachmentImage.Height,
                     () => false, IntPtr.Zero);
             }
 
@@ -294,6 +301,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
 
             resultStream.Position = 0;
 
+            ownedImage?.Dispose();
 
             return resultStream;
         }
@@ -465,8 +473,8 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
         {
             Log.TraceBegin();
 
-            Bitmap shrinkImage = Resources.Attachment;
-            var screenShot = CreateImageThumbnail(width, height, shrinkImage);
+            using Bitmap shrinkImage = Resources.Attachment;
+            using var screenShot = CreateImageThumbnail(width, height, shrinkImage);
 
             var resultStream = GetImageAsMemoryStream(screenShot);
 
