@@ -91,8 +91,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
             cmd.Parameters.AddWithValue("skip", skip);
             cmd.Parameters.AddWithValue("take", take);
  
-            // The procedure needs an @count output parameter even though this method ignores its
-            // value.
+            // The procedure reports the full match count in the @count output parameter.
             cmd.Parameters
                .Add("@count", SqlDbType.Int)
                .Direction = ParameterDirection.Output;
@@ -106,9 +105,9 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
                         .Apply(Newtonsoft.Json.JsonConvert.DeserializeObject<IEnumerable<ExtendedTicketModel>>)
                         .Where(ticket => !ticket.IsDeleted.GetValueOrDefault())
                         .ToList();
-                // Total counts only this filtered page. The @count output parameter is never read,
-                // so this is not the full match count.
-                result.Total = result.Results.Count();
+                // Total is the full match count from the @count output parameter, falling back to
+                // the size of this filtered page when no count is returned.
+                result.Total = cmd.Parameters["@count"].Value is int count ? count : result.Results.Count();
             }
             catch (KeyNotFoundException)
             {
