@@ -209,7 +209,8 @@ public class ConnectionManager : IConnectionManager
         {
             if (oldConnection != null && !oldConnection.IsClosed && oldConnection != connection)
             {
-                _ = CloseConnection(oldConnection, true);
+                _ = CloseConnection(oldConnection, true).ContinueWith(_ => _logger.LogFailedToRemoveOldConnection(userId, connection.ConnectionId),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
         }
         catch
@@ -258,7 +259,7 @@ public class ConnectionManager : IConnectionManager
         where T : RequestBody
     {
         (MessageEndPoint? Src, MessageEndPoint? Dst) = GetRequestDstAndSrcEndPoint(message);
-        if (Dst.UserId == null)
+        if (Dst?.UserId == null)
         {
             yield break;
         }

@@ -236,9 +236,12 @@ public class ConnectionManager : IConnectionManager
         {
             if (oldConnection is not null && !oldConnection.IsClosed && oldConnection != connection)
             {
-                // Not awaited, so the catch covers only synchronous throws. The flag true keeps
-                // CloseConnection from removing the route that was just added.
-                _ = CloseConnection(oldConnection, true);
+                // Not awaited, so the old socket's close does not hold up this connection or the
+                // cancelling of its removal below; a failed close is logged when it ends. The flag
+                // true keeps CloseConnection from removing the route that was just added.
+                _ = CloseConnection(oldConnection, true).ContinueWith(
+                    _ => ConnectionManagerLog.LogFailedToRemoveOldConnection(logger, userId, connection.ConnectionId),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
         }
         catch
