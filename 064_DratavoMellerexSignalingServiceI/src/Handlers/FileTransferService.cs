@@ -217,8 +217,16 @@ namespace Dratavo.Mellerex.SignalingService.Implementation.Handlers
                     {
                         _logger.LogInformation("File upload session {Id}: hash checked successfully!", sessionId);
                         var storageFilePath = GetStorageFilePath(configuration, request.Hash);
-                        File.Move(tmpFileName, storageFilePath, true);
-                        await NotifyChatAboutUploadedFile(request.RoomId, userId, request.Name, request.Size, request.Hash);
+                        try
+                        {
+                            File.Move(tmpFileName, storageFilePath, true);
+                            await NotifyChatAboutUploadedFile(request.RoomId, userId, request.Name, request.Size, request.Hash);
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError(ex, "File upload session {Id}: failed to store file", sessionId);
+                            File.Delete(tmpFileName);
+                        }
                     }
                     else
                     {

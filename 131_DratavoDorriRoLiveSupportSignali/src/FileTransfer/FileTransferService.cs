@@ -1277,8 +1277,15 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransf
 
                         if (!renameFailed)
                         {
-                            await OnAttachmentUploadedAsync(request.RoomId, userId, request.Name!, request.Size,
-                                request.Hash);
+                            try
+                            {
+                                await OnAttachmentUploadedAsync(request.RoomId, userId, request.Name!, request.Size,
+                                    request.Hash);
+                            }
+                            catch (Exception ex)
+                            {
+                                _logger.LogError(ex, "File upload session {Id}: failed to publish the uploaded file", sessionId);
+                            }
                         }
                         else
                         {
