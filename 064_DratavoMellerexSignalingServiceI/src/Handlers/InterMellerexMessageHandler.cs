@@ -82,6 +82,7 @@ public class InterMellerexMessageHandler : IInterMellerexMessageHandler
         }
         catch (Exception ex)
         {
+            throw;
         }
     }
 

@@ -64,8 +64,6 @@ public class InterMellerexMessageHandler(IMessageRouter messageRouter, IMessagin
     {
         try
         {
-            // Parse errors and publish errors are swallowed, so the sender never sees a failure
-            // for a server event.
             BaseEvent baseEventRequest = JsonHelper.Deserialize<BaseEvent>(message);
             InterServerEvents.ServerEventReceived(message);
             baseEventRequest.IsRemoteEvent = true;
@@ -73,6 +71,7 @@ public class InterMellerexMessageHandler(IMessageRouter messageRouter, IMessagin
         }
         catch (Exception)
         {
+            throw;
         }
     }
 
