@@ -158,7 +158,12 @@ public class SocketMessageHandler : ISocketMessageHandler
     private void InitializeMessageBrokers()
     {
         _webSocketConnectionManager.On<RequestBody>().Subscribe(connectionMessage => SafeOperation.ExecuteSafe(
-            () => { EmitMessageReceived(connectionMessage); },
+            () =>
+            {
+                EmitMessageReceived(connectionMessage).ContinueWith(
+                    t => SocketMessageHandlerLog.LogErrorOnHandlingMessage(_logger, t.Exception.GetBaseException()),
+                    TaskContinuationOptions.OnlyOnFaulted);
+            },
             ex => SocketMessageHandlerLog.LogErrorOnHandlingMessage(_logger, ex)
         ));
     }

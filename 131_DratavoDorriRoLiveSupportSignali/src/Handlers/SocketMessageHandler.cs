@@ -248,9 +248,9 @@ public class SocketMessageHandler : ISocketMessageHandler
         _connectionManager.On<RequestBody>()
             .Subscribe((ConnectionMessage message) =>
             {
-                // Failures while routing are logged instead of propagating, which would otherwise
-                // end the observable subscription.
-                SafeOperation.ExecuteSafe(
+                // Failures while routing, also those of the returned task, are logged instead of
+                // propagating, which would otherwise end the observable subscription.
+                _ = SafeOperation.ExecuteSafeAsync(
                     operation: () => HandleMessage(message),
                     onError: ex =>
                     {
