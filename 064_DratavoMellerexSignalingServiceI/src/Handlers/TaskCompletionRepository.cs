@@ -70,7 +70,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
         _responderCompletionDict.TryRemove(id, out _);
 
         //Set result, responder will continue
-        responder.SetResult(new ConnectionMessage
+        responder.TrySetResult(new ConnectionMessage
         {
             Connection = signalingConnection,
             Message = unifiedMessage
@@ -100,16 +100,20 @@ public class TaskCompletionRepository : ITaskCompletionRepository
     {
         ArgumentNullException.ThrowIfNull(message);
 
-        if (_connectionRequestIdDict.TryGetValue(connectionId, out var latestId))
+        int latestId;
+        lock (_connectionRequestIdDict)
         {
-            latestId++;
-        }
-        else
-        {
-            latestId = 1;
-        }
+            if (_connectionRequestIdDict.TryGetValue(connectionId, out latestId))
+            {
+                latestId++;
+            }
+            else
+            {
+                latestId = 1;
+            }
 
-        _connectionRequestIdDict[connectionId] = latestId;
+            _connectionRequestIdDict[connectionId] = latestId;
+        }
 
         var dependentRequestMessage = MellerexMessageHelper.GetRequestMessage(message.MessageName, Interlocked.Increment(ref latestId), message.Src, message.Dst, message.Body);
 
@@ -122,7 +126,10 @@ public class TaskCompletionRepository : ITaskCompletionRepository
     /// <param name="connectionId"></param>
     public void ClearServerConnectionRequestIdMapping(Guid connectionId)
     {
-        _connectionRequestIdDict.Remove(connectionId);
+        lock (_connectionRequestIdDict)
+        {
+            _connectionRequestIdDict.Remove(connectionId);
+        }
     }
 
     /// <summary>
@@ -280,7 +287,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
             {
                 _responderCompletionDict.TryRemove(requestId.Key, out _);
                 var message = requestId.Value;
-                RemovePendingMessage(connectionId, message, GetRequestRespondId(message, connectionId));
+                RemovePendingMessage(connectionId, message, requestId.Key);
 
                 responder.SetResult(new ConnectionMessageError(
                     signalingConnection,
@@ -413,6 +420,12 @@ public class TaskCompletionRepository : ITaskCompletionRepository
                     completionSource.TrySetResult(new ConnectionMessageError(null, ConnectionMessageErrorCodeEnum.RequestTimeout));
 
                     //Don't forget to remove pending request
+                    if (_connectionPendingResponderRequestDict.TryGetValue(connectionId, out var pendingMessages) &&
+                        pendingMessages.TryGetValue(requestId, out var pendingMessage))
+                    {
+                        RemovePendingMessage(connectionId, pendingMessage, requestId);
+                    }
+
                     RemovePendingMessage(connectionId, requestId);
                 }
             }

@@ -56,10 +56,11 @@ public class TaskCompletionRepository : ITaskCompletionRepository
         // skipped because the previous call already handled it.
         RemoveMessageFromMappingDictionary(connectionId, unifiedMessage, id);
 
-        // Removal happens before SetResult so that continuations running on completion cannot find
-        // the request still pending.
+        // Removal happens before the result is set so that continuations running on completion
+        // cannot find the request still pending. TrySetResult, as a timeout or a cancel for the
+        // same request may complete it at the same moment.
         _taskCompletionSourceDictionary.TryRemove(id, out _);
-        sourceDictionary.SetResult(new ConnectionMessage {Connection = signalingConnection, Message = unifiedMessage});
+        sourceDictionary.TrySetResult(new ConnectionMessage {Connection = signalingConnection, Message = unifiedMessage});
     }
 
 
@@ -84,20 +85,24 @@ public class TaskCompletionRepository : ITaskCompletionRepository
     {
         ArgumentNullException.ThrowIfNull(message);
 
-        if (_serverConnectionRequestIdMapping.TryGetValue(connectionId, out var requestSequenceNumner))
+        int requestSequenceNumner;
+        lock (_serverConnectionRequestIdMapping)
         {
-            requestSequenceNumner++;
-        }
-        else
-        {
-            requestSequenceNumner = 1;
-        }
+            if (_serverConnectionRequestIdMapping.TryGetValue(connectionId, out requestSequenceNumner))
+            {
+                requestSequenceNumner++;
+            }
+            else
+            {
+                requestSequenceNumner = 1;
+            }
 
-        _serverConnectionRequestIdMapping[connectionId] = requestSequenceNumner;
+            _serverConnectionRequestIdMapping[connectionId] = requestSequenceNumner;
+        }
 
         // The stored value is the pre-increment number, while the message carries that number plus
         // one; a connection's first request goes out as 2, the next as 3. Interlocked here only
-        // touches the local copy, so it does not make the shared map safe for concurrent callers.
+        // touches the local copy; the lock above is what keeps the shared map safe.
         return MellerexMessageHelper.GetRequestMessage<T>(
             message.MessageName,
             Interlocked.Increment(ref requestSequenceNumner),
@@ -108,7 +113,10 @@ public class TaskCompletionRepository : ITaskCompletionRepository
 
     public void ClearServerConnectionRequestIdMapping(Guid connectionId)
     {
-        _serverConnectionRequestIdMapping.Remove(connectionId);
+        lock (_serverConnectionRequestIdMapping)
+        {
+            _serverConnectionRequestIdMapping.Remove(connectionId);
+        }
     }
 
 
@@ -118,7 +126,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
         Guid connectionId)
         where T : RequestBody
     {
-        var completionSource = AddWithTimeout(id, connectionId, GetTimeout(message));
+        var completionSource = AddWithTimeout(id, message, connectionId, GetTimeout(message));
         // A duplicate id replaces the earlier source without completing it; the earlier waiter
         // then resolves only through its own timeout continuation, which will not touch the newer
         // entry.
@@ -140,7 +148,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
 
     private TaskCompletionSource<ConnectionMessage> AddToRequestList(string id, IUnifiedMessage message, Guid connectionId)
     {
-        var completionSource = AddWithTimeout(id, connectionId, GetTimeout(message));
+        var completionSource = AddWithTimeout(id, message, connectionId, GetTimeout(message));
         _taskCompletionSourceDictionary.AddOrUpdate(
             id,
             completionSource,
@@ -221,6 +229,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
 
     private TaskCompletionSource<ConnectionMessage> AddWithTimeout(
         string requestId,
+        IUnifiedMessage message,
         Guid connectionId,
         TimeSpan seconds)
     {
@@ -247,9 +256,8 @@ public class TaskCompletionRepository : ITaskCompletionRepository
                         completionSource.TrySetResult(
                             new ConnectionMessageError(null, ConnectionMessageErrorCodeEnum.Timeout));
 
-                        // Only the connection passed in is cleaned here; an entry added under the
-                        // request's Src connection stays until that connection is cleaned or
-                        // answered.
+                        // The entry added under the request's Src connection is cleaned too.
+                        RemoveMessageFromMappingDictionary(connectionId, message, requestId);
                         RemoveMessageFromMappingDictionary(connectionId, requestId);
                     }
                 }
@@ -386,11 +394,8 @@ public class TaskCompletionRepository : ITaskCompletionRepository
             var requestMessageValue = openRequest.Value;
 
             _taskCompletionSourceDictionary.TryRemove(requestMessageKey, out _);
-            // The key is rebuilt from the stored message rather than taken from the loop key, so
-            // the other party's entry is removed only if the recomputed key matches how it was
-            // stored.
-            var responseAndRequestId = GetRequestRespondId(requestMessageValue, connectionId);
-            RemoveMessageFromMappingDictionary(connectionId, requestMessageValue, responseAndRequestId);
+            // The other party's entry is stored under the same key as this one.
+            RemoveMessageFromMappingDictionary(connectionId, requestMessageValue, requestMessageKey);
 
             // Return a connection error
             messageSource.SetResult(

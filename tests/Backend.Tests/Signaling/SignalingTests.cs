@@ -2,10 +2,16 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using Dratavo.DorriRo.Framework.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
+using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Call.MediaTransfer;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace Backend.Tests.Signaling;
@@ -66,6 +72,21 @@ public class SignalingTests
 
         Assert.Equal(a.ConnectionId, received.GetProperty("src").GetProperty("cid").GetGuid());
         Assert.Equal("sig-1", received.GetProperty("src").GetProperty("sid").GetString());
+    }
+
+    [Fact]
+    public async Task ARequestThatTimesOutIsNoLongerPendingOnItsSourceConnection()
+    {
+        var requests = new TaskCompletionRepository(Options.Create(new RequestTimeoutConfiguration { DefaultRequestTimeoutInSec = 1 }));
+        var (source, target) = (Guid.NewGuid(), Guid.NewGuid());
+        var request = new UnifiedMessage<IceCandidatesMessage> { Id = 1, MessageName = "CALL_MEDIA_ICE_CANDIDATES", MessageType = MessageType.Request, Src = new MessageEndPoint("sig-1", Guid.NewGuid(), source) };
+
+        var reply = await requests.AddToRequestList(request, target).Task;
+
+        Assert.Equal(ConnectionMessageErrorCodeEnum.Timeout, Assert.IsType<ConnectionMessageError>(reply).ErrorCode);
+        for (var i = 0; i < 100 && requests.GetPendingRequests(target).Count > 0; i++) await Task.Delay(20);
+        Assert.Empty(requests.GetPendingRequests(target));
+        Assert.Empty(requests.GetPendingRequests(source));
     }
 
     private static async Task<Guid> OfferAsync(SignalingClient client, int size, string hash)
