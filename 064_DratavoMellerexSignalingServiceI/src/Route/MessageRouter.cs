@@ -101,8 +101,14 @@ public class MessageRouter(
 
         _ = Task.Run(async () =>
         {
-            await Task.WhenAll(connectionsMap.Select(SendToConnectionWithErrorHandling));
-            responseChannel.Writer.TryComplete();
+            try
+            {
+                await Task.WhenAll(connectionsMap.Select(SendToConnectionWithErrorHandling));
+            }
+            finally
+            {
+                responseChannel.Writer.TryComplete();
+            }
         });
 
         await foreach (var response in responseChannel.Reader.ReadAllAsync())
@@ -258,8 +264,14 @@ public class MessageRouter(
 
         _ = Task.Run(async () =>
         {
-            await Task.WhenAll(connectionsMap.Select(SendToConnectionWithErrorHandling));
-            responseChannel.Writer.TryComplete();
+            try
+            {
+                await Task.WhenAll(connectionsMap.Select(SendToConnectionWithErrorHandling));
+            }
+            finally
+            {
+                responseChannel.Writer.TryComplete();
+            }
         });
 
         var result = new List<ConnectionMessage>();
@@ -360,7 +372,7 @@ public class MessageRouter(
 
         if (!isSent && isRetry)
         {
-            await _routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId!.Value);
+            message.Dst.Server = (await _routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId!.Value))?.ServerId ?? message.Dst.Server;
             return await SendUnifiedMessageToConnectionWithRetry(message, completionSource, false);
         }
 
@@ -391,7 +403,7 @@ public class MessageRouter(
         }
         if (!res && isRetry)
         {
-            await _routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId!.Value);
+            message.Dst.Server = (await _routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId!.Value))?.ServerId ?? message.Dst.Server;
             return await SendInternalMessageToConnectionWithRetry(message, false);
         }
 

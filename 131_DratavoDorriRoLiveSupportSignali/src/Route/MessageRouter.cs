@@ -473,10 +473,11 @@ public class MessageRouter(
             : await SendToInterServerAsync(message);
 
         // The target connection may be routed to another server (probably because of refreshing),
-        // so the route map is refreshed and the sending is tried again only once.
+        // so the route map is refreshed and the sending is tried again only once, to the server
+        // the refreshed route names.
         if (!sendingSucceed && isRetry)
         {
-            await routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId.Value);
+            message.Dst.Server = (await routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId.Value))?.ServerId ?? message.Dst.Server;
             return await SendRequestToConnectionAsync(message, completionSource, isRetry: false);
         }
 
@@ -509,7 +510,7 @@ public class MessageRouter(
 
         if (!sendingSucceed && isRetry)
         {
-            await routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId.Value);
+            message.Dst.Server = (await routeMapService.RefreshRouteMapCache(message.Dst.ConnectionId.Value))?.ServerId ?? message.Dst.Server;
             return await SendToConnectionAsync(message, isRetry: false);
         }
 
