@@ -47,6 +47,7 @@ public class RouteMapService : IRouteMapService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error inserting signaling route data.");
+            throw;
         }
     }
 
@@ -63,6 +64,7 @@ public class RouteMapService : IRouteMapService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error inserting device signaling route data, pid = {Pid}, cid = {Cid}", data.ParticipantId, data.ConnectionId);
+            throw;
         }
     }
 
@@ -76,12 +78,17 @@ public class RouteMapService : IRouteMapService
             await _memoryCache.Set(ConnectionIdKeyPrefix + data.ConnectionId, data, _cacheDuration);
             string Key = UserParticipantIdKeyPrefix + data.ParticipantId;
             var Routes = _memoryCache.Get<List<RouteMapModel>>(Key);
-            if (Routes != null && !Routes.Any(item => item.ConnectionId == data.ConnectionId))
-                Routes.Add(data);
+            if (Routes != null)
+                lock (Routes)
+                {
+                    if (!Routes.Any(item => item.ConnectionId == data.ConnectionId))
+                        Routes.Add(data);
+                }
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error inserting user signaling route data, pid = {Pid}, cid = {Cid}", data.ParticipantId, data.ConnectionId);
+            throw;
         }
     }
 
@@ -150,7 +157,7 @@ public class RouteMapService : IRouteMapService
                 throw;
             }
         });
-        return result != null ? new[] { result } : null;
+        return result != null ? new[] { result } : Array.Empty<RouteMapModel>();
     }
 
     private async Task<List<RouteMapModel>> GetUserRouteMapsAsync(Guid participantId, CancellationToken token)
@@ -169,7 +176,10 @@ public class RouteMapService : IRouteMapService
                 throw;
             }
         });
-        return result;
+        if (result == null)
+            return result;
+        lock (result)
+            return new List<RouteMapModel>(result);
     }
 
     [Obsolete("This should not be used")]
@@ -197,14 +207,25 @@ public class RouteMapService : IRouteMapService
             _memoryCache.Remove(ConnectionIdKeyPrefix + connectionId);
             if (participantId.HasValue)
             {
-                MellerexParticipant Participant = await GetParticipantAsync(participantId.Value);
+                // A failed lookup (logged there) is handled as a user, so the removal and the
+                // caller's RouteRemovedEvent still go on.
+                MellerexParticipant Participant = null;
+                try
+                {
+                    Participant = await GetParticipantAsync(participantId.Value);
+                }
+                catch (Exception)
+                {
+                }
                 if (Participant?.Type == ParticipantType.Device)
                     _memoryCache.Remove(DeviceParticipantIdKeyPrefix + participantId);
                 else
                 {
                     string Key = UserParticipantIdKeyPrefix + participantId;
                     var Routed = _memoryCache.Get<List<RouteMapModel>>(Key);
-                    Routed?.RemoveAll(item => item.ConnectionId == connectionId);
+                    if (Routed != null)
+                        lock (Routed)
+                            Routed.RemoveAll(item => item.ConnectionId == connectionId);
                 }
             }
         }
@@ -260,7 +281,7 @@ public class RouteMapService : IRouteMapService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting user by ID");
-            return null;
+            throw;
         }
     }
 }

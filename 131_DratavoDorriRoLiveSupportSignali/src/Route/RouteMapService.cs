@@ -73,9 +73,9 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed, so callers cannot tell whether the route was
-                // stored.
+                // Errors are logged and passed on, so callers know the route was not stored.
                 this.logger.LogError(ex, "Error inserting signaling route data.");
+                throw;
             }
         }
 
@@ -97,6 +97,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             catch (Exception ex)
             {
                 this.logger.LogError(ex, "Error inserting device signaling route data, pid = {Pid}, cid = {Cid}", data.ParticipantId, data.ConnectionId);
+                throw;
             }
         }
 
@@ -114,22 +115,29 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
                 await this.memoryCache.SetValue(ConnectionIdKeyPrefix + data.ConnectionId, data, this.cacheExpiration);
 
                 var key = UserPidKeyPrefix + data.ParticipantId;
-                // The cached list is changed in place instead of being replaced. If there is no
-                // cached list yet, nothing is added to the cache, and the next lookup loads the
-                // full list from the database.
+                // The cached list is changed in place, under its lock, instead of being replaced.
+                // If there is no cached list yet, nothing is added to the cache, and the next
+                // lookup loads the full list from the database.
                 var listRoute = this.memoryCache.GetValue<List<RouteMapModel>>(key);
 
                 // Skips connections that are already listed, so adding the same route twice leaves
                 // only one entry per connection id.
-                if (listRoute != null && !listRoute.Any(item =>  item.ConnectionId == data.ConnectionId))
+                if (listRoute != null)
                 {
-                    this.logger.LogDebug("Adding user to Route Map Cache PId= {Pid}, cid = {Cid}, sid = {Sid}",data.ParticipantId, data.ConnectionId, data.ServerId);
-                    listRoute.Add(data);
+                    lock (listRoute)
+                    {
+                        if (!listRoute.Any(item => item.ConnectionId == data.ConnectionId))
+                        {
+                            this.logger.LogDebug("Adding user to Route Map Cache PId= {Pid}, cid = {Cid}, sid = {Sid}",data.ParticipantId, data.ConnectionId, data.ServerId);
+                            listRoute.Add(data);
+                        }
+                    }
                 }
             }
             catch (Exception ex)
             {
                 this.logger.LogError(ex, "Error inserting user signaling route data, pid = {Pid}, cid = {Cid}", data.ParticipantId, data.ConnectionId);
+                throw;
             }
         }
 
@@ -180,8 +188,6 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
                 this.logger.LogDebug("GetRouteMapByParticipantIdAsync(): getting route for {User} of type {Type}", participantId, participant?.Type);
                 if (participant is null)
                 {
-                    // An unknown participant gives an empty array, while a known device without a
-                    // route gives null.
                     return Array.Empty<RouteMapModel>();
                 }
 
@@ -219,10 +225,10 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             });
 
             // A single device route is wrapped in an array to fit the list return type. When the
-            // device has no route, the result is null, not an empty array.
+            // device has no route, the result is an empty array.
             return result is not null
                 ? new[] { result }
-                : default;
+                : Array.Empty<RouteMapModel>();
         }
 
         private async Task<List<RouteMapModel>?> GetUserRouteMapAsync(Guid participantId, CancellationToken token)
@@ -245,7 +251,16 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
                 }
             });
 
-            return result;
+            // A copy is returned, so callers can enumerate it while the cached list changes.
+            if (result is null)
+            {
+                return result;
+            }
+
+            lock (result)
+            {
+                return new List<RouteMapModel>(result);
+            }
         }
 
         /// <inheritdoc />
@@ -283,7 +298,16 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
 
                 if (participantId != null)
                 {
-                    var participant = await this.GetParticipantAsync(participantId.Value);
+                    Dratavo.DorriRo.LiveSupport.ParticipantService.Abstractions.Model.MellerexParticipant? participant = null;
+                    try
+                    {
+                        participant = await this.GetParticipantAsync(participantId.Value);
+                    }
+                    catch (Exception)
+                    {
+                        // Logged there; the removal and the caller's RouteRemovedEvent still go on.
+                    }
+
                     // A null participant, either unknown or a failed lookup, is handled as a user
                     // and takes the else branch.
                     if (participant?.Type == Share.Model.Users.ParticipantType.Device)
@@ -300,7 +324,10 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
                         if (routeMaps != null)
                         {
                             this.logger.LogDebug("Removing user From Route Map Cache PId= {Pid}, cid = {Cid}, sid = {Sid}", key, connectionId, serverId);
-                            routeMaps.RemoveAll(item => item.ConnectionId == connectionId);
+                            lock (routeMaps)
+                            {
+                                routeMaps.RemoveAll(item => item.ConnectionId == connectionId);
+                            }
                         }
                     }
                 }
@@ -373,9 +400,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             catch (Exception ex)
             {
                 this.logger.LogError(ex, "Error getting user by ID");
-                // Errors from the participant service are logged and treated as an unknown
-                // participant, so callers never see this exception.
-                participant = null;
+                throw;
             }
             return participant;
         }
