@@ -360,7 +360,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
             }
             else
             {
-                groupId = 1;
+                groupId = groupId == 0 ? 1 : groupId;
                 result = m_configdbProvider.GetTicketConfiguration(userId.Value, groupId);
             }
 
@@ -941,6 +941,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
         /// <returns></returns>
         [HttpPost]
         [Route("globalproxy")]
+        [IsSystemAdmin]
         public IActionResult SetGlobalProxyConfig([FromBody][Required] object inputData)
         {
             var serializedvalue = JsonConvert.SerializeObject(inputData);
