@@ -259,9 +259,8 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
                 // These are bare host or host:port values, and the loop below gives them a scheme.
                 result.AddRange(landanixServerHostnames);
                 var chatbotOrigin = _chatbotSettingsProvider.GetChatbotBaseUrl();
-                // The full chatbot URL is added as it is, not reduced to its origin as it is in
-                // the CSP.
-                if (!string.IsNullOrEmpty(chatbotOrigin)) result.Add(chatbotOrigin);
+                // The chatbot URL is reduced to its origin, as it is in the CSP.
+                if (!string.IsNullOrEmpty(chatbotOrigin)) result.Add(Uri.TryCreate(chatbotOrigin, UriKind.Absolute, out var chatbotUri) ? chatbotUri.GetLeftPart(UriPartial.Authority) : chatbotOrigin);
                 result = result.Select(corsUrl =>
                 {
                     if (!corsUrl.StartsWith("http") && !corsUrl.StartsWith("ws"))
@@ -273,7 +272,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
 
                 // Lowercasing is done before Distinct so that entries that differ only in case are
                 // removed.
-                return result.Select(origin => origin.ToLower(CultureInfo.CurrentCulture)).Distinct().ToArray();
+                return result.Select(origin => origin.ToLowerInvariant()).Distinct().ToArray();
             }
             catch
             {
