@@ -106,7 +106,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Services
                 }
             }
 
-            return redirectPath ?? "/sotixsight/dashboard";
+            return GetLocalReturnUri(context.GetHttpRequestMessage().RequestUri, redirectPath).GetComponents(UriComponents.PathAndQuery | UriComponents.Fragment, UriFormat.UriEscaped);
         }
 
         public async Task<string> SignOut(
@@ -145,7 +145,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Services
 
             if(!string.IsNullOrEmpty(redirectUrl))
             {
-                return HttpUtility.UrlDecode(redirectUrl);
+                return GetLocalReturnUri(context.GetHttpRequestMessage().RequestUri, HttpUtility.UrlDecode(redirectUrl)).AbsoluteUri;
             }
 
             context.Response.Cookies.Delete("PartialLogin");
@@ -159,7 +159,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Services
             var password = context.Request.Form["password"];
             var scope = context.Request.Form["scope"];
             var tokenResponse = await tokenClient.RequestPasswordTokenAsync(username, password, scope);
-            var cookies = tokenResponse.HttpResponse.Headers.SingleOrDefault(header => header.Key == "Set-Cookie").Value?.ToArray();
+            var cookies = tokenResponse.HttpResponse?.Headers.SingleOrDefault(header => header.Key == "Set-Cookie").Value?.ToArray();
             context.Response.Headers.Add("Set-Cookie", cookies);
             if(tokenResponse.IsError)
             {
@@ -391,7 +391,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Services
         private string GetNativeLogonRedirectUrl(string returnUrl)
         {
             var baseUrl = this.hostProvider.CurrentHost;
-            return new UriBuilder(baseUrl.Transport, baseUrl.Host, baseUrl.Port, "sotixsight/login") { Query = "redirectUrl=" + returnUrl }.Uri.AbsoluteUri;
+            return new UriBuilder(baseUrl.Transport, baseUrl.Host, baseUrl.Port, "sotixsight/login") { Query = "redirectUrl=" + HttpUtility.UrlEncode(returnUrl) }.Uri.AbsoluteUri;
         }
 
         public async Task<string> GetCrossSystemAuthorizeEndpoint(HttpRequest request, HttpStatusCode code = HttpStatusCode.Unauthorized)

@@ -76,6 +76,24 @@ public class AccountServiceTests : IClassFixture<AccountServiceFixture>
         Assert.Equal(HttpStatusCode.BadRequest, error.StatusCode);
     }
 
+    [Theory]
+    [InlineData("/sotixsight/tickets?id=1", "/sotixsight/tickets?id=1")]
+    [InlineData("https://elsewhere.example/tickets", "/sotixsight/dashboard")]
+    public async Task TheLoginRedirectStaysOnThisServer(string redirectPath, string expected)
+    {
+        var context = new DefaultHttpContext { RequestServices = _account.Services };
+        context.Request.Method = "GET";
+        context.Request.Scheme = "https";
+        context.Request.Host = new HostString("127.0.0.1");
+        context.Request.Path = "/sotixsight/account/login";
+        context.Request.QueryString = QueryString.Create("redirectPath", redirectPath);
+        var login = new LoginService(FakeOf.Create<ISessionService>(), FakeOf.Create<IConfigurationProvider>(), FakeOf.Create<IMcConnectionsProvider>(),
+            FakeOf.Create<IReadOnlyHostProvider>(), FakeOf.Create<IMobiControlClientProvider>(), FakeOf.Create<IMobiControlIdentityProvider>(),
+            FakeOf.Create<ITorreRelConfigurationHandler>(), _account.Keys, FakeOf.Create<IAudienceDictionary>(), _account.OAuth, FakeOf.Create<IApiClientProvider>());
+
+        Assert.Equal(expected, await login.GetLoginRedirect(context));
+    }
+
     /// <summary>
     /// An assume-role sign-in with a device server's signed URI for a device, as the remote
     /// control page makes it; the device server finds the device or not.
