@@ -15,10 +15,10 @@ internal class UpsertActivitiesTools(IPublicWorkbenchService workbenchService) :
     public string Name => "upsert_activities";
     public string Description => "Create or update activities given  workbenchId and externalActivityUpsertRequests";
     /// <summary>
-    /// ToolType is Read even though this tool writes activities, so anything that filters or gates
-    /// tools by type will treat it as a reader.
+    /// ToolType is Query, as for the other tools that change workbench data, so anything that
+    /// filters or gates tools by type will not treat it as a reader.
     /// </summary>
-    public McpToolType ToolType => McpToolType.Read;
+    public McpToolType ToolType => McpToolType.Query;
 
     public McpSchema InputSchema => new()
     {
