@@ -104,8 +104,7 @@ public class CameraStreamManager: ICameraStreamManager
         {
             // Unsupported media protocol, typically as a result of MediaStreaming.Live streams.
             _logger.LogWarning(exception, "Stream contains media that we don't support");
-            // This handler stops and removes the session; the general handler below does not, so a
-            // session registered before another failure stays in the dictionary.
+            // This handler stops and removes the session, as does the general handler below.
             streamSetupResult.AddEvent(StreamSetupEventCode.VideoFormatUnsupported);
 
             // Stop and remove currently active camera stream session that cannot proceed with media setup.
@@ -122,6 +121,12 @@ public class CameraStreamManager: ICameraStreamManager
             // code was already added before the throw.
             _logger.LogWarning(exception, "Error creating new stream");
             streamSetupResult.AddEvent(StreamSetupEventCode.FailedToCreateStream);
+
+            // Stop and remove the camera stream session registered before the failure.
+            if (cameraStreamSession != null)
+            {
+                await StopStreamSessionAsync(cameraStreamSession.StreamId);
+            }
         }
     }
     
