@@ -133,8 +133,7 @@ namespace Dratavo.DorriRo.VideoAgent.Comm.Client
             }
 
             // Any handled failure keeps the plain-text value stored and returns it;
-            // GetDecryptedToken then tries to unprotect that value and falls back to an empty
-            // token if it cannot.
+            // GetDecryptedToken then uses that value as the plain token.
             return storedToken;
         }
 
@@ -148,6 +147,11 @@ namespace Dratavo.DorriRo.VideoAgent.Comm.Client
                 _logger.LogDebug("No connection token found in {RegistryKeyPath}",
                     RegistryKeyPath);
                 return string.Empty;
+            }
+
+            if (!TokenProtector.IsProtected(storedToken))
+            {
+                return storedToken;
             }
 
             // Every handled failure yields an empty token, so registration still goes ahead and
