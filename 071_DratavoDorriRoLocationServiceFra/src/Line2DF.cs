@@ -200,12 +200,12 @@ public readonly struct Line2DF : IEquatable<Line2DF>, IFormattable
             return Point2DF.None;
         }
 
-        // A zero denominator means the lines are parallel. When A and B also match exactly, a
+        // A zero denominator means the lines are parallel. When A, B and C also match exactly, a
         // point on this line is returned instead of None: the X-intercept when B is 0, otherwise
         // the Y-intercept.
         return denominator != 0
             ? new Point2DF((B * other.C - C * other.B) / denominator, (C * other.A - A * other.C) / denominator)
-            : !A.Equals(other.A) || !B.Equals(other.B)
+            : !A.Equals(other.A) || !B.Equals(other.B) || !C.Equals(other.C)
                 ? Point2DF.None
                 : B == 0
                     ? new Point2DF(-C / A, 0)

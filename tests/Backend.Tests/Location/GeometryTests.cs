@@ -24,4 +24,8 @@ public class GeometryTests
         Assert.Equal(5f, crossing.Y, 3);
         Assert.Equal(Point2DF.None, rising.IntersectsAt(new Segment2DF(new Point2DF(20, 0), new Point2DF(30, -10))));
     }
+
+    [Fact]
+    public void Distinct_parallel_lines_do_not_meet() =>
+        Assert.Equal(Point2DF.None, Line2DF.Vertical(1).IntersectsAt(Line2DF.Vertical(-1)));
 }
