@@ -154,9 +154,9 @@ public readonly struct TimedPoint2DF : IEquatable<TimedPoint2DF>, IFormattable
         // The earlier velocity over the interval from beforePrior to prior.
         var velocityX1 = (prior.Point.X - beforePrior.Point.X) / (prior.At - beforePrior.At);
         var velocityY1 = (prior.Point.Y - beforePrior.Point.Y) / (prior.At - beforePrior.At);
-        // The velocity change is divided by the whole span from beforePrior to now, not by the gap
-        // between the two interval midpoints.
-        var timeDelta = At - beforePrior.At;
+        // The velocity change is divided by the gap between the two interval midpoints, which is
+        // half the span from beforePrior to now.
+        var timeDelta = (At - beforePrior.At) / 2f;
         return new Vector2((velocityX2 - velocityX1) / timeDelta, (velocityY2 - velocityY1) / timeDelta);
     }
 

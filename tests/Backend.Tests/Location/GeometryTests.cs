@@ -28,4 +28,8 @@ public class GeometryTests
     [Fact]
     public void Distinct_parallel_lines_do_not_meet() =>
         Assert.Equal(Point2DF.None, Line2DF.Vertical(1).IntersectsAt(Line2DF.Vertical(-1)));
+
+    [Fact]
+    public void Acceleration_of_x_equal_half_t_squared_is_one() =>
+        Assert.Equal(1f, new TimedPoint2DF(2, 0, 2).Acceleration(new TimedPoint2DF(0.5f, 0, 1), new TimedPoint2DF(0, 0, 0)).X, 3);
 }
