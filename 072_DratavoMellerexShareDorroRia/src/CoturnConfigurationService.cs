@@ -96,6 +96,10 @@ namespace Dratavo.DorriRo.LiveSupport.Share.DorroRia
 
                         return coturnConfig;
                     });
+                if (iceServers == null || !iceServers.Any())
+                {
+                    _memoryCache.Remove(IceServerCacheKey);
+                }
                 _logger.LogDebug("Fetching coturn Config == DONE");
                 return iceServers;
             }
@@ -115,8 +119,11 @@ namespace Dratavo.DorriRo.LiveSupport.Share.DorroRia
         {
             var expirationTime = DateTimeOffset.Now.ToUnixTimeSeconds() + getClientCredentialExpirationTimeInSec();
             var allocatedUserName = expirationTime + ":" + userName;
-            var hmacSha1 = new HMACSHA1(Encoding.UTF8.GetBytes(sharedKey));
-            var result = Convert.ToBase64String(hmacSha1.ComputeHash(new MemoryStream(Encoding.UTF8.GetBytes(allocatedUserName))));
+            string result;
+            using (var hmacSha1 = new HMACSHA1(Encoding.UTF8.GetBytes(sharedKey)))
+            {
+                result = Convert.ToBase64String(hmacSha1.ComputeHash(Encoding.UTF8.GetBytes(allocatedUserName)));
+            }
             return (allocatedUserName, result);
         }
 
@@ -174,7 +181,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.DorroRia
         private double getClientCredentialExpirationTimeInSec()
         {
             var now = DateTime.UtcNow.ToLocalTime();
-            int clientCrdLife = _cacheConfigLifeTime.CurrentValue.ClientCredentialLifeTimeInHour == 0 ? 60 * 18 : _cacheConfigLifeTime.CurrentValue.ClientCredentialLifeTimeInHour;
+            int clientCrdLife = _cacheConfigLifeTime.CurrentValue.ClientCredentialLifeTimeInHour == 0 ? 18 : _cacheConfigLifeTime.CurrentValue.ClientCredentialLifeTimeInHour;
             return (now.AddHours(clientCrdLife) - now).TotalSeconds;
         }
 
