@@ -693,7 +693,15 @@ namespace Dratavo.DorriRo.Site.Portals
                 // Ensure directory exists
                 if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(directory);
+                    try
+                    {
+                        Directory.CreateDirectory(directory);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Error("Error creating directory '" + directory + "'", e);
+                        return null;
+                    }
                 }
 
                 // Have to create a mutex based on the disk path otherwise multiple threads could try to compress the same file at once 
