@@ -66,8 +66,8 @@ namespace Dratavo.DorriRo.Site.Portals.Utils
             else
             {
                 // Gives null when the provider is not registered or returns no policy.
-                cspValue = await (context.RequestServices
-                .GetService(typeof(ISecurityHeadersProvider)) as ISecurityHeadersProvider)?.GetContentSecurityPolicy();
+                cspValue = await ((context.RequestServices
+                .GetService(typeof(ISecurityHeadersProvider)) as ISecurityHeadersProvider)?.GetContentSecurityPolicy() ?? Task.FromResult<string>(null));
             }
 
             return cspValue;
@@ -135,6 +135,7 @@ namespace Dratavo.DorriRo.Site.Portals.Utils
         {
             string newCSPValue = "script-src 'self' 'unsafe-inline'"; ;
             string joinedScriptHashes = string.Join(" ", scriptHashes);
+            contentSecurityPolicy = contentSecurityPolicy ?? string.Empty;
           
             // An existing script-src directive is replaced up to the next semicolon, so its
             // earlier sources are dropped.
@@ -144,9 +145,10 @@ namespace Dratavo.DorriRo.Site.Portals.Utils
             }
             else
             {
-                // With no script-src, the directive is appended after a space and ends with a
-                // semicolon.
-                contentSecurityPolicy = $"{contentSecurityPolicy} {newCSPValue} {joinedScriptHashes};";
+                // With no script-src, the directive is appended after a space, preceded by a
+                // semicolon where the policy lacks one, and ends with a semicolon.
+                string separator = contentSecurityPolicy.Trim().Length == 0 || contentSecurityPolicy.TrimEnd().EndsWith(";") ? "" : ";";
+                contentSecurityPolicy = $"{contentSecurityPolicy}{separator} {newCSPValue} {joinedScriptHashes};";
             }
 
             return contentSecurityPolicy;

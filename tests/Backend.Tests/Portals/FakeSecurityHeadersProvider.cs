@@ -4,9 +4,9 @@ using Dratavo.DorriRo.Framework.RestApi.Security;
 namespace Backend.Tests.Portals
 {
     /// <summary>
-    /// A fixed content security policy, no CORS origins.
+    /// A fixed content security policy (the given one, else Policy), no CORS origins.
     /// </summary>
-    internal sealed class FakeSecurityHeadersProvider : ISecurityHeadersProvider
+    internal sealed class FakeSecurityHeadersProvider(string policy = FakeSecurityHeadersProvider.Policy) : ISecurityHeadersProvider
     {
         public const string Policy = "default-src 'self'; script-src 'self'";
 
@@ -20,7 +20,7 @@ namespace Backend.Tests.Portals
 
         public string[] AllowedCorsMethods => new string[0];
 
-        public Task<string> GetContentSecurityPolicy() => Task.FromResult(Policy);
+        public Task<string> GetContentSecurityPolicy() => Task.FromResult(policy);
 
         public Task<string[]> GetCorsOrigins() => Task.FromResult(new string[0]);
 

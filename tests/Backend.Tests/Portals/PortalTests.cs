@@ -99,7 +99,20 @@ namespace Backend.Tests.Portals
             Assert.Equal(HealthStatus.Healthy, result.Status);
         }
 
-        private static async Task<IHost> StartPortalAsync(IEncryptionManager keys)
+        [Theory]
+        [InlineData("default-src 'self'", "default-src 'self'; ")]
+        [InlineData(null, " ")]
+        public async Task Portal_AddsTheScriptDirectiveToAPolicyWithoutOne(string policy, string expectedStart)
+        {
+            using var host = await StartPortalAsync(EncryptionManager.CreateFromString(EncryptionManager.GenerateNewKeyData()), policy);
+
+            var index = await host.GetTestServer().CreateClient().GetAsync("/index.html");
+
+            var hash = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(Script)));
+            Assert.Equal(expectedStart + "script-src 'self' 'unsafe-inline' 'sha256-" + hash + "';", index.Headers.GetValues("Content-Security-Policy").Single());
+        }
+
+        private static async Task<IHost> StartPortalAsync(IEncryptionManager keys, string policy = FakeSecurityHeadersProvider.Policy)
         {
             var container = new UnityContainer();
             container.RegisterInstance(new OAuthConfigSection { ValraNixProvider = new OAuthProviderConfigElement { RefreshTokenExpireTimeInSeconds = 3600 } });
@@ -117,7 +130,7 @@ namespace Backend.Tests.Portals
                     {
                         startup.ConfigureServicesWithUnity(services, container);
                         services.Configure<KeyManagementOptions>(options => options.XmlRepository = new InMemoryXmlRepository());
-                        services.AddSingleton<ISecurityHeadersProvider>(new FakeSecurityHeadersProvider());
+                        services.AddSingleton<ISecurityHeadersProvider>(new FakeSecurityHeadersProvider(policy));
                     })
                     .Configure(app => startup.Configuration(app, container)))
                 .Build();
