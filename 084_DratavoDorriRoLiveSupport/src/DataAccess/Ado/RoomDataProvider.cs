@@ -431,7 +431,7 @@ namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
                     command.Parameters.Add(new SqlParameter("@ChatProfileId", WrapNullValue(value.ChatProfileId)));
                     command.Parameters.Add(new SqlParameter("@SupportChannel", WrapNullValue(value.SupportChannel)));
 
-                    var reader = await command.ExecuteReaderAsync(cancellationToken);
+                    using var reader = await command.ExecuteReaderAsync(cancellationToken);
 
                     if (await reader.ReadAsync(cancellationToken))
                     {
