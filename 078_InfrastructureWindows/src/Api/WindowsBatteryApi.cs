@@ -62,13 +62,15 @@ public sealed class WindowsBatteryApi : IExternalApi<BatteryInfo>
 
 	    try
 	    {
-			var searcher = new ManagementObjectSearcher(
+			using var searcher = new ManagementObjectSearcher(
 			    @"root\WMI",
 			    "SELECT CurrentTemperature FROM MSAcpi_ThermalZoneTemperature"
 			);
 
-			foreach (ManagementObject queryObj in searcher.Get())
+			using var results = searcher.Get();
+			foreach (ManagementObject queryObj in results)
 			{
+			    using var ownedObj = queryObj;
 			    var raw = queryObj.GetPropertyValue("CurrentTemperature");
 			    if (raw is not null && int.TryParse(raw.ToString(), out var kelvin))
 			        temperatures.Add(kelvin);
