@@ -159,7 +159,7 @@ public sealed class WindowsCellularApi(ILogger<WindowsCellularApi> logger) : IEx
             {
                 // Interface ids are compared with the adapter GUID as text, ignoring case.
                 // Adapters with no match give null.
-                if (!networkInterface.Id.Equals(cellularAdapterId.Value.ToString(),
+                if (!networkInterface.Id.Equals(cellularAdapterId.Value.ToString("B"),
                         StringComparison.OrdinalIgnoreCase)) continue;
                 var physicalAddress = networkInterface.GetPhysicalAddress();
                 // Each byte is written as two uppercase hex digits joined by colons, so bytes
