@@ -113,20 +113,24 @@ public sealed class WindowsInstalledAppApi(
                        .ToList();
     }
 
-    private static IEnumerable<InstalledAppInfo> CollectInstalledBrowsers(RegistryKey key) =>
-        key.GetSubKeyNames()
-           .Select(x => GetBrowserInfo(key, x))
-           .OfType<InstalledAppInfo>();
+    private static IEnumerable<InstalledAppInfo> CollectInstalledBrowsers(RegistryKey key)
+    {
+        using (key)
+            return key.GetSubKeyNames()
+                      .Select(x => GetBrowserInfo(key, x))
+                      .OfType<InstalledAppInfo>()
+                      .ToList();
+    }
 
     private static InstalledAppInfo? GetBrowserInfo(RegistryKey internetKey, string browserKeyName)
     {
-        var browserKey = internetKey.OpenSubKey(browserKeyName);
+        using var browserKey = internetKey.OpenSubKey(browserKeyName);
         if (browserKey == null) return null;
 
         // Trim removes quotes only at the ends. A command such as "C:\b\x.exe" --arg keeps text
         // after the closing quote and then fails the extension test below.
-        var exePath = ((string?)browserKey
-                               .OpenSubKey("shell\\open\\command")
+        using var commandKey = browserKey.OpenSubKey("shell\\open\\command");
+        var exePath = ((string?)commandKey
                                ?.GetValue(null))
                      ?.Trim('"');
         if (exePath == null) return null;
@@ -142,7 +146,7 @@ public sealed class WindowsInstalledAppApi(
                                     AppId = (string?)browserKey.GetValue(null),
                                     ExecutablePath = exePath,
                                     AppName = (string?)browserKey.GetValue(null),
-                                    Version = FileVersionInfo.GetVersionInfo(exePath).FileVersion ?? "0",
+                                    Version = File.Exists(exePath) ? FileVersionInfo.GetVersionInfo(exePath).FileVersion ?? "0" : "0",
                                     Title = (string?)browserKey.GetValue(null)
                                 },
                    Category = new AppCategory
@@ -177,13 +181,18 @@ public sealed class WindowsInstalledAppApi(
                        .ToList();
     }
 
-    private IEnumerable<InstalledAppInfo> GetWin32Apps(RegistryKey key) =>
-        key.GetSubKeyNames()
-           .SelectMany(x => ReadUninstallEntry(key.OpenSubKey(x), x));
+    private IEnumerable<InstalledAppInfo> GetWin32Apps(RegistryKey key)
+    {
+        using (key)
+            return key.GetSubKeyNames()
+                      .SelectMany(x => ReadUninstallEntry(key.OpenSubKey(x), x))
+                      .ToList();
+    }
 
     private IEnumerable<InstalledAppInfo> ReadUninstallEntry(RegistryKey? key, string keyName)
     {
         if (key is null) return [];
+        using var entryKey = key;
 
         var appDisplayName = (string?)key.GetValue("DisplayName");
         if (string.IsNullOrWhiteSpace(appDisplayName)) return [];
@@ -218,7 +227,7 @@ public sealed class WindowsInstalledAppApi(
                                                                ExternalStorageUse = 0,
                                                                DataStorageUse = 0
                                                            }
-                                      });
+                                      }).ToList();
     }
 
     /// <summary>
@@ -245,10 +254,10 @@ public sealed class WindowsInstalledAppApi(
 
         try
         {
-            // Searches every subfolder. Only IOException is caught here.
+            // Searches every subfolder. Only IOException and UnauthorizedAccessException are caught here.
             return Directory.GetFiles(directoryPath, pattern, SearchOption.AllDirectories).ToList();
         }
-        catch (IOException ioex)
+        catch (Exception ioex) when (ioex is IOException or UnauthorizedAccessException)
         {
             logger.LogError("Failed to grep files from {Dir}: {Message}", directoryPath, ioex.Message);
         }
@@ -263,9 +272,8 @@ public sealed class WindowsInstalledAppApi(
     private static List<InstalledAppInfo> GetRegistryApps()
     {
         // Reads only the 64-bit view. This source has no WOW6432Node counterpart.
-        using var installedApplicationList = RegistryKey
-                                            .OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-                                            .OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths");
+        using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+        using var installedApplicationList = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths");
         return installedApplicationList
               .GetSubKeyNames()
               .Select(key => ReadAppPathEntry(installedApplicationList.OpenSubKey(key), key))
@@ -275,6 +283,7 @@ public sealed class WindowsInstalledAppApi(
 
     private static InstalledAppInfo? ReadAppPathEntry(RegistryKey? registryKey, string key)
     {
+        using var entryKey = registryKey;
         var appPath = registryKey?.GetValue("")?.ToString()?.Trim('"');
         // Unlike browser entries, an App Paths entry is kept only when the file exists.
         if (appPath == null || !appPath.EndsWith(".exe") || !File.Exists(appPath)) return null;
