@@ -134,9 +134,9 @@ internal sealed class WindowsNetworkEventApi : IEventApi<NetworkInfo>
 		catch (Exception e)
 		{
 			_logger.LogError("Could not fetch networks: {Error}", e.Message);
-			// A failed fetch looks like no networks, so the next update reports every known
-			// network as deleted.
-			return [];
+			// A failed fetch returns the last known snapshot, so the next update reports no
+			// changes.
+			return _networks.Values.ToList();
 		}
 	}
 
