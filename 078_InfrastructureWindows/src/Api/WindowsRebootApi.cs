@@ -25,14 +25,22 @@ internal sealed class WindowsRebootApi : IExternalApi<RebootInfo>
 		var query = WindowsRebootApi.GetQuery(interval);
 
 		List<EventRecord> eventLogs = GetEventLogs(query);
-		foreach (var log in eventLogs)
+		try
 		{
-			yield return new RebootInfo
+			foreach (var log in eventLogs)
 			{
-				InstanceId = log.Id,
-				RebootTime = log.TimeCreated ??
-				             DateTime.Now.Subtract(interval)
-			};
+				yield return new RebootInfo
+				{
+					InstanceId = log.Id,
+					RebootTime = log.TimeCreated ??
+					             DateTime.Now.Subtract(interval)
+				};
+			}
+		}
+		finally
+		{
+			foreach (var log in eventLogs)
+				log.Dispose();
 		}
 
 		await Task.CompletedTask;
@@ -62,6 +70,10 @@ internal sealed class WindowsRebootApi : IExternalApi<RebootInfo>
 					if (eventRecord.TimeCreated.HasValue)
 					{
 						result.Add(eventRecord);
+					}
+					else
+					{
+						eventRecord.Dispose();
 					}
 				}
 			}
