@@ -52,7 +52,7 @@ internal sealed class WindowsSystemDetailsApi : ISystemDetailsApi {
     public async Task<DeviceInfo> GetSystemDetails () {
         MobiControlConfig mobiControl = await _sender.Send ( new GetMobiControlConfigQuery () );
         // May be null when the key is absent; the fields below then fall back to empty strings.
-        RegistryKey? key = Registry.LocalMachine.OpenSubKey ( "HARDWARE\\DESCRIPTION\\System\\BIOS" );
+        using RegistryKey? key = Registry.LocalMachine.OpenSubKey ( "HARDWARE\\DESCRIPTION\\System\\BIOS" );
         // Fetch yields at most one item, so this is null when storage retrieval failed and both
         // sizes become 0.
         var storageInfo = await _storageApi.Fetch ().FirstOrDefaultAsync ();
