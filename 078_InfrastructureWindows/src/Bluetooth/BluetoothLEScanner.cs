@@ -34,11 +34,10 @@ namespace Infrastructure.Windows.Bluetooth
 
         /// <summary>
         /// Sets the target ID before restarting, so a running scan switches over to the new device.
-        /// Stopping also turns the radio off, so it is enabled again at the start of the call.
+        /// Stopping also turns the radio off, so it is enabled again after any stop.
         /// </summary>
         public async Task StartScan(string deviceID)
         {
-            await _radio.Enable();
             _deviceID = deviceID;
             if (_watcher.Status == BluetoothLEAdvertisementWatcherStatus.Started)
             {
@@ -47,6 +46,7 @@ namespace Infrastructure.Windows.Bluetooth
                 await StopScan();
             }
 
+            await _radio.Enable();
             _watcher.Received += OnAdvertisementReceived;
             _watcher.Start();
             _logger.LogDebug("Started scanning");
@@ -58,11 +58,11 @@ namespace Infrastructure.Windows.Bluetooth
             {
                 // Stop, unsubscribe and radio shutdown run on a thread-pool thread, and callers
                 // wait for them through the returned task.
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     _watcher.Stop();
                     _watcher.Received -= OnAdvertisementReceived;
-                    _radio.Disable();
+                    await _radio.Disable();
                     _logger.LogDebug("Stopped scanning");
                 });
             }
