@@ -11,12 +11,13 @@ internal static class DeviceData
     public static Dictionary<string, string> GetSystemDetails()
     {
         var id = @"HARDWARE\DESCRIPTION\System\BIOS";
-        var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+        using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+        using var biosKey = baseKey.OpenSubKey(id);
 
         // A missing key or value yields an empty string; a value that is not a string makes the
         // cast throw.
-        var smf = (string)(baseKey.OpenSubKey(id)?.GetValue("SystemManufacturer") ?? "");
-        var sf = (string)(baseKey.OpenSubKey(id)?.GetValue("SystemFamily") ?? "");
+        var smf = (string)(biosKey?.GetValue("SystemManufacturer") ?? "");
+        var sf = (string)(biosKey?.GetValue("SystemFamily") ?? "");
 
         return new Dictionary<string, string>()
         {
