@@ -78,7 +78,7 @@ namespace Infrastructure.Windows.Helpers
             }
             foreach (string upgradeCodeName in upgradeCodesRegistryKey.GetSubKeyNames())
             {
-                var registryKey = upgradeCodesRegistryKey.OpenSubKey(upgradeCodeName);
+                using var registryKey = upgradeCodesRegistryKey.OpenSubKey(upgradeCodeName);
 
                 if (registryKey is null)
                 {
