@@ -117,9 +117,19 @@ public sealed class PridaraTrayPipeClient : IWinTrayConnection
                 token.ThrowIfCancellationRequested();
 
                 var size = new byte[4];
+                var sizeRead = 0;
                 try
                 {
-                    await _pipe.ReadAsync(size, token);
+                    while (sizeRead < size.Length)
+                    {
+                        var n = await _pipe.ReadAsync(size.AsMemory(sizeRead), token);
+                        if (n <= 0)
+                        {
+                            break;
+                        }
+
+                        sizeRead += n;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -127,21 +137,26 @@ public sealed class PridaraTrayPipeClient : IWinTrayConnection
                     break;
                 }
 
+                if (sizeRead < size.Length)
+                {
+                    break;
+                }
+
                 // The prefix is big-endian, matching what Write sends.
                 var payloadSize = BinaryPrimitives.ReadInt32BigEndian(size);
 
-                // Number of 512-byte chunks to read, e.g. 1100 bytes gives ceil(2.15) = 3 reads.
-                var iter = (int)Math.Ceiling(payloadSize / 512.0);
                 var buffString = new StringBuilder();
+                var decoder = Encoding.UTF8.GetDecoder();
+                var received = 0;
 
-                for (var i = 0; i < iter; i++)
+                while (received < payloadSize)
                 {
                     var buffer = new byte[512];
                     var bytesRead = 0;
 
                     try
                     {
-                        bytesRead = await _pipe.ReadAsync(buffer.AsMemory(0, buffer.Length), token);
+                        bytesRead = await _pipe.ReadAsync(buffer.AsMemory(0, Math.Min(buffer.Length, payloadSize - received)), token);
                     }
                     catch (Exception ex)
                     {
@@ -155,9 +170,17 @@ public sealed class PridaraTrayPipeClient : IWinTrayConnection
                         break;
                     }
 
-                    // Each chunk is decoded on its own, so a multi-byte UTF-8 character split
-                    // across a 512-byte boundary does not decode intact.
-                    buffString.Append(Encoding.UTF8.GetString(buffer.AsSpan()[..bytesRead]));
+                    // The decoder keeps the leading bytes of a multi-byte UTF-8 character split
+                    // across a 512-byte boundary until the next chunk completes it.
+                    received += bytesRead;
+                    var chars = new char[decoder.GetCharCount(buffer, 0, bytesRead)];
+                    decoder.GetChars(buffer, 0, bytesRead, chars, 0);
+                    buffString.Append(chars);
+                }
+
+                if (received < payloadSize)
+                {
+                    break;
                 }
 
                 OnDataReceived(buffString.ToString());
