@@ -130,7 +130,16 @@ public sealed class PridaraUiPipeClient : IPridaraConnection
                 
                 try
                 {
-                    await _pipe.ReadAsync(size, token);
+                    var prefixRead = 0;
+                    while (prefixRead < size.Length)
+                    {
+                        var n = await _pipe.ReadAsync(size.AsMemory(prefixRead), token);
+                        if (n <= 0)
+                        {
+                            throw new EndOfStreamException();
+                        }
+                        prefixRead += n;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -141,18 +150,18 @@ public sealed class PridaraUiPipeClient : IPridaraConnection
                 var payloadSize = BinaryPrimitives.ReadInt32BigEndian(size);
                 _logger.LogDebug("Buff alloc: {Size} byte(s)", payloadSize);
 
-                // For example, 513 bytes needs two 512-byte reads.
-                var iter = (int)Math.Ceiling(payloadSize / 512.0);
                 var buffString = new StringBuilder();
+                var decoder = Encoding.UTF8.GetDecoder();
+                var remaining = payloadSize;
 
-                for (var i = 0; i < iter; i++)
+                while (remaining > 0)
                 {
                     var buffer = new byte[512];
                     var bytesRead = 0;
 
                     try
                     {
-                        bytesRead = await _pipe.ReadAsync(buffer.AsMemory(0, buffer.Length), token);
+                        bytesRead = await _pipe.ReadAsync(buffer.AsMemory(0, Math.Min(buffer.Length, remaining)), token);
                     }
                     catch (Exception ex)
                     {
@@ -166,9 +175,18 @@ public sealed class PridaraUiPipeClient : IPridaraConnection
                         break;
                     }
 
-                    // Chunks are decoded separately, so a UTF-8 character crossing a 512-byte
-                    // boundary does not decode intact.
-                    buffString.Append(Encoding.UTF8.GetString(buffer.AsSpan()[..bytesRead]));
+                    remaining -= bytesRead;
+
+                    // One decoder spans all chunks, so a UTF-8 character crossing a 512-byte
+                    // boundary decodes intact.
+                    var chars = new char[decoder.GetCharCount(buffer, 0, bytesRead)];
+                    decoder.GetChars(buffer, 0, bytesRead, chars, 0);
+                    buffString.Append(chars);
+                }
+
+                if (remaining > 0)
+                {
+                    break;
                 }
 
                 var buffStr = buffString.ToString();
