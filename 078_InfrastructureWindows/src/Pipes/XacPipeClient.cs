@@ -82,7 +82,16 @@ public sealed class XacPipeClient : IXacConnection
 
                 try
                 {
-                    await _pipe.ReadAsync(size, token);
+                    var got = 0;
+                    while (got < size.Length)
+                    {
+                        var n = await _pipe.ReadAsync(size.AsMemory(got), token);
+                        if (n <= 0)
+                        {
+                            throw new EndOfStreamException();
+                        }
+                        got += n;
+                    }
                 }
                 catch (Exception e)
                 {
@@ -94,11 +103,11 @@ public sealed class XacPipeClient : IXacConnection
 
                 _logger.LogDebug("Buff alloc: {Size} byte(s)", len);
 
-                var iter = (int)Math.Ceiling(len / 512d);
                 var buffString = new System.Text.StringBuilder();
                 var remaining = len;
+                var decoder = System.Text.Encoding.UTF8.GetDecoder();
 
-                for (var i = 0; i < iter; i++)
+                while (remaining > 0)
                 {
                     var buffer = new byte[512];
                     var read = await _pipe.ReadAsync(buffer.AsMemory(0, Math.Min(512, remaining)), token);
@@ -110,7 +119,14 @@ public sealed class XacPipeClient : IXacConnection
                     }
 
                     remaining -= read;
-                    buffString.Append(System.Text.Encoding.UTF8.GetString(buffer.AsSpan()[..read]));
+                    var chars = new char[decoder.GetCharCount(buffer, 0, read)];
+                    decoder.GetChars(buffer, 0, read, chars, 0);
+                    buffString.Append(chars);
+                }
+
+                if (remaining > 0)
+                {
+                    break;
                 }
 
                 var payload = buffString.ToString();
