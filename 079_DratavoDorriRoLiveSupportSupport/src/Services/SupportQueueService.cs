@@ -120,7 +120,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                 // each queue entry expire on separate clocks. Such IDs are fetched again in one
                 // batch below rather than one by one.
                 List<int> missingIds = []; //if they're missing, maybe we didn't call GetAll properly, or maybe we cached it loosing track of it, or maybe this id no longer exists that we inquire about.
-                foreach (int id in indices)
+                foreach (int id in CopyIndices(indices))
                 {
                     SupportQueueData? data = memoryCache.GetValue<SupportQueueData>(GetQueuesKey(id));
                     if (data == null)
@@ -234,7 +234,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
                 //Update the index of queues
                 if (supportQueue.Id == 0)
-                    memoryCache.GetValue<HashSet<int>>(queuesIndicesKey)?.Add(data.Id);
+                    UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), data.Id, true);
 
                 //Update its entry in cache with the latest data from DB
                 await memoryCache.SetValue(GetQueuesKey(data.Id), data, defaultExpiration);
@@ -320,7 +320,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                 await memoryCache.SetValue(GetQueuesKey(queueId), new SupportQueueData { Id = queueId, Status = newStatus }, longerExpiration);
                 // The queue also leaves the index set here. If it stayed, GetAllSupportQueues
                 // would find the status-only stub in cache and return it as a queue.
-                memoryCache.GetValue<HashSet<int>>(queuesIndicesKey)?.Remove(queueId);
+                UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), queueId, false);
 
                 // Deleted queues are announced as disabled, so the other servers also drop them
                 // from their index.
@@ -349,13 +349,15 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                 if (queueData != null)
                     queueData.Status = newStatus.Value;
 
-                // Enabling does not add the queue back to the index. It reappears in
-                // GetAllSupportQueues only once the index expires or is rebuilt.
+                // Enabling adds the queue back to the index, so it reappears in
+                // GetAllSupportQueues at once.
                 if (newStatus == SupportRequestQueueStatus.Disabled)
                 {
                     //Queue disabled: update queue indices so that LS and UC don't see it
-                    memoryCache.GetValue<HashSet<int>>(queuesIndicesKey)?.Remove(queueId);
+                    UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), queueId, false);
                 }
+                else
+                    UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), queueId, true);
             }
             else
             {
@@ -384,9 +386,14 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                 errors.Add(Resources.SupportQueue_WhiteSpacePrefix);
             }
 
-            // If GetAllSupportQueues fails and returns null, the forgiving operator lets a
-            // NullReferenceException follow from the checks below.
-            List<SupportQueue> existingQueuesInDb = (await GetAllSupportQueues())!;
+            // If GetAllSupportQueues fails and returns null, the settings are reported as
+            // not validated.
+            List<SupportQueue>? existingQueuesInDb = await GetAllSupportQueues();
+            if (existingQueuesInDb == null)
+            {
+                errors.Add(Resources.SupportQueue_SqlError);
+                return errors;
+            }
             // Disabling the last enabled queue is refused, so at least one queue stays enabled.
             // New queues (Id 0) skip the check, since they are not in the list yet.
             if (newQueue.Id != 0 && !newQueue.Enabled && !IsThereAnotherEnabledQueue(newQueue.Id, existingQueuesInDb))
@@ -399,14 +406,14 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
             // Names and prefixes are compared with ordinal, case-sensitive comparison, so "Sales"
             // and "sales" both pass. Only queues in the index (not disabled) are checked.
-            SupportQueue? duplicateName = existingQueuesInDb.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.DisplayName.Equals(queue.DisplayName, StringComparison.Ordinal));
+            SupportQueue? duplicateName = existingQueuesInDb.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.DisplayName?.Equals(queue.DisplayName, StringComparison.Ordinal) == true);
             if (duplicateName != null)
             {
                 logger.LogError("Can't add/update queue: duplicate name ({Id})", duplicateName.Id);
                 errors.Add(Resources.SupportQueue_DuplicateName);
             }
 
-            SupportQueue? duplicatePrefix = existingQueuesInDb.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.SrIdPrefix.Equals(queue.SrIdPrefix, StringComparison.Ordinal));
+            SupportQueue? duplicatePrefix = existingQueuesInDb.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.SrIdPrefix?.Equals(queue.SrIdPrefix, StringComparison.Ordinal) == true);
             if (duplicatePrefix != null)
             {
                 logger.LogError("Can't add/update queue: duplicate ID prefix ({Id} / {Name})", duplicatePrefix.Id, duplicatePrefix.DisplayName);
@@ -453,6 +460,25 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
         private async Task PublishQueueChanged(int queueId, SupportRequestQueueStatus? newStatus)
             => await messagingService.PublishAsync(new SupportQueueChangedEvent { QueueId = queueId, NewStatus = newStatus });
+
+        private static int[] CopyIndices(HashSet<int> indices)
+        {
+            lock (indices)
+                return [.. indices];
+        }
+
+        private static void UpdateIndices(HashSet<int>? indices, int queueId, bool add)
+        {
+            if (indices == null)
+                return;
+            lock (indices)
+            {
+                if (add)
+                    indices.Add(queueId);
+                else
+                    indices.Remove(queueId);
+            }
+        }
         #endregion
     }
 }

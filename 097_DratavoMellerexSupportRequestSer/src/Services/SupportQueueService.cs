@@ -69,7 +69,7 @@ public class SupportQueueService : ISupportQueueService
 			var ids = new List<int>();
 
 			// Try getting queue instances from cache first
-			foreach (var queueId in allQueuesIds!)
+			foreach (var queueId in CopyQueueIds(allQueuesIds!))
 			{
 				var queueData = _memoryCache.Get<SupportQueueData>(AssembleQueueCacheId(queueId));
 				if (queueData == null)
@@ -181,7 +181,7 @@ public class SupportQueueService : ISupportQueueService
 			// When creating a new queue - add its ID to the list of "all queues" in cache
 			if (supportQueue.Id == 0)
 			{
-				_memoryCache.Get<HashSet<int>>(_cacheKeyPrefix)?.Add(data.Id);
+				UpdateQueueIds(data.Id, true);
 			}
 
 			// Update cached queue data
@@ -258,7 +258,7 @@ public class SupportQueueService : ISupportQueueService
 
 			// Create new instance to avoid making other instances work on same object
 			await _memoryCache.Set(AssembleQueueCacheId(queueId), new SupportQueueData { Id = queueId, Status = newStatus }, _disabledQueueExpiration);
-			_memoryCache.Get<HashSet<int>>(_cacheKeyPrefix)?.Remove(queueId);
+			UpdateQueueIds(queueId, false);
 			await PublishQueueChangedEvent(queueId, newStatus);
 
 			return null;
@@ -282,11 +282,8 @@ public class SupportQueueService : ISupportQueueService
 			{
 				queueData.Status = newStatus.Value;
 			}
-			// Remove only disabled queues from the list of all queues - enabled queues need to stay for the background listener
-			if (newStatus == SupportRequestQueueStatus.Disabled)
-			{
-				_memoryCache.Get<HashSet<int>>(_cacheKeyPrefix)?.Remove(queueId);
-			}
+			// Remove disabled queues from the list of all queues and add enabled ones back - they need to be there for the background listener
+			UpdateQueueIds(queueId, newStatus != SupportRequestQueueStatus.Disabled);
 		}
 		else
 		{
@@ -317,20 +314,26 @@ public class SupportQueueService : ISupportQueueService
 		}
 
 		var allQueues = await GetAllSupportQueues();
-		if (newQueue.Id != 0 && !newQueue.Enabled && !IsDuplicateQueue(newQueue.Id, allQueues!))
+		if (allQueues == null)
+		{
+			errors.Add(Resources.SupportQueue_SqlError);
+			return errors;
+		}
+
+		if (newQueue.Id != 0 && !newQueue.Enabled && !IsDuplicateQueue(newQueue.Id, allQueues))
 		{
 			_logger.LogError("Can't disable last enabled queue");
 			errors.Add(Resources.SupportQueue_CannotDisableOrDelete);
 		}
 
-		var duplicateQueue = allQueues!.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.DisplayName.Equals(queue.DisplayName, StringComparison.Ordinal));
+		var duplicateQueue = allQueues.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.DisplayName?.Equals(queue.DisplayName, StringComparison.Ordinal) == true);
 		if (duplicateQueue != null)
 		{
 			_logger.LogError("Can't add/update queue: duplicate name ({Id})", duplicateQueue.Id);
 			errors.Add(Resources.SupportQueue_DuplicateName);
 		}
 
-		duplicateQueue = allQueues!.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.SrIdPrefix.Equals(queue.SrIdPrefix, StringComparison.Ordinal));
+		duplicateQueue = allQueues.FirstOrDefault(queue => queue.Id != newQueue.Id && newQueue.SrIdPrefix?.Equals(queue.SrIdPrefix, StringComparison.Ordinal) == true);
 		if (duplicateQueue != null)
 		{
 			_logger.LogError("Can't add/update queue: duplicate ID prefix ({Id} / {Name})", duplicateQueue.Id, duplicateQueue.DisplayName);
@@ -360,12 +363,47 @@ public class SupportQueueService : ISupportQueueService
 	{
 		// Get list of all existing queues to check whether it's ok to disable/delete the required queue (must have another working queue)
 		var allQueues = await GetAllSupportQueues();
-		return IsDuplicateQueue(queueId, allQueues!);
+		return IsDuplicateQueue(queueId, allQueues ?? []);
 	}
 
 	private bool IsDuplicateQueue(int queueId, List<SupportQueue> allQueues)
 	{
 		return allQueues.Any(queue => queue.Id != queueId && queue.Enabled);
+	}
+
+	/// <summary>
+	/// Copies the cached set of queue IDs under its lock, as other requests change it
+	/// </summary>
+	private static int[] CopyQueueIds(HashSet<int> queueIds)
+	{
+		lock (queueIds)
+		{
+			return [.. queueIds];
+		}
+	}
+
+	/// <summary>
+	/// Adds a queue ID to, or removes it from, the cached set of queue IDs under its lock
+	/// </summary>
+	private void UpdateQueueIds(int queueId, bool add)
+	{
+		var queueIds = _memoryCache.Get<HashSet<int>>(_cacheKeyPrefix);
+		if (queueIds == null)
+		{
+			return;
+		}
+
+		lock (queueIds)
+		{
+			if (add)
+			{
+				queueIds.Add(queueId);
+			}
+			else
+			{
+				queueIds.Remove(queueId);
+			}
+		}
 	}
 
 	/// <summary>
