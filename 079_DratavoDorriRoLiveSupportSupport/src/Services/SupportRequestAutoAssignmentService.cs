@@ -177,6 +177,11 @@ public class SupportRequestAutoAssignmentService(
         {
             var queue = await supportQueueService.GetSupportQueue(sr.QueueId);
 
+            if (queue is null)
+            {
+                continue;
+            }
+
             var request = new SupportRequestChangedEvent
             {
                 Request = sr,
@@ -259,15 +264,30 @@ public class SupportRequestAutoAssignmentService(
         else
         {
             taskCollection = new ConcurrentDictionary<int, SupportRequestData>();
+            taskCollection = _techIdToTasks.GetOrAdd(data.TechId.Value, taskCollection);
             _ = taskCollection.TryAdd(data.Id, data);
-            _techIdToTasks.TryAdd(data.TechId.Value, taskCollection);
         }
 
-        // Fires ReAutoAssignSr when the delay ends, whether it finished or was cancelled.
-        // ContinueWith runs on cancellation too, so the guard in ReAutoAssignSr, not the token, is
-        // what stops a cancelled timer. A 15 s timeout gives 15000 ms.
+        // Fires ReAutoAssignSr when the delay ends.
+        // ContinueWith runs on cancellation too, so the token is checked there and a cancelled
+        // timer does nothing. A 15 s timeout gives 15000 ms.
         _ = Task.Delay(TimeoutSec * 1000, ct)
-            .ContinueWith(async task => await ReAutoAssignSr(data));
+            .ContinueWith(async task =>
+            {
+                if (ct.IsCancellationRequested)
+                {
+                    return;
+                }
+
+                try
+                {
+                    await ReAutoAssignSr(data);
+                }
+                catch (Exception ex)
+                {
+                    logger.LogError(ex, "OnAutoAssignmentTimeout failed for SR ID {Id}", data.Id);
+                }
+            });
     }
 
     /// <summary>

@@ -157,6 +157,10 @@ public class SupportRequestAutoAssignmentService : ISupportRequestAutoAssignment
         foreach (var supportRequest in supportRequests)
         {
             var model = await _supportQueueService.GetSupportQueue(supportRequest.QueueId);
+            if (model == null)
+            {
+                continue;
+            }
 
             var requestChangedEvent = new SupportRequestChangedEvent()
             {
@@ -218,14 +222,29 @@ public class SupportRequestAutoAssignmentService : ISupportRequestAutoAssignment
         }
         else
         {
-            technicianTimeouts = new ConcurrentDictionary<int, SupportRequestData>();
+            technicianTimeouts = _timersByTechnician.GetOrAdd(assignedData.TechId!.Value, new ConcurrentDictionary<int, SupportRequestData>());
             technicianTimeouts.TryAdd(assignedData.Id, assignedData);
-            _timersByTechnician.TryAdd(assignedData.TechId!.Value, technicianTimeouts);
         }
 
         _ = Task
             .Delay(AutoAssignmentTimeoutSec * 1000, timeoutToken)
-            .ContinueWith(async task => await OnAutoAssignmentTimeout(assignedData));
+            .ContinueWith(async task =>
+            {
+                // A cancelled timer does nothing
+                if (timeoutToken.IsCancellationRequested)
+                {
+                    return;
+                }
+
+                try
+                {
+                    await OnAutoAssignmentTimeout(assignedData);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "OnAutoAssignmentTimeout failed for SR ID {Id}", assignedData.Id);
+                }
+            });
     }
 
     private async Task OnAutoAssignmentSucceeded(SupportRequestData data, SupportQueue queue)
