@@ -65,14 +65,14 @@ namespace Dratavo.DorriRo.Framework.Caching
             // never populate at the same moment.
             SyncRoot.EnterUpgradeableReadLock();
 
-            if (!PopulateMethodCalled || IsCacheOutdated())
-            {
-                Log.DebugFormat("{0} is {1}. Populating cache items now.", GetType().Name, PopulateMethodCalled ? "out of date" : "unpopulated");
-                PopulateItemsUnderLock();
-            }
-
             try
             {
+                if (!PopulateMethodCalled || IsCacheOutdated())
+                {
+                    Log.DebugFormat("{0} is {1}. Populating cache items now.", GetType().Name, PopulateMethodCalled ? "out of date" : "unpopulated");
+                    PopulateItemsUnderLock();
+                }
+
                 // A copy is returned so callers can enumerate it after the lock is released
                 // without seeing later changes.
                 return new Dictionary<TKey, TValue>(CachedItems);
@@ -175,6 +175,7 @@ namespace Dratavo.DorriRo.Framework.Caching
             {
                 HandleDataSourceChangedMessage(message);
                 PopulateMethodCalled = true;
+                _lastRefreshTime = _lastRefreshTime ?? DateTime.UtcNow;
             }
             finally
             {

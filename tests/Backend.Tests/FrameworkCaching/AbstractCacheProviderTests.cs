@@ -14,7 +14,9 @@ public class AbstractCacheProviderTests
 
         public int Loads { get; private set; }
 
-        protected override void PopulateItems() => CachedItems[++Loads] = Loads;
+        public bool SourceDown { get; set; }
+
+        protected override void PopulateItems() => CachedItems[++Loads] = SourceDown ? throw new InvalidOperationException("source down") : Loads;
     }
 
     [Fact]
@@ -27,5 +29,18 @@ public class AbstractCacheProviderTests
 
         Thread.Sleep(400);
         Assert.Equal(new[] { 2 }, cache.GetItems().Keys);
+    }
+
+    [Fact]
+    public async Task AFailedLoadDoesNotBlockLaterLoadsOnOtherThreads()
+    {
+        var cache = new CountingCache(TimeSpan.FromMinutes(5)) { SourceDown = true };
+        Assert.Throws<InvalidOperationException>(() => cache.GetItems());
+
+        cache.SourceDown = false;
+        var load = Task.Factory.StartNew(() => cache.GetItems().Count, TaskCreationOptions.LongRunning); // on a thread of its own
+
+        Assert.Same(load, await Task.WhenAny(load, Task.Delay(5000)));
+        Assert.Equal(1, await load);
     }
 }
