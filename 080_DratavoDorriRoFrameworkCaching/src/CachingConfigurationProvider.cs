@@ -51,12 +51,13 @@ namespace Dratavo.DorriRo.Framework.Caching
             var configurationKey = BuildConfigurationKey<T>();
 
             T configuration;
-            if (ConfigurationCacheProvider.TryGetValue(configurationKey, out object cachedValue))
+            object cachedValue = null;
+            if (!skipGroupSpecific && ConfigurationCacheProvider.TryGetValue(configurationKey, out cachedValue))
             {
-                // The cached instance is returned as it is. Add stores its own clone, so later
-                // changes by the caller do not reach the cache, but changes to this returned
-                // object do.
-                configuration = (T)cachedValue;
+                // A clone of the cached instance is returned. Add stores its own clone, so later
+                // changes by the caller do not reach the cache, and neither do changes to this
+                // returned object.
+                configuration = (T)global::Dratavo.DorriRo.Framework.Caching.ConfigurationCacheProvider.CloneValue((T)cachedValue);
                 Log.DebugFormat(CultureInfo.InvariantCulture, "CP[{0:X}] CCP[{1:X}]: cached config: \r\n{2}\r\nfor {3}", GetHashCode(), ConfigurationCacheProvider.GetHashCode(), global::Dratavo.DorriRo.Framework.Caching.ConfigurationCacheProvider.SerializeConfiguration(configuration), configurationKey);
             }
             else
@@ -66,7 +67,7 @@ namespace Dratavo.DorriRo.Framework.Caching
                 // values.
                 var modifiedCConfiguration = MaskBuilder.MaskSensitiveConfigurationForLog(global::Dratavo.DorriRo.Framework.Caching.ConfigurationCacheProvider.CloneValue(configuration));
                 Log.DebugFormat(CultureInfo.InvariantCulture, "CP[{0:X}] CCP[{1:X}]: loaded DB config: \r\n{2}\r\nfor {3}", GetHashCode(), ConfigurationCacheProvider.GetHashCode(), global::Dratavo.DorriRo.Framework.Caching.ConfigurationCacheProvider.SerializeConfiguration(modifiedCConfiguration), configurationKey);
-                if (CachingPolicyProvider.IsCacheable<T>())
+                if (!skipGroupSpecific && CachingPolicyProvider.IsCacheable<T>())
                 {
                     // Values loaded on a read are cached locally without being published, because
                     // the stored data did not change.
