@@ -51,10 +51,7 @@ namespace Backend.Tests.Hosting
             var host = (Host)typeof(HostBundle).GetProperty("Host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bundle);
             var startWebApp = (Func<IEnumerable<string>, IUnityContainer, Action<IApplicationBuilder>, Action<IServiceCollection>, IDisposable>)
                 typeof(ServiceHost).GetProperty("StartWebApp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Services["group"]);
-            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}";
-            free.Stop();
+            var url = $"http://127.0.0.1:{Backend.Tests.CommConnections.CommPeers.FreePort()}";
 
             using var web = startWebApp([url + "/a", url + "/b"], null, app => app.Run(c => c.Response.WriteAsync(c.Request.PathBase)), _ => { });
             using var client = new HttpClient();
