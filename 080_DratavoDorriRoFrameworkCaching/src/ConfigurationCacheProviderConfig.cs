@@ -26,5 +26,11 @@ namespace Dratavo.DorriRo.Framework.Caching
         {
             ShouldUseMessenger = true;
         }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            ShouldUseMessenger = true;
+        }
     }
 }
