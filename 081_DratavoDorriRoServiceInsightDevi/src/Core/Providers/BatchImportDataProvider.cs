@@ -232,7 +232,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
         /// <summary>
         /// Commits the open transaction for the database and then closes its connection, so the
         /// next GetTransaction opens a new one. If there is no open transaction it does nothing,
-        /// and errors are only logged.
+        /// and errors are logged and then thrown again.
         /// </summary>
         public void Commit(DeviceAnalysisDb db)
         {
@@ -264,6 +264,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
             catch (Exception ex)
             {
                 Log.Error($"Error encountered while committing transaction in the {db} database.", ex);
+                throw;
             }
         }
 
