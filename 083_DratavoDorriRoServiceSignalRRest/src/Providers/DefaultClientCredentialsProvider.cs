@@ -18,6 +18,7 @@ namespace Dratavo.DorriRo.Service.SignalR.RestApi.Providers
         #region Private Fields
 
         private readonly ClientHolderFactory _factory;
+        private readonly object _holdersSync = new object();
 
         #endregion Private Fields
 
@@ -48,10 +49,10 @@ namespace Dratavo.DorriRo.Service.SignalR.RestApi.Providers
         #region Public interface implementation
 
         /// <summary>
-        /// This reads the user-id map, which this class never fills, so it reports true only if
-        /// something else adds to it.
+        /// This reads the public-id map, so it reports true while any user holds passwords or
+        /// connections.
         /// </summary>
-        public bool HasUsers => UserIdsMap.Any();
+        public bool HasUsers => UserPublicIdsMap.Any();
 
         public void UpdateAccessToken(IPrincipal currentUser, string connectionId, string token)
         {
@@ -105,11 +106,14 @@ namespace Dratavo.DorriRo.Service.SignalR.RestApi.Providers
             var publicId = user.Identity.GetUserInfoPublicId();
             // An existing holder is kept, so a user asking for a second password gets it added to
             // the same holder and both stay valid.
-            var holder = UserPublicIdsMap.AddOrUpdate(publicId, _ => CreateHolderFor(user), (id, holder) => holder);
-            holder.RegisterShortTermPassword(password);
-            // Password map entries are removed only when the holder loses its last connection (see
-            // CleanNoConnectionsUser).
-            UserPasswordsMap[password] = holder;
+            lock (_holdersSync)
+            {
+                var holder = UserPublicIdsMap.AddOrUpdate(publicId, _ => CreateHolderFor(user), (id, holder) => holder);
+                holder.RegisterShortTermPassword(password);
+                // Password map entries are removed only when the holder loses its last connection (see
+                // CleanNoConnectionsUser).
+                UserPasswordsMap[password] = holder;
+            }
             return password;
         }
 
@@ -159,12 +163,17 @@ namespace Dratavo.DorriRo.Service.SignalR.RestApi.Providers
             }
 
             var publicId = disconnectEvent.Principal.Identity.GetUserInfoPublicId();
-            if (UserPublicIdsMap.TryGetValue(publicId, out var holder))
+            // Under the same lock as issuing a password, so a password issued meanwhile is not
+            // dropped with a holder that seemed to have no connections.
+            lock (_holdersSync)
             {
-                holder.UnregisterConnection(disconnectEvent);
-                // When the last connection is gone, the user's holder and all its passwords are
-                // dropped, and each new connection then needs a fresh password.
-                CleanNoConnectionsUser(holder);
+                if (UserPublicIdsMap.TryGetValue(publicId, out var holder))
+                {
+                    holder.UnregisterConnection(disconnectEvent);
+                    // When the last connection is gone, the user's holder and all its passwords are
+                    // dropped, and each new connection then needs a fresh password.
+                    CleanNoConnectionsUser(holder);
+                }
             }
         }
 
