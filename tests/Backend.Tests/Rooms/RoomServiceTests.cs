@@ -127,6 +127,19 @@ public class RoomServiceTests
         Assert.Equal([_owner, _user], (IEnumerable<Guid>)Assert.Single(Sent("ROOM_REMOVED"))[1]);
     }
 
+    [Fact]
+    public async Task AddingToARoomWhoseParticipantsAreNotCachedTellsEachPeerOnce()
+    {
+        var room = NewRoom();
+        await _db.InsertAsync(new RoomData { Id = room.Id, OwnerId = _owner });
+        await _db.InsertAsync([new RoomParticipantData { RoomId = room.Id, ParticipantId = _owner }, new RoomParticipantData { RoomId = room.Id, ParticipantId = _user }]);
+        var newcomer = Guid.NewGuid();
+
+        await _service.AddParticipantsAsync(room.Id, [new RoomParticipant { UserId = newcomer }]);
+
+        Assert.Equal([_owner, _user, newcomer], (IEnumerable<Guid>)Assert.Single(Sent("ROOM_PARTICIPANT_ADDED"))[1]);
+    }
+
     private UnifiedMessage<RoomTransferRequest> TransferRequest(Guid roomId, Guid target) => new()
     {
         Src = new MessageEndPoint("s1", _owner, Guid.NewGuid()),
@@ -177,6 +190,20 @@ public class RoomServiceTests
         TargetAnswers(target, accepted: true);
 
         var response = await _service.TransferRoom(room, TransferRequest(room.Id, target));
+
+        Assert.False(response.Accepted);
+        Assert.Empty(_connections.CallsTo(nameof(IConnectionManager.SendRequestToUser)));
+        Assert.Equal(_owner, _db.Rooms[room.Id].OwnerId);
+    }
+
+    [Fact]
+    public async Task TransferToAnUnknownUserIsNotAccepted()
+    {
+        var room = await _service.CreateAsync(NewRoom());
+        _access.AllowedFeatures.Add("SupportRequest");
+        _participants.On[nameof(IParticipantService.GetByIds)] = _ => Task.FromResult<IEnumerable<MellerexParticipant>>([]);
+
+        var response = await _service.TransferRoom(room, TransferRequest(room.Id, Guid.NewGuid()));
 
         Assert.False(response.Accepted);
         Assert.Empty(_connections.CallsTo(nameof(IConnectionManager.SendRequestToUser)));

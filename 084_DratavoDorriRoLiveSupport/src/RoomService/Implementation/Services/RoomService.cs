@@ -236,8 +236,12 @@ public class RoomService : IRoomService
 
         var participant = await _participantService.GetByIds([request.Dst.UserId.Value]);
         var externalId= participant.FirstOrDefault()?.ExternalId;
-        // This throws if the target participant is unknown or has no external id, because new Guid
-        // rejects null.
+        // An unknown target participant or one without an external id cannot be checked, so the
+        // transfer is not accepted.
+        if (externalId is null)
+        {
+            return response;
+        }
         var isAllowed= await _accessControlService.IsAllowed(new Guid(externalId), "SupportRequest");
         if (!isAllowed)
         {
@@ -810,10 +814,10 @@ public class RoomService : IRoomService
             RoomEvents.ParticipantAddedEvent(id, p.UserId);
         }
 
-        // The cached list is loaded and then extended in place with the new ids. If the cache was
-        // just filled from the database after the insert, those ids may end up in the list twice.
-        var participantsAdded = await GetRoomParticipantsFromCacheOrDbAsync(id);
-        participantsAdded.AddRange(addedParticipants.Select(p => p.UserId));
+        // A new list is built from the cached ids and the new ids, without duplicates, so the
+        // shared cached list is never changed in place.
+        var participantsAdded = (await GetRoomParticipantsFromCacheOrDbAsync(id))
+            .Union(addedParticipants.Select(p => p.UserId)).ToList();
 
         await _memoryCache.SetValue(RoomParticipantsCacheKeyPrefix + id, participantsAdded, _cacheEntryDuration);
 
