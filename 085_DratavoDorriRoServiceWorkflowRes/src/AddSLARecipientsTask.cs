@@ -13,10 +13,10 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// The output is always the merged list of e-mail addresses, passed through unchanged when no
     /// SLA recipients exist.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(Dictionary<int, UserInfoModel>))]
+    [WorkflowTaskSettings(OutputType = typeof(List<string>))]
     public class AddSLARecipientsTask : BaseWorkflowTask
     {
-        private static readonly ILog _Logger = LogManager.GetLogger(typeof(GetUserTask));
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(AddSLARecipientsTask));
 
         public AddSLARecipientsTask(IUserInfoService userInfoService, INotificationService notificationService,
             ClaimsIdentity identity, ITokenGenerator tokenGenerator) : base(identity, tokenGenerator)
