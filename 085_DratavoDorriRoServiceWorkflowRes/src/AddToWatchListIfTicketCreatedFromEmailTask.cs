@@ -13,7 +13,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     [WorkflowTaskSettings(OutputType = typeof(List<string>))]
     public class AddToWatchListIfTicketCreatedFromEmailTask : IWorkflowTask
     {
-        private static readonly ILog _Logger = LogManager.GetLogger(typeof(IsOperationMessageTask));
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(AddToWatchListIfTicketCreatedFromEmailTask));
         public TicketModel Ticket { get; set; }
         public IEnumerable<string> WatchList { get; set; }
         public ReporterModel Reporter { get; set; }

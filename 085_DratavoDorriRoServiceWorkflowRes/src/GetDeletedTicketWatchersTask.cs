@@ -18,7 +18,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
         /// <summary>
         /// The logger is keyed to GetWatchersTask, not to this class.
         /// </summary>
-        private static readonly ILog Log = LogManager.GetLogger(typeof(GetWatchersTask));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(GetDeletedTicketWatchersTask));
 
         /// <summary>
         /// Initializes a new instance of the <see cref="GetDeletedTicketWatchersTask"/> class.

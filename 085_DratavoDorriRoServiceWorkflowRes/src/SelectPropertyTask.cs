@@ -10,7 +10,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     [WorkflowTaskSettings(OutputType = typeof(List<object>))]
     public class SelectPropertyTask : IWorkflowTask
     {
-        private static readonly ILog Logger = LogManager.GetLogger(typeof(AddWatchersTask));
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(SelectPropertyTask));
 
         public IEnumerable<object> List { get; set; }
         public string Property { get; set; }

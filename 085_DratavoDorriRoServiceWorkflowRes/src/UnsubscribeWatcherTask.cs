@@ -15,7 +15,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// </summary>
     public class UnsubscribeWatcherTask : BaseWorkflowTask
     {
-        static readonly ILog log = LogManager.GetLogger(typeof(RemoveWatcherTask));
+        static readonly ILog log = LogManager.GetLogger(typeof(UnsubscribeWatcherTask));
 
         public UnsubscribeWatcherTask(ITicketWatchersService ticketWatchersService, IUserInfoService userInfoService, ITicketService ticketService, ClaimsIdentity identity, ITokenGenerator tokenGenerator) : base(identity, tokenGenerator)
         {

@@ -17,7 +17,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
     public class UpdateReportDateTask : BaseWorkflowTask
     {
-        static readonly ILog log = LogManager.GetLogger(typeof(RunReportTask));
+        static readonly ILog log = LogManager.GetLogger(typeof(UpdateReportDateTask));
 
         public UpdateReportDateTask(ClaimsIdentity identity, ITokenGenerator tokenGenerator) : base(identity, tokenGenerator)
         {

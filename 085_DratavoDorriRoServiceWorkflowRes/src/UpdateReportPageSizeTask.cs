@@ -17,7 +17,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
     public class UpdateReportPageSizeTask : BaseWorkflowTask
     {
-        static readonly ILog log = LogManager.GetLogger(typeof(RunReportTask));
+        static readonly ILog log = LogManager.GetLogger(typeof(UpdateReportPageSizeTask));
 
         public UpdateReportPageSizeTask(ClaimsIdentity identity, ITokenGenerator tokenGenerator) : base(identity, tokenGenerator)
         {
