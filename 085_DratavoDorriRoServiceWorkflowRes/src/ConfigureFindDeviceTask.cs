@@ -69,9 +69,10 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 
                 Task.WaitAll(emailHistoryTask, profileTask);
 
-                // A null profile payload becomes "", which makes Deserialize throw a JsonException
-                // instead of yielding an empty array; only AggregateException is caught below.
-                var profileModels = JsonSerializer.Deserialize<ProfileModel[]>(profileTask.Result ?? "", SerializerOptions) ?? Array.Empty<ProfileModel>();
+                // A null profile payload yields an empty array.
+                var profileModels = profileTask.Result is null
+                    ? Array.Empty<ProfileModel>()
+                    : JsonSerializer.Deserialize<ProfileModel[]>(profileTask.Result, SerializerOptions) ?? Array.Empty<ProfileModel>();
             
                 // ToDictionary throws if the history holds two entries for the same profile and
                 // risk type.
@@ -196,10 +197,10 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 EmailConfig = emailConfig,
                 EmailFrequencyId = emailFrequencyId,
                 EmailFrequency = GetFrequencyMilliseconds(emailFrequencyId),
-                AtRiskOnEnterTrigger = findDeviceProfileData.AtRisk!.TriggerOnEnter,
-                AtRiskOnExitTrigger = findDeviceProfileData.AtRisk!.TriggerOnExit,
-                LostOnEnterTrigger = findDeviceProfileData.Lost!.TriggerOnEnter,
-                LostOnExitTrigger = findDeviceProfileData.Lost!.TriggerOnExit,
+                AtRiskOnEnterTrigger = findDeviceProfileData.AtRisk?.TriggerOnEnter == true,
+                AtRiskOnExitTrigger = findDeviceProfileData.AtRisk?.TriggerOnExit == true,
+                LostOnEnterTrigger = findDeviceProfileData.Lost?.TriggerOnEnter == true,
+                LostOnExitTrigger = findDeviceProfileData.Lost?.TriggerOnExit == true,
                 RiskType = riskType,
                 ProfileId = rootProfile.ProfileId!.Value,
                 ProfileName = rootProfile.ProfileName,

@@ -5,12 +5,15 @@ using Backend.Tests.FrameworkClient;
 using Backend.Tests.SelfHost;
 using Dratavo.DorriRo.Framework.Client.Connection;
 using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Service.Contracts.Insight;
 using Dratavo.DorriRo.Service.Contracts.Notification;
 using Dratavo.DorriRo.Service.Contracts.Ticket;
 using Dratavo.DorriRo.Service.Contracts.UserInfo;
+using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Models;
 using Dratavo.DorriRo.Service.Workflow.RestApi;
 using Dratavo.DorriRo.Service.Workflow.RestApi.Engine;
 using Dratavo.DorriRo.Service.Workflow.RestApi.Exceptions;
+using Dratavo.DorriRo.Service.Workflow.RestApi.Providers;
 
 namespace Backend.Tests.Workflow;
 
@@ -122,6 +125,30 @@ public class WorkflowTests
 
         Assert.False(result.Success);
         Assert.Null(result.Output);
+    }
+
+    [Fact]
+    public async Task FindDevice_AProfileWithOnlyAnAtRiskSectionIsConfigured()
+    {
+        IEnumerable<FindDeviceConfigModel> pool = null;
+        var (container, engine) = NewWorkflowService(
+            c => c.RegisterInstance(FakeOf.Create<IFindDeviceClient>(
+                ("get_Connection", (_, _) => Connection()),
+                ("GetEmailHistory", (_, _) => Task.FromResult("[]")))),
+            c => c.RegisterInstance(FakeOf.Create<IProfileClient>(
+                ("get_Connection", (_, _) => Connection()),
+                ("GetConfig", (_, _) => Task.FromResult("[{\"profileId\":4,\"profileName\":\"Floor\",\"profileConfig\":" +
+                    "{\"atRisk\":{\"emailDelivery\":3,\"onEnterTrigger\":true},\"emailConfig\":{\"sendTo\":[\"ann@example.com\"]}}}]")))),
+            c => c.RegisterInstance(FakeOf.Create<IFindDeviceTaskPoolProvider>(
+                ("ResetFindDeviceTasks", (_, args) => { pool = (IEnumerable<FindDeviceConfigModel>)args[0]; return null; }))));
+
+        var result = await engine.ExecuteSubWorkflow("ConfigureFindDeviceTask", new Dictionary<string, string>(), container);
+
+        Assert.True(result.Success);
+        var config = Assert.Single(pool);
+        Assert.Equal(RiskType.AtRisk, config.RiskType);
+        Assert.True(config.AtRiskOnEnterTrigger);
+        Assert.False(config.LostOnEnterTrigger);
     }
 
     [Fact]
