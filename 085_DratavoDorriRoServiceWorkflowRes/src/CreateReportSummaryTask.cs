@@ -16,7 +16,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// Builds a short text summary of a completed scheduled-report run; SentEmail must be set or
     /// the summary lines throw.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(OutboundEmailModel))]
+    [WorkflowTaskSettings(OutputType = typeof(string))]
     public class CreateReportSummaryTask : BaseWorkflowTask
     {
         private static readonly ILog logger = LogManager.GetLogger(typeof(CreateReportSummaryTask));
