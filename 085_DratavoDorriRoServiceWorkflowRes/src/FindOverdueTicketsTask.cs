@@ -53,6 +53,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             TicketService.Connection.ApplyToken(token);
 
             IEnumerable<TicketOverdueModel> overdue = null;
+            var sendFailed = false;
             try
             {
                 // Result wraps REST failures in an AggregateException, which the catch below
@@ -63,7 +64,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 
                 // Notices go out one at a time; a failing send ends the loop, and tickets already
                 // notified stay notified.
-                overdue.DoForEach(x => this.TicketService.SendOverdueNotification(x));
+                overdue.DoForEach(x => this.TicketService.SendOverdueNotification(x).Wait());
             }
             catch (AggregateException aggregateException)
             {
@@ -80,8 +81,9 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     var exception = aggregateException.InnerExceptions.OfType<RestRequestException>().FirstOrDefault();
                     // Handle specific REST errors
 
-                    if (exception.StatusCode == HttpStatusCode.NotFound)
+                    if (exception?.StatusCode == HttpStatusCode.NotFound)
                     {
+                        sendFailed = true;
                         result.Success = false;
                     }
                     else
@@ -95,7 +97,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             // The overdue list is returned whenever it was fetched, including when it is empty.
             if (overdue != null)
             {
-                result.Success = true;
+                result.Success = !sendFailed;
                 result.Output = overdue;
             }
             else

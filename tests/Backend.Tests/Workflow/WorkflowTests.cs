@@ -1,9 +1,11 @@
 using Xunit;
+using System.Net;
 using System.Security.Claims;
 using Unity;
 using Backend.Tests.FrameworkClient;
 using Backend.Tests.SelfHost;
 using Dratavo.DorriRo.Framework.Client.Connection;
+using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Service.Contracts.Insight;
 using Dratavo.DorriRo.Service.Contracts.Notification;
@@ -125,6 +127,20 @@ public class WorkflowTests
 
         Assert.False(result.Success);
         Assert.Null(result.Output);
+    }
+
+    [Fact]
+    public async Task OverdueTickets_NotFoundOnASendFailsTheTask()
+    {
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<ITicketService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("GetOverdueTickets", (_, _) => Task.FromResult<IEnumerable<TicketOverdueModel>>(new[] { new TicketOverdueModel() })),
+            ("SendOverdueNotification", (_, _) => Task.FromException(new RestRequestException("gone", HttpStatusCode.NotFound))))));
+
+        var result = await engine.ExecuteSubWorkflow("FindOverdueTicketsTask",
+            new Dictionary<string, string> { ["OperationUserId"] = Guid.NewGuid().ToString() }, container);
+
+        Assert.False(result.Success);
     }
 
     [Fact]
