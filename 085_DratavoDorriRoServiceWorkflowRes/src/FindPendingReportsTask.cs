@@ -50,20 +50,21 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             var result = new WorkflowTaskResult();
 
             IEnumerable<ReportSchedule> schedules = null;
+            var updateFailed = false;
             try
             {
                 schedules = ReportScheduleService.GetPendingReports().Result;
                 log.Debug($"Sending {schedules.Count()} schedules to report schedules.");
-                // The async lambda becomes fire-and-forget, so Execute can return before the
-                // updates and publishes finish, and their exceptions never reach the catch below.
-                schedules.DoForEach(async schedule => {
+                // Each update and publish is waited on, so Execute returns only after they finish,
+                // and their exceptions reach the catch below.
+                schedules.DoForEach(schedule => {
                     // Each schedule gets its own queue so a flush sends only that schedule's
                     // message.
                     var messengerQueue = this.Messenger.CreateQueue();
 
                     // The message carries the schedule returned by the update, not the one read
                     // earlier.
-                    var updatedSchedule = await ReportScheduleService.UpdateSchedule(schedule, this.OperationUserId, true);
+                    var updatedSchedule = ReportScheduleService.UpdateSchedule(schedule, this.OperationUserId, true).Result;
                     var message = new OperationMessageContent<ReportSchedule>
                     {
                         Operation = ResourceOperation.Update,
@@ -75,7 +76,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     };
                     messengerQueue.Publish("Report.Execute", message);
 
-                    await messengerQueue.FlushAsync();
+                    messengerQueue.FlushAsync().Wait();
                 });
             }
             catch (AggregateException aggregateException)
@@ -92,8 +93,9 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     var exception = aggregateException.InnerExceptions.OfType<RestRequestException>()
                         .FirstOrDefault();
                     // Handle specific REST errors
-                    if (exception.StatusCode == HttpStatusCode.NotFound)
+                    if (exception?.StatusCode == HttpStatusCode.NotFound)
                     {
+                        updateFailed = true;
                         result.Success = false;
                     }
                     else
@@ -104,11 +106,10 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 }
             }
 
-            // The schedules are returned as soon as they are fetched, even if their messages are
-            // still being processed.
+            // The schedules are returned once their messages have been processed.
             if (schedules != null)
             {
-                result.Success = true;
+                result.Success = !updateFailed;
                 result.Output = schedules;
             }
             else
