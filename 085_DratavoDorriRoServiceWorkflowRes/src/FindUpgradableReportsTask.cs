@@ -41,9 +41,9 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             {
                 ReportDBModel[] toMigrate = ReportsService.GetUpgradeableReports().Result;
 
-                // Its return value is not awaited or checked, so the upgrade's outcome does not
-                // affect this task's result.
-                ReportsService.UpgradeReport(toMigrate, System.Guid.Empty);
+                // Its task is waited on, so a failed upgrade surfaces as an AggregateException
+                // and the task ends without output.
+                ReportsService.UpgradeReport(toMigrate, System.Guid.Empty).Wait();
 
                 // reports is set only after both calls return, so if either one throws, the task
                 // ends without output.
