@@ -37,6 +37,15 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
         public string Timezone { get; set; }
         private static readonly ILog log = LogManager.GetLogger(typeof(FormatCsvTask));
 
+        private static string QuoteCsvField(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return value;
+            }
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
         private async Task<IEnumerable<string>> FormatCSVFromHTML()
         {
             List<String[]> toReturn = new List<String[]>();
@@ -55,7 +64,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             }
             log.TraceEnd();
             // Each entry is expected to be a JSON table string, in the same order as Tables.
-            return (object)toReturn as IEnumerable<string>;
+            return toReturn.SelectMany(entries => entries);
         }
         public override IWorkflowTaskResult Execute()
         {
@@ -96,9 +105,9 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                         recordsBuilder.AppendLine(string.Join(",", columnNames));
                         foreach (DataRow row in dt.Rows)
                         {
-                            IEnumerable<string> fields = row.ItemArray.Select(field => field.ToString());
-                            // Values are joined with commas and not quoted, so a field containing
-                            // a comma or a newline produces extra columns.
+                            IEnumerable<string> fields = row.ItemArray.Select(field => QuoteCsvField(field.ToString()));
+                            // Values are joined with commas; a field containing a comma, quote or
+                            // newline is wrapped in quotes.
                             recordsBuilder.AppendLine(string.Join(",", fields));
                         }
 

@@ -7,6 +7,7 @@ using Backend.Tests.SelfHost;
 using Dratavo.DorriRo.Framework.Client.Connection;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Reports;
 using Dratavo.DorriRo.Service.Contracts.Insight;
 using Dratavo.DorriRo.Service.Contracts.Notification;
 using Dratavo.DorriRo.Service.Contracts.Ticket;
@@ -16,6 +17,7 @@ using Dratavo.DorriRo.Service.Workflow.RestApi;
 using Dratavo.DorriRo.Service.Workflow.RestApi.Engine;
 using Dratavo.DorriRo.Service.Workflow.RestApi.Exceptions;
 using Dratavo.DorriRo.Service.Workflow.RestApi.Providers;
+using Dratavo.DorriRo.Service.Workflow.RestApi.Tasks;
 
 namespace Backend.Tests.Workflow;
 
@@ -141,6 +143,20 @@ public class WorkflowTests
             new Dictionary<string, string> { ["OperationUserId"] = Guid.NewGuid().ToString() }, container);
 
         Assert.False(result.Success);
+    }
+
+    [Fact]
+    public void FormatCsv_EachTableBecomesACsvWithValuesThatHoldCommasQuoted()
+    {
+        var (container, _) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<IWebView2Service>(
+            ("Start", (_, _) => Task.FromResult("[[\"[{\\\"name\\\":\\\"Ann, B\\\",\\\"visits\\\":3}]\"]]")))));
+        var task = container.Resolve<IWorkflowTask>("FormatCsvTask");
+        task.GetType().GetProperty("Tables").SetValue(task, new DataTables { ["sales_2"] = new Newtonsoft.Json.Linq.JArray() });
+
+        var result = task.Execute();
+
+        Assert.True(result.Success);
+        Assert.Equal(new[] { "filename=sales.csv;name,visits" + Environment.NewLine + "\"Ann, B\",3" + Environment.NewLine }, result.Output);
     }
 
     [Fact]
