@@ -154,10 +154,10 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 
                                 foreach (DataRow row in dataTable.Rows)
                                 {
-                                    // Each value is wrapped in quotes but inner quotes are left as
-                                    // they are; header names are written without quotes.
+                                    // Each value is wrapped in quotes with inner quotes doubled;
+                                    // header names are written without quotes.
                                     IEnumerable<string> fields = row.ItemArray.Select(field =>
-                                     "\"" + field + "\"");
+                                     "\"" + Convert.ToString(field).Replace("\"", "\"\"") + "\"");
                                     tileCsvContent.AppendLine(string.Join(",", fields));
                                 }
                                 csvReports.Add(tileCsvContent.ToString());
