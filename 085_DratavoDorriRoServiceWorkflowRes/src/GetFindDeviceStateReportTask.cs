@@ -69,8 +69,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 string jsonData = FindDeviceClient.GetProfileReport(FindDeviceConfig.ProfileId, lastRunTime).Result;
                 JsonSerializerOptions serializerOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
                 deviceStateSummary = JsonSerializer.Deserialize<DeviceStateSummary>(jsonData, serializerOptions);
-                // An empty summary is marked as failed here, but it is not null, so the check
-                // below sets Success back to true.
+                // An empty summary is marked as failed here, and the check below leaves it failed.
                 if (deviceStateSummary == DeviceStateSummary.Empty)
                 {
                     result.Success = false;
@@ -89,7 +88,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             }
 
             result.Log = output.ToString();
-            if (deviceStateSummary is not null)
+            if (deviceStateSummary is not null && deviceStateSummary != DeviceStateSummary.Empty)
             {
                 result.Success = true;
                 result.Output = deviceStateSummary;
