@@ -19,7 +19,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// Workflow step that reads every watchlist config and unpacks each embedded email-options JSON
     /// string into EmailConfig.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(WatchlistConfigModel))]
+    [WorkflowTaskSettings(OutputType = typeof(WatchlistConfigModel[]))]
     public class ConfigureWatchlistTask : BaseWorkflowTask
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(ConfigureWatchlistTask));

@@ -23,7 +23,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// <summary>
     /// Fetches overdue tickets and sends a notice for each one, running as OperationUserId.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(IEnumerable<TicketOverdueModel>))]
     public class FindOverdueTicketsTask : BaseWorkflowTask
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(FindOverdueTicketsTask));

@@ -23,7 +23,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// Finds due report schedules, marks each as updated, and publishes a Report.Execute message
     /// for every one.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(IEnumerable<ReportSchedule>))]
     public class FindPendingReportsTask : BaseWorkflowTask
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(FindPendingReportsTask));

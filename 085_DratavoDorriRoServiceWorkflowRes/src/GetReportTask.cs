@@ -13,7 +13,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// <summary>
     /// Task to a report associated with the associated Schedule.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(ReportModel))]
     public class GetReportTask : BaseWorkflowTask
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(GetReportTask));

@@ -18,7 +18,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// <summary>
     /// Runs each schedule in ReportSchedules in turn, under a token that carries OperationUserId.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(ReportSchedule[]))]
     public class RescheduleReportsTask : BaseWorkflowTask
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(RescheduleReportsTask));

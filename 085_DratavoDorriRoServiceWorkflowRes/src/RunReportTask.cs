@@ -17,7 +17,7 @@ using System.Text;
 
 namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 {
-    [WorkflowTaskSettings(OutputType = typeof(Report))]
+    [WorkflowTaskSettings(OutputType = typeof(string))]
     public class RunReportTask : BaseWorkflowTask
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(RunReportTask));

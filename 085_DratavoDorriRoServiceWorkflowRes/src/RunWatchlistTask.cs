@@ -18,7 +18,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// Runs a saved watchlist under a generated system-admin token and hands its data on as the
     /// task output, so a later step can email it.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(object))]
     public class RunWatchlistTask : BaseWorkflowTask
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(RunWatchlistTask));

@@ -14,7 +14,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// Workflow task that moves a report's date range so it is relative to the schedule's last run;
     /// all dates are written as "yyyy-MM-dd".
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(Report))]
     public class UpdateReportDateTask : BaseWorkflowTask
     {
         static readonly ILog log = LogManager.GetLogger(typeof(UpdateReportDateTask));

@@ -14,7 +14,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// Workflow task that lifts paging on every chart of a report so one request returns all
     /// entries.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(ReportDBModel))]
+    [WorkflowTaskSettings(OutputType = typeof(Report))]
     public class UpdateReportPageSizeTask : BaseWorkflowTask
     {
         static readonly ILog log = LogManager.GetLogger(typeof(UpdateReportPageSizeTask));
