@@ -19,7 +19,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
         /// <summary>
         /// Field representing logging object.
         /// </summary>
-        private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(RemoveWatcherTask));
+        private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(GetTicketFromUnsubscribeEmailTask));
 
         public GetTicketFromUnsubscribeEmailTask()
         {
