@@ -15,13 +15,13 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
     /// <summary>
     /// Output is keyed by user ID string, not by int, as the keys added below show.
     /// </summary>
-    [WorkflowTaskSettings(OutputType = typeof(Dictionary<int, UserInfoModel>))]
+    [WorkflowTaskSettings(OutputType = typeof(Dictionary<string, UserInfoModel>))]
     public class GetTicketUsersTask : BaseWorkflowTask
     {
         /// <summary>
         /// The log.
         /// </summary>
-        private static readonly ILog Log = LogManager.GetLogger(typeof(GetUserTask));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(GetTicketUsersTask));
 
         /// <summary>
         /// Initializes a new instance of the <see cref="GetTicketUsersTask" /> class.
