@@ -15,7 +15,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
         /// <summary>
         /// The log.
         /// </summary>
-        private static readonly ILog Log = LogManager.GetLogger(typeof(IsOperationMessageTask));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(IsActivityTypeTask));
 
         /// <summary>
         /// Initializes a new instance of the <see cref="IsActivityTypeTask" /> class.
