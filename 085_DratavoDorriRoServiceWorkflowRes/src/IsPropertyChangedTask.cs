@@ -85,10 +85,16 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             var result = new WorkflowTaskResult();
 
             // compare the requested property of previous and current state
-            var newValue = MessageContent.NewValue.GetValue(PropertyName, StringComparison.OrdinalIgnoreCase).ToString();
+            var newValue = MessageContent.NewValue.GetValue(PropertyName, StringComparison.OrdinalIgnoreCase)?.ToString();
             // A missing old state counts as empty, so a creation message shows any non-empty new
             // value as changed.
-            var oldValue = MessageContent.OldValue == null ? string.Empty : MessageContent.OldValue.GetValue(PropertyName, StringComparison.OrdinalIgnoreCase).ToString();
+            var oldValue = MessageContent.OldValue == null ? string.Empty : MessageContent.OldValue.GetValue(PropertyName, StringComparison.OrdinalIgnoreCase)?.ToString();
+
+            if (newValue == null || oldValue == null)
+            {
+                Log.TraceEnd();
+                return result;
+            }
 
             // if property operator is null or Changed, check is property value changed and compare with provided previous 
             // and new values
