@@ -60,7 +60,8 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             {
                 // A failure stops the remaining schedules, because DoForEach runs them one after
                 // another.
-                ReportSchedules.DoForEach(s => ReportScheduleClient.ExecuteReport(s));
+                ReportSchedules.DoForEach(s => ReportScheduleClient.ExecuteReport(s).Wait());
+                processedSchedules = ReportSchedules;
             }
             catch (AggregateException e)
             {
@@ -75,8 +76,8 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 }
             }
 
-            // processedSchedules is never assigned in this method, so this check always takes the
-            // else branch and Success is left at its default.
+            // processedSchedules is only assigned when every schedule ran, so a caught NotFound
+            // takes the else branch and Success stays false.
             if (processedSchedules != null)
             {
                 result.Success = true;

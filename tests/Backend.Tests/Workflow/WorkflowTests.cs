@@ -10,6 +10,7 @@ using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Reports;
 using Dratavo.DorriRo.Service.Contracts.Insight;
 using Dratavo.DorriRo.Service.Contracts.Notification;
+using Dratavo.DorriRo.Service.Contracts.Reports;
 using Dratavo.DorriRo.Service.Contracts.Ticket;
 using Dratavo.DorriRo.Service.Contracts.UserInfo;
 using Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Models;
@@ -143,6 +144,23 @@ public class WorkflowTests
             new Dictionary<string, string> { ["OperationUserId"] = Guid.NewGuid().ToString() }, container);
 
         Assert.False(result.Success);
+    }
+
+    [Fact]
+    public async Task RescheduleReports_EachScheduleIsExecutedAndTheTaskSucceeds()
+    {
+        var executed = new List<int>();
+        var (container, engine) = NewWorkflowService(
+            c => c.RegisterInstance(FakeOf.Create<IReportScheduleServiceClient>(
+                ("get_Connection", (_, _) => Connection()),
+                ("ExecuteReport", (_, args) => { executed.Add(((ReportSchedule)args[0]).Id); return Task.CompletedTask; }))),
+            c => c.RegisterInstance(FakeOf.Create<IReportServiceClient>()));
+
+        var result = await engine.ExecuteSubWorkflow("RescheduleReportsTask",
+            new Dictionary<string, string> { ["ReportSchedules"] = "[{\"Id\":1},{\"Id\":2}]" }, container);
+
+        Assert.True(result.Success);
+        Assert.Equal(new[] { 1, 2 }, executed);
     }
 
     [Fact]
