@@ -100,10 +100,10 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                                 // the next pass of the loop.
                                 DataRequestPostDto dataRequestChartFilter = BuildDataRequest(pageConfigDeviceId, reportDefinition, pageName, profileId);
                                 // Strips the 15-character "filterChartIdx-" prefix, so
-                                // "filterChartIdx-3" leaves "3". The match below is by prefix, so
-                                // "3" also selects charts whose Id starts with "30" or "3a".
+                                // "filterChartIdx-3" leaves "3". The match below is exact or up to
+                                // an underscore suffix, so "3" selects "3" and "3_w" but not "30".
                                 var chart = cascadingItem.Key.Substring(15, cascadingItem.Key.Length - 15);
-                                var selChart = filters.Where(c => c.Id.StartsWith(chart));
+                                var selChart = filters.Where(c => string.Equals(c.Id, chart, StringComparison.Ordinal) || c.Id.StartsWith(chart + "_", StringComparison.Ordinal));
                                 dataRequestChartFilter.Charts = selChart.ToList();
                                 // Only the cascading filters that come before this entry in
                                 // dictionary order are sent, so each chart's query sees the
@@ -121,6 +121,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 catch (AggregateException ex)
                 {
                     result.Success = false;
+                    pageData = null;
 
                     Log.Error("RunReportTask Exception", ex);
 
