@@ -78,9 +78,9 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 log.AppendLine("]");
             }
             result.Log = log.ToString();
-            // Any non-empty output overrides Success to true, including a "{}" result flagged as
-            // failed above; exceptions other than AggregateException propagate to the caller.
-            if (!string.IsNullOrEmpty(output))
+            // Any non-empty output other than a "{}" result sets Success to true; exceptions other
+            // than AggregateException propagate to the caller.
+            if (!string.IsNullOrEmpty(output?.ToString()) && output.ToString() != "{}")
             {
                 result.Success = true;
                 result.Output = output;

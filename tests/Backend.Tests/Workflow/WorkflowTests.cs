@@ -202,6 +202,20 @@ public class WorkflowTests
     }
 
     [Fact]
+    public async Task RunWatchlist_EmptyDataFailsTheTask()
+    {
+        var (container, engine) = NewWorkflowService(c => c.RegisterInstance(FakeOf.Create<IWatchlistService>(
+            ("get_Connection", (_, _) => Connection()),
+            ("GetData", (_, _) => Task.FromResult<object>(new Newtonsoft.Json.Linq.JObject())))));
+
+        var result = await engine.ExecuteSubWorkflow("RunWatchlistTask",
+            new Dictionary<string, string> { ["WatchlistConfig"] = "{\"wId\":5}" }, container);
+
+        Assert.False(result.Success);
+        Assert.Null(result.Output);
+    }
+
+    [Fact]
     public async Task Watchers_EachNewRecipientIsAddedByIdOnTheTicketService()
     {
         var user = new UserInfoModel { UserId = Guid.NewGuid(), Email = "ann@example.com" };
