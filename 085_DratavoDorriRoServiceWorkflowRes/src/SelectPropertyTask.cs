@@ -40,7 +40,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 
                 // Every item must have the first item's type; an item of another type makes
                 // GetValue throw.
-                retVal = List.Select(x => Convert.ChangeType(property.GetValue(x), typeof(object), CultureInfo.InvariantCulture)).ToList();
+                retVal = List.Select(x => property.GetValue(x)).ToList();
             }
 
             Logger.TraceBegin();

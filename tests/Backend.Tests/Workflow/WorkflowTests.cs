@@ -216,6 +216,18 @@ public class WorkflowTests
     }
 
     [Fact]
+    public void SelectProperty_ValuesThatAreNotConvertibleAreReturnedAsTheyAre()
+    {
+        var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
+        var task = new SelectPropertyTask { List = ids.Select(id => new UserInfoModel { UserId = id }).ToList(), Property = "UserId" };
+
+        var result = task.Execute();
+
+        Assert.True(result.Success);
+        Assert.Equal(ids.Cast<object>(), (IEnumerable<object>)result.Output);
+    }
+
+    [Fact]
     public async Task Watchers_EachNewRecipientIsAddedByIdOnTheTicketService()
     {
         var user = new UserInfoModel { UserId = Guid.NewGuid(), Email = "ann@example.com" };
