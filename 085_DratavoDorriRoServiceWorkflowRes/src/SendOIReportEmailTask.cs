@@ -72,7 +72,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             EmailRecipients = new List<string>();
             string[] emailToKeys = reportScheduleDefinition.emailTo;
 
-            (EmailRecipients as List<string>).AddRange(emailToKeys);
+            (EmailRecipients as List<string>).AddRange(emailToKeys ?? Array.Empty<string>());
             string emailProfileId = reportScheduleDefinition.emailFrom.ToString();
             int emailProfileValue = -1;
 
