@@ -40,9 +40,9 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 var adjustedCharts = reportDefinition.DataRequest.Charts.Select(chart =>
                 {
                     var updatedChart = chart with { };
-                    // Params are copied only when TakeEntries is set; otherwise the original
-                    // Params object is changed in place.
-                    updatedChart.Params = chart.Params is { TakeEntries: not null } ? chart.Params with { } : chart.Params;
+                    // Params are copied before they are changed, so the original Params
+                    // object stays as it was.
+                    updatedChart.Params = chart.Params is not null ? chart.Params with { } : chart.Params;
 
                     if (updatedChart.Params != null)
                     {
