@@ -68,9 +68,8 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
             try
             {
                 log.InfoFormat("Camera stream XDS#{0} WebSocket connection closed, telling XVA {1} to stop stream", stream.Value.XdsStreamId, stream.Value.Xva.ComponentId);
-                xvaManager.StopCameraStreamAsync(stream.Value.Xva.ComponentId, stream.Value.XvaStreamId).Wait();
-
                 activeStreams.TryRemove(stream.Key, out _);
+                xvaManager.StopCameraStreamAsync(stream.Value.Xva.ComponentId, stream.Value.XvaStreamId).Wait();
             }
             catch (Exception ex)
             {
@@ -114,7 +113,11 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
                 }
 
                 muxMessage.MuxSubMessage.Connection = connection;
-                _ = ProcessVideoAgentMessageAsync(connection, muxMessage);
+                _ = ProcessVideoAgentMessageAsync(connection, muxMessage).ContinueWith(t =>
+                {
+                    log.ErrorFormat("Error occurred while handling camera message on connection {0} with exception: {1}", connection.RemoteEndPointAsString, t.Exception);
+                    SendErrorMessageToCamera(connection, muxMessage.MuxSubMessage, (uint)muxMessage.Sequence);
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             else if (message is ContainerMessage)
             {
@@ -214,7 +217,10 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         var result = await xvaManager.PrepareCameraStreamAsync(streamContext.Xva.ComponentId, camera, streamContext.StreamParameters);
 
         streamContext.XvaStreamId = result.XvaStreamId;
-        activeStreams.TryAdd(streamContext.XdsStreamId, streamContext);
+        if (result.Result)
+        {
+            activeStreams.TryAdd(streamContext.XdsStreamId, streamContext);
+        }
         log.InfoFormat("Stream XDS#{0} -> XVA#{1} has been initialized", streamContext.XdsStreamId, streamContext.XvaStreamId);
 
         return result;
@@ -376,6 +382,7 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
         {
             log.Warn("Error occured when playing stream, sending error response");
             SendErrorMessageToCamera(connection, playReturnMessage, (uint)muxMessage.Sequence);
+            await StopStreamAsync(streamContext.XdsStreamId);
         }
     }
 

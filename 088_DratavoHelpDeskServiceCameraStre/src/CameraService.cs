@@ -64,8 +64,8 @@ public class CameraService : ICameraService, IProtocolHandler
             try
             {
                 _log.InfoFormat("Camera stream XDS#{0} WebSocket connection closed, telling XVA {1} to stop stream", stream.Value.XdsStreamId, stream.Value.Xva.ComponentId);
-                _xvaConnectionManager.StopCameraStreamAsync(stream.Value.Xva.ComponentId, stream.Value.XvaStreamId).Wait();
                 _activeStreams.TryRemove(stream.Key, out _);
+                _xvaConnectionManager.StopCameraStreamAsync(stream.Value.Xva.ComponentId, stream.Value.XvaStreamId).Wait();
             }
             catch (Exception e)
             {
@@ -94,7 +94,11 @@ public class CameraService : ICameraService, IProtocolHandler
             case CameraMuxMessage muxMessage:
                 muxMessage.Deserialize(stream);
                 muxMessage.MuxSubMessage.Connection = connection;
-                _ = HandleCameraMuxMessage(connection, muxMessage);
+                _ = HandleCameraMuxMessage(connection, muxMessage).ContinueWith(t =>
+                {
+                    _log.Error("Error while handling camera mux message", t.Exception);
+                    DoSendCameraErrorStatus(connection, muxMessage.MuxSubMessage, muxMessage.SequentialId);
+                }, TaskContinuationOptions.OnlyOnFaulted);
                 break;
             case ContainerMessage _:
                 _log.Warn("Received unexpected ContainerMessage");
@@ -311,6 +315,7 @@ public class CameraService : ICameraService, IProtocolHandler
 
         _log.Warn("Error occured when starting stream");
         DoSendCameraErrorStatus(connection, initStreamMuxSubMessage, muxMessage.SequentialId);
+        await StopStreamAsync(streamContext.XdsStreamId);
     }
 
     private async Task SendTestStreamStatus(IConnection connection, CameraMuxMessage muxMessage, CameraStreamContext streamContext)
@@ -348,6 +353,7 @@ public class CameraService : ICameraService, IProtocolHandler
         else
         {
             DoSendCameraErrorStatus(connection, test, muxMessage.SequentialId);
+            await StopStreamAsync(streamContext.XdsStreamId);
         }
     }
 
@@ -365,7 +371,8 @@ public class CameraService : ICameraService, IProtocolHandler
         var setupCameraResult = await _xvaConnectionManager.PrepareCameraStreamAsync(streamContext.Xva.ComponentId, camera, streamContext.StreamParameters);
         streamContext.XvaStreamId = setupCameraResult.XvaStreamId;
 
-        _ = _activeStreams.TryAdd(streamContext.XdsStreamId, streamContext);
+        if (setupCameraResult.Result)
+            _ = _activeStreams.TryAdd(streamContext.XdsStreamId, streamContext);
         _log.InfoFormat("Stream XDS#{0} -> XVA#{1} has been initialized", streamContext.XdsStreamId, streamContext.XvaStreamId);
 
         return setupCameraResult;

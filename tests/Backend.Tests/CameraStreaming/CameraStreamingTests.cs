@@ -121,6 +121,18 @@ public sealed class CameraStreamingTests : IDisposable
     }
 
     [Fact]
+    public async Task CameraStream_PlayingAStreamThatWasNotSetUpIsAnsweredWithAnError()
+    {
+        using var browser = await ConnectBrowserAsync();
+        await SendAsync(browser, new PlayStreamMuxSubMessage { StreamId = 42 }, 3);
+
+        var reply = new CameraMuxMessage();
+        reply.Deserialize(await ReceiveAsync(browser));
+        Assert.Equal(3, reply.Sequence);
+        Assert.Equal("error", Assert.IsType<PlayStreamMuxSubMessage>(reply.MuxSubMessage).Status);
+    }
+
+    [Fact]
     public async Task CameraStream_ClosingTheBrowserStopsTheAgentStream()
     {
         var browser = await ConnectBrowserAsync();
