@@ -46,11 +46,13 @@ private TimeSpan _timeout;
         string cacheKey = "ExtremeClientMac_" + extremeEventClientMac;
         CacheValue<bool> cachedClient = await _cache.GetAsync<bool>(cacheKey, cancellationToken);
         if (cachedClient.HasValue) return cachedClient.Value;
+        string unknownProviderKey = "ExtremeUnknownDataProvider_" + dataProviderId;
+        if ((await _cache.GetAsync<bool>(unknownProviderKey, cancellationToken)).HasValue) return false;
         Dratavo.DorriRo.LocationService.Framework.Contracts.DataProviders.DataProvider? extremeDataProvider = await _dataProviderRepository.GetById(dataProviderId, cancellationToken);
-        // An unknown data provider is cached as disconnected, so repeated events for it skip the
+        // An unknown data provider is cached under its own id, so repeated events for it skip the
         // repository until the entry expires.
         if (extremeDataProvider == null) {
-            await _cache.SetAsync(cacheKey, false, _timeout, cancellationToken);
+            await _cache.SetAsync(unknownProviderKey, false, _timeout, cancellationToken);
             return false;
         }
 
