@@ -574,7 +574,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Controllers
         /// <param name="content">New content to replace the existing send script content.</param>
         /// <param name="connectionId">MobiControl connection instance the sendscripts exist on.</param>
         /// <returns>OK if no problems occur, Not Found if script not found.</returns>
-        [HttpPut("{referenceId}")]
+        [HttpPut]
         [HttpHeader(Name = "hd-mc-tokens", Required = false)]  // XDeviceContextHeader
         [LicenseAuthorize(LicenseStatus.AllLicenses)]
         [Route("deviceScripts/{referenceId}")]
