@@ -397,8 +397,8 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 }
             }
             if (rcData.IsNullOrEmpty()) b.Error("Unexpected or Unsupported device RC data returned by MobiControl");
-            // Deserialization runs even when rcData is empty; the error above is only logged.
-            var jsonDeserializedObject = JsonConvert.DeserializeObject<object>(rcData);
+            // Deserialization is skipped when rcData is empty, leaving the data null; the error above is only logged.
+            var jsonDeserializedObject = rcData.IsNullOrEmpty() ? null : JsonConvert.DeserializeObject<object>(rcData);
 
             var remoteControlModel = new RemoteControlModel
             {
