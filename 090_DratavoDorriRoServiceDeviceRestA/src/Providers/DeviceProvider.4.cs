@@ -511,7 +511,7 @@ public partial class DeviceProvider : IDeviceProvider
         }
         //ConnectionId read from the UI action table has the same data type as the connection list ids type
         var token = mcTokens?.FirstOrDefault(t => t.Key.Equals(mcConnectionId.ToString(CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase));
-        if (token.HasValue)
+        if (token.HasValue && token.Value.Key is not null)
         {
             mcPublicService.Connection.ApplyToken(token.Value.Value);
         }
@@ -525,16 +525,16 @@ public partial class DeviceProvider : IDeviceProvider
 
         b.DebugFormat("mcSessionId:{0} mcDeviceId:{1}", mcSessionId, deviceId);
 
-        // Retries on any exception or on a missing Result. The value is then read with no further
-        // null check.
+        // Retries on any exception or on a missing Result. A missing response or Result then gives
+        // a timeout of 0.
         ResponseModel<DeviceExtraData> requestSettingResult = await ResilientCallProvider.ExecutePolicyAsync(
                 Policy.Handle<Exception>().Or<TaskCanceledException>().OrResult<ResponseModel<DeviceExtraData>>(r => (r is null) || r.Result is null),
                 () => Task.Run(() => mcPrivateService.GetDeviceExtraData(mcDeviceId: deviceId, mcSessionId: mcSessionId)));
 
-        b.DebugFormat("Request Timeout:'{0}'", requestSettingResult!.Result!.RequestTimeout);
+        b.DebugFormat("Request Timeout:'{0}'", requestSettingResult?.Result?.RequestTimeout);
 
         b.TraceEnd();
-        return requestSettingResult!.Result!.RequestTimeout;
+        return requestSettingResult?.Result?.RequestTimeout ?? 0;
     }
 
     private static async Task<long> GetDeviceRequestTimeoutAsync(IMcPublicService mcPublicService, string deviceId)
