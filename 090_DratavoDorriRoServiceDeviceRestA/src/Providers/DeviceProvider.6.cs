@@ -53,6 +53,12 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
             Logger.InfoFormat("mcDeviceId has {0}", deviceId.IsSADeviceId() ? "prefix" : "no prefix");
             var device = await DeviceDataProvider.GetAsync(deviceId);
+            if (device == null)
+            {
+                Logger.WarnFormat("Did not perform checkin because device {0} was not found", deviceId);
+                Logger.TraceEnd();
+                return null;
+            }
 
             // Only checkin the device if LastCheckIn is null or expired
             if (!overrideCheckinThrottle && device.LastCheckIn != null && device.LastCheckIn.Value.AddSeconds(DeviceCheckInConfig.CheckinFrequencyInSeconds) >= DateTime.Now)
@@ -114,6 +120,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         StringComparison.OrdinalIgnoreCase));
                 // The token is taken from the entry whose key equals mcId as an invariant-culture
                 // string, compared case-insensitively.
+                if (connectionHeader?.Key == null)
+                {
+                    Logger.WarnFormat("No token supplied for MC connection ID {0}. Returning failure.", mcId);
+                    throw new InvalidOperationException($"No token supplied for MC connection ID {mcId}.");
+                }
                 selectedMcPublicService.Connection.ApplyToken(connectionHeader.Value.Value);
                 actionResult = selectedMcPublicService.ExecuteDeviceAction(device.McDeviceId, dorriRoAction);
             }

@@ -194,6 +194,22 @@ public sealed class DeviceControllerTests
     }
 
     [Fact]
+    public async Task CheckinOfAnUnknownDeviceAnswersNoResult()
+    {
+        using var deviceServer = new LocalHttpServer(200, "{}");
+        var (host, client) = await StartAsync(deviceServer);
+        using (host)
+        {
+            var devices = await ReadAsync<List<DeviceCheckinResult>>(await client.PostAsync("/checkinDevices?connectionIds=5",
+                new StringContent(JsonConvert.SerializeObject(new { DeviceIds = "SA-x" }), Encoding.UTF8, "application/json")));
+
+            Assert.Empty(devices);
+            Assert.Equal(0, deviceServer.RequestCount);
+            await host.StopAsync();
+        }
+    }
+
+    [Fact]
     public async Task LicenceRefusedForTheDeviceServerIsAnswered422()
     {
         using var deviceServer = new LocalHttpServer(200, "{}");
