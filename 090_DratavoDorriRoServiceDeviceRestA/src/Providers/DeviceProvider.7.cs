@@ -190,7 +190,7 @@ public partial class DeviceProvider : IDeviceProvider
                 {
                     if (mcPublicService.McVersion >= MinExpectedMCServerVersion)
                     {
-                        devices = await SearchDevicesAsync(searchDeviceName, null, mcPublicService, parsedConnectionId);
+                        devices = await SearchDevicesAsync(searchDeviceName, null, mcPublicService, parsedConnectionId, order: order, skip: skip, take: desiredCount);
                     }
                     else
                     {
