@@ -390,8 +390,8 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // device McConnectionId and McDeviceId will extract from cache data, as Actions shouldn't impact on the Dashboard chart
                 var taskList = deviceIdList.Select(a => DeviceDataProvider.GetAsync(a, CancellationToken.None));
                 // One cache lookup per id runs concurrently; an id with no cache entry yields
-                // null, which the grouping and FirstOrDefault below would then dereference.
-                var devicesCacheData = (await Task.WhenAll(taskList)).ToList();
+                // null and is left out before the grouping and FirstOrDefault below.
+                var devicesCacheData = (await Task.WhenAll(taskList)).Where(d => d is not null).ToList();
 
                 if (devicesCacheData.Count > 0)
                 {
@@ -458,7 +458,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             // No external MC call are required, hence the call the Master MC
             if (isMasterMcCallRequire)
             {
-                deviceCompatibilityReport = await GetCompatibilityAsync(deviceIdList, desiredAction);
+                deviceCompatibilityReport = await GetCompatibilityAsync(deviceIdList, desiredAction, assumeRoleTokenId);
             }
 
             b.TraceEnd();

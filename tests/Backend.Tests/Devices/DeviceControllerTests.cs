@@ -194,6 +194,22 @@ public sealed class DeviceControllerTests
     }
 
     [Fact]
+    public async Task CompatibilityOfAnUncachedDeviceIsAskedOfTheDefaultServer()
+    {
+        using var deviceServer = new LocalHttpServer(200, "{}");
+        var (host, client) = await StartAsync(deviceServer);
+        using (host)
+        {
+            var response = await client.GetAsync("/compatibility?deviceIds=SA-x&desiredAction=Lock&connectionIds=5");
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(1, deviceServer.RequestCount);
+            Assert.Contains("\"SA-x\"", deviceServer.Body);
+            await host.StopAsync();
+        }
+    }
+
+    [Fact]
     public async Task CheckinOfAnUnknownDeviceAnswersNoResult()
     {
         using var deviceServer = new LocalHttpServer(200, "{}");
