@@ -38,8 +38,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
     public UnmanagedDeviceModel CreateUnmanagedDevice(UnmanagedDeviceModel unmanagedDeviceModel)
     {
-      // The device name is not checked for null, so a null name throws here rather than
-      // InvalidInputException.
+      // A missing device name is rejected with InvalidInputException.
       Log.TraceBegin();
 
       if (unmanagedDeviceModel == null)
@@ -48,7 +47,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
       }
 
       // Names longer than 100 characters are rejected before anything is written.
-      if(unmanagedDeviceModel.DeviceName.Length > 100 )
+      if(unmanagedDeviceModel.DeviceName == null || unmanagedDeviceModel.DeviceName.Length > 100 )
       {
         Log.Error("Invalid Input: Unmanaged device name has more than 100 characters.");
         throw new InvalidInputException();
