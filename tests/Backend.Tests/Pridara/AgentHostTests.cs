@@ -132,6 +132,18 @@ public class AgentHostTests : IDisposable
     }
 
     [Fact]
+    public async Task ConfigSync_ReloadsOptions_WhateverTheCaseOfTheStoredNames()
+    {
+        using var host = Build();
+        host.Services.GetRequiredService<DorriRoDbContext>().Database.Migrate();
+        var cook = host.Services.GetRequiredService<IOptionsMonitor<CookConfig>>();
+
+        await ReceiveConfig(host, Diff("cookCfg", """[{"name":"CookersPeriod","value":60}]"""));
+
+        Assert.Equal(60, cook.CurrentValue.CookerPeriod);
+    }
+
+    [Fact]
     public async Task BatteryBelowWatchlistThreshold_IsCollectedCooked_AndReportedToServerAndTray()
     {
         using var host = Build(s => s.Replace(ServiceDescriptor.Transient<IExternalApi<BatteryInfo>, LowBattery>()));

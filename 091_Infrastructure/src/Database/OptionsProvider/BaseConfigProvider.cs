@@ -75,9 +75,9 @@ namespace Infrastructure.Database.OptionsProvider
             }
             catch
             {
-                // Any open, query or unprotect failure gives an empty list, which can clear
-                // previously loaded data.
-                return new List<ConfigEntity>();
+                // Any open, query or unprotect failure gives null, so previously loaded data
+                // is kept.
+                return null!;
             }
         }
 
@@ -101,22 +101,33 @@ namespace Infrastructure.Database.OptionsProvider
                 return;
             }
 
-            // Data is cleared and then replaced by the new map, which GetData now owns.
+            // Data is cleared and then replaced by a case-insensitive copy of the new map; of keys
+            // that differ only in case, the last one wins.
             Data.Clear();
 
-            Data = map;
+            var data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var kvp in map)
+            {
+                data[kvp.Key] = kvp.Value;
+            }
+
+            Data = data;
             // OnReload fires only on a real change, so change-token listeners are not woken on
             // every poll.
             OnReload();
         }
 
         /// <summary>
-        /// Because this is async void, Load returns before the data is read, and exceptions from
-        /// GetData are not returned to the caller.
+        /// Load waits for the data to be read, and exceptions from GetData are returned to the
+        /// caller.
         /// </summary>
-        public override async void Load()
+        public override void Load()
         {
-            var entities = await GetPayloads();
+            var entities = GetPayloads().GetAwaiter().GetResult();
+            if (entities == null)
+            {
+                return;
+            }
             var map = GetData(entities);
 
             CompareAndLoad(map);
