@@ -46,7 +46,7 @@ namespace Infrastructure.Database.OptionsProvider
                     .Where(x => sources.Contains(x.Type))
                     .ToList();
 
-                var map = new Dictionary<string, string>();
+                var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (var entity in entities)
                 {
