@@ -144,6 +144,17 @@ public class AgentHostTests : IDisposable
     }
 
     [Fact]
+    public async Task ConfigSync_TakesEmptySystemLiveViewSettings_AndAnswersTheServer()
+    {
+        using var host = Build();
+        host.Services.GetRequiredService<DorriRoDbContext>().Database.Migrate();
+
+        await ReceiveConfig(host, Diff("sysLVCfg", "[]"));
+
+        Assert.Contains(_comm.Mux, m => m.MessageType == DeviceMuxMessageKind.CONFIG_SYNC_MSG);
+    }
+
+    [Fact]
     public async Task BatteryBelowWatchlistThreshold_IsCollectedCooked_AndReportedToServerAndTray()
     {
         using var host = Build(s => s.Replace(ServiceDescriptor.Transient<IExternalApi<BatteryInfo>, LowBattery>()));

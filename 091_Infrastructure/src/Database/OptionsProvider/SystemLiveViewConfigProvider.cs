@@ -59,7 +59,7 @@ public sealed class SystemLiveViewConfigProvider : BaseConfigProvider
         }
 
         // Only the first collected element is stored, and the others gathered above are not used.
-        data["lv:system"] = payload[0]?.ToString();
+        if (payload.Count != 0) data["lv:system"] = payload[0]?.ToString();
         return data;
     }
 }
