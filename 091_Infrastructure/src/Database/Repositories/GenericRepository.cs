@@ -108,9 +108,7 @@ public class GenericRepository<T>(DorriRoDbContext context) : IGenericRepository
             .AsNoTracking()
             .ToListAsync(token);
 
-        // "Last" follows the order the rows were read in, not UpdatedAt, since no ordering is
-        // applied.
-        return list.LastOrDefault(x => x.UpdatedAt <= time);
+        return list.OrderBy(x => x.UpdatedAt).LastOrDefault(x => x.UpdatedAt <= time);
     }
 
     public virtual async Task<T?> GetBefore(DateTimeOffset time, CancellationToken token = default)
@@ -119,7 +117,7 @@ public class GenericRepository<T>(DorriRoDbContext context) : IGenericRepository
             .AsNoTracking()
             .ToListAsync(token);
 
-        return list.LastOrDefault(x => x.UpdatedAt < time);
+        return list.OrderBy(x => x.UpdatedAt).LastOrDefault(x => x.UpdatedAt < time);
     }
 
     public async Task<int> DeleteBefore(DateTimeOffset before, CancellationToken cancellationToken = default)
