@@ -473,13 +473,15 @@ internal class ServiceCollectionDecorator : IServiceCollection
                     foreach (var keyValue in configuration.AsEnumerable().OrderBy(x => x.Key))
                     {
                         var value = keyValue.Value;
-                        // Values of keys containing token, cookie, password or secret are hidden;
-                        // only their length is written.
+                        // Values of keys containing token, cookie, password or secret, and values
+                        // holding a password or pwd, are hidden; only their length is written.
                         if (value != null)
                             if (keyValue.Key.Contains("token", StringComparison.OrdinalIgnoreCase)
                                 || keyValue.Key.Contains("cookie", StringComparison.OrdinalIgnoreCase)
                                 || keyValue.Key.Contains("password", StringComparison.OrdinalIgnoreCase)
-                                || keyValue.Key.Contains("secret", StringComparison.OrdinalIgnoreCase))
+                                || keyValue.Key.Contains("secret", StringComparison.OrdinalIgnoreCase)
+                                || value.Contains("password", StringComparison.OrdinalIgnoreCase)
+                                || value.Contains("pwd", StringComparison.OrdinalIgnoreCase))
                                 value = $"****** <hidden {value.Length} characters>";
                         sw.WriteLine(keyValue.Key + " = " + value);
                     }
