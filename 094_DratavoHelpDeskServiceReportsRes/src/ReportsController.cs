@@ -143,6 +143,11 @@ namespace Dratavo.HelpDesk.Service.Reports.RestApi.Controllers
                 return true;
             }
 
+            if (report.ProfileId is null)
+            {
+                return false;
+            }
+
             if (report.ProfileTypeId == ProfileType.DevicePool)
             {
                 if(report.ProfileId == -1)
@@ -174,6 +179,11 @@ namespace Dratavo.HelpDesk.Service.Reports.RestApi.Controllers
             if (isAdmin)
             {
                 return true;
+            }
+
+            if (report.ProfileId is null)
+            {
+                return false;
             }
 
             if(report.ProfileTypeId == ProfileType.DevicePool)

@@ -244,11 +244,12 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
         /// View-or-full check. A system admin skips every lookup. A pool report with ProfileId -1
         /// is judged by the general AccessPools right instead of a per-pool feature. Any
         /// ProfileTypeId other than Pool or Lockdown, including null, is checked against the
-        /// Profile resource. That path needs a ProfileId value, or reading ProfileId.Value throws.
+        /// Profile resource. Without a ProfileId a non-admin is not allowed.
         /// </summary>
         private async Task<bool> IsAllowed(ProfileType? ProfileTypeId, int? ProfileId, bool isSystemAdmin)
         {
             if (isSystemAdmin) return true;
+            if (ProfileId is null) return false;
             if (ProfileTypeId == Dratavo.DorriRo.Service.Contracts.Insight.ProfileType.Pool)
             {
                 if (ProfileId == -1)
@@ -326,6 +327,10 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
             if (await m_accessControlService.IsUserSystemAdmin(User.Identity))
             {
                 return true;
+            }
+            if (report.ProfileId is null)
+            {
+                return false;
             }
             if (report.ProfileTypeId == Dratavo.DorriRo.Service.Contracts.Insight.ProfileType.Pool)
             {
