@@ -768,7 +768,7 @@ namespace Dratavo.Mellerex.SupportRequestService.Implementation.Services
             catch (Exception e)
             {
                 _logger.LogError(e, "Error while filtering connection");
-                return true;
+                return false;
             }
         }
 
