@@ -300,7 +300,7 @@ internal class CiscoAdapter : ILocationDataAdapterInternal, ICiscoAdapter
             responseMessage.EnsureSuccessStatusCode();
             return responseMessage.Content;
         }
-        catch (TaskCanceledException exception)
+        catch (TaskCanceledException exception) when (!cancellationToken.IsCancellationRequested)
         {
             throw CiscoSpacesBusinessLogicException.Timeout(exception);
         }
