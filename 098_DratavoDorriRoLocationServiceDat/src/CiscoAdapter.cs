@@ -292,10 +292,9 @@ internal class CiscoAdapter(
 			httpResponseMessage.EnsureSuccessStatusCode();
 			return httpResponseMessage.Content;
 		}
-		catch (TaskCanceledException ex)
+		catch (TaskCanceledException ex) when (!cancellationToken.IsCancellationRequested)
 		{
-			// Any TaskCanceledException, including one caused by the caller's token, is reported
-			// as a timeout.
+			// A TaskCanceledException not caused by the caller's token is reported as a timeout.
 			throw CiscoSpacesBusinessLogicException.Timeout(ex);
 		}
 		catch (HttpRequestException httpRequestException)
@@ -313,8 +312,8 @@ internal class CiscoAdapter(
 			}
 
 			// Requests that fail before any response have no status code, so host-resolution
-			// failures are recognized only by their message text.
-			if (httpRequestException.Message.Contains("No such host is known"))
+			// failures are recognized by their error kind or their message text.
+			if (httpRequestException.HttpRequestError == HttpRequestError.NameResolutionError || httpRequestException.Message.Contains("No such host is known"))
 			{
 				throw CiscoSpacesBusinessLogicException.HostNotFound(httpRequestException);
 			}
