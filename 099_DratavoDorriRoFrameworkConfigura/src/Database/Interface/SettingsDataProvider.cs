@@ -45,9 +45,9 @@ namespace Dratavo.DorriRo.Framework.Configuration.Database.Interface
                     if (intValue != null)
                         command.Parameters.Add(new SqlParameter("@intValue", intValue.Value) { SqlDbType = SqlDbType.Int });
                     else
-                        command.Parameters.Add(new SqlParameter("@intValue", null) { SqlDbType = SqlDbType.Int });
+                        command.Parameters.Add(new SqlParameter("@intValue", DBNull.Value) { SqlDbType = SqlDbType.Int });
 
-                    command.Parameters.Add(new SqlParameter("@strValue", strValue) { SqlDbType = SqlDbType.NVarChar });
+                    command.Parameters.Add(new SqlParameter("@strValue", ToDbNull(strValue)) { SqlDbType = SqlDbType.NVarChar });
 
                     command.ExecuteNonQuery();
                 }
