@@ -77,7 +77,15 @@ namespace Dratavo.DorriRo.Framework.Configuration.DirectoryAccessor
                 var directoryAccessor = Dratavo.DorriRo.Framework.Core.DirectoryAccessor.AccessDirectory(storageFolder, userName, password, shouldThrowOnFailure);
 
                 // perform a basic directory access test
-                TestDirectoryAccess(storageFolder);
+                try
+                {
+                    TestDirectoryAccess(storageFolder);
+                }
+                catch
+                {
+                    directoryAccessor?.Dispose();
+                    throw;
+                }
 
                 return directoryAccessor;
             }
