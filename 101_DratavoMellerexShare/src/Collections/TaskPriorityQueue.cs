@@ -16,7 +16,7 @@ namespace Dratavo.Mellerex.Share.Collections
             {
                 for (int i = 0; i < Environment.ProcessorCount; i++)
                 {
-                    _ = Task.Run(() => StartQueueProcessorAsync());
+                    _ = Task.Run(() => StartQueueProcessorAsync(_cancellationTokenSource.Token));
                 }
             }
             else

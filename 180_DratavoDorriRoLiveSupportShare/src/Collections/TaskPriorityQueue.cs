@@ -14,11 +14,9 @@ public class TaskPriorityQueue : IDisposable, IAsyncDisposable
     {
         if (allowConcurrentExecution)
         {
-            // Concurrent workers get no token, so cancelling never stops their loop; they end only
-            // when the dequeue call throws after disposal.
             for (var i = 0; i < Environment.ProcessorCount; i++)
             {
-                _ = Task.Run(() => DequeueAndExecuteTaskAsync());
+                _ = Task.Run(() => DequeueAndExecuteTaskAsync(_cancellationTokenSource.Token));
             }
         }
         else
