@@ -29,14 +29,15 @@ namespace Dratavo.Mellerex.Share.Model.UniversalMessages.Helpers
 
         public static void RegisterAssigners()
         {
-            _contentAssignerByType = new ConcurrentDictionary<Type, IContentAssigner>();
+            var contentAssignerByType = new ConcurrentDictionary<Type, IContentAssigner>();
             var requestTypes = typeof(RequestBody).Assembly.GetTypes().Where(type => type.IsClass && type.IsSubclassOf(typeof(RequestBody)));
             foreach (var requestType in requestTypes)
             {
                 var assignerType = typeof(ContentAssigner<>).MakeGenericType(requestType);
                 var contentAssigner = Activator.CreateInstance(assignerType) as IContentAssigner;
-                _contentAssignerByType.TryAdd(requestType, contentAssigner);
+                contentAssignerByType.TryAdd(requestType, contentAssigner);
             }
+            _contentAssignerByType = contentAssignerByType;
         }
     }
 }

@@ -26,15 +26,16 @@ public static class UnifiedMessageAssigner
 
     public static void RegisterAssigners()
     {
-        // Swaps in a new dictionary, so callers that already hold the old one keep reading it.
-        contentAssigners = new ConcurrentDictionary<Type, IContentAssigner>();
+        // Fills a new dictionary and then swaps it in, so no caller reads it half filled.
+        var assigners = new ConcurrentDictionary<Type, IContentAssigner>();
         var bodyTypes = typeof(RequestBody).Assembly.GetTypes()
             .Where(type => type.IsClass && type.IsSubclassOf(typeof(RequestBody)));
         foreach (var bodyType in bodyTypes)
         {
             var logic = Activator.CreateInstance(
                 typeof(ContentAssigner<>).MakeGenericType(bodyType)) as IContentAssigner;
-            contentAssigners.TryAdd(bodyType, logic);
+            assigners.TryAdd(bodyType, logic);
         }
+        contentAssigners = assigners;
     }
 }
