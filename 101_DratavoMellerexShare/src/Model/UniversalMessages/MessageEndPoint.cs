@@ -51,7 +51,7 @@ namespace Dratavo.Mellerex.Share.Model.UniversalMessages
 
         public override int GetHashCode()
         {
-            var str = this.Server + this.UserId.ToString() + this.ConnectionId.ToString();
+            var str = this.UserId.ToString() + this.ConnectionId.ToString();
             return str.GetHashCode();
         }
 

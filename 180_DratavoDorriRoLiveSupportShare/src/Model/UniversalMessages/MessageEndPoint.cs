@@ -62,8 +62,7 @@ public class MessageEndPoint
         }
 
         var other = obj as MessageEndPoint;
-        // An empty server on either side matches any server, so ids alone decide. Such endpoints
-        // can compare equal yet hash differently, which matters for dictionary and set use.
+        // An empty server on either side matches any server, so ids alone decide.
         if ((string.IsNullOrEmpty(Server) || string.IsNullOrEmpty(other.Server) || Server == other.Server)
             && UserId == other.UserId
             && ConnectionId == other.ConnectionId)
@@ -76,8 +75,9 @@ public class MessageEndPoint
 
     public override int GetHashCode()
     {
-        // A null Guid? gives an empty string, so a null id and a missing id hash the same.
-        return (Server + UserId.ToString() + ConnectionId.ToString()).GetHashCode();
+        // A null Guid? gives an empty string, so a null id and a missing id hash the same. The
+        // server is left out, as Equals lets an empty server match any server.
+        return (UserId.ToString() + ConnectionId.ToString()).GetHashCode();
     }
 
     public override string ToString()
