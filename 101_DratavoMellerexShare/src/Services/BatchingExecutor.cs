@@ -20,7 +20,7 @@ namespace Dratavo.Mellerex.Share.Services
         private readonly int _batchMaxLimit;
         protected int RemainingTaskCount => _tasks.Reader.Count;
         private readonly string _connectionString;
-        private static bool _keepSqlConnection;
+        private readonly bool _keepSqlConnection;
 
         private SqlConnection _connection;
 

@@ -16,11 +16,7 @@ public abstract class BatchingExecutor<TReq, TRes>
     private readonly TimeSpan _executionInterval;
     private readonly int _batchMaxLimit;
     private readonly string _connectionString;
-    /// <summary>
-    /// Static, so the most recently constructed executor sets this flag for every executor in the
-    /// process.
-    /// </summary>
-    private static bool _keepSqlConnection = false;
+    private readonly bool _keepSqlConnection;
 
     private readonly Channel<(TReq Request, TaskCompletionSource<TRes> ResultSource)>
         _tasks = Channel.CreateUnbounded<(TReq Request, TaskCompletionSource<TRes> ResultSource)>();
