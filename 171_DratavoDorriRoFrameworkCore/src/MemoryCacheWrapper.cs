@@ -23,6 +23,11 @@ namespace Dratavo.DorriRo.Framework.Core
         private readonly System.Collections.Concurrent.ConcurrentDictionary<string, SemaphoreSlim> semaphores = new System.Collections.Concurrent.ConcurrentDictionary<string, SemaphoreSlim>();
 
         /// <summary>
+        /// The number of callers that hold or wait on each key's semaphore
+        /// </summary>
+        private readonly Dictionary<string, int> semaphoreUsers = new Dictionary<string, int>();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="MemoryCacheWrapper"/> class.
         /// </summary>
         /// <param name="memoryCache">The memory cache.</param>
@@ -63,9 +68,7 @@ namespace Dratavo.DorriRo.Framework.Core
             }
             finally
             {
-                // The semaphore is dropped from the dictionary on every release, so a later caller
-                // for the same key can get a fresh semaphore while another still holds the old
-                // one.
+                // The semaphore is dropped from the dictionary once no caller holds or waits on it.
                 this.ReleaseSemaphore(key, semaphore);
             }
         }
@@ -156,10 +159,16 @@ namespace Dratavo.DorriRo.Framework.Core
         /// <param name="key">The key of the cached item to remove.</param>
         public void Remove(string key)
         {
-            // The cache entry goes first; removing the semaphore does not stop a call already
-            // holding it.
+            // The cache entry goes first; the semaphore goes only while no caller holds or waits
+            // on it.
             this.memoryCache.Remove(key);
-            this.semaphores.TryRemove(key, out _);
+            lock (this.semaphoreUsers)
+            {
+                if (!this.semaphoreUsers.ContainsKey(key))
+                {
+                    this.semaphores.TryRemove(key, out _);
+                }
+            }
         }
         /// <summary>
         /// Gets the Semaphore for key.
@@ -169,11 +178,16 @@ namespace Dratavo.DorriRo.Framework.Core
         private SemaphoreSlim GetSemaphore(string key)
         {
             // Each key's semaphore allows one holder at a time.
-            return this.semaphores.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+            lock (this.semaphoreUsers)
+            {
+                this.semaphoreUsers.TryGetValue(key, out var users);
+                this.semaphoreUsers[key] = users + 1;
+                return this.semaphores.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+            }
         }
 
         /// <summary>
-        /// Releases the semaphore and removes it from the semaphore dictionary.
+        /// Releases the semaphore and removes it from the semaphore dictionary once no caller uses it.
         /// </summary>
         /// <param name="key">The key.</param>
         /// <param name="semaphor">The semaphore to clean up.</param>
@@ -181,7 +195,19 @@ namespace Dratavo.DorriRo.Framework.Core
         {
             // Release comes before removal so the current holder's semaphore is never left taken.
             semaphor.Release();
-            this.semaphores.TryRemove(key, out _);
+            lock (this.semaphoreUsers)
+            {
+                var users = this.semaphoreUsers[key] - 1;
+                if (users == 0)
+                {
+                    this.semaphoreUsers.Remove(key);
+                    this.semaphores.TryRemove(key, out _);
+                }
+                else
+                {
+                    this.semaphoreUsers[key] = users;
+                }
+            }
         }
     }
 }

@@ -12,6 +12,7 @@ namespace Dratavo.Mellerex.Share.Services
     {
         private readonly IMemoryCache _memoryCache;
         private readonly ConcurrentDictionary<string, SemaphoreSlim> _semaphores = new ConcurrentDictionary<string, SemaphoreSlim>();
+        private readonly Dictionary<string, int> _semaphoreUsers = new Dictionary<string, int>();
 
         public MemoryCacheWrapper(IMemoryCache memoryCache)
         {
@@ -75,20 +76,41 @@ namespace Dratavo.Mellerex.Share.Services
         public void Remove(string key)
         {
             _memoryCache.Remove(key);
-            _semaphores.TryRemove(key, out _);
+            lock (_semaphoreUsers)
+            {
+                if (!_semaphoreUsers.ContainsKey(key))
+                    _semaphores.TryRemove(key, out _);
+            }
         }
 
         private SemaphoreSlim GetSemaphore(string key)
         {
             // Get or create a semaphore for the key
-            return _semaphores.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+            lock (_semaphoreUsers)
+            {
+                _semaphoreUsers.TryGetValue(key, out var users);
+                _semaphoreUsers[key] = users + 1;
+                return _semaphores.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+            }
         }
 
         private void ReleaseAndRemove(string key, SemaphoreSlim semaphore)
         {
             semaphore.Release();
-            // Remove the semaphore from the dictionary
-            _semaphores.TryRemove(key, out _);
+            // Remove the semaphore from the dictionary once no caller uses it
+            lock (_semaphoreUsers)
+            {
+                var users = _semaphoreUsers[key] - 1;
+                if (users == 0)
+                {
+                    _semaphoreUsers.Remove(key);
+                    _semaphores.TryRemove(key, out _);
+                }
+                else
+                {
+                    _semaphoreUsers[key] = users;
+                }
+            }
         }
 
     }
