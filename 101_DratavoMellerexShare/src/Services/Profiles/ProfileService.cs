@@ -23,7 +23,7 @@ public class ProfileService<T> : IProfileService<T>
     private readonly ISignalingMessageService _signalingMessageService;
     private readonly ILogger<ProfileService<T>> _logger;
 
-    private const string ProfileTypeName = nameof(T);
+    private static readonly string ProfileTypeName = typeof(T).Name;
 
     public ProfileService(IProfileRepository<T> repository, ISignalingMessageService signalingMessageService, ILogger<ProfileService<T>> logger)
     {
