@@ -18,8 +18,9 @@ namespace Dratavo.Mellerex.Share.Utils.Json
 
         public static bool TryDeserialize<T>(string jsonMessage, out T deserializedObject)
         {
-            deserializedObject = TryExec(() => Deserialize<T>(jsonMessage));
-            return deserializedObject != null;
+            var succeeded = false;
+            deserializedObject = TryExec(() => { var result = Deserialize<T>(jsonMessage); succeeded = true; return result; });
+            return succeeded && deserializedObject != null;
         }
 
         public static bool TryDeserialize(string jsonMessage, Type returnType, out object deserializedObject)

@@ -15,13 +15,14 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.Json
                                                                 };
 
         /// <summary>
-        /// Returns false both when parsing throws and when the input is null or empty, since either
-        /// leaves the result at its default.
+        /// Returns false when parsing throws, and when the result is null, as it is for null or
+        /// empty input with a reference type.
         /// </summary>
         public static bool TryDeserialize<T>(string jsonMessage, out T deserializedObject)
         {
-            deserializedObject = Execute(() => Deserialize<T>(jsonMessage));
-            return deserializedObject != null;
+            var succeeded = false;
+            deserializedObject = Execute(() => { var result = Deserialize<T>(jsonMessage); succeeded = true; return result; });
+            return succeeded && deserializedObject != null;
         }
 
         public static bool TryDeserialize(string jsonMessage, Type returnType, out object deserializedObject)
