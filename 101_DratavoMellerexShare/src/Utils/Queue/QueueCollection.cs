@@ -20,6 +20,7 @@ public class QueueCollection : IDisposable
     public async Task<T> QueueActionAsync<T>(Func<Task<T>> action)
     {
         var onFinished = new TaskCompletionSource<T>();
+        using var registration = _cancellationTokenSource.Token.Register(() => onFinished.TrySetCanceled());
         _tasks.Enqueue(async () =>
         {
             try
@@ -41,6 +42,7 @@ public class QueueCollection : IDisposable
     public async Task QueueActionAsync(Func<Task> action)
     {
         var onFinished = new TaskCompletionSource<object>();
+        using var registration = _cancellationTokenSource.Token.Register(() => onFinished.TrySetCanceled());
         _tasks.Enqueue(async () =>
         {
             try
@@ -63,6 +65,7 @@ public class QueueCollection : IDisposable
     public async Task<T> QueueActionAsync<T>(Func<T> action)
     {
         var onFinished = new TaskCompletionSource<T>();
+        using var registration = _cancellationTokenSource.Token.Register(() => onFinished.TrySetCanceled());
         _tasks.Enqueue(() =>
         {
             try
@@ -94,6 +97,7 @@ public class QueueCollection : IDisposable
     public async Task QueueActionAsync(Action action)
     {
         var onFinished = new TaskCompletionSource<bool>();
+        using var registration = _cancellationTokenSource.Token.Register(() => onFinished.TrySetCanceled());
         _tasks.Enqueue(() =>
         {
             try

@@ -38,6 +38,7 @@ public class QueueCollection : IDisposable
     public async Task<T> QueueActionAsync<T>(Func<Task<T>> action)
     {
         TaskCompletionSource<T> onFinished = new ();
+        using var registration = _disposed.Token.Register(() => onFinished.TrySetCanceled());
         
         _mTaskQueue.Enqueue(async () =>
         {
@@ -60,6 +61,7 @@ public class QueueCollection : IDisposable
     public async Task QueueActionAsync(Func<Task> action)
     {
         TaskCompletionSource<object> onFinished = new ();
+        using var registration = _disposed.Token.Register(() => onFinished.TrySetCanceled());
         
         _mTaskQueue.Enqueue(async () =>
         {
@@ -82,6 +84,7 @@ public class QueueCollection : IDisposable
     public async Task<T> QueueActionAsync<T>(Func<T> action)
     {
         TaskCompletionSource<T> onFinished = new ();
+        using var registration = _disposed.Token.Register(() => onFinished.TrySetCanceled());
         
         // The wrapper returns the already-settled task, so the loop's await finishes at once.
         _mTaskQueue.Enqueue(() =>
@@ -116,6 +119,7 @@ public class QueueCollection : IDisposable
     public async Task QueueActionAsync(Action action)
     {
         TaskCompletionSource<bool> onFinished = new ();
+        using var registration = _disposed.Token.Register(() => onFinished.TrySetCanceled());
         
         _mTaskQueue.Enqueue(() =>
         {
@@ -140,8 +144,8 @@ public class QueueCollection : IDisposable
         _logger.LogDebug("Initializing thread for running queue collection");
         Task.Run(async () =>
         {
-            // Items still queued when cancellation is requested are never run, and their callers'
-            // tasks never complete.
+            // Items still queued when cancellation is requested are never run; their callers'
+            // tasks are cancelled.
             while (!_disposed.IsCancellationRequested)
             {
                 Func<Task> task;
