@@ -13,8 +13,14 @@ public class ObservableHelper
 
     public IObservable<T> CreateObservable<T>(string payloadName)
     {
+        if (_subjectCollection.TryGetValue(payloadName, out var existing)
+            && existing is Subject<T> existingSubject)
+        {
+            return existingSubject;
+        }
+
         var subject = new Subject<T>();
-        _subjectCollection.Add(payloadName, subject);
+        _subjectCollection[payloadName] = subject;
 
         return subject;
     }

@@ -20,10 +20,13 @@ public class ObservableHelper
     
     public IObservable<T> CreateObservable<T>(string payloadName)
     {
+        if (_mCache.TryGetValue(payloadName, out var existing) && existing is Subject<T> existingSubject)
+        {
+            return existingSubject;
+        }
+
         Subject<T> subject = new ();
-        // Add throws on a duplicate name, so a second observable for the same type needs a
-        // different name.
-        _mCache.Add(payloadName, subject);
+        _mCache[payloadName] = subject;
         return subject;
     }
 
