@@ -16,7 +16,7 @@ public static class ClientCertificateValidator // even you can use it in client 
             return true;
         }
 
-        if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0 && chain != null && chain.ChainStatus != null)
+        if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && chain != null && chain.ChainStatus != null)
         {
             foreach (var status in chain.ChainStatus)
             {
