@@ -356,7 +356,7 @@ public static class UnifiedMessageContentRegistrar
             { "SR_RESOLVE", new ContentRegistrationMetadata { BodyType = typeof(SupportRequestResolveRequest), ValidTypesFlag = MessageType.Request, Options = MetadataOptions.None } },
             { "SR_GET_ACTIVE_BY_ROOMS", new ContentRegistrationMetadata { BodyType = typeof(SupportRequestGetActiveByRoomRequest), ValidTypesFlag = MessageType.Request, Options = MetadataOptions.None } },
             
-            { "SR_DASH_USUB", new ContentRegistrationMetadata { BodyType = typeof(ContentLessMessage), ValidTypesFlag = MessageType.Response, Options = MetadataOptions.RequestContentLess | MetadataOptions.ResponseContentLess } },
+            { "SR_DASH_USUB", new ContentRegistrationMetadata { BodyType = typeof(ContentLessMessage), ValidTypesFlag = MessageType.Request | MessageType.Response, Options = MetadataOptions.RequestContentLess | MetadataOptions.ResponseContentLess } },
             { "SR_DASH_SUB", new ContentRegistrationMetadata { BodyType = typeof(SupportRequestSubscribeRequest), ValidTypesFlag = MessageType.Request, Options = MetadataOptions.None } },
             { "SR_DASH_FETCH", new ContentRegistrationMetadata { BodyType = typeof(ContentLessMessage), ValidTypesFlag = MessageType.Request, Options = MetadataOptions.RequestContentLess } },
             { "SR_GET", new ContentRegistrationMetadata { BodyType = typeof(ContentLessMessage), ValidTypesFlag = MessageType.Request, Options = MetadataOptions.RequestContentLess } },

@@ -751,7 +751,7 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages
                     "SR_DASH_USUB", new ContentRegistrationMetadata
                     {
                         BodyType = typeof(ContentLessMessage),
-                        ValidTypesFlag = MessageType.Response,
+                        ValidTypesFlag = MessageType.Request | MessageType.Response,
                         Options = MetadataOptions.RequestContentLess | MetadataOptions.ResponseContentLess
                     }
                 },
