@@ -481,17 +481,28 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
 
         public async Task ProcessStreamFrame(StreamFrameMessage streamFrame)
         {
-            await Task.WhenAll(m_streamFrameListeners.Select(l => l.ProcessStreamFrame(streamFrame)));
+            IStreamFrameListener[] listeners;
+            lock (m_streamFrameListeners)
+            {
+                listeners = m_streamFrameListeners.ToArray();
+            }
+            await Task.WhenAll(listeners.Select(l => l.ProcessStreamFrame(streamFrame)));
         }
 
         public void RegisterFrameListener(IStreamFrameListener streamFrameListener)
         {
-            m_streamFrameListeners.Add(streamFrameListener);
+            lock (m_streamFrameListeners)
+            {
+                m_streamFrameListeners.Add(streamFrameListener);
+            }
         }
 
         public void UnregisterFrameListener(IStreamFrameListener streamFrameListener)
         {
-            m_streamFrameListeners.Remove(streamFrameListener);
+            lock (m_streamFrameListeners)
+            {
+                m_streamFrameListeners.Remove(streamFrameListener);
+            }
         }
     }
 }
