@@ -21,9 +21,8 @@ namespace Dratavo.DorriRo.Framework.Security
             {
                 throw new ArgumentNullException(nameof(content));
             }
-            // Only ASCII is used, so any character outside ASCII becomes '?' before encoding and
-            // cannot be recovered by decoding.
-            return Encode(Encoding.ASCII.GetBytes(content));
+            // UTF-8 is used, so any character in the string can be recovered by decoding.
+            return Encode(Encoding.UTF8.GetBytes(content));
         }
 
         /// <summary>
@@ -59,7 +58,7 @@ namespace Dratavo.DorriRo.Framework.Security
             {
                 throw new ArgumentNullException(nameof(content));
             }
-            return UrlEncode(Encoding.ASCII.GetBytes(content));
+            return UrlEncode(Encoding.UTF8.GetBytes(content));
         }
 
         /// <summary>
