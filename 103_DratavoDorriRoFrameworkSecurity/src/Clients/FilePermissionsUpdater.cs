@@ -55,8 +55,11 @@ namespace Dratavo.DorriRo.Framework.Security.Clients
             // rules remain.
             if (!DirectoryAccessor.IsNetworkShare(filePath))
             {
-                var userIdentity = WindowsIdentity.GetCurrent().User ?? throw new InvalidOperationException();
-                fileSecurity.AddAccessRule(new FileSystemAccessRule(userIdentity, fileAccess, AccessControlType.Allow));
+                using (var currentIdentity = WindowsIdentity.GetCurrent())
+                {
+                    var userIdentity = currentIdentity.User ?? throw new InvalidOperationException();
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(userIdentity, fileAccess, AccessControlType.Allow));
+                }
             }
             fileSecurity.SetAccessRuleProtection(true, false);
             fileInfo.SetAccessControl(fileSecurity);
