@@ -189,10 +189,10 @@ namespace Dratavo.DorriRo.Framework.Security.Extensions
                 throw new ArgumentException("Identity must be a ClaimsIdentity to use this extension method");
             }
 
-            // Only the first role claim is checked, so a WorkflowService role listed after another
-            // role is not detected.
+            // Every role claim is checked, so a WorkflowService role listed after another
+            // role is detected.
             var role = (from c in claimsIdentity.Claims
-                    where c.Type == ClaimTypes.Role
+                    where c.Type == ClaimTypes.Role && c.Value == "WorkflowService"
                     select c)
                 .FirstOrDefault()?
                 .Value;

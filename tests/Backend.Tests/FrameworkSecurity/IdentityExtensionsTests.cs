@@ -28,5 +28,17 @@ namespace Backend.Tests.FrameworkSecurity
             Assert.False(plain.IsSystemAdministrator());
             Assert.False(plain.IsWorkflowService());
         }
+
+        [Fact]
+        public void IsWorkflowService_FindsTheRoleAfterAnotherRole()
+        {
+            var identity = new ClaimsIdentity(new[]
+            {
+                new Claim(ClaimTypes.Role, "AccessIM"),
+                new Claim(ClaimTypes.Role, "WorkflowService")
+            }, "XSAuth");
+
+            Assert.True(identity.IsWorkflowService());
+        }
     }
 }
