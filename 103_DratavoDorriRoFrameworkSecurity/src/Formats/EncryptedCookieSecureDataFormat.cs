@@ -46,10 +46,17 @@ namespace Dratavo.DorriRo.Framework.Security.Formats
 
         public AuthenticationTicket Unprotect(string protectedText, string purpose)
         {
-            var serializer = new TicketSerializer();
-            var byteArray = Convert.FromBase64String(protectedText);
-            var plainText = _authKey.Decrypt(byteArray);
-            return serializer.Deserialize(plainText); 
+            try
+            {
+                var serializer = new TicketSerializer();
+                var byteArray = Convert.FromBase64String(protectedText);
+                var plainText = _authKey.Decrypt(byteArray);
+                return serializer.Deserialize(plainText);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
     }
 }

@@ -35,6 +35,15 @@ namespace Backend.Tests.FrameworkSecurity
         }
 
         [Fact]
+        public void CookieFormat_AnswersNoTicketForACookieOfAnotherKey()
+        {
+            var otherKeys = EncryptionManager.CreateFromString(EncryptionManager.GenerateNewKeyData());
+            var cookie = new EncryptedCookieSecureDataFormat(otherKeys).Protect(Ticket("client"));
+
+            Assert.Null(new EncryptedCookieSecureDataFormat(Keys).Unprotect(cookie, null));
+        }
+
+        [Fact]
         public void JwtFormat_RoundTripsTheClaimsAndRefusesAnotherSigningKey()
         {
             var audience = new JwtAudience { ClientId = "client", Issuer = "https://issuer.local" };
