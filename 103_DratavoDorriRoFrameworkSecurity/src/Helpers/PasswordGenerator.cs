@@ -126,17 +126,19 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
                 return null;
             }
 
-            RandomNumberGenerator rnd = RandomNumberGenerator.Create();
-            StringBuilder tokenBuilder = new StringBuilder(length);
-
-            for (int i = 0; i < length; i++)
+            using (RandomNumberGenerator rnd = RandomNumberGenerator.Create())
             {
-                // The modulo in getRandomInt slightly favours the lower indexes when the alphabet
-                // size does not divide the random range.
-                tokenBuilder.Append(symbols[getRandomInt(rnd, symbols.Length)]);
-            }
+                StringBuilder tokenBuilder = new StringBuilder(length);
 
-            return tokenBuilder.ToString();
+                for (int i = 0; i < length; i++)
+                {
+                    // The modulo in getRandomInt slightly favours the lower indexes when the alphabet
+                    // size does not divide the random range.
+                    tokenBuilder.Append(symbols[getRandomInt(rnd, symbols.Length)]);
+                }
+
+                return tokenBuilder.ToString();
+            }
         }
 
         private static int getRandomInt(RandomNumberGenerator rnd, int maxValue)
@@ -151,7 +153,7 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
             {
                 // For example, with 62 symbols a random value of -130 becomes 130, and 130 % 62 =
                 // 6.
-                return absoluteValue(getRandomInt(rnd)) % interval + minValue;
+                return (int)(Math.Abs((long)getRandomInt(rnd)) % interval) + minValue;
             }
 
             return 0;
