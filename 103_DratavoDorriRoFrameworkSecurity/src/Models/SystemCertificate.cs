@@ -76,9 +76,14 @@ namespace Dratavo.DorriRo.Framework.Security.Models
                     {
                         // Input stream is longer than the declared length of the decrypted stream so get the current data only before returning the stuff.
                         var decryptedData = new byte[keyData.Length - sdpAlgIdDataKey3Des * 4];
-                        // A single Read call may return fewer bytes than the buffer holds, and
-                        // only that count is copied into the result.
-                        var length = decrypt.Read(decryptedData, 0, keyData.Length - sdpAlgIdDataKey3Des * 4);
+                        // A single Read call may return fewer bytes than the buffer holds, so
+                        // reading continues until the stream returns 0.
+                        var length = 0;
+                        int currRead;
+                        while ((currRead = decrypt.Read(decryptedData, length, decryptedData.Length - length)) > 0)
+                        {
+                            length += currRead;
+                        }
                         // The result is the header plus the decrypted bytes. For example, a
                         // 40-byte input that decrypts to 24 bytes gives 8 + 24 = 32 bytes.
                         var resultKeyData = new byte[length + sdpAlgIdDataKey3Des * 4];
@@ -101,59 +106,62 @@ namespace Dratavo.DorriRo.Framework.Security.Models
         {
             // An unknown algorithm id throws a CryptographicException before the data is read at
             // all.
-            var algorithm = ResolveSDPDecryptionSymmetricAlgorithm(algId);
-            // Layout: byte 1 is the IV length, byte 2 the cipher mode, byte 3 the padding mode,
-            // then the IV, then the ciphertext. Byte 0 is not read.
-            var iv = data[1];
-            var mode = data[2];
-            var padding = data[3];
-
-            // For a 52-byte blob with a 16-byte IV, this gives 52 - 4 - 16 = 32 bytes of
-            // ciphertext.
-            var realDataLength = data.Length - 4 - iv;
-
-            var initVector = new byte[iv];
-            var realData = new byte[realDataLength];
-
-            Array.Copy(data, sourceIndex: 4, initVector, destinationIndex: 0, initVector.Length);
-            Array.Copy(data, sourceIndex: 4 + initVector.Length, realData, destinationIndex: 0, realDataLength);
-
-            // The mode and padding bytes are cast straight to the CipherMode and PaddingMode
-            // enums.
-            algorithm.Mode = (CipherMode)mode;
-            algorithm.Padding = (PaddingMode)padding;
-            algorithm.Key = key;
-            algorithm.IV = initVector;
-
-            var realDataStream = new MemoryStream(realData);
-            var cryptoTransform = algorithm.CreateDecryptor(key, initVector);
-            var cryptoStream = new CryptoStream(realDataStream, cryptoTransform, CryptoStreamMode.Read);
-
-            var decryptedData = new byte[realData.Length];
-            var read = 0;
-            // Keep reading until the stream returns 0, because a single Read can return only part
-            // of the data.
-            while (true)
+            using (var algorithm = ResolveSDPDecryptionSymmetricAlgorithm(algId))
             {
-                var currRead = cryptoStream.Read(decryptedData, read, decryptedData.Length - read);
-                if (currRead <= 0)
+                // Layout: byte 1 is the IV length, byte 2 the cipher mode, byte 3 the padding mode,
+                // then the IV, then the ciphertext. Byte 0 is not read.
+                var iv = data[1];
+                var mode = data[2];
+                var padding = data[3];
+
+                // For a 52-byte blob with a 16-byte IV, this gives 52 - 4 - 16 = 32 bytes of
+                // ciphertext.
+                var realDataLength = data.Length - 4 - iv;
+
+                var initVector = new byte[iv];
+                var realData = new byte[realDataLength];
+
+                Array.Copy(data, sourceIndex: 4, initVector, destinationIndex: 0, initVector.Length);
+                Array.Copy(data, sourceIndex: 4 + initVector.Length, realData, destinationIndex: 0, realDataLength);
+
+                // The mode and padding bytes are cast straight to the CipherMode and PaddingMode
+                // enums.
+                algorithm.Mode = (CipherMode)mode;
+                algorithm.Padding = (PaddingMode)padding;
+                algorithm.Key = key;
+                algorithm.IV = initVector;
+
+                using (var realDataStream = new MemoryStream(realData))
+                using (var cryptoTransform = algorithm.CreateDecryptor(key, initVector))
+                using (var cryptoStream = new CryptoStream(realDataStream, cryptoTransform, CryptoStreamMode.Read))
                 {
-                    break;
+                    var decryptedData = new byte[realData.Length];
+                    var read = 0;
+                    // Keep reading until the stream returns 0, because a single Read can return only part
+                    // of the data.
+                    while (true)
+                    {
+                        var currRead = cryptoStream.Read(decryptedData, read, decryptedData.Length - read);
+                        if (currRead <= 0)
+                        {
+                            break;
+                        }
+
+                        read += currRead;
+                    }
+
+                    // Padding removal makes the plaintext shorter than the ciphertext, so the buffer is
+                    // trimmed to the bytes actually read.
+                    if (read < decryptedData.Length)
+                    {
+                        var resultData = new byte[read];
+                        Array.Copy(decryptedData, resultData, read);
+                        decryptedData = resultData;
+                    }
+
+                    return decryptedData;
                 }
-
-                read += currRead;
             }
-
-            // Padding removal makes the plaintext shorter than the ciphertext, so the buffer is
-            // trimmed to the bytes actually read.
-            if (read < decryptedData.Length)
-            {
-                var resultData = new byte[read];
-                Array.Copy(decryptedData, resultData, read);
-                decryptedData = resultData;
-            }
-
-            return decryptedData;
         }
 
         /// <summary>
