@@ -140,7 +140,8 @@ namespace Dratavo.DorriRo.Framework.Security
                 // Only PathBase and the query string are kept as the return URL; Path is dropped.
                 var uriBuilder = new UriBuilder(context.Context.Request.Scheme, context.Context.Request.Host.Host, context.Context.Request.Host.Port.GetValueOrDefault(443))
                 {
-                    Path = $"{context.Context.Request.PathBase}{context.Context.Request.QueryString}"
+                    Path = $"{context.Context.Request.PathBase}",
+                    Query = context.Context.Request.QueryString.Value?.TrimStart('?')
                 };
                 context.Context.Response.Redirect(GetXbrLoginRedirect(context.Context, ConfigurationManager.Default.GetSection<OAuthConfigSection>("oAuthConfig").ValraNixClient, uriBuilder.ToString()));
                 return true;
@@ -174,7 +175,8 @@ namespace Dratavo.DorriRo.Framework.Security
             }
             var uri = new UriBuilder(context.Request.Scheme, context.Request.Host.Host, context.Request.Host.Port.GetValueOrDefault(443))
             {
-                Path = $"{context.Request.PathBase.Value}{context.Request.Path.Value}{context.Request.QueryString}"
+                Path = $"{context.Request.PathBase.Value}{context.Request.Path.Value}",
+                Query = context.Request.QueryString.Value?.TrimStart('?')
             };
             string redirectUri = GetXbrLoginRedirect(context.HttpContext, ConfigurationManager.Default.GetSection<OAuthConfigSection>("oAuthConfig").ValraNixClient, returnUrl: uri.ToString());
 

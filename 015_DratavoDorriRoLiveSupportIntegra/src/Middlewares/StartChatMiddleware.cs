@@ -56,7 +56,8 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Middlewares
                 {
                     var redirectUri = new UriBuilder(context.Request.Scheme, context.Request.Host.Value)
                     {
-                        Path = $"{"/sotixsight"}/chat{context.Request.Path.Value}{context.Request.QueryString}"
+                        Path = $"{"/sotixsight"}/chat{context.Request.Path.Value}",
+                        Query = context.Request.QueryString.Value?.TrimStart('?')
                     };
 
                     var uri = loginService.GetXbrLoginRedirect(context, redirectUri.ToString());

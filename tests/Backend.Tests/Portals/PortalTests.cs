@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -97,6 +100,18 @@ namespace Backend.Tests.Portals
             var result = JsonConvert.DeserializeObject<HealthCheckResult>(await host.GetTestServer().CreateClient().GetStringAsync("/healthcheck"));
 
             Assert.Equal(HealthStatus.Healthy, result.Status);
+        }
+
+        [Fact]
+        public async Task Portal_SendsAnUnauthenticatedPageToLoginWithItsQueryInTheReturnUrl()
+        {
+            using var host = await StartPortalAsync(EncryptionManager.CreateFromString(EncryptionManager.GenerateNewKeyData()));
+
+            var response = await host.GetTestServer().CreateClient().GetAsync("/index.html?lang=fr");
+
+            Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+            var returnUrl = HttpUtility.UrlDecode(QueryHelpers.ParseQuery(response.Headers.Location.Query)["state"]);
+            Assert.Equal("?lang=fr", new Uri(returnUrl).Query);
         }
 
         [Theory]
