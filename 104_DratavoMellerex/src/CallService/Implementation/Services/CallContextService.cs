@@ -214,16 +214,16 @@ public class CallContextService : ICallContextService, IDisposable
 
     public async Task MoveCallToArchiveAsync(CallContextModel call)
     {
-        CallEvents.CallEndedEvent(call.CallId);
-
         try
         {
             await _callDataProvider.MoveToArchiveAsync(call.CallId);
+            CallEvents.CallEndedEvent(call.CallId);
             PublishCallStatusChanged(call.RoomId, call.CallId, CallStatus.Ended);
         }
         catch (Exception e)
         {
             CallContextServiceLog.LogErrorOnMethod(_logger, nameof(MoveCallToArchiveAsync), call.CallId, e);
+            throw;
         }
     }
 
@@ -268,6 +268,7 @@ public class CallContextService : ICallContextService, IDisposable
         catch (Exception e)
         {
             CallContextServiceLog.LogErrorOnMethod(_logger, "CreateCallContextAsync", e);
+            throw;
         }
     }
 

@@ -301,13 +301,12 @@ public class CallContextService : ICallContextService, IDisposable
     /// <returns> A task that represents the asynchronous update operation. </returns>
     public async Task MoveCallToArchiveAsync(CallContextModel call, Guid? requesterId = default)
     {
-        // The call-ended metric event fires before archiving, so it is recorded even if archiving
-        // throws.
+        // A failed archive reaches the caller, and the call-ended metric event fires only once the
+        // call is archived.
+        await _callDataProvider.MoveToArchiveAsync(call.CallId);
         CallEvents.CallEndedEvent(call.CallId);
         try
         {
-            await _callDataProvider.MoveToArchiveAsync(call.CallId);
-
             // Calls already Finished are archived without any missed or ended event, which
             // prevents publishing twice.
             if (call.CallStatus != CallStatus.Finished)
@@ -343,7 +342,7 @@ public class CallContextService : ICallContextService, IDisposable
             }
 
             // The Finished status is announced only when archiving and publishing succeed; any
-            // failure is logged and swallowed.
+            // publishing failure is logged and swallowed.
             PublishCallStatusChanged(call.RoomId, call.CallId, CallStatus.Finished);
         }
         catch (Exception ex)
@@ -394,8 +393,8 @@ public class CallContextService : ICallContextService, IDisposable
 
     /// <summary>
     /// Before inserting, marks every call in the room as Finished, so a room holds at most one
-    /// unfinished call. Failures at either step are logged and swallowed, so callers still return
-    /// the new model even when nothing was stored.
+    /// unfinished call. A failure of the first step is logged and swallowed; a failed insert is
+    /// logged and passed on, so callers never return a model that was not stored.
     /// </summary>
     private async Task CreateCallContextAsync(CallContextModel callContext)
     {
@@ -424,6 +423,7 @@ public class CallContextService : ICallContextService, IDisposable
         catch (Exception e)
         {
             CallContextServiceLog.LogErrorOnMethod(_logger, nameof(CreateCallContextAsync), e);
+            throw;
         }
     }
 
