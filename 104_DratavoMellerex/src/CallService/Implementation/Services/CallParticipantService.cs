@@ -107,7 +107,7 @@ public class CallParticipantService : ICallParticipantService
         }
         catch(Exception ex)
         {
-            logger.LogError(ex, "{MethodName}: InsertAsync({ConnectionId}) thrown exception", nameof(AddParticipantAsync), callParticipant);
+            logger.LogError(ex, "{MethodName}: InsertAsync({ConnectionId}) thrown exception", nameof(AddParticipantAsync), callParticipant.ConnectionId);
         }
     }
 

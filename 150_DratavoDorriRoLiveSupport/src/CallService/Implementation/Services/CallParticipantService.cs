@@ -90,9 +90,7 @@ public class CallParticipantService(
         }
         catch (Exception ex)
         {
-            // The ConnectionId placeholder is given the whole participant object, so it logs that
-            // object's ToString().
-            _logger.LogError(ex, "{MethodName}: InsertAsync({ConnectionId}) thrown exception", nameof(AddParticipantAsync), callParticipant);
+            _logger.LogError(ex, "{MethodName}: InsertAsync({ConnectionId}) thrown exception", nameof(AddParticipantAsync), callParticipant.ConnectionId);
         }
     }
 
