@@ -9,6 +9,7 @@ using Dratavo.DorriRo.LiveSupport.CallService.Implementation.Services;
 using Dratavo.DorriRo.LiveSupport.RoomService.Client.Interfaces;
 using Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts;
 using Dratavo.DorriRo.LiveSupport.Share.DorroRia;
+using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages.Call;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Entities;
@@ -140,6 +141,36 @@ public class MeshCallTests
         var usersLists = _connections.CallsTo(nameof(IConnectionManager.SendEventToPeerAsyncByConnectionId)).Where(a => (string)a[0] == "CALL_USERS").ToList();
         Assert.Equal(3, usersLists.Count);
         Assert.Equal(2, ((CallUsersListResponse)usersLists.Last()[3]).ConnectedUsers.Count());
+    }
+
+    [Fact]
+    public async Task RejoiningFromAnotherDeviceListsOnlyTheOtherPeer()
+    {
+        var call = await Start(_owner);
+        await Join(call.CallId, _owner);
+        await Join(call.CallId, _user);
+
+        var (_, reply) = await Join(call.CallId, _owner);
+
+        Assert.Equal(_user, Assert.Single(reply.Participants).UserId);
+    }
+
+    [Fact]
+    public async Task JoiningAFinishedCallIsAnsweredAsExpired()
+    {
+        var call = await Start(_owner);
+        _db.Calls[call.CallId].Status = (int)CallStatus.Finished;
+        var connectionId = Guid.NewGuid();
+        var connection = Connection(_user, connectionId);
+
+        await Handler.HandleCallJoinRequest(new ConnectionMessage<CallJoinRequestMessage>(connection.Object, new UnifiedMessage<CallJoinRequestMessage>
+        {
+            Src = new MessageEndPoint("server-1", _user, connectionId),
+            Body = new CallJoinRequestMessage { CallId = call.CallId }
+        }));
+
+        var expiry = Assert.IsType<CallExpiryExceptionMessage>(Assert.Single(connection.CallsTo(nameof(ISignalingConnection.ReplyBadRequest)))[1]);
+        Assert.Equal(call.CallId, expiry.CallId);
     }
 
     [Fact]

@@ -192,7 +192,10 @@ public class MeshCallMessageHandler : ICallMessageHandler, ICallContextManager, 
         var call = await ValidateCallRequest(request);
         if (call == null)
         {
-            await SetCallStatus(request.Connection.UserId!.Value, request.Message.Body.CallId, UserCallStatus.Ended);
+            if (request.Message.Body != null)
+            {
+                await SetCallStatus(request.Connection.UserId!.Value, request.Message.Body.CallId, UserCallStatus.Ended);
+            }
             return; // No active call found
         }
 
@@ -455,7 +458,10 @@ public class MeshCallMessageHandler : ICallMessageHandler, ICallContextManager, 
             return;
         }
 
-        await Task.WhenAll(participantsToRemove.Select(p => RemoveParticipant(call, p.EndPoint, false)));
+        foreach (var p in participantsToRemove)
+        {
+            await RemoveParticipant(call, p.EndPoint, false);
+        }
     }
 
     public async Task RemoveParticipant(
@@ -495,6 +501,11 @@ public class MeshCallMessageHandler : ICallMessageHandler, ICallContextManager, 
         try
         {
             var participant = await AddParticipant(call, source);
+            if (participant == null)
+            {
+                await participantConnection.ReplyBadRequest(message, new CallExpiryExceptionMessage(call.CallId));
+                return;
+            }
 
             // Prepare and send Response to the joining Peer
             await participantConnection.Reply(message,
@@ -509,7 +520,7 @@ public class MeshCallMessageHandler : ICallMessageHandler, ICallContextManager, 
                     IceServers =
                         _coturnConfigurationProviderService.GetLocalCachedIceServersConfiguration(participantConnection
                             .UserId!.Value.ToString()),
-                    Participants = participants
+                    Participants = call.Participants
                         .Where(p => p.ConnectionId != source.ConnectionId)
                         .Select(p => new CallUser()
                         {
@@ -645,6 +656,7 @@ public class MeshCallMessageHandler : ICallMessageHandler, ICallContextManager, 
                 if (responseBody.CallId != call.CallId)
                 {
                     inviteResponse.FailureReason = FailureReason.WrongRoomId;
+                    continue;
                 }
 
                 if (responseBody.Accepted is false)

@@ -215,7 +215,10 @@ public class MeshCallMessageHandler(
         var call = await GetCall(request);
         if (call == null)
         {
-            await OfflinePost(request.Connection.UserId!.Value, request.Message.Body.CallId, UserCallStatus.Timeout);
+            if (request.Message.Body != null)
+            {
+                await OfflinePost(request.Connection.UserId!.Value, request.Message.Body.CallId, UserCallStatus.Timeout);
+            }
             return;
         }
         
@@ -473,7 +476,10 @@ public class MeshCallMessageHandler(
         {
             return;
         }
-        await Task.WhenAll(participantsToRemove.Select(p => RemoveParticipant(call, p.EndPoint, false)));
+        foreach (var p in participantsToRemove)
+        {
+            await RemoveParticipant(call, p.EndPoint, false);
+        }
     }
     
     public async Task RemoveParticipant(CallContextModel call, MessageEndPoint participant, bool isOnCallLeave = false)
@@ -569,6 +575,11 @@ public class MeshCallMessageHandler(
         try
         {
             var participant = await GetOrAddParticipant(call, source);
+            if (participant == null)
+            {
+                await connection.ReplyBadRequest(unifiedMessage, new CallExpiryExceptionMessage { CallId = call.CallId });
+                return;
+            }
 
             var response = new CallJoinResponseMessage
             {
@@ -579,7 +590,7 @@ public class MeshCallMessageHandler(
                 CallMode = CallMode.FullBuddy,
                 CallEstablishedTime = call.GetCallEstablishedTime(),
                 IceServers = _coturnConfigurationProviderService.GetLocalCachedIceServersConfiguration(connection.UserId!.Value.ToString()),
-                Participants = participants.Where(p => p.ConnectionId != source.ConnectionId)
+                Participants = call.Participants.Where(p => p.ConnectionId != source.ConnectionId)
                     .Select(p => new CallUser
                     {
                         UserId = p.EndPoint.UserId!.Value,
@@ -769,6 +780,7 @@ public class MeshCallMessageHandler(
             if (responseBody.CallId != call.CallId)
             {
                 reply.FailureReason = FailureReason.WrongRoomId;
+                continue;
             }
 
             if (responseBody.Accepted ?? true)
