@@ -12,7 +12,7 @@ public static class InsightConfiguration
 {
     private static List<PageInfo> _pageList;
 
-    public static List<DatasourceInfo> Datasources { get; private set; }
+    public static List<DatasourceInfo> Datasources { get; private set; } = new List<DatasourceInfo>();
 
     public static void Init(List<PageInfo> pageList)
     {
