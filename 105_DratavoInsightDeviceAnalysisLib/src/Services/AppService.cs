@@ -82,7 +82,7 @@ public class AppService
             return "[]";
         }
 
-        return Clean(result);
+        return result;
 
     }
 
@@ -101,9 +101,9 @@ public class AppService
 
     private static string Clean(string value)
     {
-        return value.Replace("<A>", "").Replace("</A>", "").Replace("&amp;", "&").Replace("&gt;", ">")
+        return value.Replace("<A>", "").Replace("</A>", "").Replace("&gt;", ">")
             .Replace("&lt;", "<")
-            .Replace("&quot;", "\"").Replace("&apos;", "'");
+            .Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
     }
 
 
