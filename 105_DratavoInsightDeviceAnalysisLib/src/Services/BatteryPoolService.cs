@@ -9,6 +9,7 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services;
 public class BatteryPoolService
 {
     private readonly IDatabase _db;
+    private static readonly object _importLock = new object();
     public BatteryPoolService(IDatabase database)
     {
         _db = database;
@@ -130,21 +131,34 @@ public class BatteryPoolService
 
         var fileName = xdsCSVFileLocation + Convert.ToString(Guid.NewGuid()) + ".csv";
 
-        using (var fileStream = File.Create(fileName))
+        try
         {
-            fileStream.Write(buffer, 0, buffer.Length);
+            using (var fileStream = File.Create(fileName))
+            {
+                fileStream.Write(buffer, 0, buffer.Length);
+            }
+
+            lock (_importLock)
+            {
+                var truncateTable = "truncate table sb_NewBatterySrc";
+                _db.CreateCommand(truncateTable).ExecuteNonQuery();
+
+                var bulkInsertQuery = "BULK INSERT sb_NewBatterySrc FROM '" + fileName.Replace("'", "''") + "' WITH ( FIELDTERMINATOR =',', FIRSTROW=2);";
+                _db.CreateCommand(bulkInsertQuery).ExecuteNonQuery();
+
+                var cmdInsert = _db.StoredProcedures["xds_ProcessBatteryImport"];
+                cmdInsert.Parameters.Add("poolId", poolId);
+                if (userId != null) cmdInsert.Parameters.Add("user", userId);
+                return cmdInsert.ExecuteScalar<string>();
+            }
         }
-
-        var truncateTable = "truncate table sb_NewBatterySrc";
-        _db.CreateCommand(truncateTable).ExecuteNonQuery();
-
-        var bulkInsertQuery = "BULK INSERT sb_NewBatterySrc FROM '" + fileName.Replace("'", "''") + "' WITH ( FIELDTERMINATOR =',', FIRSTROW=2);";
-        _db.CreateCommand(bulkInsertQuery).ExecuteNonQuery();
-
-        var cmdInsert = _db.StoredProcedures["xds_ProcessBatteryImport"];
-        cmdInsert.Parameters.Add("poolId", poolId);
-        if (userId != null) cmdInsert.Parameters.Add("user", userId);
-        return cmdInsert.ExecuteScalar<string>();
+        finally
+        {
+            if (File.Exists(fileName))
+            {
+                File.Delete(fileName);
+            }
+        }
     }
 
     public string GetCsvFileLocation()
