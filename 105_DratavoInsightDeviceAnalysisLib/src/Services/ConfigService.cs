@@ -29,11 +29,11 @@ public class ConfigService : IConfigService
     {
         return value.Replace("<A>", string.Empty, StringComparison.Ordinal)
             .Replace("</A>", string.Empty, StringComparison.Ordinal)
-            .Replace("&amp;", "&", StringComparison.Ordinal)
             .Replace("&gt;", ">", StringComparison.Ordinal)
             .Replace("&lt;", "<", StringComparison.Ordinal)
             .Replace("&quot;", "\"", StringComparison.Ordinal)
-            .Replace("&apos;", "'", StringComparison.Ordinal);
+            .Replace("&apos;", "'", StringComparison.Ordinal)
+            .Replace("&amp;", "&", StringComparison.Ordinal);
     }
 
     public string GetDefaultHomePageConfig(string userId, string pageId)
