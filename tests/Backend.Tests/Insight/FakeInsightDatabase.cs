@@ -6,11 +6,13 @@ using Dratavo.Data.SqlClient;
 namespace Backend.Tests.Insight;
 
 /// <summary>
-/// Answers stored procedures with the scalar set for their name and records the parameters each call was given.
+/// Answers stored procedures with the scalar or the table set for their name and records the parameters each call was given.
 /// </summary>
 public sealed class FakeInsightDatabase : IDatabase, IStoredProcedureCollection
 {
     public Dictionary<string, object> Scalars { get; } = new();
+
+    public Dictionary<string, DataTable> Tables { get; } = new();
 
     public List<(string Name, Dictionary<string, object> Parameters)> Calls { get; } = new();
 
@@ -36,7 +38,16 @@ public sealed class FakeInsightDatabase : IDatabase, IStoredProcedureCollection
             return 1;
         }
 
-        public T ExecuteReader<T>(Func<IDataReader, T> handler) => throw new NotSupportedException(name);
+        public T ExecuteReader<T>(Func<IDataReader, T> handler)
+        {
+            if (!database.Tables.TryGetValue(name, out var table))
+            {
+                throw new NotSupportedException(name);
+            }
+
+            database.Calls.Add((name, _parameters));
+            return handler(table.CreateDataReader());
+        }
 
         public T ExecuteScalar<T>()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
@@ -72,6 +73,25 @@ public class FindDeviceTests
         var (name, parameters) = Assert.Single(_database.Calls);
         Assert.Equal(("fd_UnsnoozeDevice", "a,b"), (name, parameters["devices"]));
         Assert.Contains("\"status\":\"ok\"", Assert.Single(_connection.Sent));
+    }
+
+    [Fact]
+    public void SessionInfoRequest_ForASessionWithoutInfo_IsAnsweredWithItsLog()
+    {
+        var log = new DataTable();
+        log.Columns.Add("msgType");
+        log.Columns.Add("source");
+        log.Columns.Add("msg");
+        log.Columns.Add("time");
+        log.Rows.Add("FindHuntInfo", "XBR", "Near the dock", "12");
+        _database.Tables["fd_GetSessionLog"] = log;
+        _database.Tables["fd_GetSessionInfo"] = new DataTable();
+
+        Send(CreateService(), """{"typ":"FindHuntGetSessInfo","mode":"req","sId":7}""");
+
+        var reply = Assert.Single(_connection.Sent);
+        Assert.Contains("\"status\":\"ok\"", reply);
+        Assert.Contains("\"msg\":\"Near the dock\"", reply);
     }
 
     private sealed class RecordingConnection : IConnection

@@ -305,8 +305,8 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
 
             return new SessionData
             {
-                DeviceId = deviceIdInfo.DeviceId,
-                HuntDeviceId = deviceIdInfo.HuntDeviceId,
+                DeviceId = deviceIdInfo?.DeviceId,
+                HuntDeviceId = deviceIdInfo?.HuntDeviceId,
                 Messages = sessionLog.ToArray()
             };
         }

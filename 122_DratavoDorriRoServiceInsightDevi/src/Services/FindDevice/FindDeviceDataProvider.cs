@@ -277,12 +277,12 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services.FindDevice
                 return null;
             });
 
-            // If the session info procedure returns no row, sessionInfo is null and this throws
-            // NullReferenceException.
+            // If the session info procedure returns no row, sessionInfo is null and both ids stay
+            // null.
             return new SessionData
             {
-                DeviceId = sessionInfo.DeviceId,
-                HuntDeviceId = sessionInfo.HuntDeviceId,
+                DeviceId = sessionInfo?.DeviceId,
+                HuntDeviceId = sessionInfo?.HuntDeviceId,
                 Messages = sessionLog.ToArray()
             };
         }
