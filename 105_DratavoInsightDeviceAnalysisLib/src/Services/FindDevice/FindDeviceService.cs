@@ -191,6 +191,13 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
                     return;
                 }
 
+                var userId = _connectionManager.GetUserId(connection);
+
+                if (connection is not null && userId == Guid.Empty)
+                {
+                    throw new SecurityException("WebSocket must have user principal attached");
+                }
+
                 var result = _findDeviceDataProvider.CreateHuntSession(req.DeviceId, req.HuntDeviceId);
 
                 req.SessionId = result;
@@ -209,13 +216,6 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
                 _connectionSessions[connection] = findDeviceMessage.SessionId;
 
                 _findDeviceDataProvider.AddStatusLog(result, req.Type, "XBR", req.Message);
-
-                var userId = _connectionManager.GetUserId(connection);
-
-                if (connection is not null && userId == Guid.Empty)
-                {
-                    throw new SecurityException("WebSocket must have user principal attached");
-                }
 
                 // GPS location or BLE are included in the same message
                 var device = _findDeviceDataProvider.GetDeviceLocation(userId, [req.HuntDeviceId]);
@@ -523,19 +523,21 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
         {
             if (_sessionConnections.TryRemove(sessionId, out var conn) && conn is not null)
             {
-                _connectionSessions.TryRemove(conn, out var id);
+                _connectionSessions.TryRemove(new KeyValuePair<IConnection, int>(conn, sessionId));
             }
         }
 
         private void HandleConnectionClosed(IConnection connection)
         {
-            if (!_connectionSessions.TryRemove(connection, out var sessionId))
-            {
-                return;
-            }
+            _connectionSessions.TryRemove(connection, out _);
 
-            _sessionConnections.TryRemove(sessionId, out IConnection? conn);
-            _findDeviceDataProvider.UnlockSession(sessionId);
+            foreach (var sessionId in _sessionConnections.Where(e => Equals(e.Value, connection)).Select(e => e.Key).ToList())
+            {
+                if (_sessionConnections.TryRemove(sessionId, out IConnection? conn))
+                {
+                    _findDeviceDataProvider.UnlockSession(sessionId);
+                }
+            }
         }
 
         private bool IsSessionInServer(FindDeviceBaseMessage message)

@@ -37,6 +37,12 @@ internal class FindHuntStartCommandProcessor : HuntBaseCommandProcessor, IFindDe
                 return Task.CompletedTask;
             }
 
+            var userId = _connectionManager.GetUserId(connection);
+            if (connection is not null && userId == Guid.Empty)
+            {
+                throw new SecurityException("WebSocket must have user principal attached");
+            }
+
             var sessionId = FindDeviceDataProvider.CreateHuntSession(
                 request.DeviceId, request.HuntDeviceId);
 
@@ -52,11 +58,6 @@ internal class FindHuntStartCommandProcessor : HuntBaseCommandProcessor, IFindDe
 
             FindDeviceDataProvider.AddStatusLog(
                 sessionId, request.Type, "XBR", request.Message);
-            var userId = _connectionManager.GetUserId(connection);
-            if (connection is not null && userId == Guid.Empty)
-            {
-                throw new SecurityException("WebSocket must have user principal attached");
-            }
 
             var devices = FindDeviceDataProvider.GetDeviceLocation(userId, [request.HuntDeviceId]);
             request.HuntDeviceData = devices.First();
