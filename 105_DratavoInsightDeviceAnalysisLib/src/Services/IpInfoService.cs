@@ -361,7 +361,7 @@ public sealed class IpInfoService : IIpInfoService
             CancellationToken = ct
         }, (e, _) =>
         {
-            var ip = e.obj[ipField].GetValue<string>();
+            var ip = e.obj[ipField].GetValue<string>().Trim();
             if (map.TryGetValue(ip, out var model) && !string.IsNullOrWhiteSpace(model.HostName))
             {
                 e.obj[nameField] = model.HostName;

@@ -314,7 +314,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services
                 new ParallelOptions { MaxDegreeOfParallelism = PerRequestConcurrency, CancellationToken = ct },
                 (entry, _) =>
                 {
-                    var ip = entry.Node[ipField].GetValue<string>();
+                    var ip = entry.Node[ipField].GetValue<string>().Trim();
                     // The row is changed only when the lookup returned a non-blank host name; rows
                     // with no match keep their empty name.
                     if (map.TryGetValue(ip, out var registrant) && !string.IsNullOrWhiteSpace(registrant.HostName))
