@@ -95,10 +95,10 @@ public class IpService
         return xml
             .Replace("<A>", "")
             .Replace("</A>", "")
-            .Replace("&amp;", "&")
             .Replace("&gt;", ">")
             .Replace("&lt;", "<")
             .Replace("&quot;", "\"")
-            .Replace("&apos;", "\'");
+            .Replace("&apos;", "\'")
+            .Replace("&amp;", "&");
     }
 }
