@@ -198,6 +198,7 @@ public class ProfileService
         }
         catch (Exception)
         {
+            throw;
         }
 
         return pid.Value;
