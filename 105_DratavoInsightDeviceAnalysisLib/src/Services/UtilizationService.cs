@@ -159,19 +159,26 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services
 
             var filePath = serverNsPath + Convert.ToString(Guid.NewGuid()) + ".csv";
 
-            using (var stream = File.Create(filePath))
+            try
             {
-                stream.Write(buffer, 0, buffer.Length);
-            }
+                using (var stream = File.Create(filePath))
+                {
+                    stream.Write(buffer, 0, buffer.Length);
+                }
 
-            _ = _database.StoredProcedures["ps_PrepWallSrc"].ExecuteNonQuery();
-            // Skips the header row (FIRSTROW=2) and reads comma-separated fields with double-quote
-            // quoting and \n row ends. BULK INSERT opens the file from the SQL Server side, so
-            // filePath must be reachable by the database server.
-            var commandText = "BULK INSERT vw_StoreWallSrc FROM '" + filePath + "' WITH (FORMAT = 'CSV',FIELDQUOTE ='\"',FIRSTROW=2,FIELDTERMINATOR = ',',ROWTERMINATOR = '\\n',TABLOCK);";
-            _ = _database.CreateCommand(commandText).ExecuteNonQuery();
-            _ = _database.StoredProcedures["ps_LoadWallSrc"].ExecuteNonQuery();
-            return _database.StoredProcedures["ps_GetWallErrors"].ExecuteScalar<string>();
+                _ = _database.StoredProcedures["ps_PrepWallSrc"].ExecuteNonQuery();
+                // Skips the header row (FIRSTROW=2) and reads comma-separated fields with double-quote
+                // quoting and \n row ends. BULK INSERT opens the file from the SQL Server side, so
+                // filePath must be reachable by the database server.
+                var commandText = "BULK INSERT vw_StoreWallSrc FROM '" + filePath + "' WITH (FORMAT = 'CSV',FIELDQUOTE ='\"',FIRSTROW=2,FIELDTERMINATOR = ',',ROWTERMINATOR = '\\n',TABLOCK);";
+                _ = _database.CreateCommand(commandText).ExecuteNonQuery();
+                _ = _database.StoredProcedures["ps_LoadWallSrc"].ExecuteNonQuery();
+                return _database.StoredProcedures["ps_GetWallErrors"].ExecuteScalar<string>();
+            }
+            finally
+            {
+                File.Delete(filePath);
+            }
         }
         /// <summary>
         /// Returns the procedure's path unchanged, and callers append subfolder names to it
