@@ -102,17 +102,17 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services
         }
         /// <summary>
         /// Unlike the copies in the other services, this decodes &amp;quot; and &amp;apos; but not
-        /// &amp;le; or &amp;ge;, and it decodes &amp;amp; first rather than last.
+        /// &amp;le; or &amp;ge;, and it decodes &amp;amp; last.
         /// </summary>
         private static string CleanAngleBrackets(string data)
         {
             return data.Replace("<A>", "")
                        .Replace("</A>", "")
-                       .Replace("&amp;", "&")
                        .Replace("&gt;", ">")
                        .Replace("&lt;", "<")
                        .Replace("&quot;", "\"")
-                       .Replace("&apos;", "'");
+                       .Replace("&apos;", "'")
+                       .Replace("&amp;", "&");
         }
     }
 }
