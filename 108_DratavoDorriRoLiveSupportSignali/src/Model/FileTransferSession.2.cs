@@ -481,7 +481,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model
             catch (Exception)
             {
                 StopAllTimers();
-                await _onTransferComplete(FileTransferStatus.FileError);
+                _ = Task.Run(() => _onTransferComplete(FileTransferStatus.FileError));
                 return;
             }
 
@@ -492,7 +492,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model
             catch (Exception)
             {
                 StopAllTimers();
-                await _onTransferComplete(FileTransferStatus.SendError);
+                _ = Task.Run(() => _onTransferComplete(FileTransferStatus.SendError));
             }
         }
 
@@ -520,7 +520,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model
                     // fallback
                 }
                 StopAllTimers();
-                await _onTransferComplete(FileTransferStatus.SendError);
+                _ = Task.Run(() => _onTransferComplete(FileTransferStatus.SendError));
             }
         }
 
@@ -548,7 +548,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model
                 // fallback
             }
             StopAllTimers();
-            await _onTransferComplete(FileTransferStatus.SendError);
+            _ = Task.Run(() => _onTransferComplete(FileTransferStatus.SendError));
         }
 
         /// <summary>
@@ -605,9 +605,15 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model
         /// </summary>
         private async Task OnStepZeroFailed()
         {
-            // Runs without the semaphore; an in-progress operation sees _isActive false at its
-            // next check.
+            // Waits for any in-progress operation; skipped if the session already stopped.
+            await _semaphore.WaitAsync();
+            if (!_isActive)
+            {
+                _semaphore.Release();
+                return;
+            }
             StopAllTimers();
+            _semaphore.Release();
             await _onTransferComplete(FileTransferStatus.Timeout);
         }
 
