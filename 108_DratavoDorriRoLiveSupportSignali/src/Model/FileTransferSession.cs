@@ -141,7 +141,7 @@ public class FileTransferSession : IDisposable
                 throw new FileTransferFailedException(ErrorCode.SendFilePathNotFound, 
                     System.Net.HttpStatusCode.BadRequest, "Failed to create file: path not found");
             }
-            catch (IOException)
+            catch (IOException) when (!File.Exists(fileName))
             {
                 throw new FileTransferFailedException(ErrorCode.SendFileDiskFull, 
                     System.Net.HttpStatusCode.BadRequest, "Failed to create file: disk full");
@@ -451,7 +451,16 @@ public class FileTransferSession : IDisposable
 
     private async Task OnTimeout()
     {
+        await _semaphore.WaitAsync();
+
+        if (!_active)
+        {
+            _semaphore.Release();
+            return;
+        }
+
         Close();
+        _semaphore.Release();
         await _onTransferComplete(FileTransferStatus.Timeout);
     }
 

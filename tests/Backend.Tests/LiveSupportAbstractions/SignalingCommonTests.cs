@@ -3,6 +3,7 @@ using System.Reactive.Subjects;
 using System.Reflection;
 using System.Threading.Channels;
 using Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions;
+using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
@@ -135,6 +136,23 @@ public class SignalingCommonTests
             toReceiver.Writer.TryComplete();
             toSender.Writer.TryComplete();
             File.Delete(source);
+            File.Delete(target);
+        }
+    }
+
+    [Fact]
+    public void ReceivingIntoAFileThatExistsIsRefusedAsAnInvalidFileNotAsAFullDisk()
+    {
+        var target = Path.GetTempFileName();
+        try
+        {
+            var refusal = Assert.Throws<FileTransferFailedException>(() => new FileTransferSession(false, Guid.NewGuid(), Guid.NewGuid(), 1000, 10, 3, target,
+                (_, _, _) => Task.CompletedTask, _ => Task.CompletedTask));
+
+            Assert.Equal(ErrorCode.SendFileInvalidFile, refusal.ErrorCode);
+        }
+        finally
+        {
             File.Delete(target);
         }
     }
