@@ -58,10 +58,11 @@ public static class ObservableExtensions
     public static IObservable<ConnectionMessage<T>> IsAllowed<T>(this IObservable<ConnectionMessage<T>> source,
         string chatFeature,
         Func<ConnectionMessage<T>, Exception, Task>? onError = null) where T : RequestBody =>
-        Observable.Create<ConnectionMessage<T>>(observer => source.Subscribe(async request =>
+        Observable.Create<ConnectionMessage<T>>(observer => source.Select(request => Observable.StartAsync(async () =>
             {
-                // The async lambda makes the subscription callback return before the check
-                // finishes, so messages can be passed on in a different order than they arrived.
+                // Each check starts as its message arrives, but messages are passed on one at a
+                // time in the order they arrived, and completion only once every pending check
+                // has finished.
                 try
                 {
                     // A throwing access check is caught below and treated like a denial, so the
@@ -69,7 +70,7 @@ public static class ObservableExtensions
                     var accessControlResponse = await request.Connection.CheckAccess(chatFeature);
                     if (accessControlResponse.HasAccess)
                     {
-                        observer.OnNext(request);
+                        return true;
                     }
                     else
                     {
@@ -81,11 +82,20 @@ public static class ObservableExtensions
                 }
                 catch (Exception e)
                 {
-                    await HandleError(request, onError, e);
+                    try
+                    {
+                        await HandleError(request, onError, e);
+                    }
+                    catch (Exception handlerException)
+                    {
+                        Console.Error.WriteLine($"Failed to handle the error for message {request.Message}: {handlerException}");
+                    }
                 }
-            },
-            observer.OnError,
-            observer.OnCompleted));
+
+                return false;
+            }).Where(isAllowed => isAllowed).Select(_ => request))
+            .Concat()
+            .Subscribe(observer));
 
     /// <summary>
     /// A supplied error handler replaces the default Forbidden reply entirely; the caller then
