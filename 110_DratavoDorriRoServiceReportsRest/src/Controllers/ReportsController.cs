@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
@@ -61,7 +62,7 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
             var final = new List<Report>();
             // Many reports share the same profile or pool. The cache lets each full-access answer
             // be looked up once per request, not once per report.
-            var accessCache = new Dictionary<string, bool>();
+            var accessCache = new ConcurrentDictionary<string, bool>();
             ArgumentNullException.ThrowIfNull(result);
             Guid currentUserId = GetCurrentUserId();
             // The admin flag is looked up once and shared by every per-report check.
@@ -93,7 +94,7 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
             Guid userId = GetCurrentUserId();
             var result = await m_reportsService.GetAllReports(userId);
             var final = new List<Report>();
-            var accessCache = new Dictionary<string, bool>();
+            var accessCache = new ConcurrentDictionary<string, bool>();
             ArgumentNullException.ThrowIfNull(result);
             Guid currentUserId = GetCurrentUserId();
             bool isSystemAdmin = await m_accessControlService.IsUserSystemAdmin(currentUserId);
@@ -234,9 +235,8 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
                 saved = await m_reportsService.UpdateReport(report.Id.ToStringSafelyInvariant(), report, userId);
             }
             var final = saved with { };
-            // The returned flag uses only the full-access rule. Ownership is not considered here,
-            // and no cache is passed.
-            final.CanDelete = await IsAllowed(report.ProfileTypeId, report.ProfileId, isSystemAdmin, null);
+            // The returned flag uses the same rule as the delete endpoint, and no cache is passed.
+            final.CanDelete = await CanDelete(saved, userId, isSystemAdmin, null);
             return final;
         }
 
@@ -292,7 +292,7 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
                     return cached;
                 }
                 var createK = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.Pool, ProfileId!.Value, new[] { "PoolFullAccess" });
-                accessCache?.TryAdd(key, createK);
+                if (accessCache != null) accessCache[key] = createK;
                 return createK;
             }
             if (ProfileTypeId == Dratavo.DorriRo.Service.Contracts.Insight.ProfileType.Lockdown)
@@ -311,7 +311,7 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
                 return cached2;
             }
             var createS = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.Profile, ProfileId!.Value, new[] { "ProfileFullAccess" });
-            accessCache?.TryAdd(key2, createS);
+            if (accessCache != null) accessCache[key2] = createS;
             return createS;
         }
 

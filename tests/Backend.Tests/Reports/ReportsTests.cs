@@ -71,6 +71,19 @@ public sealed class ReportsTests : IClassFixture<ReportsServiceFixture>
     }
 
     [Fact]
+    public async Task AUserWithViewAccessIsToldTheyMayDeleteTheReportTheySaved()
+    {
+        _reports.Admin = false;
+        _reports.Features.Add("ProfileViewAccess");
+
+        var saved = await SendAsync(HttpMethod.Post, "save", Owner, new { id = -1, name = "Mine", definition = "{}", profileId = 5, profileTypeId = 1, baselineId = "location_signalstrength", reportType = 1 });
+
+        Assert.Equal(HttpStatusCode.OK, saved.Status);
+        Assert.True((bool)saved.Body["canDelete"]);
+        Assert.True((bool)(await SendAsync(HttpMethod.Delete, ((int)saved.Body["id"]).ToString(), Owner)).Body);
+    }
+
+    [Fact]
     public async Task AReportIsScheduledInATimeZone()
     {
         var schedule = new
