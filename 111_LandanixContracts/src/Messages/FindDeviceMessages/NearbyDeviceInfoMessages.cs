@@ -15,7 +15,7 @@ public record NearbyDeviceInfoRequest : FindDeviceBaseMessage
 /// <summary>
 /// Inherits the request's dId and devLst, so a response serializes those keys plus devInfo.
 /// </summary>
-record NearbyDeviceInfoResponse : NearbyDeviceInfoRequest
+public record NearbyDeviceInfoResponse : NearbyDeviceInfoRequest
 {
     [JsonPropertyName("devInfo")]
     public NearbyDeviceData[]? DeviceInfo { get; set; }
