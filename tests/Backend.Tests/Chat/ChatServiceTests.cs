@@ -101,6 +101,29 @@ public class ChatServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task MessageTheStoreRefusesIsNeitherReportedSentNorDelivered()
+    {
+        _db.RefuseMessages = true;
+
+        Assert.False(await Chat.SendMessage(new TextChatMessage { RoomId = _room.Id, Content = "Hello" }, _alice));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => Chat.AddAttachment(_room.Id, _bob, "report.pdf", 3, new string('a', 64)));
+
+        Assert.Empty(_db.Attachments);
+        Assert.Empty(Sent("CHAT_MESSAGE"));
+    }
+
+    [Fact]
+    public async Task HistoryKeepsTheOtherMessagesWhenOneCannotBeDecrypted()
+    {
+        await Chat.SendMessage(new TextChatMessage { RoomId = _room.Id, Content = "Hello" }, _alice);
+        _db.Messages.Add(new ChatMessageData { Id = Guid.NewGuid(), RoomId = _room.Id, SenderId = _bob, PayloadType = (int)PayloadType.Text, Text = new byte[32], SendTime = 1 });
+
+        var history = await Chat.GetRoomMessages(new RoomMessagesHistoryRequest { TargetId = _room.Id }, _bob);
+
+        Assert.Equal("Hello", Assert.IsType<TextChatMessage>(Assert.Single(history)).Content);
+    }
+
+    [Fact]
     public async Task AcknowledgementSkipsMalformedIdsAndTellsReaderAndSender()
     {
         await Chat.SendMessage(new TextChatMessage { RoomId = _room.Id, Content = "Hello" }, _alice);

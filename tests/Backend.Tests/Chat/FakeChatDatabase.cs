@@ -16,9 +16,11 @@ public class FakeChatDatabase : IChatMessageDataProvider, IChatArchiveDataProvid
     public List<ChatMessageStatusData> Statuses { get; } = new();
     public List<ChatAttachmentData> Attachments { get; } = new();
     public List<(Guid UserId, List<Guid> MessageIds, MessageAckStatus Status)> Acks { get; } = new();
+    public bool RefuseMessages { get; set; }
 
     public Task<int> InsertAsync(ChatMessageData value, CancellationToken cancellationToken)
     {
+        if (RefuseMessages) throw new InvalidOperationException("ChatMessage insert failed");
         Messages.Add(value);
         return Task.FromResult(1);
     }

@@ -44,8 +44,8 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 		}
 
 		/// <summary>
-		/// Failures are logged and swallowed, so callers cannot tell whether the message was
-		/// stored. Subtypes other than text, attachment and event match no case and are skipped
+		/// Failures are logged and rethrown, so callers know the message was not stored.
+		/// Subtypes other than text, attachment and event match no case and are skipped
 		/// without a log entry.
 		/// </summary>
 		public async Task AddMessage(ChatMessage message)
@@ -69,6 +69,7 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 			catch (Exception exception)
 			{
 				_logger.LogError(exception, "SqlChatDataProvider.AddMessage()");
+				throw;
 			}
 		}
 
@@ -99,7 +100,6 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 				Size = message.FileSize,
 				Hash = message.FileHash
 			};
-			await _chatAttachmentDataProvider.InsertAsync(infoData, CancellationToken.None);
 
 			var data = new ChatMessageData
 			{
@@ -110,6 +110,7 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 				SendTime = message.Timestamp
 			};
 			await _chatMessageDataProvider.InsertAsync(data, CancellationToken.None);
+			await _chatAttachmentDataProvider.InsertAsync(infoData, CancellationToken.None);
 		}
 
 		/// <summary>
@@ -263,7 +264,7 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 					await _chatMessageDataProvider.GetByRoomAsync(roomId, CancellationToken.None);
 
 				var messages = messageDatas.Select(m => ChatMessageDataToChatMessage(m, messageStatusDatas))
-										   .ToList();
+										   .OfType<ChatMessage>().ToList();
 
 				await AddAttachmentMessageInfo(messages);
 
@@ -318,14 +319,14 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 
 		/// <summary>
 		/// Unlike the other public methods, this one has no catch, so failures from the executor
-		/// reach the caller. A row that fails to convert comes back as null.
+		/// reach the caller. A row that fails to convert is left out.
 		/// </summary>
 		public async Task<IEnumerable<ChatMessage>> BatchingAckMessages(Guid userId, IEnumerable<Guid> messageIds, MessageAckStatus status)
 		{
 			var (ackedMessagesByMessageId, messsageStatusDatas) = await _ackBatchingExecutor.AckMessages(userId, messageIds, status);
 
 			var messages = ackedMessagesByMessageId.Select(m => ChatMessageDataToChatMessage(m, messsageStatusDatas))
-				.ToList();
+				.OfType<ChatMessage>().ToList();
 
 			await AddAttachmentMessageInfo(messages);
 

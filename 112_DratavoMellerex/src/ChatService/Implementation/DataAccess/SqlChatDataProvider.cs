@@ -67,6 +67,7 @@ public class SqlChatDataProvider : IChatServiceDataProvider
         catch (Exception e)
         {
             _logger.LogError(e, $"{nameof(SqlChatDataProvider)}.{nameof(AddMessage)}()");
+            throw;
         }
     }
 
@@ -77,8 +78,8 @@ public class SqlChatDataProvider : IChatServiceDataProvider
         {
             var attachmentData = new ChatAttachmentData
                 { Id = attachmentId, MessageId = message.MessageId, Name = message.FileName, Size = message.FileSize!.Value, Hash = message.FileHash };
-            await _chatAttachmentDataProvider.InsertAsync(attachmentData);
             await AddMessage(message);
+            await _chatAttachmentDataProvider.InsertAsync(attachmentData);
         }
         catch (Exception e)
         {
@@ -146,6 +147,7 @@ public class SqlChatDataProvider : IChatServiceDataProvider
                 {
                     message.FileName = attachment.Name;
                     message.FileSize = attachment.Size;
+                    message.FileHash = attachment.Hash;
                 }
             }
         }
@@ -158,7 +160,7 @@ public class SqlChatDataProvider : IChatServiceDataProvider
         {
             var (messageDatas, messageStatuses) = await _chatMessageDataProvider.GetByRoomAsync(roomId);
             messageStatusDatas = messageStatuses;
-            var messages = messageDatas!.Select(m => ChatMessageDataToChatMessage(m, messageStatusDatas)).ToList();
+            var messages = messageDatas!.Select(m => ChatMessageDataToChatMessage(m, messageStatusDatas)).OfType<ChatMessage>().ToList();
             await SetAttachmentContent(messages);
             return messages;
         }
@@ -209,7 +211,7 @@ public class SqlChatDataProvider : IChatServiceDataProvider
     {
         var (messageDatas, messsageStatusDatas) = await _messageAckBatchingExecutor.AckMessages(userId, messageIds, status);
 
-        var messages = messageDatas.Select(m => ChatMessageDataToChatMessage(m, messsageStatusDatas)).ToList();
+        var messages = messageDatas.Select(m => ChatMessageDataToChatMessage(m, messsageStatusDatas)).OfType<ChatMessage>().ToList();
         await SetAttachmentContent(messages);
         return messages;
     }
