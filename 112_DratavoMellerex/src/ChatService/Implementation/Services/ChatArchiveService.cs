@@ -29,11 +29,11 @@ public class ChatArchiveService : IChatArchiveService
 
     public async Task<IEnumerable<ChatArchiveRoom>> GetAllRooms(Guid userId, int? skip, int? take)
     {
-        var sessions = await _chatArchiveDataProvider.GetAllAsync(userId, skip, take);
+        var sessions = await _chatArchiveDataProvider.GetAllAsync(userId, skip, take, CancellationToken.None);
         foreach (var session in sessions)
         {
             var (currentParticipants, lastMessage) = await _chatArchiveDataProvider
-                .GetRoomParticipantsAndLastMessageAsync(session.RoomId);
+                .GetRoomParticipantsAndLastMessageAsync(session.RoomId, CancellationToken.None);
 
             session.Participants = currentParticipants.Select(p => p.ParticipantId).ToList();
             session.DisplayMessage = Map(lastMessage);
@@ -45,7 +45,7 @@ public class ChatArchiveService : IChatArchiveService
     public async Task<ChatArchiveGetResponse?> GetRoom(Guid userId, Guid roomId, bool getRoomDetails, bool getChatMessages)
     {
         var (room, messages) = await _chatArchiveDataProvider
-            .GetRoomAndMessagesAsync(userId, roomId, getRoomDetails, getChatMessages);
+            .GetRoomAndMessagesAsync(userId, roomId, getRoomDetails, getChatMessages, CancellationToken.None);
         return (room is not null || messages is not null)
             ? new ChatArchiveGetResponse
             {
@@ -58,7 +58,7 @@ public class ChatArchiveService : IChatArchiveService
 
     public async Task<RoomArchiveDataExtended?> GetRoomDataExtended(Guid externalUserId, Guid roomId)
     {
-        return await _chatArchiveDataProvider.GetRoomExtendedAsync(externalUserId, roomId);
+        return await _chatArchiveDataProvider.GetRoomExtendedAsync(externalUserId, roomId, CancellationToken.None);
     }
 
     public async Task StreamSessionArchive(RoomArchiveDataExtended roomData, string transcriptFileName, Stream responseStream)
@@ -91,7 +91,7 @@ public class ChatArchiveService : IChatArchiveService
         await zipWriter.WriteLineAsync();
         await zipWriter.WriteLineAsync(Resources.ChatTranscript_Messages);
         var attachments = new List<(string name, string filepath)>();
-        await _chatArchiveDataProvider.GetMessagesAsync(medataData => WriteTranscriptMessage(zipWriter, medataData, participantsById, attachments), roomData.Room.Id);
+        await _chatArchiveDataProvider.GetMessagesAsync(medataData => WriteTranscriptMessage(zipWriter, medataData, participantsById, attachments), roomData.Room.Id, CancellationToken.None);
         zipWriter.Close();
         zipStream.Close();
 
