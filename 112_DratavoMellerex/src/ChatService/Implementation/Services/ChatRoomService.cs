@@ -179,6 +179,7 @@ namespace Dratavo.Mellerex.ChatService.Implementation.Services
                     if (room.IsP2P)
                     {
                         _logger.LogError("SendMessage(): user {CallerId} tries to send group message in P2P room", callerId);
+                        return false;
                     }
                 }
 
