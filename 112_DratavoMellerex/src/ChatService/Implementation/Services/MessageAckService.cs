@@ -45,7 +45,7 @@ namespace Dratavo.Mellerex.ChatService.Implementation.Services
 
             if (messages != null)
             {
-                Parallel.ForEach(messages, async msg =>
+                await Task.WhenAll(messages.Select(async msg =>
                 {
                     try
                     {
@@ -61,7 +61,7 @@ namespace Dratavo.Mellerex.ChatService.Implementation.Services
                     {
                         this.logger.LogError(ex, "Exception caught during publishing message");
                     }
-                });
+                }));
             }
 
             return isUpdated;
