@@ -57,6 +57,24 @@ public class SessionServiceTests
         Assert.Empty(db.DeletedTokens);
     }
 
+    [Fact]
+    public async Task TokenWhoseRenewalGetsNoAnswerIsDropped()
+    {
+        var sessionId = Guid.NewGuid();
+        var now = DateTime.UtcNow;
+        var token = new McTokenData { SessionId = sessionId, McConnectionId = 0, AccessToken = "old", RefreshToken = "refresh", GrantType = "password", CreationTime = now.AddMinutes(-59), ExpirationTime = now.AddMinutes(1) };
+        var db = new FakeSessionDatabase();
+        db.Sessions[sessionId] = new SessionData { Id = sessionId, HostId = HostId, CreationTime = now, ExpirationTime = now.AddHours(1), McTokens = [token] };
+        db.Tokens.Add(token);
+
+        var client = Fake<IMcPublicService>.Create();
+        client.On["RequestToken"] = _ => Task.FromResult<JsonWebTokenResponse>(null);
+        CreateService(db, client);
+
+        await WaitFor(() => db.DeletedTokens.Any());
+        Assert.Equal(Tuple.Create(sessionId, 0), Assert.Single(db.DeletedTokens));
+    }
+
     private static ISessionService CreateService(FakeSessionDatabase db, Fake<IMcPublicService> client)
     {
         var key = Fake<IEncryptionKey>.Create();

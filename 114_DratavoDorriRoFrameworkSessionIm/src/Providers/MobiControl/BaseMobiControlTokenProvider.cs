@@ -60,8 +60,7 @@ internal class BaseMobiControlTokenProvider<TK>
         var connection = await MobiControlPublicClientProvider.GetMConnection(mcToken.ConnectionId);
         var client = await MobiControlPublicClientProvider.GetMcPublicServiceClient(mcToken.ConnectionId, false);
 
-        // Session and connection are set up front, so these two fields are filled even when the
-        // server returns nothing.
+        // Session and connection are set up front.
         var res = new McTokenData
         {
             SessionId = sessionId,
@@ -72,8 +71,12 @@ internal class BaseMobiControlTokenProvider<TK>
             new MobiControlTokenRefreshRequest(connection.ClientId, connection.StoreClientSecret,
                 mcToken.RefreshToken);
         var response = await client.RequestToken(req);
-        // A null response returns the partly filled result with no token or expiry, and no
-        // exception.
+        // A null response fails the renewal instead of returning a result with no token or expiry.
+        if (response == null)
+        {
+            throw new InvalidOperationException($"MC token `{sessionId}:{mcToken.ConnectionId}` refresh returned no response.");
+        }
+
         if (response != null)
         {
             // Both tokens are stored encrypted with the caller's key; token type stays plain.
