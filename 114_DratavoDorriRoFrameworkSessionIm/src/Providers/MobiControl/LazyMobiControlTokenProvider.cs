@@ -133,6 +133,8 @@ internal class LazyMobiControlTokenProvider : BaseMobiControlTokenProvider<int>,
                     // removes that stale entry, so the next call tries the exchange again.
                     ClearCachedToken(secondaryToken.ConnectionId);
                 }
+
+                secondaryToken = null;
             }
             finally
             {
