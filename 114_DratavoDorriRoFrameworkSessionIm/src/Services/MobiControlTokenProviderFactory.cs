@@ -82,12 +82,12 @@ internal class MobiControlTokenProviderFactory : IMobiControlTokenProviderFactor
                 entry.ExpiresIn, grantType);
         });
 
-        // The lazy provider receives only the first token in collection order, which is not
-        // necessarily the default connection's token. Any other case gets the prefetched provider
-        // with every token.
+        // The lazy provider receives only the default connection's token. Any other case gets the
+        // prefetched provider with every token.
         if (isDratavoIntegrationEnabled && defaultMcGrantType.Equals("code", StringComparison.InvariantCultureIgnoreCase))
         {
-            return new LazyMobiControlTokenProvider(newMcTokens.First(), defaultConnectionId,
+            return new LazyMobiControlTokenProvider(
+                newMcTokens.First(token => token.ConnectionId == defaultConnectionId), defaultConnectionId,
                 _mobiControlPublicClientProvider, _encryptionKey);
         }
 

@@ -2,6 +2,7 @@ using Backend.Tests.Rooms;
 using Dratavo.DorriRo.Framework.Client.Models;
 using Dratavo.DorriRo.Framework.Client.Providers;
 using Dratavo.DorriRo.Framework.Core.Cryptography;
+using Dratavo.DorriRo.Framework.DataAccess;
 using Dratavo.DorriRo.Framework.MobiControl;
 using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.Framework.MobiControl.Model;
@@ -9,6 +10,8 @@ using Dratavo.DorriRo.Framework.Providers.Ado.Implementation.Providers.Ado;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Framework.Session.Implementation;
 using Dratavo.DorriRo.Framework.Session.Implementation.Providers;
+using Dratavo.DorriRo.Framework.Session.Implementation.Services;
+using Dratavo.DorriRo.Framework.Session.Model;
 using Dratavo.DorriRo.Framework.Session.Services;
 using Dratavo.DorriRo.Framework.TorreRel;
 using Unity;
@@ -73,6 +76,22 @@ public class SessionServiceTests
 
         await WaitFor(() => db.DeletedTokens.Any());
         Assert.Equal(Tuple.Create(sessionId, 0), Assert.Single(db.DeletedTokens));
+    }
+
+    [Fact]
+    public async Task CodeGrantProviderKeepsTheDefaultConnectionsToken()
+    {
+        var mobiControl = Fake<IMobiControlClientProvider>.Create();
+        mobiControl.On["GetDefaultConnectionId"] = _ => 1;
+        var torreRel = Fake<ITorreRelConfigurationHandler>.Create();
+        torreRel.On["IsIntegrationEnabled"] = _ => Task.FromResult(true);
+        var factory = new MobiControlTokenProviderFactory(torreRel.Object, mobiControl.Object, Fake<IClientsDataProvider>.Create().Object, Fake<IEncryptionKey>.Create().Object);
+
+        var provider = await factory.CreateProvider([
+            new McToken(2, null, "second", "r2", DateTime.UtcNow, TimeSpan.FromHours(1), "code"),
+            new McToken(1, null, "first", "r1", DateTime.UtcNow, TimeSpan.FromHours(1), "code")]);
+
+        Assert.Equal("first", provider.PrimaryToken.AccessToken);
     }
 
     private static ISessionService CreateService(FakeSessionDatabase db, Fake<IMcPublicService> client)
