@@ -380,7 +380,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
                 // On a 64-bit OS the 64-bit registry view is opened explicitly, so a 32-bit
                 // process still reads the native key and not the WOW6432Node copy.
                 var viewMode = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-                var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, viewMode).OpenSubKey(@"SOFTWARE\DRATAVO\ValraNix");
+                using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, viewMode);
+                using var key = baseKey.OpenSubKey(@"SOFTWARE\DRATAVO\ValraNix");
 
                 // A missing key or an empty FQDN value falls back to the DNS host name of the
                 // machine. The registry is read again on every access.
@@ -630,10 +631,10 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
         private void ReadGlobalProxyConfig()
         {
             GlobalProxyConfiguration = new ProxySettings();
-            // If the connection string entry is missing, the indexer returns null, and reading
-            // .ConnectionString from it throws before the empty check. A default ProxySettings is
-            // assigned first, so a failed read still leaves a non-null value.
-            var connectionString = ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName].ConnectionString;
+            // If the connection string entry is missing, the indexer returns null, and the empty
+            // check below returns early. A default ProxySettings is assigned first, so a failed
+            // read still leaves a non-null value.
+            var connectionString = ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName]?.ConnectionString;
 
             if (string.IsNullOrEmpty(connectionString))
             {
@@ -807,7 +808,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
 
         private void ReadChatAdminDisabled()
         {
-            var connectionString = (string)ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName].ConnectionString;
+            var connectionString = (string)ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName]?.ConnectionString;
             if (string.IsNullOrEmpty(connectionString))
             {
                 return;
@@ -829,7 +830,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
         private void ReadStorageFolderSettings()
         {
             StorageFolderDetails = new StorageFolderDetailsModel();
-            var connectionString = ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName].ConnectionString;
+            var connectionString = ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName]?.ConnectionString;
             if (string.IsNullOrEmpty(connectionString))
             {
                 return;
@@ -866,7 +867,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
             // Cleared first, so a failed read leaves null rather than stale details from an
             // earlier load.
             DsClientCertificateDetails = null;
-            var connectionString = (string)ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName].ConnectionString;
+            var connectionString = (string)ConnectionStringsConfig?.ConnectionStrings[DorriRoDefaultDatabaseName]?.ConnectionString;
             if (string.IsNullOrEmpty(connectionString))
             {
                 return;
