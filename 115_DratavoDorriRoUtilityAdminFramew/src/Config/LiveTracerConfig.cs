@@ -9,7 +9,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
     {
         public LiveTracerConfig(
             )
-            : base(LogManager.GetLogger(typeof(LiveAgentServiceConfig)))
+            : base(LogManager.GetLogger(typeof(LiveTracerConfig)))
         {
         }
     }
