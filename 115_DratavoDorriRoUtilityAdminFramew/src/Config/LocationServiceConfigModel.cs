@@ -224,10 +224,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
             try
             {
                 _parser = new LocationServiceSettingsParser();
-                // Replaces the default paths with an empty map, so ReadRegistry must find
-                // InstallPath. Otherwise no provider has a settings path, and the read and save
-                // methods log an error or return early.
-                DataProviderSettingsFilePaths = new();
+                // Starts from a copy of the default paths, which ReadRegistry replaces when it
+                // finds InstallPath.
+                DataProviderSettingsFilePaths = new(_defaultDataProviderSettingsFilePaths);
                 Load();
             }
             catch (Exception exception)
@@ -285,15 +284,6 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
                     var outPath = Path.Combine(installPath, "LocationService", keyValuePair.Value);
                     DataProviderSettingsFilePaths[keyValuePair.Key] = outPath;
                 }
-            }
-
-            // ServerId is never null, since the getter returns string.Empty, so this check is
-            // always false and the registry ID is never read here.
-            if (ServerId == null && RegistryHelper.Instance.TryReadPortFromRegistry(
-                    "DRATAVOLocationServiceId",
-                    out var serverIdPort, "LocationService"))
-            {
-                ServerId = serverIdPort.ToString();
             }
 
             foreach (var dataProvider in Enum.GetValues<IndoorLocationDataProviderTypes>())
@@ -362,6 +352,15 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
         private void ReadAppSettings()
         {
             _parser.Load(AppSettingsFilePath);
+
+            // Loading replaces every setting, so the registry ID is read after it, and only when
+            // the app settings hold none; the getter then returns string.Empty.
+            if (string.IsNullOrEmpty(ServerId) && RegistryHelper.Instance.TryReadPortFromRegistry(
+                    "DRATAVOLocationServiceId",
+                    out var serverIdPort, "LocationService"))
+            {
+                ServerId = serverIdPort.ToString();
+            }
         }
 
         internal async Task ReadDataProviderSettingsFromDatabase()
@@ -392,7 +391,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
                     };
 
                     var uriLoaded = Uri.TryCreate(publicUrl, UriKind.Absolute, out var uri);
-                    var fqdn = LocationServiceFqdns == null ? null : new UriBuilder(Uri.UriSchemeHttps, LocationServiceFqdns[0].Host).Uri.ToString();
+                    var fqdn = LocationServiceFqdns == null || LocationServiceFqdns.Count == 0 ? null : new UriBuilder(Uri.UriSchemeHttps, LocationServiceFqdns[0].Host).Uri.ToString();
 
                     // A public URL that does not parse as an absolute URI (for example null or
                     // "NoPublicUrl") marks the provider as disabled and falls back to the service
@@ -552,14 +551,14 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
 
                 var configText = File.ReadAllText(outPath);
                 var config = JsonConvert.DeserializeObject<LocationServiceDataProviderSettingsModel>(configText);
-                // The entry is stored before the null check, so a file that deserializes to null
-                // leaves a null entry in DataProviderSettings, and SaveDataProviderSettings would
-                // then dereference it.
-                DataProviderSettings[dataProvider] = config!;
+                // The entry is stored only after the null check, so a file that deserializes to
+                // null leaves no entry in DataProviderSettings.
                 if (config == null)
                 {
                     throw new JsonException($@"{dataProvider} Settings file could not be deserialized into {nameof(LocationServiceDataProviderSettingsModel)}.");
                 }
+
+                DataProviderSettings[dataProvider] = config;
 
                 if (DataProviderApiEnabled.TryGetValue(dataProvider, out var enabled) &&
                     enabled && DataProviderApiFqdns.TryGetValue(dataProvider, out var fqdn))

@@ -176,7 +176,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
 
         private void SaveLocationServiceIdToRegistry()
         {
-            if (ServerId == null)
+            if (string.IsNullOrEmpty(ServerId))
             {
                 return;
             }
