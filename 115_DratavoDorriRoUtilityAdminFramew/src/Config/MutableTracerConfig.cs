@@ -127,6 +127,12 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
             catch (Exception e)
             {
                 Log.Error($"Failed to set comm tracer config: {e}");
+                // Rethrown only when tracer settings were changed, so an unchanged tracer does not
+                // fail the save of the other settings.
+                if (IsDirty)
+                {
+                    throw;
+                }
             }
         }
 
