@@ -12,7 +12,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Config
     public class MutableTunnelConfig : TunnelConfigModel, IMutableTunnelConfig
     {
         public MutableTunnelConfig(ILiveTunnelConfig liveTunnelConfig, ITunnelServiceMonitor tunnelServiceMonitor)
-            : base(LogManager.GetLogger(typeof(MutableHelpDeskConfig)), tunnelServiceMonitor)
+            : base(LogManager.GetLogger(typeof(MutableTunnelConfig)), tunnelServiceMonitor)
         {
             LiveConfig = liveTunnelConfig as LiveTunnelConfig ?? throw new ArgumentNullException(nameof(liveTunnelConfig));
         }
