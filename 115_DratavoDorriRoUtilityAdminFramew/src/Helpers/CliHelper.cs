@@ -592,6 +592,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Helpers
                 // Only the exception message is logged here, not the stack trace.
                 string message = Resources.RefreshRcCertificate_Failed + ": " + ex.Message;
                 Log.Error(message);
+                Environment.Exit(-1);
             }
         }
 
@@ -606,6 +607,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Helpers
             catch (Exception ex)
             {
                 Log.Error($"Error updating Dratavo Identity configuration: {ex}");
+                Environment.Exit(-1);
             }
         }
         private static async Task RemoveTorreRelConfiguration()
@@ -619,6 +621,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Helpers
             catch (Exception ex)
             {
                 Log.Error($"Error removing Dratavo identity configuration: {ex}");
+                Environment.Exit(-1);
             }
         }
 

@@ -84,4 +84,16 @@ public sealed class FrameworkCliTests : IDisposable
 
         Assert.Equal("Server=127.0.0.1;Database=System;Integrated Security=true", SavedConnectionString("SystemDatabaseConnection"));
     }
+
+    [Theory]
+    [InlineData("-refreshRcCert")]
+    [InlineData("-cfgSI", "update")]
+    [InlineData("-cfgSI", "remove")]
+    public void ACommandWhoseWorkFailsExitsWithAnError(params string[] args)
+    {
+        // Without connection strings the command's work fails before it reaches a database.
+        File.WriteAllText(configPath, "<configuration />");
+
+        Assert.NotEqual(0, RunCli(args));
+    }
 }
