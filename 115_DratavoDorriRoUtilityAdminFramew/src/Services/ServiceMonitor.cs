@@ -31,6 +31,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Services
         private ServiceControllerStatus? _serviceLastState;
         private ServiceControllerStatus? _serviceTargetState;
         private volatile object _currentRequestToken;
+        private System.Windows.Threading.Dispatcher _dispatcher;
+        private EventHandler _shutdownHandler;
         /// <summary>
         /// When set, state-change events are held back and the stop that follows is turned into a
         /// start. See UpdateServiceState.
@@ -52,7 +54,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Services
 
             // Stop the monitor thread if the application dispatcher is shut down, otherwise _thread would keep
             // the application from shutting down.
-            Application.Current.Dispatcher.ShutdownStarted += (sender, args) => { StopPolling(); };
+            _dispatcher = Application.Current.Dispatcher;
+            _shutdownHandler = (sender, args) => { StopPolling(); };
+            _dispatcher.ShutdownStarted += _shutdownHandler;
 
             _thread = new Thread(PollService) { Name = "ServiceMonitor" };
             _thread.Start();
@@ -171,7 +175,16 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Services
 
                 // Start is called while the lock is held, so the poller cannot see the new status
                 // before the target state and token are set.
-                _service.Start();
+                try
+                {
+                    _service.Start();
+                }
+                catch
+                {
+                    _currentRequestToken = null;
+                    _serviceTargetState = null;
+                    throw;
+                }
 
                 // break out of polling wait
                 Monitor.PulseAll(_lock);
@@ -190,7 +203,17 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Services
                 _currentRequestToken = token;
                 _serviceTargetState = ServiceControllerStatus.Stopped;
 
-                _service.Stop();
+                try
+                {
+                    _service.Stop();
+                }
+                catch
+                {
+                    _currentRequestToken = null;
+                    _serviceTargetState = null;
+                    _serviceRestart = false;
+                    throw;
+                }
 
                 // publish pending state to ensure UI is updated before state change is completed
                 EventAggregator.GetEvent<ServiceStateChangedEvent>().Publish(new ServiceStatusEvent(ServiceName,
@@ -231,6 +254,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Services
         {
             if (disposing)
             {
+                _dispatcher.ShutdownStarted -= _shutdownHandler;
                 StopPolling();
 
                 // Disposing the controller does not wait for the polling thread to exit.
