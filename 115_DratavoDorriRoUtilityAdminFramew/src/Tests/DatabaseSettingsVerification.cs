@@ -214,57 +214,67 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
             };
 
             //create request to system-rest api
-            using (var hostClient = new HostsClient(Config.RestApis.GetConfig("systemRestApi")))
+            try
             {
-                //create admin token
-                var tokenGenerator = CreateTokenGenerator();
-                var identity = GetClaimsIdentity();
-
-                var adminToken = tokenGenerator.GenerateHelpDeskToken(identity);
-
-                hostClient.Connection.ApplyToken(adminToken);
-
-                //do requests
-                try
+                using (var hostClient = new HostsClient(Config.RestApis.GetConfig("systemRestApi")))
                 {
-                    var currentHostId = Config.MicroServices.HostId;
-                    var hosts = await hostClient.GetHosts();
-                    // The current host is excluded by its public id; any other host still marked
-                    // active causes a warning.
-                    var otherActiveHosts = hosts.Where(h => h.HostPublicId != currentHostId).Where(h => h.IsActive);
+                    //create admin token
+                    var tokenGenerator = CreateTokenGenerator();
+                    var identity = GetClaimsIdentity();
 
-                    if (otherActiveHosts.Any())
+                    var adminToken = tokenGenerator.GenerateHelpDeskToken(identity);
+
+                    hostClient.Connection.ApplyToken(adminToken);
+
+                    //do requests
+                    try
                     {
-                        var message = Resources.DatabaseThereAreActiveHosts;
-                        // Other active hosts give a warning, not an error, so they alone do not
-                        // make the aggregate an error.
+                        var currentHostId = Config.MicroServices.HostId;
+                        var hosts = await hostClient.GetHosts();
+                        // The current host is excluded by its public id; any other host still marked
+                        // active causes a warning.
+                        var otherActiveHosts = hosts.Where(h => h.HostPublicId != currentHostId).Where(h => h.IsActive);
+
+                        if (otherActiveHosts.Any())
+                        {
+                            var message = Resources.DatabaseThereAreActiveHosts;
+                            // Other active hosts give a warning, not an error, so they alone do not
+                            // make the aggregate an error.
+                            result.Status = HealthStatus.Warn;
+                            result.Message = message;
+                        }
+                        else
+                        {
+                            result.Status = HealthStatus.Ok;
+                        }
+                    }
+                    catch (RestRequestException rrex)
+                    {
+                        var details = rrex.ResponseContent;
+                        Log.Error(Resources.DatabaseFailedToCheckActiveHosts, rrex);
+
+                        var message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, details);
                         result.Status = HealthStatus.Warn;
                         result.Message = message;
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        result.Status = HealthStatus.Ok;
+                        Log.Error(Resources.DatabaseFailedToCheckActiveHosts, ex);
+
+                        var message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, ex.Message);
+                        // A failed host query is only a warning, so not being able to reach the host
+                        // list does not block verification.
+                        result.Status = HealthStatus.Warn;
+                        result.Message = message;
                     }
                 }
-                catch (RestRequestException rrex)
-                {
-                    var details = rrex.ResponseContent;
-                    Log.Error(Resources.DatabaseFailedToCheckActiveHosts, rrex);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(Resources.DatabaseFailedToCheckActiveHosts, ex);
 
-                    var message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, details);
-                    result.Status = HealthStatus.Warn;
-                    result.Message = message;
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(Resources.DatabaseFailedToCheckActiveHosts, ex);
-
-                    var message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, ex.Message);
-                    // A failed host query is only a warning, so not being able to reach the host
-                    // list does not block verification.
-                    result.Status = HealthStatus.Warn;
-                    result.Message = message;
-                }
+                result.Status = HealthStatus.Warn;
+                result.Message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, ex.Message);
             }
 
             Log.TraceEnd();
