@@ -103,7 +103,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
 				}
 				catch(Newtonsoft.Json.JsonReaderException)
 				{
-					throw new Exception(string.Format(CultureInfo.CurrentCulture, Dratavo.DorriRo.Framework.Client.Properties.Resources.HealthCheck_RestApi_Format_Error));
+					throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Dratavo.DorriRo.Framework.Client.Properties.Resources.HealthCheck_RestApi_Format_Error));
 				}
 
 				if(result.Type == "aggregate")
@@ -144,7 +144,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
 					Log.Debug($"Got response with code {response.StatusCode}: {responseBodyStr}");
 				}
 
-				throw new Exception(string.Format(CultureInfo.CurrentCulture, Resources.Error_RestApi, (int)response.StatusCode, BasicConnection.HttpErrorCodeToString(response.StatusCode, response.ReasonPhrase)));
+				throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Resources.Error_RestApi, (int)response.StatusCode, BasicConnection.HttpErrorCodeToString(response.StatusCode, response.ReasonPhrase)));
 			}
 		}
 

@@ -14,12 +14,14 @@ using Xunit;
 namespace Backend.Tests.AdminUtility;
 
 // System Health page (115): a health test run through HealthCheck shows the state its input gives. The
-// system service's health endpoint is a local web server; the service's "services"/"restApis" sections
-// are read from a config file, the rest of the DorriRo configuration is faked at its interface.
+// system service's health endpoint and the REST APIs' key checks are a local web server; the service's
+// "services"/"restApis" sections are read from a config file, the rest of the DorriRo configuration is
+// faked at its interface.
 public sealed class FrameworkSystemHealthTests : IAsyncLifetime
 {
     private WebApplication server;
     private HealthCheckResult serviceHealth;
+    private readonly Dictionary<string, IResult> keysHealth = new();
     private string configPath;
 
     public async Task InitializeAsync()
@@ -28,6 +30,7 @@ public sealed class FrameworkSystemHealthTests : IAsyncLifetime
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         server = builder.Build();
         server.MapGet("/dorriro/system/healthcheck", () => Results.Content(JsonConvert.SerializeObject(serviceHealth), "application/json"));
+        server.MapGet("/keys/{api}/healthcheck", (string api) => keysHealth[api]);
         await server.StartAsync();
 
         configPath = Path.Combine(Path.GetTempPath(), $"admin-health-{Guid.NewGuid():N}.config");
@@ -41,7 +44,18 @@ public sealed class FrameworkSystemHealthTests : IAsyncLifetime
                 <add name="system" scheme="http" port="0" endPoint="dorriro/system" />
               </services>
               <restApis>
-                <add name="systemRestApi" baseUri="{server.Urls.First()}/dorriro/system/" />
+                <add name="systemRestApi" baseUri="{server.Urls.First()}/dorriro/system/">
+                  <apiEndPoints><add name="HealthCheck" path="healthcheck" /></apiEndPoints>
+                </add>
+                <add name="accountRestApi" baseUri="{server.Urls.First()}/keys/account/">
+                  <apiEndPoints><add name="HealthCheck" path="healthcheck" /></apiEndPoints>
+                </add>
+                <add name="emailRestApi" baseUri="{server.Urls.First()}/keys/email/">
+                  <apiEndPoints><add name="HealthCheck" path="healthcheck" /></apiEndPoints>
+                </add>
+                <add name="remoteControlRestApi" baseUri="{server.Urls.First()}/keys/remoteControl/">
+                  <apiEndPoints><add name="HealthCheck" path="healthcheck" /></apiEndPoints>
+                </add>
               </restApis>
             </configuration>
             """);
@@ -90,6 +104,24 @@ public sealed class FrameworkSystemHealthTests : IAsyncLifetime
         Assert.Equal(StatusState.Failed, healthCheck.Status.StatusState);
         var failure = Assert.IsType<AggregateException>(healthCheck.Status.Exception);
         Assert.Contains(failure.Flatten().InnerExceptions, e => e.Message == "Key container missing");
+    }
+
+    [Fact]
+    public async Task KeysTestChecksEveryRestApiAndShowsAllTheirFailuresTogether()
+    {
+        var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
+        var restApis = (RestApiConfigCollection)config.GetSection("restApis");
+        var healthCheck = new HealthCheck();
+        serviceHealth = new HealthCheckResult { Status = HealthStatus.Healthy };
+        keysHealth["account"] = Results.StatusCode(500);
+        keysHealth["email"] = Results.Content("not json", "application/json");
+        keysHealth["remoteControl"] = Results.Content(JsonConvert.SerializeObject(new HealthCheckResult { Status = HealthStatus.Healthy }), "application/json");
+
+        await healthCheck.RunTest(new KeysTest(FakeOf.Create<ILiveHelpDeskConfig>(("get_RestApis", (_, _) => restApis))));
+
+        Assert.Equal(StatusState.Failed, healthCheck.Status.StatusState);
+        var failure = Assert.IsType<AggregateException>(healthCheck.Status.Exception);
+        Assert.Equal(2, failure.InnerExceptions.Count);
     }
 
     [Fact]
