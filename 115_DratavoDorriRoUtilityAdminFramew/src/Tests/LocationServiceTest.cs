@@ -178,9 +178,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
         /// <exception cref="HttpRequestException"></exception>
         private async Task PerformDataProviderServicesHealthCheck()
         {
-            // This indexer throws KeyNotFoundException when a port key has no enabled entry,
-            // unlike the ContainsKey guard used in TestPortsAndCertificates.
-            foreach (var p in _config.DataProviderApiPorts.Where(p => _config.DataProviderApiEnabled[p.Key]))
+            // Port keys without an enabled entry are ignored, matching the ContainsKey guard used
+            // in TestPortsAndCertificates.
+            foreach (var p in _config.DataProviderApiPorts.Where(p => _config.DataProviderApiEnabled.ContainsKey(p.Key) && _config.DataProviderApiEnabled[p.Key]))
             {
                 HttpResponseMessage? responseMessage = null;
                 try
@@ -216,6 +216,10 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
                 {
                     Log.Error($"Location Service Health Test failed because the {p.Key} health check threw an exception..", ex);
                     throw;
+                }
+                finally
+                {
+                    responseMessage?.Dispose();
                 }
             }
         }
