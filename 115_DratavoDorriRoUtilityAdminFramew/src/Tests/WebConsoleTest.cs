@@ -40,7 +40,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls13;
             var serverCertificateValidated = true;
 
-            var httpClientHandler = new HttpClientHandler
+            using var httpClientHandler = new HttpClientHandler
             {
                 ClientCertificateOptions = ClientCertificateOption.Manual,
                 ServerCertificateCustomValidationCallback = new Func<HttpRequestMessage, X509Certificate2?, X509Chain?, SslPolicyErrors, bool>(
@@ -53,8 +53,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
                     })
             };
 
-            HttpClient client = new(httpClientHandler);
-            var responseMessage = await client.GetAsync(uri);
+            using HttpClient client = new(httpClientHandler);
+            using var responseMessage = await client.GetAsync(uri);
 
             if (!responseMessage.IsSuccessStatusCode)
             {
