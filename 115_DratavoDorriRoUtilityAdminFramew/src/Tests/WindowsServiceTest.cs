@@ -45,7 +45,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
             }
             catch (Exception)
             {
-                // ignore other exceptions
+                // other exceptions also mean the status could not be read
+                return false;
             }
 
             return true;
