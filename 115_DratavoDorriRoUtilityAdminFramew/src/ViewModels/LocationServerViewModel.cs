@@ -361,12 +361,12 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
                 return false;
             }
 
-            // Short-circuit order matters: certificates come first, then the primary and the
-            // alternate, and a failure stops the later steps. The certificate step reads Urls
-            // before those two steps rewrite them.
-            if (!ApplyCertificateChanges()
-                || !ApplyPrimaryFqdnChange()
-                || !ApplyAlternateFqdnChange())
+            // Short-circuit order matters: the primary comes first, then the alternate, then
+            // certificates, and a failure stops the later steps. The certificate step reads Urls
+            // after those two steps rewrite them.
+            if (!ApplyPrimaryFqdnChange()
+                || !ApplyAlternateFqdnChange()
+                || !ApplyCertificateChanges())
             {
                 return false;
             }
@@ -451,7 +451,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
 
             // The XOR is true when exactly one of host name and port is given; for example a name
             // with no port fails, while both empty is allowed.
-            if (PrimaryHostName.Contains(ForwardSlash)
+            if (LocationServiceAlternateHostName.Contains(ForwardSlash)
                 || (string.IsNullOrWhiteSpace(LocationServiceAlternateHostName) ^ !LocationServiceAlternatePort.HasValue))
             {
                 var message = "If Location Service Alternate FQDN is required, set both host name and port";
