@@ -136,7 +136,7 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
                     // "Escalation.json" becomes "Escalation".
                     workflowConfiguration = new WorkflowConfigurationModel { Name = Path.GetFileNameWithoutExtension(fileName), Workflows = workflows };
                 }
-                catch (JsonSerializationException)
+                catch (JsonException)
                 {
                     MessageBox.Show(Resources.Error_Invalid_Workflow_Configuration, Resources.Workflows_Caption);
                 }
