@@ -96,6 +96,17 @@ sealed class HealthChecker(IServiceScopeFactory scopes, ILogger<HealthChecker> l
         lifetime.StopApplication();
     }
 
+    public override void Dispose()
+    {
+        if (_watcher != null)
+        {
+            _watcher.Deleted -= OnMcUnEnrolled;
+            _watcher.Dispose();
+        }
+
+        base.Dispose();
+    }
+
     void CheckForLegacyDatabase()
     {
         var path = Path.Combine(
