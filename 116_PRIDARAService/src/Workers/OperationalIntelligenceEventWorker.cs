@@ -45,19 +45,31 @@ sealed class OperationalIntelligenceEventWorker : BackgroundService
         // before ExecuteAsync runs.
         configWatcher.Start();
 
-        // OnChange takes a synchronous delegate, so these async lambdas are fire-and-forget and
-        // their exceptions are not observed here.
-        profileOptions.OnChange(async _ => await ScheduleCollectors());
+        // OnChange takes a synchronous delegate, so these callbacks are fire-and-forget and
+        // their exceptions are logged by RunLogged.
+        profileOptions.OnChange(_ => RunLogged(ScheduleCollectors));
 
-        watchListOptions.OnChange(async _ =>
+        watchListOptions.OnChange(_ => RunLogged(async () =>
         {
             await ScheduleCollectors();
             // A watchlist change affects CanOiRun as well, so collectors are rescheduled before
             // the evaluation job.
             await ScheduleWatchlistEvaluation();
-        });
+        }));
 
-        cookOptions.OnChange(async _ => await ScheduleCookers());
+        cookOptions.OnChange(_ => RunLogged(ScheduleCookers));
+    }
+
+    async void RunLogged(Func<Task> work)
+    {
+        try
+        {
+            await work();
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Rescheduling Operational Intelligence jobs after an option change failed");
+        }
     }
 
     /// <summary>
