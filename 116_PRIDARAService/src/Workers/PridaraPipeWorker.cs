@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Application.Abstractions;
@@ -29,7 +30,14 @@ sealed class PridaraPipeWorker(ILogger<PridaraPipeWorker> logger, IPridaraConnec
     /// </summary>
     async void OnDataReceived(object? sender, string e)
     {
-        await router.Route(e);
+        try
+        {
+            await router.Route(e);
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Failed to route message from UI connection");
+        }
     }
 
     public override async Task StopAsync(CancellationToken token)
