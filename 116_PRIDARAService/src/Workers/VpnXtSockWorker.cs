@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,7 +32,17 @@ class VpnXtSockWorker(ILogger<VpnXtSockWorker> logger,
 
         // The handler keeps the stopping token captured at startup, so changes after shutdown only
         // stop the VPN or return.
-        vpnConfig.OnChange(async _ => await StartVpnConnection(stoppingToken));
+        vpnConfig.OnChange(async _ =>
+        {
+            try
+            {
+                await StartVpnConnection(stoppingToken);
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, "Failed to apply VPN config change");
+            }
+        });
 
         await StartVpnConnection(stoppingToken);
     }
