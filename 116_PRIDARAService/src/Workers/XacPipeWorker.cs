@@ -32,7 +32,14 @@ sealed class XacPipeWorker(ILogger<XacPipeWorker> logger, IXacConnection xac, Xa
     {
         logger.LogDebug("XAC: {Data}", e);
 
-        await router.Route(e);
+        try
+        {
+            await router.Route(e);
+        }
+        catch (System.Exception ex)
+        {
+            logger.LogError(ex, "XAC: routing failed for {Data}", e);
+        }
     }
 
     public override async Task StopAsync(CancellationToken token)
