@@ -114,7 +114,7 @@ public class FileTransferSession : IDisposable
             // sent by the task below.
             _semaphore = new(0, 1);
 
-            _timerTimeout = new(async _ => await OnTimeout());
+            _timerTimeout = new(_ => RunTimerHandler(OnTimeout));
 
             ResetTimer();
 
@@ -167,8 +167,8 @@ public class FileTransferSession : IDisposable
 
             _semaphore = new(1, 1);
 
-            _timerTimeout = new(async _ => await OnTimeout());
-            _timerAcknowledgement = new(async _ => await OnAcknowledgement());
+            _timerTimeout = new(_ => RunTimerHandler(OnTimeout));
+            _timerAcknowledgement = new(_ => RunTimerHandler(OnAcknowledgement));
 
             ResetTimer();
             ResetAckTimer();
@@ -446,6 +446,21 @@ public class FileTransferSession : IDisposable
         {
             Close();
             await _onTransferComplete(FileTransferStatus.ConnectionError);
+        }
+    }
+
+    /// <summary>
+    /// Runs a timer's handler. Nothing awaits a timer callback, so a failure in the handler, such as
+    /// a throwing completion callback, is dropped here instead of ending the process.
+    /// </summary>
+    private static async void RunTimerHandler(Func<Task> handler)
+    {
+        try
+        {
+            await handler();
+        }
+        catch
+        {
         }
     }
 

@@ -51,14 +51,26 @@ public class FileTransferSession
             _locker = new SemaphoreSlim(0, 1);
             _acknowledgementPostponeTimer = new Timer(async void (_) =>
             {
-                await AbortTransferAsync();
+                try
+                {
+                    await AbortTransferAsync();
+                }
+                catch (Exception)
+                {
+                }
             });
             
             ResetAcknowledgementPostponeTimer();
             _ = Task.Run(async () =>
             {
-                await TransmitN();
-                _locker.Release();    
+                try
+                {
+                    await TransmitN();
+                }
+                finally
+                {
+                    _locker.Release();
+                }
             });
             return;
         }
@@ -82,11 +94,23 @@ public class FileTransferSession
         // ReSharper disable once AsyncVoidLambda
         _acknowledgementPostponeTimer = new Timer(async void (_) =>
         {
-            await AbortTransferAsync();
+            try
+            {
+                await AbortTransferAsync();
+            }
+            catch (Exception)
+            {
+            }
         });
         _nonAcknowledgementPostponeTimer = new Timer(async void (_) =>
         {
-            await SendNonAcknowledgement();
+            try
+            {
+                await SendNonAcknowledgement();
+            }
+            catch (Exception)
+            {
+            }
         });
 
         ResetAcknowledgementPostponeTimer();
@@ -108,34 +132,40 @@ public class FileTransferSession
 
     public async Task ProceedData(ulong chunkIdx, byte[] data, int offset, int size)
     {
-        if (_isSender || chunkIdx >= _totalChunksCount || chunkIdx < _transmittedCount || chunkIdx >= _transmittedCount + _ackWindow)
+        if (_isSender || !_inProgress || chunkIdx >= _totalChunksCount || chunkIdx < _transmittedCount || chunkIdx >= _transmittedCount + _ackWindow)
         {
             return;
         }
         ResetAcknowledgementPostponeTimer();
         await _locker.WaitAsync();
-        var writeTask = Task.CompletedTask;
-        if (!IsReceived(chunkIdx))
-        {
-            AddReceived(chunkIdx);
-            _fileStream.Seek((long)(_chunkSize * chunkIdx), SeekOrigin.Begin);
-            writeTask = _fileStream.WriteAsync(new ReadOnlyMemory<byte>(data, offset, size - offset)).AsTask();
-        }
         ulong? chunksToAcknowledge = null;
-        if (chunkIdx == _transmittedCount) {
-            while(_transmittedCount < _totalChunksCount && _transmittedCount < _transmittedCount + _ackWindow && IsReceived(_transmittedCount)) {
-                _transmittedCount++;
-            }
-            
-            chunksToAcknowledge = _transmittedCount;
-        }
-        await writeTask;
-        if (chunksToAcknowledge != null)
+        try
         {
-            ResetNonAcknowledgementPostponeTimer();
-            await SendAcknowledgement(chunksToAcknowledge.Value - 1);
+            var writeTask = Task.CompletedTask;
+            if (!IsReceived(chunkIdx))
+            {
+                AddReceived(chunkIdx);
+                _fileStream.Seek((long)(_chunkSize * chunkIdx), SeekOrigin.Begin);
+                writeTask = _fileStream.WriteAsync(new ReadOnlyMemory<byte>(data, offset, size - offset)).AsTask();
+            }
+            if (chunkIdx == _transmittedCount) {
+                while(_transmittedCount < _totalChunksCount && _transmittedCount < _transmittedCount + _ackWindow && IsReceived(_transmittedCount)) {
+                    _transmittedCount++;
+                }
+                
+                chunksToAcknowledge = _transmittedCount;
+            }
+            await writeTask;
+            if (chunksToAcknowledge != null)
+            {
+                ResetNonAcknowledgementPostponeTimer();
+                await SendAcknowledgement(chunksToAcknowledge.Value - 1);
+            }
         }
-        _locker.Release();
+        finally
+        {
+            _locker.Release();
+        }
         if (chunksToAcknowledge == _totalChunksCount)
         {
             _acknowledgementPostponeTimer?.Dispose();
@@ -159,6 +189,7 @@ public class FileTransferSession
             _locker.Release();
             return;
         }
+        ResetAcknowledgementPostponeTimer();
         _transmittedCount = ulong.Max(_transmittedCount, chunkIdx + 1);
         if (_transmittedCount == _totalChunksCount)
         {
@@ -171,8 +202,14 @@ public class FileTransferSession
             return;
         }
         
-        await TransmitN();
-        _locker.Release();
+        try
+        {
+            await TransmitN();
+        }
+        finally
+        {
+            _locker.Release();
+        }
     }
 
     public async Task ProceedNonAcknowledgement(ulong[] chunks)
@@ -182,11 +219,17 @@ public class FileTransferSession
             return;
         }
         await _locker.WaitAsync();
-        foreach (var chunk in chunks)
+        try
         {
-            await SendOneChunkAsync(chunk);
+            foreach (var chunk in chunks)
+            {
+                await SendOneChunkAsync(chunk);
+            }
         }
-        _locker.Release();
+        finally
+        {
+            _locker.Release();
+        }
     }
 
     private bool IsReceived(ulong chunk)
@@ -220,6 +263,9 @@ public class FileTransferSession
 
     private async Task AbortTransferAsync()
     {
+        _inProgress = false;
+        _acknowledgementPostponeTimer?.Dispose();
+        _nonAcknowledgementPostponeTimer?.Dispose();
         _fileStream.Close();
         await _onTransferComplete(false);
     }
@@ -250,17 +296,26 @@ public class FileTransferSession
     private async Task SendNonAcknowledgement()
     {
         await _locker.WaitAsync();
-        var chunksIndices = new List<ulong>();
-        for (var i = _transmittedCount; i < ulong.Min(_totalChunksCount, _transmittedCount + _ackWindow); ++i)
+        try
         {
-            if (!IsReceived(i))
+            var chunksIndices = new List<ulong>();
+            for (var i = _transmittedCount; i < ulong.Min(_totalChunksCount, _transmittedCount + _ackWindow); ++i)
             {
-                chunksIndices.Add(i);
+                if (!IsReceived(i))
+                {
+                    chunksIndices.Add(i);
+                }
+            }
+            await SendCumulativeAcknowledgement(chunksIndices);
+            if (_inProgress)
+            {
+                ResetNonAcknowledgementPostponeTimer();
             }
         }
-        await SendCumulativeAcknowledgement(chunksIndices);
-        ResetNonAcknowledgementPostponeTimer();
-        _locker.Release();
+        finally
+        {
+            _locker.Release();
+        }
     }
     
     private async Task SendCumulativeAcknowledgement(List<ulong> chunks)
