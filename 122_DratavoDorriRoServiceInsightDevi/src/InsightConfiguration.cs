@@ -14,10 +14,10 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib
         private static List<PageInfo> _pageList;
 
         /// <summary>
-        /// Nothing shown here assigns Datasources; while it is null, DefaultDatasource and both
-        /// datasource lookups throw.
+        /// Nothing shown here assigns Datasources; it starts empty, so DefaultDatasource falls back
+        /// to an empty string and both datasource lookups return null.
         /// </summary>
-        public static List<DatasourceInfo> Datasources { get; private set; }
+        public static List<DatasourceInfo> Datasources { get; private set; } = new List<DatasourceInfo>();
 
         /// <summary>
         /// Replaces the whole page list; a null list throws, but an empty one is accepted, and
