@@ -115,7 +115,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Models
 
         /// <summary>
         /// Copies by assignment, so TopicList, RolePermissions and EmailConfig are shared with the
-        /// source, not cloned. Comp and EmailConfigString are not copied and stay null.
+        /// source, not cloned. Comp and EmailConfigString are copied as well.
         /// </summary>
         public WatchlistEmailConfigSchedule(WatchlistConfigModel config)
         {
@@ -130,7 +130,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Models
             WatchlistName = config.WatchlistName;
             MCId = config.MCId;
             RolePermissions = config.RolePermissions;
-            LastRequestAt = config.LastRequestAt;
+            Comp = config.Comp;
+            EmailConfigString = config.EmailConfigString;
         }
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
