@@ -89,14 +89,13 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services
             var mappingsJson = GetMappings();
 
             // GetMappings already maps blank results to "[]" and unwraps the text, so this check
-            // and the second cleanup act on output that has already been processed.
+            // acts on output that has already been processed and the text is returned as is.
             if (string.IsNullOrWhiteSpace(mappingsJson))
             {
                 return "[]";
             }
 
-            //temp work arround to encode and decode xml into string
-            return cleanPQXmlAppData(mappingsJson);
+            return mappingsJson;
         }
         
         public string ResetMappings()
@@ -114,19 +113,19 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services
 
         /// <summary>
         /// Strips &lt;A&gt; wrappers and decodes the five XML entities. Example: "&lt;A&gt;a
-        /// &amp;amp;lt; b&lt;/A&gt;" becomes "a &amp;lt; b" and then "a &lt; b", because &amp;amp;
-        /// is decoded first.
+        /// &amp;amp;lt; b&lt;/A&gt;" becomes "a &amp;lt; b", because &amp;amp;
+        /// is decoded last.
         /// </summary>
         private static string cleanPQXmlAppData(string json)
         {
             return json
                    .Replace("<A>", "")
                    .Replace("</A>", "")
-                   .Replace("&amp;", "&")
                    .Replace("&gt;", ">")
                    .Replace("&lt;", "<")
                    .Replace("&quot;", "\"")
-                   .Replace("&apos;", "'");
+                   .Replace("&apos;", "'")
+                   .Replace("&amp;", "&");
         }
     }
 }
