@@ -11,6 +11,7 @@ public class BatteryPoolService
 {
     private readonly Dratavo.Data.SqlClient.IDatabase _database;
     private readonly string _connectionString;
+    private static readonly SemaphoreSlim _importLock = new SemaphoreSlim(1, 1);
 
     public BatteryPoolService(Dratavo.Data.SqlClient.IDatabase database, OoRc.IConfigurationManager configurationManager)
     {
@@ -129,7 +130,7 @@ public class BatteryPoolService
         }
         
         var batteryIds = new List<string>();
-        var parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(new StreamReader(file.OpenReadStream()));
+        using var parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(new StreamReader(file.OpenReadStream()));
 
         parser.SetDelimiters(new string[] { "," });
         parser.TrimWhiteSpace = true;
@@ -213,31 +214,39 @@ public class BatteryPoolService
 
     public async Task<string> BulkInsertCsvAsync(Stream fileStream, int poolId, string userId)
     {
-        // The staging table is shared, so it is emptied before each import; two imports at once
-        // would mix their rows.
-        var truncateTempTable = "truncate table sb_NewBatterySrc";
-        _ = _database.CreateCommand(truncateTempTable).ExecuteNonQuery();
+        // The staging table is shared, so it is emptied before each import, and imports run one
+        // at a time so that their rows do not mix.
+        await _importLock.WaitAsync();
+        try
+        {
+            var truncateTempTable = "truncate table sb_NewBatterySrc";
+            _ = _database.CreateCommand(truncateTempTable).ExecuteNonQuery();
 
-        using var reader = new StreamReader(fileStream);
-        using var csv = new CsvHelper.CsvReader(reader, CultureInfo.InvariantCulture);
-        // CSV column order has to line up with the staging table, because no column mappings are
-        // set.
-        using var dr = new CsvHelper.CsvDataReader(csv);
-        using var bulkCopy = new SqlBulkCopy(_connectionString);
-        bulkCopy.DestinationTableName = "sb_NewBatterySrc";
-        bulkCopy.BatchSize = 5000;
-        bulkCopy.BulkCopyTimeout = 60;
-        await bulkCopy.WriteToServerAsync(dr);
+            using var reader = new StreamReader(fileStream);
+            using var csv = new CsvHelper.CsvReader(reader, CultureInfo.InvariantCulture);
+            // CSV column order has to line up with the staging table, because no column mappings are
+            // set.
+            using var dr = new CsvHelper.CsvDataReader(csv);
+            using var bulkCopy = new SqlBulkCopy(_connectionString);
+            bulkCopy.DestinationTableName = "sb_NewBatterySrc";
+            bulkCopy.BatchSize = 5000;
+            bulkCopy.BulkCopyTimeout = 60;
+            await bulkCopy.WriteToServerAsync(dr);
 
-        var command = _database.StoredProcedures["xds_ProcessBatteryImport"];
-        command.Parameters.Add("poolId", poolId);
+            var command = _database.StoredProcedures["xds_ProcessBatteryImport"];
+            command.Parameters.Add("poolId", poolId);
 
-        // A null user leaves the parameter off, so the procedure's default applies.
-        if (userId is not null)
-            command.Parameters.Add("user", userId);
+            // A null user leaves the parameter off, so the procedure's default applies.
+            if (userId is not null)
+                command.Parameters.Add("user", userId);
 
-        var res = command.ExecuteScalar<string>();
-        return res;
+            var res = command.ExecuteScalar<string>();
+            return res;
+        }
+        finally
+        {
+            _importLock.Release();
+        }
     }
 
     public string GetSbCapacityConfig()
