@@ -22,14 +22,14 @@ public class ConfigService : IConfigService
     private string StripFormattingHintTags(string input)
     {
         // Removes the "<A>" wrapper and then turns XML entities back into characters; "&amp;" goes
-        // first so "&amp;lt;" ends as "&lt;" and not "<". A null result throws here.
+        // last so "&amp;lt;" ends as "&lt;" and not "<". A null result throws here.
         return input.Replace("<A>", string.Empty, StringComparison.Ordinal)
                     .Replace("</A>", string.Empty, StringComparison.Ordinal)
-                    .Replace("&amp;", "&", StringComparison.Ordinal)
                     .Replace("&gt;", ">", StringComparison.Ordinal)
                     .Replace("&lt;", "<", StringComparison.Ordinal)
                     .Replace("&quot;", "\"", StringComparison.Ordinal)
-                    .Replace("&apos;", "'", StringComparison.Ordinal);
+                    .Replace("&apos;", "'", StringComparison.Ordinal)
+                    .Replace("&amp;", "&", StringComparison.Ordinal);
     }
 
     public string GetDefaultHomePageConfig(string userId, string pageId)

@@ -36,11 +36,11 @@ internal sealed class LiveViewMessage : Landanix.Contracts.LiveViewMessage
         string text)
         => text.Replace("<A>", string.Empty, StringComparison.Ordinal)
             .Replace("</A>", string.Empty, StringComparison.Ordinal)
-            .Replace("&amp;", "&", StringComparison.Ordinal)
             .Replace("&gt;", ">", StringComparison.Ordinal)
             .Replace("&lt;", "<", StringComparison.Ordinal)
             .Replace("&quot;", "\"", StringComparison.Ordinal)
-            .Replace("&apos;", "'", StringComparison.Ordinal);
+            .Replace("&apos;", "'", StringComparison.Ordinal)
+            .Replace("&amp;", "&", StringComparison.Ordinal);
 
     public void SendOkResponse()
     {
