@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -92,6 +93,20 @@ public class FindDeviceTests
         var reply = Assert.Single(_connection.Sent);
         Assert.Contains("\"status\":\"ok\"", reply);
         Assert.Contains("\"msg\":\"Near the dock\"", reply);
+    }
+
+    [Fact]
+    public void ClosingTheConnection_UnlocksEverySessionItLocked()
+    {
+        _database.Scalars["fd_LockSession"] = 1;
+        var service = CreateService();
+        Send(service, """{"typ":"FindHuntLockSess","mode":"req","sId":5}""");
+        Send(service, """{"typ":"FindHuntLockSess","mode":"req","sId":6}""");
+
+        service.OnClosed(_connection);
+
+        var unlocked = _database.Calls.Where(c => c.Name == "fd_UnlockSession").Select(c => (int)c.Parameters["sId"]).OrderBy(id => id);
+        Assert.Equal(new[] { 5, 6 }, unlocked);
     }
 
     private sealed class RecordingConnection : IConnection

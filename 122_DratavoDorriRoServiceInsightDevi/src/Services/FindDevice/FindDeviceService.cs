@@ -97,7 +97,7 @@ internal class FindDeviceService : IFindDeviceXdsService, IFindDeviceService, IP
 
         var message = FindDeviceBaseMessage.FromJson(findDevicePayload);
 
-        if (!IsSessionInServer(message) && !forceExecution)
+        if (message != null && !IsSessionInServer(message) && !forceExecution)
         {
             _log.DebugFormat("Session {0} not in server", message.SessionId);
             return false;
@@ -163,8 +163,7 @@ internal class FindDeviceService : IFindDeviceXdsService, IFindDeviceService, IP
 
     private void UnlockHuntSession(IConnection connection)
     {
-        var sessionToClose = _huntSessionManager.RemoveSession(connection);
-        if (sessionToClose > 0)
+        foreach (var sessionToClose in _huntSessionManager.RemoveSession(connection))
         {
             _findDeviceDataProvider.UnlockSession(sessionToClose);
         }

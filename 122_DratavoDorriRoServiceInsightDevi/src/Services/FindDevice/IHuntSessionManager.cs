@@ -18,7 +18,7 @@ internal interface IHuntSessionManager
 
     /// <summary>
     /// Removes the socket connection from the active hunt session list and 
-    /// return its sessionId of zero if session not found.
+    /// returns the sessionIds of all its sessions, none if session not found.
     /// </summary>
-    int RemoveSession(IConnection socket);
+    int[] RemoveSession(IConnection socket);
 }
