@@ -75,16 +75,16 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services
 
         /// <summary>
         /// Unlike GeneralService, this also decodes &amp;quot; and &amp;apos;. Because &amp;amp; is
-        /// decoded first, "&amp;amp;lt;" ends up as "&lt;".
+        /// decoded last, "&amp;amp;lt;" ends up as "&amp;lt;".
         /// </summary>
         private static string ReplaceElementsInResult(string result)
         {
             return result.Replace("<A>", "").Replace("</A>", "")
-                .Replace("&amp;", "&")
                 .Replace("&gt;", ">")
                 .Replace("&lt;", "<")
                 .Replace("&quot;", "\"")
-                .Replace("&apos;", "'");
+                .Replace("&apos;", "'")
+                .Replace("&amp;", "&");
         }
     }
 }

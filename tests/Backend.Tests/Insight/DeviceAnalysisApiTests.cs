@@ -167,4 +167,14 @@ public sealed class DeviceAnalysisApiTests
         Assert.Equal("[]", body);
         Assert.Equal("xds_GetIP4PrivateMap", Assert.Single(_database.Calls).Name);
     }
+
+    [Fact]
+    public async Task IpMappings_KeepStoredTextThatReadsLikeAnEntity()
+    {
+        _database.Scalars["xds_GetIP4PrivateMap"] = "<A>[{&quot;name&quot;:&quot;Lab &amp;lt;2&amp;gt;&quot;}]</A>";
+
+        var body = await GetAsync("/ip/mappings");
+
+        Assert.Equal("""[{"name":"Lab &lt;2&gt;"}]""", body);
+    }
 }
