@@ -63,7 +63,7 @@ public class PageService
         // Stored procedure checks whether value is \"(.*)\". Extract only the string
         // value without the quotes if it matches the pattern(valid JSON string), or extracts the value & adds quotes for numbers
         // For example: ["123",123,true,"false"]
-        var match = Regex.Match(str, @"(?<value>(?:-?\d+(?:,-?\d+)*)|true|false|""(?<str>(?:[^""\\]|\\.)*)"")",
+        var match = Regex.Match(str, @"(?<value>(?:-?\d+(?:\.\d+)?(?:,-?\d+(?:\.\d+)?)*)|true|false|""(?<str>(?:[^""\\]|\\.)*)"")",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace, TimeSpan.FromSeconds(2));
 
         // Only the first match is used, so "abc 12" becomes "12"; text with no number, boolean or
