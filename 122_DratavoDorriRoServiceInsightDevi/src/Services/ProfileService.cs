@@ -258,6 +258,7 @@ public class ProfileService
         }
         catch (Exception)
         {
+            throw;
         }
 
         return profileId;
