@@ -106,17 +106,17 @@ public class WebAppService
     }
 
     /// <summary>
-    /// "&amp;amp;" is decoded first here, so "&amp;amp;gt;" becomes "&gt;" after two passes; this
-    /// differs from the order in WatchlistService.
+    /// "&amp;amp;" is decoded last here, so "&amp;amp;gt;" becomes "&amp;gt;" and is decoded only
+    /// once.
     /// </summary>
     private static string FormatForFrontend(string str)
     {
         return str.Replace("<A>", "")
                         .Replace("</A>", "")
-                        .Replace("&amp;", "&")
                         .Replace("&gt;", ">")
                         .Replace("&lt;", "<")
                         .Replace("&quot;", "\"")
-                        .Replace("&apos;", "'");
+                        .Replace("&apos;", "'")
+                        .Replace("&amp;", "&");
     }
 }
