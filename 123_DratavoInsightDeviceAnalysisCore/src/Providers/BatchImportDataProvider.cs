@@ -263,10 +263,16 @@ namespace Dratavo.Insight.DeviceAnalysis.Core.Providers
                 // Commit comes before Dispose and Close; closing first would roll back the pending
                 // work. The cached entry stays in the map, and GetOrCreateTransaction replaces it
                 // on the next write.
-                transaction.Commit();
-                transaction.Dispose();
-                connection.Close();
-                connection.Dispose();
+                try
+                {
+                    transaction.Commit();
+                }
+                finally
+                {
+                    transaction.Dispose();
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
             catch (Exception e)
             {
@@ -325,9 +331,10 @@ namespace Dratavo.Insight.DeviceAnalysis.Core.Providers
             {
                 throw new InvalidOperationException(InvalidTableNameMessage);
             }
-            // Empties mc_GroupPath completely; because it runs inside the open transaction,
-            // Rollback on Cook can still undo it.
-            command.CommandText = "truncate table [dbo].[mc_GroupPath]";
+            // Removes the mc_GroupPath rows for the collected date; because it runs inside the open
+            // transaction, Rollback on Cook can still undo it.
+            command.CommandText = "DELETE FROM [dbo].[mc_GroupPath] WHERE CollectedDate = @CollectedDate";
+            command.Parameters.Add("CollectedDate", SqlDbType.Date).Value = collectedDate;
             command.ExecuteNonQuery();
         }
         /// <inheritdoc />

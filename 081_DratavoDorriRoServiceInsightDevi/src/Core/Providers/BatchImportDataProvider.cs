@@ -255,11 +255,17 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
 
                 var connection = transaction.Connection;
 
-                transaction.Commit();
-                transaction.Dispose();
+                try
+                {
+                    transaction.Commit();
+                }
+                finally
+                {
+                    transaction.Dispose();
 
-                connection.Close();
-                connection.Dispose();
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -310,7 +316,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
         }
 
         /// <summary>
-        /// Truncates the whole table, so the collectedDate argument is not used.
+        /// Deletes only the group paths whose CollectedDate matches the date part of the given
+        /// value.
         /// </summary>
         public void DeleteGroupPaths(DateTime collectedDate)
         {
@@ -325,7 +332,8 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Core.Providers
                 throw new InvalidOperationException(INVALID_TABLE);
             }
 
-            deleteCommand.CommandText = "truncate table [dbo].[mc_GroupPath]";
+            deleteCommand.CommandText = @"DELETE FROM [dbo].[mc_GroupPath] WHERE CollectedDate = @CollectedDate";
+            deleteCommand.Parameters.Add("CollectedDate", SqlDbType.Date).Value = collectedDate;
             deleteCommand.ExecuteNonQuery();
         }
 
