@@ -43,7 +43,7 @@ internal sealed class OneOfPrimitiveConverter : JsonConverter<OneOf<string, int,
         // When it fails, the string value is escaped and writes verbatim.
         try
         {
-            var root = JsonDocument.Parse(data);
+            using var root = JsonDocument.Parse(data);
             JsonSerializer.Serialize(writer, root);
         }
         catch (JsonException)
