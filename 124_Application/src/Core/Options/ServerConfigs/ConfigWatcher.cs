@@ -1,3 +1,4 @@
+using System.Threading;
 using Application.Abstractions;
 using Domain.Entities;
 using Microsoft.Extensions.Logging;
@@ -16,6 +17,7 @@ public sealed class ConfigWatcher
     private readonly IGenericRepository<AppExceptionEntity> _repository;
     private readonly ILogger<ConfigWatcher> _logger;
     private readonly IOptionsMonitor<AppWhitelistConfig> _appWhitelistOptions;
+    private readonly SemaphoreSlim _updateLock = new(1, 1);
 
     public ConfigWatcher(IGenericRepository<AppExceptionEntity> repository, IOptionsMonitor<AppWhitelistConfig> appWhitelistOptions, ILogger<ConfigWatcher> logger)
     {
@@ -40,6 +42,7 @@ public sealed class ConfigWatcher
     /// </summary>
     private async void UpdateAppExceptionEntities(AppWhitelistConfig config, string? _)
     {
+        await _updateLock.WaitAsync();
         try
         {
             // Delete then insert with no transaction: if an insert throws, the table is left
@@ -61,6 +64,10 @@ public sealed class ConfigWatcher
         {
             // Only the message is logged, not the stack trace.
             _logger.LogError(message: "Error while updating app exceptions: {Message}", args: ex.Message);
+        }
+        finally
+        {
+            _updateLock.Release();
         }
     }
 }
