@@ -18,6 +18,7 @@ using Dratavo.XTSocket.Ipc.Models;
 using Dratavo.XTSocket.Transform.Models;
 using Infrastructure.Linux;
 using MediatR;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
@@ -132,6 +133,17 @@ public class LiveViewFindTests : IDisposable
             _agent.GetRequiredService<PridaraFinder>().StopFinder();
             await producer.StopAsync();
         }
+    }
+
+    [Fact]
+    public void LiveViewWindow_WhenNoUserConfigSetsOne_FallsBackToTheDefault()
+    {
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string> { ["user"] = """[{"tLst":[]},{"wind":0,"tLst":[]}]""" })
+            .Build()
+            .Get<LiveViewConfig>(o => o.BindNonPublicProperties = true);
+
+        Assert.Equal(480, config.WindowSize);
     }
 
     private sealed class FakeComm : ICommManagerService

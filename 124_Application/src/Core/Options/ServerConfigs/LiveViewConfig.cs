@@ -81,11 +81,10 @@ public record LiveViewConfig
     {
         get
         {
-            // Every user config counts here, including ones whose WindowSize is zero, so a zero
-            // can come back when no user gives a positive value.
-            int[] windows = [..UserConfigs.Select(x => x.WindowSize)];
+            // Only user configs that set a WindowSize count here; a zero means it was not set.
+            int[] windows = [..UserConfigs.Select(x => x.WindowSize).Where(x => x != default)];
 
-            // When there are no user configs, a nonzero system window is used and otherwise 480.
+            // When no user config sets a window, a nonzero system window is used and otherwise 480.
             if (windows.Length == 0)
             {
                 // SystemConfig deserializes again on each access. The default "{}" yields a model
