@@ -57,12 +57,12 @@ namespace Application.Core.Options.ServerConfigs
         public override string Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
         {
             // Numbers are read as decimal and turned into text, so both "5" and 5 give "5". Any
-            // other token, including null, gives "". The text is formatted with the current
+            // other token, including null, gives "". The text is formatted with the invariant
             // culture.
             return reader.TokenType switch
             {
                 JsonTokenType.String => reader.GetString() ?? "",
-                JsonTokenType.Number => reader.GetDecimal().ToString(),
+                JsonTokenType.Number => reader.GetDecimal().ToString(System.Globalization.CultureInfo.InvariantCulture),
                 _ => ""
             };
         }

@@ -106,7 +106,7 @@ public sealed class SharedTopicEvaluator : IWatchlist
 
     private static bool IsDataViolated(float data, SharedTopicEvaluatorArgs args)
     {
-        var value = float.Parse(args!.OperatorValue);
+        var value = float.Parse(args!.OperatorValue, System.Globalization.CultureInfo.InvariantCulture);
 
         return args!.Operator switch
         {
