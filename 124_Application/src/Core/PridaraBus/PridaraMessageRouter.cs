@@ -61,6 +61,8 @@ public sealed class PridaraMessageRouter
             return;
         }
 
+        using var ownedDoc = doc;
+
         if (!doc.RootElement.TryGetProperty("kind", out var kind))
         {
             _logger.LogError("Prop `{Kind}` does not exist!", "kind");
