@@ -23,10 +23,9 @@ public record Coordinate
     }
 
     /// <summary>
-    /// Seven decimals, invariant of culture only if the current culture uses a dot, e.g.
-    /// "51.5000000,-0.1200000".
+    /// Seven decimals, invariant of culture, e.g. "51.5000000,-0.1200000".
     /// </summary>
-    public override string ToString() => $"{Latitude:F7},{Longitude:F7}";
+    public override string ToString() => FormattableString.Invariant($"{Latitude:F7},{Longitude:F7}");
 
     /// <summary>
     /// Haversine great-circle distance in metres on a sphere of radius 6376500 m; the multiplier

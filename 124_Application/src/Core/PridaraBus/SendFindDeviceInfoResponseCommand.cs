@@ -22,6 +22,7 @@ public record SendFindDeviceInfoResponseCommand(
 
 internal class SendFindDeviceInfoResponseCommandHandler : IRequestHandler<SendFindDeviceInfoResponseCommand>
 {
+    private static readonly HttpClient SharedHttpClient = new HttpClient();
     private readonly IPridaraConnection _pipe;
     private readonly IExternalApi<LocationInfo> _locationApi;
     private readonly Microsoft.Extensions.Logging.ILogger<SendFindDeviceInfoResponseCommand> _logger;
@@ -64,7 +65,7 @@ internal class SendFindDeviceInfoResponseCommandHandler : IRequestHandler<SendFi
                 Location = new LostDeviceLocationInfo
                 {
                     Coordinate = isLocationParsed ? coorindate : new Coordinate(0, 0),
-                    Address = GetAddressAsync(device.MapCred?.Key ?? "", coorindate).Result,
+                    Address = await GetAddressAsync(device.MapCred?.Key ?? "", coorindate),
                     GeoBounds = device.Device.Floor?.GeoBounds?.GeoLocation ?? [],
                 }
             };
@@ -110,9 +111,9 @@ internal class SendFindDeviceInfoResponseCommandHandler : IRequestHandler<SendFi
         try
         {
             var url = $"https://atlas.microsoft.com/search/address/reverse/json" +
-                      $"?api-version=1.0&query={location.Latitude},{location.Longitude}&language=en-US";
+                      FormattableString.Invariant($"?api-version=1.0&query={location.Latitude},{location.Longitude}&language=en-US");
 
-            var client = new HttpClient();
+            var client = SharedHttpClient;
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
 
             // The map service expects the SAS token under the jwt-sas authorization scheme.
