@@ -56,6 +56,8 @@ public sealed class VpnServiceController : IVpnConnection, XTSockListener
             catch (OperationCanceledException)
             {
                 _logger.LogError("Cancelling VPN XTS listener");
+                ipc?.Disconnect();
+                ipc = null;
             }
         }
         
@@ -68,12 +70,13 @@ public sealed class VpnServiceController : IVpnConnection, XTSockListener
     /// </summary>
     public async Task Write<T>(T payload, CancellationToken token)
     {
-        if (ipc is null) return;
+        var current = ipc;
+        if (current is null) return;
         var msg = JsonSerializer.Serialize(payload);
 
         try
         {
-            await ipc.SendMessageAsync(msg, token);   
+            await current.SendMessageAsync(msg, token);   
         }
         catch (OperationCanceledException)
         {
