@@ -5,6 +5,9 @@ using Application.Core.Comm;
 using Application.Core.Comm.Contracts.DeviceMux;
 using Application.Core.Options.ServerConfigs;
 using Application.Core.PridaraBus.Models;
+using Application.Core.XWinTrayBus;
+using Application.Features.FMD.AbstractionLayer.Abstractions;
+using Application.Features.FMD.Models;
 using Application.Features.OI.Collection.Services;
 using Application.Features.OI.Cook.Services;
 using Application.Features.OI.Watchlist.Services;
@@ -183,6 +186,27 @@ public class AgentHostTests : IDisposable
         Assert.Equal(WinTrayXmsgKind.WATCHLIST_NOTIFY, notice.Kind);
     }
 
+    [Fact]
+    public async Task TrayStop_AfterSeveralNotifications_StopsTheActionsOnce()
+    {
+        var actions = new FakeActions();
+        using var host = Build(s => s.Replace(ServiceDescriptor.Singleton<IActionDispatcher>(actions)));
+        var sender = host.Services.GetRequiredService<ISender>();
+        await sender.Send(new SendNotifyUserActions(new NotifyConfig(0)));
+        await sender.Send(new SendNotifyUserActions(new NotifyConfig(0)));
+
+        _tray.Receive("""{"kind":"stop_actions","data":{}}""");
+
+        Assert.Equal(2, _tray.Writes.OfType<IpcMessage>().Count(m => m.Kind == "notify_user"));
+        Assert.Equal(LostDeviceAction.StopAll, Assert.Single(actions.Commands));
+    }
+
+    private sealed class FakeActions : IActionDispatcher
+    {
+        public readonly ConcurrentQueue<LostDeviceAction> Commands = new();
+        public void ProcessCommand(LostDeviceAction actions) => Commands.Enqueue(actions);
+    }
+
     private sealed class LowBattery : IExternalApi<BatteryInfo>
     {
         public async IAsyncEnumerable<BatteryInfo> Fetch()
@@ -200,6 +224,7 @@ public class AgentHostTests : IDisposable
         public Task StartAsync(CancellationToken token) => Task.CompletedTask;
         public Task StopAsync(CancellationToken token) => Task.CompletedTask;
         public Task Write<T>(T payload, CancellationToken token) { Writes.Enqueue(payload); return Task.CompletedTask; }
+        public void Receive(string data) => DataReceived?.Invoke(this, data);
     }
 
     /// <summary>The Ida server's side of the comm link: records what the agent sends.</summary>

@@ -21,6 +21,8 @@ internal class SendNotifyUserActionsHandler : IRequestHandler<SendNotifyUserActi
     private readonly IActionDispatcher _actionDispatcher;
     private readonly IWinTrayConnection _winTrayConnection;
     private readonly ILogger<SendNotifyUserActions> _logger;
+    private static readonly object SubscriptionLock = new();
+    private static SendNotifyUserActionsHandler? _subscribedHandler;
 
     public SendNotifyUserActionsHandler(IWinTrayConnection pipe,
                                         IActionDispatcher actionDispatcher,
@@ -30,18 +32,26 @@ internal class SendNotifyUserActionsHandler : IRequestHandler<SendNotifyUserActi
         _pipe = pipe;
         _actionDispatcher = actionDispatcher;
         _winTrayConnection = winTrayConnection;
-        // Subscribed in the constructor, so each handler instance adds its own listener and none
-        // is ever removed.
-        _winTrayConnection.DataReceived += OnDataReceived;
         _logger = logger;
+        // Subscribed in the constructor; the listener of the previous handler instance is removed
+        // so only one stays attached.
+        lock (SubscriptionLock)
+        {
+            if (_subscribedHandler is not null)
+            {
+                _subscribedHandler._winTrayConnection.DataReceived -= _subscribedHandler.OnDataReceived;
+            }
+            _winTrayConnection.DataReceived += OnDataReceived;
+            _subscribedHandler = this;
+        }
     }
 
     private void OnDataReceived(object? sender, string e)
     {
         try
         {
-            // Tray messages that aren't valid IpcMessage JSON throw here and are ignored by the
-            // empty catch.
+            // Tray messages that aren't valid IpcMessage JSON throw here and are logged by the
+            // catch.
             var message = System.Text.Json.JsonSerializer.Deserialize<IpcMessage>(e);
             if (message is not null && message.Kind == "stop_actions")
             {
@@ -49,8 +59,9 @@ internal class SendNotifyUserActionsHandler : IRequestHandler<SendNotifyUserActi
                 _actionDispatcher.ProcessCommand(LostDeviceAction.StopAll);
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _logger.LogError(ex, "Failed to handle tray message");
         }
     }
 
