@@ -33,8 +33,11 @@ public class FindSessionCache
 	{
 		// Server sessions are searched first, so they win over a manual session with the same
 		// device id. An unknown id leaves CurrentHunt unchanged.
-		FindSession? session = _findSessions.Concat(_manuallyAddedSessions).FirstOrDefault(d => d.MissingDevice.DeviceId == DeviceID);
-		if (session != null) { this.CurrentHunt = session; }
+		lock (LockObject)
+		{
+			FindSession? session = _findSessions.Concat(_manuallyAddedSessions).FirstOrDefault(d => d.MissingDevice.DeviceId == DeviceID);
+			if (session != null) { this.CurrentHunt = session; }
+		}
 	}
 	public void StopHunt(string DeviceID)
 	{
@@ -118,10 +121,10 @@ public class FindSessionCache
 		{
 			_findSessions.Clear();
 			sessions.ForEach(session => _findSessions.Add(session));
-		}
 
-		// Recomputed from both lists, which replaces any value set from FindStart.
-		LostDevicesCount = this._findSessions.Count + this._manuallyAddedSessions.Count;
+			// Recomputed from both lists, which replaces any value set from FindStart.
+			LostDevicesCount = this._findSessions.Count + this._manuallyAddedSessions.Count;
+		}
 	}
 
 	public FindDeviceInfo? GetHuntingDeviceInfo(string DeviceID)
