@@ -36,6 +36,7 @@ internal class FindMessageHandler : IFmdMessageHandler
 			_logger.LogError("Invalid fmd message received from server: {Message}", e.Message);
 			return;
 		}
+		using var doc = d;
 
 		// Both "mode" and "typ" are required; a message missing either is dropped before any type
 		// lookup.
