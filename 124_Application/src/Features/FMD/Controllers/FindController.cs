@@ -119,11 +119,14 @@ public class FindController
     {
         try
         {
+            var timer = _bleTimer;
             await _bluetoothLEAdvertiser.Stop();
             // The timer is only cleared after Stop succeeds; if Stop throws, the pending auto-stop
-            // stays and will try again.
-            _bleTimer?.Dispose();
-            _bleTimer = null;
+            // stays and will try again. A timer set by a newer start is left in place.
+            if (Interlocked.CompareExchange(ref _bleTimer, null, timer) == timer)
+            {
+                timer?.Dispose();
+            }
         }
         catch (Exception ex)
         {
