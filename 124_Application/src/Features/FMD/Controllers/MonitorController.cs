@@ -193,42 +193,63 @@ public class MonitorController
     /// </summary>
     private async void OnBatteryChange(object? sender, Common.EventDataArgs<BatteryInfo> e)
     {
-        // An unchanged level is ignored, so a repeated reading sends neither a notification nor a
-        // feed.
-        if (e.Info.Level == _cache.GetLatestBatteryLevel())
-            return;
-
-        _logger.LogDebug("Battery change detected");
-        _cache.SetLatestBatteryLevel(e.Info.Level);
-        await NotifyLowBatteryIfNeeded(e.Info.Level);
-        if (BatteryStateChanged(e.Info.Level))
+        try
         {
-            _logger.LogDebug("Evaluating FindFeed on battery change");
-            await EvaluateFeed(reason: FindFeedEvaluationReason.BatteryChange);
+            // An unchanged level is ignored, so a repeated reading sends neither a notification nor a
+            // feed.
+            if (e.Info.Level == _cache.GetLatestBatteryLevel())
+                return;
+
+            _logger.LogDebug("Battery change detected");
+            _cache.SetLatestBatteryLevel(e.Info.Level);
+            await NotifyLowBatteryIfNeeded(e.Info.Level);
+            if (BatteryStateChanged(e.Info.Level))
+            {
+                _logger.LogDebug("Evaluating FindFeed on battery change");
+                await EvaluateFeed(reason: FindFeedEvaluationReason.BatteryChange);
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Handling battery change failed");
         }
     }
     private async void OnNewLocation(object? sender, Common.EventDataArgs<LocationInfo> e)
     {
-        _cache.SetLatestLocation(e.Info.Coordinate);
-        _logger.LogDebug("Location change detected");
-        await NotifyOutOfHomeIfNeeded();
-        // A feed is judged only when the home state flips or the device has moved at least
-        // LocationSc from the last sent location.
-        if (HomeStateChanged(e.Info.Coordinate) || HasSignificantLocationChange(e.Info.Coordinate))
+        try
         {
-            _logger.LogDebug("Evaluating FindFeed on location change");
-            await EvaluateFeed(reason: FindFeedEvaluationReason.LocationChange);
+            _cache.SetLatestLocation(e.Info.Coordinate);
+            _logger.LogDebug("Location change detected");
+            await NotifyOutOfHomeIfNeeded();
+            // A feed is judged only when the home state flips or the device has moved at least
+            // LocationSc from the last sent location.
+            if (HomeStateChanged(e.Info.Coordinate) || HasSignificantLocationChange(e.Info.Coordinate))
+            {
+                _logger.LogDebug("Evaluating FindFeed on location change");
+                await EvaluateFeed(reason: FindFeedEvaluationReason.LocationChange);
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Handling location change failed");
         }
     }
     private async void OnWifiChange(object? sender, Common.EventDataArgs<NetworkInfo> e)
     {
-        if (BssidStateChanged(e.Info))
+        try
         {
-            _logger.LogDebug("Evaluating FindFeed on Wifi change");
-            // The new BSSID is stored before the feed is judged, so the same network does not
-            // trigger again.
-            _cache.SetLatestKnownBssid(e.Info.Name);
-            await EvaluateFeed(reason: FindFeedEvaluationReason.BssidChange);
+            if (BssidStateChanged(e.Info))
+            {
+                _logger.LogDebug("Evaluating FindFeed on Wifi change");
+                // The new BSSID is stored before the feed is judged, so the same network does not
+                // trigger again.
+                _cache.SetLatestKnownBssid(e.Info.Name);
+                await EvaluateFeed(reason: FindFeedEvaluationReason.BssidChange);
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Handling Wifi change failed");
         }
     }
     private void CalcSummaryProfile()
