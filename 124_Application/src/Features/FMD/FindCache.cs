@@ -22,14 +22,17 @@ public sealed class FindCache(IOptionsMonitor<AgentLoginConfig> agentLoginConfig
 
     public void StartHunt(string DeviceID)
     {
-        // Find the session that matches the device ID
-        var session = _findSessions.Concat(_manuallyAddedSessions)
-            .FirstOrDefault(d => d.MissingDevice.DeviceId == DeviceID);
-
-        // If the session is not null, set the current hunt to the found session
-        if (session != null)
+        lock (LockObject)
         {
-            CurrentHunt = session;
+            // Find the session that matches the device ID
+            var session = _findSessions.Concat(_manuallyAddedSessions)
+                .FirstOrDefault(d => d.MissingDevice.DeviceId == DeviceID);
+
+            // If the session is not null, set the current hunt to the found session
+            if (session != null)
+            {
+                CurrentHunt = session;
+            }
         }
     }
     public void StopHunt(string DeviceID)
@@ -138,17 +141,18 @@ public sealed class FindCache(IOptionsMonitor<AgentLoginConfig> agentLoginConfig
         lock (LockObject)
         {
             StopHunt(huntInfo.HuntingDeviceId);
+            int removed;
             // Check if the session is in the manually added list
             if (huntInfo.SessionId == 0)
             {
-                _manuallyAddedSessions.RemoveAll(session => session.MissingDevice.DeviceId == huntInfo.HuntingDeviceId);
+                removed = _manuallyAddedSessions.RemoveAll(session => session.MissingDevice.DeviceId == huntInfo.HuntingDeviceId);
             }
             else
             {
-                _findSessions.RemoveAll(session => session.MissingDevice.DeviceId == huntInfo.HuntingDeviceId);
+                removed = _findSessions.RemoveAll(session => session.MissingDevice.DeviceId == huntInfo.HuntingDeviceId);
             }
 
-            if (LostDevicesCount > 0)
+            if (removed > 0 && LostDevicesCount > 0)
                 LostDevicesCount--;
         }
     }
@@ -166,9 +170,9 @@ public sealed class FindCache(IOptionsMonitor<AgentLoginConfig> agentLoginConfig
 
             // Add new server sessions
             sessions.ForEach(session => _findSessions.Add(session));
+            // Update the LostDevicesCount to include manually added sessions
+            LostDevicesCount = _findSessions.Count + _manuallyAddedSessions.Count;
         }
-        // Update the LostDevicesCount to include manually added sessions
-        LostDevicesCount = _findSessions.Count + _manuallyAddedSessions.Count;
     }
 
     /// <summary>
