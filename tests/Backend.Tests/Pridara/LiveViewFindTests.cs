@@ -136,6 +136,16 @@ public class LiveViewFindTests : IDisposable
     }
 
     [Fact]
+    public async Task LostDeviceList_FromUi_BeforeAnySessionIsStored_SendsTheEmptyListAndTheManualFlag()
+    {
+        await _agent.GetRequiredService<PridaraMessageRouter>().Route("""{"kind":"lost_device_list","args":[]}""");
+
+        Assert.Empty(_comm.Sent);
+        Assert.Contains(_ui.Written, json => json.Contains("\"kind\":\"fd_device_list\",\"data\":[]"));
+        Assert.Contains(_ui.Written, json => json.Contains("\"kind\":\"manual_add_enable\",\"data\":false"));
+    }
+
+    [Fact]
     public void LiveViewWindow_WhenNoUserConfigSetsOne_FallsBackToTheDefault()
     {
         var config = new ConfigurationBuilder()
@@ -178,12 +188,14 @@ public class LiveViewFindTests : IDisposable
     private sealed class FakeUiPipe : IPridaraConnection
     {
         public readonly TaskCompletionSource<string> FinderData = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public readonly ConcurrentQueue<string> Written = new();
         public event EventHandler<string> DataReceived;
         public Task StartAsync(CancellationToken token) => Task.CompletedTask;
         public Task StopAsync(CancellationToken token) => Task.CompletedTask;
         public Task Write<T>(T payload, CancellationToken token)
         {
             var json = JsonSerializer.Serialize<object>(payload);
+            Written.Enqueue(json);
             if (json.Contains("\"finder_data\""))
                 FinderData.TrySetResult(json);
             return Task.CompletedTask;

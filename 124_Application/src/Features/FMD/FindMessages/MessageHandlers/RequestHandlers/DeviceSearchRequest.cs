@@ -22,8 +22,8 @@ internal class DeviceSearchRequestHandler(
     {
         MobiControlConfig mc = await sender.Send(new GetMobiControlConfigQuery(), cancellationToken);
         string? data = await dataStore.Get("last_session_data", cancellationToken);
-        // Missing stored data becomes an empty string here.
-        SessionData? session = JsonSerializer.Deserialize<SessionData>(data ?? string.Empty);
+        // Missing stored data yields no session here.
+        SessionData? session = string.IsNullOrEmpty(data) ? null : JsonSerializer.Deserialize<SessionData>(data);
 
         if (session != null)
         {

@@ -14,9 +14,10 @@ internal class FindDevSessionsRequestHandler(FindCommMessenger comm, ISender sen
         CancellationToken cancellationToken)
     {
         var mc = await sender.Send(new GetMobiControlConfigQuery(), cancellationToken);
-        // An empty string makes JsonSerializer throw, so a missing "last_session_data" entry fails
-        // here rather than yielding null; only a stored literal null skips the send.
-        var data = JsonSerializer.Deserialize<SessionData>(await dataStore.Get("last_session_data", cancellationToken) ?? string.Empty);
+        // A missing "last_session_data" entry, like a stored literal null, yields no session and
+        // skips the send.
+        var stored = await dataStore.Get("last_session_data", cancellationToken);
+        var data = string.IsNullOrEmpty(stored) ? null : JsonSerializer.Deserialize<SessionData>(stored);
 
         if (data is not null)
         {
