@@ -18,10 +18,14 @@ internal class FindTrackStartRequestHandler(FindCommMessenger comm, ISender send
         if (request.Start)
             await finder.StartFinder(request.Device);
 
-        // Without a current hunt no track message is sent, and on a stop request the finder is
-        // also never stopped.
+        // Without a current hunt no track message is sent, but on a stop request the finder is
+        // still stopped.
         if (cache.CurrentHunt == null)
+        {
+            if (!request.Start)
+                finder.StopFinder(cancellationToken);
             return;
+        }
 
         TrkStartReq req = new()
         {
