@@ -9,6 +9,7 @@ using Application.Core.Comm.Contracts.DeviceMux;
 using Application.Core.Options.ServerConfigs;
 using Application.Core.PridaraBus;
 using Application.Features.FMD;
+using Application.Features.FMD.FindMessages.MessageHandlers.RequestHandlers;
 using Application.Features.LiveView.Services;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes.Messages;
@@ -133,6 +134,24 @@ public class LiveViewFindTests : IDisposable
             _agent.GetRequiredService<PridaraFinder>().StopFinder();
             await producer.StopAsync();
         }
+    }
+
+    [Fact]
+    public async Task FindSearches_BeforeAnySessionIsStored_SendNoSessionDataAndDoNotFail()
+    {
+        // No "last_session_data" is stored yet: the device search has no session to search in,
+        // and the group search goes out with an empty filter.
+        var text = Convert.ToBase64String(Encoding.UTF8.GetBytes("phone"));
+        await _agent.GetRequiredService<PridaraMessageRouter>().Route($$"""{"kind":"fd_device_search","args":["{{text}}"]}""");
+        Assert.Empty(_comm.Sent);
+
+        await _agent.GetRequiredService<ISender>().Send(new GroupSearchRequest("sales"));
+
+        var sent = Assert.Single(_comm.Sent, m => m.MessageType == DeviceMuxMessageKind.FD_MSG);
+        using var json = JsonDocument.Parse(sent.Payload.Value);
+        Assert.Equal("GroupSearch", json.RootElement.GetProperty("typ").GetString());
+        Assert.Equal("sales", json.RootElement.GetProperty("search").GetString());
+        Assert.Equal(0, json.RootElement.GetProperty("filter").GetProperty("dgLst").GetArrayLength());
     }
 
     [Fact]

@@ -33,7 +33,7 @@ namespace Application.Features.FMD.FindMessages.MessageHandlers.RequestHandlers
 
             string? dataStoreValue = await _dataStore.Get("last_session_data", cancellationToken) ?? string.Empty;
 
-            List<Filter>? lastGroup = JsonSerializer.Deserialize<SessionData>(dataStoreValue)?.Group;
+            List<Filter>? lastGroup = string.IsNullOrEmpty(dataStoreValue) ? null : JsonSerializer.Deserialize<SessionData>(dataStoreValue)?.Group;
 
             List<Filter> filter = new();
             if (lastGroup != null)
