@@ -164,7 +164,7 @@ public class SupportQueueService : ISupportQueueService
 		}
 
 		// If updating existing queue - get its current support channel
-		SupportChannel? oldChannel = supportQueue.Id == 0 ? default : (await GetSupportQueue(supportQueue.Id))!.SupportChannel;
+		SupportChannel? oldChannel = supportQueue.Id == 0 ? default : (await GetSupportQueue(supportQueue.Id))?.SupportChannel;
 		try
 		{
 			// Save queue data to the database
