@@ -42,6 +42,12 @@ public class SupportRequestAutoAssignmentService(
     /// </summary>
     private readonly ConcurrentDictionary<Guid, ConcurrentDictionary<int, SupportRequestData>> _techIdToTasks = new();
 
+    /// <summary>
+    /// Taken while a technician's entry of _techIdToTasks is filled or emptied and removed, so an
+    /// SR is never added to an entry that is being dropped.
+    /// </summary>
+    private readonly object _techIdToTasksLock = new();
+
     // 0 - false
     // 1 - true
     private int _gotAutoAssignmentEvents;
@@ -257,14 +263,9 @@ public class SupportRequestAutoAssignmentService(
 
         _timeoutTasks.TryAdd(data.Id, (data, cts));
 
-        if (_techIdToTasks.TryGetValue(data.TechId.Value, out var taskCollection))
+        lock (_techIdToTasksLock)
         {
-            _ = taskCollection.TryAdd(data.Id, data);
-        }
-        else
-        {
-            taskCollection = new ConcurrentDictionary<int, SupportRequestData>();
-            taskCollection = _techIdToTasks.GetOrAdd(data.TechId.Value, taskCollection);
+            var taskCollection = _techIdToTasks.GetOrAdd(data.TechId.Value, _ => new ConcurrentDictionary<int, SupportRequestData>());
             _ = taskCollection.TryAdd(data.Id, data);
         }
 
@@ -379,14 +380,17 @@ public class SupportRequestAutoAssignmentService(
             // OK to cancel a cancelled task, so wo don't care if cancel call changes anything
             valueTuple.Cts.Cancel();
 
-            if (_techIdToTasks.TryGetValue(techId, out var taskCollection))
+            lock (_techIdToTasksLock)
             {
-                _ = taskCollection.TryRemove(id, out _);
-
-                //Just want to keep it clean from bad records (generaly it will take effect when service crashes - we won't have memory leak)
-                if (taskCollection.IsEmpty)
+                if (_techIdToTasks.TryGetValue(techId, out var taskCollection))
                 {
-                    _ = _techIdToTasks.TryRemove(techId, out _);
+                    _ = taskCollection.TryRemove(id, out _);
+
+                    //Just want to keep it clean from bad records (generaly it will take effect when service crashes - we won't have memory leak)
+                    if (taskCollection.IsEmpty)
+                    {
+                        _ = _techIdToTasks.TryRemove(techId, out _);
+                    }
                 }
             }
 

@@ -22,6 +22,7 @@ public class SupportRequestAutoAssignmentService : ISupportRequestAutoAssignment
 
     private readonly ConcurrentDictionary<int, (SupportRequestData Request, CancellationTokenSource TokenSource)> _autoAssignmentTimers = new ConcurrentDictionary<int, (SupportRequestData Request, CancellationTokenSource TokenSource)>();
     private readonly ConcurrentDictionary<Guid, ConcurrentDictionary<int, SupportRequestData>> _timersByTechnician = new ConcurrentDictionary<Guid, ConcurrentDictionary<int, SupportRequestData>>();
+    private readonly object _technicianTimersLock = new object();
     private int _autoAssignmentEvents;
 
     private readonly ILogger<SupportRequestAutoAssignmentService> _logger;
@@ -216,13 +217,9 @@ public class SupportRequestAutoAssignmentService : ISupportRequestAutoAssignment
 
         _autoAssignmentTimers.TryAdd(assignedData.Id, (assignedData, tokenSource));
 
-        if (_timersByTechnician.TryGetValue(assignedData.TechId.Value, out var technicianTimeouts))
+        lock (_technicianTimersLock)
         {
-            technicianTimeouts.TryAdd(assignedData.Id, assignedData);
-        }
-        else
-        {
-            technicianTimeouts = _timersByTechnician.GetOrAdd(assignedData.TechId!.Value, new ConcurrentDictionary<int, SupportRequestData>());
+            var technicianTimeouts = _timersByTechnician.GetOrAdd(assignedData.TechId.Value, _ => new ConcurrentDictionary<int, SupportRequestData>());
             technicianTimeouts.TryAdd(assignedData.Id, assignedData);
         }
 
@@ -329,12 +326,15 @@ public class SupportRequestAutoAssignmentService : ISupportRequestAutoAssignment
             var techId = info.Request.TechId!.Value;
             info.TokenSource.Cancel();
 
-            if (_timersByTechnician.TryGetValue(techId, out var technicianTimers))
+            lock (_technicianTimersLock)
             {
-                technicianTimers.TryRemove(dataId, out _);
-                if (technicianTimers.IsEmpty)
+                if (_timersByTechnician.TryGetValue(techId, out var technicianTimers))
                 {
-                    _timersByTechnician.TryRemove(techId, out _);
+                    technicianTimers.TryRemove(dataId, out _);
+                    if (technicianTimers.IsEmpty)
+                    {
+                        _timersByTechnician.TryRemove(techId, out _);
+                    }
                 }
             }
 
