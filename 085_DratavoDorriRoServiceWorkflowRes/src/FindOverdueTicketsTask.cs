@@ -53,7 +53,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             TicketService.Connection.ApplyToken(token);
 
             IEnumerable<TicketOverdueModel> overdue = null;
-            var sendFailed = false;
             try
             {
                 // Result wraps REST failures in an AggregateException, which the catch below
@@ -65,6 +64,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 // Notices go out one at a time; a failing send ends the loop, and tickets already
                 // notified stay notified.
                 overdue.DoForEach(x => this.TicketService.SendOverdueNotification(x).Wait());
+                result.Success = true;
             }
             catch (AggregateException aggregateException)
             {
@@ -83,7 +83,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 
                     if (exception?.StatusCode == HttpStatusCode.NotFound)
                     {
-                        sendFailed = true;
                         result.Success = false;
                     }
                     else
@@ -97,7 +96,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             // The overdue list is returned whenever it was fetched, including when it is empty.
             if (overdue != null)
             {
-                result.Success = !sendFailed;
                 result.Output = overdue;
             }
             else

@@ -50,7 +50,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             var result = new WorkflowTaskResult();
 
             IEnumerable<ReportSchedule> schedules = null;
-            var updateFailed = false;
             try
             {
                 schedules = ReportScheduleService.GetPendingReports().Result;
@@ -78,6 +77,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
 
                     messengerQueue.FlushAsync().Wait();
                 });
+                result.Success = true;
             }
             catch (AggregateException aggregateException)
             {
@@ -95,7 +95,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                     // Handle specific REST errors
                     if (exception?.StatusCode == HttpStatusCode.NotFound)
                     {
-                        updateFailed = true;
                         result.Success = false;
                     }
                     else
@@ -109,7 +108,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
             // The schedules are returned once their messages have been processed.
             if (schedules != null)
             {
-                result.Success = !updateFailed;
                 result.Output = schedules;
             }
             else

@@ -69,11 +69,6 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
                 string jsonData = FindDeviceClient.GetProfileReport(FindDeviceConfig.ProfileId, lastRunTime).Result;
                 JsonSerializerOptions serializerOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
                 deviceStateSummary = JsonSerializer.Deserialize<DeviceStateSummary>(jsonData, serializerOptions);
-                // An empty summary is marked as failed here, and the check below leaves it failed.
-                if (deviceStateSummary == DeviceStateSummary.Empty)
-                {
-                    result.Success = false;
-                }
             }
             catch (AggregateException ex)
             {

@@ -159,16 +159,9 @@ namespace Dratavo.DorriRo.Framework.Core
         /// <param name="key">The key of the cached item to remove.</param>
         public void Remove(string key)
         {
-            // The cache entry goes first; the semaphore goes only while no caller holds or waits
-            // on it.
+            // The key's semaphore is left to ReleaseSemaphore, which drops it once no caller holds
+            // or waits on it.
             this.memoryCache.Remove(key);
-            lock (this.semaphoreUsers)
-            {
-                if (!this.semaphoreUsers.ContainsKey(key))
-                {
-                    this.semaphores.TryRemove(key, out _);
-                }
-            }
         }
         /// <summary>
         /// Gets the Semaphore for key.

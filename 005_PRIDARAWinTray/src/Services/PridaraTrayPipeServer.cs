@@ -139,7 +139,7 @@ public class PridaraTrayPipeServer
             try
             {
                 // first read to check the size of the incoming payload
-                bytesRead = await ReadFullyAsync(size);
+                bytesRead = await _pipe.ReadAtLeastAsync(size, size.Length, throwOnEndOfStream: false);
             }
             catch (Exception e)
             {
@@ -162,7 +162,8 @@ public class PridaraTrayPipeServer
             {
                 try
                 {
-                    bytesRead = await ReadFullyAsync(_buffer.AsMemory(0, Math.Min(CHUNK_SIZE, length - i * CHUNK_SIZE)));
+                    var chunk = _buffer.AsMemory(0, Math.Min(CHUNK_SIZE, length - i * CHUNK_SIZE));
+                    bytesRead = await _pipe.ReadAtLeastAsync(chunk, chunk.Length, throwOnEndOfStream: false);
                 }
                 catch (Exception e)
                 {
@@ -221,20 +222,5 @@ public class PridaraTrayPipeServer
             _pipe.Close();
         }
         _pipe?.Dispose();
-    }
-
-    private async Task<int> ReadFullyAsync(Memory<byte> buffer)
-    {
-        int total = 0;
-        while (total < buffer.Length)
-        {
-            int read = await _pipe!.ReadAsync(buffer[total..]);
-            if (read <= 0)
-            {
-                break;
-            }
-            total += read;
-        }
-        return total;
     }
 }

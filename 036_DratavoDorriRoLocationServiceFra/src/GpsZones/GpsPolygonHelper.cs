@@ -70,7 +70,6 @@ internal static class GpsPolygonHelper
     /// </summary>
     private static void AdjustOrientation(double[][] points)
     {
-        bool reverse = false;
         // The signed (shoelace) area of the whole closed ring decides the winding; a negative
         // area means clockwise. For (0,0),(1,0),(1,1),(0,0) the area is positive, so no reversal.
         double area = 0;
@@ -82,11 +81,6 @@ internal static class GpsPolygonHelper
         if (area < 0)
         {
             // Change needed
-            reverse = true;
-        }
-
-        if (reverse)
-        {
             Array.Reverse(points);
         }
     }

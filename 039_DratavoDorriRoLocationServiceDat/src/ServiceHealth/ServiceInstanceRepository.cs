@@ -102,9 +102,7 @@ internal partial class ServiceInstanceRepository : IServiceInstanceRepository
     {
         using var context = _dbContextFactory.CreateContext();
 
-        var serverInstance = context.ExecuteQueryAsync<ServiceInstance, ServiceInstance?>(x => x.SingleOrDefaultAsync(y => y.Id == serverId, cancellationToken: token));
-        var instanceToMakePrimary = await serverInstance;
-        var primaryServerExists = context.ExecuteQueryAsync<ServiceInstance, int>(x => x.CountAsync(y => y.IsPrimary, cancellationToken: token));
+        var instanceToMakePrimary = await context.ExecuteQueryAsync<ServiceInstance, ServiceInstance?>(x => x.SingleOrDefaultAsync(y => y.Id == serverId, cancellationToken: token));
 
         if (instanceToMakePrimary is null)
         {
@@ -113,7 +111,7 @@ internal partial class ServiceInstanceRepository : IServiceInstanceRepository
 
         // The unknown-id check comes first, so a missing instance throws KeyNotFoundException even
         // when a primary exists.
-        var primaryExists = (await primaryServerExists) > 0;
+        var primaryExists = await context.ExecuteQueryAsync<ServiceInstance, int>(x => x.CountAsync(y => y.IsPrimary, cancellationToken: token)) > 0;
         if (primaryExists)
         {
             throw new InvalidOperationException("The Location Service must have exactly one primary instance. Changing primary is not supported.");

@@ -54,7 +54,15 @@ public sealed class LinuxLocationApi(IXtSocket socket, ILogger<LinuxLocationApi>
         /*
         * Request data from agent
         */
-        var response = await RequestOrDefault(() => agent.RequestDataAsync([new Request("location")]));
+        Dictionary<string, XTSResponse>? response = null;
+        try
+        {
+            response = await agent.RequestDataAsync([new Request("location")]);
+        }
+        catch (Exception e)
+        {
+            logger.LogError("Failed to request location data: {Error}", e.Message);
+        }
 
         // Immediately disconnect from agent after response is received
         response ??= [];
@@ -93,19 +101,6 @@ public sealed class LinuxLocationApi(IXtSocket socket, ILogger<LinuxLocationApi>
         else
         {
             yield return result;
-        }
-    }
-
-    private async Task<T?> RequestOrDefault<T>(Func<Task<T>> request)
-    {
-        try
-        {
-            return await request();
-        }
-        catch (Exception e)
-        {
-            logger.LogError("Failed to request location data: {Error}", e.Message);
-            return default;
         }
     }
 }

@@ -120,16 +120,7 @@ public sealed class PridaraTrayPipeClient : IWinTrayConnection
                 var sizeRead = 0;
                 try
                 {
-                    while (sizeRead < size.Length)
-                    {
-                        var n = await _pipe.ReadAsync(size.AsMemory(sizeRead), token);
-                        if (n <= 0)
-                        {
-                            break;
-                        }
-
-                        sizeRead += n;
-                    }
+                    sizeRead = await _pipe.ReadAtLeastAsync(size, size.Length, throwOnEndOfStream: false, token);
                 }
                 catch (Exception ex)
                 {

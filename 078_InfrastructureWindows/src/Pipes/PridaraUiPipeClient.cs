@@ -130,16 +130,7 @@ public sealed class PridaraUiPipeClient : IPridaraConnection
                 
                 try
                 {
-                    var prefixRead = 0;
-                    while (prefixRead < size.Length)
-                    {
-                        var n = await _pipe.ReadAsync(size.AsMemory(prefixRead), token);
-                        if (n <= 0)
-                        {
-                            throw new EndOfStreamException();
-                        }
-                        prefixRead += n;
-                    }
+                    await _pipe.ReadExactlyAsync(size, token);
                 }
                 catch (Exception ex)
                 {

@@ -82,16 +82,7 @@ public sealed class XacPipeClient : IXacConnection
 
                 try
                 {
-                    var got = 0;
-                    while (got < size.Length)
-                    {
-                        var n = await _pipe.ReadAsync(size.AsMemory(got), token);
-                        if (n <= 0)
-                        {
-                            throw new EndOfStreamException();
-                        }
-                        got += n;
-                    }
+                    await _pipe.ReadExactlyAsync(size, token);
                 }
                 catch (Exception e)
                 {
@@ -106,6 +97,7 @@ public sealed class XacPipeClient : IXacConnection
                 var buffString = new System.Text.StringBuilder();
                 var remaining = len;
                 var decoder = System.Text.Encoding.UTF8.GetDecoder();
+                var chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(512)];
 
                 while (remaining > 0)
                 {
@@ -119,9 +111,7 @@ public sealed class XacPipeClient : IXacConnection
                     }
 
                     remaining -= read;
-                    var chars = new char[decoder.GetCharCount(buffer, 0, read)];
-                    decoder.GetChars(buffer, 0, read, chars, 0);
-                    buffString.Append(chars);
+                    buffString.Append(chars, 0, decoder.GetChars(buffer, 0, read, chars, 0));
                 }
 
                 if (remaining > 0)

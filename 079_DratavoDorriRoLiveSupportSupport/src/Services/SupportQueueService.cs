@@ -234,7 +234,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
                 //Update the index of queues
                 if (supportQueue.Id == 0)
-                    UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), data.Id, true);
+                    UpdateIndices(data.Id, true);
 
                 //Update its entry in cache with the latest data from DB
                 await memoryCache.SetValue(GetQueuesKey(data.Id), data, defaultExpiration);
@@ -320,7 +320,7 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                 await memoryCache.SetValue(GetQueuesKey(queueId), new SupportQueueData { Id = queueId, Status = newStatus }, longerExpiration);
                 // The queue also leaves the index set here. If it stayed, GetAllSupportQueues
                 // would find the status-only stub in cache and return it as a queue.
-                UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), queueId, false);
+                UpdateIndices(queueId, false);
 
                 // Deleted queues are announced as disabled, so the other servers also drop them
                 // from their index.
@@ -351,13 +351,8 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
 
                 // Enabling adds the queue back to the index, so it reappears in
                 // GetAllSupportQueues at once.
-                if (newStatus == SupportRequestQueueStatus.Disabled)
-                {
-                    //Queue disabled: update queue indices so that LS and UC don't see it
-                    UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), queueId, false);
-                }
-                else
-                    UpdateIndices(memoryCache.GetValue<HashSet<int>>(queuesIndicesKey), queueId, true);
+                //Queue disabled: update queue indices so that LS and UC don't see it
+                UpdateIndices(queueId, newStatus != SupportRequestQueueStatus.Disabled);
             }
             else
             {
@@ -467,8 +462,9 @@ namespace Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Servi
                 return [.. indices];
         }
 
-        private static void UpdateIndices(HashSet<int>? indices, int queueId, bool add)
+        private void UpdateIndices(int queueId, bool add)
         {
+            HashSet<int>? indices = memoryCache.GetValue<HashSet<int>>(queuesIndicesKey);
             if (indices == null)
                 return;
             lock (indices)

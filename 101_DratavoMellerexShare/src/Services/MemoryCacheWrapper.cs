@@ -75,12 +75,8 @@ namespace Dratavo.Mellerex.Share.Services
 
         public void Remove(string key)
         {
+            // The key's semaphore is left to ReleaseAndRemove, which drops it once no caller uses it
             _memoryCache.Remove(key);
-            lock (_semaphoreUsers)
-            {
-                if (!_semaphoreUsers.ContainsKey(key))
-                    _semaphores.TryRemove(key, out _);
-            }
         }
 
         private SemaphoreSlim GetSemaphore(string key)

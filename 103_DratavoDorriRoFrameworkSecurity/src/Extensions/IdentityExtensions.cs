@@ -191,13 +191,7 @@ namespace Dratavo.DorriRo.Framework.Security.Extensions
 
             // Every role claim is checked, so a WorkflowService role listed after another
             // role is detected.
-            var role = (from c in claimsIdentity.Claims
-                    where c.Type == ClaimTypes.Role && c.Value == "WorkflowService"
-                    select c)
-                .FirstOrDefault()?
-                .Value;
-
-            return role == "WorkflowService";
+            return claimsIdentity.Claims.Any(c => c.Type == ClaimTypes.Role && c.Value == "WorkflowService");
         }
 
         /// <summary>

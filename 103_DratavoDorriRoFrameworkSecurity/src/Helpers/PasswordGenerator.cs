@@ -172,17 +172,5 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
 
             return value;
         }
-
-        private static int absoluteValue(int v)
-        {
-            // For int.MinValue, -v overflows back to int.MinValue in unchecked code, so the modulo
-            // gives 0 or a negative index.
-            if (v < 0)
-            {
-                return -v;
-            }
-
-            return v;
-        }
     }
 }

@@ -78,12 +78,7 @@ namespace Dratavo.DorriRo.Framework.Security.Models
                         var decryptedData = new byte[keyData.Length - sdpAlgIdDataKey3Des * 4];
                         // A single Read call may return fewer bytes than the buffer holds, so
                         // reading continues until the stream returns 0.
-                        var length = 0;
-                        int currRead;
-                        while ((currRead = decrypt.Read(decryptedData, length, decryptedData.Length - length)) > 0)
-                        {
-                            length += currRead;
-                        }
+                        var length = decrypt.ReadAtLeast(decryptedData, decryptedData.Length, throwOnEndOfStream: false);
                         // The result is the header plus the decrypted bytes. For example, a
                         // 40-byte input that decrypts to 24 bytes gives 8 + 24 = 32 bytes.
                         var resultKeyData = new byte[length + sdpAlgIdDataKey3Des * 4];

@@ -58,7 +58,7 @@ public static class ObservableExtensions
     public static IObservable<ConnectionMessage<T>> IsAllowed<T>(this IObservable<ConnectionMessage<T>> source,
         string chatFeature,
         Func<ConnectionMessage<T>, Exception, Task>? onError = null) where T : RequestBody =>
-        Observable.Create<ConnectionMessage<T>>(observer => source.Select(request => Observable.StartAsync(async () =>
+        source.Select(request => Observable.StartAsync(async () =>
             {
                 // Each check starts as its message arrives, but messages are passed on one at a
                 // time in the order they arrived, and completion only once every pending check
@@ -94,8 +94,7 @@ public static class ObservableExtensions
 
                 return false;
             }).Where(isAllowed => isAllowed).Select(_ => request))
-            .Concat()
-            .Subscribe(observer));
+            .Concat();
 
     /// <summary>
     /// A supplied error handler replaces the default Forbidden reply entirely; the caller then

@@ -257,22 +257,14 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
                         result.Status = HealthStatus.Warn;
                         result.Message = message;
                     }
-                    catch (Exception ex)
-                    {
-                        Log.Error(Resources.DatabaseFailedToCheckActiveHosts, ex);
-
-                        var message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, ex.Message);
-                        // A failed host query is only a warning, so not being able to reach the host
-                        // list does not block verification.
-                        result.Status = HealthStatus.Warn;
-                        result.Message = message;
-                    }
                 }
             }
             catch (Exception ex)
             {
                 Log.Error(Resources.DatabaseFailedToCheckActiveHosts, ex);
 
+                // A failed host query is only a warning, so not being able to reach the host
+                // list does not block verification.
                 result.Status = HealthStatus.Warn;
                 result.Message = string.Format(CultureInfo.CurrentCulture, Resources.DatabaseFailedToCheckActiveHosts, ex.Message);
             }

@@ -127,21 +127,6 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         _logger.LogDebug("Awaiting pipe connection");
         return _pipe.BeginWaitForConnection(OnConnected, null);
     }
-
-    private async Task<int> ReadFullyAsync(Memory<byte> buffer)
-    {
-        int total = 0;
-        while (total < buffer.Length)
-        {
-            int read = await _pipe!.ReadAsync(buffer[total..]);
-            if (read <= 0)
-            {
-                break;
-            }
-            total += read;
-        }
-        return total;
-    }
     /// <summary>
     /// Invoked when the connection with the DorriRo Agent in client mode is established.
     /// </summary>
@@ -159,7 +144,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         while (_pipe != null && _pipe.IsConnected && _pipe.CanRead)
         {
             byte[] size = new byte[PayloadSizePrefixLength];
-            if (await ReadFullyAsync(size) < PayloadSizePrefixLength)
+            if (await _pipe.ReadAtLeastAsync(size, PayloadSizePrefixLength, throwOnEndOfStream: false) < PayloadSizePrefixLength)
             {
                 _logger.LogDebug("Cannot read size prefix, reached EOS");
                 break;

@@ -108,7 +108,7 @@ internal sealed class DorriRoUiPipeServer
             var size = new byte[PAYLOAD_SIZE_PREFIX_LENGTH];
             try
             {
-                if (await ReadFullyAsync(size) < PAYLOAD_SIZE_PREFIX_LENGTH)
+                if (await _pipe.ReadAtLeastAsync(size, PAYLOAD_SIZE_PREFIX_LENGTH, throwOnEndOfStream: false) < PAYLOAD_SIZE_PREFIX_LENGTH)
                 {
                     _logger.LogDebug("Cannot read size prefix, reached EOS");
                     break;
@@ -136,9 +136,8 @@ internal sealed class DorriRoUiPipeServer
                 int r;
                 try
                 {
-                    r = await ReadFullyAsync(
-                        _buffer.AsMemory(0, Math.Min(CHUNK_SIZE, totalSize - i * CHUNK_SIZE))
-                    );
+                    var chunk = _buffer.AsMemory(0, Math.Min(CHUNK_SIZE, totalSize - i * CHUNK_SIZE));
+                    r = await _pipe.ReadAtLeastAsync(chunk, chunk.Length, throwOnEndOfStream: false);
                 }
                 catch (Exception e)
                 {
@@ -207,21 +206,6 @@ internal sealed class DorriRoUiPipeServer
         );
         _logger.LogDebug("Awaiting pipe connection");
         return _pipe.BeginWaitForConnection(OnConnected, null);
-    }
-
-    private async Task<int> ReadFullyAsync(Memory<byte> buffer)
-    {
-        int total = 0;
-        while (total < buffer.Length)
-        {
-            int read = await _pipe.ReadAsync(buffer[total..]);
-            if (read <= 0)
-            {
-                break;
-            }
-            total += read;
-        }
-        return total;
     }
 
     private static PipeSecurity GetPipeSecurity()

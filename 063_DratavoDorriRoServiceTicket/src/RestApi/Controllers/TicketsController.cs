@@ -1106,7 +1106,8 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 return new ForbidResult();
             }
 
-            if ((await m_dorriroTicketService.GetActivity(ticketId, activityId)).FirstOrDefault() is null)
+            var activity = (await m_dorriroTicketService.GetActivity(ticketId, activityId)).FirstOrDefault();
+            if (activity is null)
             {
                 return NotFound();
             }
@@ -1119,7 +1120,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 if (linkedTicketId is not null)
                 {
                     AttachmentActivityModel activityModel = new AttachmentActivityModel();
-                    var attachmentActivity = (await m_dorriroTicketService.GetActivity(ticketId, activityId)).First();
+                    var attachmentActivity = activity;
 
                     activityModel.ActivityId = attachmentActivity.ActivityId;
                     activityModel.Description = attachmentActivity.Description;

@@ -158,7 +158,6 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
 
             Image thumbImage = null;
             Image screenShot = null;
-            Image videoImage = Resources.Video;
 
             if (File.Exists(path))
             {
@@ -180,7 +179,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Providers
                 catch (Exception)
                 {
                     Log.Info("Getting a screenshot from a video did not work, reverting to default thumbnail.");
-                    thumbImage = videoImage;
+                    thumbImage = Resources.Video;
                     isValid = false;
                 }
                 finally

@@ -42,10 +42,7 @@ namespace Dratavo.DorriRo.Framework.Configuration.Database.Interface
 
                     command.Parameters.Add(new SqlParameter("@name", settingName) { SqlDbType = SqlDbType.NVarChar });
 
-                    if (intValue != null)
-                        command.Parameters.Add(new SqlParameter("@intValue", intValue.Value) { SqlDbType = SqlDbType.Int });
-                    else
-                        command.Parameters.Add(new SqlParameter("@intValue", DBNull.Value) { SqlDbType = SqlDbType.Int });
+                    command.Parameters.Add(new SqlParameter("@intValue", ToDbNull(intValue)) { SqlDbType = SqlDbType.Int });
 
                     command.Parameters.Add(new SqlParameter("@strValue", ToDbNull(strValue)) { SqlDbType = SqlDbType.NVarChar });
 

@@ -20,7 +20,6 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
         private readonly Dictionary<string, Action<FindDeviceBaseMessage, IConnection>> _gimmickMessageAction;
         private readonly Dictionary<string, IFindDeviceXdsCommandProcessor> _commandProcessors;
         private readonly ConcurrentDictionary<int, IConnection> _sessionConnections = new();
-        private readonly ConcurrentDictionary<IConnection, int> _connectionSessions = new();
         private readonly ICloudCredentialsProvider _cloudCredentialsProvider;
 
         public FindDeviceService(IFindDeviceConnectionManager connectionManager, IFindDeviceDataProvider findDeviceDataProvider, IFindDeviceLandanixServiceClient landanixServiceClient, ICloudCredentialsProvider cloudCredentialsProvider, IEnumerable<IFindDeviceXdsCommandProcessor> processors)
@@ -213,7 +212,6 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
                 }
 
                 _sessionConnections[findDeviceMessage.SessionId] = connection;
-                _connectionSessions[connection] = findDeviceMessage.SessionId;
 
                 _findDeviceDataProvider.AddStatusLog(result, req.Type, "XBR", req.Message);
 
@@ -357,7 +355,6 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
             {
                 // Store only if Lock specifically requested
                 _sessionConnections[findDeviceMessage.SessionId] = connection;
-                _connectionSessions[connection] = findDeviceMessage.SessionId;
 
                 connection.SendOkResponse(findDeviceMessage);
             }
@@ -521,16 +518,11 @@ namespace Dratavo.Insight.DeviceAnalysis.Lib.Services.FindDevice
 
         private void StopSessionPush(int sessionId)
         {
-            if (_sessionConnections.TryRemove(sessionId, out var conn) && conn is not null)
-            {
-                _connectionSessions.TryRemove(new KeyValuePair<IConnection, int>(conn, sessionId));
-            }
+            _sessionConnections.TryRemove(sessionId, out _);
         }
 
         private void HandleConnectionClosed(IConnection connection)
         {
-            _connectionSessions.TryRemove(connection, out _);
-
             foreach (var sessionId in _sessionConnections.Where(e => Equals(e.Value, connection)).Select(e => e.Key).ToList())
             {
                 if (_sessionConnections.TryRemove(sessionId, out IConnection? conn))

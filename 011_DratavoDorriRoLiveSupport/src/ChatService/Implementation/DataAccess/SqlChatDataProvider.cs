@@ -221,10 +221,6 @@ namespace Dratavo.DorriRo.LiveSupport.ChatService.Implementation.DataAccess
 			var attachmentsMessages = new Dictionary<Guid, AttachmentChatMessage>();
 			foreach (var message in messages)
 			{
-				if (message is null)
-				{
-					continue;
-				}
 				AddChatMessageDestinationInfo(message);
 
 				if (message is AttachmentChatMessage attachmentMessage)

@@ -103,7 +103,7 @@ namespace Dratavo.DorriRo.Service.Insight.Core.SqlClient
                 con = Transaction.Connection;
             }
 
-            SqlBulkCopy bulkCopy =
+            using SqlBulkCopy bulkCopy =
                 new SqlBulkCopy(
                     con,
                     bulkCopyOptions,
@@ -114,21 +114,14 @@ namespace Dratavo.DorriRo.Service.Insight.Core.SqlClient
                     DestinationTableName = TableName
                 };
 
-            try
+            // ColumnMapping must be set; keys are source property names and values destination
+            // column names.
+            foreach (var cMap in ColumnMapping)
             {
-                // ColumnMapping must be set; keys are source property names and values destination
-                // column names.
-                foreach (var cMap in ColumnMapping)
-                {
-                    bulkCopy.ColumnMappings.Add(cMap.Key, cMap.Value);
-                }
+                bulkCopy.ColumnMappings.Add(cMap.Key, cMap.Value);
+            }
 
-                bulkCopy.WriteToServer(dt);
-            }
-            finally
-            {
-                ((System.IDisposable)bulkCopy).Dispose();
-            }
+            bulkCopy.WriteToServer(dt);
         }
 
         #endregion Private Methods
