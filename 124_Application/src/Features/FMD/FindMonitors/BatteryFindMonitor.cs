@@ -27,7 +27,7 @@ internal class BatteryFindMonitor(
         return new
         {
             batteryLevel = raw.Level,
-            batteryTemp = ((int)raw.TemperatureC) * 10
+            batteryTemp = (int)Math.Round(raw.TemperatureC * 10)
         };
     }
 
