@@ -49,28 +49,35 @@ namespace Application.Features.FMD
         }
         public async void OnReceive(Application.Features.FMD.AbstractionLayer.Models.FinderData data)
         {
-            switch (data.Type)
+            try
             {
-                case "location":
-                    if (data.Data is Coordinate location)
-                    {
-                        // Check for secondary strategy
-                        await CheckForSecondaryStrategyAsync(location);
-                    }
-                    break;
-                case "signal_strength":
-                    _logger.LogDebug("Received bluetooth signal");
-                    _bleTimeoutHelper!.SignalReceived();
-                    break;
-                case "ble_comm":
-                    break;
-                default:
-                    _logger.LogWarning("Unhandled FinderDataType: {Type}", data.Type);
-                    break;
-            }
+                switch (data.Type)
+                {
+                    case "location":
+                        if (data.Data is Coordinate location)
+                        {
+                            // Check for secondary strategy
+                            await CheckForSecondaryStrategyAsync(location);
+                        }
+                        break;
+                    case "signal_strength":
+                        _logger.LogDebug("Received bluetooth signal");
+                        _bleTimeoutHelper!.SignalReceived();
+                        break;
+                    case "ble_comm":
+                        break;
+                    default:
+                        _logger.LogWarning("Unhandled FinderDataType: {Type}", data.Type);
+                        break;
+                }
 
-            // Process the received data
-            await _sender.Send(new SendTrackingDataCommand(data));
+                // Process the received data
+                await _sender.Send(new SendTrackingDataCommand(data));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Failed to process finder data of type {Type}", data.Type);
+            }
 
         }
         public void StopFinder(CancellationToken token = default)
@@ -146,6 +153,7 @@ namespace Application.Features.FMD
 
                 if(finderType == FinderType.BLUETOOTH)
                 {
+                    _bleTimeoutHelper?.Dispose();
                     _bleTimeoutHelper = new BLETimeOutHelper(20000, () =>
                     {
                         if (HuntingDeviceInfo == null) return;

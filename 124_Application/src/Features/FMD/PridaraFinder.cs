@@ -143,8 +143,9 @@ public class PridaraFinder : IFinderListener
             // BLE watchdog
             if (finderType == FinderType.BLUETOOTH)
             {
-                // Each start replaces the watchdog without disposing the previous one. With no
-                // signal for 20000 ms, the Bluetooth strategy stops.
+                // Each start disposes the previous watchdog and replaces it. With no signal for
+                // 20000 ms, the Bluetooth strategy stops.
+                _bleTimeoutHelper?.Dispose();
                 _bleTimeoutHelper = new BleTimeOutHelper(timeoutDuration: 20000, // 20 seconds
                     onTimeout: () =>
                     {
