@@ -122,7 +122,14 @@ public class GpsStrategy : FindingStrategy
             _locationUpdateTimer = new Timer(durationInSeconds * 1000) { AutoReset = true };
             _locationUpdateTimer.Elapsed += async (sender, e) =>
                                             {
-                                                await _sender.Send(new FindHuntLocationRefreshRequest(device));
+                                                try
+                                                {
+                                                    await _sender.Send(new FindHuntLocationRefreshRequest(device));
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    _logger.LogError(ex, "Location refresh request failed");
+                                                }
                                             };
 
             _locationUpdateTimer.Start();
