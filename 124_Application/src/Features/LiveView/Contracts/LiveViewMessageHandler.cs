@@ -42,6 +42,8 @@ public sealed class LiveViewMessageHandler(
             return;
         }
 
+        using var parsedDocument = document;
+
         if (document.RootElement.TryGetProperty("typ",
                 out var type) == false)
         {
