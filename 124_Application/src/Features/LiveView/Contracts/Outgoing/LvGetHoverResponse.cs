@@ -6,14 +6,14 @@ namespace Application.Features.LiveView.Contracts.Outgoing;
 public record LvGetHoverResponse : LvMessage
 {
     /// <summary>
-    /// All three properties share the JSON name "vId", which System.Text.Json rejects as a naming
-    /// collision when the type is serialized.
+    /// Each property has its own JSON name, as in the hover request, so System.Text.Json can
+    /// serialize the type.
     /// </summary>
     [JsonPropertyName("vId")]
     public required int ViewId { get; set; }
-    [JsonPropertyName("vId")]
+    [JsonPropertyName("dId")]
     public required string DeviceId { get; set; } = ""; 
-    [JsonPropertyName("vId")]
+    [JsonPropertyName("iconCfg")]
     public required string IconConfig { get; set; }
 
     /// <summary>
