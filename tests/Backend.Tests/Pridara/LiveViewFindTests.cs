@@ -10,6 +10,11 @@ using Application.Core.Options.ServerConfigs;
 using Application.Core.PridaraBus;
 using Application.Features.FMD;
 using Application.Features.FMD.FindMessages.MessageHandlers.RequestHandlers;
+using Application.Features.LiveView.Abstractions;
+using Application.Features.LiveView.Contracts;
+using Application.Features.LiveView.Contracts.Incoming;
+using Application.Features.LiveView.Contracts.Outgoing;
+using Application.Features.LiveView.Contracts.Primitives;
 using Application.Features.LiveView.Services;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes.Messages;
@@ -90,6 +95,21 @@ public class LiveViewFindTests : IDisposable
         // The CPU use read from /proc/stat.
         var value = topic.GetProperty("vLst")[0].GetProperty("v").GetInt32();
         Assert.InRange(value, 0, 100);
+    }
+
+    [Fact]
+    public void LiveViewPush_LocationOutsideTheFence_SendsTheOutsideNotice()
+    {
+        var location = new TopicIn { TopicId = new TopicId((int)StandardMonitorKind.LOCATION), Display = 1, Fence = [44000000, -80000000, 43000000, -79000000] };
+        var store = _agent.GetRequiredService<ILiveViewDataStore>();
+        store.Register(LvSession.FromLvStart(new LvStart { SessionId = new SessionId(9), Topics = [location] }));
+
+        var feeds = store.PokeSessions([(location.ToTopicIdentifier(), new LiveViewResult("45.0,-79.5"))]);
+
+        // Only the notice goes out: topic 0 with no results.
+        var topic = Assert.Single(Assert.Single(Assert.Single(feeds).DeviceLists).Data);
+        Assert.Equal(0, topic.TopicId.Value);
+        Assert.Empty(topic.Results);
     }
 
     private sealed class LocationFeature : IFeature

@@ -195,11 +195,12 @@ internal sealed class LiveViewDataStore : ILiveViewDataStore
                                 nullifyFeed = true;
                                 break;
                             }
+                            bool wasOutside = IsSessionOutsideFence(session.SessionId);
                             FenceStatus fenceResult = CheckFenceStatus(session.SessionId, res);
 
                             // The "notify" feed with a topic id 0 and no results is added only
-                            // while the cache does not already mark this session outside.
-                            if (fenceResult == FenceStatus.OUTSIDE && !IsSessionOutsideFence(session.SessionId))
+                            // while the cache did not already mark this session outside before this check.
+                            if (fenceResult == FenceStatus.OUTSIDE && !wasOutside)
 
                             {
                                 var newFeed = new LvFeed(session.SessionId, "0,sdisp,dev", [
