@@ -141,9 +141,8 @@ public class LiveViewNetworkService(
         }
 
         // Size per elapsed millisecond scaled to per second; 500000 in 250 ms gives 500000 * (1000
-        // / 250) = 2000000. An elapsed time of 0 ms divides by zero, giving Infinity before the
-        // int cast.
-        var speed = msg.Size * (1000d / ms);
+        // / 250) = 2000000. An elapsed time under 1 ms is counted as 1 ms.
+        var speed = msg.Size * (1000d / Math.Max(ms, 1));
         return new SpeedTestResult
         {
             Type  = msg.Type,
@@ -183,7 +182,7 @@ public class LiveViewNetworkService(
             };
         }
 
-        var speed = msg.Size * (1000d / ms);
+        var speed = msg.Size * (1000d / Math.Max(ms, 1));
         return new SpeedTestResult
         {
             Type  = msg.Type,
