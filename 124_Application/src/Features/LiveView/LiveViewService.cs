@@ -11,11 +11,13 @@ public sealed class LiveViewService(
     IOptionsMonitor<LiveViewConfig>                   options)
 {
     private CancellationTokenSource _cts = null!;
+    private IDisposable? _changeSubscription;
 
     public async Task Start(CancellationToken token)
     {
         // Any live-view config change triggers a fresh schedule using the start token.
-        options.OnChange(async _ => await sender.Send(new ScheduleLiveViewCommand(), token));
+        _changeSubscription?.Dispose();
+        _changeSubscription = options.OnChange(async _ => await sender.Send(new ScheduleLiveViewCommand(), token));
 
         await sender.Send(new ScheduleLiveViewCommand(), token);
 
@@ -27,6 +29,9 @@ public sealed class LiveViewService(
 
     public async Task Stop(CancellationToken token)
     {
+        _changeSubscription?.Dispose();
+        _changeSubscription = null;
+
         // _cts stays null if Stop runs before Start has reached the linking step.
         if (_cts is not null)
         {
