@@ -72,7 +72,10 @@ public sealed class JsonMonitor(ILogger<JsonMonitor> logger)
         // Integers and strings must match the declared type exactly, and floats are rounded to the
         // declared precision; other token types, such as objects, arrays or booleans, fall back to
         // a parse failure.
-        var result = key.Type switch {
+        LiveViewResult result;
+        try
+        {
+            result = key.Type switch {
             JTokenType.Integer => _topic.DataType switch {
                     DataTypeKind.Integer => new LiveViewResult(key.Value<int>()),
                     _ => new LiveViewResult(LiveViewErrors.DataTypeMismatch) },
@@ -84,6 +87,12 @@ public sealed class JsonMonitor(ILogger<JsonMonitor> logger)
                     _ => new LiveViewResult(LiveViewErrors.DataTypeMismatch) },
             _ => fallback
         };
+        }
+        catch (OverflowException)
+        {
+            // An integer outside the 32-bit range cannot be held by the declared Integer type.
+            return new LiveViewResult(LiveViewErrors.DataTypeMismatch);
+        }
         return result;
     }
 
