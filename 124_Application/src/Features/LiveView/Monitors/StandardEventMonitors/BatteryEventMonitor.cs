@@ -61,6 +61,10 @@ public sealed class BatteryEventMonitor
             _semaphore.Wait();
             await UnsafeOnEvent();
         }
+        catch (Exception)
+        {
+            // A failed query skips this event; the next event tries again.
+        }
         finally
         {
             _semaphore.Release();
