@@ -48,7 +48,7 @@ namespace Domain.ValueObjects
         public float TemperatureC { get; set; }
 
         /// <summary>电池温度（华氏度）</summary>
-        public float TemperatureF => TemperatureC <= -1f ? -1f : TemperatureC * 1.8f + 32f;
+        public float TemperatureF => TemperatureC == -1f ? -1f : TemperatureC * 1.8f + 32f;
 
         /// <summary>
         /// Member order fixes the underlying values, NotPresent being 0 through Charging being 3,

@@ -15,7 +15,9 @@ using Application.Features.LiveView.Contracts;
 using Application.Features.LiveView.Contracts.Incoming;
 using Application.Features.LiveView.Contracts.Outgoing;
 using Application.Features.LiveView.Contracts.Primitives;
+using Application.Features.LiveView.Monitors.StandardMonitors;
 using Application.Features.LiveView.Services;
+using Domain.ValueObjects;
 using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes.Messages;
 using Dratavo.XTSocket;
@@ -110,6 +112,24 @@ public class LiveViewFindTests : IDisposable
         var topic = Assert.Single(Assert.Single(Assert.Single(feeds).DeviceLists).Data);
         Assert.Equal(0, topic.TopicId.Value);
         Assert.Empty(topic.Results);
+    }
+
+    [Fact]
+    public async Task BatteryTemperatureMonitors_BelowZero_ReportTheReading()
+    {
+        var battery = new ColdBattery();
+
+        Assert.Equal(-20f, (await new BatteryTemperatureCMonitor(battery).Monitor()).Value.AsT3);
+        Assert.Equal(-4f, (await new BatteryTemperatureFMonitor(battery).Monitor()).Value.AsT3, 0.001f);
+    }
+
+    private sealed class ColdBattery : IExternalApi<BatteryInfo>
+    {
+        public async IAsyncEnumerable<BatteryInfo> Fetch()
+        {
+            await Task.Yield();
+            yield return new BatteryInfo { Level = 80, Health = 100, Plugged = default, DesignCapacity = 100, TemperatureC = -20 };
+        }
     }
 
     private sealed class LocationFeature : IFeature

@@ -34,9 +34,9 @@ public sealed class BatteryTemperatureCMonitor : IPeriodicMonitor<BatteryInfo>
 
         var value = item.TemperatureC;
 
-        // Any value of -1 or lower is reported as FailedToCollect, so such temperatures never
-        // reach the feed.
-        if (value <= -1)
+        // A value of exactly -1 is reported as FailedToCollect, so that reading never
+        // reaches the feed.
+        if (value == -1)
         {
             return new LiveViewResult(LiveViewErrors.FailedToCollect);
         }
