@@ -63,18 +63,18 @@ public sealed class InstalledAppCollector(
         var removedApps = db.Where(x => !currentAppsHashSet.Contains(x.ExecutablePath))
             .ToImmutableList();
         
-        ProcessNewApps(newApps);
+        await ProcessNewApps(newApps);
         // Stored rows are passed first; they give the previous version and data usage for each app
         // still installed.
-        ProcessExistingApps(db, existingApps);
-        ProcessRemovedApps(removedApps);
+        await ProcessExistingApps(db, existingApps);
+        await ProcessRemovedApps(removedApps);
 
     }
 
     /// <summary>
     /// Every new app adds one installed row and one storage row.
     /// </summary>
-    private void ProcessNewApps(ImmutableList<InstalledAppEntity> newApps)
+    private async Task ProcessNewApps(ImmutableList<InstalledAppEntity> newApps)
     {
         if (newApps.Count == 0)
         {
@@ -88,10 +88,10 @@ public sealed class InstalledAppCollector(
             appStorage.Add(GetInstalledStorageRaw(app));
         }
         
-        UpdateDb(newApps, appStorage);
+        await UpdateDb(newApps, appStorage);
     }
     
-    private void ProcessExistingApps(ImmutableList<InstalledAppEntity> existingApps,
+    private async Task ProcessExistingApps(ImmutableList<InstalledAppEntity> existingApps,
         ImmutableList<InstalledAppEntity> commonApps)
     {
         if (existingApps.Count == 0)
@@ -123,21 +123,29 @@ public sealed class InstalledAppCollector(
             }
         }
         
-        UpdateDb(installedApp, appStorage);
+        await UpdateDb(installedApp, appStorage);
     }
 
-    private void ProcessRemovedApps(ImmutableList<InstalledAppEntity> removedApps)
+    private async Task ProcessRemovedApps(ImmutableList<InstalledAppEntity> removedApps)
     {
         // Removed apps are deleted by the Id of their stored row.
-        removedApps.ForEach(app => installedAppsRepository.DeleteById(app.Id));
+        foreach (var app in removedApps)
+        {
+            await installedAppsRepository.DeleteById(app.Id);
+        }
     }
     
-    private void UpdateDb(IEnumerable<InstalledAppEntity> installedApp, IEnumerable<AppStorageUseEntity> appStorage)
+    private async Task UpdateDb(IEnumerable<InstalledAppEntity> installedApp, IEnumerable<AppStorageUseEntity> appStorage)
     {
-        installedApp.ToList().ForEach(app => installedAppsRepository.Insert(app));
+        foreach (var app in installedApp.ToList())
+        {
+            await installedAppsRepository.Insert(app);
+        }
         // At most one storage row per AppId is inserted; DistinctBy keeps the first one.
-        appStorage.DistinctBy(it => it.AppId).ToList()
-            .ForEach(app => appStorageRepository.Insert(app));
+        foreach (var app in appStorage.DistinctBy(it => it.AppId).ToList())
+        {
+            await appStorageRepository.Insert(app);
+        }
     }
     
     private static AppStorageUseEntity GetInstalledStorageRaw(InstalledAppEntity app)
