@@ -8,6 +8,7 @@ using Application.Core.PridaraBus.Models;
 using Application.Core.XWinTrayBus;
 using Application.Features.FMD.AbstractionLayer.Abstractions;
 using Application.Features.FMD.Models;
+using Application.Features.OI.Collection.Abstractions;
 using Application.Features.OI.Collection.Services;
 using Application.Features.OI.Cook.Services;
 using Application.Features.OI.Watchlist.Services;
@@ -187,6 +188,22 @@ public class AgentHostTests : IDisposable
     }
 
     [Fact]
+    public async Task RebootCollection_StoresOnlyTheRebootsAfterTheLastStoredOne()
+    {
+        using var host = Build(s => s.Replace(ServiceDescriptor.Transient<IExternalApi<RebootInfo>, TwoReboots>()));
+        host.Services.GetRequiredService<DorriRoDbContext>().Database.Migrate();
+        var reboots = host.Services.GetRequiredService<IGenericRepository<RebootEntity>>();
+        // The earlier reboot was stored by the collection that ran an hour after it.
+        await reboots.Insert(new RebootEntity { InstanceId = 6005, RebootTime = TwoReboots.Earlier, CreatedAt = TwoReboots.Earlier.AddHours(1) });
+
+        await host.Services.GetRequiredService<ICollector<RebootEntity>>().Collect(CancellationToken.None);
+
+        var stored = await reboots.GetAll();
+        Assert.Equal(2, stored.Count);
+        Assert.Contains(stored, r => r.RebootTime == TwoReboots.Later);
+    }
+
+    [Fact]
     public async Task TrayStop_AfterSeveralNotifications_StopsTheActionsOnce()
     {
         var actions = new FakeActions();
@@ -213,6 +230,19 @@ public class AgentHostTests : IDisposable
         {
             await Task.Yield();
             yield return new BatteryInfo { Level = 10, Health = 100, Plugged = default, DesignCapacity = 100 };
+        }
+    }
+
+    private sealed class TwoReboots : IExternalApi<RebootInfo>
+    {
+        public static readonly DateTimeOffset Earlier = DateTimeOffset.Now.AddHours(-3);
+        public static readonly DateTimeOffset Later = DateTimeOffset.Now.AddMinutes(-30);
+
+        public async IAsyncEnumerable<RebootInfo> Fetch()
+        {
+            await Task.Yield();
+            yield return new RebootInfo { InstanceId = 6005, RebootTime = Earlier };
+            yield return new RebootInfo { InstanceId = 6005, RebootTime = Later };
         }
     }
 

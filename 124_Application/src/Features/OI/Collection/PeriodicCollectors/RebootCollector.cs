@@ -27,9 +27,9 @@ internal sealed class RebootCollector : ICollector<RebootEntity>
         var prev = logs.LastOrDefault();
         await foreach (var log in _api.Fetch().WithCancellation(token))
         {
-            // A reboot is inserted when nothing is stored yet, or when the last stored record was
-            // created after this reboot time. Equal times are not inserted.
-            if (prev is null || !(prev.CreatedAt <= log.RebootTime))
+            // A reboot is inserted when nothing is stored yet, or when this reboot time is later
+            // than the reboot time of the last stored record. Equal times are not inserted.
+            if (prev is null || prev.RebootTime < log.RebootTime)
             {
                 var entity = new RebootEntity { InstanceId = log.InstanceId, RebootTime = log.RebootTime };
                 await _repository.Insert(entity, token);
