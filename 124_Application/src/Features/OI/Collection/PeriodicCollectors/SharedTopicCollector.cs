@@ -129,10 +129,10 @@ public sealed class SharedTopicCollector : ICollector<SharedTopicEntity>
                                         Data = jsonSelectToken.ToString()
                                     }, token);
                             }
-                            catch (Newtonsoft.Json.JsonReaderException e)
+                            catch (Newtonsoft.Json.JsonException e)
                             {
-                                // Only parse errors are caught, so I/O failures and cancellation
-                                // propagate to the caller.
+                                // Only JSON errors (parse or path) are caught, so I/O failures
+                                // and cancellation propagate to the caller.
                                 _logger.LogDebug("Json parsing failed {Exception}", e);
                             }
 
