@@ -55,12 +55,12 @@ public sealed class AppDataUsageCooker(
         await cellularDurationSubCooker.GetAggregate(context.Period);
         await wifiDurationSubCooker.GetAggregate(context.Period);
 
-        // DistinctBy keeps only the first item for each package name. The grouped "system" and
-        // "unknown" entries share one name across connection types, so only the first of each, in
-        // list order (user, system, unknown, VPN), goes on to the results.
+        // DistinctBy keeps only the first item for each package name and connection type. The
+        // grouped "system" and "unknown" entries share one name across connection types, so each
+        // connection type keeps its own entry in the results.
         var distinctApps =
             unlistedAppDatas
-                .DistinctBy(x => x.PackageName);
+                .DistinctBy(x => (x.PackageName, x.ConnectionTypeId));
 
         foreach (var app in distinctApps)
         {
@@ -205,7 +205,7 @@ public sealed class AppDataUsageCooker(
 
                         foreach (var (k, v) in systemApps)
                         {
-                            if (v.PackageName != appEntity.AppId)
+                            if (v.PackageName != "system")
                                 continue;
 
                             systemAppsFound = true;
@@ -265,9 +265,9 @@ public sealed class AppDataUsageCooker(
                 }
                 else
                 {
-                    // Drain from an app that is not installed is added only to existing "unknown"
-                    // entries. With no data usage for unknown apps in the period, this drain is
-                    // dropped.
+                    // Drain from an app that is not installed is added only to the first existing
+                    // "unknown" entry. With no data usage for unknown apps in the period, this drain
+                    // is dropped.
                     foreach (var (k, v) in unknownApps)
                     {
                         if (v.PackageName != "unknown")
@@ -277,6 +277,7 @@ public sealed class AppDataUsageCooker(
                         unknownApp.AppDrain += app.AppDrain;
                         unknownApp.ForegroundSeconds += app.ForegroundSeconds;
                         unknownApp.VisitCount += app.VisitCount;
+                        break;
                     }
                 }
             }
@@ -300,9 +301,9 @@ public sealed class AppDataUsageCooker(
 
             if (installedAppMap.TryGetValue(app.PackageName, out var appEntity))
             {
-                // Here the exception lookup uses the package name, while the battery pass uses the
-                // installed app's AppId.
-                if (appEntity.IsSystemApp && appExceptionMap.TryGetValue(app.PackageName, out var usage) && !usage)
+                // Here the exception lookup uses the installed app's AppId, as the battery pass
+                // does.
+                if (appEntity.IsSystemApp && appExceptionMap.TryGetValue(appEntity.AppId, out var usage) && !usage)
                 {
                     // System and unknown traffic is summed per mapped connection type. Roaming
                     // comes from the first record in each bucket.
