@@ -28,9 +28,8 @@ public sealed class AppDataUsageSubCooker
     public async Task<IList<UnlistedAppData>> GetAggregate(CookContext context)
     {
         var raws = await _repository.GetByPeriod(context.Period);
-        // Rows are grouped by app and network type, but the merge below matches on package name
-        // alone, so one entry per app is produced and its ConnectionTypeId comes from whichever
-        // group reached it first.
+        // Rows are grouped by app and network type, and the merge below matches on package name
+        // and network type, so one entry per app and network type is produced.
         Dictionary<(string, int), List<AppDataUsageEntity>> groupped = raws
             .GroupBy(x => (x.AppId, x.NetworkType))
             .ToDictionary(x => x.Key, x => x.ToList());
@@ -41,7 +40,8 @@ public sealed class AppDataUsageSubCooker
             {
                 // Package names are compared ignoring case, so entries differing only by case are
                 // merged into one.
-                var current = response.FirstOrDefault(x => string.Equals(x.PackageName, app.AppId, StringComparison.OrdinalIgnoreCase));
+                var current = response.FirstOrDefault(x => string.Equals(x.PackageName, app.AppId, StringComparison.OrdinalIgnoreCase)
+                    && x.ConnectionTypeId == connectionType);
                 if (current is null)
                 {
                     // The first row seen for an app sets StartTime and Roaming; later rows only
