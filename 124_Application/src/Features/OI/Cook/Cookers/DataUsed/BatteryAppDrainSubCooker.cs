@@ -88,9 +88,9 @@ public sealed class BatteryAppDrainSubCooker
                 var lastApp = apps[0];
                 foreach (var app in apps.Skip(1))
                 {
-                    // The battery window has no upper bound, so drain reported after the next
-                    // switch is also counted for this app.
-                    var vScoped = batteries.Where(x => x.CreatedAt >= lastApp.CreatedAt).ToList();
+                    // The battery window ends at the next switch, so drain reported after it is
+                    // counted for the next app.
+                    var vScoped = batteries.Where(x => x.CreatedAt >= lastApp.CreatedAt && x.CreatedAt < app.CreatedAt).ToList();
                     var vScopedDrain = 0;
                     if (vScoped.Count > 0)
                     {
