@@ -43,10 +43,11 @@ public sealed class VpnUsageSubCooker
 
             // Each interval is credited to the connection type at its start, and only when the VPN
             // was active then. An active row at 10:00 followed by a row at 10:05 adds 300 seconds.
+            var intervalStart = before.CreatedAt < context.Period.StartTime ? context.Period.StartTime : before.CreatedAt;
             if (selector.TryGetValue(before.ConnectType, out var value))
             {
                 if (before.IsVpnActive)
-                    value.ForegroundSeconds += (int)(endVpn.CreatedAt - before.CreatedAt).TotalSeconds;
+                    value.ForegroundSeconds += (int)(endVpn.CreatedAt - intervalStart).TotalSeconds;
             }
             else
             {
@@ -56,7 +57,7 @@ public sealed class VpnUsageSubCooker
                 {
                     PackageName = "vpn",
                     ConnectionTypeId = before.ConnectType,
-                    ForegroundSeconds = before.IsVpnActive ? (int)(endVpn.CreatedAt - before.CreatedAt).TotalSeconds : 0,
+                    ForegroundSeconds = before.IsVpnActive ? (int)(endVpn.CreatedAt - intervalStart).TotalSeconds : 0,
                     Upload = 0,
                     Download = 0,
                     VisitCount = 0,

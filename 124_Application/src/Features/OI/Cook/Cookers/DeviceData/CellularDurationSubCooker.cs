@@ -27,6 +27,8 @@ public sealed class CellularDurationSubCooker(IGenericRepository<CellularSignalE
 		}
 		else
 		{
+			// The seed is moved to the period start, so time before the period is not credited.
+			last.CreatedAt = period.StartTime;
 			isLastRoaming = last.IsRoaming;
 			isLastConnected = true;
 		}
