@@ -23,9 +23,9 @@ public sealed class BatteryChargeCycleSubCooker(IGenericRepository<BatteryEntity
 		}
 		int disCount = 0;
 		TimeSpan disTime = TimeSpan.Zero;
-		// The first reading in the period is skipped. Each later reading is compared with the one
+		// Each reading in the period is compared with the one
 		// before it, starting from the seed.
-		foreach (var item in batteryEntities.Skip(1))
+		foreach (var item in batteryEntities)
 		{
 			if (last.Level > item.Level)
 			{

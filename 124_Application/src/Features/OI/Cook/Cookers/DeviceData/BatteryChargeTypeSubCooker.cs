@@ -16,9 +16,8 @@ public sealed class BatteryChargeTypeSubCooker(IGenericRepository<BatteryEntity>
 		if (last is null)
 			return 0;
 		TimeSpan acChargeSpan = TimeSpan.Zero;
-		// The first reading in the period is skipped, so the interval from the seed to that
-		// reading is never counted.
-		foreach (var item in batteryEntities.Skip(1))
+		// Each reading in the period is compared with the one before it, starting from the seed.
+		foreach (var item in batteryEntities)
 		{
 			if (last.Plugged > 1)
 			{
