@@ -23,6 +23,8 @@ public sealed class BatteryChargePatternSubCooker(IKeyValueStore keyValueStore, 
 		BatteryEntity? last = await _repository.GetBeforeOrAt(period.StartTime);
 		// A Plugged value above 1 is treated as plugged in. A null seed reads as unplugged.
 		bool isPlugged = last?.Plugged > 1;
+		// A session already open at the period start was counted by the previous run.
+		bool wasCounted = isPlugged;
 		DateTimeOffset overChargedTimestamp = await _keyValueStore.Get<DateTimeOffset>("last_overcharge") ?? DateTimeOffset.UnixEpoch;
 		// The Unix epoch stands for no overcharge in progress, which lets a full-charge session
 		// carry over from the previous run.
@@ -49,24 +51,28 @@ public sealed class BatteryChargePatternSubCooker(IKeyValueStore keyValueStore, 
 			{
 				if (isOvercharged)
 				{
-					if (item.CreatedAt - overChargedTimestamp > TimeSpan.FromMinutes(30))
-						badCount++;
-					else
-						optimalCount++;
+					if (!wasCounted)
+					{
+						if (item.CreatedAt - overChargedTimestamp > TimeSpan.FromMinutes(30))
+							badCount++;
+						else
+							optimalCount++;
+					}
 
 					isOvercharged = false;
 					overChargedTimestamp = DateTimeOffset.UnixEpoch;
 				}
-				else if (isPlugged)
+				else if (isPlugged && !wasCounted)
 					spotCount++;
 
 				isPlugged = false;
+				wasCounted = false;
 			}
 		}
 
 		// A session still open at the end of the period is counted against the period end. Its
-		// overcharge start is still stored below, so the next run can count that session again.
-		if (isPlugged)
+		// overcharge start is still stored below, so the next run carries it on without counting it again.
+		if (isPlugged && !wasCounted)
 		{
 			if (isOvercharged)
 			{
