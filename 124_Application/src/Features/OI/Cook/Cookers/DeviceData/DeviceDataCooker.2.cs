@@ -58,7 +58,7 @@ public sealed class DeviceDataCooker : ICooker
         var connectivityAggregateSeconds =
             await _cellularDurationSubCooker.GetAggregate(context.Period);
         // Get duration of roaming condition in seconds during that period 
-        var roamingDurationSeconds = connectivityAggregateSeconds.Item2;
+        var roamingDurationSeconds = connectivityAggregateSeconds.Item1;
 
 
         // Fully qualified because this class's namespace ends in DeviceData, which would otherwise
