@@ -86,12 +86,13 @@ public sealed class LocationCooker(
 					last.DropOutDuration = (int)Math.Round(last.DropOutDuration / 60.0);
 					List.Add(last);
 				}
-				else
+				else if (!CompareLocSig(last, currentData))
 				{
 					// When the reading is unchanged, its drop-out and record count are folded into
 					// the previous entry, which then stands for the merged slots.
 					last.DropOutDuration += currentData.DropOutDuration;
 					last.RecordCount += currentData.RecordCount;
+					continue;
 				}
 			}
 
@@ -103,6 +104,7 @@ public sealed class LocationCooker(
 		{
 			// The entry still open at the end of the period is listed even though no later slot
 			// closed it.
+			last.DropOutDuration = (int)Math.Round(last.DropOutDuration / 60.0);
 			List.Insert(0, last);
 		}
 		result.LocationDatas.AddRange(List);
@@ -172,7 +174,7 @@ public sealed class LocationCooker(
 		//The state active at the end of the slot summed out to the slot end
 		if (last is not null && last.CreatedAt < timePeriod.EndTime && IsDropout(last))
 		{
-			Totalduration += (timePeriod.EndTime - last.CreatedAt).TotalMilliseconds;
+			Totalduration += (timePeriod.EndTime - (last.CreatedAt < timePeriod.StartTime ? timePeriod.StartTime : last.CreatedAt)).TotalMilliseconds;
 		}
 
 		// Whole seconds, truncated, and capped so the cast to int cannot overflow.
