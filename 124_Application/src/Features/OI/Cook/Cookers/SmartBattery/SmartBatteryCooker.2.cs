@@ -107,13 +107,14 @@ public sealed class SmartBatteryCooker(
         // Records are re-read for every flushed slot to average the capacity of that battery id.
         var raws = await repository.GetByPeriod(context.Period); // Can't use the provided CT since this method maps to the result immediately
 
-        // The map is keyed by slot, not battery id, so a later battery in the same slot is summed
-        // into the earlier battery's entry, including cycle count and charge percentage.
-        if (batteryIdMap.TryGetValue(slotInfo.Slot, out var batteryData))
+        // Entries are matched by battery id, so each battery keeps its own figures; the cycle count
+        // and charge level are taken from its latest run, the rest is summed.
+        var batteryData = batteryIdMap.Values.FirstOrDefault(x => x.MfgBatteryId == slotInfo.BatteryId);
+        if (batteryData != null)
         {
-            batteryData.CycleCount += slotInfo.CycleCount;
+            batteryData.CycleCount = slotInfo.CycleCount;
             batteryData.ChargeGain += slotInfo.ChargeGain;
-            batteryData.ChargeLevel += slotInfo.ChargeLevel;
+            batteryData.ChargeLevel = slotInfo.ChargeLevel;
             batteryData.DischargeTime += slotInfo.DischargeTime;
             batteryData.DischargeLevel += slotInfo.DischargeLevel;
             return;
@@ -139,7 +140,7 @@ public sealed class SmartBatteryCooker(
                 : 0,
         };
 
-        batteryIdMap.Add(slotInfo.Slot, smartBatteryData);
+        batteryIdMap.Add(batteryIdMap.Count, smartBatteryData);
     }
 
     private static SlotInfo GetSlotInfo(SmartBatteryEntity current, SmartBatteryEntity? prev)
