@@ -4,6 +4,7 @@ using Application.Core.Options.ServerConfigs;
 using Application.Features.OI.Cook;
 using Application.Features.OI.Cook.Cookers.DataUsed;
 using Application.Features.OI.Cook.Cookers.DeviceData;
+using Application.Features.OI.Cook.Cookers.SmartBattery;
 using Domain.Abstractions;
 using Domain.Entities;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -65,5 +66,25 @@ public class CookerTests
 
         // Raw type 1 is wifi (2), raw type 0 without roaming is cellular (1).
         Assert.Equal([(2, 100UL), (1, 40UL)], result.UnListedApps.Where(x => x.PackageName == "unknown").Select(x => (x.ConnectionTypeId, x.Download)).OrderByDescending(x => x.ConnectionTypeId));
+    }
+
+    private static SmartBatteryEntity Pack(string id, int charge, int cycles, int minute) => new()
+    {
+        PackageName = "pack", BatteryId = id, Slot = 1, CurrentCharge = charge, CurrentCapacity = 100, CycleCount = cycles, CreatedAt = Start.AddMinutes(minute),
+    };
+
+    [Fact]
+    public async Task SmartBattery_SecondBatteryInTheSlot_GetsItsOwnEntry()
+    {
+        var cooker = new SmartBatteryCooker(
+            new FakeRepository<SmartBatteryEntity>(Pack("A", 80, 10, 5), Pack("A", 70, 10, 10), Pack("B", 90, 3, 20), Pack("B", 95, 3, 30)),
+            NullLogger<SmartBatteryCooker>.Instance);
+        var result = new CookResult();
+
+        await cooker.Cook(Context(), result);
+
+        Assert.Equal(
+            [("A", 70, 10, 10, 0), ("B", 95, 3, 0, 5)],
+            result.SmartBatteryDatas.Select(x => (x.MfgBatteryId, x.ChargeLevel, x.CycleCount, x.DischargeLevel, x.ChargeGain)));
     }
 }

@@ -1,9 +1,9 @@
 /*
- * Reduces the period's smart battery readings to one SmartBatteryData per slot. Cook walks the
+ * Reduces the period's smart battery readings to one SmartBatteryData per battery. Cook walks the
  * readings in repository order and keeps a SlotInfo per slot. While the same battery stays in the
  * slot, that SlotInfo adds up charge gained, charge lost and the milliseconds spent losing it.
  * When another battery appears in the slot, or the readings run out, MoveSlotToBatteryMap folds
- * the SlotInfo into the per-slot result. OnCookSuccess only prunes old raw readings.
+ * the SlotInfo into the per-battery result. OnCookSuccess only prunes old raw readings.
  */
 using Application.Abstractions;
 using Application.Features.OI.Collection.Abstractions;
@@ -93,8 +93,9 @@ public sealed class SmartBatteryCooker : ICooker
 	}
 	
 	/// <summary>
-	/// Results are keyed by slot, not by battery id. A later battery in the same slot is summed
-	/// into the first battery's entry, which keeps the first MfgBatteryId and capacity. The
+	/// Results are matched by battery id, so each battery keeps its own entry. A later run of the same
+	/// battery has its gain and discharge summed into that entry, and its cycle count and charge level
+	/// replace the stored ones. The
 	/// period's readings are fetched again on every call and are used only to average capacity.
 	/// </summary>
 	private async Task MoveSlotToBatteryMap(Dictionary<int, SmartBatteryData> batteryIdMap,
@@ -102,11 +103,12 @@ public sealed class SmartBatteryCooker : ICooker
 	{
 		var allEntries = await this._repository.GetByPeriod(context.Period);
 
-		if (batteryIdMap.TryGetValue(slotInfo.Slot, out var existing))
+		var existing = batteryIdMap.Values.FirstOrDefault(x => x.MfgBatteryId == slotInfo.BatteryId);
+		if (existing is not null)
 		{
-			existing.CycleCount += slotInfo.CycleCount;
+			existing.CycleCount = slotInfo.CycleCount;
 			existing.ChargeGain += slotInfo.ChargeGain;
-			existing.ChargeLevel += slotInfo.ChargeLevel;
+			existing.ChargeLevel = slotInfo.ChargeLevel;
 			existing.DischargeTime += slotInfo.DischargeTime;
 			existing.DischargeLevel += slotInfo.DischargeLevel;
 		}
@@ -130,7 +132,7 @@ public sealed class SmartBatteryCooker : ICooker
 						   CurrentCapacity = capacity.Count > 0 ? (int)capacity.Average() : 0,
 					   };
 
-			batteryIdMap.Add(slotInfo.Slot, data);
+			batteryIdMap.Add(batteryIdMap.Count, data);
 		}
 	}
 
