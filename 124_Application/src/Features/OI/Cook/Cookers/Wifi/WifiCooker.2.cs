@@ -20,6 +20,9 @@ public sealed class WifiCooker(
     // This is to reduce database call overheads.
     private List<WifiDefinitionEntity> _existingWifiDefinitions = [];
 
+    // Wifi definitions created during cooking that are not yet saved to the database.
+    private readonly List<WifiDefinitionEntity> _newWifiDefinitions = [];
+
     /// <summary>
     /// Processes Wi-Fi records within a period and produces Wi-Fi information and data DTOs.
     /// </summary>
@@ -71,7 +74,7 @@ public sealed class WifiCooker(
             }
 
             // Get existing wi-fi definition. It contains the unique identification of the wi-fi.
-            var existingWifi = _existingWifiDefinitions.FirstOrDefault(x => x.Hash == wifi.Hash);
+            var existingWifi = _existingWifiDefinitions.LastOrDefault(x => x.Hash == wifi.Hash);
 
             // IF: The wi-fi frequency changed (usually 2.4ghz to 5ghz)
             // OR: The wi-fi no longer located was mobile hotspot (iPhone, iPad, Mac, etc.)
@@ -158,6 +161,7 @@ public sealed class WifiCooker(
         // The new definition is added to the cache so later records with the same hash and
         // properties don't emit it again, and so OnCookSuccess persists it.
         _existingWifiDefinitions.Add(def);
+        _newWifiDefinitions.Add(def);
     }
 
     // Appends wi-fi data on connection change
@@ -196,12 +200,13 @@ public sealed class WifiCooker(
     public async Task OnCookSuccess(CookContext context)
     {
         // Save it to the database.
-        foreach (var def in _existingWifiDefinitions)
+        foreach (var def in _newWifiDefinitions)
         {
-            // Every cached definition is inserted, including those loaded from the database at the
-            // start of Cook, not only new ones.
+            // Only definitions created during cooking are inserted, not those loaded from the
+            // database at the start of Cook.
             await wifiDefRepository.Insert(def);
         }
+        _newWifiDefinitions.Clear();
         // Clearing forces a fresh load from the database on the next Cook.
         _existingWifiDefinitions.Clear();
 
