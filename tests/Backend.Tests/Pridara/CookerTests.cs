@@ -5,8 +5,10 @@ using Application.Features.OI.Cook;
 using Application.Features.OI.Cook.Cookers.DataUsed;
 using Application.Features.OI.Cook.Cookers.DeviceData;
 using Application.Features.OI.Cook.Cookers.SmartBattery;
+using Application.Features.OI.Cook.Cookers.Wifi;
 using Domain.Abstractions;
 using Domain.Entities;
+using Domain.Enums;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -86,5 +88,31 @@ public class CookerTests
         Assert.Equal(
             [("A", 70, 10, 10, 0), ("B", 95, 3, 0, 5)],
             result.SmartBatteryDatas.Select(x => (x.MfgBatteryId, x.ChargeLevel, x.CycleCount, x.DischargeLevel, x.ChargeGain)));
+    }
+
+    private static WifiEntity Wifi(int hash, bool metered, int minute) => new()
+    {
+        SignalStrength = 60, Ssid = "office", Bssid = "AA:BB:CC:DD:EE:0" + hash, Frequency = 2437000, IsMetered = metered,
+        Dns = "", SubnetMask = "", Hash = hash, CreatedAt = Start.AddMinutes(minute),
+    };
+
+    private static WifiDefinitionEntity Definition(int hash, bool metered) => new()
+    {
+        Hash = hash, Ssid = "office", Bssid = "AA:BB:CC:DD:EE:0" + hash, Frequency = 2437000.GetWifiFrequency(), IsMetered = metered,
+    };
+
+    [Fact]
+    public async Task Wifi_StoredAndChangedNetworks_InsertsOnlyTheOneNewDefinition()
+    {
+        var definitions = new FakeRepository<WifiDefinitionEntity>(Definition(7, false), Definition(8, false));
+        // Network 7 is unchanged; network 8 turned metered and is seen twice.
+        var cooker = new WifiCooker(new FakeRepository<WifiEntity>(Wifi(7, false, 5), Wifi(8, true, 10), Wifi(8, true, 20)),
+            definitions, NullLogger<WifiCooker>.Instance);
+
+        await cooker.Cook(Context(), new CookResult());
+        await cooker.OnCookSuccess(Context());
+
+        var inserted = Assert.Single(definitions.Inserted);
+        Assert.Equal((8, true), (inserted.Hash, inserted.IsMetered));
     }
 }

@@ -28,6 +28,11 @@ public sealed class WifiCooker : ICooker
 	/// </summary>
 	private List<WifiDefinitionEntity> _existingWifiDefinitions = [];
 
+	/// <summary>
+	/// Definitions added by OnWiFiDefinitionChanged that are not yet stored; OnCookSuccess inserts and clears them.
+	/// </summary>
+	private readonly List<WifiDefinitionEntity> _newWifiDefinitions = [];
+
 	public WifiCooker(
 		IGenericRepository<WifiEntity>           wifiRepository,
 		IGenericRepository<WifiDefinitionEntity> wifiDefRepository,
@@ -80,7 +85,7 @@ public sealed class WifiCooker : ICooker
 			}
 
 			var existingDefinition =
-				this._existingWifiDefinitions.FirstOrDefault(x => x.Hash == wifi.Hash);
+				this._existingWifiDefinitions.LastOrDefault(x => x.Hash == wifi.Hash);
 
 			if (existingDefinition is null         ||
 				existingDefinition.IsMetered != wifi.IsMetered ||
@@ -169,6 +174,7 @@ public sealed class WifiCooker : ICooker
 				   };
 
 		this._existingWifiDefinitions.Add(definition);
+		this._newWifiDefinitions.Add(definition);
 	}
 
 	/// <summary>
@@ -207,11 +213,12 @@ public sealed class WifiCooker : ICooker
 
 	public async Task OnCookSuccess(CookContext context)
 	{
-		// Every cached definition is inserted, both the loaded ones and those added during Cook.
+		// Only the definitions added during Cook are inserted.
 		// Clearing the cache makes the next Cook reload it.
-		foreach (var def in this._existingWifiDefinitions)
+		foreach (var def in this._newWifiDefinitions)
 			await this._wifiDefRepository.Insert(def);
 
+		this._newWifiDefinitions.Clear();
 		this._existingWifiDefinitions.Clear();
 
 		var deleted = await this._wifiDefRepository.DeleteBefore(context.RetentionPeriod);
