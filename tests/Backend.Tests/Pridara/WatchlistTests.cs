@@ -44,4 +44,19 @@ public class WatchlistTests
         Assert.Equal(7, result.TopicId);
         Assert.Equal("battery level below 20%", evaluator.WatchlistThresholdString());
     }
+
+    [Fact]
+    public async Task BatteryDischargeEvaluator_TwoHoursDroppingMoreThanThePerHourLimit_IsViolated()
+    {
+        var now = DateTimeOffset.UtcNow;
+        // 5% per hour for 2 hours; two hours drop 10 each.
+        var evaluator = new BatteryDischargeEvaluator(new FakeRepository<BatteryEntity>(
+            Reading(90, now.AddMinutes(-170)), Reading(80, now.AddMinutes(-130)),
+            Reading(80, now.AddMinutes(-110)), Reading(70, now.AddMinutes(-70))));
+        await evaluator.Start(new WatchListProfile.Topic { TopicId = 42, Configs = new() { Values = [5, 2] } });
+
+        var result = await evaluator.Evaluate(new WatchListContext { EvaluationTime = now }, CancellationToken.None);
+
+        Assert.True(result.Violated);
+    }
 }

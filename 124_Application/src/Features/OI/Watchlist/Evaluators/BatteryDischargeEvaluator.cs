@@ -51,10 +51,9 @@ public sealed class BatteryDischargeEvaluator(IGenericRepository<BatteryEntity> 
                 continue;
             }
 
-            // Each one-hour slice is compared on first minus last level, divided by
-            // ThresholdDuration, in integer arithmetic. Dropping 10 over a 3-hour setting gives 3,
-            // which is not above 3.
-            if (((lastRecords.First().Level - lastRecords.Last().Level)/_args.ThresholdDuration) > _args.ThresholdValue)
+            // Each one-hour slice is compared on first minus last level against ThresholdValue.
+            // Dropping 10 within the hour with a threshold of 3 counts as violated.
+            if ((lastRecords.First().Level - lastRecords.Last().Level) > _args.ThresholdValue)
             {
                 violatedHours++;
 
