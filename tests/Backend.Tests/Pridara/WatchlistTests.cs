@@ -59,4 +59,20 @@ public class WatchlistTests
 
         Assert.True(result.Violated);
     }
+
+    private static RebootEntity Reboot(DateTimeOffset at) => new() { InstanceId = 1, RebootTime = at, CreatedAt = at };
+
+    [Fact]
+    public async Task DeviceRebootsEvaluator_ViolatingDaysWithAQuietDayBetween_IsNotViolated()
+    {
+        var now = new DateTimeOffset(2024, 5, 10, 12, 0, 0, TimeSpan.Zero);
+        // More than 1 reboot a day for 2 days: the 8th and the 10th violate, the 9th has none.
+        var evaluator = new DeviceRebootsEvaluator(new FakeRepository<RebootEntity>(
+            Reboot(now.AddHours(-44)), Reboot(now.AddHours(-43)), Reboot(now.AddHours(-3)), Reboot(now.AddHours(-2))));
+        await evaluator.Start(new WatchListProfile.Topic { TopicId = 70, Configs = new() { Values = [1, 2] } });
+
+        var result = await evaluator.Evaluate(new WatchListContext { EvaluationTime = now }, CancellationToken.None);
+
+        Assert.False(result.Violated);
+    }
 }

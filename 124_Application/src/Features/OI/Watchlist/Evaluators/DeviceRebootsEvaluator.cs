@@ -46,15 +46,20 @@ public sealed class DeviceRebootsEvaluator(IGenericRepository<RebootEntity> repo
 
         // Count consecutive days whose reboot count exceeds ThresholdValue
         var consecutiveViolations = 0;
+        DateTime? previousDay = null;
 
-        // Days with no reboots produce no group, so they do not break a run. Violating days on
-        // either side of a silent day still count as consecutive.
+        // Days with no reboots produce no group, so a gap between groups breaks a run. Violating
+        // days on either side of a silent day do not count as consecutive.
         var violated = records
             .GroupBy(it => it.RebootTime.Date)
             .OrderBy(g => g.Key)
-            .Select(g => g.Count() > _args.ThresholdValue)
-            .Any(isViolation =>
+            .Select(g => (Day: g.Key, IsViolation: g.Count() > _args.ThresholdValue))
+            .Any(day =>
             {
+                var adjacent = previousDay.HasValue && day.Day == previousDay.Value.AddDays(1);
+                previousDay = day.Day;
+                var isViolation = day.IsViolation;
+                if (!adjacent) consecutiveViolations = 0;
                 // The lambda mutates a captured counter, which is why the closure warning is
                 // disabled. This relies on Any visiting items in order and stopping at the first
                 // true.
