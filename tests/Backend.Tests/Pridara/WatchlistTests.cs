@@ -4,7 +4,12 @@ using Application.Core.Options.ServerConfigs;
 using Application.Features.OI.Cook;
 using Application.Features.OI.Watchlist.Evaluators;
 using Application.Features.OI.Watchlist.Evaluators.Abstractions;
+using Application.Features.OI.Watchlist.Services;
 using Domain.Entities;
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace Backend.Tests.Pridara;
@@ -74,5 +79,39 @@ public class WatchlistTests
         var result = await evaluator.Evaluate(new WatchListContext { EvaluationTime = now }, CancellationToken.None);
 
         Assert.False(result.Violated);
+    }
+
+    private sealed class CapturingSender : ISender
+    {
+        public readonly List<object> Sent = [];
+        public Task<TResponse> Send<TResponse>(IRequest<TResponse> request, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task Send<TRequest>(TRequest request, CancellationToken cancellationToken = default) where TRequest : IRequest { Sent.Add(request!); return Task.CompletedTask; }
+        public Task<object?> Send(object request, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public IAsyncEnumerable<TResponse> CreateStream<TResponse>(IStreamRequest<TResponse> request, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public IAsyncEnumerable<object?> CreateStream(object request, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+    }
+
+    private sealed class FixedOptions<T>(T value) : IOptionsMonitor<T>
+    {
+        public T CurrentValue => value;
+        public T Get(string? name) => value;
+        public IDisposable? OnChange(Action<T, string?> listener) => null;
+    }
+
+    [Fact]
+    public async Task EvaluationService_ProfileWithAComposite_ReportsTheComposite()
+    {
+        var services = new ServiceCollection().AddLogging()
+            .AddSingleton<IGenericRepository<BatteryEntity>>(new FakeRepository<BatteryEntity>(Reading(15, DateTimeOffset.Now.AddMinutes(-1))))
+            .AddTransient<BatteryEvaluator>().AddSingleton<EvaluatorFactory>().BuildServiceProvider();
+        var sender = new CapturingSender();
+        var config = new WatchlistConfig { ProfilesStr = """[{"wId":3,"tLst":[{"tId":40,"cfg":{"values":[20]}}],"comp":[{"tId":2400,"tLst":[40]}]}]""" };
+        var service = new WatchlistEvaluationService(new FixedOptions<WatchlistConfig>(config), sender,
+            NullLogger<WatchlistEvaluationService>.Instance, services.GetRequiredService<IServiceScopeFactory>());
+
+        await service.Execute();
+
+        var profile = Assert.Single(Assert.IsType<WatchlistEvaluatedCommand>(Assert.Single(sender.Sent)).Result);
+        Assert.Equal([(40, true), (2400, true)], profile.TopicOuts.Select(x => (x.TopicId, x.Entry)));
     }
 }

@@ -103,6 +103,8 @@ public sealed class WatchlistEvaluationService
                     Entry = relevantTopics.All(x => x.Entry),
                     ViolationTime = relevantTopics.FirstOrDefault()?.ViolationTime,
                 };
+
+                instanceResult.TopicOuts.Add(cur);
             }
 
             // Profiles whose topics all lacked an evaluator are left out, so an empty list can be
