@@ -36,7 +36,17 @@ public class XtSockService : IXtSockService
         _dataStore = datastore;
         _xtSockEventMonitor = xtEventMonitor;
 
-        sharedOptions.OnChange(async (_) => await AddOrRemoveSocket());
+        sharedOptions.OnChange(async (_) =>
+        {
+            try
+            {
+                await AddOrRemoveSocket();
+            }
+            catch (OperationCanceledException)
+            {
+                _logger.LogError("Socket discovery timed out while applying options change!");
+            }
+        });
     }
 
     public async Task<List<Socket>> DiscoverSockets()
@@ -111,7 +121,10 @@ public class XtSockService : IXtSockService
         var events = topics.FindAll(it => it.DataType == DataTypeKind.Event).Select(it => it.Key).ToList() ?? [];
         if (_events.TryGetValue(id, out var existing))
         {
-            existing.UnionWith([.. events]);
+            lock (existing)
+            {
+                existing.UnionWith([.. events]);
+            }
         }
         else
         {
