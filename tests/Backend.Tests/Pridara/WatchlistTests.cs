@@ -114,4 +114,19 @@ public class WatchlistTests
         var profile = Assert.Single(Assert.IsType<WatchlistEvaluatedCommand>(Assert.Single(sender.Sent)).Result);
         Assert.Equal([(40, true), (2400, true)], profile.TopicOuts.Select(x => (x.TopicId, x.Entry)));
     }
+
+    [Fact]
+    public async Task SharedTopicEvaluator_TextRecordBeforeANumberOverTheLimit_IsViolated()
+    {
+        var now = DateTimeOffset.UtcNow;
+        var evaluator = new SharedTopicEvaluator(new FakeRepository<SharedTopicEntity>(
+            new SharedTopicEntity { TopicId = 5000, Data = "n/a", CreatedAt = now.AddMinutes(-20) },
+            new SharedTopicEntity { TopicId = 5000, Data = "7.5", CreatedAt = now.AddMinutes(-10) }));
+        // Greater than 3, once, within 1 hour.
+        await evaluator.Start(new WatchListProfile.Topic { TopicId = 5000, Configs = new() { Opr = 2, OperatorValue = "3", OccurValue = 1, Hours = 1 } });
+
+        var result = await evaluator.Evaluate(new WatchListContext { EvaluationTime = now }, CancellationToken.None);
+
+        Assert.True(result.Violated);
+    }
 }

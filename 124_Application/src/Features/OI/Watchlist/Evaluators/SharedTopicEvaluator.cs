@@ -51,9 +51,9 @@ public sealed class SharedTopicEvaluator : IWatchlist
                 }
                 else
                 {
-                    // Numeric operators parse the stored text with float.Parse, which throws on
-                    // data that is not a number and follows the current culture.
-                    violated = IsDataViolated(float.Parse(evalTarget.Data), _args);
+                    // Numeric operators parse the stored text with the invariant culture; data
+                    // that is not a number does not count as a violation.
+                    violated = float.TryParse(evalTarget.Data, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number) && IsDataViolated(number, _args);
                 }
 
                 // In consecutive mode any non-violating record resets the run; otherwise
