@@ -90,6 +90,7 @@ internal sealed class ConfigurationService : IConfigurationService
         catch (Exception ex)
         {
             Logger.LogError(ex, "Error querying jwt service secret from db");
+            throw;
         }
 
         // A null or non-string scalar also becomes empty, so the key is always derived from UTF-8
