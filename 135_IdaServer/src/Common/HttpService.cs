@@ -26,18 +26,21 @@ internal sealed class HttpService : IHttpService
             Scheme = AssistHostScheme
         };
 
-        var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, endpoint.Uri);
+        using var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, endpoint.Uri);
         httpRequestMessage.Content = content;
         // Accept-Language mirrors the calling thread's UI culture. The invariant culture has an
-        // empty name.
+        // empty name, so no language is added for it.
         var language = Thread.CurrentThread
             .CurrentUICulture.Name;
         httpRequestMessage.Headers.AcceptLanguage.Clear();
-        httpRequestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(language));
+        if (!string.IsNullOrEmpty(language))
+        {
+            httpRequestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(language));
+        }
 
         // A new client is created per call. The token is sent only when it is non-blank, otherwise
         // the request goes out without Authorization.
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
         if (!string.IsNullOrWhiteSpace(token))
         {
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
