@@ -50,9 +50,18 @@ internal static class LegacyDeviceConfigConverter
 
         var (profileName, applicationCfg, watchlistCfg) = ApplicationCfgFromProfileElement(configsByType["prof"].Payload.RootElement);
 
-        MergeConfigArrayToArray(configsByType["landanixCfg"].Payload.RootElement, applicationCfg);
-        MergeConfigArrayToArray(configsByType["cookCfg"].Payload.RootElement, applicationCfg);
-        MergeConfigArrayToArray(configsByType["mellerex"].Payload.RootElement, applicationCfg);
+        if (configsByType.TryGetValue("landanixCfg", out var landanixCfg))
+        {
+            MergeConfigArrayToArray(landanixCfg.Payload.RootElement, applicationCfg);
+        }
+        if (configsByType.TryGetValue("cookCfg", out var cookCfg))
+        {
+            MergeConfigArrayToArray(cookCfg.Payload.RootElement, applicationCfg);
+        }
+        if (configsByType.TryGetValue("mellerex", out var mellerexCfg))
+        {
+            MergeConfigArrayToArray(mellerexCfg.Payload.RootElement, applicationCfg);
+        }
 
         var payload = new Dictionary<string, object>()
         {
@@ -61,7 +70,7 @@ internal static class LegacyDeviceConfigConverter
             ["ProfileName"] = profileName,
             ["agentConfiguration"] = ToAgentCfgObject(applicationCfg),
             ["watchlist"] = ToWatchlistObject(watchlistCfg),
-            ["appExceptions"] = configsByType["sysBILst"].Payload
+            ["appExceptions"] = configsByType.TryGetValue("sysBILst", out var sysBILst) ? sysBILst.Payload : null
         };
         return (clientGuid, payload);
     }
