@@ -54,8 +54,7 @@ internal sealed class MellerexConfigurationProvider : IMellerexConfigurationProv
         // has only blank values.
         Dictionary<string, string> configDictionary = await GetConfigDictionaryFromDbAsync(_configurationService);
 
-        // A secret that fails to decrypt becomes null rather than an error, and that null is
-        // cached with the rest.
+        // A secret that fails to decrypt raises an error, and nothing is cached.
         var clientSecret = DecryptClientSecret(configDictionary[ClientSecretKey]);
         _mellerexConfig = new MellerexConfigModel
         {
@@ -118,6 +117,6 @@ internal sealed class MellerexConfigurationProvider : IMellerexConfigurationProv
             return clientSecretDecrypted;
         }
 
-        return null;
+        throw new InvalidOperationException($"The stored value of {ClientSecretKey} could not be decrypted.");
     }
 }
