@@ -133,6 +133,15 @@ namespace Ida.Server
 
             await connection.OpenAsync().ConfigureTaskScheduler();
 
+            // A disconnect is not recorded when another context for the same device id is now
+            // registered, as that newer connection owns the device's state; listeners are still
+            // told that this context's connection closed.
+            if (!online && FromDeviceId(context.DeviceId) is DeviceContext current && !ReferenceEquals(current, context))
+            {
+                OnDeviceStatusChanged?.Invoke(context, online);
+                return;
+            }
+
             // When a non-config connect finds the device already in the list, a disconnect is
             // recorded first so the connect starts from a clean state.
             if (online && !isConfig && Dratavo.MobiControl.DeploymentServer.Server.Instance.Devices.FindByDeviceId(context.DeviceId) != null)
