@@ -26,8 +26,8 @@ internal sealed class AppEvent : ICookedData {
     public static AppEvent Deserialize(DratavoStreamReader reader, long? time = null) {
         var appEvent = new AppEvent() {
             Time = time ?? throw new ArgumentNullException(nameof(time)),
-            AppId = reader.ReadDratavoString().Replace("'", "''"),
-            AppName = reader.ReadDratavoString().Replace("'", "''"),
+            AppId = reader.ReadDratavoString(),
+            AppName = reader.ReadDratavoString(),
             Version = reader.ReadDratavoString(),
             EventTime = reader.ReadInt64(),
             EventType = reader.ReadInt32(),
@@ -90,8 +90,8 @@ internal sealed class AppEvent : ICookedData {
 
     // Legacy code view
     public void AppendValue(StringBuilder sb, Guid messageId) {
-        // Version is escaped only here, since it is not escaped when read; the booleans are
+        // The strings are escaped only here, since they are not escaped when read; the booleans are
         // written as 'True' or 'False'.
-        sb.Append(LogCulture, $"'{messageId}','{EventTime.UnixTimeStampToDateTime().ToString("o", CultureInfo.InvariantCulture)}',N'{AppId}',{EventType},N'{AppName}',N'{Version?.Replace("'", "''")}','{IsSystem}','{IsBrowser}','{AppStorage}'");
+        sb.Append(LogCulture, $"'{messageId}','{EventTime.UnixTimeStampToDateTime().ToString("o", CultureInfo.InvariantCulture)}',N'{AppId?.Replace("'", "''")}',{EventType},N'{AppName?.Replace("'", "''")}',N'{Version?.Replace("'", "''")}','{IsSystem}','{IsBrowser}','{AppStorage}'");
     }
 }
