@@ -46,11 +46,11 @@ internal sealed class WifiInfo : ICookedData
 
     public void AddToTable(DataTable table, Guid messageId)
     {
-        // Quotes are doubled here too, so the table row holds the same SSID text as the SQL
+        // Quotes are kept as-is here, so the table row holds the same SSID text as the SQL
         // literal path.
         table.Rows.Add(new object[]
         {
-           messageId, DevApId, Ssid?.Replace("'", "''"), Bssid, IsMetered, FreqBandId
+           messageId, DevApId, Ssid, Bssid, IsMetered, FreqBandId
         });
     }
 
