@@ -203,7 +203,7 @@ public sealed class FileLogWriter : ILogWriter {
                 if (Interlocked.CompareExchange(ref checksRetainDaysDate, currentDayOfYear, prevCheckDate) == prevCheckDate) {
                     // use Task with low priority to offload rare operations
                     Task.Run(() => {
-                        string directory = Path.GetDirectoryName(Filename)!;
+                        string directory = Path.GetDirectoryName(Filename) is { Length: > 0 } dir ? dir : ".";
 
                         // The part of the name before "{date}" plus '*' and the extension forms
                         // the pattern. For example, "app{date}.log" gives "app*.log", which also
