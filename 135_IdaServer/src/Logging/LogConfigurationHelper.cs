@@ -26,7 +26,7 @@ internal static class LogConfigurationHelper {
         var logLevelSection = configuration.GetSection(LogLevelCategoryNode);
 
         // dirty simplified way to map likes of Microsoft.Something from the settings file
-        string key = logLevelSection.GetChildren().FirstOrDefault(section => categoryName.StartsWith(section.Key))?.Key ?? "Default";
+        string key = logLevelSection.GetChildren().Where(section => categoryName.StartsWith(section.Key)).OrderByDescending(section => section.Key.Length).FirstOrDefault()?.Key ?? "Default";
 
         // Information is used when the chosen key has no value or "Default" is absent.
         return logLevelSection.GetValue(key, LogLevel.Information);
