@@ -80,7 +80,7 @@ namespace Ida.Server
                     command.Parameters.AddWithValue("@HostId", serverId);
                     // A null or DBNull scalar makes the cast throw an exception other than
                     // SqlException, which the outer handler logs.
-                    IsValidated = (bool)command.ExecuteScalar();
+                    IsValidated = (bool)command.ExecuteScalar() || Server.DisableAuthentication;
                 }
                 catch (SqlException ex)
                 {
