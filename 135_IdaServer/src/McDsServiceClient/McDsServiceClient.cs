@@ -402,16 +402,27 @@ namespace Ida.Server.McDsServiceClient
                 return null;
             }
 
-            CancellationTokenSource cts = new CancellationTokenSource();
-
             // Added before AddServer so a fast OnConnected can find the token to cancel.
-            mServerCtsMap.TryAdd(dsServerName, cts);
+            CancellationTokenSource cts = mServerCtsMap.GetOrAdd(dsServerName, _ => new CancellationTokenSource());
 
             // Ids start at 1 and are unique for the lifetime of this instance.
             int serverId = Interlocked.Increment(ref mNextId);
 
+            if (!mServerNameToIdMap.TryAdd(dsServerName, serverId))
+            {
+                // Another caller registered this server first; share its wait.
+                try
+                {
+                    await Task.Delay(CONNECTION_DELAY_MSEC, cts.Token);
+                }
+                catch (OperationCanceledException) { }
+
+                mServerCtsMap.TryRemove(dsServerName, out var _);
+
+                return mServerServices.TryGetValue(dsServerName, out context) ? context : null;
+            }
+
             mServerIdToNameMap.TryAdd(serverId, dsServerName);
-            mServerNameToIdMap.TryAdd(dsServerName, serverId);
 
             mServerConnectionManager.AddServer(serverId, dsServerName, new[] { (dsHost, dsPort) }, certificate);
 
