@@ -204,7 +204,7 @@ internal sealed class CookedDataMcMsg : Message
 
    public override async Task ProcessAsync()
    {
-      m_timezone = null!;
+      m_timezone = "";
 
       if( m_phoneNumber != "" )
       {
