@@ -92,9 +92,8 @@ namespace Ida.Server.McMessages
             if (!deviceContext.IsValidated)
             {
                 agentResponse.TryGetValue("token", out object? token);
-                // A missing "token" key leaves token null, and ToString on it throws, aborting
-                // processing before any reply is sent.
-                deviceContext.Validate(token.ToString());
+                // A missing "token" key leaves token null, which is validated as an empty token.
+                deviceContext.Validate(token?.ToString() ?? string.Empty);
                 Connection.IsAuthenticated = deviceContext.IsValidated;
                 if (!deviceContext.IsValidated)
                 {
@@ -153,7 +152,7 @@ namespace Ida.Server.McMessages
                         agentResponse.TryGetValue("timeStart", out object? timeObj);
                         // A failed parse leaves timeStart at 0, which the rounding check below
                         // then moves to 5000.
-                        var _ = long.TryParse(timeObj.ToString(), out long timeStart);
+                        var _ = long.TryParse(timeObj?.ToString(), out long timeStart);
 
                         agentResponse.TryGetValue("deviceInfo", out object? deviceInfoJSON);
 

@@ -26,6 +26,17 @@ public class AgentCheckInTests(IdaServerFixture server)
     }
 
     [Fact]
+    public async Task ConnectWithoutAToken_IsAnsweredUnauthorized()
+    {
+        using var agent = await server.ConnectAgent("dev-tokenless");
+
+        var reply = await agent.Connect($$"""{"build":{{IdaServerFixture.AgentBuild}},"osId":2,"hasDevInfo":false}""");
+
+        Assert.NotNull(reply);
+        Assert.Equal(ErrorKind.UNAUTHORIZED, reply.Error);
+    }
+
+    [Fact]
     public async Task ConnectionThatDoesNotCheckIn_IsDroppedAfterTheAuthTimeout()
     {
         using var agent = await server.ConnectAgent("dev-silent");

@@ -266,8 +266,14 @@ public sealed class IdaServerFixture : IAsyncLifetime
                 OsId = 2,
                 TimeStart = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
             };
+            return await Connect(JsonSerializer.Serialize(payload));
+        }
+
+        /// <summary>Sends a connect message with the given payload and reads the server's reply.</summary>
+        public async Task<AuthReply> Connect(string payload)
+        {
             var reply = Client.WaitMessageAsync((int)BaseDorriRoMsgKind.DEVICE_CONNECT_MSG, 5000);
-            Client.Send(new DeviceConnectMessage { Id = 1, DeviceId = DeviceId, JsonString = JsonSerializer.Serialize(payload) });
+            Client.Send(new DeviceConnectMessage { Id = 1, DeviceId = DeviceId, JsonString = payload });
             var message = AsAgent<DeviceConnectMessage>(await reply);
             return message == null ? null : JsonSerializer.Deserialize<AuthReply>(message.JsonString);
         }
