@@ -207,7 +207,7 @@ namespace Ida.Server
             };
             cmdCheck.Parameters.AddWithValue("@landanixId", landanixInstanceId);
             cmdCheck.Parameters.Add("@retValue", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
-            await cmdCheck.ExecuteReaderAsync();
+            await cmdCheck.ExecuteNonQueryAsync();
 
             return (int)cmdCheck.Parameters["@retValue"].Value;
         }
