@@ -142,9 +142,9 @@ namespace Ida.Server.Services
                         if (configChanges.Count == 0 && !msg.HasBatteryStatusChanged(batteryStatuses))
                         {
                             // With nothing to add or remove and no battery change, the device is
-                            // recorded as already holding the database set, so the next poll finds
-                            // no difference for it.
-                            context.DeviceConfigurationIds.Value = dbConfigIds;
+                            // recorded as holding the loaded part of the database set, so the next
+                            // poll finds no difference for it until a pending config loads.
+                            context.DeviceConfigurationIds.Value = dbConfigIds.Where(Configs.ContainsKey).ToList();
                         }
 
                         return configChanges;
