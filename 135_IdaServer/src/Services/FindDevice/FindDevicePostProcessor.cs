@@ -24,6 +24,7 @@ internal class FindDevicePostProcessor : IPostProcessor, IDisposable
     /// pending batch.
     /// </summary>
     private ConcurrentDictionary<Guid, ConfigInfo> m_configsToProcess = new();
+    private readonly object m_configsLock = new();
 
     public string ConfigType => "profFD";
 
@@ -59,9 +60,12 @@ internal class FindDevicePostProcessor : IPostProcessor, IDisposable
     {
         // Changes are grouped by ConfigId; repeated updates for the same config reuse the first
         // ChangeEntry and only add the device.
-        m_configsToProcess
-            .GetOrAdd(config.ConfigId, _ => new ConfigInfo { ChangeEntry = config })
-            .Devices.Add(deviceId);
+        lock (m_configsLock)
+        {
+            m_configsToProcess
+                .GetOrAdd(config.ConfigId, _ => new ConfigInfo { ChangeEntry = config })
+                .Devices.Add(deviceId);
+        }
     }
 
     private void dispatchTimerCallback(object? _)
@@ -147,7 +151,11 @@ internal class FindDevicePostProcessor : IPostProcessor, IDisposable
         var configsToProcess = new ConcurrentDictionary<Guid, ConfigInfo>();
         // Exchange hands the old dictionary to this call while new updates go into the fresh one,
         // so no change is lost between reading and clearing.
-        var foundConfigs = Interlocked.Exchange(ref m_configsToProcess, configsToProcess);
+        ConcurrentDictionary<Guid, ConfigInfo> foundConfigs;
+        lock (m_configsLock)
+        {
+            foundConfigs = Interlocked.Exchange(ref m_configsToProcess, configsToProcess);
+        }
         return foundConfigs.Values.ToList();
     }
 }
