@@ -130,7 +130,7 @@ internal class FindDeviceXdsServiceWrapper : IFindDeviceXdsServiceWrapper, IFind
             // not fail on concurrent changes.
             if (!kvp.Value.Item2.DataLink.IsConnected)
             {
-                Servers.TryRemove(kvp.Key, out _);
+                Servers.TryRemove(kvp);
             }
         }
     }
