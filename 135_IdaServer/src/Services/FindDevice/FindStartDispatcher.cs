@@ -94,20 +94,27 @@ internal sealed class FindStartDispatcher : FindDeviceMessageDispatcher, IDispos
     }
 
     /// <summary>
-    /// The task is discarded, so the timer callback does not wait for the check and any exception
-    /// it throws is not observed here.
+    /// The task is discarded, so the timer callback does not wait for the check, which logs its own
+    /// exceptions.
     /// </summary>
     private void CheckForHomeLocationChange(object? state) => CheckForHomeLocationChangeAsync();
 
     private async Task CheckForHomeLocationChangeAsync()
     {
-        Logger.LogDebug("Periodic home location check");
-
-        HashSet<string> changedDevices = await HomeLocationCheckForTrackedDevices();
-
-        foreach ( string deviceId in changedDevices )
+        try
         {
-            await SendStartRequestMessage(deviceId);
+            Logger.LogDebug("Periodic home location check");
+
+            HashSet<string> changedDevices = await HomeLocationCheckForTrackedDevices();
+
+            foreach ( string deviceId in changedDevices )
+            {
+                await SendStartRequestMessage(deviceId);
+            }
+        }
+        catch ( Exception ex )
+        {
+            Logger.LogError(ex, "Exception during periodic home location check.");
         }
     }
 
