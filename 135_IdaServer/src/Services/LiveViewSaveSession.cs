@@ -23,6 +23,8 @@ namespace Ida.Server.Services
         private readonly ILogger _logger;
         private readonly string sqlConnectionString;
         private Timer? timer = null;
+        private readonly object _sync = new();
+        private int _running;
         private readonly ConcurrentDictionary<int, ConcurrentBag<string>> _bulkDatabulk = new();
 
 		public LiveViewSaveSession(ILogger<LiveViewSaveSession> logger)
@@ -39,35 +41,45 @@ namespace Ida.Server.Services
 		{
 			// The bag is created even when the payload holds no devices; the timer then removes it
 			// on its next pass if it stays empty.
-			var bag = _bulkDatabulk.GetOrAdd(savedSessionId, new ConcurrentBag<string>());
+			ConcurrentBag<string> bag;
+			lock (_sync)
+			{
+				bag = _bulkDatabulk.GetOrAdd(savedSessionId, new ConcurrentBag<string>());
 
-			if (devicePayload.DeviceList is JsonElement el && el.ValueKind == JsonValueKind.Array)
-			{
-				foreach (var d in el.EnumerateArray())
-					bag.Add(JsonSerializer.Serialize(d));
-			}
-			else if (devicePayload.DeviceList is System.Text.Json.Nodes.JsonArray legacyArray)
-			{
-				foreach (var node in legacyArray)
-					bag.Add(JsonSerializer.Serialize(node));
+				if (devicePayload.DeviceList is JsonElement el && el.ValueKind == JsonValueKind.Array)
+				{
+					foreach (var d in el.EnumerateArray())
+						bag.Add(JsonSerializer.Serialize(d));
+				}
+				else if (devicePayload.DeviceList is System.Text.Json.Nodes.JsonArray legacyArray)
+				{
+					foreach (var node in legacyArray)
+						bag.Add(JsonSerializer.Serialize(node));
+				}
 			}
 			
 			// The timer is created only when something was queued, and is set back to null when it
 			// finds no sessions, so the next payload starts it again.
-			if (timer is null && !bag.IsEmpty)
+			lock (_sync)
 			{
-				_logger.LogWarning("LiveViewSaveSession: New Timer is started");
-				timer = new Timer(TimerProcess, null, 7000, 7000);
+				if (timer is null && !bag.IsEmpty)
+				{
+					_logger.LogWarning("LiveViewSaveSession: New Timer is started");
+					timer = new Timer(TimerProcess, null, 7000, 7000);
+				}
 			}
 		}
 
         public void TimerProcess(Object state)
         {
+            if (Interlocked.Exchange(ref _running, 1) == 1)
+                return;
             _logger.LogWarning("LiveViewSaveSession: Time Process is running");
 
             if (_bulkDatabulk.Count == 0)
             {
-                if (timer != null)
+                lock (_sync)
+                if (timer != null && _bulkDatabulk.Count == 0)
                 {
                     _logger.LogWarning("LiveViewSaveSession: Stopping the timer");
                     timer.Change(-1, -1);
@@ -86,7 +98,11 @@ namespace Ida.Server.Services
 					{
 						if (bulkDataSet.Value.IsEmpty)
 						{
-							_bulkDatabulk.TryRemove(bulkDataSet);
+							lock (_sync)
+							{
+								if (bulkDataSet.Value.IsEmpty)
+									_bulkDatabulk.TryRemove(bulkDataSet);
+							}
 						}
 						else
 						{
@@ -111,11 +127,11 @@ namespace Ida.Server.Services
 							}
 							else
 							{
-								// The rows are joined before Clear, so a row added between the two
-								// lines is cleared without being written.
-								finalDeviceData = string.Join(",", bulkDataSet.Value);
-								lock (bulkDataSet.Value)
+								// The rows are joined and cleared under the same lock that Process
+								// adds under, so no row is added between the two lines.
+								lock (_sync)
 								{
+									finalDeviceData = string.Join(",", bulkDataSet.Value);
 									bulkDataSet.Value.Clear();
 								}
 								InsightDB.LiveViewData.InsertBulkDeviceData(bulkDataSet.Key, finalDeviceData, sqlConnectionString);
@@ -132,6 +148,8 @@ namespace Ida.Server.Services
 					_logger.LogError(ex, "LiveViewSaveSession: TimerProcess error");
 				}
 			}
+
+            Interlocked.Exchange(ref _running, 0);
 
         }
     }
