@@ -98,9 +98,10 @@ namespace Ida.Server.Services
                 {
                     _apiResults = new List<object>();
                     // Expected count is the filtered device count. Results are counted per
-                    // device-list entry, not per device, so _actualResults can reach this before
-                    // every device has replied.
+                    // device reply.
                     _expectedResults = filteredDevices.Count;
+                    _actualResults = 0;
+                    _resultsReceived = false;
                 }
 
                 // Send and Forward to Relevant Devices
@@ -255,8 +256,11 @@ namespace Ida.Server.Services
                             {
                                 // If DeviceList is neither a JSON array element nor a JsonArray,
                                 // deviceList stays null here.
-                                _apiResults.AddRange(deviceList!);
-                                _actualResults += deviceList!.Count;
+                                if (deviceList != null)
+                                {
+                                    _apiResults.AddRange(deviceList);
+                                }
+                                _actualResults++;
 
                                 // Flushes when every expected device has reported, or early once
                                 // MaxKeyLength (1024) entries have accumulated. For example, with
@@ -469,7 +473,8 @@ namespace Ida.Server.Services
                         await ConnectDevice(context.DeviceId);
                     }
                 }
-                else
+                // The old connection of a device that has connected again leaves it in the session.
+                else if (FromDeviceId(context.DeviceId) is null)
                 {
                     await DisconnectDevice(context.DeviceId);
                 }
@@ -549,7 +554,7 @@ namespace Ida.Server.Services
         /// <summary>
         /// Called both from the delayed task and from ProcessDeviceMessage, so everything runs
         /// under the _apiResults lock. Once a final ("ok") batch has gone out, _resultsReceived
-        /// stays true and later calls only clear the list; "more" batches can be sent repeatedly
+        /// stays true until the next Start and later calls only clear the list; "more" batches can be sent repeatedly
         /// before that.
         /// </summary>
         private void SendResult(bool more)

@@ -92,6 +92,31 @@ public class BackEndRpcTests : IDisposable
     }
 
     [Fact]
+    public async Task ApiViewStartedAgain_SendsTheDevicesResultsAgain()
+    {
+        using var agent = await _server.ConnectAgent("dev-api", IdaServerFixture.TokenFor("dev-api"));
+        _server.SessionDevices.Add("dev-api");
+        var (backEnd, connection) = await _server.ConnectBackEnd();
+        using var _ = backEnd;
+        var liveView = connection.CreateChannel<ILiveViewLandanixService>();
+        const string start = """{"typ":"Start","mode":"req","status":"ok","sId":43,"state":"live","vId":1,"vName":"cpu","vTyp":10,"time":3000,"tLst":[{"tId":1,"dTyp":1,"fr":1,"disp":1}]}""";
+
+        // The first view gets no reply from the device, so its (empty) results go out when its time is up.
+        liveView.Process(start);
+        Assert.Single(await CommPeers.WaitFor(() => _liveView.SessionFeeds(43), feeds => feeds.Length == 1));
+
+        var started = agent.NextMux();
+        liveView.Process(start);
+        Assert.NotNull(await started);
+        agent.SendMux(DeviceMuxMessageKind.LIVE_VIEW_MSG,
+            """{"typ":"Feed","mode":"resp","sId":43,"state":"live","devLst":[{"dId":"dev-api","tLst":[{"tId":1,"vLst":[{"v":7}]}]}]}""");
+
+        var feeds = await CommPeers.WaitFor(() => _liveView.SessionFeeds(43), f => f.Length == 2);
+        Assert.Equal(2, feeds.Length);
+        Assert.Contains("\"v\":7", feeds[1]);
+    }
+
+    [Fact]
     public async Task FindDeviceMessagesTheServerDoesNotAnswer_GoToTheBackEnd_AndAnswersToASessionToAllOfIt()
     {
         using var agent = await _server.ConnectAgent("dev-hunter", IdaServerFixture.TokenFor("dev-hunter"));
@@ -130,10 +155,15 @@ public class BackEndRpcTests : IDisposable
     {
         public TaskCompletionSource<(int SessionId, string Payload)> Feeds { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
+        private readonly ConcurrentQueue<(int SessionId, string Payload)> _allFeeds = new();
+
+        public string[] SessionFeeds(int sessionId) => _allFeeds.Where(f => f.SessionId == sessionId).Select(f => f.Payload).ToArray();
+
         public Task Process(string liveViewPayload) => Task.CompletedTask;
 
         public Task Feed(int sessionId, string liveViewPayload)
         {
+            _allFeeds.Enqueue((sessionId, liveViewPayload));
             Feeds.TrySetResult((sessionId, liveViewPayload));
             return Task.CompletedTask;
         }
