@@ -162,7 +162,7 @@ public static class ContainerExtensions
             CertificatePath = string.Empty,
             CertificateSerialNumber = string.Empty,
             ApiEndPoints = Array.Empty<IEndPointConfig>(),
-            IsUntrustedCertificate = true,
+            IsUntrustedCertificate = false,
             PortNumber = uri.Port
         };
     }
