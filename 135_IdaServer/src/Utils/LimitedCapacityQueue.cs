@@ -39,14 +39,16 @@ internal sealed class LimitedCapacityQueue<T>
     {
         bool result;
         
-        if ((Capacity <= 0) || (_count < Capacity))
+        int capacity = Capacity;
+
+        if ((Interlocked.Increment(ref _count) <= capacity) || (capacity <= 0))
         {
-            Interlocked.Increment(ref _count);
             _queue.Enqueue(item);
             result = true;
         }
         else
         {
+            Interlocked.Decrement(ref _count);
             result = false;
         }
 
