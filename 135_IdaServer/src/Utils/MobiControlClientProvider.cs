@@ -101,6 +101,11 @@ internal sealed class MobiControlClientProvider
 
                 var id = await cmd.ExecuteScalarAsync();
 
+                if (id == null || id == DBNull.Value)
+                {
+                    throw new InvalidOperationException("MC connection id for device is not found " + deviceId);
+                }
+
                 mcConnectionId = (int)id;
             }
 
