@@ -30,7 +30,7 @@ internal sealed class AppUnlistedData : ICookedData {
     public static AppUnlistedData DeserializeLegacy(DratavoStreamReader reader) {
         return new AppUnlistedData() {
             Time = reader.ReadInt64(),
-            PackageId = reader.ReadDratavoString().Replace("'", "''"),
+            PackageId = reader.ReadDratavoString(),
             ForegroundTime = reader.ReadInt16(),
             VisitCount = reader.ReadByte(),
             Download = reader.ReadInt32(),
@@ -41,7 +41,7 @@ internal sealed class AppUnlistedData : ICookedData {
     public static AppUnlistedData Deserialize(DratavoStreamReader reader) {
         return new AppUnlistedData() {
             Time = reader.ReadInt64(),
-            PackageId = reader.ReadDratavoString().Replace("'", "''"),
+            PackageId = reader.ReadDratavoString(),
             ForegroundTime = reader.ReadInt32(),
             VisitCount = reader.ReadByte(),
             Download = reader.ReadInt32(),
@@ -91,6 +91,6 @@ internal sealed class AppUnlistedData : ICookedData {
 
     // Legacy code view
     public void AppendValue(StringBuilder sb, Guid messageId) {
-        sb.Append(LogCulture, $"'{messageId}',N'{PackageId}',{ForegroundTime},{VisitCount},{Download},{Upload}");
+        sb.Append(LogCulture, $"'{messageId}',N'{PackageId?.Replace("'", "''")}',{ForegroundTime},{VisitCount},{Download},{Upload}");
     }
 }
