@@ -9,7 +9,7 @@ namespace Dratavo.DorriRo.VideoAgent.Configuration
         /// unchanged.
         /// </summary>
         [DllImport("kernel32", CharSet = CharSet.Unicode)]
-        static extern long WritePrivateProfileString(string section, string key, string value, string filePath);
+        static extern int WritePrivateProfileString(string section, string key, string value, string filePath);
 
         public static long WritePrivateProfileStringWrapper(string section, string key, string value, string filePath)
         {
