@@ -65,9 +65,9 @@ public sealed class ConnectionSettingsStore : IConnectionSettingsStore
     using var baseKey = OpenBaseKey();
     using var settingsKey = baseKey.OpenSubKey(KeyPath, writable: false);
 
-    // A missing key is an error here, while a missing value under an existing key yields null.
+    // A missing key yields null, as does a missing value under an existing key.
     if (settingsKey is null)
-      throw new InvalidOperationException($"Failed to open registry key {FullKeyPath}");
+      return null;
 
     // Non-string registry data comes back as its ToString text; an absent value gives null.
     return settingsKey.GetValue(valueName)?.ToString();
