@@ -32,7 +32,7 @@ public static class TokenProtector
   /// </summary>
   /// <remarks>
   /// DPAPI encryption does not need any external information such as a password; the token is
-  /// protected with the local machine scope.
+  /// protected with the current user scope.
   /// </remarks>
   /// <param name="plainText">The token to encrypt.</param>
   /// <returns>The string of the DPAPI-protected token.</returns>
