@@ -111,9 +111,9 @@ namespace LiveView.Xds.Controllers
             {
                 return BadRequest(ErrorSanitizer.Sanitize(ex));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return StatusCode(StatusCodes.Status500InternalServerError, "Internal server error: " + ex.Message);
+                return StatusCode(StatusCodes.Status500InternalServerError, "Internal server error.");
             }
         }
     }

@@ -144,9 +144,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.Controllers
             {
                 return BadRequest(Dratavo.DorriRo.Framework.SelfHost.ErrorSanitizer.Sanitize(opEx));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return StatusCode(500, "Internal server error: " + ex.Message);
+                return StatusCode(500, "Internal server error.");
             }
         }
 

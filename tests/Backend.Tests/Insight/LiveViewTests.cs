@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -100,5 +101,17 @@ public sealed class LiveViewTests
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Contains("LANDANIX_wait", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task QueryRoute_WhenTheServiceFails_AnswersWithoutTheErrorText()
+    {
+        var service = FakeOf.Create<ILiveViewService>(("ApiQuery", (_, _) => Task.FromException<string>(new IOException("Cannot open database InsightLv on 127.0.0.1"))));
+        using var host = await StartAsync(service);
+
+        var response = await host.GetTestClient().PostAsJsonAsync("/liveview", new { query = "SELECT dNm FROM topics WHERE tId = 3" });
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.DoesNotContain("InsightLv", await response.Content.ReadAsStringAsync());
     }
 }
