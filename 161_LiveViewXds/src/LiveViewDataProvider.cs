@@ -108,8 +108,10 @@ namespace LiveView.Xds
                 command.Parameters.Add(new SqlParameter("@viewId", viewId) { SqlDbType = SqlDbType.Int });
                 using (var reader = await command.ExecuteReaderAsync())
                 {
-                    await reader.ReadAsync();
-                    view = reader[0] as string;
+                    if (await reader.ReadAsync())
+                    {
+                        view = reader[0] as string;
+                    }
                 }
             });
             return view;
@@ -188,9 +190,11 @@ namespace LiveView.Xds
                 command.CommandType = CommandType.StoredProcedure;
                 command.CommandText = "lv_GetOfflineDeviceInfo";
                 command.Parameters.Add(new SqlParameter("@mcDeviceId", mcDeviceId) { SqlDbType = SqlDbType.NVarChar, Size = 80 });
-                var reader = await command.ExecuteReaderAsync();
-                await reader.ReadAsync();
-                result = reader[0].ToString();
+                using var reader = await command.ExecuteReaderAsync();
+                if (await reader.ReadAsync())
+                {
+                    result = reader[0].ToString();
+                }
             });
             return result;
         }
