@@ -74,6 +74,7 @@ namespace LiveView.Xds
                 return null;       
             }
 
+            using var docScope = doc;
             var devicesTopicsFeed = new List<Tuple<string, List<int>>>();
 
 
@@ -96,11 +97,11 @@ namespace LiveView.Xds
                 }               
                 catch (KeyNotFoundException ex)
                 {
-                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - ${ex.Message}");
+                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - {ex.Message}");
                 }
                 catch (InvalidOperationException ex)
                 {
-                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - ${ex.Message}");
+                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - {ex.Message}");
                 }
                 catch (Exception ex)
                 {
@@ -255,11 +256,11 @@ namespace LiveView.Xds
                 }
                 catch (KeyNotFoundException ex)
                 {
-                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - ${ex.Message}");
+                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - {ex.Message}");
                 }
                 catch (InvalidOperationException ex)
                 {
-                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - ${ex.Message}");
+                    Logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - {ex.Message}");
                 }
                 catch (Exception ex)
                 {
@@ -267,7 +268,7 @@ namespace LiveView.Xds
                     throw;
                 }
             }
-            Logger.Info($"LiveViewSavedSession: Session ID = {SavedSessionId}, parsed and added ${devCount} devices");
+            Logger.Info($"LiveViewSavedSession: Session ID = {SavedSessionId}, parsed and added {devCount} devices");
         }
 
         // Message Example: { "typ":"Feed", "mode":"req", "status":"ok", "state":"saved", "style":"", "sId":sId, devLst :[] }

@@ -238,11 +238,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 }
                 catch (KeyNotFoundException ex)
                 {
-                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - ${ex.Message}");
+                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - {ex.Message}");
                 }
                 catch (InvalidOperationException ex)
                 {
-                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - ${ex.Message}");
+                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - {ex.Message}");
                 }
                 catch (Exception ex)
                 {
@@ -250,7 +250,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     throw;
                 }
             }
-            m_logger.Info($"LiveViewSavedSession: Session ID = {SavedSessionId}, parsed and added ${count} devices");
+            m_logger.Info($"LiveViewSavedSession: Session ID = {SavedSessionId}, parsed and added {count} devices");
             return count;
         }
 
@@ -316,6 +316,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 return (null);
             }
 
+            using var docScope = deviceList;
             // Tuple to store device ID and feed property value pair list for all the devices
             List<Tuple<string, List<int>>> isFeedList = new List<Tuple<string, List<int>>>();
 
@@ -355,11 +356,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 }
                 catch (KeyNotFoundException ex)
                 {
-                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - ${ex.Message}");
+                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was not found in the JSON object - {ex.Message}");
                 }
                 catch (InvalidOperationException ex)
                 {
-                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - ${ex.Message}");
+                    m_logger.Error($"LiveViewSavedSession: Session ID = {SavedSessionId}, The property was found but could not be converted to a string - {ex.Message}");
                 }
                 catch (Exception ex)
                 {
