@@ -60,8 +60,15 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
     private async void CloseHostSessions()
     {
-        var userId = GetUserId();
-        await _landanixClient.CloseHostSessions(userId);
+        try
+        {
+            var userId = GetUserId();
+            await _landanixClient.CloseHostSessions(userId);
+        }
+        catch (Exception ex)
+        {
+            LogManager.GetLogger(typeof(LiveViewService)).Error("Failed to close host sessions.", ex);
+        }
     }
 
     private static async Task<bool> IsAuthTokenError(string authToken)
@@ -106,7 +113,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             case ResourceType.IndoorConfiguration:
             {
                 result = await IsPermissionCheckRequired(userClaims, ["AccessLV"]) &&
-                         (message.ProfileId != 0
+                         (message.ProfileId.GetValueOrDefault() != 0
                              ? await _accessControlService.IsUserAllowedFeature(userClaims, ResourceType.IndoorConfiguration,
                                  message.ProfileId.Value, ["LvConfigurationFullAccess"])
                              : await IsPermissionCheckRequired(userClaims, ["LvConfigurationCreateAccess"]));
