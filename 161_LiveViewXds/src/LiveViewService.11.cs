@@ -172,7 +172,8 @@ namespace LiveView.Xds
             message.FlagInfo = flags;
             message.SendOkResponse();
             SendMessagesToAllAppsForLog(message);
-            await ResumeSessionAsync(sessionInfo);
+            if (sessionInfo is not null)
+                await ResumeSessionAsync(sessionInfo);
         }
 
         private async Task HandlePauseLiveViewMessageAsync(LiveViewMessage message)
