@@ -232,6 +232,12 @@ namespace LiveView.Xds
                     });
                     message.SendOkResponse();
                 }
+                else
+                {
+                    liveViewSession.LastActivity = DateTime.Now;
+                    message.SessionId = liveViewSession.SessionId;
+                    message.SendOkResponse();
+                }
             }
             else
             {

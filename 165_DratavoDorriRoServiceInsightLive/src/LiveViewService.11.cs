@@ -36,8 +36,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     return;
                 }
 
-                if (session.IsSaved) return;
                 session.LastActivity = DateTime.Now;
+                if (session.IsSaved)
+                {
+                    message.SessionId = session.SessionId;
+                    message.SendOkResponse();
+                    return;
+                }
                 var (sessionDbId, viewId, viewType) = await m_LiveViewDataProvider.SaveSession(userId, session.SessionId, message.SessionName);
                 message.SessionId = session.SessionId;
                 message.SavedSessionId = sessionDbId;

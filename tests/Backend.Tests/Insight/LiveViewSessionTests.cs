@@ -56,6 +56,8 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
             ("NewSession", (_, a) => Record($"NewSession {a[0]}", Task.FromResult((42, "{\"vId\":5,\"vName\":\"Map\"}", "{}", "{}")))),
             ("SaveSession", (_, a) => Record($"SaveSession {a[0]} {a[1]} {a[2]}", Task.FromResult((7, 5, 1)))),
             ("GetSavedSessionList", (_, _) => Task.FromResult("{\"savLst\":[{\"savId\":7,\"sName\":\"Morning\"}]}")),
+            ("GetSavedSession", (_, _) => Task.FromResult(("{\"vId\":5,\"vName\":\"Map\"}", "{}", "{}"))),
+            ("GetSavedSessionDeviceBulkData", (_, _) => Task.FromResult("{\"dispTopic\":[],\"devLst\":[]}")),
             ("GetDeviceDetails", (_, _) => Task.FromResult("{}")),
             ("RenameView", (_, a) => Record($"RenameView {a[0]} {a[1]} {a[2]}", Task.CompletedTask)),
             ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask))));
@@ -140,6 +142,17 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         var saved = await Send("{\"typ\":\"SaveSess\",\"mode\":\"req\",\"sName\":\"Morning\"}", "SaveSess");
 
         Assert.Equal("No active session", saved.GetProperty("status").GetString());
+        Assert.DoesNotContain(_calls, c => c.StartsWith("SaveSession"));
+    }
+
+    [Fact]
+    public async Task SaveOfAnOpenedSavedSession_IsAnsweredWithoutSavingAgain()
+    {
+        await Send("{\"typ\":\"Start\",\"mode\":\"req\",\"sId\":7,\"state\":\"saved\",\"vTyp\":1}", "Start");
+
+        var saved = await Send("{\"typ\":\"SaveSess\",\"mode\":\"req\",\"sName\":\"Morning\"}", "SaveSess");
+
+        Assert.Equal("ok", saved.GetProperty("status").GetString());
         Assert.DoesNotContain(_calls, c => c.StartsWith("SaveSession"));
     }
 
