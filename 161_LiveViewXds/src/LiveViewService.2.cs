@@ -91,7 +91,14 @@ namespace LiveView.Xds
                 var idleExpTime = session.LastActivity + TimeSpan.FromSeconds(360);
                 if (DateTime.Now > idleExpTime) {
                     ai.Error($"{session.WebSocket}: LiveView session closed due to idle timeout");
-                    CloseConnection(session.WebSocket);
+                    try
+                    {
+                        CloseConnection(session.WebSocket);
+                    }
+                    catch (Exception e)
+                    {
+                        ai.Error(e);
+                    }
                 }
             }
 
@@ -334,7 +341,7 @@ namespace LiveView.Xds
             var layerData = await @as.GetMapLayerDetailsAsync(message).ConfigureAwait(false);
             if(layerData is not null)
             {
-                var sanitizedPDLValue = layerData.Pdl?.Replace("'", "\\'");
+                var sanitizedPDLValue = EscapeScriptArgument(layerData.Pdl);
                 var polyConfig = layerData.PolyConfig ?? "";
 
                 if (!string.IsNullOrEmpty(polyConfig))
@@ -353,13 +360,13 @@ namespace LiveView.Xds
                         action = new PartMessage.Action()
                         {
                             action_displayed = "notify",
-                            javascript = $"lm_lvUpdateLayer '{layerData.Platformid}', '{layerData.Version}', '{EscapeScriptArgument(message.LayerId)}', '{layerData.Active}', "
-                              + $"'{sanitizedPDLValue}', '{layerData.LayerAttributes.Search}', '{layerData.LayerAttributes.Filter}', '{layerData.LayerAttributes.Removable}', "
-                              + $"'{layerData.Type}', '{layerData.Order}', '{layerData.Icon}', '{escapedPolyConfig}'"
+                            javascript = $"lm_lvUpdateLayer '{EscapeScriptArgument(layerData.Platformid)}', '{EscapeScriptArgument(layerData.Version)}', '{EscapeScriptArgument(message.LayerId)}', '{EscapeScriptArgument(layerData.Active)}', "
+                              + $"'{sanitizedPDLValue}', '{EscapeScriptArgument(layerData.LayerAttributes.Search)}', '{EscapeScriptArgument(layerData.LayerAttributes.Filter)}', '{EscapeScriptArgument(layerData.LayerAttributes.Removable)}', "
+                              + $"'{EscapeScriptArgument(layerData.Type)}', '{EscapeScriptArgument(layerData.Order)}', '{EscapeScriptArgument(layerData.Icon)}', '{escapedPolyConfig}'"
                         }
                     }
                 }.ToJson();
-                LiveViewFilterApplyRequest(message);
+                await LiveViewFilterApplyRequest(message).ConfigureAwait(false);
                 LiveViewNotificationRequest(message, false);
                 LandanixServerProcessRequest(request);
             }
@@ -382,7 +389,7 @@ namespace LiveView.Xds
                         action = new PartMessage.Action()
                         {
                             action_displayed = "notify",
-                            javascript = $"lm_getGeoPoints '{layerData.Platformid}', '{layerData.Version}', '{EscapeScriptArgument(message.LayerId)}', '{layerData.Active}', '{layerData.Pdl}'"
+                            javascript = $"lm_getGeoPoints '{EscapeScriptArgument(layerData.Platformid)}', '{EscapeScriptArgument(layerData.Version)}', '{EscapeScriptArgument(message.LayerId)}', '{EscapeScriptArgument(layerData.Active)}', '{EscapeScriptArgument(layerData.Pdl)}'"
                         }
                     }
                 }.ToJson();
@@ -408,7 +415,7 @@ namespace LiveView.Xds
                         action = new PartMessage.Action()
                         {
                             action_displayed = "notify",
-                            javascript = $"lm_getGeoPointsData '{layerData.Platformid}', '{layerData.Version}', '{EscapeScriptArgument(message.LayerId)}', '{layerData.Active}', '{layerData.Pdl}'"
+                            javascript = $"lm_getGeoPointsData '{EscapeScriptArgument(layerData.Platformid)}', '{EscapeScriptArgument(layerData.Version)}', '{EscapeScriptArgument(message.LayerId)}', '{EscapeScriptArgument(layerData.Active)}', '{EscapeScriptArgument(layerData.Pdl)}'"
                         }
                     }
                 }.ToJson();
@@ -439,7 +446,7 @@ namespace LiveView.Xds
                     action = new PartMessage.Action()
                     {
                         action_displayed = "notify",
-                        javascript = $"lm_lvRecolorDevice '{layerData.Platformid}', '{layerData.Version}', '{layerData.OrgId}', '{layerData.Mcid}', '{layerData.BaseColor}'"
+                        javascript = $"lm_lvRecolorDevice '{EscapeScriptArgument(layerData.Platformid)}', '{EscapeScriptArgument(layerData.Version)}', '{EscapeScriptArgument(layerData.OrgId)}', '{EscapeScriptArgument(layerData.Mcid)}', '{EscapeScriptArgument(layerData.BaseColor)}'"
                     }
                 }
             }.ToJson();
@@ -567,7 +574,7 @@ namespace LiveView.Xds
                     action = new PartMessage.Action()
                     {
                         action_displayed = "notify",
-                        javascript = $"layerListing_function '{resultData.LayerId}', '{resultData.OrgId}', '{resultData.Pdl}', '{layerState}', '{resultData.DynamicFilter}', '{resultData.DynamicFilter}','{resultData.TopicList}', '{resultData.Platformid}', '{resultData.Version}'"
+                        javascript = $"layerListing_function '{EscapeScriptArgument(resultData.LayerId)}', '{EscapeScriptArgument(resultData.OrgId)}', '{EscapeScriptArgument(resultData.Pdl)}', '{layerState}', '{EscapeScriptArgument(resultData.DynamicFilter)}', '{EscapeScriptArgument(resultData.DynamicFilter)}','{EscapeScriptArgument(resultData.TopicList)}', '{EscapeScriptArgument(resultData.Platformid)}', '{EscapeScriptArgument(resultData.Version)}'"
                     }
                 }
             }.ToJson();
@@ -579,6 +586,9 @@ namespace LiveView.Xds
         {
             ai.Info($"{message.Connection}: UPDATE_MAP_LAYER_ACTIVE_STATE request");
             await @as.UpdateMapLayerActiveStateAsync(message).ConfigureAwait(false);
+            var apiName = message.LayerAction == MapLayerActiveStateActionType.Enable ?
+                XDSStrings.LiveviewLayerActiveStateApi.Replace("lm_lvDisableLayer", "lm_lvEnableLayer") :
+                XDSStrings.LiveviewLayerActiveStateApi;
             var request = new PartMessage[] {
                 new()
                 {
@@ -586,7 +596,7 @@ namespace LiveView.Xds
                     action = new PartMessage.Action()
                     {
                         action_displayed = "notify",
-                        javascript = $"lm_lvDisableLayer '{EscapeScriptArgument(message.LayerId)}', '{EscapeScriptArgument(message.MCId)}', '{EscapeScriptArgument(message.LayerAction)}'"
+                        javascript = $"{apiName} '{EscapeScriptArgument(message.LayerAction)}', '{EscapeScriptArgument(message.LayerId)}', '{EscapeScriptArgument(message.MCId)}'"
                     }
                 }
             }.ToJson();
@@ -713,6 +723,11 @@ namespace LiveView.Xds
         {
             ai.Info($"{message.Connection}: DELETE_MAP_LAYER request");
             var resultData = await @as.DeleteMapLayerAsync(message).ConfigureAwait(false);
+            if (!resultData)
+            {
+                message.SendFailedResponse();
+                return;
+            }
             if (!ar.TryGetValue(message.Connection, out var session) || session is null)
             {
                 ai.Error($"{message.Connection}: LiveView service error: No active session");
