@@ -99,8 +99,8 @@ namespace LiveView.Xds
                 for (int j = 0; j < batchItems.Count; j++)
                 {
                     var response1 = batchItems[j]?["response"];
-                    JsonNode devValue = devLst[i * batchItems.Count + j];
-                    string ts = timestamps[i * batchItems.Count + j];
+                    JsonNode devValue = devLst[i * batch_size + j];
+                    string ts = timestamps[i * batch_size + j];
                     var tLst1 = devValue["tLst"]?.AsArray();
                     if (tLst1 != null)
                     {
@@ -117,7 +117,7 @@ namespace LiveView.Xds
                             var address = response1?["addresses"]?[0]?["address"];
                             var street = address?["streetNameAndNumber"];
                             var municipality = address?["municipality"] ?? address?["localName"];
-                            var localName = address?["municipality"] ?? address?["localName"];
+                            var localName = address?["localName"] ?? address?["municipality"];
                             var countrySubdivisionName = address?["countrySubdivisionName"];
                             var country = address?["country"];
                             var postalCode = address?["postalCode"];

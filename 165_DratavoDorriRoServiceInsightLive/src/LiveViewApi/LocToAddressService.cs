@@ -141,7 +141,7 @@ internal sealed class LocToAddressService : ILocToAddressService
                             var address = batchItemResponse["addresses"]?[0]?["address"];
                             var streetNameAndNumber = address?["streetNameAndNumber"];
                             var municipality = address?["municipality"] ?? address?["localName"];
-                            var country = address?["municipality"] ?? address?["localName"];
+                            var localName = address?["localName"] ?? address?["municipality"];
                             var countrySubdivisionName = address?["countrySubdivisionName"];
                             var countryName = address?["country"];
                             var postalCode = address?["extendedPostalCode"] ?? address?["postalCode"];
@@ -152,7 +152,7 @@ internal sealed class LocToAddressService : ILocToAddressService
                                     ["tId"] = (int)LocationProviderId.Address,
                                     ["vLst"] = new JsonArray {
                                         new JsonObject {
-                                            ["v"] =  $"{streetNameAndNumber},{municipality},{country},{countrySubdivisionName},{countryName},{postalCode}",
+                                            ["v"] =  $"{streetNameAndNumber},{municipality},{localName},{countrySubdivisionName},{countryName},{postalCode}",
                                             ["t"] = locationTypeDescription,
                                         },
                                     },
