@@ -103,7 +103,8 @@ namespace LiveView.Xds
 
 							if (httpResponseMessage.StatusCode != HttpStatusCode.OK)
 							{
-								return null;
+								entry.AbsoluteExpiration = DateTimeOffset.Now;
+								return Array.Empty<SharedTopicEntity>();
 							}
 
 							var sharedTopics = await httpResponseMessage.Content.ReadFromJsonAsync<IEnumerable<SharedTopicEntity>>() ?? Array.Empty<SharedTopicEntity>();
