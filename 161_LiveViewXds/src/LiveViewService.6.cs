@@ -41,7 +41,7 @@ namespace LiveView.Xds
                 await _landanixLiveViewHttpClient.CloseSession(session.SessionId);
                 _log.Info($"{connection}: LiveView session {session.SessionId} closed.");
             }
-            catch (SqlException ex)
+            catch (Exception ex)
             {
                 _log.Error($"{connection}: LiveView: Error closing session.");
                 _log.Error(ex);
@@ -58,7 +58,10 @@ namespace LiveView.Xds
 
         public async Task CloseSession(int sessionId)
         {
-            _sessions.TryRemove(sessionId, out _);
+            if (_sessions.TryRemove(sessionId, out var session))
+            {
+                await ReleaseSessionResources(session);
+            }
             var message = new LiveViewMessage
             {
                 Type = "Stop",
@@ -73,7 +76,7 @@ namespace LiveView.Xds
                 await _landanixLiveViewHttpClient.CloseSession(sessionId);
                 _log.Info($"LiveView API session {sessionId} closed.");
             }
-            catch (SqlException ex)
+            catch (Exception ex)
             {
                 _log.Error("LiveView API session: Error closing session.");
                 _log.Error(ex);
