@@ -132,10 +132,13 @@ namespace LiveView.Xds
                     // apk v1 signature
                     var zipArchive = new ZipArchive(ms, ZipArchiveMode.Read);
                     var entry = zipArchive.GetEntry("META-INF/CERT.RSA") ?? zipArchive.Entries.FirstOrDefault(elem => elem.Name.Contains(".RSA", StringComparison.OrdinalIgnoreCase));
-                    await using var stream = entry.Open();
-                    var cert = new X509Certificate2(stream.ToArray());
-                    using var sha256Hash = SHA256.Create();
-                    agentSignature = BitConverter.ToString(sha256Hash.ComputeHash(cert.RawData)).Replace("-", string.Empty, StringComparison.OrdinalIgnoreCase);
+                    if (entry != null)
+                    {
+                        await using var stream = entry.Open();
+                        var cert = new X509Certificate2(stream.ToArray());
+                        using var sha256Hash = SHA256.Create();
+                        agentSignature = BitConverter.ToString(sha256Hash.ComputeHash(cert.RawData)).Replace("-", string.Empty, StringComparison.OrdinalIgnoreCase);
+                    }
                 }
             }
             else if (appSigningInfo.Contains("application/x-msdownload;", StringComparison.OrdinalIgnoreCase))

@@ -143,15 +143,18 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     //the cert file is always located at META-INF/CERT.RSA which would indicate that the App has been signed with a standard cert
                     var entry = zipArchive.GetEntry("META-INF/CERT.RSA") ?? zipArchive.Entries.FirstOrDefault(elem => elem.Name.Contains(".RSA", StringComparison.OrdinalIgnoreCase));
 
-                    using var certStream = entry.Open();
-                    using var certBytes = new MemoryStream();
-                    certStream.CopyTo(certBytes);
-                    var cert = new X509Certificate2(certBytes.ToArray());
-                    using var sha256 = SHA256.Create();
-                    // The fingerprint is the SHA-256 of the certificate's raw DER bytes as
-                    // uppercase hex with no separators: 32 bytes give 64 characters, e.g.
-                    // "A1-B2-…" becomes "A1B2…".
-                    signature = BitConverter.ToString(sha256.ComputeHash(cert.RawData)).Replace("-", string.Empty, StringComparison.OrdinalIgnoreCase);
+                    if (entry != null)
+                    {
+                        using var certStream = entry.Open();
+                        using var certBytes = new MemoryStream();
+                        certStream.CopyTo(certBytes);
+                        var cert = new X509Certificate2(certBytes.ToArray());
+                        using var sha256 = SHA256.Create();
+                        // The fingerprint is the SHA-256 of the certificate's raw DER bytes as
+                        // uppercase hex with no separators: 32 bytes give 64 characters, e.g.
+                        // "A1-B2-…" becomes "A1B2…".
+                        signature = BitConverter.ToString(sha256.ComputeHash(cert.RawData)).Replace("-", string.Empty, StringComparison.OrdinalIgnoreCase);
+                    }
                 }
             }
             else if (appBytes.Contains("application/x-msdownload;", StringComparison.OrdinalIgnoreCase))
