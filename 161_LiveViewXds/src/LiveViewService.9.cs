@@ -153,7 +153,8 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     private async Task CheckDeviceOnline(LiveViewMessage message, LiveViewSession session)
     {
         var devices = await _adapter.GetDeviceDetails(message.DeviceId);
-        var json = JsonDocument.Parse(devices).RootElement;
+        using var doc = JsonDocument.Parse(devices);
+        var json = doc.RootElement;
         var isOnline = json.GetProperty("isOnline");
 
         if (isOnline.GetInt32() == 1)
@@ -181,6 +182,8 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         {
             if (!_lvSessions.TryGetSavedSession(session.SessionId, out var savedSession))
             {
+                _log.Error($"{message.Connection}: LiveView service error: No saved session data");
+                message.SendInactiveResponse();
                 return;
             }
 

@@ -88,7 +88,6 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // activity and flags and hand the slice to the offline-devices processor.
             if (activeSession.IsSaved)
             {
-                // If the saved session is not found, nothing is sent and the client gets no reply.
                 if (m_SessionStorage.TryGetSavedSession(activeSession.SessionId, out session))
                 {
                     var time = session.GetDevicesDispTimeSlice(message.Time);
@@ -99,6 +98,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     // receives the flag info first.
                     message.SendOkResponse();
                     activeSession.WebSocket!.Send(time!);
+                }
+                else
+                {
+                    m_Logger.Error($"{message.Connection}: LiveView service error: No saved session data");
+                    message.SendInactiveResponse();
                 }
             }
             else

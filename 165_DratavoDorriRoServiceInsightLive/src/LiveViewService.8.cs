@@ -93,7 +93,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             }
             else
             {
-                var jsonDevice = JsonDocument.Parse(deviceDetails).RootElement;
+                using var deviceDocument = JsonDocument.Parse(deviceDetails);
+                var jsonDevice = deviceDocument.RootElement;
                 // Assumes the details always carry an integer isOnline; a missing property or
                 // non-number throws here.
                 jsonDevice = jsonDevice.GetProperty("isOnline");
