@@ -23,8 +23,8 @@ namespace LiveView.Xds
 
             // register LiveViewService as a singleton instance.
             container.RegisterType<LiveViewService>(new ContainerControlledLifetimeManager());
-            container.RegisterType<Landanix.Contracts.ILiveViewXdsService, LiveViewService>();
-            container.RegisterType<ILiveViewService, LiveViewService>();
+            container.RegisterFactory<Landanix.Contracts.ILiveViewXdsService>(s => s.Resolve<LiveViewService>());
+            container.RegisterFactory<ILiveViewService>(s => s.Resolve<LiveViewService>());
         }
     }
 }
