@@ -107,7 +107,7 @@ public class NotificationHandler : INotificationHandler
                     };
                     // InputId places the button next to that input box; the argument is read back
                     // in OnActivated.
-                    toast.AddButton(action.InputId, action.Label, ToastActivationType.Foreground, JsonSerializer.Serialize(notificationEventx));
+                    toast.AddButton(action.InputId, action.Label, ToastActivationType.Foreground, EscapeArgument(JsonSerializer.Serialize(notificationEventx)));
                     break;
                 case NotificationActionType.Input:
                     // input box with default text
@@ -170,9 +170,9 @@ public class NotificationHandler : INotificationHandler
     {
         ToastNotificationManagerCompat.OnActivated += toastArgs =>
         {
-            // Arguments are the JSON built in Show; a JSON null literal yields null and is
+            // Arguments are the escaped JSON built in Show; a JSON null literal yields null and is
             // dropped.
-            var notificationEvent = JsonSerializer.Deserialize<NotificationEvent>(toastArgs.Argument);
+            var notificationEvent = JsonSerializer.Deserialize<NotificationEvent>(Uri.UnescapeDataString(toastArgs.Argument));
             if (notificationEvent == null)
             {
                 return;
@@ -181,6 +181,12 @@ public class NotificationHandler : INotificationHandler
             notificationEvent.Actions = toastArgs.UserInput.ToDictionary();
             ExecuteRequest(WebMessageType.NotificationEvent, notificationEvent);
         };
+    }
+
+    // Same escaping the toolkit applies to argument keys, so every argument decodes alike.
+    private static string EscapeArgument(string value)
+    {
+        return value.Replace("%", "%25").Replace(";", "%3B").Replace("=", "%3D");
     }
 
     private void AddToastAudio(ToastContentBuilder toast, ToastAudio? audio)
