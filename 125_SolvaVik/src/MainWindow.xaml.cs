@@ -88,7 +88,9 @@ namespace SolvaVik
         protected override void OnContentRendered(EventArgs e)
         {
             base.OnContentRendered(e);
-            _ = InitializeCoreWebview();
+            _ = InitializeCoreWebview().ContinueWith(
+                t => _logger.LogError(t.Exception, "Core WebView2 initialization failed."),
+                TaskContinuationOptions.OnlyOnFaulted);
             _ = Task.Run(InitializeNetworkStatus);
         }
 
@@ -255,7 +257,11 @@ namespace SolvaVik
         private void NewWindowRequested(object? sender, CoreWebView2NewWindowRequestedEventArgs args)
         {
             args.Handled = true;
-            _ = Windows.System.Launcher.LaunchUriAsync(new Uri(args.Uri));
+            if (Uri.TryCreate(args.Uri, UriKind.Absolute, out var uri) &&
+                (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeMailto))
+            {
+                _ = Windows.System.Launcher.LaunchUriAsync(uri);
+            }
         }
 
         private void OnNetworkStatusServiceChanged(object? sender, EventArgs e)
