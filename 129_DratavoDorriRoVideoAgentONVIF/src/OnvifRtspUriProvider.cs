@@ -187,7 +187,7 @@ public sealed class OnvifRtspUriProvider(ILogger logger, OnvifClient onvifClient
         _logger.LogDebug("Using video source configuration {VideoSourceIndex}, {VideoSourceCount} sources available", 0, videoSourceConfigsResponse.Configurations.Length);
 
         _logger.LogDebug("Adding video source configuration to profile");
-        await mediaClient.AddVideoSourceConfigurationAsync(DratavoProfileToken, videoSourceConfig.SourceToken);
+        await mediaClient.AddVideoSourceConfigurationAsync(DratavoProfileToken, videoSourceConfig.token);
 
         _logger.LogDebug("Adding video encoder configuration to profile");
         // The encoder is configured before it is added, so the profile picks up the new settings.
@@ -278,10 +278,9 @@ public sealed class OnvifRtspUriProvider(ILogger logger, OnvifClient onvifClient
         var preferredAspectRatio = (double)streamParameters.Resolution.Width / streamParameters.Resolution.Height;
         var closestDimensionIndex = 0;
 
-        // The start value is taken from index 0 even when entry 0 fails the aspect check, so a
-        // mismatched first entry can shut out matching entries whose width is farther from the
-        // request.
-        var closestWidthDifference = Math.Abs(resolutionsAvailable[0].Width - streamParameters.Resolution.Width);
+        // The start value is the largest int, so any entry that passes the aspect check can be
+        // chosen regardless of entry 0.
+        var closestWidthDifference = int.MaxValue;
         for (var index = 0; index < resolutionsAvailable.Length; index++)
         {
             var resolution = resolutionsAvailable[index];

@@ -184,6 +184,8 @@ public sealed class OnvifResponder : IAsyncDisposable
                 encoder.FrameRate = int.Parse(Value("FrameRateLimit"), CultureInfo.InvariantCulture);
                 return "<trt:SetVideoEncoderConfigurationResponse/>";
             case "AddVideoSourceConfiguration":
+                // Like a camera, the call takes the configuration's token, not its source's ("vs_1").
+                if (Arg("ConfigurationToken") != "vsc_1") throw new InvalidOperationException("No video source configuration " + Arg("ConfigurationToken"));
                 _profiles.First(p => p.Token == Arg("ProfileToken")).Source = true;
                 return "<trt:AddVideoSourceConfigurationResponse/>";
             case "AddVideoEncoderConfiguration":

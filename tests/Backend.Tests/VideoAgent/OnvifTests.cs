@@ -40,6 +40,18 @@ public class OnvifTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ANewProfileTakesTheSizeOfTheRequestedAspectRatioEvenWhenTheFirstSizeIsCloserInWidth()
+    {
+        var client = await Factory().CreateOnvifClientAsync(_camera.DeviceServiceUrl, "operator", "secret", false);
+        var provider = new OnvifRtspUriProvider(NullLogger.Instance, client);
+
+        // 1600x1200 is 4:3; the camera offers 1920x1080 (16:9, closest width), 1280x720 and 640x480.
+        await provider.GetStreamUriAsync(new StreamParameters { Resolution = new VideoResolution { Width = 1600, Height = 1200 }, Quality = 5, FrameRate = 15 });
+
+        Assert.Equal(("DRATAVO DorriRo Video Encoder Configuration", 640, 480, 60), _camera.EncoderState("vec_2"));
+    }
+
+    [Fact]
     public async Task PtzMovesStopsAndReportsAllowedMoves()
     {
         var client = await Factory().CreateOnvifClientAsync(_camera.DeviceServiceUrl, "operator", "secret", false);
