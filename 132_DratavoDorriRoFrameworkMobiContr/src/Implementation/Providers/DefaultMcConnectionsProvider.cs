@@ -742,7 +742,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
             // token is used when the identity carries a session id.
             if (string.IsNullOrEmpty(token) && mcConnection.IsDefault && CurrentPrincipal.Identity.HasSessionIdClaim())
             {
-                token = await SessionService?.GetDefaultMobiControlAccessToken(CurrentPrincipal.Identity);
+                token = SessionService != null ? await SessionService.GetDefaultMobiControlAccessToken(CurrentPrincipal.Identity) : null;
             }
 
             if (!string.IsNullOrEmpty(token))
@@ -750,14 +750,13 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                 mcService.Connection.ApplyToken(token);
 
                 System.Version mcVersion = null;
-                // Only an AggregateException is caught and logged; other exceptions from
-                // GetServers propagate to the caller.
+                // Any exception from GetServers is caught and logged.
                 try
                 {
                     var servers = await mcService.GetServers();
                     Version.TryParse(servers.ProductVersion, out mcVersion);
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     log.Info("Failed to retrieve MC version, possible permissions issue?, Exception = " + ex.Message);
                 }
@@ -1002,9 +1001,9 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
 
                 if (refreshed != null)
                 {
-                    // The identity receives the token that was passed in, not the refreshed one; a
-                    // non-null result does not by itself mean the refresh succeeded.
-                    CurrentIdentity.SetMobicontrolToken(mcToken.Token);
+                    // The identity receives the refreshed token, or keeps the passed-in one when
+                    // the refresh returned none.
+                    CurrentIdentity.SetMobicontrolToken(refreshed.Token ?? mcToken.Token);
                 }
 
                 result.Add(refreshed);
