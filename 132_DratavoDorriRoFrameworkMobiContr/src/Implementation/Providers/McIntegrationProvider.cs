@@ -100,7 +100,8 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                 // "/account/mobicontrol/callback" appended.
                 commandText = "INSERT [dbo].[ApiClient]([Name], [ClientId], [IsConfidential], [ClientSecretHash], [Scope], [RedirectUri], [IsPasswordGrantAllowed], [ApiClientTypeId], [AllowedGrantTypes]) OUTPUT [Inserted].[Id] " +
                               $"VALUES('ValraNix-'+@ClientID, @ClientID, 1, @ClientSecretHash, '', @SA_SERVER_URL+'{"/account/mobicontrol/callback"}', '1', '{mcProviderId}', '7')";
-                using (SqlCommand command = new SqlCommand(commandText, connection))
+                using (SqlTransaction transaction = connection.BeginTransaction())
+                using (SqlCommand command = new SqlCommand(commandText, connection, transaction))
                 {
                     command.Parameters.Add("@SA_SERVER_URL", System.Data.SqlDbType.NVarChar);
                     command.Parameters["@SA_SERVER_URL"].Value = saAccessUri;
@@ -115,8 +116,8 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                             reader.Read();
                             int mcApiClientId = reader.GetInt32(0);
                             // The client row has already been inserted when this check fails. A
-                            // missing certificate or key still throws, and the new row stays in
-                            // the table.
+                            // missing certificate or key still throws, and the uncommitted insert
+                            // is rolled back.
                             if (mcApiClientId > 0 && !string.IsNullOrEmpty(certificateData) && !string.IsNullOrEmpty(keyData))
                             {
                                 result = new McClientIntegrationModel {
@@ -134,6 +135,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
 
                         reader.Close();
                     }
+                    transaction.Commit();
                 }
 
                 connection.Close();
