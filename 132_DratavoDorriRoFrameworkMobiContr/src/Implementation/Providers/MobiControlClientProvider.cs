@@ -161,9 +161,10 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                 Log.InfoFormat("Acquiring MC service session id for connection: {0}", resolvedConnectionId);
                 try
                 {
-                    // The session lookup asks for the token through the cached token path, so
-                    // building a session can reuse a token already held for this connection.
+                    // The cached token is dropped first, so the session is built from a freshly
+                    // acquired token whose full lifetime matches the session entry.
                     var publicService = await GetMcPublicServiceClient(resolvedConnectionId);
+                    _memoryCache.Remove(McServiceTokenCacheKey(resolvedConnectionId));
                     var response = await GetMcServiceToken(resolvedConnectionId);
                     // The session expires together with the token it was built from, so the
                     // session id and access token stored together are never older than the token's
@@ -274,9 +275,10 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
             {
                 switch (message.Name)
                 {
-                    // A new connection has nothing cached under its id yet, so there is nothing to
-                    // clear.
+                    // A new connection has nothing cached under its id yet, so only the full list
+                    // is cleared.
                     case "McConnection.Created":
+                        _memoryCache.Remove("McConnectionModels");
                         break;
                     case "McConnection.Updated":
                     case "McConnection.Deleted":
@@ -286,6 +288,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                         _memoryCache.Remove(McConnectionModelCacheKey(connectionId));
                         _memoryCache.Remove(McServiceTokenCacheKey(connectionId));
                         _memoryCache.Remove(McServiceSessionIdCacheKey(connectionId));
+                        _memoryCache.Remove("McConnectionModels");
                         Log.InfoFormat("Cleared MC connection cache for connection: {0}", connectionId);
                         break;
                     default:
