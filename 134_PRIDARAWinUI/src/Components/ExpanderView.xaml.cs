@@ -61,7 +61,7 @@ namespace PRIDARA.WinUI.Components
         /// the UI does not write back here.
         /// </summary>
         public static readonly DependencyProperty IS_EXPANDED_PROPERTY =
-                                                  DependencyProperty.Register("IsExpanded", typeof(bool), typeof(ExpanderView), new PropertyMetadata(null));
+                                                  DependencyProperty.Register("IsExpanded", typeof(bool), typeof(ExpanderView), new PropertyMetadata(false));
 
         public bool IsExpanded
         {
