@@ -61,6 +61,7 @@ internal record IpcMessageReceivedCommandHandler : IRequestHandler<IpcMessageRec
             _logger.LogError("Invalid message received from PRIDARA: {Message}", e.Message);
             return;
         }
+        using var jsonScope = json;
 
         // A message without "kind" cannot be routed, so it is rejected before anything else.
         if (!json.RootElement.TryGetProperty("kind", out var messageType))
