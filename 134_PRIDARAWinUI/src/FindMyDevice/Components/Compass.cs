@@ -38,7 +38,8 @@ public sealed partial class Compass : UserControl
         {
             _compass.ReportInterval = _compass.MinimumReportInterval;
             _compass.ReadingChanged += _compass_ReadingChanged;
-            currentHeading = (_compass.GetCurrentReading().HeadingTrueNorth ?? _compass.GetCurrentReading().HeadingMagneticNorth);
+            var reading = _compass.GetCurrentReading();
+            currentHeading = (reading?.HeadingTrueNorth ?? reading?.HeadingMagneticNorth);
         }
         else
         {
@@ -179,7 +180,7 @@ public sealed partial class Compass : UserControl
     private double NormalizeAngle(double current, double target)
     {
         // 用于修复旋转线的动画，使其能正确实现顺时针或是逆时针旋转
-        var diff = (target - current + 360) % 360;
+        var diff = ((target - current) % 360 + 360) % 360;
         if (diff > 180) diff -= 360;
         return current + diff;
     }
