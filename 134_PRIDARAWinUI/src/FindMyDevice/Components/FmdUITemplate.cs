@@ -12,7 +12,7 @@ public sealed partial class FmdUITemplate : UserControl
 
     public string HeaderSub
     {
-        get => HeaderText.Text;
+        get => HeaderSubText.Text;
         // The value is a resource key, and the localized text is shown after a leading "- ".
         set => HeaderSubText.Text = "- " + _resourceManager.Get(value);
     }
