@@ -141,6 +141,7 @@ internal partial class GroupViewModel : ObservableObject
     private async void OnGroupAscendantsReceived(List<Group> groups)
     {
         GroupAscendingRequestStarted = true;
+        AscendingGroupReceived = 0;
         groupAscendants.Clear();
 
         // Need to build the hierarchy from root to child so that id can be expanded properly
@@ -264,6 +265,7 @@ internal partial class GroupViewModel : ObservableObject
                 if (parentGroup.State is GroupSelectorState.Immediate_All or GroupSelectorState.None)
                 {
                     group.State = parentGroup.State;
+                    group.IsDevicesSelected = parentGroup.IsDevicesSelected;
                 }
 
                 parentGroup.Children.Add(group);
