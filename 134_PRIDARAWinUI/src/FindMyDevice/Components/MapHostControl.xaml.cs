@@ -223,7 +223,7 @@ public sealed partial class MapHostControl : UserControl, INotifyPropertyChanged
 
     private async Task ExecuteOrQueueScriptAsync(string script)
     {
-        if (_isMapReady)
+        if (_isMapReady && _isMapCredentialsReady)
             try
             {
                 await _azureMapView?.ExecuteScriptAsync(script);
