@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace PRIDARA.WinUI.FindMyDevice.Models;
 
 public record Coordinate
@@ -34,7 +36,7 @@ public record Coordinate
     public override string ToString()
     {
         // Seven decimal places with a comma separator, the same shape TryParse splits on.
-        return $"{Latitude:F7},{Longitude:F7}";
+        return FormattableString.Invariant($"{Latitude:F7},{Longitude:F7}");
     }
 
     public double DistanceTo(ref Coordinate destination)
@@ -68,12 +70,13 @@ public record Coordinate
         if (parts.Length != 2)
             return false;
 
-        // Uses the current culture, so in cultures with a comma decimal separator, decimal values
-        // split into more than two parts and are rejected.
-        if (!double.TryParse(parts[0], out double latitude) || !double.TryParse(parts[1], out double longitude))
+        // Uses the invariant culture, so the decimal separator is always a dot.
+        if (!double.TryParse(parts[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double latitude) || !double.TryParse(parts[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double longitude))
             return false;
 
-        // Out-of-range values throw here instead of returning false.
+        // Out-of-range values return false.
+        if (latitude is > 90 or < (-90) || longitude is > 180 or < (-180))
+            return false;
         coordinate = new(latitude, longitude);
         return true;
     }
