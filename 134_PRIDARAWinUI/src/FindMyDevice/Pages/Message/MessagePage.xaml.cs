@@ -37,7 +37,9 @@ public sealed partial class MessagePage : Page
     {
         if (e.Key == Windows.System.VirtualKey.Enter)
         {
-            // The text box pushes its text to InputMessage on LostFocus.
+            // The text box pushes its text to InputMessage on LostFocus, so copy it here first.
+            if (sender is TextBox textBox)
+                _vm.InputMessage = textBox.Text;
             _vm.SendMessageCommand.Execute(null);
         }
     }
