@@ -105,13 +105,13 @@ public sealed partial class DatabasePage
         TableView.ItemsSource = rows;
     }
 
-    private void DatabaseViewLoaded(object sender, RoutedEventArgs e)
+    private async void DatabaseViewLoaded(object sender, RoutedEventArgs e)
     {
-        _sender.Send(new DatabasePageLoadedEvent());
+        await _sender.Send(new DatabasePageLoadedEvent());
     }
 
-    private void tables_dropdown_btn_SelectionChanged(object sender, string selectedItem)
+    private async void tables_dropdown_btn_SelectionChanged(object sender, string selectedItem)
     {
-        _sender.Send(new DatabaseRefreshEvent(selectedItem));
+        await _sender.Send(new DatabaseRefreshEvent(selectedItem));
     }
 }
