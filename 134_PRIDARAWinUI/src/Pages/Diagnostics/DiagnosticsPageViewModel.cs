@@ -202,9 +202,10 @@ internal partial class DiagnosticsPageViewModel : ObservableObject
 
     private static string ConvertLongToTimeFormat(long time)
     {
-        // The value is read as minutes. "hh" shows only the hours part of a day, so 1500 minutes
-        // (1 day 01:00) prints as "01:00:00". A negative value prints without its sign.
-        return System.TimeSpan.FromMinutes(time).ToString(@"hh\:mm\:ss");
+        // The value is read as minutes. Whole days are shown as a leading "d." part, so 1500 minutes
+        // (1 day 01:00) prints as "1.01:00:00". A negative value prints without its sign.
+        System.TimeSpan span = System.TimeSpan.FromMinutes(time);
+        return span.ToString(span.Days > 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss");
     }
 
     private void UpdateActiveCollectors(IEnumerable<string> collectors)
