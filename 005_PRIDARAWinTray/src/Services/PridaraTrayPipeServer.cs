@@ -158,6 +158,7 @@ public class PridaraTrayPipeServer
             
             int iter = (int)Math.Ceiling((double)length / CHUNK_SIZE);
             var decoder = Encoding.UTF8.GetDecoder();
+            var received = 0;
             for (int i = 0; i < iter; i++)
             {
                 try
@@ -178,6 +179,14 @@ public class PridaraTrayPipeServer
                 
                 var charCount = decoder.GetChars(_buffer, 0, bytesRead, _chars, 0, i == iter - 1);
                 _sb.Append(_chars, 0, charCount);
+                received += bytesRead;
+            }
+
+            // A message cut short by a read error or a lost connection is dropped, not sent on.
+            if (received < length)
+            {
+                _sb.Clear();
+                break;
             }
 
             var data = _sb.ToString();

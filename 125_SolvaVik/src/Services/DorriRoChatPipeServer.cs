@@ -19,6 +19,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
     private readonly byte[] _buffer;
     private readonly char[] _chars = new char[Encoding.UTF8.GetMaxCharCount(ChunkSize)];
     private readonly SemaphoreSlim _semaphore;
+    private volatile bool _stopped;
 
     /// <summary>
     /// Fired when the connection state with the DorriRo Agent changes.
@@ -53,6 +54,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
     /// <inheritdoc />
     public IAsyncResult Start()
     {
+        _stopped = false;
         return CreatePipeAndWait();
     }
     /// <inheritdoc />
@@ -63,6 +65,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
     /// <inheritdoc />
     public ValueTask Stop()
     {
+        _stopped = true;
         if (_pipe!.IsConnected)
         {
             _pipe?.Close();
@@ -144,7 +147,18 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         while (_pipe != null && _pipe.IsConnected && _pipe.CanRead)
         {
             byte[] size = new byte[PayloadSizePrefixLength];
-            if (await _pipe.ReadAtLeastAsync(size, PayloadSizePrefixLength, throwOnEndOfStream: false) < PayloadSizePrefixLength)
+            int sizeRead;
+            try
+            {
+                sizeRead = await _pipe.ReadAtLeastAsync(size, PayloadSizePrefixLength, throwOnEndOfStream: false);
+            }
+            catch (Exception e)
+            {
+                _logger.LogError("Pipe crashed amidst reading: {Message}", e.Message);
+                sizeRead = 0;
+            }
+
+            if (sizeRead < PayloadSizePrefixLength)
             {
                 _logger.LogDebug("Cannot read size prefix, reached EOS");
                 break;
@@ -158,7 +172,17 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
             int remaining = prefix;
             while (remaining > 0)
             {
-                int read = await _pipe.ReadAsync(_buffer.AsMemory(0, Math.Min(ChunkSize, remaining)));
+                int read;
+                try
+                {
+                    read = await _pipe.ReadAsync(_buffer.AsMemory(0, Math.Min(ChunkSize, remaining)));
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError("Pipe crashed amidst reading: {Message}", e.Message);
+                    read = 0;
+                }
+
                 if (read <= 0)
                 {
                     _logger.LogDebug("Cannot read buffer, reached EOS");
@@ -169,6 +193,13 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
                 _sb.Append(_chars, 0, charCount);
 
                 remaining -= read;
+            }
+
+            // A message cut short by a lost connection is dropped, not raised.
+            if (remaining > 0)
+            {
+                _sb.Clear();
+                break;
             }
 
             var data = _sb.ToString();
@@ -206,6 +237,12 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         }
 
         await _pipe.DisposeAsync();
+
+        // After Stop no new pipe is made.
+        if (_stopped)
+        {
+            return;
+        }
 
         await Application.Current.Dispatcher.InvokeAsync(CreatePipeAndWait);
     }
