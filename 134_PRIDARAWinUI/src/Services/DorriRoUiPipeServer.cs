@@ -100,7 +100,7 @@ internal sealed class DorriRoUiPipeServer
         {
             _pipe.EndWaitForConnection(result);
             // send signal
-            await _sender.Send(new PipeConnectedCommand(true));
+            await TrySend(new PipeConnectedCommand(true));
         }
 
         while (_pipe is { IsConnected: true, CanRead: true })
@@ -131,6 +131,7 @@ internal sealed class DorriRoUiPipeServer
             // read in chunks
             var iter = (int)Math.Ceiling(totalSize / (double)CHUNK_SIZE);
             var decoder = Encoding.UTF8.GetDecoder();
+            var received = 0;
             for (int i = 0; i < iter; i++)
             {
                 int r;
@@ -156,6 +157,14 @@ internal sealed class DorriRoUiPipeServer
 
                 var charCount = decoder.GetChars(_buffer, 0, r, _chars, 0, i == iter - 1);
                 _sb.Append(_chars, 0, charCount);
+                received += r;
+            }
+
+            // A message cut short by a read error or a lost connection is dropped, not sent on.
+            if (received < totalSize)
+            {
+                _sb.Clear();
+                break;
             }
 
             var content = _sb.ToString();
@@ -168,19 +177,12 @@ internal sealed class DorriRoUiPipeServer
             else
             {
                 _logger.LogInformation("Buffer reads: {Data}", content);
-                try
-                {
-                    await _sender.Send(new IpcMessageReceivedCommand(content));
-                }
-                catch (Exception e)
-                {
-                    _logger.LogError("Failed to handle pipe message: {Message}", e.Message);
-                }
+                await TrySend(new IpcMessageReceivedCommand(content));
             }
         }
 
         _logger.LogInformation("Pipe connection with client released");
-        await _sender.Send(new PipeConnectedCommand(false));
+        await TrySend(new PipeConnectedCommand(false));
         await _pipe.DisposeAsync();
         CreatePipeAndWait();
     }
@@ -206,6 +208,18 @@ internal sealed class DorriRoUiPipeServer
         );
         _logger.LogDebug("Awaiting pipe connection");
         return _pipe.BeginWaitForConnection(OnConnected, null);
+    }
+
+    private async Task TrySend(object request)
+    {
+        try
+        {
+            await _sender.Send(request);
+        }
+        catch (Exception e)
+        {
+            _logger.LogError("Failed to handle pipe message: {Message}", e.Message);
+        }
     }
 
     private static PipeSecurity GetPipeSecurity()
