@@ -18,6 +18,7 @@ public class LongPressListener
     private readonly Timer _longPressTimer = new(500);
     private readonly Timer _timer;
     private int _pressCount;
+    private readonly object _pressLock = new();
     private UIElement _targetElement;
 
     public LongPressListener(int durationLimit, int count = 1)
@@ -100,9 +101,12 @@ public class LongPressListener
     private void Timer_Elapsed(object sender, ElapsedEventArgs e)
     {
         // When the window ends, the partial count is dropped and the user has to start over.
-        _pressCount = 0;
-        _longPressTimer.Stop();
-        _timer.Stop();
+        lock (_pressLock)
+        {
+            _pressCount = 0;
+            _longPressTimer.Stop();
+            _timer.Stop();
+        }
     }
 
     /// <summary>
@@ -113,16 +117,20 @@ public class LongPressListener
     private void LongPressTimer_Elapsed(object sender, ElapsedEventArgs e)
     {
         // The timers raise Elapsed on thread-pool threads, so LongPressDetected is raised off the
-        // UI thread.
-        _pressCount++;
-        _longPressTimer.Stop();
-        if (_pressCount != _count)
+        // UI thread, and both change the count under one lock.
+        lock (_pressLock)
         {
-            return;
+            _pressCount++;
+            _longPressTimer.Stop();
+            if (_pressCount != _count)
+            {
+                return;
+            }
+
+            _pressCount = 0;
+            _timer.Stop();
         }
 
-        _pressCount = 0;
-        _timer.Stop();
         OnLongPressDetected();
     }
 

@@ -20,6 +20,7 @@ public class LongPressListener
     private UIElement targetElement;
     private int pressCount;
     private readonly int requiredPressCount;
+    private readonly object pressLock = new();
     public event EventHandler LongPressDetected;
 
     public LongPressListener(int durationLimit, int count = 1)
@@ -89,27 +90,36 @@ public class LongPressListener
     }
 
     /// <summary>
-    /// Both timers raise Elapsed on thread-pool threads, not the UI thread.
+    /// Both timers raise Elapsed on thread-pool threads, not the UI thread, so they change the
+    /// count under one lock.
     /// </summary>
     private void Timer_Elapsed(object sender, ElapsedEventArgs e)
     {
-        pressCount = 0;
-        longPressTimer.Stop();
+        lock (pressLock)
+        {
+            pressCount = 0;
+            longPressTimer.Stop();
+        }
     }
 
     private void LongPressTimer_Elapsed(object sender, ElapsedEventArgs e)
     {
-        pressCount++;
-        longPressTimer.Stop();
-
-        // On success the count and window are reset, so the next sequence starts fresh.
-        if (pressCount == requiredPressCount)
+        lock (pressLock)
         {
+            pressCount++;
+            longPressTimer.Stop();
+
+            // On success the count and window are reset, so the next sequence starts fresh.
+            if (pressCount != requiredPressCount)
+            {
+                return;
+            }
+
             pressCount = 0;
             timer.Stop();
-
-            OnLongPressDetected();
         }
+
+        OnLongPressDetected();
     }
 
     private static bool IsPointerValid(PointerDeviceType deviceType)
