@@ -72,6 +72,11 @@ internal class ActivityEntityConverter : JsonConverter<ActivityEntity>
         bool hasExistingValue,
         JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null!;
+        }
+
         var jObject = JObject.Load(reader);
 
         var activityEntity = new ActivityEntity
@@ -86,13 +91,13 @@ internal class ActivityEntityConverter : JsonConverter<ActivityEntity>
             Description = jObject["description"]?.ToString() ?? string.Empty,
             ExternalUserId = jObject["externalUserId"]?.ToString() ?? string.Empty,
             CreationDate =
-                DateTime.Parse((jObject["creationDate"]?.ToString() ?? DateTime.MinValue.ToString()),
+                DateTime.Parse((DateText(jObject["creationDate"]) ?? DateTime.MinValue.ToString()),
                     null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
             CreationUserPublicId = Guid.TryParse(jObject["creationUserId"]?.ToString(), out var creationUserId)
                 ? creationUserId
                 : null,
             CreatedBy = jObject["createdBy"]?.ToString() ?? string.Empty,
-            UpdateDate = DateTime.TryParse(jObject["updateDate"]?.ToString(), null,
+            UpdateDate = DateTime.TryParse(DateText(jObject["updateDate"]), null,
                 DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var updateDate)
                 ? updateDate
                 : null,
@@ -166,6 +171,11 @@ internal class ActivityEntityConverter : JsonConverter<ActivityEntity>
 
         jObject.WriteTo(writer);
     }
+
+    private static string? DateText(JToken? token) =>
+        token is JValue { Type: JTokenType.Date, Value: IFormattable value }
+            ? value.ToString("o", CultureInfo.InvariantCulture)
+            : token?.ToString();
 
     private static IActivityEntityDetails DeserializeDetails<T>(JToken token) where T : IActivityEntityDetails
     {
