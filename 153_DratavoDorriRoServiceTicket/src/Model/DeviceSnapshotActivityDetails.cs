@@ -20,7 +20,6 @@ public class DeviceSnapshotActivityDetails : IActivityEntityDetails
     [StringLengths(100)]
     public string McConnectionName { get; set; }
     [DataMember(Name = "isDefaultConnection")]
-    [StringLengths(100)]
     public bool IsDefaultConnection { get; set; }
     [DataMember(Name = "captureType")]
     public DeviceCaptureActivityTypes CaptureType { get; set; }
