@@ -75,6 +75,7 @@ namespace Dratavo.Mellerex.SignalingService.Implementation.BackgroundServices
                 catch (Exception ex)
                 {
                     _logger.LogError("Error while checking connections: {Ex}", ex);   
+                    await Task.Delay(delayTime, cancellationToken);
                 }
             }
         }

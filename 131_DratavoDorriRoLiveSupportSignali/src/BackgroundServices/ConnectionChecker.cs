@@ -96,6 +96,7 @@ public class ConnectionChecker(
             catch (Exception ex)
             {
                 _logger.LogError("Error while checking connections: {Ex}", ex);
+                await Task.Delay(delayTime, cancellationToken);
             }
         }
     }

@@ -9,8 +9,10 @@ using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Interfaces;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common.Model;
+using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.BackgroundServices;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Xunit;
 
@@ -87,6 +89,29 @@ public class SignalingTests
         for (var i = 0; i < 100 && requests.GetPendingRequests(target).Count > 0; i++) await Task.Delay(20);
         Assert.Empty(requests.GetPendingRequests(target));
         Assert.Empty(requests.GetPendingRequests(source));
+    }
+
+    [Fact]
+    public async Task ConnectionCheckerWaitsAPeriodAfterAFailedPass()
+    {
+        var reads = 0;
+        var repository = Stub.Of<IConnectionRepository>((m, _) =>
+        {
+            if (m == nameof(IConnectionRepository.GetInactiveConnections))
+            {
+                Interlocked.Increment(ref reads);
+                throw new InvalidOperationException("store unreachable");
+            }
+            return null;
+        });
+        var checker = new ConnectionChecker(NullLogger<ConnectionChecker>.Instance, Stub.Of<IConnectionManager>(),
+            Options.Create(new ConnectionConfiguration { KeepAliveIntervalInSec = 1, ConnectionCheckerType = ConnectionCheckerType.SimpleSelect }), repository);
+
+        await checker.StartAsync(CancellationToken.None);
+        await Task.Delay(2500);
+        await checker.StopAsync(CancellationToken.None);
+
+        Assert.InRange(reads, 1, 3);
     }
 
     private static async Task<Guid> OfferAsync(SignalingClient client, int size, string hash)
