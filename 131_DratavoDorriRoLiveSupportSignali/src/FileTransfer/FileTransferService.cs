@@ -439,8 +439,8 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransf
                 }
             }
 
-            if (_serverType == SignalingServerType.DS &&
-                _downloadSessionsPerRoom.TryRemove(roomId, out var downloadsInRoom))
+            if (_downloadSessionsPerRoom.TryRemove(roomId, out var downloadsInRoom) &&
+                _serverType == SignalingServerType.DS)
             {
                 foreach (var sessionId in downloadsInRoom.Keys)
                 {
@@ -738,6 +738,13 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransf
                 _logger.LogError("Hash value is not set");
                 throw new FileTransferFailedException(ErrorCode.HashMissing,
                     HttpStatusCode.BadRequest, "Hash value is not set");
+            }
+
+            if (request.Hash.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || request.Hash.Contains(".."))
+            {
+                _logger.LogError("Hash value is invalid");
+                throw new FileTransferFailedException(ErrorCode.FileHashIsInvalid,
+                    HttpStatusCode.BadRequest, "Hash value is invalid");
             }
 
             if (request.Size > _attachmentsConfiguration.MaximumSizeBytes)
