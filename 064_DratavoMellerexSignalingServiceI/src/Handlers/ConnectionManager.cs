@@ -331,13 +331,13 @@ public class ConnectionManager : IConnectionManager
     public async Task<bool> ForwardEventToPeerAsync<T>(UnifiedMessage<T> message, MessageEndPoint? dst, T? body = default)
         where T : RequestBody
     {
-        message.Dst = MessageEndPoint.CreateCopy(dst);
         if (dst == null || dst.ConnectionId == null)
         {
             //edge case: dst endpoint doesn't contain connectionId
             return false;
         }
 
+        message.Dst = MessageEndPoint.CreateCopy(dst);
         message.Dst.UserId = null;
         return (await _messageRouter.ForwardEvent(message, body)).First();
     }
@@ -397,7 +397,7 @@ public class ConnectionManager : IConnectionManager
         foreach (var connection in connections)
         {
             message.Dst.ConnectionId = connection.ConnectionId;
-            await SendEventToPeerAsyncByConnectionId(message);
+            await SendEventToPeerAsyncByConnectionId(message.MessageName, message.Src, message.Dst, body ?? message.Body);
         }
     }
 

@@ -383,12 +383,12 @@ public class ConnectionManager : IConnectionManager
     public async Task<bool> ForwardEventToPeerAsync<T>(UnifiedMessage<T> message, MessageEndPoint dst, T? body = null) where T : RequestBody
     {
         // Find a connection from a map between user & connections
-        message.Dst = MessageEndPoint.CreateCopy(dst);
         if (dst == null || dst.ConnectionId == null)
         {
             return false;
         }
 
+        message.Dst = MessageEndPoint.CreateCopy(dst);
         message.Dst.UserId = null;
         return (await messageRouter.ForwardEvent(message, body)).First();
     }
@@ -470,7 +470,11 @@ public class ConnectionManager : IConnectionManager
             // The same message object is reused for each connection; each send runs to completion
             // before ConnectionId is overwritten.
             message.Dst.ConnectionId = userConnection.ConnectionId;
-            await this.SendEventToPeerAsyncByConnectionId(message);
+            await this.SendEventToPeerAsyncByConnectionId(
+                message.MessageName,
+                message.Src,
+                message.Dst,
+                body ?? message.Body);
         }
     }
 
