@@ -86,12 +86,12 @@ public class SignalingMessageHandler
             {
                 return;
             }
+        }
 
-            if (userId.HasValue && _connectionManager.HasActiveConnections(userId.Value))
-            {
-                // active connections found
-                return;
-            }
+        if (userId.HasValue && _connectionManager.HasActiveConnections(userId.Value))
+        {
+            // active connections found
+            return;
         }
 
         if (userId.HasValue)

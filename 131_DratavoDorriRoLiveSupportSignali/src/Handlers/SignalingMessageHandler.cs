@@ -117,11 +117,11 @@ public class SignalingMessageHandler
     private async Task OnUserLeftAsync(ConnectionLeftEntity connectionLeftEntity)
     {
         var userId = connectionLeftEntity.UserId;
-        if (!connectionLeftEntity.NormalClosure && (await connectionLeftEntity.AwaitReconnectionTask ||
-            (userId.HasValue && _connectionManager.HasActiveConnections(userId.Value))))
+        if ((!connectionLeftEntity.NormalClosure && await connectionLeftEntity.AwaitReconnectionTask) ||
+            (userId.HasValue && _connectionManager.HasActiveConnections(userId.Value)))
         {
-            // Exit when we have not took a normal close and
-            // 1. User reconnect succeeded
+            // Exit when
+            // 1. We have not took a normal close and user reconnect succeeded
             // 2. User has active connections
             return;
         }
