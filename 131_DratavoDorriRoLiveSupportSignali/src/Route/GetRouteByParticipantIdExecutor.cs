@@ -41,19 +41,11 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             IEnumerable<Guid> batch,
             CancellationToken cancellation)
         {
-            try
-            {
-                // Duplicate requests for the same participant in one batch send a single id; for
-                // example, requests for A, A and B pass two rows.
-                var distinctBatch = batch.Distinct();
-                return await ExecuteGetByParticipantIdsAsync(conn, distinctBatch, cancellation);
-            }
-            catch (Exception)
-            {
-                // Any database failure yields null, and OnResponse then hands every waiter in the
-                // batch a null result rather than an exception.
-                return null;
-            }
+            // Duplicate requests for the same participant in one batch send a single id; for
+            // example, requests for A, A and B pass two rows. A database failure is passed on, and
+            // the base class hands every waiter in the batch the exception.
+            var distinctBatch = batch.Distinct();
+            return await ExecuteGetByParticipantIdsAsync(conn, distinctBatch, cancellation);
         }
 
         protected override void OnResponse(IEnumerable<(Guid, TaskCompletionSource<IEnumerable<RouteMapModel>>)> requests, IEnumerable<RouteMapModel>? batchResult)
@@ -62,8 +54,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             {
                 try
                 {
-                    // Filters the shared batch result per caller; with a null batchResult, routes
-                    // is null and is set as the result despite the non-nullable type.
+                    // Filters the shared batch result per caller.
                     IEnumerable<RouteMapModel>? routes = batchResult?.Where(x =>
                         x.ParticipantId.HasValue && x.ParticipantId.GetValueOrDefault() == participantId);
 
