@@ -126,11 +126,9 @@ public class RouteDataProvider : IRouteDataProvider
         command.CommandType = CommandType.StoredProcedure;
         command.CommandText = "dbo.SignalingRoutingMap_Upsert";
 
-        // Values go in as they are, without the DbNullIfMinDate conversion the other methods
-        // apply.
-        command.Parameters.Add(new SqlParameter("@ServerId", routeMapData.ServerId));
-        command.Parameters.Add(new SqlParameter("@ParticipantId", routeMapData.ParticipantId));
-        command.Parameters.Add(new SqlParameter("@ConnectionId", routeMapData.ConnectionId));
+        command.Parameters.Add(new SqlParameter("@ServerId", DbNullIfMinDate(routeMapData.ServerId)));
+        command.Parameters.Add(new SqlParameter("@ParticipantId", DbNullIfMinDate(routeMapData.ParticipantId)));
+        command.Parameters.Add(new SqlParameter("@ConnectionId", DbNullIfMinDate(routeMapData.ConnectionId)));
         // Passed to the procedure alongside the three identifiers.
         command.Parameters.Add(new SqlParameter("@IsDevice", isDevice));
 
@@ -187,16 +185,15 @@ public class RouteDataProvider : IRouteDataProvider
     }
 
     /// <summary>
-    /// Direct casts throw InvalidCastException if any of the three columns holds NULL or a value of
-    /// another type.
+    /// A NULL column is read as null; a value of another type throws InvalidCastException.
     /// </summary>
     private static RouteMapModel PopulateRouteMapModel(SqlDataReader reader, OrdinalColumnMapping mapping)
     {
         return new RouteMapModel
         {
-            ServerId = (string)reader.GetValue(mapping.ServerId),
-            ParticipantId = (Guid)reader.GetValue(mapping.ParticipantId),
-            ConnectionId = (Guid)reader.GetValue(mapping.ConnectionId)
+            ServerId = (string)DbNullIfMinDate(reader.GetValue(mapping.ServerId)),
+            ParticipantId = (Guid?)DbNullIfMinDate(reader.GetValue(mapping.ParticipantId)),
+            ConnectionId = (Guid?)DbNullIfMinDate(reader.GetValue(mapping.ConnectionId))
         };
     }
 }

@@ -119,14 +119,13 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
         };
 
         /// <summary>
-        /// A DBNull in ParticipantId or ConnectionId makes the Guid cast throw, and a DBNull
-        /// ServerId throws on the string cast.
+        /// A DBNull in any of the three columns is read as null.
         /// </summary>
         private static RouteMapModel MapRouteModel(SqlDataReader reader, OrdinalColumnMapping ordinalMapping) => new()
         {
-            ServerId = (string?)reader.GetValue(ordinalMapping.ServerId),
-            ParticipantId = (Guid)reader.GetValue(ordinalMapping.ParticipantId),
-            ConnectionId = (Guid)reader.GetValue(ordinalMapping.ConnectionId),
+            ServerId = reader.GetValue(ordinalMapping.ServerId) as string,
+            ParticipantId = reader.GetValue(ordinalMapping.ParticipantId) as Guid?,
+            ConnectionId = reader.GetValue(ordinalMapping.ConnectionId) as Guid?,
         };
 
         private class OrdinalColumnMapping

@@ -139,9 +139,9 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
             command.CommandType = CommandType.StoredProcedure;
             command.CommandText = "dbo.SignalingRoutingMap_Upsert";
 
-            command.Parameters.Add(new SqlParameter("@ServerId", routeMapData.ServerId));
-            command.Parameters.Add(new SqlParameter("@ParticipantId", routeMapData.ParticipantId));
-            command.Parameters.Add(new SqlParameter("@ConnectionId", routeMapData.ConnectionId));
+            command.Parameters.Add(new SqlParameter("@ServerId", ConvertDBNull(routeMapData.ServerId)));
+            command.Parameters.Add(new SqlParameter("@ParticipantId", ConvertDBNull(routeMapData.ParticipantId)));
+            command.Parameters.Add(new SqlParameter("@ConnectionId", ConvertDBNull(routeMapData.ConnectionId)));
             command.Parameters.Add(new SqlParameter("@IsDevice", isDevice));
 
             await command.ExecuteNonQueryAsync(cancellationToken);
@@ -225,9 +225,9 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
         {
             return new RouteMapModel
             {
-                ServerId = (string)reader.GetValue(mapping.ServerIdColumnPos),
-                ParticipantId = (Guid?)reader.GetValue(mapping.ParticipantIdColumnPos),
-                ConnectionId = (Guid?)reader.GetValue(mapping.ConnectionIdColumnPos)
+                ServerId = (string?)ConvertDBNull(reader.GetValue(mapping.ServerIdColumnPos)),
+                ParticipantId = (Guid?)ConvertDBNull(reader.GetValue(mapping.ParticipantIdColumnPos)),
+                ConnectionId = (Guid?)ConvertDBNull(reader.GetValue(mapping.ConnectionIdColumnPos))
             };
         }
 

@@ -127,9 +127,9 @@ public class RouteDataProvider : IRouteDataProvider
         command.CommandType = System.Data.CommandType.StoredProcedure;
         command.CommandText = "dbo.SignalingRoutingMap_Upsert";
 
-        command.Parameters.Add(new SqlParameter("@ServerId", routeMapData.ServerId));
-        command.Parameters.Add(new SqlParameter("@ParticipantId", routeMapData.ParticipantId));
-        command.Parameters.Add(new SqlParameter("@ConnectionId", routeMapData.ConnectionId));
+        command.Parameters.Add(new SqlParameter("@ServerId", DbNull(routeMapData.ServerId)));
+        command.Parameters.Add(new SqlParameter("@ParticipantId", DbNull(routeMapData.ParticipantId)));
+        command.Parameters.Add(new SqlParameter("@ConnectionId", DbNull(routeMapData.ConnectionId)));
         // The flag comes from the caller, not from the model, so one model can be stored as either
         // a device or a user route.
         command.Parameters.Add(new SqlParameter("@IsDevice", isDevice));
@@ -191,16 +191,15 @@ public class RouteDataProvider : IRouteDataProvider
     }
 
     /// <summary>
-    /// GetValue returns DBNull.Value for a SQL NULL, so a NULL in any of the three columns makes
-    /// its cast throw InvalidCastException.
+    /// GetValue returns DBNull.Value for a SQL NULL, which DbNull turns into null.
     /// </summary>
     private static RouteMapModel MapRouteMap(SqlDataReader reader, OrdinalColumnMapping mapping)
     {
         return new RouteMapModel
         {
-            ServerId = (string)reader.GetValue(mapping.ServerIdColumnOrdinal),
-            ParticipantId = (Guid)reader.GetValue(mapping.ParticipantIdColumnOrdinal),
-            ConnectionId = (Guid)reader.GetValue(mapping.ConnectionIdColumnOrdinal)
+            ServerId = (string?)DbNull(reader.GetValue(mapping.ServerIdColumnOrdinal)),
+            ParticipantId = (Guid?)DbNull(reader.GetValue(mapping.ParticipantIdColumnOrdinal)),
+            ConnectionId = (Guid?)DbNull(reader.GetValue(mapping.ConnectionIdColumnOrdinal))
         };
     }
 }
