@@ -268,6 +268,9 @@ public class SignalingEvents : EventSource
         _connCheckerRunsCounter?.Dispose();
         _connCheckerRunsCounter = null;
 
+        _signalingSetupBacklog?.Dispose();
+        _signalingSetupBacklog = null;
+
         base.Dispose(disposing);
     }
 
