@@ -100,7 +100,9 @@ public class PresenceDataProvider(string connectionString)
         return new PresenceData
         {
             UserId = reader.GetGuid(0),
-            Status = (PresenceStatus)reader.GetValue(1),
+            Status = reader.IsDBNull(1)
+                ? PresenceStatus.None
+                : (PresenceStatus)reader.GetValue(1),
         };
     }
 
