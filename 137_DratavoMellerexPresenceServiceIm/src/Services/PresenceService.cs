@@ -66,11 +66,11 @@ public class PresenceService : IPresenceService
             }
             catch (TaskCanceledException)
             {
-                this._pendingOfflineOperations.TryRemove(userId, out _);
+                this._pendingOfflineOperations.TryRemove(new KeyValuePair<Guid, CancellationTokenSource>(userId, cts));
                 return;
             }
 
-            this._pendingOfflineOperations.TryRemove(userId, out _);
+            this._pendingOfflineOperations.TryRemove(new KeyValuePair<Guid, CancellationTokenSource>(userId, cts));
         }
 
         var status = await this._presenceDataProvider.UpdateSignalingStateAsync(userId, state, default);
