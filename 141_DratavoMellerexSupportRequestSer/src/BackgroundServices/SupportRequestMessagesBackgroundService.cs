@@ -63,6 +63,12 @@ public class SupportRequestMessagesBackgroundService : BackgroundService
         return RunUpdateDashboardUpdates(stoppingToken);
     }
 
+    public override void Dispose()
+    {
+        this.subscriptions.Dispose();
+        base.Dispose();
+    }
+
     private void SetupSubscriptions()
     {
         if (this.serverType == SignalingServerType.MellerexSignalingServiceRelationMaintainer)
@@ -91,6 +97,7 @@ public class SupportRequestMessagesBackgroundService : BackgroundService
                     SafeOperation.ExecuteSafeAsync(a, HandleSupportRequestAccept, HandleErrorMessagesFailure)));
             this.subscriptions.Add(this.internalMessagesService.On<SupportRequestResolveRequest>()
                 .Authorize(message => message.Connection, HandleUnauthorized)
+                .IsAllowed("SupportRequest")
                 .SubscribeAsyncConcurrent(a =>
                     SafeOperation.ExecuteSafeAsync(a, HandleSupportRequestResolve, HandleErrorMessagesFailure)));
             this.subscriptions.Add(this.internalMessagesService.On("SR_DASH_USUB")
