@@ -45,14 +45,14 @@ internal static partial class CallContextServiceLog
         this ILogger logger,
         Guid roomId);
 
-    [LoggerMessage(Level = LogLevel.Debug, Message = "{MethodName}({CallId}) thrown exception")]
+    [LoggerMessage(Level = LogLevel.Error, Message = "{MethodName}({CallId}) thrown exception")]
     public static partial void LogErrorOnMethod(
         this ILogger logger,
         string methodName,
         Guid callId,
         Exception? ex);
 
-    [LoggerMessage(Level = LogLevel.Debug, Message = "{MethodName}() thrown exception")]
+    [LoggerMessage(Level = LogLevel.Error, Message = "{MethodName}() thrown exception")]
     public static partial void LogErrorOnMethod(
         this ILogger logger,
         string methodName,

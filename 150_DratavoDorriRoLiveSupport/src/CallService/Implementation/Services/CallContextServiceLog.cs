@@ -37,15 +37,15 @@ internal static partial class CallContextServiceLog
     public static partial void LogRetrievedExistingRoom(this ILogger logger, Guid roomId);
 
     /// <summary>
-    /// Both overloads log at Debug level, so these exceptions are hidden unless Debug logging is
-    /// enabled for this category.
+    /// Both overloads log at Error level, so these exceptions are reported under usual log
+    /// settings for this category.
     /// </summary>
-    [LoggerMessage(Level = LogLevel.Debug, Message = "{MethodName}({CallId}) thrown exception")]
+    [LoggerMessage(Level = LogLevel.Error, Message = "{MethodName}({CallId}) thrown exception")]
     public static partial void LogErrorOnMethod(this ILogger logger, string methodName, Guid callId, Exception ex);
 
     /// <summary>
     /// This is the overload for failures that have no call id to report.
     /// </summary>
-    [LoggerMessage(Level = LogLevel.Debug, Message = "{MethodName}() thrown exception")]
+    [LoggerMessage(Level = LogLevel.Error, Message = "{MethodName}() thrown exception")]
     public static partial void LogErrorOnMethod(this ILogger logger, string methodName, Exception ex);
 }
