@@ -28,8 +28,7 @@ namespace Dratavo.DorriRo.LiveSupport.SearchService.Implementation.Services
         private readonly ISearchService searchService;
         private readonly ILogger<SearchMessageHandler> logger;
         /// <summary>
-        /// Holds the bus subscription; nothing shown here disposes it, so it lives as long as the
-        /// handler.
+        /// Holds the bus subscription; it is cleared when the host stops the handler.
         /// </summary>
         private readonly CompositeDisposable disposableBag = new ();
 
@@ -43,12 +42,13 @@ namespace Dratavo.DorriRo.LiveSupport.SearchService.Implementation.Services
         }
 
         /// <summary>
-        /// Only wires up the subscription and returns at once; the stopping token is not passed on,
-        /// so stopping the host does not end the subscription through this method.
+        /// Only wires up the subscription and returns at once; stopping the host ends the
+        /// subscription.
         /// </summary>
         protected override Task ExecuteAsync(CancellationToken stoppingToken)
         {
             this.Initialize();
+            stoppingToken.Register(this.disposableBag.Clear);
             return Task.CompletedTask;
         }
 

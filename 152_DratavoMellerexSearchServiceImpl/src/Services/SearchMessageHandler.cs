@@ -24,6 +24,7 @@ public class SearchMessageHandler(
     protected override Task ExecuteAsync(CancellationToken stoppingToken)
     {
         SubscribeToMessages();
+        stoppingToken.Register(_disposable.Clear);
         return Task.CompletedTask;
     }
     
