@@ -62,7 +62,7 @@ internal class SearchService : ISearchService
         return participants.Select(r => r.ToContract());
     }
 
-    private async Task<IEnumerable<ISearchResult>> SearchSupportRequest(Guid callerId, string searchText, SearchFilter? searchFilter, int? take)
+    private async Task<IEnumerable<ISearchResult>> SearchSupportRequest(Guid callerId, string searchText, SearchFilter? searchFilter, int? take, int? skip)
     {
 
         // A null filter searches support rooms too, so an unfiltered request returns participants
@@ -74,11 +74,10 @@ internal class SearchService : ISearchService
             return Array.Empty<ISearchResult>();
         }
 
-        // Skip is not applied to rooms, so paging moves only the participant results; rooms always
-        // start from the first match.
-        var supportRequests = await this.roomService.SearchUserRooms(callerId, searchText, RoomType.SupportRoom, take ?? this.defaultTake);
+        // The room search has no skip, so skip + take rooms are fetched and the first skip dropped.
+        var supportRequests = await this.roomService.SearchUserRooms(callerId, searchText, RoomType.SupportRoom, (take ?? this.defaultTake) + (skip ?? 0));
 
-        return supportRequests.Select(r=>new SupportRequestSearch
+        return supportRequests.Skip(skip ?? 0).Select(r=>new SupportRequestSearch
         {
             RoomId = r
         });
@@ -91,7 +90,7 @@ internal class SearchService : ISearchService
         var result = await Task.WhenAll(new List<Task<IEnumerable<ISearchResult>>>()
         {
             this.SearchUserOrDevice(searchText, filter, take, skip, callerId),
-            this.SearchSupportRequest(callerId, searchText, filter, take)
+            this.SearchSupportRequest(callerId, searchText, filter, take, skip)
         });
 
         return result.SelectMany(r=>r);

@@ -24,7 +24,7 @@ internal class SearchService (
         var tasks = new List<Task<IEnumerable<ISearchResult>>>()
         {
             SearchParticipants(searchText, filter, take, skip, excludeUserId: callerId) ,       
-            SearchForSupportRequests(callerId, searchText, filter, take)
+            SearchForSupportRequestsPage(callerId, searchText, filter, take, skip)
         };
         var results = await Task.WhenAll(tasks);
         return results.SelectMany(r => r);
@@ -59,6 +59,16 @@ internal class SearchService (
             searchText, participantTypes, take ?? _defaultResultCount, skip, excludeUserId);
         
         return results.Select(r => r.ToContract());
+    }
+
+    private async Task<IEnumerable<ISearchResult>> SearchForSupportRequestsPage(
+        Guid callerId, string searchText,
+        SearchFilter? searchFilter, int? take, int? skip)
+    {
+        var offset = skip ?? 0;
+        var results = await SearchForSupportRequests(callerId, searchText, searchFilter,
+            (take ?? _defaultResultCount) + offset);
+        return results.Skip(offset);
     }
 
     private async Task<IEnumerable<ISearchResult>> SearchForSupportRequests(
