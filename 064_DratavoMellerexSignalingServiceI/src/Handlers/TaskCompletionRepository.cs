@@ -238,7 +238,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
                 }
                 else
                 {
-                    return $"{body.TransactionId}:{message.Dst?.ConnectionId?.ToString() ?? ""}:{connectionId}";
+                    return $"{body.TransactionId}:{message.Src?.ConnectionId?.ToString() ?? ""}:{connectionId}";
                 }
             default:
                 throw new InvalidOperationException("Invalid Message type");
@@ -289,7 +289,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
                 var message = requestId.Value;
                 RemovePendingMessage(connectionId, message, requestId.Key);
 
-                responder.SetResult(new ConnectionMessageError(
+                responder.TrySetResult(new ConnectionMessageError(
                     signalingConnection,
                     ConnectionMessageErrorCodeEnum.ServerAbandonedRequest));
             }
@@ -347,12 +347,15 @@ public class TaskCompletionRepository : ITaskCompletionRepository
     /// <param name="message"></param>
     private void AddPendingMessage(Guid connectionId, string id, IUnifiedMessage message)
     {
-        _connectionPendingResponderRequestDict.AddOrUpdate(connectionId, _ => new ConcurrentDictionary<string, IUnifiedMessage>([new(id, message)]),
-            (_, value) =>
-            {
-                value.TryAdd(id, message);
-                return value;
-            });
+        lock (_connectionPendingResponderRequestDict)
+        {
+            _connectionPendingResponderRequestDict.AddOrUpdate(connectionId, _ => new ConcurrentDictionary<string, IUnifiedMessage>([new(id, message)]),
+                (_, value) =>
+                {
+                    value.TryAdd(id, message);
+                    return value;
+                });
+        }
     }
 
     /// <summary>
@@ -366,9 +369,12 @@ public class TaskCompletionRepository : ITaskCompletionRepository
         {
             messageDict.TryRemove(id, out _);
 
-            if (messageDict.IsEmpty)
+            lock (_connectionPendingResponderRequestDict)
             {
-                _connectionPendingResponderRequestDict.TryRemove(connectionId, out _);
+                if (messageDict.IsEmpty)
+                {
+                    _connectionPendingResponderRequestDict.TryRemove(KeyValuePair.Create(connectionId, messageDict));
+                }
             }
         }
     }

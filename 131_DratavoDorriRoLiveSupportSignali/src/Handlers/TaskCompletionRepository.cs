@@ -179,14 +179,17 @@ public class TaskCompletionRepository : ITaskCompletionRepository
 
     private void AddMessageToMappingDictionary(Guid connectionId, string id, IUnifiedMessage message)
     {
-        _connectionMessageMappping.AddOrUpdate(
-            connectionId,
-            _ => new ConcurrentDictionary<string, IUnifiedMessage>([new KeyValuePair<string, IUnifiedMessage>(id, message)]),
-            (_, value) =>
-            {
-                value.TryAdd(id, message);
-                return value;
-            });
+        lock (_connectionMessageMappping)
+        {
+            _connectionMessageMappping.AddOrUpdate(
+                connectionId,
+                _ => new ConcurrentDictionary<string, IUnifiedMessage>([new KeyValuePair<string, IUnifiedMessage>(id, message)]),
+                (_, value) =>
+                {
+                    value.TryAdd(id, message);
+                    return value;
+                });
+        }
     }
 
     private void RemoveMessageFromMappingDictionary(Guid connectionId, string id)
@@ -196,10 +199,13 @@ public class TaskCompletionRepository : ITaskCompletionRepository
             connectionMessageDictionary.TryRemove(id, out _);
 
             // An emptied per-connection map is dropped so the outer dictionary does not grow with
-            // every connection ever seen.
-            if (connectionMessageDictionary.IsEmpty)
+            // every connection ever seen; under the lock, so no request is added to it meanwhile.
+            lock (_connectionMessageMappping)
             {
-                _connectionMessageMappping.TryRemove(connectionId, out _);
+                if (connectionMessageDictionary.IsEmpty)
+                {
+                    _connectionMessageMappping.TryRemove(KeyValuePair.Create(connectionId, connectionMessageDictionary));
+                }
             }
         }
     }
@@ -328,7 +334,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
 
             case MessageType.CancelRequest:
                 return message.GetBody() is ICancelMessage cancelMessage ?
-                    $"{cancelMessage.TransactionId}:{message.Dst?.ConnectionId}:{connectionId}" :
+                    $"{cancelMessage.TransactionId}:{message.Src?.ConnectionId}:{connectionId}" :
                     $"{message.OriginalMessage?.Id}:{message.Dst?.ConnectionId}:{connectionId}";
 
             default:
@@ -398,7 +404,7 @@ public class TaskCompletionRepository : ITaskCompletionRepository
             RemoveMessageFromMappingDictionary(connectionId, requestMessageValue, requestMessageKey);
 
             // Return a connection error
-            messageSource.SetResult(
+            messageSource.TrySetResult(
                 new ConnectionMessageError(signalingConnection, ConnectionMessageErrorCodeEnum.TargetDisconnect));
         }
 

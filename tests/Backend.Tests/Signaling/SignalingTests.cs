@@ -4,6 +4,7 @@ using Dratavo.DorriRo.Framework.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Configuration;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages;
+using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Call;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Call.MediaTransfer;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.FileTransfer;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.InternalMessages;
@@ -89,6 +90,25 @@ public class SignalingTests
         for (var i = 0; i < 100 && requests.GetPendingRequests(target).Count > 0; i++) await Task.Delay(20);
         Assert.Empty(requests.GetPendingRequests(target));
         Assert.Empty(requests.GetPendingRequests(source));
+    }
+
+    [Fact]
+    public async Task ACancelCompletesTheRequestItNames()
+    {
+        var requests = new TaskCompletionRepository(Options.Create(new RequestTimeoutConfiguration { DefaultRequestTimeoutInSec = 30 }));
+        var (source, target) = (Guid.NewGuid(), Guid.NewGuid());
+        var request = new UnifiedMessage<IceCandidatesMessage> { Id = 1, MessageName = "CALL_INVITE", MessageType = MessageType.Request, Src = new MessageEndPoint("sig-1", Guid.NewGuid(), source) };
+        var pending = requests.AddToRequestList(request, target).Task;
+        var cancel = new UnifiedMessage<CallCancelMessage>
+        {
+            Id = 2, MessageName = "CALL_CANCEL", MessageType = MessageType.CancelRequest, Src = request.Src,
+            Dst = new MessageEndPoint("sig-1", Guid.NewGuid(), target), Body = new CallCancelMessage { TransactionId = 1 }
+        };
+
+        requests.CancelRequest(cancel);
+
+        Assert.Same(cancel, (await pending.WaitAsync(TimeSpan.FromSeconds(10))).Message);
+        Assert.Empty(requests.GetPendingRequests(target));
     }
 
     [Fact]
