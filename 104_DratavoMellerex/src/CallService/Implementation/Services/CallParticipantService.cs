@@ -108,6 +108,7 @@ public class CallParticipantService : ICallParticipantService
         catch(Exception ex)
         {
             logger.LogError(ex, "{MethodName}: InsertAsync({ConnectionId}) thrown exception", nameof(AddParticipantAsync), callParticipant.ConnectionId);
+            throw;
         }
     }
 

@@ -91,6 +91,7 @@ public class CallParticipantService(
         catch (Exception ex)
         {
             _logger.LogError(ex, "{MethodName}: InsertAsync({ConnectionId}) thrown exception", nameof(AddParticipantAsync), callParticipant.ConnectionId);
+            throw;
         }
     }
 
