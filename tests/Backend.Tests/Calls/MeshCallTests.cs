@@ -156,6 +156,18 @@ public class MeshCallTests
     }
 
     [Fact]
+    public async Task TheOnlyPeerRejoiningFromAnotherDeviceKeepsTheCall()
+    {
+        var call = await Start(_owner);
+        await Join(call.CallId, _owner);
+
+        var (connection, _) = await Join(call.CallId, _owner);
+
+        Assert.Empty(_db.Archived);
+        Assert.Equal(connection.Object.ConnectionId, Assert.Single(_db.Participants).ConnectionId);
+    }
+
+    [Fact]
     public async Task JoiningAFinishedCallIsAnsweredAsExpired()
     {
         var call = await Start(_owner);

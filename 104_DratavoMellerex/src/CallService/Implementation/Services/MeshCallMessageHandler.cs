@@ -725,12 +725,18 @@ public class MeshCallMessageHandler : ICallMessageHandler, ICallContextManager, 
             JoinTime = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeMilliseconds()
         };
 
-        await AddParticipant(call, callParticipantToAdd);
-
+        // The old connection is removed before the new one is added, and without the last-peer
+        // rule of RemoveParticipant, so a rejoin neither ends the call nor drops the new connection.
         if (callParticipant != null)
         {
-            await RemoveParticipant(call, callParticipant.EndPoint, false);
+            await _roomServiceClient.UpdateActivityTime(call.RoomId);
+            await NotifyAllUsers(call, callParticipant.EndPoint);
+            _ = RemoveConferenceLeaveUser(callParticipant.EndPoint, call.RoomId, call.CallId, false);
+            await _callParticipantService.RemoveParticipantsAsync(call.CallId, new List<Guid> { callParticipant.ConnectionId });
+            call.Participants = call.Participants.Where(p => p.ConnectionId != callParticipant.ConnectionId).ToList();
         }
+
+        await AddParticipant(call, callParticipantToAdd);
 
         await PublishParticipantJoined(call.CallId, callParticipantToAdd.ConnectionId);
 

@@ -408,7 +408,7 @@ public class MeshCallMessageHandler(
                         CallId = invitation!.CallId,
                         TransactionId = msg.Id
                     });
-            });
+            }).ToList();
 
         if (tasks.Any())
         {
@@ -667,12 +667,18 @@ public class MeshCallMessageHandler(
             JoinTime = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeMilliseconds()
         };
 
-        await AddParticipant(call, newParticipant);
-
+        // The old connection is removed before the new one is added, and without the last-peer
+        // rule of RemoveParticipant, so a rejoin neither ends the call nor drops the new connection.
         if (previousParticipant != null)
         {
-            await RemoveParticipant(call, previousParticipant.EndPoint, false);
+            await _roomServiceClient.UpdateActivityTime(call.RoomId);
+            await NotifyParticipantLeaving(previousParticipant.EndPoint, call);
+            _ = RemoveFromCallMesh(previousParticipant.EndPoint, call.RoomId, call.CallId, false);
+            await _callParticipantService.RemoveParticipantsAsync(call.CallId, new List<Guid> { previousParticipant.ConnectionId });
+            call.Participants = call.Participants.Where(p => p.ConnectionId != previousParticipant.ConnectionId).ToList();
         }
+
+        await AddParticipant(call, newParticipant);
 
         await PublishParticipantJoined(call.CallId, newParticipant.ConnectionId);
 
