@@ -88,7 +88,7 @@ public record CleanupConfiguration
     internal static readonly double[] LinearFilterWeightsDefaultValue = [];
     internal const double DecimationTimeLimitMinValue = 0;
     internal const double DecimationTimeLimitDefaultValue = 0;
-    internal const int DecimationFactorMinValue = 0;
+    internal const int DecimationFactorMinValue = 1;
     internal const int DecimationFactorMaxValue = 2;
     internal const int DecimationFactorDefaultValue = 1;
 
@@ -193,7 +193,7 @@ public record CleanupConfiguration
         get => _decimationFactor;
         init
         {
-            // Bounded to the 0 to 2 range.
+            // Bounded to the 1 to 2 range.
             ConfigSettingsValidator.Validate(value, DecimationFactorMinValue, DecimationFactorMaxValue);
             _decimationFactor = value;
         }

@@ -69,9 +69,9 @@ public record CleanupConfiguration
     internal const double DecimationTimeLimitDefaultValue = 0;
 
     /// <summary>
-    /// DecimationFactor is given both bounds, 0 and 2, and defaults to 1.
+    /// DecimationFactor is given both bounds, 1 and 2, and defaults to 1.
     /// </summary>
-    internal const int DecimationFactorMinValue = 0;
+    internal const int DecimationFactorMinValue = 1;
     internal const int DecimationFactorMaxValue = 2;
     internal const int DecimationFactorDefaultValue = 1;
 
