@@ -37,6 +37,12 @@ internal class IndoorPositionProvider : IIndoorPositionProvider
             // The boolean argument is true here and false in the bulk call below; its meaning
             // lives in the details cache.
             var deviceInfo = await _detailsCache.GetMcDeviceInfoByMcDeviceId(mcDeviceId, CancellationToken.None, true);
+            if (deviceInfo is null)
+            {
+                result.Add(null);
+                continue;
+            }
+
             // Only an XTS-hosted client with a server id updates the cached details; the id is
             // narrowed to short, so values beyond its range wrap.
             if (clientId?.HostingServerType == Framework.Contracts.Comm.ServerType.XTS
