@@ -100,6 +100,7 @@ internal class LiveViewEventHandler : IEventHandler<DeviceProcessedEvent>
                 }
 
                 _logger.LogDebug("Alternate connection found with '{ClientId}'", newClientId);
+                clientId = newClientId;
 
                 liveViewService = _channelManager.GetService<ILiveViewIndoorService>(newClientId);
                 if (liveViewService == null)
