@@ -138,9 +138,9 @@ public class LiveViewSessionTracker : ILiveViewSessionTracker, ILiveViewSessionP
     {
         lock (_deviceSessions)
         {
-            // Returns the live list, not a copy, so callers read it outside the lock while other
-            // calls may still change it.
-            return _deviceSessions.TryGetValue(mcDeviceId, out var list) ? list : Array.Empty<LiveViewSessionData>();
+            // Returns a copy, so callers can read it outside the lock while other calls change the
+            // list.
+            return _deviceSessions.TryGetValue(mcDeviceId, out var list) ? list.ToArray() : Array.Empty<LiveViewSessionData>();
         }
     }
 
