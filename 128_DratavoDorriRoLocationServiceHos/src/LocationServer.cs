@@ -85,6 +85,7 @@ namespace Dratavo.DorriRo.LocationService.Hosting.Server
             // The server stops first, so no calls are accepted after the offline status is
             // written.
             _server.Stop();
+            await base.StopAsync(cancellationToken);
             await UpdateServiceStatus(false, cancellationToken);
 
             _logger.LogInformation("Comm server stopped.");

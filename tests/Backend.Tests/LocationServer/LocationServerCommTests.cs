@@ -164,6 +164,43 @@ public class LocationServerCommTests
             await server.StopAsync(CancellationToken.None);
         }
     }
+
+    [Fact]
+    public async Task Stopping_the_server_ends_its_status_loop_so_offline_is_the_last_status_written()
+    {
+        var repository = new FakeServiceInstances(0);
+        IConfiguration config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["CommConfiguration:ServerId"] = "1",
+            ["EventProcessingSettings:DeviceArrivedEvent:FilteringPipelineCachingConfig:CacheExpirationRandomOffsetSeconds"] = "1",
+            ["ConnectionStrings:LocationService"] = "Server=127.0.0.1;Database=none",
+            ["ConnectionStrings:InsightCookDatabaseConnection"] = "Server=127.0.0.1;Database=none",
+            ["ConnectionStrings:SystemDatabaseConnection"] = "Server=127.0.0.1;Database=none",
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton<IHostApplicationLifetime, Microsoft.Extensions.Hosting.Internal.ApplicationLifetime>();
+        services.AddSingleton(config);
+        services.AddLocationServer(config);
+        services.AddSingleton<IServiceInstanceRepository>(repository);
+        // No port is opened: the comm server is a fake.
+        services.AddSingleton(FakeOf.Create<ICommServer>());
+        await using var provider = services.BuildServiceProvider();
+        var server = ActivatorUtilities.CreateInstance<Dratavo.DorriRo.LocationService.Hosting.Server.LocationServer>(provider);
+
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        await server.StartAsync(cts.Token);
+        while (true)
+        {
+            lock (repository.Updates) if (repository.Updates.Contains((1, true))) break;
+            if (server.ExecuteTask is { IsFaulted: true } failed) await failed;
+            await Task.Delay(50, cts.Token);
+        }
+        await server.StopAsync(CancellationToken.None);
+
+        Assert.True(server.ExecuteTask.IsCompleted);
+        Assert.Equal((1, false), repository.Updates[^1]);
+    }
 }
 
 [CollectionDefinition(LocationServerCommTests.Name, DisableParallelization = true)]
