@@ -154,13 +154,21 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
             Logger.DebugFormat("Getting activities [{0}] for workbench {1}", activityReferenceIds, workbenchId);
 
             // activityIds is a comma-separated list of Guids, e.g. "a,b" gives two ids. A
-            // malformed entry, or a space after a comma, makes Guid.Parse throw instead of
-            // returning 400. Empty or absent gives null, which is passed on to the service as is.
-            var referenceIds = string.IsNullOrEmpty(activityReferenceIds)
+            // malformed entry returns 400. Empty or absent gives null, which is passed on to
+            // the service as is.
+            List<Guid>? referenceIds;
+            try
+            {
+                referenceIds = string.IsNullOrEmpty(activityReferenceIds)
                                    ? null
                                    : activityReferenceIds.Split(",")
                                                          .Select(Guid.Parse)
                                                          .ToList();
+            }
+            catch (FormatException)
+            {
+                return BadRequest("One or more activityIds are invalid");
+            }
 
             if (workbenchId == Guid.Empty)
             {
@@ -217,12 +225,20 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
 
             Logger.TraceBegin();
 
-            // Same parsing as GetActivities: comma-separated Guids, throwing on a malformed entry.
-            var referenceIds = string.IsNullOrEmpty(activityReferenceIds)
+            // Same parsing as GetActivities: comma-separated Guids, returning 400 on a malformed entry.
+            List<Guid>? referenceIds;
+            try
+            {
+                referenceIds = string.IsNullOrEmpty(activityReferenceIds)
                                    ? null
                                    : activityReferenceIds.Split(",")
                                                          .Select(Guid.Parse)
                                                          .ToList();
+            }
+            catch (FormatException)
+            {
+                return BadRequest("One or more activityIds are invalid");
+            }
 
             if (workbenchId == Guid.Empty)
             {
@@ -473,8 +489,8 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
             {
                 Logger.WarnFormat("Failed to get device details url for device with mcDeviceId {0}", mcDeviceId);
 
-                // Port falls back to 443 when the request Host carries no explicit port.
-                var uriBuilder = new UriBuilder(Context.Request.Scheme, Context.Request.Host.Host, Context.Request.Host.Port ?? 443);
+                // Port falls back to the scheme's default when the request Host carries no explicit port.
+                var uriBuilder = new UriBuilder(Context.Request.Scheme, Context.Request.Host.Host, Context.Request.Host.Port ?? -1);
                 uriBuilder.Path = "/sotixsight/i";
                 var queryStringBuilder = new QueryBuilder();
                 // The exception message travels to the caller in the query string of the error

@@ -64,7 +64,7 @@ public class WorkbenchController(
         Log.InfoFormat("User {0} attemted to access endpoint {1}", GetUserId().ToString(), "from/ServiceNow");
         if (await licenseProvider.GetLicenseDetailsStatus() != LicenseStatus.Active)
         {
-            var url = new UriBuilder(Context.Request.Scheme, Context.Request.Host.Host, Context.Request.Host.Port ?? 443) { Path = "/sotixsight/i" };
+            var url = new UriBuilder(Context.Request.Scheme, Context.Request.Host.Host, Context.Request.Host.Port ?? -1) { Path = "/sotixsight/i" };
 
             return Redirect(url.ToString());
         }
@@ -96,7 +96,7 @@ public class WorkbenchController(
         {
             var path = await GetHomePageAsync((ClaimsIdentity)User.Identity!);
 
-            var redirectUrl = new UriBuilder(Context.Request.Scheme, Context.Request.Host.Host, Context.Request.Host.Port ?? 443)
+            var redirectUrl = new UriBuilder(Context.Request.Scheme, Context.Request.Host.Host, Context.Request.Host.Port ?? -1)
             { Path = path, Query = $"?externalError={Uri.EscapeDataString(e.Message)}" };
 
             return Redirect(redirectUrl.ToString());
