@@ -167,9 +167,9 @@ internal static class Extensions
 
     private static string MapResultToString(Microsoft.AspNetCore.Http.HttpRequest request,WorkbenchSessionCreationResult workbenchCreationResult)
     {
-        // With no port in the Host header, 443 is used, so a plain http request without a port
-        // gives a link pointing at 443.
-        UriBuilder uriBuilder = new UriBuilder(request.Scheme, request.Host.Host, request.Host.Port ?? 443);
+        // With no port in the Host header, -1 is passed, so the link uses the default port of the
+        // request scheme.
+        UriBuilder uriBuilder = new UriBuilder(request.Scheme, request.Host.Host, request.Host.Port ?? -1);
 
         var qb = new Microsoft.AspNetCore.Http.Extensions.QueryBuilder();
 
