@@ -1,16 +1,18 @@
 using System.Net;
+using System.Text.Json.Serialization;
 
 namespace Dratavo.DorriRo.ExternalIncident.RestApi.Models;
 
 /// <summary>
-/// Failure of one synced item type. ErroredType is a field, not a property, so serializers that
-/// read only properties can leave it out unless fields are included.
+/// Failure of one synced item type. ErroredType is a field, not a property; JsonInclude makes
+/// System.Text.Json write it as well.
 /// </summary>
 public record SyncErrorWeb
 {
     /// <summary>
     /// The type that failed to sync
     /// </summary>
+    [JsonInclude]
     public required SyncedItemTypeWeb ErroredType;
     
     /// <summary>
