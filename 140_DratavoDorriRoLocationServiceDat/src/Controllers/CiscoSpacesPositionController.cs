@@ -62,7 +62,8 @@ public class CiscoSpacesPositionController(ILogger<CiscoSpacesPositionController
 
         // The query is lazy and is enumerated twice, once when trace logging is on and again in
         // the loop, so each pass builds new event objects.
-        var deviceArrivedEvents = MapToEvent(FilterEvents(request!.Notifications));
+        var filteredEvents = FilterEvents(request!.Notifications).ToList();
+        var deviceArrivedEvents = MapToEvent(filteredEvents);
         if (_logger.IsEnabled(LogLevel.Trace))
         {
             _logger.LogTrace("Cisco Spaces Outgoing Device Arrived:  {@deviceArrivedEvents}", deviceArrivedEvents);
@@ -72,11 +73,11 @@ public class CiscoSpacesPositionController(ILogger<CiscoSpacesPositionController
             _logger.LogDebug("Cisco Spaces Outgoing Device Arrived");
         }
 
-        foreach (var arrivedEvent in deviceArrivedEvents)
+        foreach (var notification in filteredEvents)
+        foreach (var arrivedEvent in MapToEvent(new[] { notification }))
         {
-            // Floor is taken from the first notification with the same device id, so duplicate ids
-            // in one request all resolve to that first floor.
-            var arrivedDeviceFloorUud = request.Notifications.FirstOrDefault(n => n?.DeviceId == arrivedEvent.Device.MacAddress)?.FloorUuid;
+            // Floor is taken from the notification that produced this event.
+            var arrivedDeviceFloorUud = notification.FloorUuid;
             var internalFloorId = await _filter.GetFloorInternalId(arrivedDeviceFloorUud, authorizationId);
             if (internalFloorId == null)
             {

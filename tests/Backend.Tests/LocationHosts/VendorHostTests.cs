@@ -221,6 +221,29 @@ public class VendorHostTests : IDisposable
         Assert.Equal("aabbcc000041", routed.Device.MacAddress);
         Assert.Equal(DataProviderType.CiscoSpaces, routed.Device.DataProviderType);
     }
+
+    [Fact]
+    public async Task Cisco_webhook_events_of_one_device_each_take_the_floor_of_their_own_notification()
+    {
+        using var main = await StartMainHost();
+        using var vendor = await StartVendorHost(CiscoSpacesHostBuilder.Create(Args, main.Services), DataProviderType.CiscoSpaces);
+        var client = vendor.GetTestClient();
+        client.DefaultRequestHeaders.Authorization = Basic(Login, Password);
+        var lastSeen = DateTimeOffset.UtcNow.AddSeconds(-2).ToString("yyyy-MM-dd HH:mm:ss.fffzzz");
+        // The first notification is on a floor the provider does not know, the second on its floor.
+        var body = $$"""{"notifications":[{"notificationType":"InOut","boundary":"Inside","deviceId":"aabbcc000042","floorUuid":"site|unknown","lastSeen":"{{lastSeen}}","locationCoordinate":{"unit":"FEET","x":10,"y":20,"z":0},"confidenceFactor":10},{"notificationType":"InOut","boundary":"Inside","deviceId":"aabbcc000042","floorUuid":"site|floor","lastSeen":"{{lastSeen}}","locationCoordinate":{"unit":"FEET","x":10,"y":20,"z":0},"confidenceFactor":10}]}""";
+
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/", new StringContent(body, Encoding.UTF8, "application/json"))).StatusCode);
+
+        // The second notification's event is routed with its own floor.
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        while (true)
+        {
+            lock (_routed)
+                if (_routed.Any(r => r.Device.MacAddress == "aabbcc000042" && r.Device.InternalFloorId == FloorId)) break;
+            await Task.Delay(20, cts.Token);
+        }
+    }
 }
 
 [CollectionDefinition(VendorHostTests.Name, DisableParallelization = true)]
