@@ -68,8 +68,7 @@ internal class CiscoFirehoseListener : BackgroundService, IEventHandler<DataProv
                 // queued updates. Finished tasks are replaced by new connection tasks for those
                 // providers.
                 var completed = await Task.WhenAny(tasks);
-                var newTasks = tasks.Except([completed])
-                    .Union(completed.Result.Select(d => ConnectDataProvider(d, stoppingToken)));
+                var newTasks = tasks.Except([completed]);
 
                 // The change reader must be restarted after it completes, or later updates written
                 // to the channel would never be picked up.
@@ -79,7 +78,10 @@ internal class CiscoFirehoseListener : BackgroundService, IEventHandler<DataProv
                     newTasks = newTasks.Union([newProvidersTask]);
                 }
 
+                // The finished task is dropped before its result is read, so a faulted task is not
+                // awaited again.
                 tasks = newTasks.ToArray();
+                tasks = tasks.Union(completed.Result.Select(d => ConnectDataProvider(d, stoppingToken))).ToArray();
             }
             catch (OperationCanceledException oce) when (stoppingToken.IsCancellationRequested)
             {
