@@ -168,8 +168,8 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Common.AccessPoints
                 .Select(location => (location.FloorReference, location.LocationImageId, location.DataProviderId ?? Guid.Empty))
                 .Distinct()
                 .Select(location => (reference: location.FloorReference, imageId: location.LocationImageId, provider: providers[location.Item3], adapters: adapters[providers[location.Item3].DataProviderType]))
-                .SelectMany(arg => arg.adapters.Select(adapter => adapter.GetAccessPoints(arg.provider, arg.reference, arg.imageId, token)))
-                .ToHashSet();
+                .SelectMany(arg => arg.adapters.Select(adapter => (task: adapter.GetAccessPoints(arg.provider, arg.reference, arg.imageId, token), arg.reference)))
+                .ToDictionary(item => item.task, item => item.reference);
 
             var result = new List<AccessPoint>();
 
@@ -177,11 +177,11 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Common.AccessPoints
             // processing of the others.
             while (tickets.Count > 0)
             {
-                var completed = await Task.WhenAny(tickets);
-                tickets.Remove(completed);
+                var completed = await Task.WhenAny(tickets.Keys);
+                tickets.Remove(completed, out var completedReference);
 
                 // A failing adapter is logged and skipped; the other adapters' access points are
-                // still returned.
+                // still returned, and its location gets no cool-down entry.
                 try
                 {
                     result.AddRange(await completed);
@@ -189,6 +189,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Common.AccessPoints
                 catch (Exception e)
                 {
                     _logger.LogWarning(e, "Failed to obtain Access Point info");
+                    locations.RemoveAll(location => Equals(location.FloorReference, completedReference));
                 }
             }
 

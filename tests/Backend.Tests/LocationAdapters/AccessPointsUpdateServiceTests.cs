@@ -57,11 +57,23 @@ public class AccessPointsUpdateServiceTests : IDisposable
         Assert.Single(_vendor.Requests, request => request == AccessPointsRoute);
     }
 
+    [Fact]
+    public async Task A_floor_whose_read_failed_is_read_again_on_the_next_round()
+    {
+        using var down = new VendorHttpServer(new Dictionary<string, string>());
+        var importer = Container(down).GetRequiredService<IAccessPointImporter>();
+
+        await importer.UpdateChangedAccessPoints([], true, null, CancellationToken.None);
+        await importer.UpdateChangedAccessPoints([], true, null, CancellationToken.None);
+
+        Assert.Equal(2, down.Requests.Count(request => request == AccessPointsRoute));
+    }
+
     public void Dispose() => _vendor.Dispose();
 
-    private IServiceProvider Container()
+    private IServiceProvider Container(VendorHttpServer vendor = null)
     {
-        var provider = AdapterHost.Provider(DataProviderType.Cisco, _vendor.Url);
+        var provider = AdapterHost.Provider(DataProviderType.Cisco, (vendor ?? _vendor).Url);
         _floor.DataProviderId = provider.Id;
         var services = AdapterHost.Services(provider);
         services.AddSingleton(Fake<ILocationRepository>.Of(("GetAll", _ => Task.FromResult<IList<Floor>>([_floor]))));
