@@ -66,8 +66,8 @@ internal sealed class DataAdapterHealthChecker : IHealthChecker
 
             var expectedVersion = ExpectedVersion();
             // A reachable endpoint with another version, such as 1.1.0 against 1.2.0, is Degraded,
-            // not Unhealthy.
-            if (version != ExpectedVersion())
+            // not Unhealthy; a three-part version is compared with the first three parts.
+            if (version != expectedVersion && version.ToString() != expectedVersion.ToString(3))
             {
                 return new HealthCheck(HealthCheckTypes.Api, Name, $"Data provider type {DataProviderType} version {version} is not expected {expectedVersion}", HealthCheckResult.Degraded);
             }
