@@ -252,19 +252,19 @@ internal class LocationDataAdapterFactory : ILocationDataAdapter
 
         var bssIdsFromDw = await _bssIdRepository.GetSpecificDataWarehouseBssIds(ids, cancellationToken);
 
-        // ToDictionary throws if the same BSSID string appears twice across the access points.
-        // Keys are the raw strings, so they only match warehouse entries whose converted form is
-        // written identically.
+        // The same BSSID may appear more than once across the access points, so entries are grouped.
+        // Keys use the converted form where conversion succeeds, so they match warehouse entries.
         var apFromBssId = accessPoints
             .SelectMany(ap => ap.BssIds)
-            .ToDictionary(bss => bss.BssId, bss => bss);
+            .ToLookup(bss => MacAddressValidator.ConvertToBytes(bss.BssId) is { } bytes
+                ? MacAddressValidator.ConvertToString(bytes)
+                : bss.BssId);
 
         foreach (var bssId in bssIdsFromDw)
         {
             var normalizedBssId = MacAddressValidator.ConvertToString(bssId.BSSID);
             // Warehouse entries with no matching BSSID in this batch are ignored.
-            apFromBssId.TryGetValue(normalizedBssId, out var bssIdToUpdate);
-            if (bssIdToUpdate != null)
+            foreach (var bssIdToUpdate in apFromBssId[normalizedBssId])
             {
                 bssIdToUpdate.SsId = bssId.SSID;
             }
