@@ -128,11 +128,12 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         // DecryptArray reads it back from the same position, so the layout is IV then CBC/PKCS7
         // ciphertext.
         byte[] data = new byte[aesKey.IV.Length];
-        RandomNumberGenerator.Create().GetBytes(data);
+        using RandomNumberGenerator randomNumberGenerator = RandomNumberGenerator.Create();
+        randomNumberGenerator.GetBytes(data);
         MemoryStream memoryStream = new MemoryStream();
         memoryStream.Write(data, 0, data.Length);
-        ICryptoTransform transform = aesKey.CreateEncryptor(aesKey.Key, data);
-        CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
+        using ICryptoTransform transform = aesKey.CreateEncryptor(aesKey.Key, data);
+        using CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
         cryptoStream.Write(plainText, 0, plainText.Length);
         cryptoStream.FlushFinalBlock();
         return memoryStream.ToArray();
@@ -156,8 +157,8 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         {
             throw new CryptographicException("Incorrect cipher text format");
         }
-        ICryptoTransform transform = aesKey.CreateDecryptor(aesKey.Key, array);
-        CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read);
+        using ICryptoTransform transform = aesKey.CreateDecryptor(aesKey.Key, array);
+        using CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read);
         // PKCS7 output is never longer than its input, so cipherText.Length bounds the plaintext.
         // The loop reads until the stream ends, then the buffer is trimmed to the bytes actually
         // produced.
