@@ -303,7 +303,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Aruba.Location.Client
             var collectedItems = new List<TChild>();
             for (var page = 0; page < pageCount; page++)
             {
-                var endpoint = AddPagingToAddress(endPoint, offset: page, limit: HttpPolicyLimit);
+                var endpoint = AddPagingToAddress(endPoint, offset: page * HttpPolicyLimit, limit: HttpPolicyLimit);
                 var chunk = await GetAsync<TItem>(endpoint, cancellationToken);
                 // Rounds up to whole pages, e.g. TotalCount 250 with limit 100 gives 2 + 1 = 3
                 // pages, and 300 gives exactly 3. It is recomputed from every chunk, so the last
@@ -422,7 +422,9 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Aruba.Location.Client
                         Delay = HttpPolicyDelay,
                         MaxDelay = HttpPolicyMaxDelay,
                         MaxRetryAttempts = HttpPolicyMaxRetryAttempts,
-                        ShouldHandle = args => ValueTask.FromResult(IsRetryRequired(args.Outcome.Exception as HttpRequestException)),
+                        ShouldHandle = args => ValueTask.FromResult(
+                            IsRetryRequired(args.Outcome.Exception as HttpRequestException) ||
+                            (args.Outcome.Result is HttpResponseMessage result && IsRetryRequired(new HttpRequestException(null, null, result.StatusCode)))),
                         UseJitter = true
                     }).Build();
         }

@@ -51,4 +51,28 @@ public class ArubaAdapterTests
         var device = Assert.Single(devices);
         Assert.Equal(("aa:bb:cc:dd:ee:02", 5f, "F1"), (device.DeviceMac, device.X, device.FloorId));
     }
+
+    [Fact]
+    public async Task Reads_a_floor_s_clients_a_whole_page_further_on_each_request()
+    {
+        using var vendor = new VendorHttpServer(new Dictionary<string, string>
+        {
+            ["/oauth2/token"] = """{"access_token":"access-1","refresh_token":"refresh-1","token_type":"bearer","expires_in":3600}""",
+            ["/visualrf_api/v1/floor/F1/client_location"] = """
+                {"locations":[{"x":5,"y":6,"units":"METERS","error_level":3,"campus_id":"C1","building_id":"B1","floor_id":"F1","associated":true,"device_mac":"aa:bb:cc:dd:ee:02"}],"location_count":150}
+                """,
+        });
+        var provider = AdapterHost.Provider(DataProviderType.Aruba, vendor.Url,
+            new DataProviderCredential(CredentialType.User, "client-id", "client-secret"),
+            new DataProviderCredential(CredentialType.Token, "", "refresh-1"));
+        var services = AdapterHost.Services(provider);
+        services.AddArubaLocationDataAdapters();
+        var container = services.BuildServiceProvider();
+
+        using var client = await container.GetRequiredService<IArubaClientFactory>().CreateClient(provider, CancellationToken.None);
+        await client.GetClients(new FloorReference { IncomingId = "F1", OutgoingId = "F1" }, provider, CancellationToken.None);
+
+        Assert.Equal(["offset=0&limit=100", "offset=100&limit=100"],
+            vendor.Requests.Where(r => r.StartsWith("/visualrf_api/v1/floor/F1/client_location?")).Select(r => r[(r.IndexOf('?') + 1)..]));
+    }
 }
