@@ -106,9 +106,9 @@ internal abstract class BaseFindDevicePayload
         }
         else
         {
-            // A missing or null property is added, so a property present as JSON null goes through
-            // Add.
-            InnerObject.Add(propertyName, JsonValue.Create(propertyValue));
+            // A missing or null property is set through the indexer, so a property present as JSON
+            // null is overwritten.
+            InnerObject[propertyName] = JsonValue.Create(propertyValue);
         }
 
         _replaced = true;

@@ -233,6 +233,17 @@ public class LocationInspectorTests
     }
 
     [Fact]
+    public async Task A_find_feed_whose_location_is_null_gets_the_indoor_position()
+    {
+        await using var provider = FindDeviceHost(_ => { }, null, Indoor("mc-1"));
+        var inspector = provider.GetRequiredService<IFindDeviceInspector>();
+
+        var feed = JsonNode.Parse(await inspector.InspectFindFeed("""{"findfeed":{"typ":"FindFeed","dId":"mc-1","loc":null}}""", "hq", "2f"))["findfeed"];
+
+        Assert.Equal(("43.65,-79.55", FloorId), (feed["loc"].GetValue<string>(), feed["flId"].GetValue<Guid>()));
+    }
+
+    [Fact]
     public async Task A_track_start_response_gets_the_floor_with_its_closed_geojson_outline()
     {
         await using var provider = FindDeviceHost(_ => { }, null, Indoor("mc-1"));
