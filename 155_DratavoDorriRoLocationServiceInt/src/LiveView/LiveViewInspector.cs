@@ -418,7 +418,14 @@ namespace Dratavo.DorriRo.LocationService.Integration.AgentService.LiveView
             // A disconnect time is set only while disconnected, and the history provider clears it
             // on reconnect.
             _historyProvider.DisconnectTime = isConnected ? null : _timeProvider.GetUtcNow().UtcDateTime;
-            await UpdateSession();
+            try
+            {
+                await UpdateSession();
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, "Error while updating session after connection change. Session: {SessionId}.", _sessionId);
+            }
         }
 
         private async Task UpdateSession()
