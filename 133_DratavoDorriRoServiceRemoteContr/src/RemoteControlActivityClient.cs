@@ -135,6 +135,11 @@ namespace Dratavo.DorriRo.Service.RemoteControl
                     await WorkbenchService.CreateActivity(identity, Guid.Parse(ClientContext.ExternalTicketId), activityModel) : 
                     await TicketSvc.CreateActivity(string.IsNullOrEmpty(ClientContext.TicketId) ?  "-1" : ClientContext.TicketId, activityModel, true, GetAssumeDeviceId(identity));
                 
+                if (isStart && createActivity?.ActivityId != null)
+                {
+                    ActivityId = createActivity.ActivityId;
+                }
+
                 return createActivity as RemoteControlActivityModel;
                
             }
@@ -541,7 +546,7 @@ namespace Dratavo.DorriRo.Service.RemoteControl
                                     // once the session log moves to the ticket.
                                     await ActivitySvc.DeleteActivity(attachmentActivity.ActivityId.Value);
                                 }
-                                catch (AggregateException ex)
+                                catch (Exception ex)
                                 {
                                     Log.Warn("Failed to delete activity " + attachmentActivity.ActivityId.Value, ex);
                                 }
