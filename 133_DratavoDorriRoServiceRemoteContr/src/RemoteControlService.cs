@@ -330,6 +330,7 @@ namespace Dratavo.DorriRo.Service.RemoteControl
             _channelHosts.AddOrUpdate(connectionId, channelHost, (key, oldValue) => channelHost);
             
             // In the case there is job exception, the exception is not bubbled up.  We need to add the handler below for logging it.
+            JobManager.JobException -= HandleSchedulerException;
             JobManager.JobException += HandleSchedulerException;
 
             // Create and initialize the scheduler registry to run the periodic jobs
