@@ -76,10 +76,10 @@ public static class PackageBuilderExtensions
             packageProject,
             action =>
             {
-                // OpenWrite does not truncate, so an existing longer file keeps its old trailing
-                // bytes. The stream is disposed as soon as the action returns, so the action must
+                // Create truncates an existing file, so no old trailing bytes remain.
+                // The stream is disposed as soon as the action returns, so the action must
                 // finish writing synchronously.
-                using var fileStream = File.OpenWrite(packageFilePath);
+                using var fileStream = File.Create(packageFilePath);
                 action(fileStream);
             });
     }
