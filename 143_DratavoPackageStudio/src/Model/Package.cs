@@ -59,16 +59,19 @@ public sealed class Package : IDisposable, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
-        Dispose();
-        
+        _partsExtractor.Writer.TryComplete();
+
         await _processor;
+
+        Dispose();
     }
 
     public void Dispose()
     {
         if (!_disposed)
         {
-            _partsExtractor.Writer.Complete();
+            _partsExtractor.Writer.TryComplete();
+            _processor.GetAwaiter().GetResult();
 
             if (!_leaveOpen)
             {
