@@ -33,7 +33,7 @@ public sealed class PackageFileMetadata
         }
 
         FileName = fileInfo.Name;
-        Size = (uint)fileInfo.Length;
+        Size = fileInfo.Length;
     }
 
     public PackageFileTypes Type { get; set; }
