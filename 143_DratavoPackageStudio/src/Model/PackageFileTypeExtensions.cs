@@ -85,13 +85,13 @@ public static class PackageFileTypeExtensions
         if (string.IsNullOrEmpty(extension))
             return PackageFileTypes.Other;
 
-        // Builds the map from lower-cased enum names, so only extensions that exactly match a
-        // lower-case enum name are found; "CMD" on disk will not match "cmd". Types in
+        // Builds the map from lower-cased enum names and matches extensions without regard to
+        // case, so "CMD" on disk matches "cmd". Types in
         // NonExtensionTypes are left out because their names are not file extensions. The map is
         // rebuilt on every call.
         var extMap = source
             .Where(val => !val.IsNonExtensionType())
-            .ToDictionary(k => Enum.GetName(typeof(PackageFileTypes), k)!.ToLowerInvariant(), v => v);
+            .ToDictionary(k => Enum.GetName(typeof(PackageFileTypes), k)!.ToLowerInvariant(), v => v, StringComparer.OrdinalIgnoreCase);
          
         // An extension not present in the given source, for example "txt" when no such type is
         // passed in, falls back to Other.
