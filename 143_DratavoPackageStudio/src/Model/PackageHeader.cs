@@ -108,7 +108,7 @@ namespace Dratavo.PackageStudio.Model
         /// <value>
         ///     The version of the package header.
         /// </value>
-        public byte Version => UncompressedHeaderLength <= ushort.MaxValue ? SmallSize : LargeSize;
+        public byte Version => UncompressedHeaderLength <= ushort.MaxValue && CompressedHeaderLength <= ushort.MaxValue ? SmallSize : LargeSize;
 
         /// <summary>
         /// Gets the total length of the package.
@@ -145,15 +145,14 @@ namespace Dratavo.PackageStudio.Model
         /// <param name="writer">The writer stream.</param>
         internal void WriteToStream(DratavoStreamWriter writer)
         {
-            // Version is recomputed from UncompressedHeaderLength, so the widths chosen below
+            // Version is recomputed from both header lengths, so the widths chosen below
             // match the version byte just written.
             writer.Write(Version);
             writer.Write((byte)TypeFlags);
             if (Version == SmallSize)
             {
-                // These casts are exact here because Version is SmallSize only when the
-                // uncompressed length fits in a ushort. The compressed length is not checked
-                // against that limit.
+                // These casts are exact here because Version is SmallSize only when both
+                // lengths fit in a ushort.
                 writer.Write((ushort)UncompressedHeaderLength);
                 writer.Write((ushort)CompressedHeaderLength);
             }

@@ -14,7 +14,7 @@ namespace Dratavo.PackageStudio.Model
         {
             get
             {
-                return _uncompressedHeaderLength > ushort.MaxValue
+                return _uncompressedHeaderLength > ushort.MaxValue || _compressedHeaderLength > ushort.MaxValue
                            ? (byte) 2
                            : (byte) 1;
             }
