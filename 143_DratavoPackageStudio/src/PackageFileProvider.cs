@@ -43,7 +43,7 @@ namespace Dratavo.PackageStudio
         /// <inheritdoc />
         public IFileInfo GetFileInfo(string subpath) =>
 
-            this.files.SingleOrDefault(x => x.Equals(subpath)) ?? new NotFoundFileInfo(subpath);
+            this.files.SingleOrDefault(x => x.Equals(subpath) || string.Equals(x.Name, subpath?.TrimStart('/'), StringComparison.OrdinalIgnoreCase)) ?? new NotFoundFileInfo(subpath);
 
         /// <inheritdoc />
         public IChangeToken Watch(string pattern) =>
