@@ -80,7 +80,7 @@ namespace Dratavo.PackageStudio
 
             UpdateConversionProgress((int) PercentageChunkingFiles);
 
-            var buffer = new byte[64*1000];
+            var buffer = new MemoryStream();
             // Stream for storing the binary stream of data
             using (var packageStream = new MemoryStream())
             {
@@ -88,7 +88,7 @@ namespace Dratavo.PackageStudio
                 using (var binaryPackageData = new DratavoStreamWriter(packageStream))
                 {
                     //bring the file data into the buffer
-                    using (var headerData = new DratavoStreamWriter(new MemoryStream(buffer)))
+                    using (var headerData = new DratavoStreamWriter(buffer))
                     {
                         project.PackageInfo.NumberOfFileChunks = _numberOfFileChunks;
                         project.PackageInfo.TotalFileSize = (uint) fileChunks.Sum(chunk => chunk.UncompressedLength);
@@ -244,6 +244,8 @@ namespace Dratavo.PackageStudio
         {
             var fileChunks = new List<PackageFileChunk>();
 
+            _mainCommandFile = "installpackage";
+
             var offset = 0;
 
             foreach (var file in project.FileList)
@@ -277,7 +279,7 @@ namespace Dratavo.PackageStudio
             using (var binaryReader = new BinaryReader(stream))
             {
                 var isFirstChunk = true;
-                while (binaryReader.BaseStream.Length != binaryReader.BaseStream.Position)
+                while (isFirstChunk || binaryReader.BaseStream.Length != binaryReader.BaseStream.Position)
                 {
                     var chunkBuffer = binaryReader.ReadBytes(ReadBufferLength);
                     if (chunkBuffer.Length == 0

@@ -87,6 +87,53 @@ namespace Backend.Tests.PackageStudio
                 File("b.cmd", @"\temp\", PackageFileFlags.ScriptFile, PackageFileTypes.PreInstallScript, script))));
         }
 
+        [Fact]
+        public void CreatePackage_WithAHeaderOver64000Bytes_WritesEveryFile()
+        {
+            var files = Enumerable.Range(0, 3000)
+                .Select(i => File($"file{i:D4}.txt", @"%sdcard%\files\", PackageFileFlags.ForceCopy, PackageFileTypes.Other, Encoding.UTF8.GetBytes(i.ToString())))
+                .ToArray();
+
+            using var package = new Package(new MemoryStream(new PackageStudioServiceEngine().CreatePackage(Project(PackageTypeFlags.Compressed, files))));
+
+            var parts = package.Parts.ToArray();
+            Assert.Equal(3000, parts.Length);
+            Assert.Equal("file2999.txt", parts[2999].Name);
+            Assert.Equal("2999", Encoding.UTF8.GetString(ReadAll(parts[2999])));
+        }
+
+        [Theory]
+        [InlineData(PackageTypeFlags.Compressed | PackageTypeFlags.Encoded)]
+        [InlineData(PackageTypeFlags.None)]
+        public void CreatePackage_KeepsAnEmptyFile(PackageTypeFlags flags)
+        {
+            var bytes = new PackageStudioServiceEngine().CreatePackage(Project(flags,
+                File("empty.txt", @"%sdcard%\", PackageFileFlags.ForceCopy, PackageFileTypes.Other, Array.Empty<byte>()),
+                File("agent.apk", @"%sdcard%\", PackageFileFlags.ForceCopy, PackageFileTypes.Apk, ApkBytes)));
+
+            using var package = new Package(new MemoryStream(bytes));
+
+            var parts = package.Parts.ToArray();
+            Assert.Equal(new[] { ("empty.txt", 0L), ("agent.apk", (long)ApkBytes.Length) }, parts.Select(p => (p.Name, p.Length)));
+            Assert.Empty(ReadAll(parts[0]));
+            Assert.Equal(ApkBytes, ReadAll(parts[1]));
+        }
+
+        [Fact]
+        public void CreatePackage_Twice_WritesEachAutoExecuteCommandOnce()
+        {
+            var engine = new PackageStudioServiceEngine();
+            PackageProject WithSetup() => Project(PackageTypeFlags.Compressed,
+                File("setup.exe", @"\temp\", PackageFileFlags.AutoExecute, PackageFileTypes.Exe, new byte[] { 1, 2, 3 }));
+
+            using var first = new Package(new MemoryStream(engine.CreatePackage(WithSetup())));
+            using var second = new Package(new MemoryStream(engine.CreatePackage(WithSetup())));
+
+            // The main script is "installpackage" and one line running setup.exe.
+            Assert.Equal(3 + ("installpackage\r\n" + @"\temp\setup.exe").Length, first.Metadata.TotalFileSize);
+            Assert.Equal(first.Metadata.TotalFileSize, second.Metadata.TotalFileSize);
+        }
+
         private static byte[] ReadAll(PackagePart part)
         {
             using var stream = part.GetReadStream();
