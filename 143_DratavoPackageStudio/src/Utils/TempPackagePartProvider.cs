@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Pipelines;
+using System.Threading;
 
 using Dratavo.Diagnostics;
 
@@ -65,12 +66,16 @@ internal sealed class TempPackagePartProvider : IDisposable
 
     private Stream CreateOptimalStream(int partId, long capacity)
     {
-        if (capacity > 0 && capacity <= MaxCapacity && capacity + _totalCapacity <= MaxTotalCapacity)
+        if (capacity > 0 && capacity <= MaxCapacity)
         {
-            _trace.LogDebug("Create MemoryStream for Part Id:" + partId);
-            _totalCapacity += capacity;
+            if (Interlocked.Add(ref _totalCapacity, capacity) <= MaxTotalCapacity)
+            {
+                _trace.LogDebug("Create MemoryStream for Part Id:" + partId);
 
-            return new MemoryStream();
+                return new MemoryStream();
+            }
+
+            Interlocked.Add(ref _totalCapacity, -capacity);
         }
 
         _trace.LogDebug("Create FileStream for Part Id:" + partId);
