@@ -103,6 +103,7 @@ namespace Dratavo.DorriRo.Tunnel.Service
 
         private HttpListener _listener;
         private Dictionary<IPEndPoint, HttpSession> _sessions;
+        private readonly object _sessionsLock = new();
         private CancellationTokenSource _worker;
         private IEncryptionKey _encryptionKey;
         private readonly IMemoryCache _memoryCache;
@@ -157,10 +158,13 @@ namespace Dratavo.DorriRo.Tunnel.Service
                             await WorkDispatcher();
                     }
 
-                    if (_sessions != null)
+                    lock (_sessionsLock)
                     {
-                        foreach (var activeSession in _sessions.Values)
-                            activeSession.Channel.Close();
+                        if (_sessions != null)
+                        {
+                            foreach (var activeSession in _sessions.Values)
+                                activeSession.Channel.Close();
+                        }
                     }
                 }
             }
@@ -182,10 +186,16 @@ namespace Dratavo.DorriRo.Tunnel.Service
 
             _listener?.Stop();
 
-            if (_sessions != null)
+            lock (_sessionsLock)
             {
-                _sessions.Clear();
-                _sessions = null;
+                if (_sessions != null)
+                {
+                    foreach (var activeSession in _sessions.Values)
+                        activeSession.Channel.Close();
+
+                    _sessions.Clear();
+                    _sessions = null;
+                }
             }
         }
 
@@ -227,9 +237,13 @@ namespace Dratavo.DorriRo.Tunnel.Service
                 bool keepAlive = context.Request.KeepAlive;
                 var endPoint = context.Request.RemoteEndPoint;
 
-                HttpSession session;
+                HttpSession session = null;
 
-                if (keepAlive && _sessions.TryGetValue(endPoint, out session))
+                bool found;
+                lock (_sessionsLock)
+                    found = keepAlive && _sessions.TryGetValue(endPoint, out session);
+
+                if (found)
                     Log.Debug($"[Session {session.SessionId}]: Existing session found.");
                 else
                 {
@@ -243,7 +257,8 @@ namespace Dratavo.DorriRo.Tunnel.Service
                     channel.SessionId = session.SessionId;
 
                     if (keepAlive)
-                        _sessions[endPoint] = session;
+                        lock (_sessionsLock)
+                            _sessions[endPoint] = session;
                 }
 
                 // Process the the session asynchronusly.	
@@ -252,7 +267,8 @@ namespace Dratavo.DorriRo.Tunnel.Service
                     if (!session.Channel.IsConnected)
                     {
                         if (keepAlive)
-                            _sessions.Remove(endPoint);
+                            lock (_sessionsLock)
+                                _sessions?.Remove(endPoint);
 
                         Log.Debug($"[Session {session.SessionId}]: Session removed.");
                         return;
@@ -271,7 +287,8 @@ namespace Dratavo.DorriRo.Tunnel.Service
                             session.Channel.Close();
 
                             if (keepAlive)
-                                _sessions.Remove(endPoint);
+                                lock (_sessionsLock)
+                                    _sessions?.Remove(endPoint);
 
                             Log.Debug($"[Session {session.SessionId}]: Session timed out.");
                         }
@@ -284,6 +301,10 @@ namespace Dratavo.DorriRo.Tunnel.Service
                 {
                     Log.Info("The worker thread has been canceled");
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Error dispatching request: {0}", ex);
             }
         }
 
@@ -436,18 +457,21 @@ namespace Dratavo.DorriRo.Tunnel.Service
                 int connectionId = reader.GetInt32(0);
 
                 string mcVersion = reader.GetString(1);
-                string certificateName = reader.GetString(2);
-                string certificateKey = reader.GetString(3);
+                string certificateName = reader.IsDBNull(2) ? null : reader.GetString(2);
+                string certificateKey = reader.IsDBNull(3) ? null : reader.GetString(3);
 
                 if (Version.TryParse(mcVersion, out Version version))
-                    McVersions.Add(connectionId, version);
+                    McVersions[connectionId] = version;
+
+                if (certificateName == null || certificateKey == null)
+                    continue;
 
                 try
                 {
                     X509Certificate2 cert = GetCertificate(certificateName, certificateKey);
 
                     if (cert != null)
-                        _certificate.Add(connectionId, cert);
+                        _certificate[connectionId] = cert;
                 }
                 catch(Exception ex)
                 {
@@ -473,7 +497,8 @@ namespace Dratavo.DorriRo.Tunnel.Service
 
             X509Certificate2 privateCertificate = AttachPrivateKey(certificate, rsa, exportable: true);
 
-            certificate.Dispose();
+            if (!ReferenceEquals(privateCertificate, certificate))
+                certificate.Dispose();
             return privateCertificate;
         }
 
