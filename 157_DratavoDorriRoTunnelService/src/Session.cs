@@ -51,9 +51,9 @@ namespace Dratavo.DorriRo.Tunnel.Service
 				int next = path.IndexOf('/', position);
 				if (next < 0)
 					next = path.IndexOf('?', position);
-				var part = path.Substring(position, next > position ? next - position : path.Length - position);
+				var part = path.Substring(position, next >= position ? next - position : path.Length - position);
 				
-				parts[i] = (BlankUrlSpaceValue == part ? null : part);
+				parts[i] = (BlankUrlSpaceValue == part || part.Length == 0 ? null : part);
 				position = next + 1;
 
 				if (next < 0)

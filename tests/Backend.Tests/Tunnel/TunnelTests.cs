@@ -89,6 +89,20 @@ public sealed class TunnelTests : IDisposable
     }
 
     [Fact]
+    public async Task HttpRequestWithAnEmptyUrlSpaceIsRelayedToTheDeviceOnItsLocalHost()
+    {
+        _permissions = (long)(RemoteControlPermissions.RemoteControl | RemoteControlPermissions.RemoteControlWebConsole);
+        using var device = new LocalHttpServer(200, "hello from the device");
+        using var client = CreateClient("token");
+
+        using var response = await client.GetAsync($"http://127.0.0.1:{_frontPort}/sotixsight/tunnel/dev1//{device.Port}/status");
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("hello from the device", await response.Content.ReadAsStringAsync());
+        Assert.Equal("/status", device.PathAndQuery);
+    }
+
+    [Fact]
     public async Task DeviceWithoutRemoteControlPermissionIsRefused()
     {
         _permissions = (long)RemoteControlPermissions.RemoteControlWebConsole;
