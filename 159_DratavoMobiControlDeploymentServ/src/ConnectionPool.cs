@@ -260,8 +260,15 @@ namespace Dratavo.MobiControl.DeploymentServer
                         var link = t.Result;
                         if (link?.DataLink?.IsConnected == true) 
                         {
-                            connected++;
+                            Interlocked.Increment(ref connected);
                             _queue.Enqueue(link);
+                            if (Volatile.Read(ref _reservedCount) == 0)
+                            {
+                                while (_queue.TryDequeue(out var stale))
+                                {
+                                    stale.Disconnect();
+                                }
+                            }
                         }
                     }));
                 }
