@@ -56,11 +56,11 @@ namespace Dratavo.MobiControl.DeploymentServer.Messages
                 return false;
             }
 
-            // Equality in the base class short-circuits to true; otherwise only a matching
-            // DeviceId makes two messages equal.
-            if (base.Equals(obj))
+            // Two messages are equal only when the base class considers them equal and their
+            // DeviceId matches.
+            if (!base.Equals(obj))
             {
-                return true;
+                return false;
             }
             if (DeviceId != msg.DeviceId)
             {
@@ -76,8 +76,7 @@ namespace Dratavo.MobiControl.DeploymentServer.Messages
         /// <returns>A <see cref="int"/> value that is the hash code for this object.</returns>
         public override int GetHashCode()
         {
-            // Hash comes from the base only, so messages equal through DeviceId alone may still
-            // hash differently.
+            // Hash comes from the base only; equal messages are also equal in the base class.
             return base.GetHashCode();
         }
 
