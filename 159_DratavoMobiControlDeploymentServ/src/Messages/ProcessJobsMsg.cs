@@ -496,8 +496,8 @@ namespace Dratavo.MobiControl.DeploymentServer.Messages
         /// <returns>A <see cref="int"/> value that is the hash code for this object.</returns>
         public override int GetHashCode()
         {
-            // Hash comes from the base only, so field-equal messages may hash differently.
-            return base.GetHashCode();
+            // Hash comes from fields that Equals compares, so field-equal messages hash alike.
+            return _jobFlags.GetHashCode() ^ (DeviceId?.GetHashCode() ?? 0) ^ TotalSize.GetHashCode();
         }
 
         /// <summary>
