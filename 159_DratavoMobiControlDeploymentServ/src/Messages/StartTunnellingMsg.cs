@@ -42,6 +42,12 @@ namespace Dratavo.MobiControl.DeploymentServer.Messages
             }
             if (Stage == 0)
             {
+                if (devContext.Connection == null)
+                {
+                    Connection.Disconnect();
+                    Log.Error("{0}: Trying to tunnel device {1} that is not connected.", Connection, DeviceId);
+                    return;
+                }
                 Connection.PulseEnabled = false;
                 Connection.DataLink.Name = $"TL-{DeviceId}";
                 Server.Instance.Consoles.Add(new ConsoleContext(Connection, DeviceId, ConsoleContext.ConsoleContextEnum.Tunnel));
