@@ -49,10 +49,10 @@ namespace Dratavo.MobiControl.DeploymentServer
             base.Configuration.Protocol = Protocol = new MessageProtocolHandler { Name = "main" };
             base.Configuration.NetworkStats.SetAsCurrent();
             base.Configuration.Ssl = true;
-            // Every incoming connection must present a client certificate; revocation is not
-            // checked, so a revoked certificate is still accepted.
+            // Every incoming connection must present a client certificate; revocation is
+            // checked, so a revoked certificate is rejected.
             base.Configuration.RequireClientCertificate = true;
-            base.Configuration.CheckCertificateRevocation = false;
+            base.Configuration.CheckCertificateRevocation = true;
             
             Devices = new DeviceConnectionContextPool<DeviceContext>();
             Managers = new ConnectionContextPool<ManagerContext>();
