@@ -41,10 +41,9 @@ namespace Ida.Server.Services
 		{
 			// The bag is created even when the payload holds no devices; the timer then removes it
 			// on its next pass if it stays empty.
-			ConcurrentBag<string> bag;
 			lock (_sync)
 			{
-				bag = _bulkDatabulk.GetOrAdd(savedSessionId, new ConcurrentBag<string>());
+				var bag = _bulkDatabulk.GetOrAdd(savedSessionId, new ConcurrentBag<string>());
 
 				if (devicePayload.DeviceList is JsonElement el && el.ValueKind == JsonValueKind.Array)
 				{
@@ -56,12 +55,9 @@ namespace Ida.Server.Services
 					foreach (var node in legacyArray)
 						bag.Add(JsonSerializer.Serialize(node));
 				}
-			}
-			
-			// The timer is created only when something was queued, and is set back to null when it
-			// finds no sessions, so the next payload starts it again.
-			lock (_sync)
-			{
+
+				// The timer is created only when something was queued, and is set back to null when it
+				// finds no sessions, so the next payload starts it again.
 				if (timer is null && !bag.IsEmpty)
 				{
 					_logger.LogWarning("LiveViewSaveSession: New Timer is started");
@@ -79,15 +75,17 @@ namespace Ida.Server.Services
             if (_bulkDatabulk.Count == 0)
             {
                 lock (_sync)
-                if (timer != null && _bulkDatabulk.Count == 0)
                 {
-                    _logger.LogWarning("LiveViewSaveSession: Stopping the timer");
-                    timer.Change(-1, -1);
-                    timer.Dispose();
+                    if (timer != null && _bulkDatabulk.Count == 0)
+                    {
+                        _logger.LogWarning("LiveViewSaveSession: Stopping the timer");
+                        timer.Change(-1, -1);
+                        timer.Dispose();
 
-                    // set it to NULL so timer will be created again
-                    timer = null;
+                        // set it to NULL so timer will be created again
+                        timer = null;
 
+                    }
                 }
             }
             else

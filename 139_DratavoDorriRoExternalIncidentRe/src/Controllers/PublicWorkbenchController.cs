@@ -153,19 +153,9 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
             Logger.TraceBegin();
             Logger.DebugFormat("Getting activities [{0}] for workbench {1}", activityReferenceIds, workbenchId);
 
-            // activityIds is a comma-separated list of Guids, e.g. "a,b" gives two ids. A
-            // malformed entry returns 400. Empty or absent gives null, which is passed on to
-            // the service as is.
-            List<Guid>? referenceIds;
-            try
-            {
-                referenceIds = string.IsNullOrEmpty(activityReferenceIds)
-                                   ? null
-                                   : activityReferenceIds.Split(",")
-                                                         .Select(Guid.Parse)
-                                                         .ToList();
-            }
-            catch (FormatException)
+            // A malformed entry returns 400. Empty or absent gives null, which is passed on to the
+            // service as is.
+            if (!TryParseReferenceIds(activityReferenceIds, out var referenceIds))
             {
                 return BadRequest("One or more activityIds are invalid");
             }
@@ -226,16 +216,7 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
             Logger.TraceBegin();
 
             // Same parsing as GetActivities: comma-separated Guids, returning 400 on a malformed entry.
-            List<Guid>? referenceIds;
-            try
-            {
-                referenceIds = string.IsNullOrEmpty(activityReferenceIds)
-                                   ? null
-                                   : activityReferenceIds.Split(",")
-                                                         .Select(Guid.Parse)
-                                                         .ToList();
-            }
-            catch (FormatException)
+            if (!TryParseReferenceIds(activityReferenceIds, out var referenceIds))
             {
                 return BadRequest("One or more activityIds are invalid");
             }
@@ -499,6 +480,28 @@ namespace Dratavo.DorriRo.ExternalIncident.RestApi.Controllers
                 uriBuilder.Query = queryStringBuilder.ToString();
 
                 return uriBuilder.ToString();
+            }
+        }
+
+        /// <summary>
+        /// activityIds is a comma-separated list of Guids, e.g. "a,b" gives two ids; empty or absent
+        /// gives null. A malformed entry makes it return false.
+        /// </summary>
+        private static bool TryParseReferenceIds(string? activityReferenceIds, out List<Guid>? referenceIds)
+        {
+            referenceIds = null;
+            try
+            {
+                referenceIds = string.IsNullOrEmpty(activityReferenceIds)
+                                   ? null
+                                   : activityReferenceIds.Split(",")
+                                                         .Select(Guid.Parse)
+                                                         .ToList();
+                return true;
+            }
+            catch (FormatException)
+            {
+                return false;
             }
         }
 

@@ -403,8 +403,8 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Aruba.Location.Client
         /// Retries only when the failure is an HttpRequestException whose status is 429, 408 or in
         /// the 5xx range. Any other exception, or one with no status, is not retried.
         /// </summary>
-        private static bool IsRetryRequired(HttpRequestException? error)
-            => error?.StatusCode is
+        private static bool IsRetryRequired(HttpStatusCode? statusCode)
+            => statusCode is
                 HttpStatusCode.TooManyRequests or
                 HttpStatusCode.RequestTimeout or
                 >= HttpStatusCode.InternalServerError and <= (HttpStatusCode)599;
@@ -422,9 +422,8 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.Aruba.Location.Client
                         Delay = HttpPolicyDelay,
                         MaxDelay = HttpPolicyMaxDelay,
                         MaxRetryAttempts = HttpPolicyMaxRetryAttempts,
-                        ShouldHandle = args => ValueTask.FromResult(
-                            IsRetryRequired(args.Outcome.Exception as HttpRequestException) ||
-                            (args.Outcome.Result is HttpResponseMessage result && IsRetryRequired(new HttpRequestException(null, null, result.StatusCode)))),
+                        ShouldHandle = args => ValueTask.FromResult(IsRetryRequired(
+                            (args.Outcome.Exception as HttpRequestException)?.StatusCode ?? (args.Outcome.Result as HttpResponseMessage)?.StatusCode)),
                         UseJitter = true
                     }).Build();
         }

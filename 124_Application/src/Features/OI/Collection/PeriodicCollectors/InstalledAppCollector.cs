@@ -137,12 +137,12 @@ public sealed class InstalledAppCollector(
     
     private async Task UpdateDb(IEnumerable<InstalledAppEntity> installedApp, IEnumerable<AppStorageUseEntity> appStorage)
     {
-        foreach (var app in installedApp.ToList())
+        foreach (var app in installedApp)
         {
             await installedAppsRepository.Insert(app);
         }
         // At most one storage row per AppId is inserted; DistinctBy keeps the first one.
-        foreach (var app in appStorage.DistinctBy(it => it.AppId).ToList())
+        foreach (var app in appStorage.DistinctBy(it => it.AppId))
         {
             await appStorageRepository.Insert(app);
         }

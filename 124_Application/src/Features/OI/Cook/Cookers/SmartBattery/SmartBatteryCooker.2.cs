@@ -25,7 +25,7 @@ public sealed class SmartBatteryCooker(
     public async Task Cook(CookContext context, CookResult result, CancellationToken token = default)
     {
         var slotMap = new Dictionary<int, SlotInfo>();
-        var batteryIdMap = new Dictionary<int, SmartBatteryData>();
+        var batteryIdMap = new Dictionary<string, SmartBatteryData>();
         var raws = await repository.GetByPeriod(context.Period, token);
 
         foreach (var raw in raws)
@@ -99,7 +99,7 @@ public sealed class SmartBatteryCooker(
     }
 
     private async Task MoveSlotToBatteryMap(
-        Dictionary<int, SmartBatteryData> batteryIdMap,
+        Dictionary<string, SmartBatteryData> batteryIdMap,
         SlotInfo slotInfo,
         CookContext context
     )
@@ -107,10 +107,9 @@ public sealed class SmartBatteryCooker(
         // Records are re-read for every flushed slot to average the capacity of that battery id.
         var raws = await repository.GetByPeriod(context.Period); // Can't use the provided CT since this method maps to the result immediately
 
-        // Entries are matched by battery id, so each battery keeps its own figures; the cycle count
+        // Entries are keyed by battery id, so each battery keeps its own figures; the cycle count
         // and charge level are taken from its latest run, the rest is summed.
-        var batteryData = batteryIdMap.Values.FirstOrDefault(x => x.MfgBatteryId == slotInfo.BatteryId);
-        if (batteryData != null)
+        if (batteryIdMap.TryGetValue(slotInfo.BatteryId, out var batteryData))
         {
             batteryData.CycleCount = slotInfo.CycleCount;
             batteryData.ChargeGain += slotInfo.ChargeGain;
@@ -140,7 +139,7 @@ public sealed class SmartBatteryCooker(
                 : 0,
         };
 
-        batteryIdMap.Add(batteryIdMap.Count, smartBatteryData);
+        batteryIdMap.Add(slotInfo.BatteryId, smartBatteryData);
     }
 
     private static SlotInfo GetSlotInfo(SmartBatteryEntity current, SmartBatteryEntity? prev)

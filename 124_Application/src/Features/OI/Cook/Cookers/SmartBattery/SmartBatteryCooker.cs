@@ -29,7 +29,7 @@ public sealed class SmartBatteryCooker : ICooker
 	public async Task Cook(CookContext context, CookResult result, CancellationToken token = new())
 	{
 		var slotMap     = new Dictionary<int, SlotInfo>();
-		var batteryIdMap = new Dictionary<int, SmartBatteryData>();
+		var batteryIdMap = new Dictionary<string, SmartBatteryData>();
 
 		foreach (var raw in await this._repository.GetByPeriod(context.Period, token))
 		{
@@ -93,18 +93,17 @@ public sealed class SmartBatteryCooker : ICooker
 	}
 	
 	/// <summary>
-	/// Results are matched by battery id, so each battery keeps its own entry. A later run of the same
+	/// Results are keyed by battery id, so each battery keeps its own entry. A later run of the same
 	/// battery has its gain and discharge summed into that entry, and its cycle count and charge level
-	/// replace the stored ones. The
-	/// period's readings are fetched again on every call and are used only to average capacity.
+	/// replace the stored ones. The period's readings are fetched again on every call and are used
+	/// only to average capacity.
 	/// </summary>
-	private async Task MoveSlotToBatteryMap(Dictionary<int, SmartBatteryData> batteryIdMap,
+	private async Task MoveSlotToBatteryMap(Dictionary<string, SmartBatteryData> batteryIdMap,
 											SlotInfo                              slotInfo, CookContext context)
 	{
 		var allEntries = await this._repository.GetByPeriod(context.Period);
 
-		var existing = batteryIdMap.Values.FirstOrDefault(x => x.MfgBatteryId == slotInfo.BatteryId);
-		if (existing is not null)
+		if (batteryIdMap.TryGetValue(slotInfo.BatteryId, out var existing))
 		{
 			existing.CycleCount = slotInfo.CycleCount;
 			existing.ChargeGain += slotInfo.ChargeGain;
@@ -132,7 +131,7 @@ public sealed class SmartBatteryCooker : ICooker
 						   CurrentCapacity = capacity.Count > 0 ? (int)capacity.Average() : 0,
 					   };
 
-			batteryIdMap.Add(batteryIdMap.Count, data);
+			batteryIdMap.Add(slotInfo.BatteryId, data);
 		}
 	}
 
