@@ -27,11 +27,12 @@ internal sealed class LiveViewMessage : Landanix.Contracts.LiveViewMessage
 
     public static string HandleXml(string text)
     {
-        return text.Replace("<A>", string.Empty, StringComparison.Ordinal).Replace("</A>", string.Empty, StringComparison.Ordinal).Replace("&amp;", "&", StringComparison.Ordinal)
+        return text.Replace("<A>", string.Empty, StringComparison.Ordinal).Replace("</A>", string.Empty, StringComparison.Ordinal)
             .Replace("&gt;", ">", StringComparison.Ordinal)
             .Replace("&lt;", "<", StringComparison.Ordinal)
             .Replace("&quot;", "\"", StringComparison.Ordinal)
-            .Replace("&apos;", "'", StringComparison.Ordinal);
+            .Replace("&apos;", "'", StringComparison.Ordinal)
+            .Replace("&amp;", "&", StringComparison.Ordinal);
     }
 
     public void SendOkResponse()
