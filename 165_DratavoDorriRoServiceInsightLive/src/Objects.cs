@@ -202,7 +202,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     {
 
         /// <summary>
-        /// Every requested device id must be in the cache; a missing id throws from the indexer.
+        /// Requested device ids that are not in the cache are left out of the list.
         /// </summary>
         public StringBuilder GetFeedDevices(List<Tuple<string, List<int>>> getFeedDevices)
         {
@@ -213,6 +213,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             foreach (var tup in getFeedDevices)
             {
                 var devId = tup.Item1;
+                if (!ContainsKey(devId))
+                    continue;
 
                 if (add)
                 {

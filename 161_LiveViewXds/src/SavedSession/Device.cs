@@ -72,6 +72,8 @@ namespace LiveView.Xds.SavedSession
             json.AppendFormat(CultureInfo.InvariantCulture, @"""devLst"":[");
             foreach (var device in getFeedDevices)
             {
+                if (!ContainsKey(device.Item1))
+                    continue;
                 if (addComma)
                 {
                     json.Append(',');

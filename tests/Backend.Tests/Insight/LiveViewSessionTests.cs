@@ -44,6 +44,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 {
     private readonly ConcurrentQueue<string> _calls = new();
     private bool _systemAdmin = true;
+    private string _savedDevices = "{\"dispTopic\":[],\"devLst\":[]}";
     private IHost _host;
     private WebSocket _socket;
 
@@ -57,7 +58,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
             ("SaveSession", (_, a) => Record($"SaveSession {a[0]} {a[1]} {a[2]}", Task.FromResult((7, 5, 1)))),
             ("GetSavedSessionList", (_, _) => Task.FromResult("{\"savLst\":[{\"savId\":7,\"sName\":\"Morning\"}]}")),
             ("GetSavedSession", (_, _) => Task.FromResult(("{\"vId\":5,\"vName\":\"Map\"}", "{}", "{}"))),
-            ("GetSavedSessionDeviceBulkData", (_, _) => Task.FromResult("{\"dispTopic\":[],\"devLst\":[]}")),
+            ("GetSavedSessionDeviceBulkData", (_, _) => Task.FromResult(_savedDevices)),
             ("GetDeviceDetails", (_, _) => Task.FromResult("{}")),
             ("RenameView", (_, a) => Record($"RenameView {a[0]} {a[1]} {a[2]}", Task.CompletedTask)),
             ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask))));
@@ -187,5 +188,17 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         Assert.Equal("ok", stopped.GetProperty("status").GetString());
         Assert.Equal("No active session", stoppedAgain.GetProperty("status").GetString());
         Assert.Single(_calls, "CloseSession 42");
+    }
+
+    [Fact]
+    public async Task FeedOfASavedSession_ListsTheSavedDevicesBesideOneItLacks()
+    {
+        _savedDevices = "{\"dispTopic\":[],\"devLst\":[{\"dId\":\"dev-1\",\"dName\":\"Truck\",\"tLst\":[{\"tId\":5,\"vLst\":[{\"t\":-10,\"v\":\"on\"}]}]}]}";
+        await Send("{\"typ\":\"Start\",\"mode\":\"req\",\"sId\":7,\"state\":\"saved\",\"vTyp\":1}", "Feed", "notify");
+
+        var feed = await Send("{\"typ\":\"GetFeed\",\"mode\":\"req\",\"sId\":7,\"state\":\"saved\",\"devLst\":[{\"dId\":\"dev-1\",\"tLst\":[{\"tId\":5,\"feed\":1}]},{\"dId\":\"dev-9\",\"tLst\":[]}]}", "Feed", "notify");
+
+        var device = Assert.Single(feed.GetProperty("devLst").EnumerateArray());
+        Assert.Equal("dev-1", device.GetProperty("dId").GetString());
     }
 }
