@@ -28,6 +28,7 @@ internal class SqlExpressionScanner : ISqlScanner {
             throw new IndexOutOfRangeException(nameof(start));
         }
         expressions.Clear();
+        depth = 0;
         var sb = new StringBuilder();
         int i = start;
 

@@ -12,7 +12,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
     {
 
         /// <summary>
-        /// Nesting depth survives between Scan calls; only commas at depth zero split expressions.
+        /// Nesting depth starts at zero on each Scan call; only commas at depth zero split expressions.
         /// </summary>
         private int _nested;
         private readonly List<string> _expressions = new List<string>();
@@ -61,6 +61,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
                 throw new IndexOutOfRangeException("start");
             }
             _expressions.Clear();
+            _nested = 0;
             StringBuilder stringBuilder = new StringBuilder();
             int i;
             for (i = start; i < tokens.Count; i++)
