@@ -45,7 +45,7 @@ public sealed class TowerInfoService : ITowerInfoService
     {
         var cacheKey = $"CellByKey.{radioType}.{countryCode}.{networkCode}.{areaCode}.{cellId}";
 
-        return await _cache.GetOrCreateAsync(cacheKey, async entry =>
+        var result = await _cache.GetOrCreateAsync(cacheKey, async entry =>
         {
             var uri = new Uri($"{_getTowerInfoServiceUrl}?countryCode={countryCode}&mnc={networkCode}&lac={areaCode}&radio={radioType}&cellId={cellId}");
             var tower = await QueryTowerInfoAsync(uri);
@@ -58,6 +58,11 @@ public sealed class TowerInfoService : ITowerInfoService
             entry.Value = tower;
             return tower;
         });
+        if (result == null)
+        {
+            _cache.Remove(cacheKey);
+        }
+        return result;
     }
 
     public async Task<TowerData?> GetTowerInfoAsync(int? towerId)
@@ -66,7 +71,7 @@ public sealed class TowerInfoService : ITowerInfoService
 
         var cacheKey = GetCellByIdCacheKey(towerId.Value);
 
-        return await _cache.GetOrCreateAsync(cacheKey, async entry =>
+        var result = await _cache.GetOrCreateAsync(cacheKey, async entry =>
         {
             var uri = new Uri($"{_getTowerInfoByIdServiceUrl}?twrId={towerId}");
             var tower = await QueryTowerInfoAsync(uri);
@@ -78,6 +83,11 @@ public sealed class TowerInfoService : ITowerInfoService
             entry.Value = tower;
             return tower;
         });
+        if (result == null)
+        {
+            _cache.Remove(cacheKey);
+        }
+        return result;
     }
 
     public async Task<List<TowerData?>?> GetTowerInfoBulkAsync(List<TowerRequest?> towers)
@@ -194,11 +204,11 @@ public sealed class TowerInfoService : ITowerInfoService
             TowerData? tower = null;
             if (json.StartsWith("{"))
             {
-                tower = JsonSerializer.Deserialize<TowerData>(content, JsonCaseInsensitive);
+                tower = JsonSerializer.Deserialize<TowerData>(json, JsonCaseInsensitive);
             }
             else if (json.StartsWith("["))
             {
-                var list = JsonSerializer.Deserialize<List<TowerData>>(content, JsonCaseInsensitive);
+                var list = JsonSerializer.Deserialize<List<TowerData>>(json, JsonCaseInsensitive);
                 tower = list?.FirstOrDefault();
             }
             else
@@ -259,13 +269,13 @@ public sealed class TowerInfoService : ITowerInfoService
         {
             if (trimmed.Length > 0 && trimmed[0] == '{')
             {
-                var tower = JsonSerializer.Deserialize<TowerData>(json, JsonCaseInsensitive);
+                var tower = JsonSerializer.Deserialize<TowerData>(trimmed, JsonCaseInsensitive);
                 return tower != null 
                     ? [tower]
                     : [];
             }
             if (trimmed.Length > 0 && trimmed[0] == '[')
-                return JsonSerializer.Deserialize<List<TowerData>>(json, JsonCaseInsensitive) ?? [];
+                return JsonSerializer.Deserialize<List<TowerData>>(trimmed, JsonCaseInsensitive) ?? [];
             
             _logger.Warn($"Unexpected JSON format from uri = {_getTowerInfoBulkServiceUrl}");
         }

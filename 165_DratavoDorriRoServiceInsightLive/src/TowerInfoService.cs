@@ -47,7 +47,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // here is also found by bulk lookups and by the writes in CacheTowers.
             string cacheKey = $"CellByKey.{radioType}.{countryCode}.{networkCode}.{areaCode}.{cellId}";
 
-            return await _memoryCache.GetOrCreateAsync(cacheKey, async entry =>
+            var tower = await _memoryCache.GetOrCreateAsync(cacheKey, async entry =>
             {
                 var uri = new Uri($"{_serviceUrl}?countryCode={countryCode}&mnc={networkCode}&lac={areaCode}&radio={radioType}&cellId={cellId}");
                 TowerData result = await QueryTowerInfoAsync(uri);
@@ -59,12 +59,17 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     // request fields back.
                     _memoryCache.Set(GetCacheKey(result), result, CacheDuration);
                 }
-                // The entry is stored even when the result is null, so a missed tower is not
-                // queried again until the entry has been unused for fifteen days.
                 entry.SetSlidingExpiration(CacheDuration);
                 entry.Value = result;
                 return result;
             });
+            // A null result (not found or a failed query) is not kept, so the next lookup asks
+            // the service again.
+            if (tower == null)
+            {
+                _memoryCache.Remove(cacheKey);
+            }
+            return tower;
         }
 
         public async Task<TowerData> GetTowerInfoAsync(int? towerId)
@@ -75,7 +80,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 return null;
             }
             var cacheKey = GetCacheKeyById(towerId.Value);
-            return await _memoryCache.GetOrCreateAsync(cacheKey, async entry =>
+            var tower = await _memoryCache.GetOrCreateAsync(cacheKey, async entry =>
             {
                 // The service expects the query parameter name twrId.
                 var uri = new Uri($"{_byIdServiceUrl}?twrId={towerId}");
@@ -90,6 +95,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 entry.Value = result;
                 return result;
             });
+            if (tower == null)
+            {
+                _memoryCache.Remove(cacheKey);
+            }
+            return tower;
         }
 
         // Bulk lookup with caching; all cache misses are queried in one request
@@ -138,16 +148,15 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 using var response = await httpClient.GetAsync(uri);
                 response.EnsureSuccessStatusCode();
                 var json = await response.Content.ReadAsStringAsync();
-                // A leading byte-order mark or whitespace is skipped only to find out whether the
-                // body is an object or an array.
+                // A leading byte-order mark or whitespace is skipped before the body is read.
                 var trimmed = json.TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
                 if (trimmed.StartsWith("{"))
                 {
-                    towerData = JsonSerializer.Deserialize<TowerData>(json, JsonCaseInsensitiveOptions);
+                    towerData = JsonSerializer.Deserialize<TowerData>(trimmed, JsonCaseInsensitiveOptions);
                 }
                 else if (trimmed.StartsWith("["))
                 {
-                    var list = JsonSerializer.Deserialize<List<TowerData>>(json, JsonCaseInsensitiveOptions);
+                    var list = JsonSerializer.Deserialize<List<TowerData>>(trimmed, JsonCaseInsensitiveOptions);
                     // For an array body only the first tower is used, and an empty array gives
                     // null.
                     var result = list?.FirstOrDefault();
@@ -250,12 +259,12 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             {
                 if (trimmed.StartsWith('{'))
                 {
-                    var single = JsonSerializer.Deserialize<TowerData>(raw, JsonCaseInsensitiveOptions);
+                    var single = JsonSerializer.Deserialize<TowerData>(trimmed, JsonCaseInsensitiveOptions);
                     return single != null ? new List<TowerData> { single } : new List<TowerData>();
                 }
                 else if (trimmed.StartsWith('['))
                 {
-                    return JsonSerializer.Deserialize<List<TowerData>>(raw, JsonCaseInsensitiveOptions)
+                    return JsonSerializer.Deserialize<List<TowerData>>(trimmed, JsonCaseInsensitiveOptions)
                            ?? new List<TowerData>();
                 }
                 else

@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 namespace Backend.Tests.FrameworkClient
 {
     /// <summary>
-    /// Answers the requests sent to a free port on 127.0.0.1 with one fixed response and keeps
-    /// the last request.
+    /// Answers the requests sent to a free port on 127.0.0.1 with one response (which a test may
+    /// change between requests) and keeps the last request.
     /// </summary>
     internal sealed class LocalHttpServer : IDisposable
     {
@@ -24,10 +24,16 @@ namespace Backend.Tests.FrameworkClient
 
             _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
             _listener.Start();
-            _ = ServeAsync(statusCode, responseBody);
+            StatusCode = statusCode;
+            ResponseBody = responseBody;
+            _ = ServeAsync();
         }
 
         public int Port { get; }
+
+        public int StatusCode { get; set; }
+
+        public string ResponseBody { get; set; }
 
         public string Method { get; private set; }
 
@@ -44,7 +50,7 @@ namespace Backend.Tests.FrameworkClient
             _listener.Close();
         }
 
-        private async Task ServeAsync(int statusCode, string responseBody)
+        private async Task ServeAsync()
         {
             while (_listener.IsListening)
             {
@@ -68,8 +74,8 @@ namespace Backend.Tests.FrameworkClient
                 PathAndQuery = context.Request.Url.PathAndQuery;
                 Authorization = context.Request.Headers["Authorization"];
 
-                var bytes = Encoding.UTF8.GetBytes(responseBody);
-                context.Response.StatusCode = statusCode;
+                var bytes = Encoding.UTF8.GetBytes(ResponseBody);
+                context.Response.StatusCode = StatusCode;
                 context.Response.ContentType = "application/json";
                 await context.Response.OutputStream.WriteAsync(bytes);
                 context.Response.Close();

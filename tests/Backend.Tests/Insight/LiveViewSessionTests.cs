@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using Backend.Tests.FrameworkClient;
 using Backend.Tests.RestApi;
 using Backend.Tests.SelfHost;
 using Dratavo.Comm.Protocol;
@@ -17,6 +18,7 @@ using Dratavo.DorriRo.Framework.CommConnections.Common.Tracer;
 using Dratavo.DorriRo.Framework.CommConnections.XdsToXds;
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.MobiControl;
+using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
 using Dratavo.DorriRo.Framework.Security.UserAccessControl;
@@ -45,6 +47,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
     private readonly ConcurrentQueue<string> _calls = new();
     private bool _systemAdmin = true;
     private string _savedDevices = "{\"dispTopic\":[],\"devLst\":[]}";
+    private readonly LocalHttpServer _towers = new(503, string.Empty);
     private IHost _host;
     private WebSocket _socket;
 
@@ -72,9 +75,9 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         container.RegisterInstance(FakeOf.Create<IConfigurationManager>(
             ("get_AppSettings", (_, _) => new NameValueCollection
             {
-                ["GetTowerInfoServiceUrl"] = "http://127.0.0.1/tower",
-                ["GetTowerInfoBulkServiceUrl"] = "http://127.0.0.1/tower/bulk",
-                ["GetTowerInfoByIdServiceUrl"] = "http://127.0.0.1/tower/id",
+                ["GetTowerInfoServiceUrl"] = $"http://127.0.0.1:{_towers.Port}/tower",
+                ["GetTowerInfoBulkServiceUrl"] = $"http://127.0.0.1:{_towers.Port}/tower/bulk",
+                ["GetTowerInfoByIdServiceUrl"] = $"http://127.0.0.1:{_towers.Port}/tower/id",
             })));
         container.RegisterInstance(FakeOf.Create<ILocationClient>());
         container.RegisterInstance(FakeOf.Create<ITokenGenerator>());
@@ -83,7 +86,8 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         container.RegisterInstance(FakeOf.Create<IPositionCoordinator>());
         container.RegisterInstance(FakeOf.Create<ITelemetryPublisher>());
         container.RegisterInstance(FakeOf.Create<IMobiControlLocationClientFactory>());
-        container.RegisterInstance(FakeOf.Create<IMcConnectionsProvider>());
+        container.RegisterInstance(FakeOf.Create<IMcConnectionsProvider>(
+            ("GetLicenseAsync", (_, _) => Task.FromResult(new LicenseDetails { MCRegistrationCode = "reg-1", MCInstallationId = "inst-1" }))));
         container.RegisterInstance(FakeOf.Create<IMobiControlLiveViewClientFactory>());
         container.RegisterInstance<IMemoryCache>(new MemoryCache(new MemoryCacheOptions()));
         container.RegisterInstance(new ClaimsIdentity());
@@ -98,6 +102,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         _socket?.Abort();
         await _host.StopAsync();
         _host.Dispose();
+        _towers.Dispose();
     }
 
     private T Record<T>(string call, T result)
@@ -200,5 +205,18 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 
         var device = Assert.Single(feed.GetProperty("devLst").EnumerateArray());
         Assert.Equal("dev-1", device.GetProperty("dId").GetString());
+    }
+
+    [Fact]
+    public async Task TowerDetails_AreFoundOnceTheTowerServiceAnswersAgain()
+    {
+        await Send("{\"typ\":\"GetTwrDetails\",\"mode\":\"req\",\"twrId\":12}", "GetTwrDetails");
+        _towers.StatusCode = 200;
+        _towers.ResponseBody = "{\"twrId\":12,\"mcc\":302,\"mnc\":720,\"lac\":100,\"radio\":\"LTE\",\"cellId\":4321,\"lat\":43.6,\"lon\":-79.4}";
+
+        var details = await Send("{\"typ\":\"GetTwrDetails\",\"mode\":\"req\",\"twrId\":12}", "GetTwrDetails");
+
+        Assert.Equal("ok", details.GetProperty("status").GetString());
+        Assert.Equal(4321, details.GetProperty("twrInfo").GetProperty("cellId").GetInt64());
     }
 }
