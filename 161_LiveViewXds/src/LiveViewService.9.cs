@@ -207,6 +207,11 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         if (message.Mode == "req")
         {
             var tower = await _maps.GetTowerInfoAsync(message.TowerId);
+            if (tower == null)
+            {
+                message.SendResponse("Tower not found");
+                return;
+            }
 
             message.TowerInfo = new TowerDetails
             {

@@ -22,9 +22,13 @@ internal class GetTowerDetailsProcessor : LiveViewMessageProcessorBase
         // Only "req" mode is answered; any other mode returns without sending a response.
         if(message.Mode == "req")
         {
-            // The service result is used without a null check, so an unknown tower id must not
-            // yield null here.
+            // An unknown tower id yields null, which is answered "Tower not found".
             var towerInfo = await towerInfoService.GetTowerInfoAsync(message.TowerId);
+            if(towerInfo == null)
+            {
+                message.SendResponse("Tower not found");
+                return;
+            }
             message.TowerInfo = new TowerDetails()
             {
                 TowerId = towerInfo.TowerId,

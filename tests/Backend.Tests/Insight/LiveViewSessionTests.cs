@@ -219,4 +219,14 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         Assert.Equal("ok", details.GetProperty("status").GetString());
         Assert.Equal(4321, details.GetProperty("twrInfo").GetProperty("cellId").GetInt64());
     }
+
+    [Fact]
+    public async Task UnknownTower_IsAnsweredTowerNotFound()
+    {
+        _towers.StatusCode = 404;
+
+        var details = await Send("{\"typ\":\"GetTwrDetails\",\"mode\":\"req\",\"twrId\":12}", "GetTwrDetails");
+
+        Assert.Equal("Tower not found", details.GetProperty("status").GetString());
+    }
 }
