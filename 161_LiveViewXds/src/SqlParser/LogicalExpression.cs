@@ -53,7 +53,8 @@ internal class LogicalExpression {
         Value = ParseValue(tokens, index, end, out index);
 
         while (++index < end) {
-            index = NextToken(tokens, index, end);
+            index = NextToken(tokens, index, end, true);
+            if (index >= end) break;
             token = tokens[index];
             if (token.IsToken || token.Character != ')') break;
             CloseBrackets++;
@@ -74,7 +75,7 @@ internal class LogicalExpression {
         return index;
     }
 
-    private static int NextToken(IReadOnlyList<SqlToken> tokens, int start, int end) {
+    private static int NextToken(IReadOnlyList<SqlToken> tokens, int start, int end, bool endAllowed = false) {
         for (var index = start; index < end; index++) {
             var token = tokens[index];
             if (!token.IsToken) return index;
@@ -83,7 +84,7 @@ internal class LogicalExpression {
             if (!SqlExpressionScanner.IsValidExpressionTokenType(tokenType)) Error(token);
             return index;
         }
-        throw new ArgumentException("Unexpected end of input");
+        return endAllowed ? end : throw new ArgumentException("Unexpected end of input");
     }
 
     private static string ParseValue(IReadOnlyList<SqlToken> tokens, int start, int end, out int index) {

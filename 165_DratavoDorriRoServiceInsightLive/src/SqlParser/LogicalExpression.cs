@@ -131,7 +131,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 			// Trailing close brackets after the value are counted until another token appears.
 			while (++start2 < end)
 			{
-				start2 = Parse(tokens, start2, end);
+				start2 = Parse(tokens, start2, end, true);
+				if (start2 >= end)
+				{
+					break;
+				}
 				sqlToken = tokens[start2];
 				if (sqlToken.IsToken || sqlToken.Character != ')')
 				{
@@ -159,9 +163,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 
 		/// <summary>
 		/// Returns the index of the next significant token, skipping the two token kinds in the
-		/// condition; a token outside the scanner's valid set throws. Running past end throws.
+		/// condition; a token outside the scanner's valid set throws. Running past end throws,
+		/// or returns end when endAllowed is set.
 		/// </summary>
-		private static int Parse(IReadOnlyList<SqlToken> tokens, int start, int end)
+		private static int Parse(IReadOnlyList<SqlToken> tokens, int start, int end, bool endAllowed = false)
 		{
 			for (int i = start; i < end; i++)
 			{
@@ -180,7 +185,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 					return i;
 				}
 			}
-			throw new ArgumentException("Unexpected end of input");
+			return endAllowed ? end : throw new ArgumentException("Unexpected end of input");
 		}
 
 		/// <summary>
