@@ -120,7 +120,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             }
             // Only cache misses are sent, so the payload order follows the misses list, not the
             // original request list.
-            var payload = BuildBulkPayload(misses.Select(m => m.Request).ToList());
+            var payload = BuildBulkPayload(misses.Where(m => m.Request != null).Select(m => m.Request).ToList());
             var raw = await QueryBulkAsync(payload);
             var parsed = ParseBulkResponse(raw);
 

@@ -229,4 +229,17 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 
         Assert.Equal("Tower not found", details.GetProperty("status").GetString());
     }
+
+    [Fact]
+    public async Task TowerListWithAnEmptyEntry_KeepsTheOtherTowers()
+    {
+        _towers.StatusCode = 200;
+        _towers.ResponseBody = "[{\"twrId\":12,\"mcc\":302,\"mnc\":720,\"lac\":100,\"radio\":\"LTE\",\"cellId\":4321,\"lat\":43.6,\"lon\":-79.4}]";
+        await Start();
+
+        var feed = await Send("{\"typ\":\"Feed\",\"mode\":\"notify\",\"sId\":42,\"style\":\"0,xdisp,dev\",\"devLst\":[{\"dId\":\"dev-1\",\"tLst\":[{\"tId\":96,\"vLst\":[{\"t\":0,\"v\":[null,{\"mcc\":302,\"mnc\":720,\"lac\":100,\"radio\":\"LTE\",\"cellId\":4321}]}]}]}]}", "Feed", "notify");
+
+        var towers = feed.GetProperty("devLst")[0].GetProperty("tLst")[0].GetProperty("vLst")[0].GetProperty("v").GetString();
+        Assert.Contains("\"twrId\":12", towers);
+    }
 }
