@@ -111,6 +111,18 @@ public class ParticipantServiceTests
     }
 
     [Fact]
+    public async Task AnonymizingTellsTheCallerWhenTheRoomServiceFails()
+    {
+        await Service.GetOrCreateParticipantIdByExternalId("ext-1", "Ann", ParticipantType.User);
+        _rooms.On[nameof(IRoomServiceClient.RemoveParticipantsAsync)] = _ => Task.FromException<bool>(new InvalidOperationException("room service down"));
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _provider.GetRequiredService<IParticipantAnonymizationService>().AnonymizeParticipants("ext-1"));
+
+        Assert.Empty(_db.Anonymized);
+        Assert.Empty(_messaging.Calls);
+    }
+
+    [Fact]
     public async Task AnonymizingUnknownParticipantsChangesNothing()
     {
         await _provider.GetRequiredService<IParticipantAnonymizationService>().AnonymizeParticipants("ext-unknown");

@@ -367,8 +367,8 @@ public class MellerexParticipantService : IParticipantService, IParticipantAnony
 
                 // Participants are removed from their rooms before their rows are anonymized. The
                 // ParticipantsRemovedEvent is published only after both steps succeed. If either
-                // step throws, the catch below logs the error and nothing is published. The caller
-                // never sees the failure.
+                // step throws, the catch below logs the error, nothing is published and the caller
+                // gets the exception.
                 await _roomServiceClient.RemoveParticipantsAsync(participantIds);
 
                 await _participantProvider.AnonymizeAsync(participantIds, CancellationToken.None);
@@ -384,6 +384,7 @@ public class MellerexParticipantService : IParticipantService, IParticipantAnony
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error while Anonymizing Users {ExternalIds}", externalIds);
+            throw;
         }
     }
 

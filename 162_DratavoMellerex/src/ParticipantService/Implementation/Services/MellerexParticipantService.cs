@@ -222,6 +222,7 @@ namespace Dratavo.Mellerex.ParticipantService.Implementation.Services
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error while Anonymizing Users {ExternalIds}", externalIds);
+                throw;
             }
         }
 
