@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
@@ -25,7 +26,7 @@ namespace Dratavo.MobiControl.Contracts.PublicApi.Annotations
 
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            if (value != null && !(value is IEnumerable<object>))
+            if (value != null && !(value is IEnumerable))
             {
                 return new ValidationResult("CollectionValidationAttribute can only be applied to IEnumerable");
             }
@@ -35,7 +36,7 @@ namespace Dratavo.MobiControl.Contracts.PublicApi.Annotations
                 return ValidationResult.Success;
             }
 
-            var results = ((IEnumerable<object>)value).Select((v, idx) => new Tuple<object, ValidationResult, int>(v, InnerValidator.GetValidationResult(v, validationContext), idx)).Where(vr => vr.Item2 != ValidationResult.Success).Select(vr => $"Error: {vr.Item2.ErrorMessage}, Index: ${vr.Item3}").ToArray();
+            var results = ((IEnumerable)value).Cast<object>().Select((v, idx) => new Tuple<object, ValidationResult, int>(v, InnerValidator.GetValidationResult(v, validationContext), idx)).Where(vr => vr.Item2 != ValidationResult.Success).Select(vr => $"Error: {vr.Item2.ErrorMessage}, Index: {vr.Item3}").ToArray();
 
             if (!results.Any())
             {
