@@ -11,26 +11,31 @@ namespace Dratavo.MobiControl.Contracts.PublicApi.Device
         /// <summary>
         /// The x86 architecture
         /// </summary>
+        [EnumMember]
         ArchitectureX86 = 0,
 
         /// <summary>
         /// The ARM architecture
         /// </summary>
+        [EnumMember]
         ArchitectureArm = 5,
 
         /// <summary>
         /// The Itanium architecture
         /// </summary>
+        [EnumMember]
         ArchitectureIA64 = 6,
 
         /// <summary>
         /// The x64 architecture
         /// </summary>
+        [EnumMember]
         ArchitectureX64 = 9,
 
         /// <summary>
         /// An unknown architecture
         /// </summary>
+        [EnumMember]
         ArchitectureUnknown = 0xFFFF,
     }
 }
