@@ -1,5 +1,6 @@
 namespace Dratavo.MobiControl.Contracts.PublicApi.DeviceActions
 {
+    using System.ComponentModel.DataAnnotations;
     using Enums.DeviceActions;
 
     public class LockAction : ActionBase
@@ -24,6 +25,7 @@ namespace Dratavo.MobiControl.Contracts.PublicApi.DeviceActions
         ///     Pin (Passcode) the handheld device will be given after the lock
         /// </summary>
         private const string PinValidCharacterPattern = "^[0-9]{6,6}$";
+        [RegularExpression(PinValidCharacterPattern)]
         public string Pin { get; set; }
     }
 }

@@ -58,6 +58,7 @@ namespace Dratavo.MobiControl.Contracts.PublicApi.DeviceActions
         public bool RevokeCertificates { get; set; }
 
         private const string PinValidCharacterPattern = "^[0-9]{6,6}$";
+        [RegularExpression(PinValidCharacterPattern)]
         public string Pin { get; set; }
 
         public RemoteWipeType RemoteWipeType { get; set; }
