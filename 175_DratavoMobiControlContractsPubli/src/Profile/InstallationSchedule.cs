@@ -1,7 +1,7 @@
 /*
  * Holds the date and weekly time windows for installing a package. The constructor stamps the
- * current UTC time as the default date, and the three flags say how DateTime and the TimeWindow
- * entries are to be read and applied.
+ * current local time as the default date, as IsUtc is false by default, and the three flags say
+ * how DateTime and the TimeWindow entries are to be read and applied.
  */
 using Dratavo.MobiControl.Contracts.PublicApi.Package;
 using System;
@@ -20,7 +20,7 @@ namespace Dratavo.MobiControl.Contracts.PublicApi.Profile
         {
             // This runs before a deserializer sets the properties it finds, so a payload that
             // omits DateTime keeps this creation time, while an explicit null clears it.
-            DateTime = System.DateTime.UtcNow;
+            DateTime = System.DateTime.Now;
         }
 
         /// <summary>
