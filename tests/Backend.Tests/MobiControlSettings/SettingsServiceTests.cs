@@ -43,6 +43,15 @@ public class SettingsServiceTests
     }
 
     [Fact]
+    public void A_setting_saved_without_a_value_reads_as_the_default_value()
+    {
+        _service.SaveSetting<string>("Empty", "Name", null);
+
+        Assert.Equal("none", _service.GetSetting("Empty", "Name", CachingOptions.DoNotCache, defaultValue: "none"));
+        Assert.Null(_service.GetAllSettings()["Empty.Name"]);
+    }
+
+    [Fact]
     public void An_obfuscated_setting_is_stored_encrypted_with_the_newest_key()
     {
         _database.DataKeys.Add((1, RandomNumberGenerator.GetBytes(32), DataKey.AesAlgorithmId));

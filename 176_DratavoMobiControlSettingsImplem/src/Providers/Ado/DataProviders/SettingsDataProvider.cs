@@ -121,11 +121,11 @@ namespace Dratavo.MobiControl.Settings.Implementation.Providers.Ado.DataProvider
 
         private static SettingsData ParseEntity(IDataReader reader, OrdinalColumnMapping mapping)
         {
-            // A direct cast fails on DBNull, so a NULL Data column would throw.
+            // A direct cast fails on DBNull, so a NULL Data column is read as null.
             return new SettingsData
             {
                 Name = (string)reader.GetValue(mapping.Name),
-                Data = (string)reader.GetValue(mapping.Data),
+                Data = reader.IsDBNull(mapping.Data) ? null : (string)reader.GetValue(mapping.Data),
             };
         }
 
