@@ -108,7 +108,7 @@ namespace Dratavo.MobiControl.Settings.Implementation
                 // Unlike GetAllSettings, a non-positive duration is not skipped here, so the entry
                 // expires at once or is already expired.
                 var cacheItemPolicy = new CacheItemPolicy { AbsoluteExpiration = DateTimeOffset.UtcNow.AddSeconds(GetCachingDuration()) };
-                SettingsCache.Add(key, settingValue, cacheItemPolicy);
+                SettingsCache.Set(key, settingValue, cacheItemPolicy);
             }
 
             return settingValue;

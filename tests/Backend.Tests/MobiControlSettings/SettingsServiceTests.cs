@@ -79,6 +79,17 @@ public class SettingsServiceTests
     }
 
     [Fact]
+    public void A_refreshing_read_replaces_the_cached_value()
+    {
+        _service.SaveSetting("Refreshed", "Value", "old");
+        _service.GetSetting<string>("Refreshed", "Value", CachingOptions.Cache);
+        _database.Settings["Refreshed.Value"] = "new";
+
+        Assert.Equal("new", _service.GetSetting<string>("Refreshed", "Value", CachingOptions.AllowCaching));
+        Assert.Equal("new", _service.GetSetting<string>("Refreshed", "Value", CachingOptions.Cache));
+    }
+
+    [Fact]
     public void All_settings_are_listed_by_name()
     {
         _service.SaveSetting("All", "A", "1");
