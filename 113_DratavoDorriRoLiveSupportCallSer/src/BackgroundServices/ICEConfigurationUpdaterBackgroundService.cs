@@ -95,9 +95,6 @@ public class ICEConfigurationUpdaterBackgroundService : BackgroundService
                     {
                         // We want to continue in case of an exception here.
                         _logger.LogError(ex, "The retry attempt to update Coturn failed with exception");
-                        // This wait adds to the one at the top of the loop, so after an exception
-                        // the next try comes about two intervals later.
-                        await Task.Delay((int)updateIntervalTimeSpan.TotalMilliseconds, cancellationToken);
                     }
                 }
 

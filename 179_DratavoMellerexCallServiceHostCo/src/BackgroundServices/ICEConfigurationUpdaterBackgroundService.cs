@@ -61,7 +61,6 @@ public class ICEConfigurationUpdaterBackgroundService : BackgroundService
                     catch (Exception ex)
                     {
                         _logger.LogError($"The retry attempt to update Coturn failed with exception: {ex}");
-                        await Task.Delay((int)updateIntervalTimeSpan.TotalMilliseconds, cancellationToken);
                     }
                 }
 
