@@ -41,11 +41,18 @@ public class DevicePositionCache : IDevicePositionCache
     public CoreDevice? GetLastKnownVisiblePosition(string macAddress)
     {
         _logger.LogTrace("Fetching last known position of coreDevice {MacAddress}", macAddress);
+        // An address that cannot be normalised gives the empty string, which every key ends with.
+        var normalisedMacAddress = MacAddressValidator.GetValidOrDefault(macAddress);
+        if (normalisedMacAddress == string.Empty)
+        {
+            return null;
+        }
+
         // Matches by key suffix on the normalised address; MaxBy on the comparer picks the latest
         // position and ranks devices with no visible position lowest.
         return _cache
             .Where(cacheItem => cacheItem.Key.EndsWith(
-                MacAddressValidator.GetValidOrDefault(macAddress),
+                normalisedMacAddress,
                 StringComparison.InvariantCulture))
             .Select(cacheItem =>
                 RestoreDeviceInfo(cacheItem.Value, p => p.IsVisible))

@@ -120,4 +120,14 @@ public class PositionProcessingTests
         Assert.True(exit.IsGenerated);
         Assert.Equal(new[] { "aabbcc000011", "aabbcc000012" }, cache.GetVisibleDevices(true).Select(d => d.MacAddress).OrderBy(m => m));
     }
+
+    [Fact]
+    public void LastKnownVisiblePosition_OfAnAddressThatIsNoMac_IsNoDevice()
+    {
+        var cache = new DevicePositionCache(NullLogger<DevicePositionCache>.Instance);
+        cache.AddDevicePosition(new CoreDevice(new TimedPoint2DF(new Point2DF(0.1f, 0.1f), DateTimeOffset.UtcNow), Guid.NewGuid(), "aabbcc000020", true));
+
+        Assert.Equal("aabbcc000020", cache.GetLastKnownVisiblePosition("aa-bb-cc-00-00-20")?.MacAddress);
+        Assert.Null(cache.GetLastKnownVisiblePosition("no-mac"));
+    }
 }
