@@ -68,9 +68,9 @@ public class DataProviderAuthorizationFilter : IAsyncAuthorizationFilter
         // A cached failure comes back with an empty Credentials dictionary rather than null.
         var credentials = await GetCredential(login);
 
-        // The count check must come first, because BasicCredential throws when the Basic_Auth
-        // entry is missing.
-        if (credentials.Credentials.Count == 0 || !credentials.BasicCredential.IsValid(ProviderCredentialType, login, password))
+        // The Basic_Auth check must come first, because BasicCredential throws when that entry is
+        // missing.
+        if (!credentials.Credentials.ContainsKey(CredentialType.Basic_Auth) || !credentials.BasicCredential.IsValid(ProviderCredentialType, login, password))
         {
             context.Result = new UnauthorizedResult();
             _logger.LogDebug("Event is unauthorized. Event provider is not authorized.");
