@@ -57,7 +57,7 @@ public record Device : CoreDevice
             original.Position.GeoCoordinate,
             original.Position.IsCoordinateSystemLeftOriented);
 
-        // DataProviderType is not copied here and stays at its default value.
+        DataProviderType = original.DataProviderType;
         InternalFloorId = original.InternalFloorId;
         McDeviceId = original.McDeviceId;
         IsConnected = original.IsConnected;
