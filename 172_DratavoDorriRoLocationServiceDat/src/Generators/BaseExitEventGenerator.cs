@@ -230,7 +230,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Genera
             Logger.LogTrace("Device {@coreDevice} is removed from position cache", coreDevice);
 
             var now = TimeProvider.GetUtcNow();
-            // The exit event carries a visible device with no coordinates, stamped with the same
+            // The exit event carries a non-visible device with no coordinates, stamped with the same
             // instant used for the event time, while the untouched copy of the cached device is
             // passed alongside it.
             var device = new Device(coreDevice)
@@ -238,7 +238,7 @@ namespace Dratavo.DorriRo.LocationService.DataAdapters.PositionProcessing.Genera
                 Position = new DevicePosition
                 {
                     TimedPosition = new TimedPoint2DF(Point2DF.None, now),
-                    IsVisible = true,
+                    IsVisible = false,
                 },
                 DataProviderType = coreDevice.DataProviderType
             };
