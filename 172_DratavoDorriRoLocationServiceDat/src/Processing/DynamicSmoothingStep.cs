@@ -93,14 +93,12 @@ internal sealed class DynamicSmoothingStep : IPipelineStep<DeviceProcessingConte
         // update the previous position with the new timestamp
         // to establish a start of the next area
         _logger.LogTrace("Device {MacAddress} measurement will be smoothed", context.Device.MacAddress);
-        // The cached point keeps its place but takes the new timestamp, so the next comparison
-        // measures from the same anchor.
-        devicePreviousPosition.TimedPosition = new(devicePreviousPosition.TimedPosition.Point, positionCurrent.At);
-
+        // The cached point keeps its place but takes the new timestamp in a copy, so the cached
+        // position stays the previous one until the cache step stores the copy as the next anchor.
         // update the current position
-        context.Device.Position = devicePreviousPosition;
+        context.Device.Position = devicePreviousPosition with { TimedPosition = new(devicePreviousPosition.TimedPosition.Point, positionCurrent.At) };
 
-        // False here means the smoothed position is not stored as a new entry.
-        return Task.FromResult(false);
+        // True here lets the smoothed position continue down the chain.
+        return Task.FromResult(true);
     }
 }

@@ -25,11 +25,9 @@ namespace Backend.Tests.LocationServer;
 
 public class PositionProcessingTests
 {
-    /// <summary>The filtering pipeline as AddPositionProcessing registers it, over faked repositories.</summary>
-    private static (IEventHandler<DeviceArrivedEvent> Handler, List<DeviceFilteredEvent> Routed) FilterPipeline(FilterSettingsModel settings, McDeviceInfo managed = null)
+    /// <summary>Position processing as AddPositionProcessing registers it; the repositories are faked by the caller.</summary>
+    private static IServiceCollection PositionProcessing()
     {
-        var routed = new List<DeviceFilteredEvent>();
-        var router = FakeOf.Create<IEventRouter<DeviceFilteredEvent>>(("Route", (_, a) => { routed.Add((DeviceFilteredEvent)a[0]); return Task.CompletedTask; }));
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["EventProcessingSettings:DeviceArrivedEvent:FilteringPipelineCachingConfig:CacheExpirationRandomOffsetSeconds"] = "1",
@@ -39,6 +37,15 @@ public class PositionProcessingTests
         services.AddPositionProcessing(config, new List<Action<IServiceProvider>>());
         services.AddInMemoryCache();
         services.AddSingleton(FakeOf.Create<Microsoft.Extensions.Hosting.IHostApplicationLifetime>());
+        return services;
+    }
+
+    /// <summary>The filtering pipeline as AddPositionProcessing registers it, over faked repositories.</summary>
+    private static (IEventHandler<DeviceArrivedEvent> Handler, List<DeviceFilteredEvent> Routed) FilterPipeline(FilterSettingsModel settings, McDeviceInfo managed = null)
+    {
+        var routed = new List<DeviceFilteredEvent>();
+        var router = FakeOf.Create<IEventRouter<DeviceFilteredEvent>>(("Route", (_, a) => { routed.Add((DeviceFilteredEvent)a[0]); return Task.CompletedTask; }));
+        var services = PositionProcessing();
         services.AddSingleton(FakeOf.Create<IFilterSettingsRepository>(
             ("GetFilterSettingsFromCache", (_, _) => Task.FromResult(settings)),
             ("GetAllowedOsIdsFromCache", (_, _) => Task.FromResult<IList<int>>(new List<int> { 3 }))));
@@ -129,5 +136,28 @@ public class PositionProcessingTests
 
         Assert.Equal("aabbcc000020", cache.GetLastKnownVisiblePosition("aa-bb-cc-00-00-20")?.MacAddress);
         Assert.Null(cache.GetLastKnownVisiblePosition("no-mac"));
+    }
+
+    [Fact]
+    public async Task Processing_PublishesAPositionSmoothedOntoTheCachedOne_WithTheCachedOneAsPrevious()
+    {
+        var floor = Guid.NewGuid();
+        var published = new List<DeviceProcessedEvent>();
+        var services = PositionProcessing();
+        services.AddSingleton(FakeOf.Create<ILocationRepository>(("Get", (_, _) => Task.FromResult(new Floor { Id = floor }))));
+        services.AddSingleton(FakeOf.Create<IEventPublisher<DeviceProcessedEvent>>(("Publish", (_, a) => { published.Add((DeviceProcessedEvent)a[0]); return Task.CompletedTask; })));
+        var handler = services.BuildServiceProvider().GetRequiredService<IEventHandler<DeviceFilteredEvent>>();
+        var at = DateTimeOffset.UtcNow;
+
+        // The second position lies within the default smoothing radius of the first.
+        foreach (var (x, seconds) in new[] { (0.5f, 0), (0.6f, 1) })
+        {
+            var device = new Device("aabbcc000030", new TimedPoint2DF(new Point2DF(x, x), at.AddSeconds(seconds)), new GpsCoordinate(43.6, -79.6)) { InternalFloorId = floor };
+            await handler.Handle(new DeviceFilteredEvent(device, DateTime.UtcNow, DeviceTransitionType.Unchanged), CancellationToken.None);
+        }
+
+        Assert.Equal(2, published.Count);
+        Assert.Equal(new TimedPoint2DF(new Point2DF(0.5f, 0.5f), at.AddSeconds(1)), published[1].Device.Position.TimedPosition);
+        Assert.Equal(new TimedPoint2DF(new Point2DF(0.5f, 0.5f), at), published[1].PreviousPosition?.Position.TimedPosition);
     }
 }
