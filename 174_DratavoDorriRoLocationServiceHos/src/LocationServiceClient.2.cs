@@ -34,7 +34,7 @@ internal class LocationServiceClient(
         where TService : class
     {
         await _startFlag.Task;
-        var serverId = _serverIds.SingleOrDefault();
+        var serverId = _serverIds.FirstOrDefault();
         if (IsCurrentLocationServer(serverId))
         {
             return (TService?)_serviceProvider.GetService(typeof(TService));
