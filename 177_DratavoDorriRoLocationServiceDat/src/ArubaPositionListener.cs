@@ -17,7 +17,7 @@ internal class ArubaPositionListener : BackgroundService, IEventHandler<DataProv
     private readonly IArubaConnectionFactory _connectionFactory;
     private readonly ILogger<ArubaPositionListener> _logger;
     /// <summary>
-    /// Guarded by _syncRoot in every path except the initial assignment in ExecuteAsync, because
+    /// Guarded by _syncRoot in every path, because
     /// Handle and CheckConnection run on other threads.
     /// </summary>
     internal List<IArubaConnection> Connections = new();
@@ -45,10 +45,14 @@ internal class ArubaPositionListener : BackgroundService, IEventHandler<DataProv
         _logger.LogInformation("Starting Aruba position listener.");
         var providers = await _dataProviderRepository.GetByProviderType(DataProviderType.Aruba, stoppingToken);
         // Providers whose connection reports no host are dropped, so they never get a stream.
-        Connections = providers
-            .Select(_connectionFactory.Open)
-            .Where(c => !string.IsNullOrEmpty(c.Host))
-            .ToList();
+        lock (_syncRoot)
+        {
+            Connections.AddRange(providers
+                .Where(p => Connections.All(c => c.DataProvider.Id != p.Id))
+                .Select(_connectionFactory.Open)
+                .Where(c => !string.IsNullOrEmpty(c.Host))
+                .ToList());
+        }
         ResetConnectionTasks(stoppingToken);
 
         // Cancels the signal on shutdown; without this, WhenAny could keep waiting on streams that
@@ -114,9 +118,8 @@ internal class ArubaPositionListener : BackgroundService, IEventHandler<DataProv
         // passed on, but any result wakes the loop and resets all tasks.
         if (changedConnection != null)
         {
-            // SetResult throws if the signal was already completed and not yet replaced by the
-            // loop.
-            _signallingSource.SetResult(changedConnection);
+            // An already completed signal, not yet replaced by the loop, is left as is.
+            _signallingSource.TrySetResult(changedConnection);
         }
     }
 
