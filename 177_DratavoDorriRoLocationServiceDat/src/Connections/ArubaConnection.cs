@@ -111,11 +111,11 @@ internal sealed class ArubaConnection : IArubaConnection
         return _isConnected ? Status.Connected : Status.Disconnected;
     }
 
-    private Task CloseInternal(CancellationToken stoppingToken)
+    private async Task CloseInternal(CancellationToken stoppingToken)
     {
-        // The output close is started without being awaited. The state check below then decides
+        // The output close is awaited first. The state check below then decides
         // whether a full close handshake is still needed.
-        _client.CloseOutputAsync(
+        await _client.CloseOutputAsync(
             WebSocketCloseStatus.NormalClosure,
             "ClosingConnection",
             stoppingToken);
@@ -129,13 +129,11 @@ internal sealed class ArubaConnection : IArubaConnection
         if ((_client.State == WebSocketState.Open || _client.State == WebSocketState.CloseReceived)
             && !stoppingToken.IsCancellationRequested)
         {
-            return _client.CloseAsync(
+            await _client.CloseAsync(
                 WebSocketCloseStatus.NormalClosure,
                 "ClosingConnection",
                 stoppingToken);
         }
-
-        return Task.CompletedTask;
     }
 
     private async Task<IArubaConnection> ReceiveInternal(CancellationToken stoppingToken)
