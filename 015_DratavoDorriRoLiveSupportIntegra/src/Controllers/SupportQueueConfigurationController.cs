@@ -140,8 +140,8 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Controllers
                     });
                 }
 
-                // The queue is already saved here, so a permission failure is only logged and the
-                // response still returns the queue id.
+                // The queue is already saved here; a permission failure is logged and rethrown, so
+                // the caller does not take the permissions as saved.
                 try
                 {
                     await roleService.UpdateResourcesRolePermissions(queue.Id, ResourceType.SupportQueue, updates);
@@ -149,6 +149,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Controllers
                 catch (Exception e)
                 {
                     logger.LogError(e, "Failed to update permissions for queue ID = {Id}", queue.Id);
+                    throw;
                 }
             }
 

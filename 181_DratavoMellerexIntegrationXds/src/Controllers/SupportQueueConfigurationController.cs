@@ -160,6 +160,7 @@ namespace Dratavo.Mellerex.Integration.Xds.Controllers
                 catch (Exception ex)
                 {
                     this.logger.LogError(ex, "Failed to update permissions for queue ID = {Id}", queue.Id);
+                    throw;
                 }
             }
 

@@ -242,6 +242,21 @@ public class IntegrationXdsControllerTests
     }
 
     [Fact]
+    public async Task SupportQueueSaveWhosePermissionsFailIsNotAnsweredAsSaved()
+    {
+        queues.On[nameof(ISupportQueueService.AddOrUpdateSupportQueue)] = a => Task.FromResult(((SupportQueue)a[0], (IEnumerable<string>)null));
+        roles.On[nameof(IXSightRoleService.UpdateResourcesRolePermissions)] = _ => Task.FromException(new InvalidOperationException("no database"));
+
+        var failure = await Assert.ThrowsAsync<InvalidOperationException>(() => Send(c => c.PutAsJsonAsync("supportqueue", new
+        {
+            queue = new SupportQueue { Id = 4, DisplayName = "Desk" },
+            permissions = new[] { new { roleId = 9, isAllowed = true } },
+        })));
+
+        Assert.Equal("no database", failure.Message);
+    }
+
+    [Fact]
     public async Task DeletingAnEnabledSupportQueueDisablesItAndClosesItsNewRequestsFirst()
     {
         queues.On[nameof(ISupportQueueService.GetSupportQueue)] = _ => Task.FromResult(new SupportQueue { Id = 4, Enabled = true });
