@@ -66,7 +66,8 @@ namespace Dratavo.Mellerex.Integration.Xds.Middlewares
                 if (!context.User.Identity!.IsAuthenticated)
                 {
                     UriBuilder url = new(context.Request.Scheme, context.Request.Host.Value);
-                    url.Path = $"{"/sotixsight"}{"/chat"}{context.Request.Path.Value}{context.Request.QueryString}";
+                    url.Path = $"{"/sotixsight"}{"/chat"}{context.Request.Path.Value}";
+                    url.Query = context.Request.QueryString.Value;
                     var loginRedirectUrl = loginService.GetXbrLoginRedirect(context, url.ToString());
                     context.Response.Redirect(loginRedirectUrl);
                 }
