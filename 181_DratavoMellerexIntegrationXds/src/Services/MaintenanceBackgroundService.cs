@@ -39,7 +39,14 @@ namespace Dratavo.Mellerex.Integration.Xds.Services
                         break;
                     }
 
-                    await _maintenanceService.RunMaintenance(configuration, stoppingToken);
+                    try
+                    {
+                        await _maintenanceService.RunMaintenance(configuration, stoppingToken);
+                    }
+                    catch (Exception ex) when (ex is not OperationCanceledException || !stoppingToken.IsCancellationRequested)
+                    {
+                        _logger.LogError(ex, "Error on running maintenance");
+                    }
                 }
                 while(!stoppingToken.IsCancellationRequested);
             }
