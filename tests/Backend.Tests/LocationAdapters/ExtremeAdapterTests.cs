@@ -70,6 +70,26 @@ public class ExtremeAdapterTests
     }
 
     [Fact]
+    public async Task A_wlan_without_an_ssid_is_skipped_and_the_access_point_keeps_its_other_wlans()
+    {
+        using var vendor = new VendorHttpServer(new PagedRoutes
+        {
+            ["/login"] = Login,
+            ["/locations/tree/devices"] = """{"page":1,"total_pages":1,"data":[{"device_name":"AP-1","mac_address":"AA:BB:CC:00:00:01","location_id":4,"x":3.5,"y":7}]}""",
+            ["/devices"] = """{"page":1,"total_pages":1,"data":[{"id":77,"mac_address":"aa:bb:cc:00:00:01","product_type":"AP_4000"}]}""",
+            ["/devices/radio-information"] = """
+                {"page":1,"total_pages":1,"data":[{"device_id":77,"radios":[{"name":"wifi0","wlans":[{"bssid":"aa:bb:cc:00:00:11"},{"ssid":"Corp","bssid":"aa:bb:cc:00:00:10"}]}]}]}
+                """,
+        });
+        var (container, provider) = Start(vendor);
+        var adapter = container.GetServices<ILocationDataAdapterInternal>().Single(a => a.DataProviderType == DataProviderType.Extreme);
+
+        var accessPoints = await adapter.GetAccessPoints(provider, new FloorReference { IncomingId = "North|Ground", OutgoingId = "4" }, Guid.Empty, CancellationToken.None);
+
+        Assert.Equal("Corp", Assert.Single(Assert.Single(accessPoints).BssIds).SsId);
+    }
+
+    [Fact]
     public async Task Lists_the_active_clients_of_a_floor()
     {
         using var vendor = new VendorHttpServer(new PagedRoutes

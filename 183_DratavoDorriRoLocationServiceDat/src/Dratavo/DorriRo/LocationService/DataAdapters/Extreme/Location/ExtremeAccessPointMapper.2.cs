@@ -74,10 +74,11 @@ internal static class ExtremeAccessPointMapper
 
             foreach (var wlan in wlansElement.EnumerateArray())
             {
-                // GetProperty throws if a WLAN object lacks "ssid" or "bssid"; only explicit JSON
-                // nulls are filtered below.
-                var ssid = wlan.GetProperty("ssid").GetString();
-                var bssId = wlan.GetProperty("bssid").GetString();
+                // WLAN objects lacking a string "ssid" or "bssid" are skipped below.
+                var ssid = wlan.TryGetProperty("ssid", out var ssidElement)
+                    && ssidElement.ValueKind == JsonValueKind.String ? ssidElement.GetString() : null;
+                var bssId = wlan.TryGetProperty("bssid", out var bssIdElement)
+                    && bssIdElement.ValueKind == JsonValueKind.String ? bssIdElement.GetString() : null;
                 if (ssid is not null && bssId is not null)
                 {
                     allBssIds.Add(BssIdInfo.CreateDataProviderBssId(bssId, ssid));
