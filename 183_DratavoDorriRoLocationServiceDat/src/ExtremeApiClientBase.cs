@@ -101,9 +101,16 @@ public class ExtremeApiClientBase
     {
         if (response.IsSuccessStatusCode) return null;
         var jsonContent = await response.Content.ReadAsStringAsync(cancellationToken);
-        // A non-JSON error body makes Deserialize throw JsonException rather than a business
-        // exception.
-        var errorResponse = JsonSerializer.Deserialize<XiqError>(jsonContent, JsonSerializerSettings);
-        return errorResponse;
+        // A non-JSON error body is reported as a business exception carrying the HTTP status.
+        try
+        {
+            var errorResponse = JsonSerializer.Deserialize<XiqError>(jsonContent, JsonSerializerSettings);
+            return errorResponse;
+        }
+        catch (JsonException ex)
+        {
+            _logger.LogWarning("Extreme API error response. Body: {Body}", jsonContent);
+            throw ExtremeBusinessLogicException.UnknownExtremeException($"Extreme API returned status {(int)response.StatusCode} ({response.ReasonPhrase})", ex);
+        }
     }
 }
