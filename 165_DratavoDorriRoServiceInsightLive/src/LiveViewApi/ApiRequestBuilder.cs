@@ -53,8 +53,10 @@ internal sealed class ApiRequestBuilder : IApiRequestBuilder
             };
         }
 
-        var topics = await BuildTopicIdsModelAsync(parsedQuery.Select!).ConfigureAwait(false);
-        if (topics.Count == 0)
+        var topics = parsedQuery.Select == null
+            ? new List<SqlParsingConfiguration.TopicEntity>()
+            : await BuildTopicIdsModelAsync(parsedQuery.Select).ConfigureAwait(false);
+        if (topics.Count == 0 && parsedQuery.Kind != ParsedQueryKind.CountDevices)
         {
             throw new ArgumentException("Invalid query - the topics (SELECT) are not specified");
         }
@@ -87,7 +89,7 @@ internal sealed class ApiRequestBuilder : IApiRequestBuilder
 
         return new LiveViewParsedRequest
         {
-            Kind = ParsedQueryKind.DeviceTopics,
+            Kind = parsedQuery.Kind == ParsedQueryKind.CountDevices ? ParsedQueryKind.CountDevices : ParsedQueryKind.DeviceTopics,
             Topics = topics,
             Filters = parsedQuery.Filters?.ToList() ?? [],
             DeviceIds = parsedQuery.DeviceIds?.ToList() ?? [],

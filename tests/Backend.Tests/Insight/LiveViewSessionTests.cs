@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Net;
+using System.Net.Http.Json;
 using System.Net.WebSockets;
 using System.Security.Claims;
 using System.Text;
@@ -62,6 +64,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
             ("GetSavedSessionList", (_, _) => Task.FromResult("{\"savLst\":[{\"savId\":7,\"sName\":\"Morning\"}]}")),
             ("GetSavedSession", (_, _) => Task.FromResult(("{\"vId\":5,\"vName\":\"Map\"}", "{}", "{}"))),
             ("GetSavedSessionDeviceBulkData", (_, _) => Task.FromResult(_savedDevices)),
+            ("CountDevices", (_, _) => Task.FromResult(3)),
             ("GetDeviceDetails", (_, _) => Task.FromResult("{}")),
             ("RenameView", (_, a) => Record($"RenameView {a[0]} {a[1]} {a[2]}", Task.CompletedTask)),
             ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask))));
@@ -241,5 +244,14 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 
         var towers = feed.GetProperty("devLst")[0].GetProperty("tLst")[0].GetProperty("vLst")[0].GetProperty("v").GetString();
         Assert.Contains("\"twrId\":12", towers);
+    }
+
+    [Fact]
+    public async Task CountQuery_IsAnsweredWithTheDeviceCount()
+    {
+        var response = await _host.GetTestClient().PostAsJsonAsync("/liveview", new { query = "SELECT COUNT(*) FROM deviceId = 'dev-1' WHERE relTime = '(-60, 0)'" });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("\"result\":3", await response.Content.ReadAsStringAsync());
     }
 }
