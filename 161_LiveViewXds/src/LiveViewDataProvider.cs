@@ -160,7 +160,7 @@ namespace LiveView.Xds
                 command.CommandType = CommandType.StoredProcedure;
                 command.CommandText = "lv_CloseHostSession";
                 command.Parameters.Add(new SqlParameter("@hostId", hostId) { SqlDbType = SqlDbType.UniqueIdentifier });
-                await command.ExecuteReaderAsync();
+                await command.ExecuteNonQueryAsync();
             });
         }
 
@@ -253,7 +253,7 @@ namespace LiveView.Xds
                 command.Parameters.Add(legendOutput);
                 var devInfoOutput = new SqlParameter("@devInfo", SqlDbType.NVarChar) { Direction = ParameterDirection.Output, Size = -1 };
                 command.Parameters.Add(devInfoOutput);
-                await command.ExecuteReaderAsync();
+                await command.ExecuteNonQueryAsync();
                 legendInfo = legendOutput.Value as string;
                 sessionId = (int)sessionIdOutput.Value;
                 viewConfig = viewOutput.Value as string;
@@ -286,7 +286,7 @@ namespace LiveView.Xds
                 var XDSLstParam = new SqlParameter("@XDSLst", SqlDbType.NVarChar) { Direction = ParameterDirection.Output, Size = -1 };
                 command.Parameters.Add(XDSLstParam);
 
-                await command.ExecuteReaderAsync();
+                await command.ExecuteNonQueryAsync();
                 if (fSumIdxParam.Value != DBNull.Value)
                 {
                     fSumIdxOutput = (int)fSumIdxParam.Value;

@@ -47,7 +47,7 @@ public sealed partial class LiveViewDataProvider : ILiveViewDataProvider
             {
                 SqlDbType = SqlDbType.UniqueIdentifier
             });
-            await command.ExecuteReaderAsync();
+            await command.ExecuteNonQueryAsync();
         }
     }
 
@@ -116,7 +116,7 @@ public sealed partial class LiveViewDataProvider : ILiveViewDataProvider
                 SqlDbType = SqlDbType.NVarChar,
                 Size = 80
             });
-            SqlDataReader reader = await command.ExecuteReaderAsync();
+            using SqlDataReader reader = await command.ExecuteReaderAsync();
             await reader.ReadAsync();
             // ToString turns a DBNull column into an empty string, unlike the "as string" reads
             // elsewhere, which yield null.
@@ -260,7 +260,7 @@ public sealed partial class LiveViewDataProvider : ILiveViewDataProvider
                 Size = -1
             };
             command.Parameters.Add(devInfoParameter);
-            await command.ExecuteReaderAsync();
+            await command.ExecuteNonQueryAsync();
             legendInfo = legendParameter.Value as string;
             // The procedure must always assign the id. A DBNull here makes the unboxing cast
             // throw, while the string outputs beside it just become null.
@@ -316,7 +316,7 @@ public sealed partial class LiveViewDataProvider : ILiveViewDataProvider
                 Size = -1
             };
             command.Parameters.Add(xdsLstParameter);
-            await command.ExecuteReaderAsync();
+            await command.ExecuteNonQueryAsync();
             // The procedure may leave @fSumIdx as NULL. Unboxing DBNull would throw, so in that
             // case fSumIdxOutput keeps its previous value, which is 0 when the context is new.
             if (fSumIdxParameter.Value != DBNull.Value)
