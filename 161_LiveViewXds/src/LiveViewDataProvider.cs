@@ -317,6 +317,7 @@ namespace LiveView.Xds
                 using (var reader = await command.ExecuteReaderAsync())
                 {
                     await reader.ReadAsync();
+                    reader.Close();
                     sessionId = (int)sessionIdOutput.Value;
                     if (string.IsNullOrEmpty(offlineDevicesOutput.Value as string))
                     {

@@ -46,6 +46,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 using (Microsoft.Data.SqlClient.SqlDataReader reader = await command.ExecuteReaderAsync())
                 {
                     await reader.ReadAsync();
+                    reader.Close();
                     // This cast throws if @sessionId comes back NULL, for the same reason as any
                     // unboxing of DBNull to int.
                     sessionId = ((int)(sessionIdParam1.Value));
