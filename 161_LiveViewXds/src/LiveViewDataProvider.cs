@@ -649,8 +649,10 @@ namespace LiveView.Xds
                 command.Parameters.Add(new SqlParameter("@profileTypeId", typeId) { SqlDbType = SqlDbType.TinyInt });
                 using (var reader = await command.ExecuteReaderAsync())
                 {
-                    await reader.ReadAsync();
-                    bundles = reader[0] as string;
+                    if (await reader.ReadAsync())
+                    {
+                        bundles = reader[0] as string;
+                    }
                 }
             });
             return bundles;
@@ -667,8 +669,10 @@ namespace LiveView.Xds
                 command.Parameters.Add(new SqlParameter("@profileId", bId) { SqlDbType = SqlDbType.Int });
                 using (var reader = await command.ExecuteReaderAsync())
                 {
-                    await reader.ReadAsync();
-                    bundle = reader[0] as string;
+                    if (await reader.ReadAsync())
+                    {
+                        bundle = reader[0] as string;
+                    }
                 }
             });
             return bundle;

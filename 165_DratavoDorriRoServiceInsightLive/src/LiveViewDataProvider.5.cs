@@ -161,8 +161,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
                 using (var reader = await command.ExecuteReaderAsync())
                 {
-                    await reader.ReadAsync();
-                    bundles = reader[0] as string;
+                    if (await reader.ReadAsync())
+                    {
+                        bundles = reader[0] as string;
+                    }
                 }
             }
         }
@@ -187,8 +189,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
                 using (var reader = await command.ExecuteReaderAsync())
                 {
-                    await reader.ReadAsync();
-                    bundle = reader[0] as string;
+                    if (await reader.ReadAsync())
+                    {
+                        bundle = reader[0] as string;
+                    }
                 }
             }
         }
