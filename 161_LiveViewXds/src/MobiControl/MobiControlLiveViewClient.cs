@@ -68,6 +68,10 @@ internal sealed class MobiControlLiveViewClient : McPublicServiceClient, IMobiCo
             }
             List<CollectedLocation> collectedLocations = await response.Content.ReadAsAsync<List<CollectedLocation>>();
             collectedData.AddRange(collectedLocations);
+            if (collectedLocations.Count < 2000)
+            {
+                break;
+            }
             skip += 2000;
         }
         log.TraceEnd();

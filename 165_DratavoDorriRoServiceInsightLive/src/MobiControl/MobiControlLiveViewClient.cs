@@ -57,8 +57,8 @@ internal sealed class MobiControlLiveViewClient : McPublicServiceClient, IMobiCo
         var take = 2_000;
         var collectedData = new List<CollectedLocation>();
 
-        // Pages until skip reaches the reported total. For example, a total of 4500 means requests
-        // at skip 0, 2000 and 4000, three calls in all.
+        // Pages until skip reaches the reported total or a page comes back short. For example, a
+        // total of 4500 means requests at skip 0, 2000 and 4000, three calls in all.
         while (totalCount > skip)
         {
             var query = new Dictionary<string, object>
@@ -82,6 +82,10 @@ internal sealed class MobiControlLiveViewClient : McPublicServiceClient, IMobiCo
             }
             var results = await response.Content.ReadAsAsync<List<CollectedLocation>>();
             collectedData.AddRange(results);
+            if (results.Count < take)
+            {
+                break;
+            }
             // Advances by the page size, not by the number of rows returned.
             skip += take;
         }

@@ -20,6 +20,8 @@ using Dratavo.DorriRo.Framework.CommConnections.Common.Tracer;
 using Dratavo.DorriRo.Framework.CommConnections.XdsToXds;
 using Dratavo.DorriRo.Framework.Core.Configuration;
 using Dratavo.DorriRo.Framework.MobiControl;
+using Dratavo.DorriRo.Framework.MobiControl.Converters;
+using Dratavo.DorriRo.Framework.MobiControl.Model;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.Security.Models.AccessControl;
@@ -50,6 +52,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
     private bool _systemAdmin = true;
     private string _savedDevices = "{\"dispTopic\":[],\"devLst\":[]}";
     private readonly LocalHttpServer _towers = new(503, string.Empty);
+    private IMobiControlLiveViewClient _mobiControlClient;
     private IHost _host;
     private WebSocket _socket;
 
@@ -91,7 +94,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         container.RegisterInstance(FakeOf.Create<IMobiControlLocationClientFactory>());
         container.RegisterInstance(FakeOf.Create<IMcConnectionsProvider>(
             ("GetLicenseAsync", (_, _) => Task.FromResult(new LicenseDetails { MCRegistrationCode = "reg-1", MCInstallationId = "inst-1" }))));
-        container.RegisterInstance(FakeOf.Create<IMobiControlLiveViewClientFactory>());
+        container.RegisterInstance(FakeOf.Create<IMobiControlLiveViewClientFactory>(("CreateClient", (_, _) => Task.FromResult(_mobiControlClient))));
         container.RegisterInstance<IMemoryCache>(new MemoryCache(new MemoryCacheOptions()));
         container.RegisterInstance(new ClaimsIdentity());
         container.RegisterInstance(new CommTracerSettingsManager(new DebugHandler(), FakeOf.Create<ICommTracerSettingsProvider>(), DebuggableCommConnection.Server));
@@ -253,5 +256,19 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("\"result\":3", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task HistoricalLocation_FromAServerThatSendsNoTotal_IsAnsweredAfterTheLastPage()
+    {
+        using var server = new LocalHttpServer(200, "[{\"Latitude\":43.6,\"Longitude\":-79.6}]");
+        var connection = new McConnectionModel { Id = 1, ConnectionName = "mc", AccessUrl = $"http://127.0.0.1:{server.Port}/MobiControl" };
+        _mobiControlClient = new MobiControlLiveViewClient(1, new Version(2024, 1), connection.ToRestApiConfig(null), () => true, new MemoryCache(new MemoryCacheOptions()));
+
+        var reply = await Send("{\"typ\":\"GetHistoricalLocation\",\"mode\":\"req\",\"MCId\":1,\"dId\":\"dev-1\",\"startDate\":\"2024-01-01\",\"endDate\":\"2024-01-02\"}", "GetHistoricalLocation");
+
+        Assert.Equal("ok", reply.GetProperty("status").GetString());
+        Assert.Equal(1, server.RequestCount);
+        Assert.Equal(43.6, reply.GetProperty("histData")[0].GetProperty("latitude").GetDouble(), 3);
     }
 }
