@@ -87,8 +87,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             sb.AppendFormat(CultureInfo.InvariantCulture, "{{\"t\":{0},", tup.Item1);
             if (tup.Item3 != null)
             {
-                // String errors are quoted but not escaped; other errors are written raw.
-                if (tup.Item3 is string) sb.AppendFormat(CultureInfo.InvariantCulture, "\"err\":\"{0}\",", tup.Item3);
+                // String errors are quoted and escaped; other errors are written raw.
+                if (tup.Item3 is string) sb.AppendFormat(CultureInfo.InvariantCulture, "\"err\":\"{0}\",", ((string)tup.Item3).Replace("\\", "\\\\").Replace("\"", "\\\""));
                 else sb.AppendFormat(CultureInfo.InvariantCulture, "\"err\":{0},", tup.Item3);
             }
 
@@ -103,12 +103,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 switch (element.ValueKind)
                 {
                     case JsonValueKind.Array:
-                        // Arrays are written as raw JSON; other JSON kinds fall through to a
-                        // quoted string.
+                    case JsonValueKind.Object:
+                        // Arrays and objects are written as raw JSON; other JSON kinds fall through
+                        // to a quoted string.
                         sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":{0}}}", element); // append raw json
                         break;
                     default:
-                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":\"{0}\" }}", tup.Item2);
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":\"{0}\" }}", element.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
                         break; // default to raw text
                 }
             }
@@ -200,6 +201,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
     internal class DeviceCache : Dictionary<string, Device>
     {
+        // Ids and names are written inside JSON strings, so backslashes and quotes are escaped.
+        private static string Escape(string text) => text?.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
         /// <summary>
         /// Requested device ids that are not in the cache are left out of the list.
@@ -224,7 +227,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 var displayTopics = tup.Item2;
 
                 // Passes latest 1, so each topic lists its full window.
-                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", devId, this[devId].dName, this[devId].windowSize, this[devId].GetTopics(displayTopics, 1));
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", Escape(devId), Escape(this[devId].dName), this[devId].windowSize, this[devId].GetTopics(displayTopics, 1));
                 add = true;
             }
 
@@ -246,7 +249,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     // tack on a comma for separation
                     sb.Append(',');
 
-                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", device.Key, device.Value.dName, device.Value.windowSize, device.Value.GetTopics(displayTopics, latest));
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", Escape(device.Key), Escape(device.Value.dName), device.Value.windowSize, device.Value.GetTopics(displayTopics, latest));
 
                 add = true;
             }
@@ -270,7 +273,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             else
                 return sb; // invalid device
 
-            sb.AppendFormat(CultureInfo.InvariantCulture, "\"devLst\":[{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }} ]", dId, device.dName, device.windowSize, device.GetTopics(displayTopics, latest).ToString());
+            sb.AppendFormat(CultureInfo.InvariantCulture, "\"devLst\":[{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }} ]", Escape(dId), Escape(device.dName), device.windowSize, device.GetTopics(displayTopics, latest).ToString());
 
             return sb;
         }

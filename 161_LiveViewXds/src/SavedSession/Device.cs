@@ -65,6 +65,9 @@ namespace LiveView.Xds.SavedSession
 
     internal sealed class DeviceCache : Dictionary<string, Device>
     {
+        // Ids and names are written inside JSON strings, so backslashes and quotes are escaped.
+        private static string Escape(string text) => text?.Replace("\\", "\\\\").Replace("\"", "\\\"");
+
         public StringBuilder GetFeedDevices(List<Tuple<string, List<int>>> getFeedDevices)
         {
             bool addComma = false;
@@ -83,7 +86,7 @@ namespace LiveView.Xds.SavedSession
                 if (ContainsKey(dId))
                     dName = this[dId].DName;
                 var displayTopics = device.Item2;
-                json.AppendFormat(CultureInfo.InvariantCulture, @"{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }}", dId, dName, this[dId].WindowSize, this[dId].GetTopics(displayTopics, 1));
+                json.AppendFormat(CultureInfo.InvariantCulture, @"{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }}", Escape(dId), Escape(dName), this[dId].WindowSize, this[dId].GetTopics(displayTopics, 1));
                 addComma = true;
             }
             json.Append(']');
@@ -101,7 +104,7 @@ namespace LiveView.Xds.SavedSession
                 {
                     json.Append(',');
                 }
-                json.AppendFormat(CultureInfo.InvariantCulture, @"{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }}", device.Key, device.Value.DName, device.Value.WindowSize, device.Value.GetTopics(displayTopics, latest));
+                json.AppendFormat(CultureInfo.InvariantCulture, @"{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }}", Escape(device.Key), Escape(device.Value.DName), device.Value.WindowSize, device.Value.GetTopics(displayTopics, latest));
                 addComma = true;
             }
             json.Append(']');
@@ -116,7 +119,7 @@ namespace LiveView.Xds.SavedSession
                 device = this[dId];
             else
                 return json;
-            json.AppendFormat(CultureInfo.InvariantCulture, @"""devLst"":[{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }} ]", dId, device.DName, device.WindowSize, device.GetTopics(displayTopics, latest).ToString());
+            json.AppendFormat(CultureInfo.InvariantCulture, @"""devLst"":[{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }} ]", Escape(dId), Escape(device.DName), device.WindowSize, device.GetTopics(displayTopics, latest).ToString());
             return json;
         }
     }

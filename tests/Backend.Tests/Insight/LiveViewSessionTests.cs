@@ -271,4 +271,14 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         Assert.Equal(1, server.RequestCount);
         Assert.Equal(43.6, reply.GetProperty("histData")[0].GetProperty("latitude").GetDouble(), 3);
     }
+
+    [Fact]
+    public async Task OpenedSavedSession_FeedsADeviceWhoseNameHoldsQuotes()
+    {
+        _savedDevices = "{\"dispTopic\":[],\"devLst\":[{\"dId\":\"dev-1\",\"dName\":\"Dock \\\"A\\\"\",\"tLst\":[{\"tId\":0,\"vLst\":[{\"t\":1,\"v\":\"x\"}]}]}]}";
+
+        var feed = await Send("{\"typ\":\"Start\",\"mode\":\"req\",\"sId\":7,\"state\":\"saved\",\"vTyp\":1}", "Feed", "notify");
+
+        Assert.Equal("Dock \"A\"", feed.GetProperty("devLst")[0].GetProperty("dName").GetString());
+    }
 }
