@@ -35,7 +35,10 @@ namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
                     (await server.InterMellerexMessageHandler.DeliverByParticipantId(pid, message));
 
 
-                InterServerEvents.SignalingSentEvent(serverId, pid, null, message);
+                if (server != null)
+                {
+                    InterServerEvents.SignalingSentEvent(serverId, pid, null, message);
+                }
                 return sendResponse;
             }
             catch (Exception ex)
@@ -59,7 +62,10 @@ namespace Dratavo.DorriRo.LiveSupport.InterServerMessaging
                      new InterMellerexSendRes { StatusCode = (int)HttpStatusCode.ServiceUnavailable } :
                      (await server.InterMellerexMessageHandler.DeliverByConnectionId(cid, message));
 
-                InterServerEvents.SignalingSentEvent(serverId, null, cid, message);
+                if (server != null)
+                {
+                    InterServerEvents.SignalingSentEvent(serverId, null, cid, message);
+                }
                 return sendResponse;
             }
             catch (Exception ex)
