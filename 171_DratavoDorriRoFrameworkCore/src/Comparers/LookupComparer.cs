@@ -65,7 +65,12 @@ namespace Dratavo.DorriRo.Framework.Core.Comparers
                 return 0;
             }
 
-            return obj.ToUpperInvariant().GetHashCode();
+            if (!OrderLookup.TryGetValue(obj, out int orderIndex))
+            {
+                orderIndex = InvalidValueOrder;
+            }
+
+            return orderIndex.GetHashCode();
         }
     }
 }
