@@ -157,9 +157,9 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
 
             // Grant permissions to read and delete the key
             var fileInfo = new FileInfo(keyFile);
-            // All sections are read because the owner is needed below and the whole descriptor is
-            // written back at the end.
-            FileSecurity keyFileSecurity = fileInfo.GetAccessControl(AccessControlSections.All);
+            // The access list and owner are read because the owner is needed below and the access
+            // list is written back at the end.
+            FileSecurity keyFileSecurity = fileInfo.GetAccessControl(AccessControlSections.Access | AccessControlSections.Owner);
 
             var accountsToGrantPermission = new List<IdentityReference>();
 
@@ -350,7 +350,7 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
             byte[] result = new byte[length];
 
             // The implementation is based on HMAC-based Key Derivation Function (RFC 5869)
-            var hmac = new HMACSHA512
+            using var hmac = new HMACSHA512
             {
                 Key = _masterKeyBytes
             };
