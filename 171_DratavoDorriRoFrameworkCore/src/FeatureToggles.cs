@@ -109,8 +109,8 @@ namespace Dratavo.DorriRo.Framework.Core
             // enabled when the mode was switched on read as true.
             if (isReadonlyModeEnabled)
             {
-                // This HashSet uses the default comparer, so this lookup is case-sensitive, unlike
-                // the lookup in normal mode.
+                // This HashSet uses an ordinal case-insensitive comparer, so this lookup ignores
+                // case, like the lookup in normal mode.
                 toggle = writableToggles.Contains(featureToggleId);
             }
             else
@@ -141,7 +141,7 @@ namespace Dratavo.DorriRo.Framework.Core
         private static void PopulateWritableToggles()
         {
             // Make changes here if we need any more features to be active in isReadonlyModeEnabled
-            writableToggles = new HashSet<string>(Toggles.Where(x => x.IsEnabled).Select(x => x.Id));
+            writableToggles = new HashSet<string>(Toggles.Where(x => x.IsEnabled).Select(x => x.Id), StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -44,5 +44,13 @@ namespace Backend.Tests.FrameworkCore
             Assert.False(FeatureToggles.IsEnabled(FeatureToggleIds.GroupsCache));
             Assert.False(FeatureToggles.IsEnabled("NoSuchToggle"));
         }
+
+        [Fact]
+        public void ReadonlyMode_IgnoresCaseLikeNormalMode()
+        {
+            FeatureToggles.IsReadonlyModeEnabled = true;
+
+            Assert.True(FeatureToggles.IsEnabled("swagger"));
+        }
     }
 }
