@@ -68,9 +68,9 @@ namespace Dratavo.DorriRo.Framework.Core
                 throw new System.ArgumentNullException(nameof(element));
             }
 
-            // The key is the PropertyInformation object for the attribute named by
+            // The key is the value of the attribute named by
             // UniqueIdAttribute; a name not defined on the element gives a null key.
-            return element.ElementInformation.Properties[UniqueIdAttribute];
+            return element.ElementInformation.Properties[UniqueIdAttribute]?.Value;
         }
     }
 }

@@ -47,5 +47,8 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Security
     public class SrcEntryCollection : GenericConfigCollection<SrcEntry>
     {
         protected override string UniqueIdAttribute => "url";
+
+        // One url may stand under several directives, so the directive is part of the key.
+        protected override object GetElementKey(ConfigurationElement element) => (((SrcEntry)element).Type, ((SrcEntry)element).Url);
     }
 }
