@@ -52,10 +52,15 @@ namespace Dratavo.DorriRo.Framework.Core
                 return Level.Warn;
             }
 
-            // Fatal-only loggers fall through and are reported as Off.
             if (log.IsErrorEnabled)
             {
                 return Level.Error;
+            }
+
+            // Fatal-only loggers are reported as Fatal.
+            if (log.IsFatalEnabled)
+            {
+                return Level.Fatal;
             }
 
             return Level.Off;
