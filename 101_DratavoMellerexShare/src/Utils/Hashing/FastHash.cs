@@ -44,7 +44,7 @@ namespace Dratavo.Mellerex.Share.Utils.Hashing
 
         public FastHash Update(string s)
         {
-            if (!string.IsNullOrEmpty(s)) return update(Encoding.UTF8.GetBytes(s));
+            if (!string.IsNullOrEmpty(s)) return update(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(s))).update(Encoding.UTF8.GetBytes(s));
             return empty();
         }
 

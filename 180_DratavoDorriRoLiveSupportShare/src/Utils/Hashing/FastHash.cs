@@ -63,7 +63,9 @@ public class FastHash
             return Empty();
         }
 
-        return Update(Encoding.UTF8.GetBytes(s));
+        var bytes = Encoding.UTF8.GetBytes(s);
+        _xxHash128.Append(BitConverter.GetBytes(bytes.Length));
+        return Update(bytes);
     }
 
     public Guid Finalize()
