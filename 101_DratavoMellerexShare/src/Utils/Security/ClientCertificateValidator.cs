@@ -20,9 +20,9 @@ public static class ClientCertificateValidator // even you can use it in client 
         {
             foreach (var status in chain.ChainStatus)
             {
-                if ((certificate!.Subject == certificate.Issuer) && (status.Status == X509ChainStatusFlags.UntrustedRoot))
+                if ((certificate!.Subject == certificate.Issuer) && (status.Status == X509ChainStatusFlags.UntrustedRoot) && IsTrustedPeer(certificate))
                 {
-                    // Self-signed certificates with an untrusted root are valid.
+                    // Self-signed certificates with an untrusted root are valid when the trusted people store holds them.
                     continue;
                 }
                 else
@@ -37,7 +37,7 @@ public static class ClientCertificateValidator // even you can use it in client 
             }
 
             // When processing reaches this line, the only errors in the certificate chain are 
-            // untrusted root errors for self-signed certificates, so return true.
+            // untrusted root errors for trusted self-signed certificates, so return true.
             return true;
         }
         else
@@ -45,5 +45,13 @@ public static class ClientCertificateValidator // even you can use it in client 
             // In all other cases, return false.
             return false;
         }
+    }
+
+    private static bool IsTrustedPeer(X509Certificate certificate)
+    {
+        using var cert2 = new X509Certificate2(certificate);
+        using var store = new X509Store(StoreName.TrustedPeople, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadOnly);
+        return store.Certificates.Find(X509FindType.FindByThumbprint, cert2.Thumbprint, false).Count > 0;
     }
 }

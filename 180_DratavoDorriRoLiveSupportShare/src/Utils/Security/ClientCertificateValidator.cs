@@ -20,13 +20,14 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.Security;
                 && chain.ChainStatus != null
                 )
             {
-                // Every chain status must be clean, apart from an untrusted root on a certificate
-                // whose subject equals its issuer.
+                // Every chain status must be clean, apart from an untrusted root on a self-signed certificate
+                // that is present in the trusted people store.
                 foreach (X509ChainStatus status in chain.ChainStatus)
                 {
-                    // An untrusted root is only tolerated for a self-signed certificate; any other status is a real problem.
+                    // An untrusted root is only tolerated for an explicitly trusted self-signed certificate; any other status is a real problem.
                     if (certificate.Subject == certificate.Issuer && 
-                        status.Status == X509ChainStatusFlags.UntrustedRoot) continue;
+                        status.Status == X509ChainStatusFlags.UntrustedRoot &&
+                        IsTrustedPeer(certificate)) continue;
                     if (status.Status != X509ChainStatusFlags.NoError)
                         return false;
                 }
@@ -35,5 +36,13 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.Security;
 
             // If we get here, there's a hostname mismatch or other policy error we want to fail on.
             return false;
+        }
+
+        private static bool IsTrustedPeer(X509Certificate certificate)
+        {
+            using var cert2 = new X509Certificate2(certificate);
+            using var store = new X509Store(StoreName.TrustedPeople, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            return store.Certificates.Find(X509FindType.FindByThumbprint, cert2.Thumbprint, false).Count > 0;
         }
     }
