@@ -37,12 +37,15 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
             var logFile = new FileInfo(fileAppender.File);
             // FileShare.ReadWrite lets the file be read while log4net still holds it open for
             // writing.
-            var stream = logFile.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var textReader = new StreamReader(stream);
-            var reader = new CsvReader(textReader, CultureInfo.InvariantCulture, false);
-            // Reverse buffers every record so the newest entries come first; the whole file is
-            // read before any filtering or Take.
-            IEnumerable<object> logs = reader.GetRecords<dynamic>().Reverse();
+            IEnumerable<object> logs;
+            using (var stream = logFile.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var textReader = new StreamReader(stream))
+            using (var reader = new CsvReader(textReader, CultureInfo.InvariantCulture, false))
+            {
+                // Reverse buffers every record so the newest entries come first; the whole file is
+                // read before any filtering or Take.
+                logs = reader.GetRecords<dynamic>().Reverse().ToList();
+            }
 
             filter = filter ?? string.Empty;
             // Filters take the form "key:value,key:value"; every pair must match, since each one

@@ -84,6 +84,21 @@ public class SystemManagementTests
     }
 
     [Fact]
+    public async Task LogsCloseTheLogFileOnceRead()
+    {
+        var before = OpenHandles(_system.LogFile);
+
+        await GetAsync("/dorriro/system/logs/" + SystemServiceFixture.LogName);
+
+        Assert.Equal(before, OpenHandles(_system.LogFile));
+    }
+
+    private static int OpenHandles(string file) => new DirectoryInfo("/proc/self/fd").EnumerateFileSystemInfos().Count(fd =>
+    {
+        try { return fd.LinkTarget == file; } catch (IOException) { return false; }
+    });
+
+    [Fact]
     public async Task ApiClientsListsTheRegisteredClientsButTheDefaultOne()
     {
         var clients = new[]

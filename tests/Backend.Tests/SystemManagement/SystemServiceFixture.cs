@@ -93,6 +93,8 @@ public sealed class SystemServiceFixture : IDisposable
 
     public TokenGenerator Tokens => _web.Tokens;
 
+    public string LogFile => _logFile;
+
     public HttpRequestMessage AdminRequest(HttpMethod method, string uri)
     {
         var request = new HttpRequestMessage(method, uri);
