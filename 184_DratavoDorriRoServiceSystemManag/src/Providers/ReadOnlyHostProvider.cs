@@ -20,6 +20,8 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
     {
         private static readonly ILog s_logger = LogManager.GetLogger(typeof(ReadOnlyHostProvider));
 
+        private readonly object m_hostsLock = new object();
+
         public ReadOnlyHostProvider(Database.Interface.IHostDataProviderEx hostDataProvider, IConfigurationManager configurationManager, HostConfig hostConfig, IConfigurationProvider configurationProvider)
         {
             HostDataProvider = hostDataProvider;
@@ -81,47 +83,56 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
 
             // An unknown host is added. A known host keeps its cached object, which receives only
             // the startup, ping and status fields.
-            Hosts.AddOrUpdate(host.HostId, (hostId) => host.CalculateHostExpiry(HostConfig), (hostId, currentHost) =>
+            lock (m_hostsLock)
             {
-                currentHost.LastStartupDate = host.LastStartupDate;
-                currentHost.LastPingDate = host.LastPingDate;
-                currentHost.Status = host.Status;
-                return currentHost.CalculateHostExpiry(HostConfig);
-            });
+                Hosts.AddOrUpdate(host.HostId, (hostId) => host.CalculateHostExpiry(HostConfig), (hostId, currentHost) =>
+                {
+                    currentHost.LastStartupDate = host.LastStartupDate;
+                    currentHost.LastPingDate = host.LastPingDate;
+                    currentHost.Status = host.Status;
+                    return currentHost.CalculateHostExpiry(HostConfig);
+                });
+            }
 
             s_logger.DebugFormat("Host {0} registered as started on host {1}", host.HostId, CurrentHost.HostId);
         }
 
         public void OnHostPing(int hostId)
         {
-            // Changes the shared cached object in place; the dictionary is concurrent, but the
-            // model's fields are not locked.
-            if (Hosts.TryGetValue(hostId, out var host))
+            lock (m_hostsLock)
             {
-                host.LastPingDate = DateTime.UtcNow;
-                host.CalculateHostExpiry(HostConfig);
-                s_logger.DebugFormat("Updated LastPingDate for host {0} on host {1}", hostId, CurrentHost.HostId);
-            }
-            else
-            {
-                s_logger.WarnFormat("Failed to find host {0}. Currently on host {1}. Reloading hosts from database.", hostId, CurrentHost.HostId);
-                // A miss reloads the whole registry from the database, which also replaces the
-                // dictionary used by concurrent readers.
-                LoadHosts();
+                // Changes the shared cached object in place; readers of the model's fields do not
+                // take the lock.
+                if (Hosts.TryGetValue(hostId, out var host))
+                {
+                    host.LastPingDate = DateTime.UtcNow;
+                    host.CalculateHostExpiry(HostConfig);
+                    s_logger.DebugFormat("Updated LastPingDate for host {0} on host {1}", hostId, CurrentHost.HostId);
+                }
+                else
+                {
+                    s_logger.WarnFormat("Failed to find host {0}. Currently on host {1}. Reloading hosts from database.", hostId, CurrentHost.HostId);
+                    // A miss reloads the whole registry from the database, which also replaces the
+                    // dictionary used by concurrent readers.
+                    LoadHosts();
+                }
             }
         }
 
         public void OnHostStopped(int hostId)
         {
-            if (Hosts.TryGetValue(hostId, out var host))
+            lock (m_hostsLock)
             {
-                host.Status = HostStatus.Stopped;
-                s_logger.DebugFormat("Updated Status to Stopped for host {0} on host {1}", hostId, CurrentHost.HostId);
-            }
-            else
-            {
-                s_logger.WarnFormat("Failed to find host {0}. Currently on host {1}. Reloading hosts from database.", hostId, CurrentHost.HostId);
-                LoadHosts();
+                if (Hosts.TryGetValue(hostId, out var host))
+                {
+                    host.Status = HostStatus.Stopped;
+                    s_logger.DebugFormat("Updated Status to Stopped for host {0} on host {1}", hostId, CurrentHost.HostId);
+                }
+                else
+                {
+                    s_logger.WarnFormat("Failed to find host {0}. Currently on host {1}. Reloading hosts from database.", hostId, CurrentHost.HostId);
+                    LoadHosts();
+                }
             }
         }
 
@@ -132,11 +143,14 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
                 throw new ArgumentNullException(nameof(host));
             }
 
-            Hosts.AddOrUpdate(host.HostId, (hostId) => host.CalculateHostExpiry(HostConfig), (hostId, currentHost) =>
+            lock (m_hostsLock)
             {
-                currentHost.OverrideValraNixUrl = host.OverrideValraNixUrl;
-                return currentHost.CalculateHostExpiry(HostConfig);
-            });
+                Hosts.AddOrUpdate(host.HostId, (hostId) => host.CalculateHostExpiry(HostConfig), (hostId, currentHost) =>
+                {
+                    currentHost.OverrideValraNixUrl = host.OverrideValraNixUrl;
+                    return currentHost.CalculateHostExpiry(HostConfig);
+                });
+            }
 
             s_logger.DebugFormat("Host {0} registered as updated on host {1}", host.HostId, CurrentHost.HostId);
         }
@@ -176,14 +190,17 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
 
         private void LoadHosts()
         {
-            var configuredPath = GetConfiguredPath();
-            // Only hosts whose path matches the configured path, after trimming slashes on both
-            // sides, are kept. For example, "/dorriro/" and "dorriro" match.
-            var hosts = HostDataProvider.GetAll().Select(host => host.ToModel(ServicesConfig, HostConfig)).Where(host => host.Path.Trim('/') == configuredPath);
+            lock (m_hostsLock)
+            {
+                var configuredPath = GetConfiguredPath();
+                // Only hosts whose path matches the configured path, after trimming slashes on both
+                // sides, are kept. For example, "/dorriro/" and "dorriro" match.
+                var hosts = HostDataProvider.GetAll().Select(host => host.ToModel(ServicesConfig, HostConfig)).Where(host => host.Path.Trim('/') == configuredPath);
 
-            // ToDictionary throws if two rows share a HostId. The dictionary is swapped in whole,
-            // never merged with the old one.
-            Hosts = new ConcurrentDictionary<int, HostModel>(hosts.ToDictionary(host => host.HostId, host => host));
+                // ToDictionary throws if two rows share a HostId. The dictionary is swapped in whole,
+                // never merged with the old one.
+                Hosts = new ConcurrentDictionary<int, HostModel>(hosts.ToDictionary(host => host.HostId, host => host));
+            }
         }
 
         private string GetConfiguredPath()
