@@ -153,13 +153,13 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
             }
             catch (Exception e)
             {
-                // A failure while listing hosts or building the token becomes a single Ok result
+                // A failure while listing hosts or building the token becomes a single Error result
                 // under the key name, not a per-host entry.
                 var failureResult = new HealthCheckResult()
                 {
                     Type = base.Type,
                     Name = EncryptionKeyName.ToString(),
-                    Status = HealthStatus.Ok,
+                    Status = HealthStatus.Error,
                     Message = e.Message
                 };
                 Log.LogException(e);
