@@ -30,17 +30,19 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             }
             else if (restResponse.Body is { Length: > 0 })
             {
+                string rawBody = null;
                 try
                 {
                     var body = Convert.FromBase64String(restResponse.Body);
-                    var rawBody = System.Text.Encoding.UTF8.GetString(body);
+                    rawBody = System.Text.Encoding.UTF8.GetString(body);
                     var serializedResponse = JsonConvert.DeserializeObject<ErrorResponse>(rawBody);
 
                     ErrorMessage = serializedResponse?.Error?.Message ?? rawBody;
                 }
                 catch (Exception)
                 {
-                    // swallow serialization errors
+                    // on serialization errors, keep the raw body as the message
+                    ErrorMessage = rawBody ?? restResponse.Body;
                 }
             }
         }
