@@ -133,7 +133,7 @@ internal class ExternalIncidentConfigurationService: IExternalIncidentConfigurat
         }
 
         var server = await _authorizationServersProvider.GetAuthorizationServerByTicketReferenceId(workbenchReferenceId);
-        if (server == null)
+        if (server == null || server.IsDeleted)
         {
             logger.WarnFormat(CultureInfo.InvariantCulture, "Reference Id {0} not found.", workbenchReferenceId);
             return null;
