@@ -77,6 +77,14 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             // The launch entry is removed before the session is created, so a launch id works only
             // once. It is gone even if session creation or the expiry check below then throws.
             await distributedCache.RemoveAsync(launchId.ToString());
+            // The cache keeps the entry for a sliding two minutes, but the launch is valid for one
+            // minute. This check rejects entries the cache still holds after their own expiry
+            // time.
+            if (workbench.ExpirationTime < DateTime.UtcNow)
+            {
+                Logger.WarnFormat("LaunchId {0} expired", launchId);
+                throw new SecurityException();
+            }
             var session = await workbenchHelpers.CreateWorkbenchSessionThrowing(
                 ExternalIncidentConstants.ExternalSessionDetailsPlaceholder,
                 identity,
@@ -85,14 +93,6 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             if (session == null)
             {
                 throw new InvalidOperationException($"Failed to launch session with id {launchId}");
-            }
-            // The cache keeps the entry for a sliding two minutes, but the launch is valid for one
-            // minute. This check rejects entries the cache still holds after their own expiry
-            // time.
-            if (workbench.ExpirationTime < DateTime.UtcNow)
-            {
-                Logger.WarnFormat("LaunchId {0} expired", launchId);
-                throw new SecurityException();
             }
 
             var result = new WorkbenchSessionCreationResult
@@ -249,7 +249,7 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
 
             // One note anywhere in the batch raises the requirement for the whole batch to include
             // EiCreateEditNote.
-            var requiredPermissions = requests.Any(r => r.Type.Equals("note", StringComparison.OrdinalIgnoreCase))
+            var requiredPermissions = requests.Any(r => r.Type.Trim().Equals("note", StringComparison.OrdinalIgnoreCase))
                 ? new[] { "EiCreateEditActivity", "EiCreateEditNote" }
                 : new[] { "EiCreateEditActivity" };
 
@@ -594,11 +594,13 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
                 workbenchId,
                 identity: identity,
                 syncMode: syncMode,
-                setSynced: setSynced);
+                setSynced: setSynced,
+                syncConfig: syncConfig);
             var activities = await FetchFilteredActivities(
                 ticketId.Value,
                 syncMode: syncMode,
-                setSynced: setSynced);
+                setSynced: setSynced,
+                syncConfig: syncConfig);
             // The watermark moves when any device or activity was returned, or when the device
             // list is null.
             if (setSynced)
@@ -763,7 +765,7 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             var nonAccessibleIds = requestedIds.Except(availableIds).ToArray();
             if (!nonAccessibleIds.IsNullOrEmpty())
             {
-                var userId = Guid.Parse(identity.Claims.First(claim => claim.Type == "UserId").Value);
+                var userId = identity.Claims.FirstOrDefault(claim => claim.Type == "UserId")?.Value;
                 Logger.WarnFormat(
                     CultureInfo.InvariantCulture,
                     "User {0} does not have permissions to access devices {1}.",

@@ -1,4 +1,6 @@
 using System.Net;
+using System.Security;
+using System.Security.Claims;
 using System.Text;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Caching.Memory;
@@ -10,14 +12,19 @@ using Backend.Tests.LocationAdapters;
 using Backend.Tests.SelfHost;
 using Dratavo.DorriRo.ExternalIncident;
 using Dratavo.DorriRo.ExternalIncident.Implementation;
+using Dratavo.DorriRo.ExternalIncident.Implementation.Models;
 using Dratavo.DorriRo.ExternalIncident.Implementation.Providers;
 using Dratavo.DorriRo.ExternalIncident.Implementation.ServiceNow;
 using Dratavo.DorriRo.ExternalIncident.Model;
+using Dratavo.DorriRo.Framework.Client.Connection;
 using Dratavo.DorriRo.Framework.Client.Services;
 using Dratavo.DorriRo.Framework.Configuration.Providers;
 using Dratavo.DorriRo.Framework.Security.Clients;
+using Dratavo.DorriRo.Framework.Security.UserAccessControl;
+using Dratavo.DorriRo.Service.Contracts.Device;
 using Dratavo.DorriRo.Service.Contracts.Email;
 using Dratavo.DorriRo.Service.Group;
+using Dratavo.DorriRo.Service.Ticket;
 using Dratavo.DorriRo.Service.Ticket.Model;
 
 namespace Backend.Tests.ExternalIncident;
@@ -111,6 +118,124 @@ public sealed class ExternalIncidentTests
         await Assert.ThrowsAsync<ExternalIncidentBusinessLogicException>(() => service.VerifyClientCredentials(new Uri(serviceNow.Url).Authority, "client", "secret"));
 
         Assert.Equal("/api/x_dratavo_dorriro/v1/dorriro/version", serviceNow.Requests[1]);
+    }
+
+    [Fact]
+    public async Task Launch_RedeemedAfterItsExpiry_IsRefusedWithoutCreatingASession()
+    {
+        var sessions = new List<object[]>();
+        var container = Workbench(
+            FakeOf.Create<IWorkbenchProvider>(("CreateWorkbenchSession", (_, args) =>
+            {
+                sessions.Add(args);
+                return Task.FromResult(Guid.NewGuid());
+            })),
+            FakeOf.Create<IXSightTicketService>(),
+            ApiServer);
+        var launchId = Guid.NewGuid();
+        await container.Resolve<IDistributedCache>().SetClassAsync(
+            launchId.ToString(),
+            new LaunchCacheEntry { WorkbenchId = Guid.NewGuid(), ExpirationTime = DateTime.UtcNow.AddSeconds(-1), WorkbenchActionType = WorkbenchActionType.Unknown },
+            new DistributedCacheEntryOptions { SlidingExpiration = TimeSpan.FromMinutes(2) });
+        var user = new ClaimsIdentity([new Claim("UserId", Guid.NewGuid().ToString()), new Claim("DorriRoSessionId", Guid.NewGuid().ToString())]);
+
+        await Assert.ThrowsAsync<SecurityException>(() => container.Resolve<IPublicWorkbenchService>().ExternalCreateLaunchSession(launchId, user));
+
+        Assert.Empty(sessions);
+    }
+
+    [Fact]
+    public async Task Export_LeavesOutAndUnmarkedTheActivityTypesTheSyncSettingsSwitchOff()
+    {
+        var note = new ActivityEntity { ReferenceId = Guid.NewGuid(), ActivityType = "note", Description = "called the user", CreationDate = DateTime.UtcNow };
+        var snapshot = new ActivityEntity { ReferenceId = Guid.NewGuid(), ActivityType = "devicesnapshot", Description = "device state", CreationDate = DateTime.UtcNow };
+        var marked = new List<Guid>();
+        var container = Workbench(
+            FakeOf.Create<IWorkbenchProvider>(
+                ("GetTicketIdByWorkbenchId", (_, _) => Task.FromResult<int?>(7)),
+                ("GetGroupIdByWorkbenchId", (_, _) => Task.FromResult<int?>(5))),
+            FakeOf.Create<IXSightTicketService>(
+                ("GetActivitiesByReferenceIds", (_, _) => Task.FromResult<IEnumerable<ActivityEntity>>([note, snapshot])),
+                ("GetAssociatedDevices", (_, _) => Task.FromResult(Enumerable.Empty<AssociatedDevice>())),
+                ("UpdateActivitySyncStatus", (_, args) =>
+                {
+                    marked.AddRange((IEnumerable<Guid>)args[0]);
+                    return Task.FromResult(1);
+                })),
+            ApiServer);
+        container.Resolve<IExternalIncidentConfigurationService>().ConfigSetSyncSettings(new ExternalIncidentSyncSettings
+        {
+            SyncActivitiesAndDevices = true,
+            SyncFiles = false,
+            IndividualSyncOptions = new Dictionary<string, bool> { ["note"] = true, ["devicesnapshot"] = false }
+        });
+
+        var result = await container.Resolve<IPublicWorkbenchService>().ExportExternalWorkbench(
+            new ClaimsIdentity([new Claim("client_id", ApiServer.CustomApiClientId)]), Guid.NewGuid(), SyncMode.All);
+
+        Assert.Equal(note.ReferenceId, Assert.Single(result.Activities).ReferenceId);
+        Assert.Equal([note.ReferenceId], marked);
+    }
+
+    [Fact]
+    public async Task Association_ByTheMcpServiceOfADeviceItCannotSee_ReportsTheDeviceNotAccessible()
+    {
+        var devices = FakeOf.Create<IDeviceService>(
+            ("get_Connection", (_, _) => FakeOf.Create<IConnection>()),
+            ("GetDevices", (_, _) => Task.FromResult(Enumerable.Empty<DeviceModel>())));
+        var container = Workbench(
+            FakeOf.Create<IWorkbenchProvider>(("GetGroupIdByWorkbenchId", (_, _) => Task.FromResult<int?>(5))),
+            FakeOf.Create<IXSightTicketService>(),
+            ApiServer,
+            devices);
+        var mcp = new ClaimsIdentity([new Claim("client_id", ApiServer.CustomApiClientId), new Claim("scope", "mcp_scope")]);
+
+        var result = await container.Resolve<IPublicWorkbenchService>().AssociateExternalDevices(mcp, Guid.NewGuid(), ["dev-1"]);
+
+        Assert.Equal("dev-1", Assert.Single(result.NotAccessible));
+    }
+
+    private static readonly ExternalIncidentServer ApiServer = new()
+    {
+        ServerType = IntegrationType.ExternalIncidents,
+        Url = new Uri("https://tenant.example"),
+        ConnectionName = "api",
+        ClientId = "client",
+        ClientSecret = "secret",
+        IsDeleted = false,
+        UpdateUserId = Guid.NewGuid(),
+        CustomApiClientId = "api-client"
+    };
+
+    /// <summary>
+    /// The workbench services as AddExternalIncident registers them, with the feature on, over the
+    /// given workbench and ticket data, one stored server, full access and the given device service.
+    /// </summary>
+    private static UnityContainer Workbench(IWorkbenchProvider workbenches, IXSightTicketService tickets, ExternalIncidentServer server, IDeviceService devices = null)
+    {
+        var stored = new Dictionary<Type, object> { [typeof(ExternalIncidentSettings)] = new ExternalIncidentSettings { Enabled = true } };
+        var container = new UnityContainer();
+        container.AddExternalIncident();
+        container.RegisterInstance(FakeOf.Create<IAuthorizationServersProvider>(
+            ("GetAuthorizationServerByTicketReferenceId", (_, _) => Task.FromResult(server)),
+            ("GetAll", (_, _) => Task.FromResult<IReadOnlyCollection<ExternalIncidentServer>>([server]))));
+        container.RegisterInstance(workbenches);
+        container.RegisterInstance(tickets);
+        container.RegisterInstance(FakeOf.Create<IServiceClientFactory>(("CreateServiceClient", (_, _) => devices)));
+        container.RegisterInstance(FakeOf.Create<IAccessControlService>(
+            ("IsUserAllowed", (_, _) => Task.FromResult(true)),
+            ("IsUserAllowedFeatures", (_, _) => Task.FromResult(true))));
+        container.RegisterInstance<IMemoryCache>(new MemoryCache(new MemoryCacheOptions()));
+        container.RegisterInstance(FakeOf.Create<IXSightGroupService>());
+        container.RegisterInstance(FakeOf.Create<IEmailServiceClient>());
+        container.RegisterInstance(FakeOf.Create<ITokenGenerator>());
+        container.RegisterInstance(FakeOf.Create<IApiClientService>());
+        container.RegisterInstance(NewCache());
+        container.RegisterInstance<IServiceNowClient>(new ServiceNowClient(NewCache()) { Scheme = Uri.UriSchemeHttp });
+        container.RegisterInstance(FakeOf.Create<IConfigurationProvider>(
+            ("UpdateConfiguration", (_, args) => stored[args[0].GetType()] = args[0]),
+            ("ReadConfiguration", (method, _) => stored.GetValueOrDefault(method.ReturnType) ?? Activator.CreateInstance(method.ReturnType))));
+        return container;
     }
 
     private static ExternalIncidentServer Server(VendorHttpServer serviceNow) => new()
