@@ -49,9 +49,10 @@ internal abstract class BatchOperation
             return;
         }
 
+        string content = null;
         try
         {
-            var content = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(restResponse.Body));
+            content = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(restResponse.Body));
             
             // Falls back to the raw decoded text when the body carries no error message in the
             // expected JSON shape.
@@ -61,6 +62,8 @@ internal abstract class BatchOperation
         }
         catch (Exception ex)
         {
+            ErrorMessage = content ?? restResponse.Body;
+
             _logger.ErrorFormat("Exception occure while processing batch operation response: {0}", ex.Message);
         }
         
