@@ -464,7 +464,7 @@ internal class ServiceNowService(IServiceNowClient serviceNowClient) : IServiceN
         }
 
         bulkResult.Success = false;
-        bulkResult.Error = SyncFailReason.NoneOk;
+        bulkResult.Error = SyncFailReason.SomeItemFail;
         return bulkResult;
     }
 
@@ -631,8 +631,7 @@ internal class ServiceNowService(IServiceNowClient serviceNowClient) : IServiceN
             "x_dratavo_dorriro_workbench_access_request",
             authToken.AccessToken,
             $"dorriro_session_id={sessionId}",
-            1,
-            new[] { nameof(SessionRecord.SysId) });
+            1);
 
         return (sessions.Count != 0)
             ? sessions.First()
