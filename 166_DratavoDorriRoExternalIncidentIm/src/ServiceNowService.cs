@@ -215,12 +215,16 @@ internal class ServiceNowService : IServiceNowService
 
         if (activeDevicesIds.Length == 0)
         {
-            return new BulkSyncResult
+            var noMappingsResult = new BulkSyncResult
             {
-                Success = false,
-                Error = SyncFailReason.SomeMappingsFailed,
+                Success = failedDeviceResults.Length == 0,
                 SyncResults = failedDeviceResults.Concat(retiredDevicesResults).ToArray()
             };
+            if (failedDeviceResults.Length != 0)
+            {
+                noMappingsResult.Error = SyncFailReason.SomeDevicesAndMappingsFailed;
+            }
+            return noMappingsResult;
         }
 
         var mappingRequests = activeDevicesIds
@@ -511,7 +515,9 @@ internal class ServiceNowService : IServiceNowService
         if (failedAttachments.Length != 0)
         {
             overallBulkResult.Success = false;
-            overallBulkResult.Error = SyncFailReason.AllActivitiesAndAttachmentsFailed;
+            overallBulkResult.Error = successfulAttachments.Length == 0
+                ? SyncFailReason.AllActivitiesAndAttachmentsFailed
+                : SyncFailReason.SomeActivitiesAndAttachmentsFailed;
         }
         return overallBulkResult;
     }

@@ -231,13 +231,13 @@ internal class ServiceNowService(IServiceNowClient serviceNowClient) : IServiceN
 
         // With no active device created, no mappings are attempted. The result then lists failed
         // active devices and every retired device. Two cases lead here: an input with only retired
-        // devices, or an empty input.
+        // devices, or an empty input. It fails only when an active device failed.
         if (activeDevicesWithSuccessResponse.Length == 0)
         {
             return new BulkSyncResult
             {
-                Success = false,
-                Error = SyncFailReason.MappingFail,
+                Success = failedDeviceResults.Length == 0,
+                Error = failedDeviceResults.Length == 0 ? null : SyncFailReason.SomeItemFail,
                 SyncResults = failedDeviceResults.Concat(retiredDevicesResults).ToArray()
             };
         }

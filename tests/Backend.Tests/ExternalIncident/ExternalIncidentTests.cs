@@ -110,6 +110,19 @@ public sealed class ExternalIncidentTests
     }
 
     [Fact]
+    public async Task Sync_OfRetiredDevicesOnly_SucceedsWithoutMappings()
+    {
+        using var serviceNow = new VendorHttpServer(new Dictionary<string, string> { ["/oauth_token.do"] = Token, ["/api/now/v1/batch"] = Batch(200, "OK", "") });
+        var service = new ServiceNowService(new ServiceNowClient(NewCache()) { Scheme = Uri.UriSchemeHttp });
+
+        var result = await service.PushDevicesAndMappings(Server(serviceNow), "INC0001", [new DeviceModel { McDeviceId = "dev-1", IsActive = false }], "session-1");
+
+        Assert.True(result.Success);
+        Assert.Equal("dev-1", Assert.Single(result.SyncResults, r => r.Success).ItemId);
+        Assert.Equal(["/oauth_token.do", "/api/now/v1/batch"], serviceNow.Requests);
+    }
+
+    [Fact]
     public async Task Credentials_WhoseTokenCannotReachTheDorriRoApp_AreReportedAsInvalid()
     {
         using var serviceNow = new VendorHttpServer(new Dictionary<string, string> { ["/oauth_token.do"] = Token });
@@ -237,6 +250,12 @@ public sealed class ExternalIncidentTests
             ("ReadConfiguration", (method, _) => stored.GetValueOrDefault(method.ReturnType) ?? Activator.CreateInstance(method.ReturnType))));
         return container;
     }
+
+    private static string Batch(int status, string text, string body) => JsonConvert.SerializeObject(new
+    {
+        batch_request_id = "b",
+        serviced_requests = new[] { new { id = "0", status_code = status, status_text = text, headers = Array.Empty<object>(), execution_time = 1, body } }
+    });
 
     private static ExternalIncidentServer Server(VendorHttpServer serviceNow) => new()
     {
