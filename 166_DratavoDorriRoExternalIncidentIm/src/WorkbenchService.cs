@@ -701,7 +701,8 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
         /// <inheritdoc />
         public async Task<WorkbenchWatermark> GetWatermark(Guid userId, Guid dorriroSessionId, Guid sessionReferenceId)
         {
-            var session = await GetWorkbenchSession(userId, dorriroSessionId, sessionReferenceId);
+            var session = await GetWorkbenchSession(userId, dorriroSessionId, sessionReferenceId)
+                ?? throw new SecurityException();
             var result = await _provider.GetWatermark(session.TicketReferenceId);
             return new WorkbenchWatermark()
             {
@@ -713,7 +714,8 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
         /// <inheritdoc />
         public async Task<WorkbenchWatermark> UpdateWatermark(Guid userId, Guid dorriroSessionId, Guid sessionReferenceId)
         {
-            var session = await GetWorkbenchSession(userId, dorriroSessionId, sessionReferenceId);
+            var session = await GetWorkbenchSession(userId, dorriroSessionId, sessionReferenceId)
+                ?? throw new SecurityException();
             var result = await _provider.UpdateWatermark(session.TicketReferenceId);
             return new WorkbenchWatermark()
             {
@@ -883,8 +885,13 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             }
 
             // Each attachment is uploaded against the remote activity with the matching
-            // correlation id; First throws when no remote activity matches.
+            // correlation id; attachments without a matching remote activity are reported as failed items.
+            Guid[] unmatched = attachments.Keys
+                .Where(key => !remoteActivities.Any(ar => string.Equals(ar.ActCorrelationId, key.ToString(), StringComparison.OrdinalIgnoreCase)))
+                .ToArray();
+
             AttachmentActivityUpload[] attachmentsToPush = attachments
+                .Where(attachment => !unmatched.Contains(attachment.Key))
                 .Select(attachment => new AttachmentActivityUpload
                 {
                     SysId = remoteActivities.First(ar => string.Equals(ar.ActCorrelationId, attachment.Key.ToString(), StringComparison.OrdinalIgnoreCase)).ActSysId,
@@ -896,7 +903,24 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
                 .ToArray();
 
             BulkSyncResult pushResult = await _serviceNowService.PushAttachments(externalServer, attachmentsToPush).ConfigureAwait(false);
-            return pushResult;
+            if (unmatched.Length == 0)
+            {
+                return pushResult;
+            }
+
+            foreach (Guid id in unmatched)
+            {
+                attachments[id].FileStream.Dispose();
+            }
+
+            return new BulkSyncResult
+            {
+                Success = false,
+                Error = pushResult.Error,
+                SyncResults = pushResult.SyncResults
+                    .Concat(unmatched.Select(id => new SyncResult { ItemId = id.ToString(), Success = false }))
+                    .ToArray()
+            };
         }
 
         /// <summary>
@@ -965,6 +989,11 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
                     ((activity.Details as DeviceCaptureActivityDetails)!).ZipFileName = attachment.FileName;
                     ((activity.Details as DeviceCaptureActivityDetails)!).ZipFileSize = attachment.FileStream.Length;
                 }
+            }
+
+            foreach (Attachment attachment in attachments.Values)
+            {
+                attachment.FileStream.Dispose();
             }
         }
 

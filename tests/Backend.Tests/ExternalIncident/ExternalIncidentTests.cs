@@ -208,6 +208,48 @@ public sealed class ExternalIncidentTests
         Assert.Equal("dev-1", Assert.Single(result.NotAccessible));
     }
 
+    [Fact]
+    public async Task Sync_TheFileOfAnActivityTheExternalSystemRefused_IsReportedAsAFailedItem()
+    {
+        var refused = Convert.ToBase64String(Encoding.UTF8.GetBytes("""{"error":{"message":"no such incident"}}"""));
+        using var serviceNow = new VendorHttpServer(new Dictionary<string, string>
+        {
+            ["/oauth_token.do"] = Token,
+            ["/api/now/v1/batch"] = Batch(400, "Bad Request", refused),
+            ["/api/now/v2/table/x_dratavo_dorriro_activity_attachment"] = """{"result":[]}"""
+        });
+        var activity = new ActivityEntity
+        {
+            ReferenceId = Guid.NewGuid(), ActivityType = "attachment", Description = "log", CreationDate = DateTime.UtcNow,
+            Details = new FileActivityDetails { FileId = "f-1", FileName = "log.txt", FileSize = 3 }
+        };
+        var container = Workbench(
+            FakeOf.Create<IWorkbenchProvider>(),
+            FakeOf.Create<IXSightTicketService>(
+                ("GetActivitiesByReferenceIds", (_, _) => Task.FromResult<IEnumerable<ActivityEntity>>([activity])),
+                ("AcquireTicketSyncLock", (_, _) => Task.FromResult(true)),
+                ("GetActivityAttachments", (_, _) => new Dictionary<Guid, Attachment> { [activity.ReferenceId] = new() { FileName = "log.txt", FileStream = new MemoryStream([1, 2, 3]) } })),
+            Server(serviceNow));
+        container.Resolve<IExternalIncidentConfigurationService>().ConfigSetSyncSettings(new ExternalIncidentSyncSettings
+        {
+            SyncActivitiesAndDevices = true,
+            SyncFiles = true,
+            IndividualSyncOptions = new Dictionary<string, bool> { ["attachment"] = true }
+        });
+        var session = new WorkbenchSession
+        {
+            SessionId = Guid.NewGuid(), ReferenceId = Guid.NewGuid(), TicketReferenceId = Guid.NewGuid(), ExternalSessionId = "session-1", TicketId = 7,
+            ExternalUserId = "sn-user", UserId = Guid.NewGuid(), ExternalTicketId = "INC0001", TicketGroup = 0, ExternalWatermark = 0, CreationTime = DateTime.UtcNow
+        };
+
+        var result = await container.Resolve<IWorkbenchService>().SyncActivities(session, null, 0);
+
+        Assert.False(result.Success);
+        var item = Assert.Single(result.SyncResults);
+        Assert.Equal(activity.ReferenceId.ToString(), item.ItemId);
+        Assert.False(item.Success);
+    }
+
     private static readonly ExternalIncidentServer ApiServer = new()
     {
         ServerType = IntegrationType.ExternalIncidents,
