@@ -41,9 +41,10 @@ public record CertificateConfiguration : CertificateFilter
             return null;
         }
 
-        // A null or empty StoreLocation cannot be parsed, so Load throws whenever only the name,
-        // subject or thumbprint is given.
-        var storeLocation = Enum.Parse<StoreLocation>(StoreLocation ?? "", true);
+        // A null or empty StoreLocation falls back to CurrentUser, the default of X509Store.
+        var storeLocation = string.IsNullOrEmpty(StoreLocation)
+            ? System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser
+            : Enum.Parse<StoreLocation>(StoreLocation, true);
         // StoreName is parsed case-sensitively, unlike StoreLocation.
         var storeName = StoreName is not null
             ? Enum.Parse<StoreName>(StoreName)

@@ -201,6 +201,43 @@ public class LocationServerCommTests
         Assert.True(server.ExecuteTask.IsCompleted);
         Assert.Equal((1, false), repository.Updates[^1]);
     }
+
+    [Fact]
+    public async Task A_certificate_named_by_thumbprint_alone_is_looked_up_in_the_default_store_and_the_server_starts()
+    {
+        var repository = new FakeServiceInstances(0);
+        // No store location or name: no certificate has this thumbprint, so the server runs without SSL.
+        IConfiguration config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["CommConfiguration:Ports:0"] = FreePort().ToString(),
+            ["CommConfiguration:ServerId"] = "1",
+            ["CommConfiguration:SslCertificate:Thumbprint"] = "00112233445566778899AABBCCDDEEFF00112233",
+            ["EventProcessingSettings:DeviceArrivedEvent:FilteringPipelineCachingConfig:CacheExpirationRandomOffsetSeconds"] = "1",
+            ["ConnectionStrings:LocationService"] = "Server=127.0.0.1;Database=none",
+            ["ConnectionStrings:InsightCookDatabaseConnection"] = "Server=127.0.0.1;Database=none",
+            ["ConnectionStrings:SystemDatabaseConnection"] = "Server=127.0.0.1;Database=none",
+        }).Build();
+        var services = new ServiceCollection().AddLogging().AddSingleton(config)
+            .AddSingleton<IHostApplicationLifetime, Microsoft.Extensions.Hosting.Internal.ApplicationLifetime>();
+        services.AddLocationServer(config);
+        services.AddSingleton<IServiceInstanceRepository>(repository);
+        await using var provider = services.BuildServiceProvider();
+        var server = ActivatorUtilities.CreateInstance<Dratavo.DorriRo.LocationService.Hosting.Server.LocationServer>(provider);
+
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        await server.StartAsync(cts.Token);
+        try
+        {
+            // Online is written once the comm server listens; a certificate lookup that throws ends the start instead.
+            for (var online = false; !online && !server.ExecuteTask.IsCompleted; await Task.Delay(50, cts.Token))
+                lock (repository.Updates) online = repository.Updates.Contains((1, true));
+            Assert.False(server.ExecuteTask.IsFaulted, server.ExecuteTask.Exception?.ToString());
+        }
+        finally
+        {
+            await server.StopAsync(CancellationToken.None);
+        }
+    }
 }
 
 [CollectionDefinition(LocationServerCommTests.Name, DisableParallelization = true)]
