@@ -126,13 +126,12 @@ public record FloorWithTransformation : Floor
 
     /// <inheritdoc/>
     public override int GetHashCode() =>
-        ((base.GetHashCode() * -1521134295) + EqualityComparer<GeoCoordinateConverter?>.Default.GetHashCode(_converter!)) * -1521134295
+        (base.GetHashCode() * -1521134295)
         + EqualityComparer<bool?>.Default.GetHashCode(_leftOriented);
 
     /// <inheritdoc/>
     public virtual bool Equals(FloorWithTransformation? other) => (object)this == other || (base.Equals(other) &&
-           EqualityComparer<GeoCoordinateConverter?>.Default.Equals(_converter, other!._converter) &&
-           EqualityComparer<bool?>.Default.Equals(_leftOriented, other._leftOriented));
+           EqualityComparer<bool?>.Default.Equals(_leftOriented, other!._leftOriented));
 
     /// <inheritdoc/>
     protected FloorWithTransformation(FloorWithTransformation original) : base(original)

@@ -98,4 +98,10 @@ public record LocationModelWithTransformation : LocationModel
     public LocationModelWithTransformation(LocationModel model) : base(model)
     {
     }
+
+    /// <inheritdoc/>
+    public override int GetHashCode() => (base.GetHashCode() * -1521134295) + _leftOriented.GetHashCode();
+
+    /// <inheritdoc/>
+    public virtual bool Equals(LocationModelWithTransformation? other) => (object)this == other || (base.Equals(other) && _leftOriented == other!._leftOriented);
 }
