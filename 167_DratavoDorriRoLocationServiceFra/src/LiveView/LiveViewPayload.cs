@@ -240,7 +240,7 @@ public static class LiveViewPayload
 
         return string.IsNullOrEmpty(valueList)
             ? string.Empty
-            : $$"""{"{{DeviceIdProperty}}":"{{deviceId}}","{{DeviceNameProperty}}":"{{deviceName}}","{{TopicListProperty}}":[{"{{TopicIdProperty}}":{{LocationTopicId}},"{{ValueListProperty}}":[{{valueList}}]}],"wSiz":{{windowSize}}}""";
+            : $$"""{"{{DeviceIdProperty}}":"{{deviceId}}","{{DeviceNameProperty}}":"{{JsonEncodedText.Encode(deviceName).Value}}","{{TopicListProperty}}":[{"{{TopicIdProperty}}":{{LocationTopicId}},"{{ValueListProperty}}":[{{valueList}}]}],"wSiz":{{windowSize}}}""";
     }
 
     private static string? GetFeedPayload(int sessionId, IEnumerable<(string deviceId, string value)> positions)

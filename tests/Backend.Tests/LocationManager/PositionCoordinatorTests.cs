@@ -93,4 +93,24 @@ public class PositionCoordinatorTests
         Assert.Equal(now.AddSeconds(30), readTo);
         Assert.Equal(1, sent);
     }
+
+    [Fact]
+    public async Task GetOfflinePositions_KeepsADeviceNameWithQuotesReadableInTheSavedSessionPayload()
+    {
+        var at = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+        var services = new ServiceCollection().AddLogging();
+        services.AddIndoorLocation(new ConfigurationBuilder().Build());
+        services.AddSingleton(FakeOf.Create<ILocationServiceClient>());
+        services.AddSingleton(FakeOf.Create<IMobiControlLocationClientFactory>());
+        services.AddSingleton(FakeOf.Create<ILiveViewSessionStorage>());
+        services.AddSingleton(FakeOf.Create<ILastKnownPositionRepository>());
+        services.AddSingleton(FakeOf.Create<ILiveViewPositionRepository>(("GetOfflinePositionData", (_, _) =>
+            Task.FromResult<IReadOnlyCollection<OfflineDevicePositionData>>([new() { McDeviceId = "mc-1", DeviceName = "Anna's \"field\" tablet", TimeStamp = at, Latitude = 1, Longitude = 1 }]))));
+        services.AddSingleton(FakeOf.Create<IRawPositionRepository>(("GetBulkOfflineRawData", (_, _) => Task.FromResult<ICollection<RawManagedDeviceData>>([]))));
+        await using var provider = services.BuildServiceProvider();
+
+        var payload = Assert.Single(await provider.GetRequiredService<IPositionCoordinator>().GetOfflinePositions(3, 7, at.AddHours(-1), at));
+
+        Assert.Equal("Anna's \"field\" tablet", JsonDocument.Parse(payload).RootElement.GetProperty("dName").GetString());
+    }
 }
