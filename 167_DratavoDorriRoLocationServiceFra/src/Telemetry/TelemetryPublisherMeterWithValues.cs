@@ -17,11 +17,14 @@ internal sealed class TelemetryPublisherMeterWithValues : IDisposable
 
     internal void Write<T>(string instrumentName, T value) where T : struct
     {
-        _measurements.AddOrUpdate(instrumentName, key =>
+        lock (_measurements)
         {
-            _meter.CreateObservableGauge(key, () => (T)Convert.ChangeType(_measurements[key], typeof(T), CultureInfo.InvariantCulture));
-            return value;
-        }, (_, _) => value);
+            _measurements.AddOrUpdate(instrumentName, key =>
+            {
+                _meter.CreateObservableGauge(key, () => (T)Convert.ChangeType(_measurements[key], typeof(T), CultureInfo.InvariantCulture));
+                return value;
+            }, (_, _) => value);
+        }
     }
 
     internal T Read<T>(string instrumentName, T defaultValue) where T : struct
@@ -33,14 +36,17 @@ internal sealed class TelemetryPublisherMeterWithValues : IDisposable
 
     internal T Increment<T>(string instrumentName, T incrementValue) where T : struct, INumber<T>
     {
-        object value = _measurements.AddOrUpdate(instrumentName, key =>
+        lock (_measurements)
         {
-            _meter.CreateObservableGauge(key, () => (T)Convert.ChangeType(_measurements[key], typeof(T), CultureInfo.InvariantCulture));
-            return incrementValue;
-        },
-        (_, existing) => (T)Convert.ChangeType(existing, typeof(T), CultureInfo.InvariantCulture) + incrementValue);
+            object value = _measurements.AddOrUpdate(instrumentName, key =>
+            {
+                _meter.CreateObservableGauge(key, () => (T)Convert.ChangeType(_measurements[key], typeof(T), CultureInfo.InvariantCulture));
+                return incrementValue;
+            },
+            (_, existing) => (T)Convert.ChangeType(existing, typeof(T), CultureInfo.InvariantCulture) + incrementValue);
 
-        return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+        }
     }
 
     internal bool Exists(string instrumentName)
