@@ -32,7 +32,7 @@ public static class WebSocketExtensions
         WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, token);
         if (result.EndOfMessage)
         {
-            return new WebSocketItem(buffer.Slice(0, result.Count), result);
+            return new WebSocketItem(new ArraySegment<byte>(buffer.Slice(0, result.Count).ToArray()), result);
         }
 
         MemoryStream stream = new MemoryStream();
