@@ -116,9 +116,9 @@ public sealed class SharpRtspStreamSession : IAdaptiveStreamSession
         {
             _logger.LogInformation("Setup complete for stream {StreamId}", StreamId);
             streamSetupResult.VideoEncoding = _videoEncoding;
-            // SetResult throws if the task has already faulted or been cancelled. For example,
-            // this happens when an unsupported stream type set an exception first.
-            _setupTaskCompletionSource.SetResult();
+            // The task may already have faulted or been cancelled, for example when an
+            // unsupported stream type set an exception first; in that case nothing changes.
+            _setupTaskCompletionSource?.TrySetResult();
         };
 
         // These sinks are static on the library's Log class. The most recently set-up session's
@@ -143,16 +143,18 @@ public sealed class SharpRtspStreamSession : IAdaptiveStreamSession
             password: _credentials?.Password // RTSP server password (if needed)
             );
 
-        // A failed connect faults the setup task here. The code then still records
-        // RTSP_CONNECT_SUCCESS before awaiting, and the await rethrows the IOException.
+        // A failed connect faults the setup task here. RTSP_CONNECT_SUCCESS is recorded only
+        // otherwise, and the await rethrows the IOException.
         if (_rtspClient.StreamingFinished())
         {
             _logger.LogWarning("Failed to connect to RTSP server at {Uri} for stream XVA#{StreamId}", rtspServerUri, StreamId);
             var exception = new IOException("Failed to connect to RTSP server");
             _setupTaskCompletionSource.SetException(exception);
         }
-
-        streamSetupResult.AddEvent(StreamSetupEventCode.RTSP_CONNECT_SUCCESS);
+        else
+        {
+            streamSetupResult.AddEvent(StreamSetupEventCode.RTSP_CONNECT_SUCCESS);
+        }
 
         // With AutoPlay off, the await returns or throws once setup resolves, and nothing plays
         // until Play is called.
