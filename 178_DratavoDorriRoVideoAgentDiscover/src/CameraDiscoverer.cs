@@ -39,9 +39,9 @@ public sealed class CameraDiscoverer(
         // Both searches start before either is awaited, so they run side by side and the whole
         // search takes about the longer of the two two-second windows rather than the sum.
         Task onvifSearchTask = DiscoverOnvifDevices(discoveredCameras, cancellationToken);
-        // Whether an mDNS result merges into an ONVIF entry depends on timing: it only finds ONVIF
-        // cameras already added, so the same device can end up as two entries.
-        Task zeroconfSearchTask = DiscoverZeroconfDevices(discoveredCameras, cancellationToken);
+        // The mDNS results are merged only once the ONVIF search has added its cameras, so a
+        // device that answers both searches ends up as one entry.
+        Task zeroconfSearchTask = DiscoverZeroconfDevices(discoveredCameras, onvifSearchTask, cancellationToken);
 
         // Wait for both searches to complete before proceeding
         await Task.WhenAll(onvifSearchTask, zeroconfSearchTask);
@@ -192,9 +192,11 @@ public sealed class CameraDiscoverer(
     /// Performs a device search using Zeroconf and saves the results.
     /// </summary>
     /// <param name="alreadyDiscoveredCameras">Collection of cameras that were already found by the other searches.</param>
+    /// <param name="onvifSearchTask">The ONVIF search, awaited before the results are merged.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     private async Task DiscoverZeroconfDevices(
         ConcurrentBag<CameraInfo> alreadyDiscoveredCameras,
+        Task onvifSearchTask,
         CancellationToken cancellationToken
     )
     {
@@ -214,6 +216,7 @@ public sealed class CameraDiscoverer(
             cancellationToken
         );
         _logger.LogInformation("Found {Count} devices using Zeroconf", zeroconfResults.Count);
+        await onvifSearchTask;
 
         foreach (var zeroconfResult in zeroconfResults)
         {

@@ -1,9 +1,11 @@
 using System.Net;
+using Backend.Tests.SelfHost;
 using CameraStandIn;
 using Dratavo.DorriRo.VideoAgent.Discovery;
 using Dratavo.DorriRo.VideoAgent.Discovery.Helpers;
 using Dratavo.DorriRo.VideoAgent.Discovery.Zeroconf;
 using Makaretu.Dns;
+using OnvifDiscovery.Models;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -35,6 +37,39 @@ public class DiscoveryTests
         finally
         {
             OnvifDiscovery.Discovery.ProbeEndpoint = previous;
+        }
+    }
+
+    [Fact]
+    public async Task ACameraAnsweringBothSearchesIsOneEntryEvenWhenMdnsAnswersFirst()
+    {
+        await using var camera = await OnvifResponder.StartAsync("rtsp://127.0.0.1:8554/main", "operator", "secret");
+        var previous = OnvifDiscovery.Discovery.ProbeEndpoint;
+        OnvifDiscovery.Discovery.ProbeEndpoint = new IPEndPoint(IPAddress.Loopback, camera.StartDiscoveryResponder());
+        try
+        {
+            // The mDNS answer is there at once; the WS-Discovery probe (repeated as above until answered) comes later.
+            var onvif = FakeOf.Create<IOnvifDiscoveryClient>(("SearchWithProbeAsync", (_, _) => Probe()));
+            var mdns = FakeOf.Create<IZeroconfDiscoverer>(("DiscoverZeroconfServicesAsync", (_, _) => Task.FromResult(
+                new List<ZeroconfService> { new() { IpAddress = "127.0.0.1", Name = "cam", MacAddress = "00-40-8c-12-34-56" } })));
+
+            var cameras = await new CameraDiscoverer(NullLogger<CameraDiscoverer>.Instance, onvif, mdns).DiscoverCamerasAsync(CancellationToken.None);
+
+            var found = Assert.Single(cameras);
+            Assert.Equal(camera.DeviceServiceUrl, found.ConnectionInfo.OnvifConnectionInfo.Url);
+            Assert.Equal("00-40-8c-12-34-56", found.Details.MacAddress);
+        }
+        finally
+        {
+            OnvifDiscovery.Discovery.ProbeEndpoint = previous;
+        }
+
+        static async Task<List<DiscoveryDevice>> Probe()
+        {
+            var devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
+            for (var i = 0; i < 9 && devices.Count == 0; i++)
+                devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
+            return devices;
         }
     }
 
