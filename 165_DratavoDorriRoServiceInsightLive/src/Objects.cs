@@ -11,6 +11,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     /// </summary>
     internal class TopicWindow : List<Tuple<int, object, object, Guid?>>
     {
+        // Text written inside a JSON string has its backslashes and quotes escaped.
+        internal static string Escape(string text) => text?.Replace("\\", "\\\\").Replace("\"", "\\\"");
+
         /// <summary>
         /// Order is judged only from the first and last times; fewer than two entries counts as not
         /// reversed.
@@ -88,7 +91,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             if (tup.Item3 != null)
             {
                 // String errors are quoted and escaped; other errors are written raw.
-                if (tup.Item3 is string) sb.AppendFormat(CultureInfo.InvariantCulture, "\"err\":\"{0}\",", ((string)tup.Item3).Replace("\\", "\\\\").Replace("\"", "\\\""));
+                if (tup.Item3 is string) sb.AppendFormat(CultureInfo.InvariantCulture, "\"err\":\"{0}\",", Escape((string)tup.Item3));
                 else sb.AppendFormat(CultureInfo.InvariantCulture, "\"err\":{0},", tup.Item3);
             }
 
@@ -97,7 +100,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             if (tup.Item2 == null)
                 sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\": null}}"); // stringify
             else if (tup.Item2 is string)
-                sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":\"{0}\"}}", tup.Item2.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"")); // stringify
+                sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":\"{0}\"}}", Escape(tup.Item2.ToString())); // stringify
             else if (tup.Item2 is JsonElement element)
             {
                 switch (element.ValueKind)
@@ -109,7 +112,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                         sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":{0}}}", element); // append raw json
                         break;
                     default:
-                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":\"{0}\" }}", element.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"v\":\"{0}\" }}", Escape(element.ToString()));
                         break; // default to raw text
                 }
             }
@@ -201,9 +204,6 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
     internal class DeviceCache : Dictionary<string, Device>
     {
-        // Ids and names are written inside JSON strings, so backslashes and quotes are escaped.
-        private static string Escape(string text) => text?.Replace("\\", "\\\\").Replace("\"", "\\\"");
-
         /// <summary>
         /// Requested device ids that are not in the cache are left out of the list.
         /// </summary>
@@ -227,7 +227,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 var displayTopics = tup.Item2;
 
                 // Passes latest 1, so each topic lists its full window.
-                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", Escape(devId), Escape(this[devId].dName), this[devId].windowSize, this[devId].GetTopics(displayTopics, 1));
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", TopicWindow.Escape(devId), TopicWindow.Escape(this[devId].dName), this[devId].windowSize, this[devId].GetTopics(displayTopics, 1));
                 add = true;
             }
 
@@ -249,7 +249,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     // tack on a comma for separation
                     sb.Append(',');
 
-                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", Escape(device.Key), Escape(device.Value.dName), device.Value.windowSize, device.Value.GetTopics(displayTopics, latest));
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }}", TopicWindow.Escape(device.Key), TopicWindow.Escape(device.Value.dName), device.Value.windowSize, device.Value.GetTopics(displayTopics, latest));
 
                 add = true;
             }
@@ -273,7 +273,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             else
                 return sb; // invalid device
 
-            sb.AppendFormat(CultureInfo.InvariantCulture, "\"devLst\":[{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }} ]", Escape(dId), Escape(device.dName), device.windowSize, device.GetTopics(displayTopics, latest).ToString());
+            sb.AppendFormat(CultureInfo.InvariantCulture, "\"devLst\":[{{ \"dId\":\"{0}\",\"dName\":\"{1}\",\"wSiz\":{2},{3} }} ]", TopicWindow.Escape(dId), TopicWindow.Escape(device.dName), device.windowSize, device.GetTopics(displayTopics, latest).ToString());
 
             return sb;
         }

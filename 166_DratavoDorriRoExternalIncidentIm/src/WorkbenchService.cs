@@ -886,18 +886,19 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
 
             // Each attachment is uploaded against the remote activity with the matching
             // correlation id; attachments without a matching remote activity are reported as failed items.
-            Guid[] unmatched = attachments.Keys
-                .Where(key => !remoteActivities.Any(ar => string.Equals(ar.ActCorrelationId, key.ToString(), StringComparison.OrdinalIgnoreCase)))
+            var matches = attachments
+                .Select(attachment => (attachment, remote: remoteActivities.FirstOrDefault(ar => string.Equals(ar.ActCorrelationId, attachment.Key.ToString(), StringComparison.OrdinalIgnoreCase))))
                 .ToArray();
+            Guid[] unmatched = matches.Where(match => match.remote == null).Select(match => match.attachment.Key).ToArray();
 
-            AttachmentActivityUpload[] attachmentsToPush = attachments
-                .Where(attachment => !unmatched.Contains(attachment.Key))
-                .Select(attachment => new AttachmentActivityUpload
+            AttachmentActivityUpload[] attachmentsToPush = matches
+                .Where(match => match.remote != null)
+                .Select(match => new AttachmentActivityUpload
                 {
-                    SysId = remoteActivities.First(ar => string.Equals(ar.ActCorrelationId, attachment.Key.ToString(), StringComparison.OrdinalIgnoreCase)).ActSysId,
-                    ReferenceId = attachment.Key,
-                    FileName = attachment.Value.FileName,
-                    FileStream = attachment.Value.FileStream,
+                    SysId = match.remote!.ActSysId,
+                    ReferenceId = match.attachment.Key,
+                    FileName = match.attachment.Value.FileName,
+                    FileStream = match.attachment.Value.FileStream,
                 }
                 )
                 .ToArray();
