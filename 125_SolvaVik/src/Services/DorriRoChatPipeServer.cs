@@ -147,18 +147,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         while (_pipe != null && _pipe.IsConnected && _pipe.CanRead)
         {
             byte[] size = new byte[PayloadSizePrefixLength];
-            int sizeRead;
-            try
-            {
-                sizeRead = await _pipe.ReadAtLeastAsync(size, PayloadSizePrefixLength, throwOnEndOfStream: false);
-            }
-            catch (Exception e)
-            {
-                _logger.LogError("Pipe crashed amidst reading: {Message}", e.Message);
-                sizeRead = 0;
-            }
-
-            if (sizeRead < PayloadSizePrefixLength)
+            if (await TryRead(() => _pipe.ReadAtLeastAsync(size, PayloadSizePrefixLength, throwOnEndOfStream: false)) < PayloadSizePrefixLength)
             {
                 _logger.LogDebug("Cannot read size prefix, reached EOS");
                 break;
@@ -172,17 +161,7 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
             int remaining = prefix;
             while (remaining > 0)
             {
-                int read;
-                try
-                {
-                    read = await _pipe.ReadAsync(_buffer.AsMemory(0, Math.Min(ChunkSize, remaining)));
-                }
-                catch (Exception e)
-                {
-                    _logger.LogError("Pipe crashed amidst reading: {Message}", e.Message);
-                    read = 0;
-                }
-
+                int read = await TryRead(() => _pipe.ReadAsync(_buffer.AsMemory(0, Math.Min(ChunkSize, remaining))));
                 if (read <= 0)
                 {
                     _logger.LogDebug("Cannot read buffer, reached EOS");
@@ -224,6 +203,20 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         }
 
         await OnDisconnected();
+    }
+
+    // A read that throws, as when the connection is lost, counts as reaching the end of the stream.
+    private async ValueTask<int> TryRead(Func<ValueTask<int>> read)
+    {
+        try
+        {
+            return await read();
+        }
+        catch (Exception e)
+        {
+            _logger.LogError("Pipe crashed amidst reading: {Message}", e.Message);
+            return 0;
+        }
     }
 
     private async Task OnDisconnected()
