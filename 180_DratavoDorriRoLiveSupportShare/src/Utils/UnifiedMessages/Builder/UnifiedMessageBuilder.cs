@@ -108,8 +108,7 @@ public class UnifiedMessageBuilder
     /// <returns>The built UnifiedMessage instance.</returns>
     public UnifiedMessage<T> Build<T>() where T : RequestBody
     {
-        var message = BuildInstance<T>();
-        return message;
+        return BuildInstance<T>();
     }
         
     /// <summary>
@@ -118,8 +117,7 @@ public class UnifiedMessageBuilder
     /// <returns>The built UnifiedMessage instance.</returns>
     public UnifiedMessageHeader Build()
     {
-        var message = BuildInstance();
-        return message;
+        return BuildInstance();
     }
 
     /// <summary>
@@ -185,7 +183,7 @@ public class UnifiedMessageBuilder
 
     private UnifiedMessage<T> BuildInstance<T>() where T : RequestBody
     {
-        var message = new UnifiedMessage<T>
+        return new UnifiedMessage<T>
         {
             Id = TransactionId is null or -1 ? new Random().Next() : TransactionId.Value,
             MessageName = MessageName,
@@ -195,7 +193,6 @@ public class UnifiedMessageBuilder
             Body = Body as T,
             Status = MessageType == MessageType.Response? Status:null,
         };
-        return message;
     }
     
 
@@ -205,7 +202,7 @@ public class UnifiedMessageBuilder
     /// </summary>
     private UnifiedMessageHeader BuildInstance()
     {
-        var message = new UnifiedMessageHeader
+        return new UnifiedMessageHeader
         {
             Id = TransactionId is null or -1 ? new Random().Next() : TransactionId.Value,
             MessageName = MessageName,
@@ -215,6 +212,5 @@ public class UnifiedMessageBuilder
             Body = BodyElement,
             Status = MessageType == MessageType.Response? Status:null
         };
-        return message;
     }
 }
