@@ -10,11 +10,10 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.TaskHelper
         {
             using CancellationTokenSource timeoutCancellationTokenSource = new();
 
-            Task localTaskRef = task;
             var completedTask = await Task.WhenAny(task, Task.Delay(msTimeout, timeoutCancellationTokenSource.Token));
             // On timeout this returns default(T) rather than throwing, so null or 0 may mean
             // "timed out"; the task keeps running.
-            if (completedTask != localTaskRef) return default;
+            if (completedTask != task) return default;
             // Cancelling stops the pending delay once the task has won.
             timeoutCancellationTokenSource.Cancel();
             return await task;
@@ -23,10 +22,9 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.TaskHelper
         {
             using CancellationTokenSource timeoutCancellationTokenSource = new();
 
-            Task localTaskRef = task;
             var completedTask = await Task.WhenAny(task, Task.Delay(msTimeout, timeoutCancellationTokenSource.Token));
             // Timeout is silent here: neither the caller nor a fault of the task is observed.
-            if (completedTask == localTaskRef)
+            if (completedTask == task)
                 timeoutCancellationTokenSource.Cancel();
 
         }
@@ -34,11 +32,10 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.TaskHelper
         {
             using CancellationTokenSource timeoutCancellationTokenSource = new();
 
-            Task localTaskRef = task;
             var completedTask = await Task.WhenAny(task, Task.Delay(timeSpan, timeoutCancellationTokenSource.Token));
             // False means the timeout elapsed first; a faulted task still counts as completed and
             // returns true.
-            if (completedTask != localTaskRef) return false;
+            if (completedTask != task) return false;
             timeoutCancellationTokenSource.Cancel();
             return true;
 
