@@ -266,13 +266,13 @@ namespace Dratavo.DorriRo.LiveSupport.Share.Utils.UnifiedMessages
         /// <summary>
         /// Builds a key from an explicit name and kind. Any uses it to supply a combined flag.
         /// </summary>
-        private static (string, MessageType) AnyVT(string n, MessageType t) => (n, t);
+        private static (string, MessageType) AnyVT(string payloadName, MessageType messageType) => (payloadName, messageType);
         /// <summary>
         /// Produces a single key with the Request, Response and Event bits set, so GetTypeByName's
         /// HasFlag test matches any of these kinds; the call events (ICE candidates, leave, cancel)
         /// are sent as events.
         /// </summary>
-        private static (string, MessageType) Any(string n) => AnyVT(n, MessageType.Request | MessageType.Response | MessageType.Event);
+        private static (string, MessageType) Any(string payloadName) => AnyVT(payloadName, MessageType.Request | MessageType.Response | MessageType.Event);
 
 
         /// <summary>
