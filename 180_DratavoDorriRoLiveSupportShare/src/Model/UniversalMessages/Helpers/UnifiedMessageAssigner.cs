@@ -32,9 +32,9 @@ public static class UnifiedMessageAssigner
             .Where(type => type.IsClass && type.IsSubclassOf(typeof(RequestBody)));
         foreach (var bodyType in bodyTypes)
         {
-            var logic = Activator.CreateInstance(
+            var assigner = Activator.CreateInstance(
                 typeof(ContentAssigner<>).MakeGenericType(bodyType)) as IContentAssigner;
-            assigners.TryAdd(bodyType, logic);
+            assigners.TryAdd(bodyType, assigner);
         }
         contentAssigners = assigners;
     }
