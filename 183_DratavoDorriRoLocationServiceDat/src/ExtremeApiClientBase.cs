@@ -104,8 +104,7 @@ public class ExtremeApiClientBase
         // A non-JSON error body is reported as a business exception carrying the HTTP status.
         try
         {
-            var errorResponse = JsonSerializer.Deserialize<XiqError>(jsonContent, JsonSerializerSettings);
-            return errorResponse;
+            return JsonSerializer.Deserialize<XiqError>(jsonContent, JsonSerializerSettings);
         }
         catch (JsonException ex)
         {

@@ -132,9 +132,7 @@ internal sealed class ExtremeAdapter : ILocationDataAdapterInternal
             }
         }
 
-        var resultSet = result.ToDictionary(pair => pair.Key, pair => pair.Value.ToArray());
-
-        return resultSet;
+        return result.ToDictionary(pair => pair.Key, pair => pair.Value.ToArray());
 
         void AddAncestorDictObj(XiqLocation item)
         {
