@@ -288,8 +288,8 @@ internal sealed class ExtremeAdapter : ILocationDataAdapterInternal
 
         var currentFloors = currentFloorData.Data.ToList();
         // Later pages are requested with the default page limit, not the pageLimit passed in.
-        var nextPageDevices = await GetAllFloors(extremeClient, cancellationToken, pageNo + 1);
-        currentFloors.AddRange(nextPageDevices!);
+        var nextPageFloors = await GetAllFloors(extremeClient, cancellationToken, pageNo + 1);
+        currentFloors.AddRange(nextPageFloors!);
 
         return currentFloors;
     }
