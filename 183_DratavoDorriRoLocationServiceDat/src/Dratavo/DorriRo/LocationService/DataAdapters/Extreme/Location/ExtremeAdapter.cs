@@ -426,8 +426,8 @@ internal sealed class ExtremeAdapter : ILocationDataAdapterInternal
     private static async Task<IList<XiqRadioEntity>> GetAllRadioEntities(
         IExtremeServiceClient extremeClient, ICollection<long> deviceIds, CancellationToken cancellationToken, int pageLimit = RadioPageLimit)
         => await GetAllPagesAsync<PagedXiqRadioEntity, XiqRadioEntity, long>(
-            fetchPage: (p, l, ct) =>
-                extremeClient.ListDevicesRadioInformationAsync(p, l, deviceIds, true, ct),
+            fetchPage: (pageNo, limit, ct) =>
+                extremeClient.ListDevicesRadioInformationAsync(pageNo, limit, deviceIds, true, ct),
             getData: page => page?.Data,
             getTotalPages: page => page?.Total_pages ?? 0,
             keySelector: r => r.Device_id,
