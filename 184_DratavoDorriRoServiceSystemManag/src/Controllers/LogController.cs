@@ -111,11 +111,10 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Controllers
 
       private static log4net.Appender.FileAppender GetFileAppender(string logName)
       {
-         var name = logName;
          // The name match ignores case, and the first match wins when several repositories share
          // an appender name.
          return GetFileAppenders()
-            .FirstOrDefault(a => a.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            .FirstOrDefault(a => a.Name.Equals(logName, StringComparison.OrdinalIgnoreCase));
       }
    }
 }

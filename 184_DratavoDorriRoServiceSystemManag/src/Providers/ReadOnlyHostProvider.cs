@@ -166,8 +166,7 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi.Providers
             }
             else
             {
-                var valraNixUriPrts = ConfigurationProvider.ReadConfiguration<ValraNixUriParts>();
-                url = valraNixUriPrts.Url;
+                url = ConfigurationProvider.ReadConfiguration<ValraNixUriParts>().Url;
             }
 
             return new ValraNixUri { Uri = url };
