@@ -230,12 +230,12 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
 
         private static void CreateRestApiConfigHealthCheck(IUnityContainer container, IRestApiConfigCollection restApis, string restApiName)
         {
-            IRestApiConfig licenseRestApiConfig = restApis.GetConfig(restApiName);
+            IRestApiConfig restApiConfig = restApis.GetConfig(restApiName);
 
             container.RegisterFactory<IHealthCheck>(
-                licenseRestApiConfig.BaseUri,
+                restApiConfig.BaseUri,
                 c => new ApiHealthCheck(
-                    new BasicConnection(licenseRestApiConfig),
+                    new BasicConnection(restApiConfig),
                     typeof(IBasicConnection))
                 {
                     Checks = new[] { "connection" }
