@@ -67,8 +67,8 @@ namespace Dratavo.DorriRo.Service.SystemManagement.RestApi
                                 var matched = true;
                                 try
                                 {
-                                    matched = ((IDictionary<string, object>)log)[filterEntrySplit[0].ToString()].ToString() ==
-                                              filterEntrySplit[1].ToString();
+                                    matched = ((IDictionary<string, object>)log)[filterEntrySplit[0]].ToString() ==
+                                              filterEntrySplit[1];
                                 }
                                 catch (Exception ex) when (ex is InvalidOperationException || ex is KeyNotFoundException)
                                 {
