@@ -197,7 +197,7 @@ namespace Dratavo.Comm.Protocol
             }
 
             DebugHandler?.Trace(commConnection, message, frame, true);
-            if (DebugLevel >= 2)
+            if (DebugLevel >= ProtocolDebugLevel.DebugAll)
             {
                 Log.Debug("{0}: Received {1}.", connection, message);
             }
@@ -232,7 +232,7 @@ namespace Dratavo.Comm.Protocol
         internal void Sent(CommConnection connection, Message message, byte[] frame)
         {
             DebugHandler?.Trace(connection, message, frame, false);
-            if (DebugLevel >= 2)
+            if (DebugLevel >= ProtocolDebugLevel.DebugAll)
             {
                 Log.Debug("{0}: Sent {1}.", connection, message);
             }
