@@ -339,7 +339,7 @@ internal sealed class ExtremeAdapter : ILocationDataAdapterInternal
         // pages is returned only once. Items with the same key inside a single page also collapse
         // to the first one.
         var seenKeys = new HashSet<TKey>(comparer);
-        var pageNo = 1;
+        var pageNo = PageNumber;
         int totalPages;
 
         do
