@@ -53,7 +53,7 @@ namespace Dratavo.DorriRo.Framework.Client.Connection
 
             if (isTask)
             {
-                return resultType == null ? (object)task : task;
+                return task;
             }
 
             // A synchronous method waits for the call.
