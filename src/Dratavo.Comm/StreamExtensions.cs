@@ -12,10 +12,10 @@ namespace Dratavo.Comm
         {
             var buffer = new byte[count];
             var read = 0;
-            int n;
-            while (read < count && (n = stream.Read(buffer, read, count - read)) > 0)
+            int bytesRead;
+            while (read < count && (bytesRead = stream.Read(buffer, read, count - read)) > 0)
             {
-                read += n;
+                read += bytesRead;
             }
 
             return new ArraySegment<byte>(buffer, 0, read);
