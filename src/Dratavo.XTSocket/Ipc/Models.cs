@@ -127,13 +127,13 @@ internal class Frame
         var read = 0;
         while (read < buffer.Length)
         {
-            var n = await socket.ReadAsync(buffer, read, buffer.Length - read, token).ConfigureAwait(false);
-            if (n <= 0)
+            var bytesRead = await socket.ReadAsync(buffer, read, buffer.Length - read, token).ConfigureAwait(false);
+            if (bytesRead <= 0)
             {
                 return false;
             }
 
-            read += n;
+            read += bytesRead;
         }
 
         return true;
