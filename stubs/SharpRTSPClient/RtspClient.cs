@@ -245,8 +245,8 @@ namespace SharpRTSPClient
                     var lines = new List<string>();
                     while (true)
                     {
-                        var b = await ReadByteAsync();
-                        if (b == '\n')
+                        var nextByte = await ReadByteAsync();
+                        if (nextByte == '\n')
                         {
                             var line = lineBuilder.ToString().TrimEnd('\r');
                             lineBuilder.Clear();
@@ -255,7 +255,7 @@ namespace SharpRTSPClient
                         }
                         else
                         {
-                            lineBuilder.Append((char)b);
+                            lineBuilder.Append((char)nextByte);
                         }
                     }
 
