@@ -237,11 +237,11 @@ public sealed class OnvifResponder : IAsyncDisposable
 
     private string EncoderXml(string element, string token)
     {
-        var e = _encoders[token];
-        return $"<{element} token=\"{token}\"><tt:Name>{e.Name}</tt:Name><tt:UseCount>{e.UseCount}</tt:UseCount><tt:Encoding>H264</tt:Encoding>" +
-               $"<tt:Resolution><tt:Width>{e.Width}</tt:Width><tt:Height>{e.Height}</tt:Height></tt:Resolution><tt:Quality>5</tt:Quality>" +
-               $"<tt:RateControl><tt:FrameRateLimit>{e.FrameRate}</tt:FrameRateLimit><tt:EncodingInterval>1</tt:EncodingInterval><tt:BitrateLimit>4096</tt:BitrateLimit></tt:RateControl>" +
-               $"<tt:H264><tt:GovLength>{e.GovLength}</tt:GovLength><tt:H264Profile>Baseline</tt:H264Profile></tt:H264></{element}>";
+        var encoder = _encoders[token];
+        return $"<{element} token=\"{token}\"><tt:Name>{encoder.Name}</tt:Name><tt:UseCount>{encoder.UseCount}</tt:UseCount><tt:Encoding>H264</tt:Encoding>" +
+               $"<tt:Resolution><tt:Width>{encoder.Width}</tt:Width><tt:Height>{encoder.Height}</tt:Height></tt:Resolution><tt:Quality>5</tt:Quality>" +
+               $"<tt:RateControl><tt:FrameRateLimit>{encoder.FrameRate}</tt:FrameRateLimit><tt:EncodingInterval>1</tt:EncodingInterval><tt:BitrateLimit>4096</tt:BitrateLimit></tt:RateControl>" +
+               $"<tt:H264><tt:GovLength>{encoder.GovLength}</tt:GovLength><tt:H264Profile>Baseline</tt:H264Profile></tt:H264></{element}>";
     }
 
     /// <summary>The encoder configuration as the device now holds it.</summary>
@@ -249,8 +249,8 @@ public sealed class OnvifResponder : IAsyncDisposable
     {
         lock (_lock)
         {
-            var e = _encoders[token];
-            return (e.Name, e.Width, e.Height, e.GovLength);
+            var encoder = _encoders[token];
+            return (encoder.Name, encoder.Width, encoder.Height, encoder.GovLength);
         }
     }
 
