@@ -70,8 +70,8 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common.Tracer
         {
             // The message is forwarded only if its WebSocket direction flag is enabled on the
             // handler.
-            if ((mHandler.DebugFlags & flags & ((Comm.Protocol.CommDebugMsg.DebugFlags) DebugFlagsExtensions.WsInbound |
-                (Comm.Protocol.CommDebugMsg.DebugFlags) DebugFlagsExtensions.WsOutbound)) == 0)
+            if ((mHandler.DebugFlags & flags & (DebugFlagsExtensions.WsInbound |
+                DebugFlagsExtensions.WsOutbound)) == 0)
             {
                 return;
             }            
