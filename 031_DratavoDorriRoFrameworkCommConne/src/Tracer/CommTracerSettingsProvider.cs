@@ -54,8 +54,8 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common.Tracer
                             ValidToUtc = DateTime.Parse((string) jsonObj["valid_to"], CultureInfo.InvariantCulture)
                                                  .ToUniversalTime(),
                             Passcode = (string) jsonObj["passcode"],
-                            LandanixDebugLevel = (CommDebugLevel) ((bool) (jsonObj["landanix_enabled"] ?? false) ? 2 : 0),
-                            XdsDebugLevel = (CommDebugLevel) ((bool) (jsonObj["xds_enabled"] ?? false) ? 2 : 0)
+                            LandanixDebugLevel = (bool) (jsonObj["landanix_enabled"] ?? false) ? CommDebugLevel.Allowed : CommDebugLevel.NotAllowed,
+                            XdsDebugLevel = (bool) (jsonObj["xds_enabled"] ?? false) ? CommDebugLevel.Allowed : CommDebugLevel.NotAllowed
                         };
                     }
                     catch (JsonException ex)
