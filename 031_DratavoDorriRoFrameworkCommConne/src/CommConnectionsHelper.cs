@@ -58,8 +58,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.Common
                                                 DateTime.Now.AddSeconds(-5),
                                                 DateTime.Now.Add(lifetime));
 
-            string token = JwtSecurityTokenHelpers.JwtSign(payload);
-            return token;
+            return JwtSecurityTokenHelpers.JwtSign(payload);
         }
 
         /// <summary>
