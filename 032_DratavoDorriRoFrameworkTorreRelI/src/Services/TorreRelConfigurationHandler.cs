@@ -18,6 +18,7 @@ using Dratavo.DorriRo.Framework.TorreRel.Providers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
@@ -302,7 +303,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
                 mobiControlClient.Connection.ApplyToken(mcAccessToken.Token);
                 return await mobiControlClient.GetTorreRelRootUri();
             }
-            catch (RestRequestException e) when ((int)e.StatusCode == 422)
+            catch (RestRequestException e) when (e.StatusCode == HttpStatusCode.UnprocessableEntity)
             {
                 Log.Info("TorreRel is not configured in MobiControl");
                 this.torreRelRootUri = new Lazy<Task<string>>(AcquireTorreRelRootUri);
