@@ -382,8 +382,7 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Services
                     // always performs a new exchange and never reuses or updates the cached
                     // TorreRel token.
                     var acquiredToken = AcquireMobiControlServicePrincipalToken().Result;
-                    var token = PerformTokenExchange(acquiredToken).Result.AccessToken;
-                    return token;
+                    return PerformTokenExchange(acquiredToken).Result.AccessToken;
                 });
         }
 
