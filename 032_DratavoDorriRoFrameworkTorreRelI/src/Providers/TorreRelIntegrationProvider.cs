@@ -22,8 +22,8 @@ namespace Dratavo.DorriRo.Framework.TorreRel.Implementation.Providers
         public Task<TorreRelSyncState> GetSyncState()
         {
             // This key must stay the same as the one SetSyncState writes.
-            const string syncState = "TorreRel.SyncState";
-            var syncStateSetting = _settingsDataProvider.Get(syncState);
+            const string syncStateKey = "TorreRel.SyncState";
+            var syncStateSetting = _settingsDataProvider.Get(syncStateKey);
 
             // A missing, null or unparseable setting reads as Unconfigured, so a fresh install
             // needs no stored row.
