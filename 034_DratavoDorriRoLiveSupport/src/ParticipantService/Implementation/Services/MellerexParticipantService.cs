@@ -436,9 +436,7 @@ public class MellerexParticipantService : IParticipantService, IParticipantAnony
     /// <returns>An enumerable of MellerexParticipant instances representing the search result.</returns>
     public async Task<(IEnumerable<MellerexParticipant> participants, int totalCount)> SearchParticipants(string searchString, ParticipantType? participantType, int? take, int? skip, Guid? excludeUserId = null)
     {
-        var queryResult = await _participantProvider.SearchParticipants(searchString, participantType, take, skip, CancellationToken.None, excludeUserId);
-
-        var (searchResult, totalCount) = queryResult;
+        var (searchResult, totalCount) = await _participantProvider.SearchParticipants(searchString, participantType, take, skip, CancellationToken.None, excludeUserId);
 
         return (searchResult.Select(d => d.ToModelExtended()), totalCount);
     }
