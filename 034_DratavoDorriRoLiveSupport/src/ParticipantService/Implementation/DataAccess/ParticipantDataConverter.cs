@@ -20,15 +20,13 @@ public static class ParticipantDataConverter
         // Type must be set on the record: the null-forgiving access throws
         // InvalidOperationException when it is null. The int is cast to the enum unchecked, so an
         // unknown number passes through as is.
-        var model = new MellerexParticipant
+        return new MellerexParticipant
         {
             Id = participantData.Id,
             DisplayName = participantData.DisplayName,
             ExternalId = participantData.ExternalId,
             Type = (Share.Model.Users.ParticipantType)participantData.Type!.Value,
         };
-
-        return model;
     }
     public static MellerexParticipant? ToModelExtended(this Data.ParticipantData? participantData)
     {
@@ -51,7 +49,7 @@ public static class ParticipantDataConverter
         if (participantData == null)
             return null;
 
-        var model = new TechnicianParticipant
+        return new TechnicianParticipant
         {
             Id = participantData.Id,
             DisplayName = participantData.DisplayName,
@@ -61,7 +59,6 @@ public static class ParticipantDataConverter
             LastName = participantData.LastName,
             Email = participantData.Email
         };
-        return model;
     }
 
     public static DeviceParticipant? ToModel(this DeviceParticipantData? participantData)
@@ -70,7 +67,7 @@ public static class ParticipantDataConverter
             return null;
 
         // Type is taken from the record, so device models carry the stored device type.
-        var model = new DeviceParticipant
+        return new DeviceParticipant
         {
             Id = participantData.Id,
             DisplayName = participantData.DisplayName,
@@ -82,8 +79,6 @@ public static class ParticipantDataConverter
             IsAgentOnline= participantData.IsAgentOnline,
             GroupPath = participantData.GroupPath
         };
-
-        return model;
     }
 
     /// <summary>
@@ -95,13 +90,12 @@ public static class ParticipantDataConverter
         if (participant is null)
             return null;
 
-        var model = new Data.ParticipantData
+        return new Data.ParticipantData
         {
             Id = participant.Id,
             DisplayName = participant.DisplayName,
             ExternalId = participant.ExternalId,
             Type = (int)participant.Type
         };
-        return model;
     }
 }
