@@ -38,8 +38,8 @@ public static class ParticipantDataConverter
         // ToModel.
         return participantData switch
         {
-            TechnicianParticipantData MellerexParticipant => MellerexParticipant.ToModel(),
-            DeviceParticipantData MellerexParticipant => MellerexParticipant.ToModel(),
+            TechnicianParticipantData technicianData => technicianData.ToModel(),
+            DeviceParticipantData deviceData => deviceData.ToModel(),
             _ => throw new InvalidOperationException($"Invalid type: {participantData.Type}")
         };
     }
