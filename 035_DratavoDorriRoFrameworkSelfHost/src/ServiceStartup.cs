@@ -326,7 +326,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost
                              context.ModelState,
                              null);
 
-                         var result = new BadRequestObjectResult(
+                         return new BadRequestObjectResult(
                              new ProblemDetails
                              {
                                  Status = 400,
@@ -341,8 +341,6 @@ namespace Dratavo.DorriRo.Framework.SelfHost
                                 "application/problem+json"
                              }
                          };
-
-                         return result;
                      };
                 });
 
