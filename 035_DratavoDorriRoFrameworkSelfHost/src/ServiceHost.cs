@@ -167,8 +167,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost
 
         private static IEnumerable<string> YieldEndpoints(Framework.Security.Models.ServiceConfigSection config)
         {
-            var endpoints = config.EndPoint.Split(",").Select(e => e.Trim()).Select(e => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}://+:{1}/{2}", config.Scheme, config.Port, e));
-            return endpoints;
+            return config.EndPoint.Split(",").Select(e => e.Trim()).Select(e => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}://+:{1}/{2}", config.Scheme, config.Port, e));
         }
     }
 }
