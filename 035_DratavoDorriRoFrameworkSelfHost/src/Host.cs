@@ -302,10 +302,10 @@ namespace Dratavo.DorriRo.Framework.SelfHost
 
         private static void StartCommConnections(UnityContainer container)
         {
-            var config = container.Resolve<IConfigurationManager>().GetConnectionString(nameof(Constants.InsightDwDatabaseConnection));
+            var insightDwConnectionString = container.Resolve<IConfigurationManager>().GetConnectionString(nameof(Constants.InsightDwDatabaseConnection));
             // The signing key is taken from the InsightDw connection string, while the tracer
             // settings below come from the InsightCook connection string.
-            CommConnectionsHelper.InitializeSigningKey(config);
+            CommConnectionsHelper.InitializeSigningKey(insightDwConnectionString);
 
             var settingsProvider = new CommTracerSettingsProvider(container.Resolve<IConfigurationManager>().GetConnectionString(nameof(Constants.InsightCookDatabaseConnection)));
             var tracerSettingsManager = new CommTracerSettingsManager(new DebugHandler(), settingsProvider, DebuggableCommConnection.Server);
