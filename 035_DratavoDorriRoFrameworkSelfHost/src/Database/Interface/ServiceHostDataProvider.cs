@@ -250,15 +250,13 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Database.Interface
 
         ServiceHostData Read ( SqlDataReader reader, OrdinalColumnMapping mapping )
         {
-            var value = new ServiceHostData
+            return new ServiceHostData
             {
                 ServiceHostId = ( int ) reader.GetValue ( mapping.ServiceHostId ),
                 HostId = ( int ) reader.GetValue ( mapping.HostId ),
                 ServiceName = ( string ) reader.GetValue ( mapping.ServiceName ),
                 IsMaster = ( bool ) reader.GetValue ( mapping.IsMaster )
             };
-
-            return value;
         }
 
         DataTable ConvertToIdTable ( IEnumerable<int> ids )
