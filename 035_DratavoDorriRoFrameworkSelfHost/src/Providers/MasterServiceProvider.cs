@@ -57,11 +57,11 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Providers
         /// </summary>
         public bool IsMaster()
         {
-            var serviceHostData = DataProvider.GetAll()
+            var masterRowCount = DataProvider.GetAll()
                 .Count(a => a.HostId == CurrentHostId && a.ServiceName.Equals(ServiceName,StringComparison.OrdinalIgnoreCase) && a.IsMaster);
             // Exactly one matching row counts as master. No row, or duplicate rows for this host
             // and service, both give false.
-            return serviceHostData == 1;
+            return masterRowCount == 1;
         }
 
         /// <summary>
