@@ -18,18 +18,18 @@ internal class BuildingValidator : DatabaseModelValidator<Building>
     {
         RuleFor(b => b.Name)
             .NotEmpty()
-            .MaximumLength(250)
+            .MaximumLength(Building.MaxNameLength)
             .SetAsyncValidator(nameValidator);
 
         RuleFor(model => model.PlaceId)
             .NotEmpty()
-            .MaximumLength(2000);
+            .MaximumLength(Building.MaxPlaceIdLength);
 
         RuleFor(b => b.Address)
-            .MaximumLength(500);
+            .MaximumLength(Building.MaxAddressLength);
 
         RuleFor(b => b.Country)
-            .MaximumLength(100);
+            .MaximumLength(Building.MaxCountryLength);
 
         // Validate position is a valid Point
         RuleFor(b => b.Position)

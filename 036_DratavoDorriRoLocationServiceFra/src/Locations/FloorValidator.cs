@@ -21,7 +21,7 @@ internal sealed class FloorValidator : DatabaseModelValidator<Floor>
         // The async name validator is chained after the empty and length checks, so it runs only
         // on names that are not empty and at most 250 characters long.
         RuleFor(floor => floor.Name).NotEmpty()
-                                    .MaximumLength(250)
+                                    .MaximumLength(Floor.MaxNameLength)
                                     .SetAsyncValidator(nameValidator);
 
         RuleFor(floor => floor.Building).NotNull()
@@ -68,7 +68,7 @@ internal sealed class FloorValidator : DatabaseModelValidator<Floor>
     {
         RuleFor(floor => floor.FloorReference).NotNull();
         RuleFor(floor => floor.FloorReference.IncomingId)
-            .MaximumLength(100)
+            .MaximumLength(Floor.MaxIncomingIdLength)
             .When(floor => floor.FloorReference is not null);
         // Without a data provider, both ids must be blank. With a data provider, IncomingId must
         // be present and OutgoingId is not checked.
@@ -83,14 +83,14 @@ internal sealed class FloorValidator : DatabaseModelValidator<Floor>
     /// Local points are accepted only without a spatial reference (SRID 0), which keeps them apart
     /// from geographic points.
     /// </summary>
-    private static bool IsGeometryValid(Point point) => point.IsEmpty || point.SRID == 0;
+    private static bool IsGeometryValid(Point point) => point.IsEmpty || point.SRID == Floor.EuclideanSrId;
 
     /// <summary>
     /// Geographic points must use SRID 4326, with X as longitude in [-180, 180] and Y as latitude
     /// in [-90, 90]. NaN and infinite values are rejected.
     /// </summary>
     private static bool IsGeographyValid(Point point) => point.IsEmpty || (double.IsFinite(point.X) && double.IsFinite(point.Y)
-                                                                           && point.Y is >= (-90) and <= 90 && point.X is >= (-180) and <= 180 && point.SRID == 4326);
+                                                                           && point.Y is >= (-90) and <= 90 && point.X is >= (-180) and <= 180 && point.SRID == Floor.GeographySrId);
 
     /// <summary>
     /// Continue cascade lets the Custom checks chained by callers still run after this Must fails.

@@ -14,8 +14,8 @@ internal sealed class SmartObjectPlacementValidator : DatabaseModelValidator<Sma
         RuleFor(placement => placement.FloorImageId).NotNull().NotEmpty();
         // The position must be non-null and carry SRID 0; any other SRID fails with the WrongSRID
         // error code.
-        RuleFor(placement => placement.Position).NotNull().Must(item => item?.SRID == 0)
-        .WithMessage($"Camera Placement Position must have SrId as {0}")
+        RuleFor(placement => placement.Position).NotNull().Must(item => item?.SRID == SmartObjectPlacementModel.EuclideanSrId)
+        .WithMessage($"Camera Placement Position must have SrId as {SmartObjectPlacementModel.EuclideanSrId}")
         .WithErrorCode("WrongSRID");
         RuleFor(placement => placement.DeviceType).Must(Enum.IsDefined).WithMessage("Smart Object type should be of Valid Type");
         // Runs the camera or access point validator matching the placement's runtime subtype, on
