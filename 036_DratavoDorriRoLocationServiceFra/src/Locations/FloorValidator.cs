@@ -98,12 +98,12 @@ internal sealed class FloorValidator : DatabaseModelValidator<Floor>
     private IRuleBuilderOptions<Floor, Point> GeometryCommonRules(System.Linq.Expressions.Expression<Func<Floor, Point>> geometryPoint) =>
         RuleFor(geometryPoint)
             .Cascade(CascadeMode.Continue)
-            .Must((Func<Point, bool>)IsGeometryValid)
+            .Must(IsGeometryValid)
             .WithMessage("{PropertyName} must be a valid Euclidean point.");
 
     private IRuleBuilderOptions<Floor, Point> GeographyCommonRules(System.Linq.Expressions.Expression<Func<Floor, Point>> geographyPoint) =>
         RuleFor(geographyPoint)
             .Cascade(CascadeMode.Continue)
-            .Must((Func<Point, bool>)IsGeographyValid)
+            .Must(IsGeographyValid)
             .WithMessage("{PropertyName} must be a valid geolocation point.");
 }
