@@ -76,8 +76,7 @@ namespace Dratavo.Api.Metadata.DataRetrieval
             var method = enumerableType.GetMethods().Where(m => m.Name == methodName && m.IsGenericMethodDefinition && m.GetGenericArguments().Length == 2 && m.GetParameters().Length == 2).Single();
 
             var genericMethod = method.MakeGenericMethod(typeof(T), elementType);
-            var ret = (IOrderedEnumerable<T>)genericMethod.Invoke(null, new object[] { source, lambda.Compile() });
-            return ret;
+            return (IOrderedEnumerable<T>)genericMethod.Invoke(null, new object[] { source, lambda.Compile() });
         }
 
         private static IOrderedEnumerable<T> ApplyMultipleOrder<T>(IEnumerable<T> source, Dictionary<string, bool> orderDictionary)
