@@ -51,23 +51,23 @@ namespace Dratavo.Api.Metadata.Generators
             {
                 case null:
                     return "null";
-                case string radString:
-                    return Dratavo.Api.Metadata.Generators.CSharp.ConvertToStringLiteral(radString);
-                case bool rdBool:
+                case string stringValue:
+                    return Dratavo.Api.Metadata.Generators.CSharp.ConvertToStringLiteral(stringValue);
+                case bool boolValue:
                     // The literal must be lowercase; bool.ToString gives "True" and "False", which
                     // are not C# keywords.
-                    return rdBool ? "true" : "false";
-                case Enum radEnum:
-                    var type = radEnum.GetType();
+                    return boolValue ? "true" : "false";
+                case Enum enumValue:
+                    var type = enumValue.GetType();
                     var typeName = ConvertToTypeName(type);
-                    var name = radEnum.ToString();
+                    var name = enumValue.ToString();
                     // A defined member is written qualified, such as MyEnum.Value. Any other value is
                     // written as a cast of its underlying number: for example, 5 becomes (MyEnum)(5).
-                    return Enum.IsDefined(type, name) ? (typeName + "." + name) : ("(" + typeName + ")(" + string.Format(CultureInfo.InvariantCulture, "{0}", Convert.ChangeType(radEnum, Enum.GetUnderlyingType(type), CultureInfo.InvariantCulture)) + ")");
-                case char rdChar:
-                    return "'\\u" + ((int)rdChar).ToString("x4", CultureInfo.InvariantCulture) + "'";
-                case float rdFloat:
-                    return rdFloat.ToString("R", CultureInfo.InvariantCulture) + "F";
+                    return Enum.IsDefined(type, name) ? (typeName + "." + name) : ("(" + typeName + ")(" + string.Format(CultureInfo.InvariantCulture, "{0}", Convert.ChangeType(enumValue, Enum.GetUnderlyingType(type), CultureInfo.InvariantCulture)) + ")");
+                case char charValue:
+                    return "'\\u" + ((int)charValue).ToString("x4", CultureInfo.InvariantCulture) + "'";
+                case float floatValue:
+                    return floatValue.ToString("R", CultureInfo.InvariantCulture) + "F";
                 default:
                     if(defaultValue.GetType().IsPrimitive)
                     {
