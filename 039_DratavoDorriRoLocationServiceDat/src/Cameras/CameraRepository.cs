@@ -48,8 +48,7 @@ internal sealed class CameraRepository : ICameraRepository
     public async Task<Camera?> GetById(Guid cameraId, CancellationToken token = default)
     {
         using IDbContext context = _dbContextFactory.CreateContext();
-        Camera? camera = await context.Get<Camera>(cameraId);
-        return camera;
+        return await context.Get<Camera>(cameraId);
     }
 
     public async Task<bool> Update(Camera camera, CancellationToken token = default)
@@ -242,8 +241,7 @@ internal sealed class CameraRepository : ICameraRepository
         // The result returns the stored spelling of each matching name, not the spelling that was
         // sent in. Inputs that normalize to the same name collapse into one entry in the set, as
         // long as CameraNameUniqueModel compares by value.
-        IReadOnlySet<CameraNameUniqueModel> result =
-            inputs
+        return inputs
                 .Where(i => dbLookup.TryGetValue(i.XcsId, out var names) && names.Contains(i.NormalizedName))
                 .Select(input =>
                 {
@@ -257,8 +255,6 @@ internal sealed class CameraRepository : ICameraRepository
                     };
                 })
                 .ToHashSet();
-
-        return result;
     }
 
     /// <inheritdoc/>
