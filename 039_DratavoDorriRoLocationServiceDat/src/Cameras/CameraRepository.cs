@@ -9,6 +9,7 @@ using Dratavo.DorriRo.LocationService.Database.Access.Locations;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.BusinessException;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Cameras;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.ErrorCodes;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjectPlacement;
 
@@ -340,7 +341,7 @@ internal sealed class CameraRepository : ICameraRepository
                 // by an existing type.
                 if (!Enum.IsDefined(connectionInfo.ConnectionType))
                 {
-                    throw new BusinessLogicException("ls_Camera_InvalidConnectionType",
+                    throw new BusinessLogicException(CameraErrorCodes.WrongConnectionType,
                         "Please Specify the Correct Connection Type", HttpStatusCode.BadRequest);
                 }
                 //create a new credential for this.
