@@ -120,7 +120,7 @@ internal sealed class CameraRepository : ICameraRepository
 
             await context.SaveChangesAsync(token);
             //Map each request to a locationImageId based on Building name | Floor Name
-            var charToLocationImageId = await context.GetQuery<Locations.LocationDataModel>()
+            var locationImageByFloorKey = await context.GetQuery<Locations.LocationDataModel>()
                  .Where(b => rBuildings.Contains(b.Building.Name) && rFloorNames.Contains(b.Name))
                  .Join(context.GetQuery<LocationImageSource>(),
                      loc => loc.LocationImageId,
@@ -131,7 +131,7 @@ internal sealed class CameraRepository : ICameraRepository
             // A request whose building and floor pair is not found gets null here, which the check
             // below turns into an error.
             var requestToLocationImageId = validatedRequests.Select(req =>
-                new { Request = req, LocationImage = charToLocationImageId.GetValueOrDefault(req.BuildingName + "|" + req.FloorName) })
+                new { Request = req, LocationImage = locationImageByFloorKey.GetValueOrDefault(req.BuildingName + "|" + req.FloorName) })
                 .ToList();
 
             var locationValidationFailed = requestToLocationImageId.FirstOrDefault(x => x.LocationImage == null);
