@@ -100,9 +100,7 @@ internal sealed class AccessPointRepository : IAccessPointRepository
             validatedAccessPoints.Add(apDataModel);
         }
 
-        var resolution = await _accessPointDataProvider.ResolveConflictsForImportedAccessPoints(validatedAccessPoints, token);
-
-        return resolution;
+        return await _accessPointDataProvider.ResolveConflictsForImportedAccessPoints(validatedAccessPoints, token);
     }
 
     public async Task<bool> Update(AccessPoint request, Guid? locationImageId, CancellationToken token = default)
