@@ -201,7 +201,7 @@ internal sealed class AccessPointRepository : IAccessPointRepository
             .Join(locationImages, l => l.LocationImageId, lImage => lImage.Id, (loc, locImage) => new { loc, locImage })
             .ToDictionaryAsync(l => BuildFloorKey(l.loc.Building.Name, l.loc.Name), l => l.locImage, StringComparer.OrdinalIgnoreCase, token);
 
-        var reqWithLocImage = (request as IEnumerable<AccessPointBulkModel>)
+        var reqWithLocImage = request
             .Select(req => new { Request = req, LocationImage = locImages.GetValueOrDefault(BuildFloorKey(req.BuildingName, req.FloorName)) })
             .ToList();
 
