@@ -12,6 +12,7 @@ using NetTopologySuite.Geometries;
 using Dratavo.Data.SqlClient;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.AccessPoints;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjects;
 
 namespace Dratavo.DorriRo.LocationService.Database.Access.AccessPoints;
 
@@ -39,7 +40,7 @@ public class AccessPointDataProvider(IDatabase database, ILogger<IDatabase> logg
             SqlDbType.NVarChar);
         command.Parameters.Add(
             "DataProviderSourceLookupId",
-            (short)2);
+            (short)SmartObjectDataSource.DataProvider);
 
         var resolutions = new List<AccessPointConflictResolution>();
 
