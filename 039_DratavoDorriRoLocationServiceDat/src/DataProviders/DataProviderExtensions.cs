@@ -72,7 +72,7 @@ internal static class DataProviderExtensions
             return default;
         }
 
-        var model = new DataProvider(
+        return new DataProvider(
                        data.Name,
                        data.Description,
                        (DataProviderType)data.DataProviderTypeId,
@@ -85,8 +85,6 @@ internal static class DataProviderExtensions
             ModifiedBy = data.ModifiedBy,
             ValidFrom = data.ValidFrom
         };
-
-        return model;
     }
 
     /// <summary>
@@ -96,7 +94,7 @@ internal static class DataProviderExtensions
     /// <returns>A <see cref="DataProviderCredential"/> with only the main dataprovider detail credential information.</returns>
     public static DataProviderCredential ToDataProviderCredential(this DataProviderCredentialDetailDataModel data)
     {
-        var model = new DataProviderCredential(data.ToCredentialType(), data.Key, data.Credential.Secret)
+        return new DataProviderCredential(data.ToCredentialType(), data.Key, data.Credential.Secret)
         {
             Id = data.Id,
             CreatedBy = data.CreatedBy,
@@ -104,8 +102,6 @@ internal static class DataProviderExtensions
             ModifiedBy = data.ModifiedBy,
             ValidFrom = data.ValidFrom
         };
-
-        return model;
     }
 
     /// <summary>
