@@ -24,13 +24,13 @@ internal sealed record LocationDataModel : BaseDataModel, INamedModel
     /// Outdoor points use SRID 4326 with double precision, matching the check in the GeoLocation
     /// setters.
     /// </summary>
-    internal static GeometryFactory OutdoorFactory { get; } = new GeometryFactory(PrecisionModel.Floating.Value, 4326);
+    internal static GeometryFactory OutdoorFactory { get; } = new GeometryFactory(PrecisionModel.Floating.Value, Floor.GeographySrId);
     /// <summary>
     /// Indoor points use SRID 0 with single precision, matching the check in the Geometry setters.
     /// </summary>
-    internal static GeometryFactory IndoorFactory { get; } = new GeometryFactory(PrecisionModel.FloatingSingle.Value, 0);
+    internal static GeometryFactory IndoorFactory { get; } = new GeometryFactory(PrecisionModel.FloatingSingle.Value, Floor.EuclideanSrId);
 
-    [MaxLength(250)]
+    [MaxLength(Floor.MaxNameLength)]
     public string Name { get; set; }
 
     public int FloorLevel { get; set; }
@@ -64,9 +64,9 @@ internal sealed record LocationDataModel : BaseDataModel, INamedModel
 
             // Empty points bypass the SRID check, so the Point.Empty defaults set in the
             // constructor stay valid.
-            if (!value.IsEmpty && value.SRID != 0)
+            if (!value.IsEmpty && value.SRID != Floor.EuclideanSrId)
             {
-                throw new ArgumentException($"Incorrect Reference System, {0} expected.");
+                throw new ArgumentException($"Incorrect Reference System, {Floor.EuclideanSrId} expected.");
             }
 
             _geometryPoint1 = value;
@@ -88,9 +88,9 @@ internal sealed record LocationDataModel : BaseDataModel, INamedModel
             }
 
             // Geographic corners must be in SRID 4326 unless empty.
-            if (!value.IsEmpty && value.SRID != 4326)
+            if (!value.IsEmpty && value.SRID != Floor.GeographySrId)
             {
-                throw new ArgumentException($"Incorrect Reference System {4326} expected.");
+                throw new ArgumentException($"Incorrect Reference System {Floor.GeographySrId} expected.");
             }
 
             _geoLocationPoint1 = value;
@@ -110,9 +110,9 @@ internal sealed record LocationDataModel : BaseDataModel, INamedModel
                 throw new ArgumentException("Incorrect dimension, point is expected", nameof(value));
             }
 
-            if (!value.IsEmpty && value.SRID != 0)
+            if (!value.IsEmpty && value.SRID != Floor.EuclideanSrId)
             {
-                throw new ArgumentException($"Incorrect Reference System, {0} expected.");
+                throw new ArgumentException($"Incorrect Reference System, {Floor.EuclideanSrId} expected.");
             }
 
             _geometryPoint2 = value;
@@ -132,9 +132,9 @@ internal sealed record LocationDataModel : BaseDataModel, INamedModel
                 throw new ArgumentException("Incorrect dimension, point is expected", nameof(value));
             }
 
-            if (!value.IsEmpty && value.SRID != 4326)
+            if (!value.IsEmpty && value.SRID != Floor.GeographySrId)
             {
-                throw new ArgumentException($"Incorrect Reference System, {4326} expected.");
+                throw new ArgumentException($"Incorrect Reference System, {Floor.GeographySrId} expected.");
             }
 
             _geoLocationPoint2 = value;
@@ -145,10 +145,10 @@ internal sealed record LocationDataModel : BaseDataModel, INamedModel
 
     public Guid? DataProviderId { get; set; }
 
-    [MaxLength(100)]
+    [MaxLength(Floor.MaxIncomingIdLength)]
     public string IncomingId { get; set; }
 
-    [MaxLength(150)]
+    [MaxLength(Floor.MaxOutgoingIdLength)]
     public string OutgoingId { get; set; }
 
     /// <summary>
