@@ -117,7 +117,7 @@ internal sealed class LocationImageRepository : ILocationImageRepository
     {
         using (var context = _dbContextFactory.CreateContext())
         {
-            var result = await context.ExecuteQueryAsync<LocationImageSource, List<LocationImage>>(q =>
+            return await context.ExecuteQueryAsync<LocationImageSource, List<LocationImage>>(q =>
                 {
                     // Newest images come first. GroupJoin keeps images with no linked location,
                     // and those count as unconfigured.
@@ -161,7 +161,6 @@ internal sealed class LocationImageRepository : ILocationImageRepository
                         return query.ToListAsync(token);
                     }
             );
-            return result;
         }
     }
 
