@@ -69,9 +69,7 @@ internal partial class ServiceInstanceRepository : IServiceInstanceRepository
     {
         using var context = _dbContextFactory.CreateContext();
 
-        var serviceInstances = await context.ExecuteQueryAsync<ServiceInstance, List<ServiceInstance>>(x => x.Include(y => y.Dnses).ToListAsync());
-
-        return serviceInstances;
+        return await context.ExecuteQueryAsync<ServiceInstance, List<ServiceInstance>>(x => x.Include(y => y.Dnses).ToListAsync());
     }
 
     /// <summary>
