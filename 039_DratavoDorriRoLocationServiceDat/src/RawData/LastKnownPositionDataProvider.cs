@@ -196,12 +196,12 @@ internal sealed class LastKnownPositionDataProvider(IDatabase database, ILogger<
         table.Columns.Add("McDeviceId", typeof(string));
 
         // A null sequence is treated as empty, yielding a table with no rows.
-        IEnumerable<string> funcDataProviders = data ?? [];
+        IEnumerable<string> deviceIds = data ?? [];
 
-        funcDataProviders = funcDataProviders.Where(item => !string.IsNullOrEmpty(item))
-                                             .Distinct(StringComparer.OrdinalIgnoreCase);
+        deviceIds = deviceIds.Where(item => !string.IsNullOrEmpty(item))
+                             .Distinct(StringComparer.OrdinalIgnoreCase);
 
-        foreach (string item in funcDataProviders)
+        foreach (string item in deviceIds)
         {
             table.Rows.Add(item);
         }
