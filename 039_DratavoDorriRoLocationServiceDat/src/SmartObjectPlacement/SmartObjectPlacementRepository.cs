@@ -4,6 +4,7 @@ using FluentValidation;
 
 using Dratavo.DorriRo.LocationService.Framework.Contracts.BusinessException;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.Data;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.ErrorCodes;
 using Dratavo.DorriRo.LocationService.Framework.Contracts.SmartObjectPlacement;
 using Dratavo.DorriRo.LocationService.Database.Access.Framework;
 using System.Net;
@@ -201,7 +202,7 @@ internal sealed class SmartObjectPlacementRepository(IDbContextFactory dbContext
                 default:
                     // Any operation value other than Create, Update or Delete rejects the whole
                     // batch as a bad request.
-                    throw new BusinessLogicException("ls_SmartObjectPlacement_OperationNotSpecified", "Please Specify the Correct Operation Type", HttpStatusCode.BadRequest);
+                    throw new BusinessLogicException(SmartObjectPlacementErrorCodes.WrongOperation, "Please Specify the Correct Operation Type", HttpStatusCode.BadRequest);
             }
         }
 
