@@ -51,16 +51,16 @@ public sealed class LinuxWifiApi(ShellRunner shell, ILogger<LinuxWifiApi> logger
                     var parts = wifiScanCollection[i + j].Split(':', 2, StringSplitOptions.TrimEntries);
                     if (parts.Length == 2) {
                         var key = parts[0];
-                        var val = parts[1];
+                        var value = parts[1];
 
                         // Only the in-use row fills the dictionary, so the connected network's
                         // values come from that row alone.
                         if (isConnected)
-                            wifiDict[key] = val;
+                            wifiDict[key] = value;
 
-                        if (key == "BSSID") curBssid = val;
+                        if (key == "BSSID") curBssid = value;
                         // A non-numeric signal leaves the level at 0.
-                        if (key == "SIGNAL") int.TryParse(val, out level);
+                        if (key == "SIGNAL") int.TryParse(value, out level);
                     }
                 }
 
