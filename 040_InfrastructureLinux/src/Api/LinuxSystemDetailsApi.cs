@@ -16,10 +16,10 @@ internal sealed class LinuxSystemDetailsApi(ISender sender) : ISystemDetailsApi
     public async Task<DeviceInfo> GetSystemDetails()
     {
         // The device id comes from the stored agent configuration, not from the hardware.
-        var configQuery = await sender.Send(new GetMobiControlConfigQuery());
+        var config = await sender.Send(new GetMobiControlConfigQuery());
         return new DeviceInfo
         {
-            DeviceId = configQuery.DeviceId,
+            DeviceId = config.DeviceId,
             Model = await SafeReadLine("/sys/class/dmi/id/product_name"),
             Manufacturer = await SafeReadLine("/sys/class/dmi/id/sys_vendor"),
             Carrier = "",
