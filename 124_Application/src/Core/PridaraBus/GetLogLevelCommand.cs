@@ -26,7 +26,6 @@ internal class GetLogLevelCommandHandler(IPridaraConnection pipe) : IRequestHand
         var jsonObject = JObject.Parse(await reader.ReadToEndAsync(token));
         // Returns null when the Serilog.MinimumLevel.Default key is absent; only a missing entry
         // assembly yields "Information".
-        var k = jsonObject.SelectToken("Serilog.MinimumLevel.Default")?.Value<string>();
-        return k;
+        return jsonObject.SelectToken("Serilog.MinimumLevel.Default")?.Value<string>();
     }
 }

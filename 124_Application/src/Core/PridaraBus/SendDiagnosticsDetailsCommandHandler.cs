@@ -53,8 +53,7 @@ namespace Application.Core.PridaraBus
 
         public async Task Handle(SendDiagnosticsDetailsCommand request, CancellationToken token)
         {
-            var task = await _sender.Send(new GetMobiControlConfigQuery(), token);
-            var mobiControlConfig = task;
+            var mobiControlConfig = await _sender.Send(new GetMobiControlConfigQuery(), token);
             var deviceInfo = await _systemDetails.GetSystemDetails();
             // The result of this fetch is thrown away. Only the awaiting remains, so an exception
             // thrown by the battery source still stops the whole report.
