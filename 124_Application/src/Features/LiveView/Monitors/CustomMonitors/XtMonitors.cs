@@ -18,16 +18,16 @@ public class XtSocketEventListener : XTSockListener
     {
     }
 
-    private readonly ILiveViewDataStore xt;
+    private readonly ILiveViewDataStore _dataStore;
 
     public XtSocketEventListener(ILiveViewDataStore dataStore)
     {
-        xt = dataStore;
+        _dataStore = dataStore;
     }
 
     public void OnEvent(string from, XTSResponse data)
     {
-        var topics = xt.GetEventTopics();
+        var topics = _dataStore.GetEventTopics();
         foreach (var topic in topics)
         {
             // A single event can feed several topics that share the same program and key.
@@ -36,7 +36,7 @@ public class XtSocketEventListener : XTSockListener
                 var value = data?.value;
                 if (value != null)
                 {
-                    xt.PushResult(topic, new LiveViewResult(value));
+                    _dataStore.PushResult(topic, new LiveViewResult(value));
                 }
             }
         }

@@ -14,13 +14,13 @@ namespace Application.Features.OI.Watchlist.Evaluators;
 /// </summary>
 public sealed class WifiSignalEvaluator : IWatchlist
 {
-    private IGenericRepository<WifiEntity> tt;
+    private IGenericRepository<WifiEntity> _repository;
     private WifiSignalEvaluatorArgs _args;
     private readonly string NAME;
 
     public WifiSignalEvaluator(IGenericRepository<WifiEntity> repository)
     {
-        tt = repository;
+        _repository = repository;
         NAME = "wifi signal";
     }
 
@@ -36,7 +36,7 @@ public sealed class WifiSignalEvaluator : IWatchlist
         // before EvaluationTime.
         var startTime = context.EvaluationTime - TimeSpan.FromHours(_args.ThresholdDuration);
         var timePeriod = new TimePeriod {StartTime = startTime, EndTime = context.EvaluationTime};
-        var reports = await tt.GetByPeriod(timePeriod, token);
+        var reports = await _repository.GetByPeriod(timePeriod, token);
 
         var duration = TimeSpan.Zero;
         var firstTime = DateTimeOffset.MinValue;
