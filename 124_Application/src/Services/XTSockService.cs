@@ -87,10 +87,10 @@ public class XtSockService : IXtSockService
             if (sockets.Any(x => x.ProgramId == topic.ProgramId))
             {
                 Ipc? xts = null;
-                using var cts2 = new CancellationTokenSource(TimeSpan.FromSeconds(2));
+                using var connectTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(2));
                 try
                 {
-                    xts = await _xts.ConnectAsync(topic.ProgramId, topic.Sign, cts2.Token);
+                    xts = await _xts.ConnectAsync(topic.ProgramId, topic.Sign, connectTimeout.Token);
                     if (xts is null)
                     {
                         continue;

@@ -39,16 +39,16 @@ internal class LiveViewStatusCommandHandler(IPridaraConnection pipe, ILiveViewDa
             .Select(session => new
             {
                 session,
-                @ref = infos.FirstOrDefault(y => y.SessionId == session.SessionId)
+                info = infos.FirstOrDefault(y => y.SessionId == session.SessionId)
             })
-            .Where(a => a.@ref != null)
+            .Where(a => a.info != null)
             .Select(a => new LiveViewStatusMessage
             {
-                Name = a.@ref!.ViewName ?? "N/A",
-                Type = a.@ref.ViewType,
+                Name = a.info!.ViewName ?? "N/A",
+                Type = a.info.ViewType,
                 Id = a.session.SessionId.Value,
                 Status = a.session.Paused ? "Paused" : "Live",
-                StartTime = a.@ref!.StartTime.ToString("hh:mm tt", System.Globalization.CultureInfo.InvariantCulture),
+                StartTime = a.info!.StartTime.ToString("hh:mm tt", System.Globalization.CultureInfo.InvariantCulture),
                 StdTopics = a.session.Topics.Count(x => x.TopicId.Kind == TopicKind.STANDARD),
                 CustomTopics = a.session.Topics.Count(x => x.TopicId.Kind == TopicKind.CUSTOM),
                 SharedTopics = a.session.Topics.Count(x => x.TopicId.Kind == TopicKind.SHARED),

@@ -31,16 +31,16 @@ internal sealed record StyleParser
         // Assigned first so callers get time 0 and display off whenever parsing fails.
         styleParser = new StyleParser(0, false);
         
-        var style1 = style.Split(',');
-        if (style1.Length != 3)
+        var parts = style.Split(',');
+        if (parts.Length != 3)
             return false;
 
-        if (!int.TryParse(style1[0], out var time))
+        if (!int.TryParse(parts[0], out var time))
             return false;
 
         // Display is on only for an exact, case-sensitive "disp" in the second part, e.g.
         // "5,disp,x" gives time 5, display on.
-        styleParser = new StyleParser(time, style1[1] == "disp");
+        styleParser = new StyleParser(time, parts[1] == "disp");
         return true;
     }
 }
