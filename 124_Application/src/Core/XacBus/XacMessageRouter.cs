@@ -81,8 +81,8 @@ public sealed class XacMessageRouter
         
     }
 
-    public static byte[] SerializeToByteArray(string obj)
+    public static byte[] SerializeToByteArray(string payload)
     {
-        return Encoding.UTF8.GetBytes(obj);
+        return Encoding.UTF8.GetBytes(payload);
     }
 }
