@@ -133,9 +133,9 @@ sealed class HealthChecker(IServiceScopeFactory scopes, ILogger<HealthChecker> l
     {
         using var scope = scopes.CreateScope();
 
-        var profileOptions = scope.ServiceProvider.GetRequiredService<IOptionsMonitor<StartupArgs>>();
+        var startupArgs = scope.ServiceProvider.GetRequiredService<IOptionsMonitor<StartupArgs>>();
 
-        return !string.IsNullOrEmpty(profileOptions.CurrentValue.Pdb);
+        return !string.IsNullOrEmpty(startupArgs.CurrentValue.Pdb);
     }
 
     void ApplyPendingMigrations()
