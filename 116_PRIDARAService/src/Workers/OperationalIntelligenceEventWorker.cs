@@ -173,9 +173,9 @@ sealed class OperationalIntelligenceEventWorker : BackgroundService
         // the first cook covers past data, and is flagged as first.
         if (lastCook is null)
         {
-            var (_, y) = DateTimeOffset.Now.LeftPeriod(TimeSpan.FromMinutes(cookOptions.CurrentValue.CookerPeriod));
+            var (_, left) = DateTimeOffset.Now.LeftPeriod(TimeSpan.FromMinutes(cookOptions.CurrentValue.CookerPeriod));
 
-            lastCook = y.Subtract(TimeSpan.FromDays(3));
+            lastCook = left.Subtract(TimeSpan.FromDays(3));
 
             await keyValueStore.Set("last_cook_time", lastCook.Value, CancellationToken.None);
             await keyValueStore.Set("is_first_cook", true);
