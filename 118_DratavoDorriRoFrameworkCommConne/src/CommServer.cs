@@ -89,15 +89,15 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XdsToXds
 
         private static X509Certificate2 FindCertificate(string thumbprint, string subject = null)
         {
-            using var s = new X509Store(StoreLocation.LocalMachine);
-            s.Open(OpenFlags.ReadOnly);
+            using var store = new X509Store(StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadOnly);
 
             // Passing true returns only certificates with a valid chain, so an expired or
             // untrusted certificate yields null here.
-            var col = s.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, true);
+            var col = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, true);
             if (col.Count == 0 && !string.IsNullOrEmpty(subject))
             {
-                col = s.Certificates.Find(X509FindType.FindBySubjectName, subject, true);
+                col = store.Certificates.Find(X509FindType.FindBySubjectName, subject, true);
             }
 
             // With several matches the first one in store order is used.
