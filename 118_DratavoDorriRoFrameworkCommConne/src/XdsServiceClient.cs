@@ -135,9 +135,7 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XdsToXds
         {
             // Enumeration of a ConcurrentDictionary tolerates concurrent changes but may skip or
             // include entries changed during the loop.
-            var xdsServers = _xdsServerManager;
-
-            foreach (var server in xdsServers)
+            foreach (var server in _xdsServerManager)
             {
                 yield return server.Value;
             }
