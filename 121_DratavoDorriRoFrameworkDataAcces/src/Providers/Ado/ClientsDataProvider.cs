@@ -134,13 +134,12 @@ namespace Dratavo.DorriRo.Framework.DataAccess.Providers.Ado
         {
             // Direct casts throw on DBNull, so a NULL in any of the three columns fails the whole
             // read.
-            var item = new ClientsData
+            return new ClientsData
             {
                 Id = (Int32) reader.GetValue(mapping.Id),
                 DomainName = (String) reader.GetValue(mapping.DomainName),
                 GrantType = (String) reader.GetValue(mapping.GrantType),
             };
-            return item;
         }
         /// <summary>
         /// Maps DateTime.MinValue and null to DBNull, and DBNull back to null; any other value
