@@ -240,8 +240,7 @@ public class BatteryPoolService
             if (userId is not null)
                 command.Parameters.Add("user", userId);
 
-            var res = command.ExecuteScalar<string>();
-            return res;
+            return command.ExecuteScalar<string>();
         }
         finally
         {

@@ -88,14 +88,12 @@ public class ConfigService : IConfigService
     public string GetDeviceModels()
     {
         Dratavo.Data.SqlClient.ICommand cmd = _database.StoredProcedures["conf_GetDeviceModels"];
-        var res = cmd.ExecuteScalar<string>();
-        return res;
+        return cmd.ExecuteScalar<string>();
     }
 
     public string GetPartNumbers()
     {
         Dratavo.Data.SqlClient.ICommand cmd = _database.StoredProcedures["xds_SearchBatteryParts"];
-        var res = cmd.ExecuteScalar<string>();
-        return res;
+        return cmd.ExecuteScalar<string>();
     }
 }

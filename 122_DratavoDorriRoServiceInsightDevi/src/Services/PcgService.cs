@@ -95,8 +95,7 @@ public class PcgService
 
         // The installer comes back as raw bytes; the result is passed on as returned, with no
         // check for a missing version.
-        var result = command.ExecuteScalar<byte[]>();
-        return result;
+        return command.ExecuteScalar<byte[]>();
     }
 
     /// <summary>
@@ -141,8 +140,7 @@ public class PcgService
         var command = m_Database.StoredProcedures["conf_GetChatAgentApk"];
         command.Parameters.Add("version", version);
         command.Parameters.Add("osId", (int)osId);
-        var result = command.ExecuteScalar<byte[]>();
-        return result;
+        return command.ExecuteScalar<byte[]>();
     }
 
     public void SetPcgInfo(string name, string agentVersion, string chatAgentVersion,
@@ -169,8 +167,7 @@ public class PcgService
         command.Parameters.Add("version", version);
         command.Parameters.Add("osId", (int)osId);
 
-        var result = command.ExecuteScalar<byte[]>();
-        return result;
+        return command.ExecuteScalar<byte[]>();
     }
 
     public async Task<string> GetVideoAgentVersionsAsync(AgentOS osId = AgentOS.Windows)

@@ -120,8 +120,7 @@ public class ProfileService
         cmdProfileList.Parameters.Add("userId", userId);
         cmdProfileList.Parameters.Add("profileId", profileId);
 
-        var result = cmdProfileList.ExecuteScalar<bool>();
-        return result;
+        return cmdProfileList.ExecuteScalar<bool>();
     }
 
     public string GetLocations(int profileId, Guid userId)

@@ -42,8 +42,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.Services
             var listCharts = LoadChartInfo();
             var listPages = LoadPageInfo(listCharts);
 
-            var ti = new TenantInfo { Pages = listPages };
-            return ti;
+            return new TenantInfo { Pages = listPages };
         }
 
         /// <summary>
