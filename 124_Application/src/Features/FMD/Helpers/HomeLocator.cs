@@ -46,8 +46,8 @@ internal static class HomeLocator
 			var x = floor[i][0]; var y = floor[i][1];
 			var bx = floor[j][0]; var by = floor[j][1];
 			// Keeps the division finite on a horizontal edge, where both latitudes are equal.
-			var a = 1e-10;
-			if (y > latitude != by > latitude && longitude < (bx - x) * (latitude - y) / (by - y + a) + x)
+			var epsilon = 1e-10;
+			if (y > latitude != by > latitude && longitude < (bx - x) * (latitude - y) / (by - y + epsilon) + x)
 			{
 				intersectedCount++;
 			}
