@@ -53,14 +53,14 @@ internal sealed class LiveViewDataStore : ILiveViewDataStore
     {
         lock (LockObject)
         {
-            LvSession? s = _sessions.FirstOrDefault(x => x.SessionId == id);
+            LvSession? session = _sessions.FirstOrDefault(x => x.SessionId == id);
 
-            if (s is null)
+            if (session is null)
             {
                 return;
             }
 
-            s.ToggleState();
+            session.ToggleState();
         }
     }
 
@@ -590,27 +590,27 @@ internal sealed class LiveViewDataStore : ILiveViewDataStore
 
     public void InjectDisplayTopic(SessionId id, StandardMonitorKind kind)
     {
-        LvSession? s = _sessions.Find(x => x.SessionId == id);
+        LvSession? session = _sessions.Find(x => x.SessionId == id);
 
-        if (s is null)
+        if (session is null)
         {
             return;
         }
 
         // The standard kind's numeric value is used as the TopicId.
-        s.Inject(new TopicId((int)kind));
+        session.Inject(new TopicId((int)kind));
     }
 
     public void EjectDisplayTopic(SessionId id, StandardMonitorKind kind)
     {
-        LvSession? s = _sessions.Find(x => x.SessionId == id);
+        LvSession? session = _sessions.Find(x => x.SessionId == id);
 
-        if (s is null)
+        if (session is null)
         {
             return;
         }
 
-        s.Eject(new TopicId((int)kind));
+        session.Eject(new TopicId((int)kind));
     }
 
     /// <summary>
@@ -709,14 +709,14 @@ internal sealed class LiveViewDataStore : ILiveViewDataStore
     {
         lock (LockObject)
         {
-            foreach (LvSession t in _sessions)
+            foreach (LvSession session in _sessions)
             {
-                if (t.SessionId != id)
+                if (session.SessionId != id)
                 {
                     continue;
                 }
 
-                List<TopicIn> topics = t.Topics;
+                List<TopicIn> topics = session.Topics;
 
                 foreach (DeviceListFeed.FeedUnit feed in feeds.Feed)
                 {
@@ -742,9 +742,9 @@ internal sealed class LiveViewDataStore : ILiveViewDataStore
 
     public FenceStatus CheckFenceStatus(SessionId sessionId)
     {
-        LvSession? s = _sessions.FirstOrDefault(x => x.SessionId == sessionId);
+        LvSession? session = _sessions.FirstOrDefault(x => x.SessionId == sessionId);
 
-        TopicIn? loctopic = s?.Topics.FirstOrDefault(x => x.TopicId.Value == 0);
+        TopicIn? loctopic = session?.Topics.FirstOrDefault(x => x.TopicId.Value == 0);
         if (loctopic is null || loctopic.Fence.Length == 0)
         {
             return FenceStatus.NO_FENCE;
