@@ -129,7 +129,7 @@ internal class WatchlistEvaluatedEventHandler : IRequestHandler<WatchlistEvaluat
 
             // Holds only the topics of this watchlist whose Entry flipped or that are new since
             // the baseline; unchanged topics are dropped.
-            WatchListResult it = new()
+            WatchListResult changedResult = new()
             {
                 Id = result.Id,
             };
@@ -138,7 +138,7 @@ internal class WatchlistEvaluatedEventHandler : IRequestHandler<WatchlistEvaluat
                 var current = found.TopicOuts.FirstOrDefault(it => it.TopicId == topicOut.TopicId);
                 if (current is null)
                 {
-                    it.TopicOuts.Add(topicOut);
+                    changedResult.TopicOuts.Add(topicOut);
                     continue;
                 }
 
@@ -146,13 +146,13 @@ internal class WatchlistEvaluatedEventHandler : IRequestHandler<WatchlistEvaluat
                 // not reported.
                 if (current.Entry != topicOut.Entry)
                 {
-                    it.TopicOuts.Add(topicOut);
+                    changedResult.TopicOuts.Add(topicOut);
                 }
             }
 
-            if (it.TopicOuts.Count != 0)
+            if (changedResult.TopicOuts.Count != 0)
             {
-                comparedResult.Add(it);
+                comparedResult.Add(changedResult);
             }
         }
 
