@@ -120,7 +120,7 @@ namespace Application.Features.OI.Cook.Services
 
       var isFirstCook = await _keyValueStore.Get<bool>("is_first_cook") ?? true;
 
-      var globalConext = new CookContext
+      var globalContext = new CookContext
       {
         IsFirstCook = isFirstCook,
         Period = period,
@@ -147,8 +147,8 @@ namespace Application.Features.OI.Cook.Services
         return;
       }
 
-      _logger.LogInformation("Using cooking conext: {@Context}", globalConext);
-      await Cook(globalConext);
+      _logger.LogInformation("Using cooking conext: {@Context}", globalContext);
+      await Cook(globalContext);
     }
 
     private async Task<CookValidationFailedError?> ValidateCook(TimePeriod period)
