@@ -39,7 +39,7 @@ internal class ScheduleLiveViewCommandHandler(IOptionsMonitor<LiveViewConfig> op
         // With no configured or active topic frequencies, falls back to collecting every 900
         // seconds.
         var span = frequencyArray.Length == 0
-            ? TimeSpan.FromSeconds(900)
+            ? TimeSpan.FromSeconds(LiveViewConfig.DEF_PASSIVE_COLL_FREQ_SECS)
             : TimeSpan.FromSeconds(ComputeMinimumFrequencySecs(frequencyArray));
 
         logger.LogDebug("Minimum live view frequency = {Span}", span.Humanize());
