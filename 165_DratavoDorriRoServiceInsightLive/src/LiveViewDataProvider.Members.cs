@@ -6,7 +6,7 @@ using Microsoft.Data.SqlClient;
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 {
     /// <summary>
-    /// Names the .2-.6 pieces use for members the main file holds under other names.
+    /// Names the other pieces use for members the main file holds under other names.
     /// </summary>
     public sealed partial class LiveViewDataProvider
     {
