@@ -24,7 +24,7 @@ using Landanix.Contracts;
 namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds;
 
 /// <summary>
-/// Names the .3-.12 pieces use for methods the main file holds under other names, and the few
+/// Names the other pieces use for methods the main file holds under other names, and the few
 /// helpers they call that no piece holds.
 /// </summary>
 internal sealed partial class LiveViewService
