@@ -77,14 +77,14 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 
 		private int ParseExpression(SqlParsingConfiguration config, IReadOnlyList<SqlToken> tokens, int start, int end)
 		{
-			int start2 = start;
+			int index = start;
 			SqlToken sqlToken;
 			while (true)
 			{
 				// Leading open brackets are counted before the field; with NoBrackets set any
 				// bracket is rejected.
-				start2 = Parse(tokens, start2, end);
-				sqlToken = tokens[start2];
+				index = Parse(tokens, index, end);
+				sqlToken = tokens[index];
 				if (sqlToken.IsToken || sqlToken.Character != '(')
 				{
 					break;
@@ -94,9 +94,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 					ThrowUnrecognizedToken(sqlToken);
 				}
 				OpenBrackets++;
-				start2++;
+				index++;
 			}
-			string text = ParseFull(tokens, start2, end, out start2);
+			string text = ParseFull(tokens, index, end, out index);
 			string value = null;
 			// A field missing from FieldNames keeps its raw text unless WhiteList is on, in which
 			// case it is rejected.
@@ -110,33 +110,33 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 			}
 
 			Field = value;
-			start2 = Parse(tokens, ++start2, end);
-			sqlToken = tokens[start2];
+			index = Parse(tokens, ++index, end);
+			sqlToken = tokens[index];
 			// Both ! and NOT toggle negation, and they can be repeated.
 			while ((sqlToken.IsCharacter && sqlToken.Character == '!') || (sqlToken.IsToken && sqlToken.Token == Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_NOT))
 			{
 				Not = !Not;
-				start2 = Parse(tokens, ++start2, end);
-				sqlToken = tokens[start2];
+				index = Parse(tokens, ++index, end);
+				sqlToken = tokens[index];
 			}
-			text = ParseOper(tokens, start2, end, out start2);
+			text = ParseOper(tokens, index, end, out index);
 			// Under WhiteList the operator text must appear in Operators exactly.
 			if (config.WhiteList && !(config.Operators?.Contains(text)).GetValueOrDefault())
 			{
 				ThrowUnrecognizedToken(sqlToken);
 			}
 			Method = text;
-			start2 = Parse(tokens, ++start2, end);
-			Value = ParseFull(tokens, start2, end, out start2);
+			index = Parse(tokens, ++index, end);
+			Value = ParseFull(tokens, index, end, out index);
 			// Trailing close brackets after the value are counted until another token appears.
-			while (++start2 < end)
+			while (++index < end)
 			{
-				start2 = Parse(tokens, start2, end, true);
-				if (start2 >= end)
+				index = Parse(tokens, index, end, true);
+				if (index >= end)
 				{
 					break;
 				}
-				sqlToken = tokens[start2];
+				sqlToken = tokens[index];
 				if (sqlToken.IsToken || sqlToken.Character != ')')
 				{
 					break;
@@ -144,9 +144,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 				CloseBrackets++;
 			}
 			// Anything left after a comparison must be AND or OR; AndOnly rejects OR.
-			if (start2 < end)
+			if (index < end)
 			{
-				sqlToken = tokens[start2];
+				sqlToken = tokens[index];
 				if (!sqlToken.IsToken || (sqlToken.Token != Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_AND && sqlToken.Token != Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_OR))
 				{
 					ThrowUnrecognizedToken(sqlToken);
@@ -156,9 +156,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 					ThrowUnrecognizedToken(sqlToken);
 				}
 				LogicalOperator = sqlToken.Token;
-				start2++;
+				index++;
 			}
-			return start2;
+			return index;
 		}
 
 		/// <summary>

@@ -44,23 +44,23 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 			_whereExpressions = new List<LogicalExpression>();
 			IReadOnlyList<SqlToken> tokens = SqlParser.Parse(sql);
 			Scan(tokens, 0, out var end);
-			var item = base.Clauses.FirstOrDefault(c => c.Item1 == Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_FROM);
-			if (item.Item2?.Count > 0)
+			var fromClause = base.Clauses.FirstOrDefault(c => c.Item1 == Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_FROM);
+			if (fromClause.Item2?.Count > 0)
 			{
 				// A FROM clause that fails to parse leaves the FROM list empty, while the same
 				// failure in WHERE propagates.
 				try
 				{
-					_fromExpressions = LogicalExpression.Parse(SqlParsingConfiguration, tokens, item.Item3, item.Item4).ToList();
+					_fromExpressions = LogicalExpression.Parse(SqlParsingConfiguration, tokens, fromClause.Item3, fromClause.Item4).ToList();
 				}
 				catch (ArgumentException)
 				{
 				}
 			}
-			var item2 = base.Clauses.FirstOrDefault(c => c.Item1 == Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_WHERE);
-			if (item2.Item2?.Count > 0)
+			var whereClause = base.Clauses.FirstOrDefault(c => c.Item1 == Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.TOKEN_WHERE);
+			if (whereClause.Item2?.Count > 0)
 			{
-				_whereExpressions = LogicalExpression.Parse(SqlParsingConfiguration, tokens, item2.Item3, item2.Item4).ToList();
+				_whereExpressions = LogicalExpression.Parse(SqlParsingConfiguration, tokens, whereClause.Item3, whereClause.Item4).ToList();
 			}
 		}
 

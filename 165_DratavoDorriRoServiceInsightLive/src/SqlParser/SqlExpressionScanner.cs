@@ -80,10 +80,10 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
                     if (token == Tokens.TOKEN_ID)
                     {
                         // NameConverter wins; Names is consulted only when it returns null.
-                        string text2 = NameConverter?.Invoke(text);
-                        if (text2 != null || (Names?.TryGetValue(text, out text2)).GetValueOrDefault())
+                        string renamed = NameConverter?.Invoke(text);
+                        if (renamed != null || (Names?.TryGetValue(text, out renamed)).GetValueOrDefault())
                         {
-                            text = text2;
+                            text = renamed;
                         }
                     }
                 }
