@@ -176,7 +176,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
 					return i;
 				}
 				Microsoft.SqlServer.Management.SqlParser.Parser.Tokens token = sqlToken.Token;
-				if (token != (Microsoft.SqlServer.Management.SqlParser.Parser.Tokens)1003 && token != (Microsoft.SqlServer.Management.SqlParser.Parser.Tokens)269)
+				if (token != Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.LEX_WHITE && token != Microsoft.SqlServer.Management.SqlParser.Parser.Tokens.LEX_END_OF_LINE_COMMENT)
 				{
 					if (!SqlExpressionScanner.IsValidExpressionTokenType(token))
 					{

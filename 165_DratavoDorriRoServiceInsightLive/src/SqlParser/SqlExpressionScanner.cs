@@ -20,23 +20,23 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds.SqlParser
         private static readonly HashSet<Tokens> _validTokens = new HashSet<Tokens>
         {
             Tokens.TOKEN_ID,
-            (Tokens)184,
-            (Tokens)178,
-            (Tokens)188,
-            (Tokens)186,
-            (Tokens)247,
+            Tokens.TOKEN_LIKE,
+            Tokens.TOKEN_NUMERIC,
+            Tokens.TOKEN_IS,
+            Tokens.TOKEN_IN,
+            Tokens.TOKEN_NULL,
             Tokens.TOKEN_AND,
             Tokens.TOKEN_OR,
             Tokens.TOKEN_NOT,
-            (Tokens)260,
-            (Tokens)269,
-            (Tokens)139,
-            (Tokens)140,
-            (Tokens)262,
-            (Tokens)255,
-            (Tokens)1003,
-            (Tokens)350,
-            (Tokens)324
+            Tokens.TOKEN_VARIABLE,
+            Tokens.LEX_END_OF_LINE_COMMENT,
+            Tokens.TOKEN_STRING,
+            Tokens.TOKEN_INTEGER,
+            Tokens.TOKEN_OPERATOR,
+            Tokens.TOKEN_BETWEEN,
+            Tokens.LEX_WHITE,
+            Tokens.TOKEN_FALSE,
+            Tokens.TOKEN_TRUE
         };
 
         public IReadOnlyList<string> Expressions => _expressions;
