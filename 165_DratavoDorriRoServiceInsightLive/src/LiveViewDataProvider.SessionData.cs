@@ -121,8 +121,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // 7. A null result fails at the null-forgiving dereference, a non-numeric entry makes
             // Convert.ToInt32 throw, and a total beyond int range makes Sum throw
             // OverflowException.
-            var fSum = fSumLst!.Split(',').Where(s => !string.IsNullOrEmpty(s)).Select(s => Convert.ToInt32(s)).Sum();
-            return fSum;
+            return fSumLst!.Split(',').Where(s => !string.IsNullOrEmpty(s)).Select(s => Convert.ToInt32(s)).Sum();
         }
 
 #if REPEAT_OF_MAIN_FILE // repeats LiveViewDataProvider.cs
@@ -157,8 +156,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
             // Same parsing as the live-session sum: "1,2,," gives 3, empty entries are ignored,
             // and null, non-numeric or overflowing input throws.
-            var fSum = fSumLst!.Split(',').Where(s => !string.IsNullOrEmpty(s)).Select(s => Convert.ToInt32(s)).Sum();
-            return fSum;
+            return fSumLst!.Split(',').Where(s => !string.IsNullOrEmpty(s)).Select(s => Convert.ToInt32(s)).Sum();
         }
 
         public async Task SaveSessionLiveData(int sessionId, string? savedSession, string? legendInfo, string? devInfo)

@@ -32,15 +32,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
                 Microsoft.Data.SqlClient.SqlParameter sessionIdParam = new Microsoft.Data.SqlClient.SqlParameter(SessionIdParameterName, System.Data.SqlDbType.Int);
                 sessionIdParam.Direction = System.Data.ParameterDirection.Output;
-                Microsoft.Data.SqlClient.SqlParameter sessionIdParam1 = sessionIdParam;
-                _ = command.Parameters.Add(sessionIdParam1);
+                _ = command.Parameters.Add(sessionIdParam);
                 Microsoft.Data.SqlClient.SqlParameter offlineDeviceParam = new Microsoft.Data.SqlClient.SqlParameter("@offline", System.Data.SqlDbType.NVarChar);
                 offlineDeviceParam.Direction = System.Data.ParameterDirection.Output;
                 // A size of -1 maps the output to nvarchar(max), so a long offline device list is
                 // not cut to a fixed length.
                 offlineDeviceParam.Size = -1;
-                Microsoft.Data.SqlClient.SqlParameter offlineDeviceParam1 = offlineDeviceParam;
-                _ = command.Parameters.Add(offlineDeviceParam1);
+                _ = command.Parameters.Add(offlineDeviceParam);
                 // A reader is used instead of a non-query call because the procedure also produces
                 // rows. Only the first row is advanced.
                 using (Microsoft.Data.SqlClient.SqlDataReader reader = await command.ExecuteReaderAsync())
@@ -49,16 +47,16 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     reader.Close();
                     // This cast throws if @sessionId comes back NULL, for the same reason as any
                     // unboxing of DBNull to int.
-                    sessionId = ((int)(sessionIdParam1.Value));
+                    sessionId = ((int)(sessionIdParam.Value));
                     // A NULL or empty output falls back to an empty device list in JSON form, so
                     // the value is always parseable and never null.
-                    if (string.IsNullOrEmpty(offlineDeviceParam1.Value as string))
+                    if (string.IsNullOrEmpty(offlineDeviceParam.Value as string))
                     {
                         offlineDevices = "{ \"devLst\":[]}";
                     }
                     else
                     {
-                        offlineDevices = offlineDeviceParam1.Value as string;
+                        offlineDevices = offlineDeviceParam.Value as string;
                     }
                 }
             }
@@ -159,9 +157,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 command.CommandText = "lv_SaveSession";
                 // The output parameters are created first and added after the inputs. Parameters
                 // are bound by name, so this order does not change the call.
-                Microsoft.Data.SqlClient.SqlParameter sessionIdParam = new Microsoft.Data.SqlClient.SqlParameter(SavedSessionIdParameterName, System.Data.SqlDbType.Int);
-                sessionIdParam.Direction = System.Data.ParameterDirection.Output;
-                Microsoft.Data.SqlClient.SqlParameter savedSessionIdParam = sessionIdParam;
+                Microsoft.Data.SqlClient.SqlParameter savedSessionIdParam = new Microsoft.Data.SqlClient.SqlParameter(SavedSessionIdParameterName, System.Data.SqlDbType.Int);
+                savedSessionIdParam.Direction = System.Data.ParameterDirection.Output;
                 Microsoft.Data.SqlClient.SqlParameter viewIdParam = new Microsoft.Data.SqlClient.SqlParameter("@sessionViewId", System.Data.SqlDbType.Int);
                 viewIdParam.Direction = System.Data.ParameterDirection.Output;
                 Microsoft.Data.SqlClient.SqlParameter viewTypeIdParam = new Microsoft.Data.SqlClient.SqlParameter("@sessionViewTypeId", System.Data.SqlDbType.Int);

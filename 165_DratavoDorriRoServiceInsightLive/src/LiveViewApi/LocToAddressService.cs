@@ -192,8 +192,7 @@ internal sealed class LocToAddressService : ILocToAddressService
             {
                 try
                 {
-                    var result = await CallAzureApiAsync(CreateBatchObject(batch), azureToken);
-                    return result;
+                    return await CallAzureApiAsync(CreateBatchObject(batch), azureToken);
                 }
                 catch (Exception ex)
                 {
