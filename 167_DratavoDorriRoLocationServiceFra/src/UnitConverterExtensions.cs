@@ -20,10 +20,10 @@ public static class UnitConverterExtensions
         }
 
         // Undefined units leave the numbers unchanged, since the short overload passes false.
-        details.Width = (float)UnitConverter.Convert(details.Width, details.Units.Value);
-        details.Length = (float)UnitConverter.Convert(details.Length, details.Units.Value);
-        details.OffsetX = (float)UnitConverter.Convert(details.OffsetX, details.Units.Value);
-        details.OffsetY = (float)UnitConverter.Convert(details.OffsetY, details.Units.Value);
+        details.Width = UnitConverter.Convert(details.Width, details.Units.Value);
+        details.Length = UnitConverter.Convert(details.Length, details.Units.Value);
+        details.OffsetX = UnitConverter.Convert(details.OffsetX, details.Units.Value);
+        details.OffsetY = UnitConverter.Convert(details.OffsetY, details.Units.Value);
         // Set last, because every line above reads the original unit; running the method again
         // then changes nothing, as the metre factor is 1.
         details.Units = UnitConverter.InternalUom;
