@@ -47,8 +47,7 @@ public static class WebSocketExtensions
             while (!result.EndOfMessage);
 
             stream.Position = 0;
-            byte[] array = stream.ToArray();
-            return new WebSocketItem(new ArraySegment<byte>(array), result);
+            return new WebSocketItem(new ArraySegment<byte>(stream.ToArray()), result);
         }
     }
 }
