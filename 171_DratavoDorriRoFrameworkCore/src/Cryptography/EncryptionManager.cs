@@ -357,7 +357,7 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
 
             // The context text is only the first HMAC input; after that each round hashes the
             // previous output.
-            byte[] obj = Encoding.UTF8.GetBytes(context);
+            byte[] block = Encoding.UTF8.GetBytes(context);
 
             int pos = 0;
             while (pos < length)
@@ -365,12 +365,12 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
                 // Each round outputs 64 bytes: block1 = HMAC(master, context), block2 =
                 // HMAC(master, block1), and so on. Example: length 32 takes the first half of
                 // block1, and length 100 takes all of block1 plus 36 bytes of block2.
-                obj = hmac.ComputeHash(obj);
+                block = hmac.ComputeHash(block);
                 // Copying stops at the requested length, so keys of different lengths for the same
                 // context share a prefix.
-                for (int i = 0; i < obj.Length && pos < length; ++i, ++pos)
+                for (int i = 0; i < block.Length && pos < length; ++i, ++pos)
                 {
-                    result[pos] = obj[i];
+                    result[pos] = block[i];
                 }
             }
 
