@@ -106,8 +106,7 @@ namespace Dratavo.DorriRo.Framework.Core
 
             // The copier for each T and TU pair is compiled once on first use and reused after
             // that.
-            var res = ObjectExtensionsCache<T, TU>.ObjectExtensionsShallowCopy(obj);
-            return res;
+            return ObjectExtensionsCache<T, TU>.ObjectExtensionsShallowCopy(obj);
         }
 
         /// <summary>

@@ -98,8 +98,7 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
 
             // Example: a 5-byte text gives 16 IV bytes plus one 16-byte padded block, 32 bytes,
             // which is 44 Base64 characters, so the result is 47 characters with the prefix.
-            string result = EncryptedStringPrefix + Convert.ToBase64String(encryptedBytes);
-            return result;
+            return EncryptedStringPrefix + Convert.ToBase64String(encryptedBytes);
         }
 
         /// <summary>

@@ -227,8 +227,7 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
         public static IEncryptionKey GetHostEncryptionKey()
         {
             // Each call builds and initializes a new provider; no instance is cached.
-            var result = new HostEncryptionKey();
-            return result;
+            return new HostEncryptionKey();
         }
 
         /// <summary>
@@ -246,8 +245,7 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
             }
             else
             {
-                var key = new EncryptionKey(GenerateKeyDataFromMaster(keyName.ToString(), CngKeyLength));
-                return key;
+                return new EncryptionKey(GenerateKeyDataFromMaster(keyName.ToString(), CngKeyLength));
             }
         }
 
@@ -258,8 +256,7 @@ namespace Dratavo.DorriRo.Framework.Core.Cryptography
         /// <returns>Encryption key</returns>
         public byte[] GetTokenKey()
         {
-            byte[] result = GenerateKeyDataFromMaster(TokenKeyName, TokenKeyLength);
-            return result;
+            return GenerateKeyDataFromMaster(TokenKeyName, TokenKeyLength);
         }
 
         /// <summary>
