@@ -1,4 +1,5 @@
 using System;
+using Dratavo.MobiControl.Settings.Implementation.Providers.Ado.DataProviders;
 
 namespace Dratavo.MobiControl.Settings.Implementation
 {
@@ -26,7 +27,7 @@ namespace Dratavo.MobiControl.Settings.Implementation
 
             // The 80 limit matches the name column width in the data provider, so checking here
             // fails before any database call.
-            if (name.Length > 80)
+            if (name.Length > SettingsDataProvider.NameMaxLength)
             {
                 throw new ArgumentException("Total length of feature and setting parameters must be less that 80 characters.");
             }

@@ -59,7 +59,7 @@ namespace Dratavo.MobiControl.Settings.Implementation.Providers.Ado
                 throw new ArgumentException("Cannot be null, empty or whitespace string", nameof(name));
             }
 
-            if (name.Length > 80)
+            if (name.Length > SettingsDataProvider.NameMaxLength)
             {
                 throw new ArgumentException("Cannot be longer that 80 characters", nameof(name));
             }
