@@ -43,31 +43,31 @@ namespace Dratavo.MobiControl.Settings.Implementation
         /// <inheritdoc />
         public Dictionary<string, string> GetAllSettings(CachingOptions cachingOptions = CachingOptions.DoNotCache)
         {
-            var dictionary = _settingsProvider.GetAllSettings();
+            var settings = _settingsProvider.GetAllSettings();
 
             // Caching happens only as a side effect; the result is always read fresh from the
             // provider.
-            if (dictionary == null || cachingOptions == CachingOptions.DoNotCache)
+            if (settings == null || cachingOptions == CachingOptions.DoNotCache)
             {
-                return dictionary;
+                return settings;
             }
 
             var cachingDuration = GetCachingDuration();
             if (cachingDuration <= 0)
             {
-                return dictionary;
+                return settings;
             }
 
             // Null values are not cached because MemoryCache rejects null, and a cache miss is
             // already signalled by null.
-            foreach (var setting in dictionary.Where(setting => setting.Value != null))
+            foreach (var setting in settings.Where(setting => setting.Value != null))
             {
                 var cacheItemPolicy = new CacheItemPolicy { AbsoluteExpiration = DateTimeOffset.UtcNow.AddSeconds(cachingDuration) };
                 // Add keeps an existing entry, so a value already cached is not refreshed by this
                 // pass.
                 SettingsCache.Add(setting.Key, setting.Value, cacheItemPolicy);
             }
-            return dictionary;
+            return settings;
         }
 
         /// <inheritdoc />
