@@ -694,8 +694,7 @@ namespace Dratavo.DorriRo.ExternalIncident.Implementation
             ArgumentNullException.ThrowIfNull(session);
             _helpers.ValidateSyncEnabledThrowing();
 
-            DateTime? result = await _provider.GetWorkbenchLastSyncTime(session.TicketReferenceId);
-            return result;
+            return await _provider.GetWorkbenchLastSyncTime(session.TicketReferenceId);
         }
 
         /// <inheritdoc />
