@@ -44,8 +44,7 @@ public class AccessControlService : IAccessControlService
 
     public async Task<bool> CheckSupportQueueAccess(CommonUserEntity user, int queueId)
     {
-        var isQueueAllowed = this._externalAccessContolService.Value is not null && await this._externalAccessContolService.Value.IsSupportQueueAllowed(user, queueId);
-        return isQueueAllowed;
+        return this._externalAccessContolService.Value is not null && await this._externalAccessContolService.Value.IsSupportQueueAllowed(user, queueId);
     }
     
     // Helper methods for verifying feature state and permission
