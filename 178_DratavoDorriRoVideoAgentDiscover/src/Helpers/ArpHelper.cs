@@ -44,7 +44,6 @@ public static class ArpHelper
             macAddressStrings[i] = macAddress[i].ToString("x2", CultureInfo.InvariantCulture);
         }
 
-        var macAddressString = string.Join("-", macAddressStrings);
-        return macAddressString;
+        return string.Join("-", macAddressStrings);
     }
 }
