@@ -340,8 +340,8 @@ internal sealed class ArubaConnection : IArubaConnection
         using var response = await client.GetAsync(
             $"https://{Host}/streaming/token/validate", cancellationToken);
 
-        await using var s = await response.Content.ReadAsStreamAsync(cancellationToken);
-        var jsonNode = await JsonNode.ParseAsync(s, cancellationToken: cancellationToken);
+        await using var stream = await response.Content.ReadAsStreamAsync(cancellationToken);
+        var jsonNode = await JsonNode.ParseAsync(stream, cancellationToken: cancellationToken);
         // The response status is not checked. An error body without a "token" field gives null,
         // and the attempt is treated as failed authorization.
         key = jsonNode?["token"]?.GetValue<string>();
