@@ -136,10 +136,10 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
         if (await IsAuthorized(claimIdentity, "ManageAgentPermission"))
         {
-            var bId = GenerateGuid(message);
+            var userId = GetUserId(message);
 
             m_Logger.Info($"{message.Connection}: LiveView service GetAgentPermissionsConfigBundleById()");
-            var resultJson = await m_LiveViewDataProvider.GetBundleById(bId, message.ProfileId, ResourceType.AgentPermissionsConfigBundle);
+            var resultJson = await m_LiveViewDataProvider.GetBundleById(userId, message.ProfileId, ResourceType.AgentPermissionsConfigBundle);
             var msg = LiveViewMessage.FromJson(LiveViewMessage.HandleXml(resultJson));
             
             message.AgentConfig = msg.AgentConfig;

@@ -129,8 +129,6 @@ internal sealed partial class LiveViewService
     private static Guid GetUserIdFromClaims(LiveViewMessage message) => GetUserId(message);
     private static Guid GetUserIdFromMessage(LiveViewMessage message) => GetUserId(message);
     private static Guid GetLvConfigUserId(LiveViewMessage message) => GetUserId(message);
-    private static Guid GenerateGuid(LiveViewMessage message) => GetUserId(message);
-    private static Guid WriteApPasswordFromModal(LiveViewMessage message) => GetUserId(message);
     private Guid GetAppInstanceId() => GetHostPublicId();
     private Guid GetCurrentProcessSessionId() => GetHostPublicId();
     private Task<int> GetOfflineLocationBuffer() => GetDefaultSaveSessionWindow();

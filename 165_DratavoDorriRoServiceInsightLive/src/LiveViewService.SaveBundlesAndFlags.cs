@@ -29,9 +29,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
             JsonNode? ccp = null;
             if (message.ApPasswordExists is true)
             {
-                Guid bundleGuid = WriteApPasswordFromModal(message);
+                Guid userId = GetUserId(message);
                 m_Logger.Info($"{connectionId}: LiveView service GetAgentPermissionsConfigBundleById()");
-                string bundle = await m_LiveViewDataProvider.GetBundleById(bundleGuid, message.ProfileId, ResourceType.AgentPermissions);
+                string bundle = await m_LiveViewDataProvider.GetBundleById(userId, message.ProfileId, ResourceType.AgentPermissions);
                 JsonElement agentConfig = (JsonElement)LiveViewMessage.FromJson(LiveViewMessage.HandleXml(bundle)).AgentConfig;
 
                 // Only the Ccp value under fdConf of the stored bundle is kept. The rest of that
