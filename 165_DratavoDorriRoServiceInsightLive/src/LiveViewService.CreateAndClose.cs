@@ -141,7 +141,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
         {
             // This runs on success, timeout or exception, so the collection side of the session is
             // always ended before the result is post-processed.
-            TermianteLiveViewCol(sessionId);
+            CloseInSession(sessionId);
         }
 
         // refresh the device's status with real-time information

@@ -150,10 +150,8 @@ internal sealed partial class LiveViewService
     }
 
     private Task<bool> RemoveSession(IConnection connection) => Close(connection);
-    private Task TermianteLiveViewCol(int sessionId) => CloseInSession(sessionId);
     private Task ReleaseSessionResources(LiveViewSession session) => StopSessionAsync(session);
     private Task HandleSavePauseState(LiveViewSession session) => PauseSessionAsync(session);
-    private void LogOfflineDevices(IConnection connection, IEnumerable<string> payloads) => SendPayloads(connection, payloads);
     private void SendResumedDevices(IConnection connection, IEnumerable<string> payloads) => SendPayloads(connection, payloads);
     private Task FetchAppInformationForSavedScreenshot(LiveViewSavedSession savedSession, LiveViewSession session, LiveViewMessage message) => RestoreSession(message, session, savedSession);
     private Task FetchAppInformationForLiveScreenshot(LiveViewSession session, LiveViewMessage message) => RequestAgentInfo(message, session);

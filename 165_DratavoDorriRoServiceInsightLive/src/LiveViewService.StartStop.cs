@@ -184,7 +184,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
 
             if (this.m_SessionStorage.TryGetValue(message.SessionId, out var session))
             {
-                this.LogOfflineDevices(session.WebSocket, addOfflineDevs);
+                this.SendPayloads(session.WebSocket, addOfflineDevs);
             }
         }
     }
