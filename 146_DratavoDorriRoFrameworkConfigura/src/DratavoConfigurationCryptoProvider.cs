@@ -40,10 +40,10 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         aesKey = CreateAesKey();
         // The legacy RSA key is optional. Without keyContainerName, "$3$" values cannot be
         // decrypted, but "$4$" values still work.
-        string text = config["keyContainerName"];
-        if (!string.IsNullOrEmpty(text))
+        string keyContainerName = config["keyContainerName"];
+        if (!string.IsNullOrEmpty(keyContainerName))
         {
-            rsaKey = CreateRsaKey(text);
+            rsaKey = CreateRsaKey(keyContainerName);
         }
     }
 
@@ -80,8 +80,8 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
     public string EncryptString(string plainText)
     {
         byte[] bytes = Encoding.UTF8.GetBytes(plainText);
-        byte[] inArray = EncryptArray(bytes);
-        return AesPrefix + Convert.ToBase64String(inArray);
+        byte[] encrypted = EncryptArray(bytes);
+        return AesPrefix + Convert.ToBase64String(encrypted);
     }
 
     public string DecryptString(string cipherText)
@@ -95,8 +95,8 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         // Both prefixes are three characters long, so one substring length strips either of them
         // before Base64 decoding.
         byte[] bytes = Convert.FromBase64String(cipherText.Substring(LegacyPrefixLength));
-        byte[] array = (isLegacy ? DecryptLegacy(bytes) : DecryptArray(bytes));
-        return Encoding.UTF8.GetString(array);
+        byte[] decrypted = (isLegacy ? DecryptLegacy(bytes) : DecryptArray(bytes));
+        return Encoding.UTF8.GetString(decrypted);
     }
 
     public bool IsEncrypted(string text, out bool isLegacy)
@@ -127,12 +127,12 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         // A fresh random IV of the algorithm's block size is written in front of the ciphertext.
         // DecryptArray reads it back from the same position, so the layout is IV then CBC/PKCS7
         // ciphertext.
-        byte[] data = new byte[aesKey.IV.Length];
+        byte[] iv = new byte[aesKey.IV.Length];
         using RandomNumberGenerator randomNumberGenerator = RandomNumberGenerator.Create();
-        randomNumberGenerator.GetBytes(data);
+        randomNumberGenerator.GetBytes(iv);
         MemoryStream memoryStream = new MemoryStream();
-        memoryStream.Write(data, 0, data.Length);
-        using ICryptoTransform transform = aesKey.CreateEncryptor(aesKey.Key, data);
+        memoryStream.Write(iv, 0, iv.Length);
+        using ICryptoTransform transform = aesKey.CreateEncryptor(aesKey.Key, iv);
         using CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
         cryptoStream.Write(plainText, 0, plainText.Length);
         cryptoStream.FlushFinalBlock();
@@ -150,36 +150,36 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
             throw new CryptographicException("Key is not initialized");
         }
         MemoryStream memoryStream = new MemoryStream(cipherText);
-        byte[] array = new byte[aesKey.IV.Length];
+        byte[] iv = new byte[aesKey.IV.Length];
         // Input shorter than one IV cannot carry a ciphertext, so it is rejected before
         // decryption.
-        if (memoryStream.Read(array, 0, array.Length) < array.Length)
+        if (memoryStream.Read(iv, 0, iv.Length) < iv.Length)
         {
             throw new CryptographicException("Incorrect cipher text format");
         }
-        using ICryptoTransform transform = aesKey.CreateDecryptor(aesKey.Key, array);
+        using ICryptoTransform transform = aesKey.CreateDecryptor(aesKey.Key, iv);
         using CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read);
         // PKCS7 output is never longer than its input, so cipherText.Length bounds the plaintext.
         // The loop reads until the stream ends, then the buffer is trimmed to the bytes actually
         // produced.
-        byte[] array2 = new byte[cipherText.Length];
-        int num = 0;
+        byte[] decrypted = new byte[cipherText.Length];
+        int totalRead = 0;
         while (true)
         {
-            int num2 = cryptoStream.Read(array2, num, array2.Length - num);
-            if (num2 <= 0)
+            int bytesRead = cryptoStream.Read(decrypted, totalRead, decrypted.Length - totalRead);
+            if (bytesRead <= 0)
             {
                 break;
             }
-            num += num2;
+            totalRead += bytesRead;
         }
-        if (num < array2.Length)
+        if (totalRead < decrypted.Length)
         {
-            byte[] array3 = new byte[num];
-            Array.Copy(array2, array3, num);
-            array2 = array3;
+            byte[] trimmed = new byte[totalRead];
+            Array.Copy(decrypted, trimmed, totalRead);
+            decrypted = trimmed;
         }
-        return array2;
+        return decrypted;
     }
 
     private static AesCng CreateAesKey()
@@ -229,8 +229,8 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         // An RSA ciphertext block is exactly KeySize / 8 bytes. A legacy value of exactly that
         // length is a small payload encrypted directly with RSA. A longer one is an RSA block
         // followed by AES ciphertext.
-        int num = rsaKey.KeySize / 8;
-        if (cipherText.Length == num)
+        int rsaBlockSize = rsaKey.KeySize / 8;
+        if (cipherText.Length == rsaBlockSize)
         {
             return rsaKey.Decrypt(cipherText, RSAEncryptionPadding.OaepSHA1);
         }
@@ -238,46 +238,46 @@ public class DratavoConfigurationCryptoProvider : ProtectedConfigurationProvider
         aes.KeySize = 256;
         aes.Mode = CipherMode.CBC;
         aes.Padding = PaddingMode.PKCS7;
-        // The first num bytes hold the RSA-wrapped IV and key. The stream is left positioned after
+        // The first rsaBlockSize bytes hold the RSA-wrapped IV and key. The stream is left positioned after
         // them, so the CryptoStream below reads only the AES part.
-        byte[] array = new byte[num];
+        byte[] rsaBlock = new byte[rsaBlockSize];
         MemoryStream memoryStream = new MemoryStream(cipherText);
-        if (memoryStream.Read(array, 0, num) < num)
+        if (memoryStream.Read(rsaBlock, 0, rsaBlockSize) < rsaBlockSize)
         {
             throw new CryptographicException("Incorrect cipher text format");
         }
-        byte[] array2 = rsaKey.Decrypt(array, RSAEncryptionPadding.OaepSHA1);
+        byte[] ivAndKey = rsaKey.Decrypt(rsaBlock, RSAEncryptionPadding.OaepSHA1);
         // The RSA block must unwrap to the IV followed by the key, 16 + 32 = 48 bytes for AES-256,
         // or the value is rejected.
-        if (array2.Length != aes.IV.Length + aes.Key.Length)
+        if (ivAndKey.Length != aes.IV.Length + aes.Key.Length)
         {
             throw new CryptographicException("Incorrect cipher text format");
         }
-        byte[] array3 = new byte[aes.IV.Length];
-        byte[] array4 = new byte[aes.Key.Length];
-        Array.Copy(array2, 0, array3, 0, array3.Length);
-        Array.Copy(array2, array3.Length, array4, 0, array4.Length);
-        ICryptoTransform transform = aes.CreateDecryptor(array4, array3);
+        byte[] iv = new byte[aes.IV.Length];
+        byte[] key = new byte[aes.Key.Length];
+        Array.Copy(ivAndKey, 0, iv, 0, iv.Length);
+        Array.Copy(ivAndKey, iv.Length, key, 0, key.Length);
+        ICryptoTransform transform = aes.CreateDecryptor(key, iv);
         CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read);
         // The plaintext can never be longer than the ciphertext, so this buffer is large enough.
         // It is trimmed to the decrypted length afterwards.
-        byte[] array5 = new byte[cipherText.Length];
-        int num2 = 0;
+        byte[] decrypted = new byte[cipherText.Length];
+        int totalRead = 0;
         while (true)
         {
-            int num3 = cryptoStream.Read(array5, num2, array5.Length - num2);
-            if (num3 <= 0)
+            int bytesRead = cryptoStream.Read(decrypted, totalRead, decrypted.Length - totalRead);
+            if (bytesRead <= 0)
             {
                 break;
             }
-            num2 += num3;
+            totalRead += bytesRead;
         }
-        if (num2 < array5.Length)
+        if (totalRead < decrypted.Length)
         {
-            byte[] array6 = new byte[num2];
-            Array.Copy(array5, array6, num2);
-            array5 = array6;
+            byte[] trimmed = new byte[totalRead];
+            Array.Copy(decrypted, trimmed, totalRead);
+            decrypted = trimmed;
         }
-        return array5;
+        return decrypted;
     }
 }
