@@ -49,65 +49,65 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Providers
         {
             // Fields whose column is unmapped or NULL keep the model's defaults.
             McDeploymentServerAddressModel mc = new McDeploymentServerAddressModel();
-            object val;
+            object value;
             // Only columns that have an ordinal in the mapping are read, so a mapping with fewer
             // entries still yields a model.
             if (mapping.McConnectionId.HasValue)
             {
-                val = reader.GetValue(mapping.McConnectionId.Value);
-                if (val != System.DBNull.Value)
+                value = reader.GetValue(mapping.McConnectionId.Value);
+                if (value != System.DBNull.Value)
                 {
                     // The cast unboxes, so the column must come back as a SQL int; a bigint or
                     // smallint column throws InvalidCastException.
-                    mc.McConnectionId = (int)val;
+                    mc.McConnectionId = (int)value;
                 }
             }
 
             if (mapping.ServerName.HasValue)
             {
-                val = reader.GetValue(mapping.ServerName.Value);
-                if (val != System.DBNull.Value)
+                value = reader.GetValue(mapping.ServerName.Value);
+                if (value != System.DBNull.Value)
                 {
                     // String columns are cast directly, so a non-character column type throws
                     // instead of converting.
-                    mc.ServerName = (string)val;
+                    mc.ServerName = (string)value;
                 }
             }
 
             if (mapping.HttpsPort.HasValue)
             {
-                val = reader.GetValue(mapping.HttpsPort.Value);
-                if (val != System.DBNull.Value)
+                value = reader.GetValue(mapping.HttpsPort.Value);
+                if (value != System.DBNull.Value)
                 {
                     // Port columns follow the same rule as McConnectionId: they must be SQL int.
-                    mc.HttpsPort = (int)val;
+                    mc.HttpsPort = (int)value;
                 }
             }
 
             if (mapping.SecondaryHttpsPort.HasValue)
             {
-                val = reader.GetValue(mapping.SecondaryHttpsPort.Value);
-                if (val != System.DBNull.Value)
+                value = reader.GetValue(mapping.SecondaryHttpsPort.Value);
+                if (value != System.DBNull.Value)
                 {
-                    mc.SecondaryHttpsPort = (int)val;
+                    mc.SecondaryHttpsPort = (int)value;
                 }
             }
 
             if (mapping.M.HasValue)
             {
-                val = reader.GetValue(mapping.M.Value);
-                if (val != System.DBNull.Value)
+                value = reader.GetValue(mapping.M.Value);
+                if (value != System.DBNull.Value)
                 {
-                    mc.M = (string)val;
+                    mc.M = (string)value;
                 }
             }
 
             if (mapping.A.HasValue)
             {
-                val = reader.GetValue(mapping.A.Value);
-                if (val != System.DBNull.Value)
+                value = reader.GetValue(mapping.A.Value);
+                if (value != System.DBNull.Value)
                 {
-                    mc.A = (string)val;
+                    mc.A = (string)value;
                 }
             }
 
