@@ -76,12 +76,12 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Middleware
                     case WebSocketMessageType.Text:
                         var text = System.Text.Encoding.UTF8.GetString(buffer, 0, bufferSize);
 
-                        var result1 = await _messageHandler.OnReceive(connection!, text, SetupRequestFactory);
-                        connection ??= result1.SuccessResult;
+                        var receiveResult = await _messageHandler.OnReceive(connection!, text, SetupRequestFactory);
+                        connection ??= receiveResult.SuccessResult;
 
-                        if (result1.IsError && result1.ErrorResult != null)
+                        if (receiveResult.IsError && receiveResult.ErrorResult != null)
                         {
-                            await socketWrapper.SendAsync(result1.ErrorResult);
+                            await socketWrapper.SendAsync(receiveResult.ErrorResult);
                         }
 
                         break;
