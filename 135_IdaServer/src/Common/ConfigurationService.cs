@@ -32,14 +32,14 @@ internal sealed class ConfigurationService : IConfigurationService
             var managedConfiguration = new Dratavo.DorriRo.Framework.Core.Configuration.ConfigurationManager();
             // A missing connection-string name yields null here, so the dictionary build below
             // throws and is rewrapped by the catch.
-            var connectionString2 = managedConfiguration.ConnectionStrings["InsightCookDatabaseConnection"];
-            var connectionString3 = managedConfiguration.ConnectionStrings["SystemDatabaseConnection"];
-            var connectionString4 = managedConfiguration.ConnectionStrings["ChatDatabaseConnection"];
+            var insightCookConnectionString = managedConfiguration.ConnectionStrings["InsightCookDatabaseConnection"];
+            var systemConnectionString = managedConfiguration.ConnectionStrings["SystemDatabaseConnection"];
+            var chatConnectionString = managedConfiguration.ConnectionStrings["ChatDatabaseConnection"];
             var databaseConfig = new Dictionary<string, string>
             {
-                { "sqlConnectionString", connectionString2.ConnectionString },
-                { "im_sqlConnectionString", connectionString3.ConnectionString },
-                { "chat_sqlConnectionString", connectionString4.ConnectionString }
+                { "sqlConnectionString", insightCookConnectionString.ConnectionString },
+                { "im_sqlConnectionString", systemConnectionString.ConnectionString },
+                { "chat_sqlConnectionString", chatConnectionString.ConnectionString }
             };
             configuration.GlobalConfiguration = new ConfigurationBuilder().AddInMemoryCollection(databaseConfig)
                 .Build();
@@ -56,9 +56,9 @@ internal sealed class ConfigurationService : IConfigurationService
             configuration.AppConfiguration = new ConfigurationBuilder().AddJsonFile("appconfig.json", false, true)
                 .Build();
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            throw new Exception("App config missing", ex2);
+            throw new Exception("App config missing", ex);
         }
 
         // Runs after GlobalConfiguration is set, because the secret is read from the database it
