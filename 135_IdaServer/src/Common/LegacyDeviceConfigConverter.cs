@@ -99,34 +99,34 @@ internal static class LegacyDeviceConfigConverter
                 continue;
             }
 
-            object val;
+            object typedValue;
 
             if (key == "cookedMsgSendTime")
             {
                 //get seconds from date
-                val = DateTime.Parse(value).TimeOfDay.TotalSeconds;
+                typedValue = DateTime.Parse(value).TimeOfDay.TotalSeconds;
             }
             else if (stringArray.Contains(key))
             {
-                val = value;
+                typedValue = value;
             }
             else if (floatArray.Contains(key))
             {
-                val = float.Parse(value);
+                typedValue = float.Parse(value);
             }
             else if (boolArray.Contains(key))
             {
-                val = bool.Parse(value);
+                typedValue = bool.Parse(value);
             }
             else
             {
-                val = int.Parse(value);
+                typedValue = int.Parse(value);
             }
 
 
             try
             {
-                payload.Add(key, JsonValue.Create(val));
+                payload.Add(key, JsonValue.Create(typedValue));
             }
             catch (Exception)
             {
