@@ -300,8 +300,8 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation
             }
 
             var mcPrivateClient = await mobiControlClientProvider.GetMcPrivateServiceClient(mcConnectionId);
-            var content2 = GetRemoteControlContent(false, mcDeviceId);
-            return await mcPrivateClient.GetRemoteControlData(content2);
+            var privateApiContent = GetRemoteControlContent(false, mcDeviceId);
+            return await mcPrivateClient.GetRemoteControlData(privateApiContent);
         }
 
         /// <summary>

@@ -944,9 +944,9 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
                                 message.AppendLine(element.Value.ToString());
                             }
                         }
-                        catch (Exception exception1)
+                        catch (Exception parseException)
                         {
-                            log.Error($"Failed to parse response as JSON", exception1);
+                            log.Error($"Failed to parse response as JSON", parseException);
                         }
                     }
                 }
