@@ -293,11 +293,11 @@ namespace Ida.Server
 					// logged and do not stop startup.
 					if (subKey == null)
 					{
-						using var subKey2 = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key);
-						subKey2.SetValue("DumpFolder", @"C:\ProgramData\DRATAVO", Microsoft.Win32.RegistryValueKind.ExpandString);
-						subKey2.SetValue("DumpCount", 3, Microsoft.Win32.RegistryValueKind.DWord);
-						subKey2.SetValue("DumpType", 2, Microsoft.Win32.RegistryValueKind.DWord);
-						subKey2.Close();
+						using var createdKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key);
+						createdKey.SetValue("DumpFolder", @"C:\ProgramData\DRATAVO", Microsoft.Win32.RegistryValueKind.ExpandString);
+						createdKey.SetValue("DumpCount", 3, Microsoft.Win32.RegistryValueKind.DWord);
+						createdKey.SetValue("DumpType", 2, Microsoft.Win32.RegistryValueKind.DWord);
+						createdKey.Close();
 					}
 				}
 			}
