@@ -34,8 +34,7 @@ internal class FindDeviceEventHandler(
             return;
         }
 
-        // The server id is narrowed to int here.
-        var findDeviceService = channelManager.GetService<IFindDeviceIndoorService>(ServerType.Landanix, (int)deviceDetails.LandanixId);
+        var findDeviceService = channelManager.GetService<IFindDeviceIndoorService>(ServerType.Landanix, deviceDetails.LandanixId);
 
         if (findDeviceService is null)
         {
