@@ -92,8 +92,7 @@ public sealed class OnvifClientFactory(
             systemDate.UTCDateTime.Time.Minute,
             systemDate.UTCDateTime.Time.Second,
             DateTimeKind.Utc);
-        var offset = deviceTime.Subtract(DateTime.UtcNow);
-        return offset;
+        return deviceTime.Subtract(DateTime.UtcNow);
     }
 
     /// <summary>
