@@ -665,16 +665,14 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.FileTransf
 
         private string GetSessionFileName(Guid sessionId)
         {
-            var path = Path.Combine(GetAttachmentStorageFolder(), $"{sessionId}.tmp");
-            return path;
+            return Path.Combine(GetAttachmentStorageFolder(), $"{sessionId}.tmp");
         }
 
         private int AcknowledgementWindow => _fileTransferSettings.AcknowledgementWindow;
 
         private string GetAttachmentFileName(string fileName)
         {
-            var path = Path.Combine(GetAttachmentStorageFolder(), fileName);
-            return path;
+            return Path.Combine(GetAttachmentStorageFolder(), fileName);
         }
 
         private async Task<FileTransferData?> GetFileTransferDataAsync(

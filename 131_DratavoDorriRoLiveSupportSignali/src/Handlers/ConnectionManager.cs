@@ -83,8 +83,7 @@ public class ConnectionManager : IConnectionManager
             return [];
         }
 
-        IEnumerable<ISignalingConnection> result = existingConnections.Values;
-        return result;
+        return existingConnections.Values;
     }
 
     /// <summary>
@@ -620,8 +619,7 @@ public class ConnectionManager : IConnectionManager
     {
         connectionRepository.GetConnectionByParticipantId(userId, out var connections);
         // connections may be null when the user is unknown, giving 0.
-        int userNumber = connections?.Count ?? 0;
-        return userNumber;
+        return connections?.Count ?? 0;
     }
 
     /// <summary>

@@ -351,8 +351,7 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Route
 
                 // This call skips the initialization gate, so a refresh can run before
                 // DeleteAllByServerId has finished.
-                var result = await this.GetRouteMapByCidAsync(connectionId, CancellationToken.None);
-                return result;
+                return await this.GetRouteMapByCidAsync(connectionId, CancellationToken.None);
             }
             catch (Exception ex)
             {
