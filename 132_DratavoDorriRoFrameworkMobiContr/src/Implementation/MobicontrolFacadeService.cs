@@ -49,8 +49,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation
 
             // Connections that yield no principal (no token, too old, or failing) contribute null
             // and are dropped here, so the result may be empty but never contains nulls.
-            var principals = (await Task.WhenAll(results)).Where(principal => principal != null);
-            return principals;
+            return (await Task.WhenAll(results)).Where(principal => principal != null);
         }
 
         /// <summary>
@@ -148,8 +147,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation
 
             // Each connection contributes its own list, possibly empty on failure, and these are
             // flattened into one sequence.
-            var roles = (await Task.WhenAll(results)).SelectMany(r => r);
-            return roles;
+            return (await Task.WhenAll(results)).SelectMany(r => r);
         }
 
         private async Task<IEnumerable<McRole>> GetMobicontrolRoles(IMcPublicService service, int connectionId)
@@ -257,8 +255,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation
 
             service.Connection.ApplyToken(accessToken);
 
-            var response = await service.GetDirectoryConnections();
-            return response;
+            return await service.GetDirectoryConnections();
         }
 
         public async Task<RCPermissions> GetRemoteControlPermissions(IIdentity session, string mcDeviceId, int? mcConnectionId = null)
