@@ -62,8 +62,7 @@ internal static class MessageStg
     // ArrivedAt is the server's UTC clock at insert time, not a device value.
     cmd.Parameters.AddWithValue("@ArrivedAt", DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
     cmd.Parameters.AddWithValue("@AgentVersion", agentVersion);
-    var task = cmd.ExecuteNonQueryAsync();
-    return task;
+    return cmd.ExecuteNonQueryAsync();
   }
 
   public static async Task Commit(Guid transactionId, string deviceId, uint flags, double offset, long agentVersion, Guid messageId, long timeStart, SqlConnection con)
