@@ -205,7 +205,7 @@ public sealed class CallProfileDataProvider : ICallProfileDataProvider
     {
         var table = new DataTable();
         table.Columns.Add(new DataColumn("Id", typeof(System.Guid)) { AllowDBNull = false });
-        table.Columns.Add(new DataColumn("Name", typeof(System.String)) { AllowDBNull = true, MaxLength = 10 });
+        table.Columns.Add(new DataColumn("Name", typeof(System.String)) { AllowDBNull = true, MaxLength = NameMaxLength });
         table.Columns.Add(new DataColumn("SilentInvite", typeof(System.Boolean)) { AllowDBNull = true });
         table.Columns.Add(new DataColumn("InitOnRoomCreation", typeof(System.Boolean)) { AllowDBNull = true });
         table.Columns.Add(new DataColumn("CallType", typeof(System.Int32)) { AllowDBNull = true });
