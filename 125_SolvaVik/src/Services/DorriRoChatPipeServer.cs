@@ -96,11 +96,11 @@ public sealed class DorriRoChatPipeServer : IChatPipeServer
         }
 
         byte[] jsonBytes = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(payload);
-        byte[] buffer = new byte[4 + jsonBytes.Length];
+        byte[] buffer = new byte[PayloadSizePrefixLength + jsonBytes.Length];
         Span<byte> span = buffer.AsSpan();
-        BinaryPrimitives.WriteInt32BigEndian(span.Slice(0, 4), jsonBytes.Length); // prefix
+        BinaryPrimitives.WriteInt32BigEndian(span.Slice(0, PayloadSizePrefixLength), jsonBytes.Length); // prefix
         span = jsonBytes.AsSpan();
-        span.CopyTo(buffer.AsSpan()[4..]); // content
+        span.CopyTo(buffer.AsSpan()[PayloadSizePrefixLength..]); // content
         
         await _pipe.WriteAsync(buffer, token);
     }
