@@ -48,10 +48,8 @@ internal sealed class HttpService : IHttpService
 
         // ResponseContentRead buffers the whole body before returning. Non-success status codes
         // are returned, not thrown.
-        HttpResponseMessage response = await httpClient.SendAsync(httpRequestMessage,
+        return await httpClient.SendAsync(httpRequestMessage,
             HttpCompletionOption.ResponseContentRead);
-
-        return response;
     }
 
     /// <inheritdoc />
@@ -61,8 +59,6 @@ internal sealed class HttpService : IHttpService
         // Null content serializes to the literal "null" body.
         var stringContent = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json");
 
-        HttpResponseMessage response = await HttpPostAsync(baseUrl, port, stringContent, endpointName, token);
-
-        return response;
+        return await HttpPostAsync(baseUrl, port, stringContent, endpointName, token);
     }
 }
