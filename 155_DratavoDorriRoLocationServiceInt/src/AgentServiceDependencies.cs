@@ -28,11 +28,11 @@ public static class AgentServiceDependencies
             services.AddSingleton(TimeProvider.System);
 
             services.Configure<LocationInspectorConfiguration>(config.GetSection("LocationInspector"));
-            services.Configure<AgentServiceConfiguration>(obj =>
+            services.Configure<AgentServiceConfiguration>(options =>
             {
                 // A missing or non-numeric "landanix_instance_id" yields 0 rather than failing at
                 // startup.
-                obj.ServerId = int.TryParse(config.GetSection("landanix_instance_id").Value, out var id) ? id : 0;
+                options.ServerId = int.TryParse(config.GetSection("landanix_instance_id").Value, out var id) ? id : 0;
             });
             // The history provider is a singleton so its status cache and disconnect state are
             // shared by all transient live-view inspectors.
