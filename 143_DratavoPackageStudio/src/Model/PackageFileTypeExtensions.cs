@@ -90,7 +90,7 @@ public static class PackageFileTypeExtensions
         // NonExtensionTypes are left out because their names are not file extensions. The map is
         // rebuilt on every call.
         var extMap = source
-            .Where(val => !val.IsNonExtensionType())
+            .Where(type => !type.IsNonExtensionType())
             .ToDictionary(k => Enum.GetName(typeof(PackageFileTypes), k)!.ToLowerInvariant(), v => v, StringComparer.OrdinalIgnoreCase);
          
         // An extension not present in the given source, for example "txt" when no such type is
