@@ -328,7 +328,7 @@ namespace Dratavo.DorriRo.Tunnel.Service
 
             var loginUrl = GetXbrLoginRedirect(newContext, url, context.Request.Url.ToString());
 
-            context.Response.StatusCode = 302;
+            context.Response.StatusCode = (int)HttpStatusCode.Redirect;
             context.Response.Redirect(loginUrl);
             context.Response.Close();
         }
