@@ -305,9 +305,9 @@ namespace SolvaVik
             }
         }
 
-        private void ExecuteRequest(WebMessageType type, object obj)
+        private void ExecuteRequest(WebMessageType type, object payload)
         {
-            var serialized = JsonSerializer.Serialize(obj, _jsonSerializerOptions);
+            var serialized = JsonSerializer.Serialize(payload, _jsonSerializerOptions);
             ExecuteRequest(new WebMessage { Type = type, Payload = serialized });
         }
 
