@@ -335,23 +335,23 @@ namespace Ida.Server.Services
             return GetDeviceContexts().Keys;
         }
 
-        private void SaveToDatabase(LiveViewMessage b)
+        private void SaveToDatabase(LiveViewMessage message)
         {
-            _saveSession.Process(b.SavedSessionId, b);
+            _saveSession.Process(message.SavedSessionId, message);
         }
 
-        private void ForwardDataTable(string b)
+        private void ForwardDataTable(string payload)
         {
-            LiveViewData.InsertDeviceTableData(b, _sqlConnectionString);
+            LiveViewData.InsertDeviceTableData(payload, _sqlConnectionString);
         }
 
         /// <summary>
         /// A device whose send fails, including one with an incompatible agent, is dropped from the
         /// session and gets no further messages until it reconnects.
         /// </summary>
-        private void SendToDevices(string b, IEnumerable<KeyValuePair<string, DeviceContext>> deviceContexts)
+        private void SendToDevices(string payload, IEnumerable<KeyValuePair<string, DeviceContext>> deviceContexts)
         {
-            var response = DeviceMuxMsg.CreateLiveViewMsg(b);
+            var response = DeviceMuxMsg.CreateLiveViewMsg(payload);
 
             foreach (var (deviceId, context) in deviceContexts)
             {
