@@ -12,7 +12,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
 {
     /// <summary>
     /// Joins ReportsService.cs to the other pieces: its logger and serializer options are those of
-    /// ReportsService.2.cs, and the live-chart lookups it calls.
+    /// ReportsService.DefinitionConversion.cs, and the live-chart lookups it calls.
     /// </summary>
     internal partial class ReportsService
     {
@@ -25,7 +25,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
         private string ConnectionString => mConnectionString;
 
         /// <summary>
-        /// New table names of stored table settings (ReportsService.2 TransformCharts). The tree holds
+        /// New table names of stored table settings (ReportsService.DefinitionConversion TransformCharts). The tree holds
         /// no such names, so both maps are empty.
         /// </summary>
         private static readonly Dictionary<string, string> AppTableColumnIdMap = [];
