@@ -16,9 +16,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
     /// </summary>
     internal partial class ReportsService
     {
-        private static ILog a => s_log;
-
-        private static JsonSerializerOptions g => s_serializerOptions;
+        private static JsonSerializerOptions SerializerOptions => s_serializerOptions;
 
         private static ILog Log => s_log;
 

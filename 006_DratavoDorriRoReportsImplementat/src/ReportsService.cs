@@ -30,7 +30,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
         /// Deserialized once, on first use, from the configuration stored under Guid.Empty; every
         /// later UpgradeDashboard call reuses the same instance.
         /// </summary>
-        private readonly Lazy<DashboardConfig> mDashboardConfig = new(() => JsonSerializer.Deserialize<DashboardConfig>(configService.GetConfig(Guid.Empty), g));
+        private readonly Lazy<DashboardConfig> mDashboardConfig = new(() => JsonSerializer.Deserialize<DashboardConfig>(configService.GetConfig(Guid.Empty), SerializerOptions));
 
         public async Task<IEnumerable<Report>> GetAllReports(Guid currentUser)
         {
@@ -61,7 +61,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                     }
                     catch (JsonException e)
                     {
-                        a.Warn(@"Report JsonException", e);
+                        Log.Warn(@"Report JsonException", e);
                     }
                 }
             }
@@ -88,7 +88,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                     }
                     catch (JsonException e)
                     {
-                        a.Warn(@"Report JsonException", e);
+                        Log.Warn(@"Report JsonException", e);
                     }
                 }
             }
@@ -351,7 +351,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
             {
                 await using var con = new SqlConnection(mConnectionString);
                 await con.OpenAsync();
-                var serializedDefinition = JsonSerializer.Serialize(updatedReport.Definition, g);
+                var serializedDefinition = JsonSerializer.Serialize(updatedReport.Definition, SerializerOptions);
                 await using var cmd = new SqlCommand("rpt_UpdateReport", con);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("Id", reportId);
@@ -412,7 +412,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                     }
                     catch (JsonException e)
                     {
-                        a.Warn(@"Report JsonException", e);
+                        Log.Warn(@"Report JsonException", e);
                     }
                 }
             }
@@ -493,7 +493,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
 
                     var upgradedReport = report with
                     {
-                        Definition = JsonSerializer.Serialize(upgradedDefinition, g),
+                        Definition = JsonSerializer.Serialize(upgradedDefinition, SerializerOptions),
                         ReportType = report.ReportType,
                         BaselineId = upgradedBaselineId!,
                         OsId = report.OsId,
@@ -556,7 +556,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                    reportIdentity,
                    report.Id,
                    report.Description,
-                   JsonSerializer.Serialize(upgradedDefinition, g),
+                   JsonSerializer.Serialize(upgradedDefinition, SerializerOptions),
                    report.ShortLink,
                    report.ProfileId,
                    report.ProfileTypeId,
@@ -669,7 +669,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                                                               isPinnedToDashboard: false);
 
                     report = report with { ReportType = ReportType.Custom, OsId = null, ConnectionName = @"TBITS" };
-                    a.Warn($"This Report '{report.Name}' is not a Supported report anymore");
+                    Log.Warn($"This Report '{report.Name}' is not a Supported report anymore");
                     name = $"{report.Name} BAD";
                     upgradedDefinition = UpgradeDashboard(DeserializeReportDefinition(report.Definition));
                     upgradedBaselineId = AuthConstants.OldBaselineId;
@@ -767,7 +767,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                 nameCount[report.Name] = currentNameCount + 1;
                 currentNameCount = nameCount[report.Name];
                 name = (currentNameCount > 1) ? $"{report.Name} BAD {currentNameCount}" : $"{report.Name} BAD";
-                a.Warn($"There is a duplicate entry found in database '{report.Name}'");
+                Log.Warn($"There is a duplicate entry found in database '{report.Name}'");
             }
 
             // The first tuple item is false on every path shown, so callers never skip a report
