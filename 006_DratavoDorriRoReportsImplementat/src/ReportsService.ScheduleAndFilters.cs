@@ -36,7 +36,7 @@ internal partial class ReportsService : IReportsService
     internal void CleanupChartFiltersMostLeastTopN(Report report)
     {
         // When the filter values are not provided, MostLeast defaults to 1 and TopN to 5
-        const int DefaultValue = 5;
+        const int DefaultTopNValue = 5;
         const int DefaultMostLeastValue = 1;
         List<string> defaultChartFilters = ["appCrashTrend1", "highestAppUsage1", "lowestAppUsage1"];
 
@@ -53,7 +53,7 @@ internal partial class ReportsService : IReportsService
                 dataRequestChart!.Filters!.MostLeast = DefaultMostLeastValue;
 
             if (dataRequestChart!.Filters!.TopN == null)
-                dataRequestChart!.Filters!.TopN = DefaultValue;
+                dataRequestChart!.Filters!.TopN = DefaultTopNValue;
 
             var dashChart = report.Definition!.DashChartConfigs.Find(c => dataRequestChart.Id.Equals(c.BaselineId, StringComparison.OrdinalIgnoreCase));
 
