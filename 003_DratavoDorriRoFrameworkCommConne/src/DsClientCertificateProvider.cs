@@ -309,8 +309,7 @@ public class DsClientCertificateProvider : IDsClientCertificateProvider
         {
             // Any failure while creating or signing, including an inconsistent response, is
             // reported as CommunicationsError.
-            var certificateData = await CreateDsClientCertificateData(keySize);
-            return certificateData;
+            return await CreateDsClientCertificateData(keySize);
         }
         catch (Exception e)
         {
