@@ -202,8 +202,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
         {
             // The first chart whose name matches, ignoring case, wins, so if two live charts share
             // a name the later one is never picked.
-            var result = liveCharts.FirstOrDefault(x => x.Name.Equals(drqChart.ChartId, StringComparison.OrdinalIgnoreCase), null);
-            return result;
+            return liveCharts.FirstOrDefault(x => x.Name.Equals(drqChart.ChartId, StringComparison.OrdinalIgnoreCase), null);
         }
 
         private static Report PostProcessing(Report report)
