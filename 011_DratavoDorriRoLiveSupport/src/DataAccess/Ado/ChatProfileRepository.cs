@@ -42,8 +42,7 @@ public class ChatProfileRepository : IProfileRepository<ChatProfile>
     public async Task<ChatProfile?> GetAsync(Guid id)
     {
         // Yields null when no row matches.
-        var profile = (await _provider.GetByIdAsync(id, CancellationToken.None)).Select(CreateProfile).FirstOrDefault();
-        return profile;
+        return (await _provider.GetByIdAsync(id, CancellationToken.None)).Select(CreateProfile).FirstOrDefault();
     }
 
     public ChatProfile GetDefault()
