@@ -361,8 +361,7 @@ public class ChatIntegrationService : IChatIntegrationService
                 new() { UserId = deviceParticipantId }
             }
         };
-        var chat = await _roomService.CreateAsync(newChat, waitJoinTimeout);
-        return chat;
+        return await _roomService.CreateAsync(newChat, waitJoinTimeout);
     }
 
     private async Task ReconnectDevice(string mcDeviceId)
