@@ -109,13 +109,13 @@ public class CommClient : IDisposable
         hostsHash.Clear();
         Connections.Clear();
 
-        foreach (var a in hosts)
+        foreach (var host in hosts)
         {
             // Hosts with a CommPort of zero or below are dropped before an index is assigned, so
             // indexes stay dense.
-            if (a.CommPort > 0) //Skip invalid/corrupted entries
+            if (host.CommPort > 0) //Skip invalid/corrupted entries
             {
-                AddHostToList(a);
+                AddHostToList(host);
             }
         }
 
@@ -129,10 +129,10 @@ public class CommClient : IDisposable
         oldServer = CreateOldServer();
         oldConnectionManager = CreateOldConnectionManager();
 
-        foreach (var h in hostsHash)
+        foreach (var indexedHost in hostsHash)
         {
-            var hostIndex = h.Key;
-            var value = h.Value;
+            var hostIndex = indexedHost.Key;
+            var value = indexedHost.Value;
             // The dictionary key is passed as the server id, which GetServerIdByConnection later
             // returns in the event handlers.
             oldConnectionManager.AddServer(hostIndex, value.HostId, value.Host, value.CommPort);

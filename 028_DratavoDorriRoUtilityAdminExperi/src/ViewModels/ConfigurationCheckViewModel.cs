@@ -477,18 +477,18 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
                 // The expected format is "host:port;host:port". For example, "srv1:443;srv2:8080"
                 // gives two hosts. Entries without exactly one colon or without a numeric port are
                 // skipped silently.
-                foreach (var s in this.commServerAddress.Split(';'))
+                foreach (var entry in this.commServerAddress.Split(';'))
                 {
-                    var h = s.Split(':');
-                    if (h.Length == 2)
+                    var hostAndPort = entry.Split(':');
+                    if (hostAndPort.Length == 2)
                     {
-                        if (int.TryParse(h[1], out int port))
+                        if (int.TryParse(hostAndPort[1], out int port))
                         {
                             var host = new DorriRo.Utility.Admin.Experimental.CommConnectionTest.HostModel()
                             {
                                 ServerType = "",
                                 HostId = "(custom)",
-                                Host = h[0],
+                                Host = hostAndPort[0],
                                 CommPort = port
                             };
 

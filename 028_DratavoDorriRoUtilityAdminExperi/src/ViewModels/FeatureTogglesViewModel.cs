@@ -24,9 +24,9 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
             }
 
             this.FeatureToggles = new List<FeatureToggleItem>();
-            foreach (var p in mutableConfig.FeatureToggles.Toggles)
+            foreach (var toggle in mutableConfig.FeatureToggles.Toggles)
             {
-                this.FeatureToggles.Add(new FeatureToggleItem(p, this, mutableConfig));
+                this.FeatureToggles.Add(new FeatureToggleItem(toggle, this, mutableConfig));
             }
         }
 
