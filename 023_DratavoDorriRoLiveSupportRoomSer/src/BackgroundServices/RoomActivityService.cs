@@ -9,7 +9,7 @@ namespace Dratavo.DorriRo.LiveSupport.RoomService.Host.Common.BackgroundServices
 {
     internal class RoomActivityService : BackgroundService
     {
-        private const int _INTERVAL_SECONDS = 5000;
+        private const int _INTERVAL_MILLISECONDS = 5000;
         private readonly ILogger<RoomActivityService> _logger;
 
         private readonly IRoomService _roomService;
@@ -27,7 +27,7 @@ namespace Dratavo.DorriRo.LiveSupport.RoomService.Host.Common.BackgroundServices
                 try
                 {
                     await Task.WhenAll(
-                        Task.Delay(_INTERVAL_SECONDS, stoppingToken),
+                        Task.Delay(_INTERVAL_MILLISECONDS, stoppingToken),
                         _roomService.UpdateRoomsActivity(stoppingToken));
                 }
                 catch (TaskCanceledException)
