@@ -189,7 +189,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
                     .Select(duplicateDrq => new DataRequestChartFilter()
                     {
                         DataConfigId = duplicateDrq.DataConfigId,
-                        ChartId = GetChartIdByName(liveDrqCharts, duplicateDrq)?.Id,
+                        ChartId = GetChartByName(liveDrqCharts, duplicateDrq)?.Id,
                         Filters = duplicateDrq.Filters
                     }).ToList(),
                     CascadingFilters = cascadingFilters
@@ -198,7 +198,7 @@ namespace Dratavo.DorriRo.Reports.Implementation
             return definition;
         }
 
-        private static DashChartConfig? GetChartIdByName(IEnumerable<DashChartConfig> liveCharts, DataRequestChartFilter drqChart)
+        private static DashChartConfig? GetChartByName(IEnumerable<DashChartConfig> liveCharts, DataRequestChartFilter drqChart)
         {
             // The first chart whose name matches, ignoring case, wins, so if two live charts share
             // a name the later one is never picked.
