@@ -316,11 +316,11 @@ namespace Dratavo.DorriRo.Hosting.Startup
         /// Any failure while reading the override, including a missing setting, counts as "no local
         /// key". The cloud providers are then used and the error is logged.
         /// </summary>
-        private static bool HasLocalKey(IUnityContainer f)
+        private static bool HasLocalKey(IUnityContainer container)
         {
             try
             {
-                var configurationProvider = f.Resolve<IConfigurationProvider>();
+                var configurationProvider = container.Resolve<IConfigurationProvider>();
                 // An override that is null or empty counts as absent.
                 return !string.IsNullOrEmpty(configurationProvider.ReadConfiguration<AzureCredentialsConfigurationOverride>().AzureServiceKeyOverride);
             }
@@ -331,46 +331,46 @@ namespace Dratavo.DorriRo.Hosting.Startup
             }
         }
 
-        private static void RegisterSystemProviders(IUnityContainer f)
+        private static void RegisterSystemProviders(IUnityContainer container)
         {
             // The hash code is traced so the container instance can be matched across log lines.
-            Trace.WriteLine("System providers container "+f?.GetHashCode());
+            Trace.WriteLine("System providers container "+container?.GetHashCode());
 
             // These resolve the concrete ConfigurationManager, not the registered
             // IConfigurationManager instance. Unity builds a new one for each resolve.
-            f.RegisterFactory<string>("SystemDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("SystemDatabaseConnection"));
-            f.RegisterFactory<string>("InsightDwDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("InsightDwDatabaseConnection"));
-            f.RegisterFactory<string>("UserInfoDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("UserInfoDatabaseConnection"));
+            container.RegisterFactory<string>("SystemDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("SystemDatabaseConnection"));
+            container.RegisterFactory<string>("InsightDwDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("InsightDwDatabaseConnection"));
+            container.RegisterFactory<string>("UserInfoDatabaseConnection", c => c.Resolve<ConfigurationManager>().GetConnectionString("UserInfoDatabaseConnection"));
 
-            f.RegisterType<IApiClientDataProvider, ApiClientDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
-            f.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
-            f.AddCacheStorage();
-            f.RegisterSingleton<Framework.Core.IMemoryCacheWrapper, Framework.Core.MemoryCacheWrapper>();
-            f.AddUserService();
-            f.AddGroupService();
-            f.AddExternalIncident();
-            f.AddTicketService();
-            f.AddReports();
-            f.AddModelContextProtocol();
-            f.RegisterType<IMobiControlIdentityProvider, MobiControlIdentityProvider>();
-            f.RegisterFactory<IXSightUserService>(c => new XSightUserService(c.Resolve<IMobiControlClientProvider>(), c.Resolve<string>("UserInfoDatabaseConnection")));
-            f.RegisterFactory<IApiClientProvider>(c =>
+            container.RegisterType<IApiClientDataProvider, ApiClientDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterSingleton<IMessengerRegistry, MessengerRegistry>();
+            container.AddCacheStorage();
+            container.RegisterSingleton<Framework.Core.IMemoryCacheWrapper, Framework.Core.MemoryCacheWrapper>();
+            container.AddUserService();
+            container.AddGroupService();
+            container.AddExternalIncident();
+            container.AddTicketService();
+            container.AddReports();
+            container.AddModelContextProtocol();
+            container.RegisterType<IMobiControlIdentityProvider, MobiControlIdentityProvider>();
+            container.RegisterFactory<IXSightUserService>(c => new XSightUserService(c.Resolve<IMobiControlClientProvider>(), c.Resolve<string>("UserInfoDatabaseConnection")));
+            container.RegisterFactory<IApiClientProvider>(c =>
             {
                 var encryptionKey = c.Resolve<IEncryptionManager>().GetEncryptionKey(EncryptionKeyName.CachedApiKey);
                 var apiClientDataProvider = c.Resolve<IApiClientDataProvider>();
                 var oAuthConfigSection = c.Resolve<OAuthConfigSection>();
                 var messenger = c.Resolve<IMessenger>();
                 return new DefaultApiClientProvider(encryptionKey, apiClientDataProvider, oAuthConfigSection, messenger,
-                                                    f.Resolve<ICacheStorage>("ApiClients"));
+                                                    container.Resolve<ICacheStorage>("ApiClients"));
             });
-            f.RegisterType<ILoginService, LoginService>();
-            f.RegisterType<ILogoutProvider, LoginService>();
-            f.AddTorreRelIntegration();
-            f.AddMobiControlIntegration(new ResolvedParameter<string>("SystemDatabaseConnection"), new ResolvedParameter<string>("InsightDwDatabaseConnection"));
+            container.RegisterType<ILoginService, LoginService>();
+            container.RegisterType<ILogoutProvider, LoginService>();
+            container.AddTorreRelIntegration();
+            container.AddMobiControlIntegration(new ResolvedParameter<string>("SystemDatabaseConnection"), new ResolvedParameter<string>("InsightDwDatabaseConnection"));
 
-            f.AddSessionService();
+            container.AddSessionService();
 
-            f.RegisterFactory<IReadOnlyApiClientProvider>(c =>
+            container.RegisterFactory<IReadOnlyApiClientProvider>(c =>
             {
                 var encryptionKey = c.Resolve<IEncryptionManager>().GetEncryptionKey(EncryptionKeyName.CachedApiKey);
                 var apiClientDataProvider = c.Resolve<IApiClientDataProvider>();
@@ -379,68 +379,68 @@ namespace Dratavo.DorriRo.Hosting.Startup
                 return new DefaultReadOnlyApiClientProvider(encryptionKey, apiClientDataProvider, oAuthConfigSection, cacheStorage);
             });
 
-            f.RegisterType<ISettingsDataProvider, SettingsDataProvider>("System", new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterType<ISettingsDataProvider, SettingsDataProvider>("System", new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
             // The key, the integer, the Guid and the flag are passed as explicit nulls, so Unity
             // does not try to resolve them.
-            f.RegisterType<IConfigurationProvider, DefaultConfigurationProvider>("System",
+            container.RegisterType<IConfigurationProvider, DefaultConfigurationProvider>("System",
                 new InjectionConstructor(new ResolvedParameter<ISettingsDataProvider>("System"), new InjectionParameter<IEncryptionKey>(null),
                                          new InjectionParameter<int?>(null), new InjectionParameter<Guid?>(null), new InjectionParameter<bool?>(null)));
-            f.RegisterFactory<HostConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<HostConfig>());
-            f.RegisterType<IHostDataProviderEx, HostDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
-            f.RegisterType<IRoleDataProvider, RoleDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
-            f.RegisterType<IPermissionDataProvider, PermissionDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
-            f.RegisterType<IResourceDataProvider, ResourceDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
-            f.RegisterType<IDeviceGroupAccessDataProvider, DeviceGroupAccessDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterFactory<HostConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<HostConfig>());
+            container.RegisterType<IHostDataProviderEx, HostDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterType<IRoleDataProvider, RoleDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterType<IPermissionDataProvider, PermissionDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterType<IResourceDataProvider, ResourceDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterType<IDeviceGroupAccessDataProvider, DeviceGroupAccessDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
             // Each resolve blocks on a database read of all permissions.
-            f.RegisterFactory<IReadOnlyCollection<PermissionEntity>>(factory => factory.Resolve<IPermissionDataProvider>().GetPermissions().GetAwaiter().GetResult());
+            container.RegisterFactory<IReadOnlyCollection<PermissionEntity>>(factory => factory.Resolve<IPermissionDataProvider>().GetPermissions().GetAwaiter().GetResult());
             // The Lazy defers that database read until its Value is first used, and then caches
             // the result inside that Lazy instance.
-            f.RegisterFactory<Lazy<IReadOnlyCollection<PermissionEntity>>>(c => new Lazy<IReadOnlyCollection<PermissionEntity>>(() => c.Resolve<IReadOnlyCollection<PermissionEntity>>()));
-            f.RegisterType<IPermissionRegistry, PermissionRegistry>();
-            f.RegisterType<ISettingsDataProvider, SettingsDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
-            f.RegisterType<IChatbotSettingsProvider, ChatbotSettingsProvider>(new ContainerControlledLifetimeManager());
-            f.RegisterType<ISecurityHeadersProvider, SecurityHeadersProvider>(new ContainerControlledLifetimeManager());
-            f.RegisterType<IXSightUserReferenceService, DorriRoUserReferenceService>();
-            f.RegisterType<IRoleCache, RoleCache>(new ContainerControlledLifetimeManager());
-            f.RegisterType<IXSightRoleService, DorriRoRoleService>(new InjectionConstructor(new ResolvedParameter<IRoleCache>(), new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterFactory<Lazy<IReadOnlyCollection<PermissionEntity>>>(c => new Lazy<IReadOnlyCollection<PermissionEntity>>(() => c.Resolve<IReadOnlyCollection<PermissionEntity>>()));
+            container.RegisterType<IPermissionRegistry, PermissionRegistry>();
+            container.RegisterType<ISettingsDataProvider, SettingsDataProvider>(new InjectionConstructor(new ResolvedParameter<string>("SystemDatabaseConnection")));
+            container.RegisterType<IChatbotSettingsProvider, ChatbotSettingsProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ISecurityHeadersProvider, SecurityHeadersProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IXSightUserReferenceService, DorriRoUserReferenceService>();
+            container.RegisterType<IRoleCache, RoleCache>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IXSightRoleService, DorriRoRoleService>(new InjectionConstructor(new ResolvedParameter<IRoleCache>(), new ResolvedParameter<string>("SystemDatabaseConnection")));
 
             // This builds the host provider during startup, so HostConfig and the host data are
             // read here. It uses its own new ConfigurationManager, separate from the registered
             // one.
-            var hostProvider = new ReadOnlyHostProvider(f.Resolve<IHostDataProviderEx>(), new ConfigurationManager(), f.Resolve<HostConfig>(), f.Resolve<IConfigurationProvider>("System"));
-            f.RegisterInstance<IReadOnlyHostProvider>(hostProvider);
-            f.AddDeviceService();
+            var hostProvider = new ReadOnlyHostProvider(container.Resolve<IHostDataProviderEx>(), new ConfigurationManager(), container.Resolve<HostConfig>(), container.Resolve<IConfigurationProvider>("System"));
+            container.RegisterInstance<IReadOnlyHostProvider>(hostProvider);
+            container.AddDeviceService();
 
-            f.RegisterFactory<Func<IIdentity, Task<bool>>>("IsSystemAdminFunc", c =>
+            container.RegisterFactory<Func<IIdentity, Task<bool>>>("IsSystemAdminFunc", c =>
             {
                 var accessControlService = c.Resolve<IAccessControlService>();
                 // A null identity returns false without calling the access control service.
                 return new Func<IIdentity, Task<bool>>(async user => user is not null && await accessControlService.IsUserSystemAdmin(user));
             });
 
-            f.RegisterType<IRoleSyncService, RoleSyncService>();
-            f.RegisterType<IAccessControlService, AccessControlService>(new ContainerControlledLifetimeManager());
-            f.RegisterType<IDeviceGroupAccessService, DeviceGroupAccessService>();
+            container.RegisterType<IRoleSyncService, RoleSyncService>();
+            container.RegisterType<IAccessControlService, AccessControlService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IDeviceGroupAccessService, DeviceGroupAccessService>();
 
-            f.RegisterFactory<MessagingConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<MessagingConfig>());
-            f.RegisterFactory<RestMessageTransportConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<RestMessageTransportConfig>());
+            container.RegisterFactory<MessagingConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<MessagingConfig>());
+            container.RegisterFactory<RestMessageTransportConfig>(c => c.Resolve<IConfigurationProvider>("System").ReadConfiguration<RestMessageTransportConfig>());
         }
 
-        private static void RegisterAspNetCoreTypes(IUnityContainer f)
+        private static void RegisterAspNetCoreTypes(IUnityContainer container)
         {
-            f.RegisterSingleton<IHttpContextAccessor, HttpContextAccessor>();
+            container.RegisterSingleton<IHttpContextAccessor, HttpContextAccessor>();
             // Outside a request, or without a user, this returns an empty identity, which is never
             // authenticated.
-            f.RegisterFactory<ClaimsIdentity>(c => c.Resolve<IHttpContextAccessor>().HttpContext?.User?.Identity ?? new ClaimsIdentity());
+            container.RegisterFactory<ClaimsIdentity>(c => c.Resolve<IHttpContextAccessor>().HttpContext?.User?.Identity ?? new ClaimsIdentity());
             // Resolved per request, this returns the group the caller acts in. It throws
             // SecurityException when the requested group is not allowed. When the feature toggle
             // is off, it always returns group 1.
-            f.RegisterFactory<int?>("GroupId", c =>
+            container.RegisterFactory<int?>("GroupId", c =>
             {
-                // Both of these come from the outer container f, not from the resolving container
+                // Both of these come from the outer container, not from the resolving container
                 // c.
-                var identity = f.Resolve<ClaimsIdentity>();
-                var accessControlService = f.Resolve<IAccessControlService>();
+                var identity = container.Resolve<ClaimsIdentity>();
+                var accessControlService = container.Resolve<IAccessControlService>();
                 int? groupId = null;
                 if (FeatureToggles.IsEnabled("Groups"))
                 {
@@ -491,54 +491,54 @@ namespace Dratavo.DorriRo.Hosting.Startup
         /// <summary>
         /// Every resolve asks the factory for a new service client. None of these are singletons.
         /// </summary>
-        private static void RegisterConnectionStrings(IUnityContainer f)
+        private static void RegisterConnectionStrings(IUnityContainer container)
         {
-            f.RegisterFactory<IAccountService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IAccountService>());
-            f.RegisterFactory<IMcConnectionsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IMcConnectionsService>());
-            f.RegisterFactory<ITicketService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketService>());
-            f.RegisterFactory<ITicketActivitiesService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketActivitiesService>());
-            f.RegisterFactory<ITicketTagsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketTagsService>());
-            f.RegisterFactory<ITicketStatisticsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketStatisticsService>());
-            f.RegisterFactory<IDeviceService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IDeviceService>());
-            f.RegisterFactory<IUnmanagedDeviceService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IUnmanagedDeviceService>());
-            f.RegisterFactory<IReporterService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IReporterService>());
-            f.RegisterFactory<IActivityService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IActivityService>());
-            f.RegisterFactory<IAttachmentService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IAttachmentService>());
-            f.RegisterFactory<IAttachmentActivityService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IActivityService>());
-            f.RegisterFactory<ISearchService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ISearchService>());
-            f.RegisterFactory<IEmailServiceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IEmailServiceClient>());
-            f.RegisterFactory<IMockService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IMockService>());
-            f.RegisterFactory<IDratavoLicenseService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IDratavoLicenseService>());
-            f.RegisterFactory<IUsageStatisticsService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IUsageStatisticsService>());
-            f.RegisterFactory<ICloudApiKeyService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ICloudApiKeyService>());
-            f.RegisterFactory<IHistoryService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IHistoryService>());
-            f.RegisterFactory<IWatcherService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWatcherService>());
-            f.RegisterFactory<IUserInfoService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IUserInfoService>());
-            f.RegisterFactory<IPrivacyService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IPrivacyService>());
-            f.RegisterFactory<ITicketWatchersService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketWatchersService>());
-            f.RegisterFactory<IGroupService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IGroupService>());
-            f.RegisterFactory<IRemoteControlService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IRemoteControlService>());
-            f.RegisterFactory<INotificationService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<INotificationService>());
-            f.RegisterFactory<IApiClientService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IApiClientService>());
-            f.RegisterFactory<ISnapshotService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ISnapshotService>());
-            f.RegisterFactory<IDeviceWatcherService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IDeviceWatcherService>());
-            f.RegisterFactory<IWorkingHoursDefinitionService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkingHoursDefinitionService>());
-            f.RegisterFactory<IHolidayService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IHolidayService>());
-            f.RegisterFactory<ITimeZoneService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ITimeZoneService>());
-            f.RegisterFactory<IWorkingHoursCalculatorService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkingHoursCalculatorService>());
-            f.RegisterFactory<IExportService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IExportService>());
-            f.RegisterFactory<IChatService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IChatService>());
-            f.RegisterFactory<IBatchImportService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IBatchImportService>());
-            f.RegisterFactory<IWorkflowQueueService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkflowQueueService>());
-            f.RegisterFactory<IReportServiceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IReportServiceClient>());
-            f.RegisterFactory<IReportScheduleServiceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IReportScheduleServiceClient>());
-            f.RegisterFactory<IPagesService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IPagesService>());
-            f.RegisterFactory<IWatchlistService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IWatchlistService>());
-            f.RegisterFactory<IProfileClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IProfileClient>());
-            f.RegisterFactory<IFindDeviceClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<IFindDeviceClient>());
-            f.RegisterFactory<ILocationClient>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<ILocationClient>());
+            container.RegisterFactory<IAccountService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IAccountService>());
+            container.RegisterFactory<IMcConnectionsService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IMcConnectionsService>());
+            container.RegisterFactory<ITicketService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketService>());
+            container.RegisterFactory<ITicketActivitiesService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketActivitiesService>());
+            container.RegisterFactory<ITicketTagsService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketTagsService>());
+            container.RegisterFactory<ITicketStatisticsService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketStatisticsService>());
+            container.RegisterFactory<IDeviceService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IDeviceService>());
+            container.RegisterFactory<IUnmanagedDeviceService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IUnmanagedDeviceService>());
+            container.RegisterFactory<IReporterService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IReporterService>());
+            container.RegisterFactory<IActivityService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IActivityService>());
+            container.RegisterFactory<IAttachmentService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IAttachmentService>());
+            container.RegisterFactory<IAttachmentActivityService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IActivityService>());
+            container.RegisterFactory<ISearchService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ISearchService>());
+            container.RegisterFactory<IEmailServiceClient>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IEmailServiceClient>());
+            container.RegisterFactory<IMockService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IMockService>());
+            container.RegisterFactory<IDratavoLicenseService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IDratavoLicenseService>());
+            container.RegisterFactory<IUsageStatisticsService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IUsageStatisticsService>());
+            container.RegisterFactory<ICloudApiKeyService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ICloudApiKeyService>());
+            container.RegisterFactory<IHistoryService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IHistoryService>());
+            container.RegisterFactory<IWatcherService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IWatcherService>());
+            container.RegisterFactory<IUserInfoService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IUserInfoService>());
+            container.RegisterFactory<IPrivacyService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IPrivacyService>());
+            container.RegisterFactory<ITicketWatchersService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ITicketWatchersService>());
+            container.RegisterFactory<IGroupService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IGroupService>());
+            container.RegisterFactory<IRemoteControlService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IRemoteControlService>());
+            container.RegisterFactory<INotificationService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<INotificationService>());
+            container.RegisterFactory<IApiClientService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IApiClientService>());
+            container.RegisterFactory<ISnapshotService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ISnapshotService>());
+            container.RegisterFactory<IDeviceWatcherService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IDeviceWatcherService>());
+            container.RegisterFactory<IWorkingHoursDefinitionService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkingHoursDefinitionService>());
+            container.RegisterFactory<IHolidayService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IHolidayService>());
+            container.RegisterFactory<ITimeZoneService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ITimeZoneService>());
+            container.RegisterFactory<IWorkingHoursCalculatorService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkingHoursCalculatorService>());
+            container.RegisterFactory<IExportService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IExportService>());
+            container.RegisterFactory<IChatService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IChatService>());
+            container.RegisterFactory<IBatchImportService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IBatchImportService>());
+            container.RegisterFactory<IWorkflowQueueService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IWorkflowQueueService>());
+            container.RegisterFactory<IReportServiceClient>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IReportServiceClient>());
+            container.RegisterFactory<IReportScheduleServiceClient>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IReportScheduleServiceClient>());
+            container.RegisterFactory<IPagesService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IPagesService>());
+            container.RegisterFactory<IWatchlistService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IWatchlistService>());
+            container.RegisterFactory<IProfileClient>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IProfileClient>());
+            container.RegisterFactory<IFindDeviceClient>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<IFindDeviceClient>());
+            container.RegisterFactory<ILocationClient>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<ILocationClient>());
             // This resolves the concrete CameraStreamingServiceClient type, not the interface.
-            f.RegisterFactory<ICameraStreamingService>(c => f.Resolve<IServiceClientFactory>().CreateServiceClient<CameraStreamingServiceClient>());
+            container.RegisterFactory<ICameraStreamingService>(c => container.Resolve<IServiceClientFactory>().CreateServiceClient<CameraStreamingServiceClient>());
         }
     }
 }
