@@ -156,10 +156,10 @@ public class PridaraTrayPipeServer
             
             _logger.LogDebug("Buff alloc: {Size} byte(s)", length);
             
-            int iter = (int)Math.Ceiling((double)length / CHUNK_SIZE);
+            int chunkCount = (int)Math.Ceiling((double)length / CHUNK_SIZE);
             var decoder = Encoding.UTF8.GetDecoder();
             var received = 0;
-            for (int i = 0; i < iter; i++)
+            for (int i = 0; i < chunkCount; i++)
             {
                 try
                 {
@@ -177,7 +177,7 @@ public class PridaraTrayPipeServer
                     break;
                 }
                 
-                var charCount = decoder.GetChars(_buffer, 0, bytesRead, _chars, 0, i == iter - 1);
+                var charCount = decoder.GetChars(_buffer, 0, bytesRead, _chars, 0, i == chunkCount - 1);
                 _sb.Append(_chars, 0, charCount);
                 received += bytesRead;
             }
