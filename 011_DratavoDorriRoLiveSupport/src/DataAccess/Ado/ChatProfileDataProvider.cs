@@ -281,22 +281,22 @@ namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
             ChatProfileData result = new ChatProfileData();
             result.Id = (Guid)reader.GetValue(columnMapping.Id);
 
-            object temp = reader.GetValue(columnMapping.Name);
-            if (temp != DBNull.Value)
+            object dbValue = reader.GetValue(columnMapping.Name);
+            if (dbValue != DBNull.Value)
             {
-                result.Name = (String)temp;
+                result.Name = (String)dbValue;
             }
 
-            temp = reader.GetValue(columnMapping.SilentInvite);
-            if (temp != DBNull.Value)
+            dbValue = reader.GetValue(columnMapping.SilentInvite);
+            if (dbValue != DBNull.Value)
             {
-                result.SilentInvite = (Boolean?)temp;
+                result.SilentInvite = (Boolean?)dbValue;
             }
 
-            temp = reader.GetValue(columnMapping.InitOnRoomCreation);
-            if (temp != DBNull.Value)
+            dbValue = reader.GetValue(columnMapping.InitOnRoomCreation);
+            if (dbValue != DBNull.Value)
             {
-                result.InitOnRoomCreation = (Boolean?)temp;
+                result.InitOnRoomCreation = (Boolean?)dbValue;
             }
 
             return result;
