@@ -504,9 +504,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Controllers
             // lookup. It is built from the caller's own claims identity.
             var token = _tokenGenerator.GenerateHelpDeskToken(User.Identity as System.Security.Claims.ClaimsIdentity);
             ((IBasicConnection)_userInfoService).Connection.ApplyToken(token);
-            var userInfo = await _userInfoService.GetUserInfo(userPublicId);
-
-            return userInfo;
+            return await _userInfoService.GetUserInfo(userPublicId);
         }
 
         private async Task<bool> HaveRequiredAppsInstalled(
