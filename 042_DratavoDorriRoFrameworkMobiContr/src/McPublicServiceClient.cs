@@ -676,10 +676,10 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
             {
                 // Authority includes the port when it is not the scheme default, so the text
                 // logged as an address can hold "host:port".
-                string ipAddress = base.Connection.ApiClient.HttpClient.BaseAddress.Authority;
-                string hostName = ResolveHostname.ResolveHostnameToIPAddress(ipAddress);
+                string connectedHostName = base.Connection.ApiClient.HttpClient.BaseAddress.Authority;
+                string ipAddress = ResolveHostname.ResolveHostnameToIPAddress(connectedHostName);
                 int port = base.Connection.ApiClient.HttpClient.BaseAddress.Port;
-                Log.InfoFormat("Connected to Display Service Address: {0} with IP address: {1} on port: {2}", ipAddress, hostName, port);
+                Log.InfoFormat("Connected to Display Service Address: {0} with IP address: {1} on port: {2}", connectedHostName, ipAddress, port);
             }
             Log.TraceEnd();
             return result;
