@@ -111,9 +111,9 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client {
 			var ipAddress = ResolveHostname.ResolveHostnameToIPAddress(connectedHostName);
 			var port = Connection.ApiClient.HttpClient.BaseAddress.Port;
 			_log.InfoFormat("Connected to Display Service Address: {0} with IP address: {1} on port: {2}", connectedHostName, ipAddress, port);
-			var response1 = await response.Content.ReadAsStringAsync();
+			var remoteControlData = await response.Content.ReadAsStringAsync();
 			_log.TraceEnd();
-			return response1;
+			return remoteControlData;
 		}
 
 		public async Task<McPage<McSearchResultItem>> GetDevicesByName(McSearchDevicesRequest content) {

@@ -455,16 +455,16 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
 
             // Legacy API: use action script endpoints
             // Request each script type concurrently and merge results
-            IEnumerable<McSendScript>[] array = await Task.WhenAll(scriptTypes.Select(async (string type) =>
+            IEnumerable<McSendScript>[] scriptsPerType = await Task.WhenAll(scriptTypes.Select(async (string type) =>
             {
-                using HttpResponseMessage response2 = await base.Connection.HttpGetAsync("ActionScripts", [new KeyValuePair<string, object>("scriptType", type)]);
-                BasicConnection.EnsureSuccessStatusCode(response2);
-                return await response2.Content.ReadAsAsync<IEnumerable<McSendScript>>();
+                using HttpResponseMessage typeResponse = await base.Connection.HttpGetAsync("ActionScripts", [new KeyValuePair<string, object>("scriptType", type)]);
+                BasicConnection.EnsureSuccessStatusCode(typeResponse);
+                return await typeResponse.Content.ReadAsAsync<IEnumerable<McSendScript>>();
             }));
             Log.TraceEnd();
             // SelectMany is lazy, but the arrays are already fully read, so nothing more goes over
             // the network when the result is enumerated.
-            IEnumerable<McSendScript> result2 = array.SelectMany((IEnumerable<McSendScript> script) => script);
+            IEnumerable<McSendScript> result2 = scriptsPerType.SelectMany((IEnumerable<McSendScript> script) => script);
             return result2;
         }
 
