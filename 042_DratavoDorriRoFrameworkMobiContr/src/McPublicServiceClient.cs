@@ -464,8 +464,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
             Log.TraceEnd();
             // SelectMany is lazy, but the arrays are already fully read, so nothing more goes over
             // the network when the result is enumerated.
-            IEnumerable<McSendScript> result2 = scriptsPerType.SelectMany((IEnumerable<McSendScript> script) => script);
-            return result2;
+            return scriptsPerType.SelectMany((IEnumerable<McSendScript> script) => script);
         }
 
         public async Task<HttpResponseMessage> UpdateActionScript(string id, string content)
