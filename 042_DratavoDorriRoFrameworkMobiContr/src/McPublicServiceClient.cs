@@ -67,291 +67,291 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
             }
             List<IEndPointConfig> apiEndPoints = new List<IEndPointConfig>
             {
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Empty",
                     Path = string.Empty
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Authorize",
                     Path = "oauth/authorize"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Token",
                     Path = "api/token"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "OAuthUserInfo",
                     Path = "oauth/userinfo"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "PublicGetDevices",
                     Path = "api/devices"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "PublicSearchDevices",
                     Path = "api/devices/search"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Servers",
                     Path = "api/servers"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Device",
                     Path = "api/devices/{0}"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceActions",
                     Path = "api/devices/{0}/actions"
                 },
                 // Legacy endpoint: use new script APIs only when backend version supports them.
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "ActionScripts",
                     Path = "api/devices/actionScripts"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "ActionScript",
                     Path = "api/devices/actionScripts/{0}"
                 },
 
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceScript",
                     Path = "api/deviceScripts"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceScripts",
                     Path = "api/deviceScripts/type"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceScriptContent",
                     Path = "api/deviceScripts/{0}"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "ApplicationUser",
                     Path = "api/security/users"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "ApplicationUserGroups",
                     Path = "api/security/users/{0}/groups"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Permissions",
                     Path = "api/security/rights"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "HasPermission",
                     Path = "api/security/currentUser/rights/{0}/IsAllowed"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "HasPermissionToAsset",
                     Path = "api/security/currentUser/rights/{0}/{1}/{2}/IsAllowed"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "HasChatBotAccess",
                     Path = "api/chatBot/hasAccess"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceCompatibility",
                     Path = "api/devices/compatibility"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceCompatibilityWithContext",
                     Path = "api/devices/compatibility/actionContext"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "SearchLdap",
                     Path = "api/directories/{0}/entries"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceProfiles",
                     Path = "api/devices/{0}/profiles"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceNotes",
                     Path = "api/devices/{0}/notes"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceRules",
                     Path = "api/devices/{0}/rules"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceCertificates",
                     Path = "api/devices/{0}/certificates"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceApplications",
                     Path = "api/devices/{0}/installedApplications"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "ContentFiles",
                     Path = "api/devices/{0}/contentFiles"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceProvProfiles",
                     Path = "api/devices/{0}/provisioningProfiles"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceConfigs",
                     Path = "api/devices/{0}/advancedConfigurations"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Quarantine",
                     Path = "api/devices/{0}/quarantine"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "Packages",
                     Path = "api/devices/{0}/PackageInstallationInfo"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "HealthAttestation",
                     Path = "api/devices/{0}/healthAttestation"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "AppleSoftwareUpdates",
                     Path = "api/devices/{0}/appleSoftwareUpdates"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "LinuxAvailableOSUpdates",
                     Path = "api/devices/{0}/linuxAvailableOSUpdates"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "CustomAttributes",
                     Path = "api/customAttributes"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceCustomAttributes",
                     Path = "api/devices/{0}/customAttributes"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DeviceGroups",
                     Path = "api/devicegroups"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "UploadPackage",
                     Path = "api/packages"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "UpdateChatConfiguration",
                     Path = "api/integration/dorriro/chat/settings"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetCurrentUserPrincipal",
                     Path = "api/security/principal/users/currentUser"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetUserRoles",
                     Path = "api/security/principal/users/{0}/roles"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetUserGroups",
                     Path = "api/security/principal/users/{0}/userGroups"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetRoles",
                     Path = "api/security/principal/roles"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetGroups",
                     Path = "api/security/principal/usergroups"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "RootCertificates",
                     Path = "api/integration/dorriro/rootCertificates"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "DratavoIdpRootUri",
                     Path = "api/identityProviders/dratavoIdp/resourceUri"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetLdapConnections",
                     Path = "api/directoryTypes/ldap"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "RemoteControlData",
                     Path = "api/devices/{0}/remoteControl/session"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "RemoteControlPermissions",
                     Path = "api/devices/{0}/remoteControl/permissions"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetLicenseInfo",
                     Path = "api/integration/dorriro/mobicontrol/configuration"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetDirectoryConnections",
                     Path = "api/directories/connections"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "GetInstalledApplications",
                     Path = "api/devices/{0}/installedApplications"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "CertificateSigningRequest",
                     Path = "api/integration/dorriro/certificates/sign"
                 },
-                (IEndPointConfig)new EndPointConfigElement
+                new EndPointConfigElement
                 {
                     Name = "UpdateFileTransferParameters",
                     Path = "api/integration/dorriro/filetransfer/settings"
                 }
             };
             apiEndPoints.AddRange(extraEndpoints);
-            IRestApiConfig restApiConfigModel = (IRestApiConfig)new RestApiConfigModel
+            IRestApiConfig restApiConfigModel = new RestApiConfigModel
             {
                 // This base URI, certificate and port are only defaults.
                 // InitConnectionWithDefaults receives the caller's config together with them.
@@ -359,7 +359,7 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
                 BaseUri = "https://localhost/MobiControl",
                 CertificatePath = string.Empty,
                 CertificateSerialNumber = string.Empty,
-                ApiEndPoints = (IEnumerable<IEndPointConfig>)apiEndPoints,
+                ApiEndPoints = apiEndPoints,
                 IsUntrustedCertificate = false,
                 PortNumber = 443
             };
