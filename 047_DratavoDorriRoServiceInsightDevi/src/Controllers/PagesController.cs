@@ -206,7 +206,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
 
             // Properties serialise in the order they were added, so the same inputs always produce
             // the same string. For instance, only takeEntries = 10 gives {"take":10}.
-            return (string)Newtonsoft.Json.JsonConvert.SerializeObject(clone);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(clone);
         }
 
         private static Dictionary<string, object> ExtractFiltersForParameters(Dictionary<string, PageCascadingFilterDto> cascadingFilters)
