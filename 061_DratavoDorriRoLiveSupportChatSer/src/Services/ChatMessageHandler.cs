@@ -530,8 +530,8 @@ public class ChatMessageHandler
             // with a null message, and that code is still used as the reply status.
             var (code, message) = errorCode switch
             {
-                404 => (ErrorCode.FileNotFound, "Attachment not found"), // Message/Attachment not found
-                403 => (ErrorCode.FileTransferFailed, "User is not room participant"), // User not a room participant
+                HttpCode.NotFound => (ErrorCode.FileNotFound, "Attachment not found"), // Message/Attachment not found
+                HttpCode.Forbidden => (ErrorCode.FileTransferFailed, "User is not room participant"), // User not a room participant
                 _ => (ErrorCode.Unknown, (string)null)
             };
 
