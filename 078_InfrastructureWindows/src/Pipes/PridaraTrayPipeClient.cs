@@ -116,7 +116,7 @@ public sealed class PridaraTrayPipeClient : IWinTrayConnection
             {
                 token.ThrowIfCancellationRequested();
 
-                var size = new byte[4];
+                var size = new byte[PAYLOAD_SIZE_PREFIX_LENGTH];
                 var sizeRead = 0;
                 try
                 {

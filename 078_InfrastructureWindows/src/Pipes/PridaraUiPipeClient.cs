@@ -126,7 +126,7 @@ public sealed class PridaraUiPipeClient : IPridaraConnection
         {
             while (_pipe.IsConnected && _pipe.CanRead)
             {
-                var size = new byte[4];
+                var size = new byte[PAYLOAD_SIZE_PREFIX_LENGTH];
                 
                 try
                 {
