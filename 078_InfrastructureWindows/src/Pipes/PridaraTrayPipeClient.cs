@@ -91,7 +91,7 @@ public sealed class PridaraTrayPipeClient : IWinTrayConnection
         await _pipe.WriteAsync(buffer, token);
     }
 
-    public async Task StopAsync(CancellationToken b)
+    public async Task StopAsync(CancellationToken token)
     {
         if (_pipe != null)
         {

@@ -203,7 +203,7 @@ public sealed class PridaraUiPipeClient : IPridaraConnection
         }
     }
 
-    public async Task StopAsync(CancellationToken b)
+    public async Task StopAsync(CancellationToken token)
     {
         if (_pipe != null)
         {
