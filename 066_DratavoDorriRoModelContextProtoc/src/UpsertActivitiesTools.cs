@@ -157,7 +157,7 @@ internal class UpsertActivitiesTools(IPublicWorkbenchService workbenchService) :
             return McpToolResult.SuccessResult(result);
         }
 
-        var result2 = await _workbenchService.CreateUpdateExternalActivities(identity, workbenchId, activities);
-        return McpToolResult.SuccessResult(result2);
+        var defaultSyncResult = await _workbenchService.CreateUpdateExternalActivities(identity, workbenchId, activities);
+        return McpToolResult.SuccessResult(defaultSyncResult);
     }
 }
