@@ -172,8 +172,7 @@ public class LandanixServiceClient : ILandanixServiceClient
             return null;
         }
 
-        var result = await countTask;
-        return result;
+        return await countTask;
     }
 
     private IXASServerCommands? GetLandanixClient(int serverId)
