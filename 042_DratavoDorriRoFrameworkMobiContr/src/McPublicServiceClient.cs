@@ -1083,16 +1083,16 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
             }
             Log.TraceBegin();
             EnsureDorriRoLicenseIsActive();
-            List<McCustomAttributeUpdateValue> list = new List<McCustomAttributeUpdateValue>();
-            foreach (KeyValuePair<string, string> keyValuePair in attributes)
+            List<McCustomAttributeUpdateValue> attributeValues = new List<McCustomAttributeUpdateValue>();
+            foreach (KeyValuePair<string, string> attribute in attributes)
             {
-                list.Add(new McCustomAttributeUpdateValue(keyValuePair.Key, keyValuePair.Value));
+                attributeValues.Add(new McCustomAttributeUpdateValue(attribute.Key, attribute.Value));
             }
             // The body wraps the list under "Customattributes". Newtonsoft keeps that casing
             // exactly as written.
             StringContent scriptContent = new StringContent(JsonConvert.SerializeObject(new
             {
-                Customattributes = list
+                Customattributes = attributeValues
             }), Encoding.UTF8, "application/json");
             string deviceIdEncoded = EncodeEndpointParameter(deviceId);
             using HttpResponseMessage response = await base.Connection.HttpPutAsync("DeviceCustomAttributes", scriptContent, null, deviceIdEncoded);
@@ -1140,12 +1140,12 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Client
         {
             Log.TraceBegin();
             EnsureDorriRoLicenseIsActive();
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
             if (!parentPath.IsNullOrEmpty())
             {
-                dictionary.Add("parentPath", parentPath);
+                parameters.Add("parentPath", parentPath);
             }
-            using HttpResponseMessage response = await base.Connection.HttpGetAsync("DeviceGroups", dictionary);
+            using HttpResponseMessage response = await base.Connection.HttpGetAsync("DeviceGroups", parameters);
             BasicConnection.EnsureSuccessStatusCode(response);
             IEnumerable<McDeviceGroupModel> result = await response.Content.ReadAsAsync<IEnumerable<McDeviceGroupModel>>();
             Log.TraceEnd();
