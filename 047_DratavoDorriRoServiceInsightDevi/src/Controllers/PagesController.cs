@@ -248,10 +248,10 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.Controllers
             // Null values are dropped; every other value is stored as its ToString text.
             foreach (var key in cop.Keys)
             {
-                var val = cop[key];
-                if (val != null)
+                var value = cop[key];
+                if (value != null)
                 {
-                    copFilters.Add(key, val.ToString());
+                    copFilters.Add(key, value.ToString());
                 }
             }
 
