@@ -12,8 +12,8 @@ using Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Services;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Utils.Settings;
 using Dratavo.DorriRo.LiveSupport.SignalingService.Common;
-using P = Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Services.PresenceService;
-using S = Dratavo.DorriRo.LiveSupport.Share.Services.MessagingService;
+using PresenceServiceImplementation = Dratavo.DorriRo.LiveSupport.PresenceService.Implementation.Services.PresenceService;
+using MessagingService = Dratavo.DorriRo.LiveSupport.Share.Services.MessagingService;
 namespace Dratavo.DorriRo.LiveSupport.PresenceService.Host.Common;
 
 public static class DependencyInjectionExtension
@@ -29,9 +29,9 @@ public static class DependencyInjectionExtension
 
         services.AddMediatR(config =>
                     config.RegisterServicesFromAssembly(typeof(DependencyInjectionExtension).Assembly));
-        services.AddTransient<IMessagingService, S>();
+        services.AddTransient<IMessagingService, MessagingService>();
         services.AddSingleton<IPresenceSubscriptionManager, PresenceSubscriptionManager>();
-        services.AddSingleton<IPresenceService, P>();
+        services.AddSingleton<IPresenceService, PresenceServiceImplementation>();
         // The factory captures the connection string, so every resolution of this singleton uses
         // the value passed here.
         services.AddSingleton<IPresenceDataProvider>(sp => new PresenceDataProvider(dbConnectionString));
