@@ -50,10 +50,10 @@ namespace Dratavo.DorriRo.Service.Search.RestApi.Controllers
             // filter is ignored.
             var stringParameter = filter?.FirstOrDefault(e => e is StringPropertyExpression expression && expression.PropertyName.Equals(nameof(ExtendedTicketModel.Title), StringComparison.CurrentCultureIgnoreCase)) as StringPropertyExpression;
             // When no Title filter is given, the search text stays null.
-            string serachPP = stringParameter?.Values.First();
+            string searchText = stringParameter?.Values.First();
             // A null take or skip becomes 0, and workflow-service callers are flagged so the
             // ticket service can apply their role.
-            var searchTicketsForDevice = _ticketService.SearchTicketsForDevice(deviceId, serachPP, User.Identity.IsWorkflowService(), userId, order, skip ?? 0, take ?? 0);
+            var searchTicketsForDevice = _ticketService.SearchTicketsForDevice(deviceId, searchText, User.Identity.IsWorkflowService(), userId, order, skip ?? 0, take ?? 0);
             // A null result means the device is unknown, so the request answers 404 rather than an
             // empty list.
             if (searchTicketsForDevice == null)
