@@ -45,7 +45,7 @@ internal static class H264Parser
 
         codedBitStream.ReadByte(1); // NAL header
 
-        int sequenceParameterSetId = codedBitStream.ReadByte();
+        int profileIdc = codedBitStream.ReadByte();
 
         codedBitStream.ReadBits(5); // Reserved Bits
         codedBitStream.SkipBits(3); // Constraint set flag
@@ -56,7 +56,7 @@ internal static class H264Parser
         // In an H.264 SPS, only the listed values of the first byte after the header carry chroma
         // format, bit depth and scaling matrix fields. For any other value, parsing goes straight
         // on to the frame-number field.
-        switch (sequenceParameterSetId)
+        switch (profileIdc)
         {
             case 100:
             case 110:
