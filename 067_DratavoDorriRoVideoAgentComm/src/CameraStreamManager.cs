@@ -363,14 +363,14 @@ public class CameraStreamManager: ICameraStreamManager
         if (string.IsNullOrWhiteSpace(streamUri)) return;
             
         // URI must be absolute.
-        if (!Uri.TryCreate(streamUri, UriKind.Absolute, out var previewStreamUri))
+        if (!Uri.TryCreate(streamUri, UriKind.Absolute, out var parsedStreamUri))
         {
             streamSetupResult.AddEvent(StreamSetupEventCode.MediaStreamingUriInvalid);
             throw new ArgumentException($"Stream URI {streamUri} is invalid");
         }
             
         // Only RTSP-based URIs are supported.
-        if (previewStreamUri.Scheme == "rtsp" || previewStreamUri.Scheme == "rtsps")
+        if (parsedStreamUri.Scheme == "rtsp" || parsedStreamUri.Scheme == "rtsps")
             return;
             
         streamSetupResult.AddEvent(StreamSetupEventCode.MediaStreamingUriInvalid);
