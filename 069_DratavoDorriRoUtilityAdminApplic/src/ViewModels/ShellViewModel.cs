@@ -22,9 +22,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Application.ViewModels
         {
             get
             {
-                // Despite the variable name this compares against Spanish (Spain) only.
-                var japaneseCulture = new CultureInfo("es-ES", false);
-                if (CultureInfo.CurrentCulture.Equals(japaneseCulture))
+                var spanishCulture = new CultureInfo("es-ES", false);
+                if (CultureInfo.CurrentCulture.Equals(spanishCulture))
                 {
                     // if the culture is spanish, the text will wrap in two liens under 200 pixels, so increase
                     // the size.
