@@ -116,20 +116,20 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs
                 .ToDictionary(g => g.GroupPath, g => g);
 
             // Counts pages, not rows; it grows only when a page came back non-empty.
-            int offset = 0;
+            int page = 0;
             ApplyNewToken(DeviceService.Connection);
             do
             {
-                // Despite its name this is the row offset for the request: page number times batch
+                // This is the row offset for the request: page number times batch
                 // size, e.g. page 3 with a batch size of 500 asks from row 1500.
-                var limit = offset * DataProvider.BulkUploadBatchSize;
+                var skip = page * DataProvider.BulkUploadBatchSize;
                 IEnumerable<DeviceModel> deviceData;
                 try
                 {
                     deviceData = await DeviceService.GetDevicesByFamily(
                         families: deviceFamilies,
                         mcConnectionId: mcConnection.Id,
-                        skip: limit,
+                        skip: skip,
                         take: DataProvider.BulkUploadBatchSize);
                 }
                 catch (RestRequestException)
@@ -138,7 +138,7 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs
                     deviceData = await DeviceService.GetDevicesByFamily(
                         families: deviceFamilies,
                         mcConnectionId: mcConnection.Id,
-                        skip: limit,
+                        skip: skip,
                         take: DataProvider.BulkUploadBatchSize);
                 }
 
@@ -153,12 +153,12 @@ namespace Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Api.ScheduledJobs
                     // device upload and the link upload.
                     if (deviceData.Any())
                     {
-                        Log.DebugFormat("Got {0} valid devices ({1}) on request {2} for McConnection {3} on '{4}'", deviceData.Count(), string.Join(",", deviceFamilies), offset, mcConnection.Id, day);
+                        Log.DebugFormat("Got {0} valid devices ({1}) on request {2} for McConnection {3} on '{4}'", deviceData.Count(), string.Join(",", deviceFamilies), page, mcConnection.Id, day);
                         SaveDevices(deviceData);
                         SaveDeviceGroupLinks(deviceData, mcConnection.Id, day);
                     }
 
-                    ++offset;
+                    ++page;
                 }
                 else
                 {
