@@ -10,19 +10,19 @@ internal static class DeviceData
     /// </summary>
     public static Dictionary<string, string> GetSystemDetails()
     {
-        var id = @"HARDWARE\DESCRIPTION\System\BIOS";
+        var biosKeyPath = @"HARDWARE\DESCRIPTION\System\BIOS";
         using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-        using var biosKey = baseKey.OpenSubKey(id);
+        using var biosKey = baseKey.OpenSubKey(biosKeyPath);
 
         // A missing key or value yields an empty string; a value that is not a string makes the
         // cast throw.
-        var smf = (string)(biosKey?.GetValue("SystemManufacturer") ?? "");
-        var sf = (string)(biosKey?.GetValue("SystemFamily") ?? "");
+        var systemManufacturer = (string)(biosKey?.GetValue("SystemManufacturer") ?? "");
+        var systemFamily = (string)(biosKey?.GetValue("SystemFamily") ?? "");
 
         return new Dictionary<string, string>()
         {
-            { "SystemManufacturer", smf },
-            { "SystemFamily", sf }
+            { "SystemManufacturer", systemManufacturer },
+            { "SystemFamily", systemFamily }
         };
     }
 }
