@@ -24,22 +24,19 @@ public sealed class WindowsBluetoothApi : IExternalApi<BluetoothInfo>
     /// </summary>
     public async IAsyncEnumerable<BluetoothInfo> Fetch()
     {
-        var info = await GetBluetoothInfo();
-        yield return info;
+        yield return await GetBluetoothInfo();
     }
 
     private async Task<BluetoothInfo> GetBluetoothInfo()
     {
         // The four queries run one after another, so the snapshot is not atomic.
-        var info = new BluetoothInfo
+        return new BluetoothInfo
         {
             IsEnabled = await BluetoothStatusHelper.IsBleAdapterEnabled(),
             IsConnected = await BluetoothStatusHelper.IsBleConnected(),
             ConnectedName = await BluetoothStatusHelper.GetAllConnectedBluetoothDeviceNames(),
             BondedCount = await BluetoothStatusHelper.GetBondedDevicesCount()
         };
-
-        return info;
     }
 
 }

@@ -52,8 +52,7 @@ public sealed class WindowsSmartBatteryApi(
         // sent per connect, not per fetch. If connecting fails, nothing is sent.
         if (_ipc is not { } ipc || !ipc.IsConnected())
         {
-            var conn = await ConnectSocket(_programId);
-            _ipc = conn;
+            _ipc = await ConnectSocket(_programId);
               
             // Send smart info
             if (_ipc is not null)
