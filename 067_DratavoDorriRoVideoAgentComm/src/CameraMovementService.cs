@@ -38,7 +38,7 @@ public class CameraMovementService : ICameraMovementService
         // The reported position is compared against the limits of the same profile, so both must
         // come from the same mediaProfile.
         var cameraPosition = await ptzServiceClient.GetStatusAsync(mediaProfile.token);
-        var allowedMoves = new CameraAllowedMoves
+        return new CameraAllowedMoves
         {
             Right = IsMoveAllowed(
                 ptzConfig.PanTiltLimits?.Range?.XRange?.Max,
@@ -59,7 +59,6 @@ public class CameraMovementService : ICameraMovementService
                 ptzConfig.ZoomLimits?.Range?.XRange?.Min,
                 cameraPosition?.Position?.Zoom?.x)
         };
-        return allowedMoves;
     }
 
     /// <summary>
