@@ -266,15 +266,15 @@ namespace Dratavo.DorriRo.Framework.Caching
             // When messaging is off, local changes stay on this instance.
             if (Configuration.ShouldUseMessenger)
             {
-                string serviceName;
+                string messageName;
                 switch (operation)
                 {
                     case Operation.Add:
                     case Operation.Edit:
-                        serviceName = MessageNames.Configurations.Updated(Configuration.ServiceName);
+                        messageName = MessageNames.Configurations.Updated(Configuration.ServiceName);
                         break;
                     case Operation.Delete:
-                        serviceName = MessageNames.Configurations.Deleted(Configuration.ServiceName);
+                        messageName = MessageNames.Configurations.Deleted(Configuration.ServiceName);
                         break;
                     default:
                         throw new InvalidOperationException();
@@ -283,7 +283,7 @@ namespace Dratavo.DorriRo.Framework.Caching
                 var message = BuildMessage(operation, key, configuration);
                 // The publish is waited on, so the calling update blocks until the message is
                 // sent, and a publish failure surfaces to that caller.
-                Messenger.PublishAsync(serviceName, message).Wait();
+                Messenger.PublishAsync(messageName, message).Wait();
             }
 
             Log.TraceEnd();

@@ -108,21 +108,21 @@ namespace Dratavo.DorriRo.Framework.Caching
 
             foreach (var propertyInfo in properties)
             {
-                foreach (ConfigurationSettingAttribute property in propertyInfo.GetCustomAttributes(typeof(ConfigurationSettingAttribute), true))
+                foreach (ConfigurationSettingAttribute configurationSetting in propertyInfo.GetCustomAttributes(typeof(ConfigurationSettingAttribute), true))
                 {
-                    if (property.IsGroupSetting)
+                    if (configurationSetting.IsGroupSetting)
                     {
                         configurationTypeDetails.HasGroupSettings = true;
                     }
 
-                    if (property.UserAccessSetting == UserAccessTypes.UserSpecific || property.UserAccessSetting == UserAccessTypes.UserSpecificGroupOverride)
+                    if (configurationSetting.UserAccessSetting == UserAccessTypes.UserSpecific || configurationSetting.UserAccessSetting == UserAccessTypes.UserSpecificGroupOverride)
                     {
                         configurationTypeDetails.HasUserSettings = true;
                     }
 
                     // A property counts as global only when it is neither a group setting nor a
                     // user setting of any kind.
-                    if (!property.IsGroupSetting && property.UserAccessSetting == UserAccessTypes.None)
+                    if (!configurationSetting.IsGroupSetting && configurationSetting.UserAccessSetting == UserAccessTypes.None)
                     {
                         configurationTypeDetails.HasGlobalSettings = true;
                     }
