@@ -212,7 +212,7 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
                 throw new ArgumentNullException(nameof(writer));
             }
 
-            var ascii = true;
+            var writeText = true;
             var tokenizer = new HtmlTokenizer(reader);
 
             while (tokenizer.ReadNextToken(out var token))
@@ -222,17 +222,17 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
                     case HtmlTokenKind.Tag:
                         HtmlTagToken tag = (HtmlTagToken)token;
 
-                        if (ascii)
+                        if (writeText)
                         {
                             switch (tag.Id)
                             {
                                 case HtmlTagId.Html when !tag.IsEndTag:
                                     // Text inside <html> is skipped until a body tag turns output
                                     // back on.
-                                    ascii = false;
+                                    writeText = false;
                                     break;
                                 case HtmlTagId.Body when tag.IsEndTag:
-                                    ascii = true;
+                                    writeText = true;
                                     break;
                                 case HtmlTagId.Br:
                                 case HtmlTagId.P:
@@ -242,12 +242,12 @@ namespace Dratavo.DorriRo.Service.Email.RestApi.Models
                         }
                         else if (tag.Id == HtmlTagId.Body)
                         {
-                            ascii = true;
+                            writeText = true;
                         }
 
                         break;
                     case HtmlTokenKind.Data:
-                        if (ascii)
+                        if (writeText)
                         {
                             var data = ((HtmlDataToken)token).Data ?? string.Empty;
                             // Each text run is trimmed, so adjacent runs are joined with no space
