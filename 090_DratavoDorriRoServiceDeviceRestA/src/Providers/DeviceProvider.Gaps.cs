@@ -19,14 +19,14 @@ using Dratavo.DorriRo.Service.Device.RestApi.Models;
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 {
     /// <summary>
-    /// The names the pieces DeviceProvider.2-.7 read (renamed fields, single letters, helpers of
+    /// The names the other DeviceProvider pieces read (renamed fields, single letters, helpers of
     /// other versions) joined to the fields and helpers of this version.
     /// </summary>
     public partial class DeviceProvider
     {
         private const string ProductId = "MobiControl";
 
-        // Minimum MC versions and the RC API log template, as DeviceProvider.5 declares them.
+        // Minimum MC versions and the RC API log template, as DeviceProvider.McClients declares them.
         private static Version h => McVersion130;
 
         private static Version i => McVersion140;
