@@ -26,7 +26,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
     {
         public async Task<IEnumerable<DeviceModel>> GetDevicesByNameAsync(string deviceName, IEnumerable<string> excludeIds, int maxResults, IEnumerable<string> connectionIds)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             var mcTokens = (await this.GetExternalMcTokensAsync(connectionIds, connectionIds != null, null)).ToDictionary(t => t.Key, t => t.Value);
 
@@ -50,7 +50,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             // across the devices from all connections.
             var devicesToReturn = GetDevicesToReturn(deviceName, maxResults, devicesFound.Values, excludedList);
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return PrepareDevicesResult(devicesToReturn);
         }
@@ -58,7 +58,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         public async Task<IEnumerable<McDeviceModel>> GetDevicesByUserNameAsync(string userName, int? mcConnectionId, IEnumerable<string>? connectionIds, SortOrderCollection<McDeviceModel>? order, int? skip, int? take,
             bool bypassLicenseCheck = false)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
             // The paging adapter may replace connectionIds, so the branch below reads it only
             // after this call.
             ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
@@ -81,7 +81,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             // connection, so the paging applies per connection, not to the combined list.
             var devices = mcTokens.SelectMany(mcToken => GetDevicesByUserNameAsync(userName, mcToken, bypassLicenseCheck, order, skip, take)).ToList();
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return devices;
         }
@@ -106,7 +106,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         public async Task<IEnumerable<DeviceModel>> GetDevicesByNameAsync(string? deviceName, int? mcConnectionId, IEnumerable<string>? connectionIds, SortOrderCollection<McDeviceModel> order, int? skip, int? take)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
             // The paging adapter may replace connectionIds, so the branch below reads it only
             // after this call.
             ValidateGetDevicesParameters(skip, take, mcConnectionId, ref connectionIds);
@@ -133,14 +133,14 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 AddLocationInformationAsync(devices);
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return PrepareDevicesResult(devices);
         }
 
         public async Task<IEnumerable<DeviceModel>> GetDevicesByMcDeviceIdsAsync(int mcConnectionId, IEnumerable<string> mcDeviceIds, IEnumerable<string> connectionIds, bool bypassLicenseCheck = false, string? assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             var devices = new List<DeviceModel>();
             if (mcDeviceIds != null == false)
@@ -222,8 +222,8 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 }
             }
 
-            b.Debug("Successfully received Device response containing");
-            b.TraceEnd();
+            Log.Debug("Successfully received Device response containing");
+            Log.TraceEnd();
 
             return PrepareDevicesResult(devices);
         }
@@ -237,7 +237,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         public async Task<DeviceModel> GetDeviceAsync(string deviceId, IEnumerable<string>? connectionIds, bool bypassLicenseCheck = false, string? assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
             if (string.IsNullOrWhiteSpace(deviceId))
             {
                 throw new ArgumentNullException(nameof(deviceId));
@@ -324,8 +324,8 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 }
             }
 
-            b.Debug("Successfully received Device response containing");
-            b.TraceEnd();
+            Log.Debug("Successfully received Device response containing");
+            Log.TraceEnd();
             return device;
         }
 
@@ -347,7 +347,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 }
                 else
                 {
-                    b.DebugFormat("No MC Public Service available for {0} McConnectionId.", extMcConnectionId);
+                    Log.DebugFormat("No MC Public Service available for {0} McConnectionId.", extMcConnectionId);
                 }
             }
 
@@ -375,13 +375,13 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.DebugFormat("No MC Public Service available for {0} McConnectionId.", extMcConnectionId);
+                            Log.DebugFormat("No MC Public Service available for {0} McConnectionId.", extMcConnectionId);
                         }
                     }
                     else
                     {
                         // On this path the script list stays empty.
-                        b.Debug("The input externalMCTokens parameter does not have McConnectionId.");
+                        Log.Debug("The input externalMCTokens parameter does not have McConnectionId.");
                     }
                 }
                 else
@@ -402,7 +402,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // returned.
                 if (restRequestException != null && restRequestException.StatusCode != System.Net.HttpStatusCode.InternalServerError)
                 {
-                    b.Error("Request to v14 MobiControl API failed. ", restRequestException);
+                    Log.Error("Request to v14 MobiControl API failed. ", restRequestException);
                 }
             }
 
@@ -432,12 +432,12 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.DebugFormat("No MC Public Service available for {0} McConnectionId.", extMcConnectionId);
+                            Log.DebugFormat("No MC Public Service available for {0} McConnectionId.", extMcConnectionId);
                         }
                     }
                     else
                     {
-                        b.Debug("The input externalMCTokens parameter does not have McConnectionId.");
+                        Log.Debug("The input externalMCTokens parameter does not have McConnectionId.");
                     }
                 }
                 else
@@ -453,7 +453,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // script is returned either way.
                 if (restRequestException != null && restRequestException.StatusCode != System.Net.HttpStatusCode.InternalServerError)
                 {
-                    b.Error("Request to v14 MobiControl API failed. ", restRequestException);
+                    Log.Error("Request to v14 MobiControl API failed. ", restRequestException);
                 }
             }
 

@@ -53,7 +53,7 @@ public partial class DeviceProvider : IDeviceProvider
         int? skip = null,
         int? take = null)
     {
-        b.DebugFormat("Invoking MobiControl GetDevicesAsync for device families: {0}", string.Join(",", deviceName));
+        Log.DebugFormat("Invoking MobiControl GetDevicesAsync for device families: {0}", string.Join(",", deviceName));
         var skipResult = skip ?? 0;
         var takeResult = take ?? DeviceServiceConfig.DeviceTakeResultsMax;
         // Blocks on the async call. GetResult rethrows the original exception rather than an
@@ -68,7 +68,7 @@ public partial class DeviceProvider : IDeviceProvider
         // Result blocks, and any failure surfaces wrapped in an AggregateException.
         IEnumerable<McDeviceModel> requestedDevices = mcPublicService.SearchDevices(searchRequest).Result;
 
-        b.DebugFormat("Successfully received Devices response containing {0} devices, {1} will be used", requestedDevices.Count(), searchRequest.Take);
+        Log.DebugFormat("Successfully received Devices response containing {0} devices, {1} will be used", requestedDevices.Count(), searchRequest.Take);
 
         // Keeps the first device seen for each DeviceId, in the original order.
         var duplicatesRemovedDevices = requestedDevices.GroupBy(device => device.DeviceId).Select(device => device.First());
@@ -104,7 +104,7 @@ public partial class DeviceProvider : IDeviceProvider
        ).Result;
 
 
-        b.DebugFormat("Successfully received Devices response containing {0} devices, {1} will be used", requestedDevicesWithId.Results.Count(), take);
+        Log.DebugFormat("Successfully received Devices response containing {0} devices, {1} will be used", requestedDevicesWithId.Results.Count(), take);
 
         // GroupBy keeps groups in order of first appearance, and First keeps the earliest entry
         // per DeviceId. The search order survives deduplication.
@@ -202,9 +202,9 @@ public partial class DeviceProvider : IDeviceProvider
 
     private string GetDeviceDetailsUrl(McDeviceModel mobiDevice, int? mcConnectionId)
     {
-        b.TraceBegin();
+        Log.TraceBegin();
 
-        b.DebugFormat("mobiDevice.DeviceId:{0} mcConnectionId:{1}", mobiDevice?.DeviceId ?? "[null]", mcConnectionId?.ToString(CultureInfo.InvariantCulture) ?? "[null]");
+        Log.DebugFormat("mobiDevice.DeviceId:{0} mcConnectionId:{1}", mobiDevice?.DeviceId ?? "[null]", mcConnectionId?.ToString(CultureInfo.InvariantCulture) ?? "[null]");
 
         // The null check comes after the debug line so a null device is still logged as "[null]".
         if (mobiDevice is null)
@@ -242,9 +242,9 @@ public partial class DeviceProvider : IDeviceProvider
             deviceDetailsUrl = string.Format(CultureInfo.InvariantCulture, deviceDetailsUrlTemplate, mcBaseUrl, mobiDevice.DeviceId);
         }
 
-        b.DebugFormat("deviceDetailsUrl:{0}", deviceDetailsUrl);
+        Log.DebugFormat("deviceDetailsUrl:{0}", deviceDetailsUrl);
 
-        b.TraceEnd();
+        Log.TraceEnd();
         return deviceDetailsUrl;
     }
 
@@ -351,7 +351,7 @@ public partial class DeviceProvider : IDeviceProvider
             }
             catch (ArgumentException ex)
             {
-                b.Error($"Failed to parse device OS Version.  Value: {mobiDevice.OSVersion}", ex);
+                Log.Error($"Failed to parse device OS Version.  Value: {mobiDevice.OSVersion}", ex);
             }
         }
 
@@ -414,29 +414,29 @@ public partial class DeviceProvider : IDeviceProvider
                 }
                 else
                 {
-                    b.Info("Device search was not executing: no MC Public Service.");
+                    Log.Info("Device search was not executing: no MC Public Service.");
                 }
             }
         }
         catch (UnauthorizedAccessException exception)
         {
-            b.DebugFormat("UnauthorizedAccessException: {0}", exception);
+            Log.DebugFormat("UnauthorizedAccessException: {0}", exception);
         }
         catch (InvalidOperationException exception)
         {
-            b.DebugFormat("InvalidOperationException: {0}", exception);
+            Log.DebugFormat("InvalidOperationException: {0}", exception);
         }
         catch (HttpRequestException exception)
         {
-            b.DebugFormat("HttpRequestException: {0}", exception);
+            Log.DebugFormat("HttpRequestException: {0}", exception);
         }
         catch (AggregateException exception)
         {
-            b.DebugFormat("AggregateException: {0}", exception.Flatten());
+            Log.DebugFormat("AggregateException: {0}", exception.Flatten());
         }
         catch (Exception exception)
         {
-            b.DebugFormat("Exception: {0}", exception);
+            Log.DebugFormat("Exception: {0}", exception);
         }
 
         return devices;
@@ -446,7 +446,7 @@ public partial class DeviceProvider : IDeviceProvider
 
     private static DeviceInfo ParseDeviceId(string mcDeviceId, Dictionary<string, string>? externalMcTokens)
     {
-        b.DebugFormat("mcDeviceId has {0}", mcDeviceId.IsSADeviceId() ? "prefix" : "no prefix");
+        Log.DebugFormat("mcDeviceId has {0}", mcDeviceId.IsSADeviceId() ? "prefix" : "no prefix");
 
         DeviceInfo deviceInfo = new DeviceInfo(mcDeviceId, DeviceSource.MobiControl);
         // The external source needs both a non-empty token map and the SA prefix. A prefixed id
@@ -483,7 +483,7 @@ public partial class DeviceProvider : IDeviceProvider
 
             // An external connection that is not in the on-demand list gives 0 without a call.
             long result = externalConnection is null ? 0 : await GetDeviceRequestTimeoutAsync(externalConnection, mcDevice.DeviceIdWithPrefix);
-            b.DebugFormat("GetDeviceRequestTimeout for external devices; Session\\Connection='{0}', DeviceId='{1}', RequestTimeout='{2}'.", key, deviceId, result);
+            Log.DebugFormat("GetDeviceRequestTimeout for external devices; Session\\Connection='{0}', DeviceId='{1}', RequestTimeout='{2}'.", key, deviceId, result);
             return result;
         }
         if (mcDevice.Source == DeviceSource.MobiControl)
@@ -492,12 +492,12 @@ public partial class DeviceProvider : IDeviceProvider
             string mcSessionId = Session.GetRelatedProductSessionId(new Guid(sessionId), ProductId).ToString();
 
             var result = await GetDeviceRequestTimeoutAsync(mcPrivateService, mcSessionId, deviceId);
-            b.DebugFormat("GetDeviceRequestTimeout for MobiControl devices; McSessionId='{0}', DeviceId='{1}', RequestTimeout='{2}'.", mcSessionId, deviceId, result);
+            Log.DebugFormat("GetDeviceRequestTimeout for MobiControl devices; McSessionId='{0}', DeviceId='{1}', RequestTimeout='{2}'.", mcSessionId, deviceId, result);
             return result;
         }
         // Reached only for unmanaged devices, which always get 0.
         long resultValue = 0;
-        b.DebugFormat("GetAsync Device Group; Device='{0}', RequestTimeout='{1}'.", deviceId, resultValue);
+        Log.DebugFormat("GetAsync Device Group; Device='{0}', RequestTimeout='{1}'.", deviceId, resultValue);
         return resultValue;
     }
 
@@ -521,9 +521,9 @@ public partial class DeviceProvider : IDeviceProvider
 
     private static async Task<long> GetDeviceRequestTimeoutAsync(IMcPrivateService mcPrivateService, string mcSessionId, string deviceId)
     {
-        b.TraceBegin();
+        Log.TraceBegin();
 
-        b.DebugFormat("mcSessionId:{0} mcDeviceId:{1}", mcSessionId, deviceId);
+        Log.DebugFormat("mcSessionId:{0} mcDeviceId:{1}", mcSessionId, deviceId);
 
         // Retries on any exception or on a missing Result. A missing response or Result then gives
         // a timeout of 0.
@@ -531,25 +531,25 @@ public partial class DeviceProvider : IDeviceProvider
                 Policy.Handle<Exception>().Or<TaskCanceledException>().OrResult<ResponseModel<DeviceExtraData>>(r => (r is null) || r.Result is null),
                 () => Task.Run(() => mcPrivateService.GetDeviceExtraData(mcDeviceId: deviceId, mcSessionId: mcSessionId)));
 
-        b.DebugFormat("Request Timeout:'{0}'", requestSettingResult?.Result?.RequestTimeout);
+        Log.DebugFormat("Request Timeout:'{0}'", requestSettingResult?.Result?.RequestTimeout);
 
-        b.TraceEnd();
+        Log.TraceEnd();
         return requestSettingResult?.Result?.RequestTimeout ?? 0;
     }
 
     private static async Task<long> GetDeviceRequestTimeoutAsync(IMcPublicService mcPublicService, string deviceId)
     {
-        b.TraceBegin();
+        Log.TraceBegin();
 
-        b.DebugFormat("mcDeviceId:{0}", deviceId);
+        Log.DebugFormat("mcDeviceId:{0}", deviceId);
 
         ResponseModel<DeviceExtraData>? requestSettingResult = await ResilientCallProvider.ExecutePolicyAsync(
             Policy.Handle<Exception>().Or<TaskCanceledException>().OrResult<ResponseModel<DeviceExtraData>>(r => (r is null) || r.Result is null && r.Errors is not null && r.Errors.ErrorCode.Equals("10907")),
                 () => Task.Run(() => mcPublicService.GetDeviceExtraData(mcDeviceId: deviceId, mcSessionId: null)));
 
-        b.DebugFormat("Request Timeout:'{0}'", requestSettingResult?.Result?.RequestTimeout);
+        Log.DebugFormat("Request Timeout:'{0}'", requestSettingResult?.Result?.RequestTimeout);
 
-        b.TraceEnd();
+        Log.TraceEnd();
         // A missing response or Result gives a timeout of 0.
         return requestSettingResult?.Result?.RequestTimeout ?? 0;
     }
@@ -560,7 +560,7 @@ public partial class DeviceProvider : IDeviceProvider
         // A repeated id makes Dictionary.Add throw.
         foreach (var mcConnectionId in connectionIds ?? await AllConnectionIdsAsync())
         {
-            b.DebugFormat("GetExternalMcTokens mcConnectionId:'{0}'", mcConnectionId);
+            Log.DebugFormat("GetExternalMcTokens mcConnectionId:'{0}'", mcConnectionId);
             // The default id is matched by its invariant string and skipped when excludeDefault is
             // set.
             if (mcConnectionId.Equals(McConnectionModel.DefaultMcConnectionId.ToString(CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase))
@@ -596,7 +596,7 @@ public partial class DeviceProvider : IDeviceProvider
         int? skip = null,
         int? take = null)
     {
-        b.DebugFormat("Invoking MobiControl GetDevicesAsync for device families: {0}", string.Join(",", deviceFamilies));
+        Log.DebugFormat("Invoking MobiControl GetDevicesAsync for device families: {0}", string.Join(",", deviceFamilies));
         var skipResult = skip ?? 0;
         var takeResult = take ?? DeviceServiceConfig.DeviceTakeResultsMax;
         var devicePlatforms = DeviceFamilyIds.GetMcDevicePlatforms(deviceFamilies);
@@ -638,29 +638,29 @@ public partial class DeviceProvider : IDeviceProvider
                 }
                 else
                 {
-                    b.Info("Device search was not executing: no MC Public Service.");
+                    Log.Info("Device search was not executing: no MC Public Service.");
                 }
             }
         }
         catch (UnauthorizedAccessException exception)
         {
-            b.DebugFormat("UnauthorizedAccessException: {0}", exception);
+            Log.DebugFormat("UnauthorizedAccessException: {0}", exception);
         }
         catch (InvalidOperationException exception)
         {
-            b.DebugFormat("InvalidOperationException: {0}", exception);
+            Log.DebugFormat("InvalidOperationException: {0}", exception);
         }
         catch (HttpRequestException exception)
         {
-            b.DebugFormat("HttpRequestException: {0}", exception);
+            Log.DebugFormat("HttpRequestException: {0}", exception);
         }
         catch (AggregateException exception)
         {
-            b.DebugFormat("AggregateException: {0}", exception.Flatten());
+            Log.DebugFormat("AggregateException: {0}", exception.Flatten());
         }
         catch (Exception exception)
         {
-            b.DebugFormat("Exception: {0}", exception);
+            Log.DebugFormat("Exception: {0}", exception);
         }
 
         return devices;

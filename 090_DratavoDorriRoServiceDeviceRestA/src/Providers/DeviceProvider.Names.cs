@@ -17,8 +17,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
     /// </summary>
     public partial class DeviceProvider
     {
-        private static ILog b => Log;
-
         private static ILog _log => Log;
 
         private static ILog Logger => Log;

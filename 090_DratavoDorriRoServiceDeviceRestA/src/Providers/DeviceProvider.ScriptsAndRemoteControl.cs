@@ -64,12 +64,12 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.DebugFormat("No MC Public Service available for {0} McConnectionId.", iMcConnectionId);
+                            Log.DebugFormat("No MC Public Service available for {0} McConnectionId.", iMcConnectionId);
                         }
                     }
                     else
                     {
-                        b.Debug("The input externalMCTokens parameter does not have McConnectionId.");
+                        Log.Debug("The input externalMCTokens parameter does not have McConnectionId.");
                     }
 
                     return new HttpResponseMessage(HttpStatusCode.BadRequest);
@@ -92,7 +92,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // AggregateException still becomes a 400.
                 if (innerException is not null && innerException.StatusCode != HttpStatusCode.InternalServerError)
                 {
-                    b.Error("Request to v14 MobiControl API failed. ", innerException);
+                    Log.Error("Request to v14 MobiControl API failed. ", innerException);
                 }
 
                 return new HttpResponseMessage(HttpStatusCode.BadRequest);
@@ -119,12 +119,12 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.DebugFormat("No MC Public Service available for {0} McConnectionId.", iMcConnectionId);
+                            Log.DebugFormat("No MC Public Service available for {0} McConnectionId.", iMcConnectionId);
                         }
                     }
                     else
                     {
-                        b.Debug("The input externalMCTokens parameter does not have McConnectionId.");
+                        Log.Debug("The input externalMCTokens parameter does not have McConnectionId.");
                     }
 
                     return new HttpResponseMessage(HttpStatusCode.BadRequest);
@@ -143,7 +143,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 var innerException = ex.InnerExceptions.OfType<RestRequestException>().FirstOrDefault();
                 if (innerException is not null && innerException.StatusCode != HttpStatusCode.InternalServerError)
                 {
-                    b.Error("Request to v14 MobiControl API failed. ", innerException);
+                    Log.Error("Request to v14 MobiControl API failed. ", innerException);
                 }
 
                 return new HttpResponseMessage(HttpStatusCode.BadRequest);
@@ -168,7 +168,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.DebugFormat("No MC Public Service available for {0} McConnectionId.", iMcConnectionId);
+                            Log.DebugFormat("No MC Public Service available for {0} McConnectionId.", iMcConnectionId);
                             // Unlike update and delete, which return 400, add signals a missing
                             // client by throwing a 500.
                             throw new HttpResponseException(HttpStatusCode.InternalServerError);
@@ -176,7 +176,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     }
                     else
                     {
-                        b.Debug("The input externalMCTokens parameter does not have McConnectionId.");
+                        Log.Debug("The input externalMCTokens parameter does not have McConnectionId.");
                         // A missing or non-numeric token key is also thrown as a 500 here.
                         throw new HttpResponseException(HttpStatusCode.InternalServerError);
                     }
@@ -195,7 +195,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 var innerException = ex.InnerExceptions.OfType<RestRequestException>().FirstOrDefault();
                 if (innerException is not null && innerException.StatusCode != HttpStatusCode.InternalServerError)
                 {
-                    b.Error("Request to v14 MobiControl API failed. ", innerException);
+                    Log.Error("Request to v14 MobiControl API failed. ", innerException);
                 }
 
                 // Failed requests surface as a thrown 500, where update and delete return a 400.
@@ -214,10 +214,10 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         [ExcludeFromCodeCoverage]
         public async Task<HttpResponseMessage> ExecuteDeviceActionAsync(string deviceId, string actionContent, IEnumerable<string> connectionIds, bool bypassLicenseCheck = false, string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             var externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
-            b.InfoFormat("mcDeviceId has {0}", deviceId.IsSADeviceId() ? "prefix" : "no prefix");
+            Log.InfoFormat("mcDeviceId has {0}", deviceId.IsSADeviceId() ? "prefix" : "no prefix");
             HttpResponseMessage response;
             var deviceDetail = await DeviceDataProvider.GetAsync(deviceId);
 
@@ -243,7 +243,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 }
                 else
                 {
-                    b.WarnFormat("Failed to obtain client for MC connection ID {0}. Returning failure.", mcConnectionId);
+                    Log.WarnFormat("Failed to obtain client for MC connection ID {0}. Returning failure.", mcConnectionId);
                     response = new HttpResponseMessage(HttpStatusCode.InternalServerError);
                 }
             }
@@ -255,7 +255,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 response = await selectedMcPublicService.ExecuteDeviceAction(deviceId, actionContent);
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return response;
         }
@@ -275,7 +275,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 OldValue = null
             };
 
-            b.Debug(contents);
+            Log.Debug(contents);
 
             // The returned task is not awaited, so publishing proceeds independently of this
             // method.
@@ -304,9 +304,9 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         /// <exception cref="System.ArgumentNullException">When the device ID is not provided.</exception>
         public async Task<RemoteControlModel> GetRemoteControlDataAsync(string mcDeviceId, int? mcConnectionId, IEnumerable<string> connectionIds, string requestHost = null, int? requestPort = null, string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
-            b.Info("Getting Data for initializing Remote Control");
+            Log.Info("Getting Data for initializing Remote Control");
 
             if (string.IsNullOrWhiteSpace(mcDeviceId))
             {
@@ -319,7 +319,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 throw new InvalidOperationException("A Valid Session ID is required to search devices.");
             }
             var externalMCTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
-            b.InfoFormat("mcDeviceId has {0}", mcDeviceId.IsSADeviceId() ? "prefix" : "no prefix");
+            Log.InfoFormat("mcDeviceId has {0}", mcDeviceId.IsSADeviceId() ? "prefix" : "no prefix");
 
             var deviceExternalId = mcDeviceId.GetDeviceExternalIdentity();
             // Where the ID carries an external identity, the server is addressed with its
@@ -343,14 +343,14 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // session.
                 if (mcVersion >= k && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
                 {
-                    b.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                    Log.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                     // Use MC public API to retrieve RCData
                     var httpContent = CreateJsonHttpContentForDevice(true, extDeviceId);
                     rcData = await mcPublicService.CreateRemoteControlSession(extDeviceId, httpContent);
                 }
                 else
                 {
-                    b.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                    Log.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                     // Use MC private API to retrieve RCData
                     var httpContent = CreateJsonHttpContentForDevice(false, extDeviceId);
                     rcData = await GetDefaultMcPrivateServiceClient().GetRemoteControlData(httpContent);
@@ -370,7 +370,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                     if (mcVersion >= k && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
                     {
-                        b.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                        Log.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                         // Use MC public API to retrieve RCData
                         var httpContent = CreateJsonHttpContentForDevice(true, extDeviceId);
                         rcData = selectedMcPublicService.CreateRemoteControlSession(extDeviceId, httpContent).Result;
@@ -380,23 +380,23 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         var mcPrivateService = GetPrivateClientForConnectionId(mcConnectionId.Value, token.Value);
                         if (mcPrivateService.IsNotNull())
                         {
-                            b.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                            Log.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                             // Use MC private API to retrieve RCData
                             var httpContent = CreateJsonHttpContentForDevice(false, extDeviceId);
                             rcData = mcPrivateService.GetRemoteControlData(httpContent).Result;
                         }
                         else
                         {
-                            b.WarnFormat("Failed to obtain remote control data for device {0}. Returning empty data.", extDeviceId);
+                            Log.WarnFormat("Failed to obtain remote control data for device {0}. Returning empty data.", extDeviceId);
                         }
                     }
                 }
                 else
                 {
-                    b.WarnFormat("Failed to obtain client for MC connection ID {0}. Returning empty data.", mcConnectionId.Value);
+                    Log.WarnFormat("Failed to obtain client for MC connection ID {0}. Returning empty data.", mcConnectionId.Value);
                 }
             }
-            if (rcData.IsNullOrEmpty()) b.Error("Unexpected or Unsupported device RC data returned by MobiControl");
+            if (rcData.IsNullOrEmpty()) Log.Error("Unexpected or Unsupported device RC data returned by MobiControl");
             // Deserialization is skipped when rcData is empty, leaving the data null; the error above is only logged.
             var jsonDeserializedObject = rcData.IsNullOrEmpty() ? null : JsonConvert.DeserializeObject<object>(rcData);
 
@@ -434,16 +434,16 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
             remoteControlModel.Uri = rcHost;
 
-            b.InfoFormat("rcHost is : {0}", rcHost);
+            Log.InfoFormat("rcHost is : {0}", rcHost);
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return remoteControlModel;
         }
 
         public async Task<long> GetRemoteControlPermissionsAsync(string sessionId, string deviceId, IEnumerable<string> connectionIds, string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             // sessionId may be empty only when an assume-role token stands in for it.
             if (string.IsNullOrEmpty(assumeRoleTokenId) && string.IsNullOrEmpty(sessionId))
@@ -486,11 +486,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 // Any failure here is logged and reported as 0 permissions rather than thrown to
                 // the caller.
-                b.WarnFormat("Failed to obtain remote control permissions for device {0}. Returning empty permission set.", deviceId);
-                b.Error("GetRemoteControlPermissionsAsync failed", ex);
+                Log.WarnFormat("Failed to obtain remote control permissions for device {0}. Returning empty permission set.", deviceId);
+                Log.Error("GetRemoteControlPermissionsAsync failed", ex);
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return permissions;
         }
@@ -588,9 +588,9 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
         private DeviceModel ConvertToDeviceModel(McDeviceModel mobiDevice, int? mcConnectionId, Version mcVersion)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
-            b.DebugFormat("mobiDevice.DeviceId:{0}", mobiDevice?.DeviceId ?? "[null]");
+            Log.DebugFormat("mobiDevice.DeviceId:{0}", mobiDevice?.DeviceId ?? "[null]");
 
             DeviceModel deviceModel = null;
 
@@ -674,7 +674,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 };
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return deviceModel;
         }

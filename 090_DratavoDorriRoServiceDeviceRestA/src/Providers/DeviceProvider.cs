@@ -188,7 +188,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             bool bypassLicenseCheck = false,
             string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             IEnumerable<DeviceModel> devices;
             if (!deviceIds.IsNullOrEmpty())
@@ -210,7 +210,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.Debug("Unable to retrieve device " + deviceId);
+                            Log.Debug("Unable to retrieve device " + deviceId);
                         }
                     }
                     catch (Exception ex)
@@ -227,7 +227,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         }
                         else
                         {
-                            b.Debug("Unable to retrieve device " + deviceId, ex);
+                            Log.Debug("Unable to retrieve device " + deviceId, ex);
                         }
                     }
                 }
@@ -252,7 +252,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 into groupedDevice
                 select groupedDevice.First();
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return AddNotLicensedAppPackageEntries(devices);
         }
@@ -275,7 +275,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             int? skip,
             int? take)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             // May replace connectionIds by reference, so the null check below sees the validated
             // value, not the caller's.
@@ -310,7 +310,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             List<DeviceModel> devices = mcTokens
                 .SelectMany(mcToken => GetDevicesByFamilies(deviceFamilies, mcToken, order, skip, take)).ToList();
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return AddNotLicensedAppPackageEntries(devices);
         }
@@ -327,7 +327,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             string desiredAction,
             string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             if (desiredAction == null)
             {
@@ -348,7 +348,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 deviceCompatibilityReport = await GetDefaultMcPublicServiceClient(assumeRoleTokenId).GetCompatibility(mcCompatibilityInfo);
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return deviceCompatibilityReport;
         }
@@ -367,7 +367,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             IEnumerable<string> connectionIds,
             string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             // Materialized before the null check, so a null deviceIds throws from ToList rather
             // than the ArgumentNullException below.
@@ -430,7 +430,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                                 }
                                 else
                                 {
-                                    b.DebugFormat("GetCompatibilityAsync: the external MC with Id {0} has incompatible product version {1}.", mcConnectionId, externalMCVersion);
+                                    Log.DebugFormat("GetCompatibilityAsync: the external MC with Id {0} has incompatible product version {1}.", mcConnectionId, externalMCVersion);
                                 }
                             }
                         }
@@ -442,17 +442,17 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     }
                     else
                     {
-                        b.Debug("GetCompatibilityAsync: the McConnectionId and McDeviceId values are NULL from cache.");
+                        Log.Debug("GetCompatibilityAsync: the McConnectionId and McDeviceId values are NULL from cache.");
                     }
                 }
                 else
                 {
-                    b.Debug("GetCompatibilityAsync: No cached device info found for external MC devices.");
+                    Log.Debug("GetCompatibilityAsync: No cached device info found for external MC devices.");
                 }
             }
             else
             {
-                b.DebugFormat("GetCompatibilityAsync: the Device '{0}' info is not in the SA cache, the Master MC will be used.", deviceIdList.First());
+                Log.DebugFormat("GetCompatibilityAsync: the Device '{0}' info is not in the SA cache, the Master MC will be used.", deviceIdList.First());
             }
 
             // No external MC call are required, hence the call the Master MC
@@ -461,7 +461,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 deviceCompatibilityReport = await GetCompatibilityAsync(deviceIdList, desiredAction, assumeRoleTokenId);
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return deviceCompatibilityReport;
         }
@@ -478,7 +478,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             IEnumerable<string> connectionIds,
             string assumeRoleTokenId = null)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             // Always a single-element list, so the Any check below can never fail; only a null
             // DeviceId triggers the exception.
@@ -541,7 +541,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                                 }
                                 else
                                 {
-                                    b.DebugFormat("GetCompatibilityAsync: the external MC with Id {0} has incompatible product version {1}.", mcConnectionId, externalMCVersion);
+                                    Log.DebugFormat("GetCompatibilityAsync: the external MC with Id {0} has incompatible product version {1}.", mcConnectionId, externalMCVersion);
                                 }
                             }
                         }
@@ -550,17 +550,17 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     }
                     else
                     {
-                        b.Debug("GetCompatibilityAsync: the McConnectionId and McDeviceId values are NULL from cache.");
+                        Log.Debug("GetCompatibilityAsync: the McConnectionId and McDeviceId values are NULL from cache.");
                     }
                 }
                 else
                 {
-                    b.Debug("GetCompatibilityAsync: No cached device info found for external MC devices.");
+                    Log.Debug("GetCompatibilityAsync: No cached device info found for external MC devices.");
                 }
             }
             else
             {
-                b.DebugFormat("GetCompatibilityAsync: the Device '{0}' info is not in the SA cache, the Master MC will be used.", deviceIdList.First());
+                Log.DebugFormat("GetCompatibilityAsync: the Device '{0}' info is not in the SA cache, the Master MC will be used.", deviceIdList.First());
             }
 
             // No external MC call are required, hence the call the Master MC
@@ -580,7 +580,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 deviceCompatibilityReport = await a;
             }
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return deviceCompatibilityReport;
         }
@@ -604,7 +604,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         /// <returns>A list of IDeviceInfo with other info like (MCConnectionId, MCDeviceName, MCDeviceStatus)</returns>
         public async Task<IEnumerable<DeviceModel>> GetDevicesInfoAsync(IEnumerable<string> deviceIds, IEnumerable<string> connectionIds)
         {
-            b.TraceBegin();
+            Log.TraceBegin();
 
             IEnumerable<DeviceModel> devices;
             // Cache is tried first here, the reverse of GetDevicesAsync which tries the live
@@ -632,9 +632,9 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     }
                     catch (Exception ex)
                     {
-                        b.Debug(
+                        Log.Debug(
                             $"{nameof(this.GetDevicesInfoAsync)}: Unable to retrieve device {deviceId}.  Enable Verbose log for exception details.");
-                        b.Verbose(deviceId, ex);
+                        Log.Verbose(deviceId, ex);
 
                         // A failed device is still reported, as an inactive placeholder with empty
                         // family, so the output keeps one entry per requested id.
@@ -655,7 +655,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
             UpdateDeviceFirmware(devices);
 
-            b.TraceEnd();
+            Log.TraceEnd();
 
             return AddNotLicensedAppPackageEntries(devices);
         }
