@@ -19,7 +19,7 @@ using Dratavo.DorriRo.Service.Device.RestApi.Models;
 namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 {
     /// <summary>
-    /// The names the other DeviceProvider pieces read (renamed fields, single letters, helpers of
+    /// The names the other DeviceProvider pieces read (renamed fields and helpers of
     /// other versions) joined to the fields and helpers of this version.
     /// </summary>
     public partial class DeviceProvider
@@ -27,31 +27,11 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         private const string ProductId = "MobiControl";
 
         // Minimum MC versions and the RC API log template, as DeviceProvider.McClients declares them.
-        private static Version h => McVersion130;
-
-        private static Version i => McVersion140;
-
-        private static Version j => McVersion15S;
-
-        private static Version k => McVersion2024;
-
-        private static string l => McRAGetApiMessage;
-
-        private static Dictionary<string, string> m => Platforms;
-
-        private static Dictionary<string, string> n => PlatformVersions;
-
         private static Version MinExpectedMCServerVersion => McVersion15S;
 
         private static Version MinExpectedMCServerVersion2 => McVersion2024;
 
         private static string PermissionsApiVersionToggleTemplate => McRAGetApiMessage;
-
-        private IMobiControlInfoService o => mcInfoService;
-
-        private IMobiControlClientProvider q => mobiControlClientProvider;
-
-        private ISessionService r => sessionService;
 
         private McConnections McConnectionsProvider => new(mobiControlClientProvider);
 

@@ -172,14 +172,14 @@ public partial class DeviceProvider : IDeviceProvider
         if (string.IsNullOrEmpty(mobiDevice?.Family))
         {
             var platform = mobiDevice?.Platform;
-            if (!string.IsNullOrEmpty(platform) && n.ContainsKey(platform))
+            if (!string.IsNullOrEmpty(platform) && PlatformVersions.ContainsKey(platform))
             {
-                return n[platform];
+                return PlatformVersions[platform];
             }
         }
 
-        m.TryGetValue(mobiDevice?.Family, out var envelopeKey);
-        // When m has no non-empty entry for the family, the raw Family is returned unchanged.
+        Platforms.TryGetValue(mobiDevice?.Family, out var envelopeKey);
+        // When Platforms has no non-empty entry for the family, the raw Family is returned unchanged.
         return string.IsNullOrEmpty(envelopeKey) ? mobiDevice?.Family : envelopeKey;
     }
 
@@ -220,9 +220,9 @@ public partial class DeviceProvider : IDeviceProvider
         {
             var deviceDetailsBaseUrl = DeviceServiceConfig.DeviceDetailsBaseUrl.AddForwardSlash();
 
-            // At or above j, the WebConsole template replaces the configured one. It inserts no
+            // At or above McVersion15S, the WebConsole template replaces the configured one. It inserts no
             // separator, so the base must end with a slash.
-            if (new Version(DeviceServiceConfig.McVersion) >= j)
+            if (new Version(DeviceServiceConfig.McVersion) >= McVersion15S)
             {
                 deviceDetailsUrlTemplate = "{0}WebConsole/home/dashboard/devices/{1}/DeviceDetails";
             }
@@ -234,7 +234,7 @@ public partial class DeviceProvider : IDeviceProvider
             var mcConnectionModel = GetMConnection(mcConnectionId);
             var mcBaseUrl = GetRedirectBaseUrl(mcConnectionModel.AccessUrl).AddForwardSlash();
 
-            if (mcConnectionModel.McVersion >= j)
+            if (mcConnectionModel.McVersion >= McVersion15S)
             {
                 deviceDetailsUrlTemplate = "{0}WebConsole/home/dashboard/devices/{1}/DeviceDetails";
             }

@@ -341,16 +341,16 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 // The public API is used only when the server version meets the threshold and the
                 // UseMCPrivateAPIForRC toggle is off; otherwise the private API builds the
                 // session.
-                if (mcVersion >= k && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
+                if (mcVersion >= McVersion2024 && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
                 {
-                    Log.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                    Log.VerboseFormat(McRAGetApiMessage, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                     // Use MC public API to retrieve RCData
                     var httpContent = CreateJsonHttpContentForDevice(true, extDeviceId);
                     rcData = await mcPublicService.CreateRemoteControlSession(extDeviceId, httpContent);
                 }
                 else
                 {
-                    Log.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                    Log.VerboseFormat(McRAGetApiMessage, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                     // Use MC private API to retrieve RCData
                     var httpContent = CreateJsonHttpContentForDevice(false, extDeviceId);
                     rcData = await GetDefaultMcPrivateServiceClient().GetRemoteControlData(httpContent);
@@ -368,9 +368,9 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                 {
                     var mcVersion = selectedMcPublicService.McVersion;
 
-                    if (mcVersion >= k && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
+                    if (mcVersion >= McVersion2024 && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
                     {
-                        Log.VerboseFormat(l, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                        Log.VerboseFormat(McRAGetApiMessage, "public", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                         // Use MC public API to retrieve RCData
                         var httpContent = CreateJsonHttpContentForDevice(true, extDeviceId);
                         rcData = selectedMcPublicService.CreateRemoteControlSession(extDeviceId, httpContent).Result;
@@ -380,7 +380,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                         var mcPrivateService = GetPrivateClientForConnectionId(mcConnectionId.Value, token.Value);
                         if (mcPrivateService.IsNotNull())
                         {
-                            Log.VerboseFormat(l, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
+                            Log.VerboseFormat(McRAGetApiMessage, "private", "control data", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
                             // Use MC private API to retrieve RCData
                             var httpContent = CreateJsonHttpContentForDevice(false, extDeviceId);
                             rcData = mcPrivateService.GetRemoteControlData(httpContent).Result;
@@ -522,7 +522,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             {
                 try
                 {
-                    token = (await q.GetMcServiceToken(mcConnectionId)).Token;
+                    token = (await mobiControlClientProvider.GetMcServiceToken(mcConnectionId)).Token;
                 }
                 catch
                 {
@@ -536,7 +536,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             else
             {
                 // The default token is taken synchronously before the external tokens are fetched.
-                token = r.GetDefaultMobiControlAccessToken(Identity).Result;
+                token = sessionService.GetDefaultMobiControlAccessToken(Identity).Result;
                 externalMcTokens = await GetExternalMcTokensAsync(connectionIds, false, assumeRoleTokenId);
             }
 
@@ -571,10 +571,10 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             if (!referenceId.IsNullOrEmpty())
             {
                 // Without a connection ID, the version is read from the default connection.
-                var version = await o.GetVersionAsync(mcConnectionId ?? q.GetDefaultConnectionId());
+                var version = await mcInfoService.GetVersionAsync(mcConnectionId ?? mobiControlClientProvider.GetDefaultConnectionId());
 
                 // An unknown (null) version skips the version check.
-                if ((version != null) && (version < i))
+                if ((version != null) && (version < McVersion140))
                 {
                     throw new InvalidInputException(Resources.ReferenceIdInvalidInput);
                 }
@@ -630,7 +630,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     DeviceName = mobiDevice.DeviceName,
                     Family = GetDeviceFamily(mobiDevice),
                     HostName = mobiDevice.HostName,
-                    DeviceDetailsUrl = (mcVersion > h) ? GetDeviceDetailsUrl(mobiDevice, mcConnectionId) : string.Empty,
+                    DeviceDetailsUrl = (mcVersion > McVersion130) ? GetDeviceDetailsUrl(mobiDevice, mcConnectionId) : string.Empty,
                     IsAgentOnline = mobiDevice.IsAgentOnline,
                     Kind = mobiDevice.Kind,
                     OSVersion = mobiDevice.OSVersion,

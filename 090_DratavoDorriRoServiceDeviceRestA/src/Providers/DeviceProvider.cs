@@ -340,7 +340,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
             // McVersion throws here before any client is contacted. Below the threshold the method
             // returns an empty report instead of calling the server.
             var localMcVersion = new Version(DeviceServiceConfig.McVersion);
-            if (localMcVersion >= i)
+            if (localMcVersion >= McVersion140)
             {
                 McCompatibilityActionInfo mcCompatibilityInfo =
                     new McCompatibilityActionInfo { DeviceIds = deviceIds, DesiredAction = desiredAction };
@@ -422,7 +422,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                                 // only call the external MC (if the MC has compatibility feature)
                                 Version externalMCVersion = await mcInfoService.GetVersionAsync(mcConnectionId.Value);
-                                if (externalMCVersion.IsNotNull() && externalMCVersion >= i)
+                                if (externalMCVersion.IsNotNull() && externalMCVersion >= McVersion140)
                                 {
                                     McCompatibilityActionInfo mcCompatibilityInfo =
                                         new McCompatibilityActionInfo { DeviceIds = devicesCacheData.Select(x => x.McDeviceId), DesiredAction = desiredAction };
@@ -528,7 +528,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 
                                 // only call the external MC (if the MC has compatibility feature)
                                 Version externalMCVersion = await mcInfoService.GetVersionAsync(mcConnectionId.Value);
-                                if (externalMCVersion.IsNotNull() && externalMCVersion >= i)
+                                if (externalMCVersion.IsNotNull() && externalMCVersion >= McVersion140)
                                 {
                                     McCompatibilityActionInfo mcCompatibilityInfo =
                                         new McCompatibilityActionInfo
