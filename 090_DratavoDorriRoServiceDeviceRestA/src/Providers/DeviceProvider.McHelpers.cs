@@ -39,8 +39,7 @@ public partial class DeviceProvider : IDeviceProvider
         // Without a connection id, the configured version is used.
         var mcVersion = mcConnectionId.HasValue ? GetMConnection(mcConnectionId).McVersion : new Version(DeviceServiceConfig.McVersion);
         // take defaults to DeviceTakeResultsMax and skip to 0 further down.
-        var devices = GetMcDevicesByName(deviceName!, take ?? DeviceServiceConfig.DeviceTakeResultsMax, mcPrivateService!, mcPublicService, mcConnectionId, mcVersion, order, skip);
-        return devices;
+        return GetMcDevicesByName(deviceName!, take ?? DeviceServiceConfig.DeviceTakeResultsMax, mcPrivateService!, mcPublicService, mcConnectionId, mcVersion, order, skip);
     }
 
     #region SearchDevice

@@ -576,8 +576,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     };
 
                 var client = GetDefaultMcPublicServiceClient(assumeRoleTokenId);
-                var a = client.GetCompatibilityWithContext(mcCompatibilityInfo);
-                deviceCompatibilityReport = await a;
+                deviceCompatibilityReport = await client.GetCompatibilityWithContext(mcCompatibilityInfo);
             }
 
             Log.TraceEnd();
