@@ -434,15 +434,15 @@ internal class ServiceCollectionDecorator : IServiceCollection
         }
     }
     private static readonly object _fileAccessSyncRoot = new object();
-    internal static string? f(MethodInfo? methodInfo)
+    internal static string? GetMethodFullName(MethodInfo? methodInfo)
     {
         if (methodInfo is null)
             return null;
-        var s = methodInfo.ToString()!;
+        var signature = methodInfo.ToString()!;
         // Drops the return type part of the signature text and prefixes the declaring type's full
         // name.
-        var index = s.IndexOf(' ');
-        return methodInfo.DeclaringType?.FullName + "." + s.Substring(index + 1);
+        var index = signature.IndexOf(' ');
+        return methodInfo.DeclaringType?.FullName + "." + signature.Substring(index + 1);
     }
 
     internal void DumpServices((Type, object?)? serviceKey = null, string? message = null, Exception? exception = null)
@@ -528,7 +528,7 @@ internal class ServiceCollectionDecorator : IServiceCollection
                     prefix += $"[PointsToDepth {extra.PointsToDepth}] ";
         }
         var keyValue = service.IsKeyedService ? " # " + service.ServiceKey?.ToString() : null;
-        var factory = service.IsKeyedService ? f(service.KeyedImplementationFactory?.Method) : f(service.ImplementationFactory?.Method);
+        var factory = service.IsKeyedService ? GetMethodFullName(service.KeyedImplementationFactory?.Method) : GetMethodFullName(service.ImplementationFactory?.Method);
         var callContent = factory == null ? null : "CALL " + factory;
         var type = service.IsKeyedService ? service.KeyedImplementationType?.FullName : service.ImplementationType?.FullName;
         var typeContent = type == null ? null : "TYPE " + type;
