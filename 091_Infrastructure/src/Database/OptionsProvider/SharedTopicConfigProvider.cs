@@ -28,18 +28,18 @@ public sealed class SharedTopicConfigProvider : BaseConfigProvider
                      .Select(profile => JsonSerializer.Deserialize<JsonElement[]>(profile.Payload) ?? [])
                      )
         {
-            var obj = new Dictionary<string, JsonElement>();
+            var profile = new Dictionary<string, JsonElement>();
 
             foreach (var item in payload)
             {
                 if (strFlag && item.TryGetProperty("name", out var key) && item.TryGetProperty("value", out var value))
                 {
                     // A repeated name inside one record keeps its last value.
-                    obj[key.ToString()] = value;
+                    profile[key.ToString()] = value;
                 }
             }
 
-            profiles.Add(obj);
+            profiles.Add(profile);
         }
 
         data["shrTopic:profiles"] = JsonSerializer.Serialize(profiles);
