@@ -291,9 +291,9 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
                 {
                     return cached;
                 }
-                var createK = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.Pool, ProfileId!.Value, new[] { "PoolFullAccess" });
-                if (accessCache != null) accessCache[key] = createK;
-                return createK;
+                var hasPoolFullAccess = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.Pool, ProfileId!.Value, new[] { "PoolFullAccess" });
+                if (accessCache != null) accessCache[key] = hasPoolFullAccess;
+                return hasPoolFullAccess;
             }
             if (ProfileTypeId == Dratavo.DorriRo.Service.Contracts.Insight.ProfileType.Lockdown)
             {
@@ -302,17 +302,17 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
                 {
                     return cached;
                 }
-                var readK = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.LockdownProfile, ProfileId!.Value, new[] { "LockdownProfileFullAccess" });
-                return readK;
+                var hasLockdownFullAccess = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.LockdownProfile, ProfileId!.Value, new[] { "LockdownProfileFullAccess" });
+                return hasLockdownFullAccess;
             }
             var key2 = $"Profile:{ProfileId}:ProfileFullAccess";
             if (accessCache != null && accessCache.TryGetValue(key2, out var cached2))
             {
                 return cached2;
             }
-            var createS = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.Profile, ProfileId!.Value, new[] { "ProfileFullAccess" });
-            if (accessCache != null) accessCache[key2] = createS;
-            return createS;
+            var hasProfileFullAccess = await m_accessControlService.IsUserAllowedFeature(User.Identity, Dratavo.DorriRo.Framework.Security.Models.AccessControl.ResourceType.Profile, ProfileId!.Value, new[] { "ProfileFullAccess" });
+            if (accessCache != null) accessCache[key2] = hasProfileFullAccess;
+            return hasProfileFullAccess;
         }
 
         /// <summary>
