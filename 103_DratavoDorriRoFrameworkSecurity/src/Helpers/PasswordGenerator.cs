@@ -9,10 +9,10 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
     /// </summary>
     public class PasswordGenerator
     {
-        private const string am = "abcdefghijklmnopqrstuvwxyz";
-        private const string an = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-        private const string ao = "0123456789";
-        private const string ap = "!@#$%^&*()";
+        private const string SmallLetterChars = "abcdefghijklmnopqrstuvwxyz";
+        private const string CapitalLetterChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        private const string DigitChars = "0123456789";
+        private const string SpecialChars = "!@#$%^&*()";
 
         /// <summary>
         /// Specifies the symbol sets used to build the cryptographically random string.
@@ -86,22 +86,22 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
             StringBuilder sb = new StringBuilder();
             if (symbols.HasFlag(Symbols.SmallLetters))
             {
-                sb.Append(am);
+                sb.Append(SmallLetterChars);
             }
 
             if (symbols.HasFlag(Symbols.CapitalLetters))
             {
-                sb.Append(an);
+                sb.Append(CapitalLetterChars);
             }
 
             if (symbols.HasFlag(Symbols.Digits))
             {
-                sb.Append(ao);
+                sb.Append(DigitChars);
             }
 
             if (symbols.HasFlag(Symbols.SpecialCharacters))
             {
-                sb.Append(ap);
+                sb.Append(SpecialChars);
             }
 
             if (symbols.HasFlag(Symbols.Space))
@@ -161,13 +161,13 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
 
         private static int getRandomInt(RandomNumberGenerator rnd)
         {
-            var r = new byte[4];
-            rnd.GetBytes(r);
+            var randomBytes = new byte[4];
+            rnd.GetBytes(randomBytes);
             int value = 0;
-            for (int i = 0; i < r.Length; i++)
+            for (int i = 0; i < randomBytes.Length; i++)
             {
                 // Four bytes are combined big-endian into a 32-bit value, which can be negative.
-                value = (value << 8) | r[i];
+                value = (value << 8) | randomBytes[i];
             }
 
             return value;
