@@ -10,7 +10,7 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
     /// </summary>
     public static class CookieHelper
     {
-        private const string al = "/";
+        private const string RootPath = "/";
 
         /// <summary>
         /// Makes a cookie based on the domain.
@@ -38,7 +38,7 @@ namespace Dratavo.DorriRo.Framework.Security.Helpers
             }
 
             // The path is the site root, so the cookie is sent for every path on the domain.
-            return new Cookie(name, value, path: al, domain)
+            return new Cookie(name, value, path: RootPath, domain)
             {
                 HttpOnly = true,
                 Secure = true
