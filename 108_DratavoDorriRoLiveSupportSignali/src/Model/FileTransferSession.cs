@@ -82,7 +82,7 @@ public class FileTransferSession : IDisposable
         _chunkSize = chunkSize;
         // Ceiling division. For example, totalSize 10 with chunkSize 4 gives 9/4+1 = 3 chunks, and
         // totalSize 8 gives 7/4+1 = 2.
-        _chunksCount = ((long)totalSize - 1) / chunkSize + 1;
+        _chunksCount = (totalSize - 1) / chunkSize + 1;
         _ackWindow = ackWindow;
 
         _sendFunc = sendFunc;
