@@ -14,11 +14,11 @@ public static class TaskExtensions
         Action onTimeout = null)
     {
         var delay = Task.Delay(timeout);
-        var t = await Task.WhenAny(task, delay);
-        if (t == task)
+        var completedTask = await Task.WhenAny(task, delay);
+        if (completedTask == task)
         {
             // Awaiting the finished task surfaces any exception it ended with before success runs.
-            await t;
+            await completedTask;
             success?.Invoke();
         }
         else

@@ -205,10 +205,10 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.Tests
 
 			foreach(var type in allTypes)
 			{
-				var t = type.GetValue(type) as string;
-				if(!ExcludeTypes.Contains(t))
+				var typeName = type.GetValue(type) as string;
+				if(!ExcludeTypes.Contains(typeName))
 				{
-					types.Add(t);
+					types.Add(typeName);
 				}
 			}
 

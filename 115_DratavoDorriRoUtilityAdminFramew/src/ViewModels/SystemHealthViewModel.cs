@@ -305,12 +305,12 @@ namespace Dratavo.DorriRo.Utility.Admin.Framework.ViewModels
                
             // One failure is shown as is; several are wrapped in one AggregateException with an
             // empty message; none means healthy.
-            var ex1 = exceptions.IsNullOrEmpty() ? null : (exceptions.Count == 1 ? exceptions[0] : new AggregateException(string.Empty, exceptions));
+            var certificatesException = exceptions.IsNullOrEmpty() ? null : (exceptions.Count == 1 ? exceptions[0] : new AggregateException(string.Empty, exceptions));
 
             CertificatesHealthTest.Status = new StatusInfo
             {
-                StatusState = ex1 == null ? StatusState.Healthy : HealthCheck.IsWarningException(ex1) ? StatusState.Warning : StatusState.Error,
-                Exception = ex1
+                StatusState = certificatesException == null ? StatusState.Healthy : HealthCheck.IsWarningException(certificatesException) ? StatusState.Warning : StatusState.Error,
+                Exception = certificatesException
             };
         }
 
