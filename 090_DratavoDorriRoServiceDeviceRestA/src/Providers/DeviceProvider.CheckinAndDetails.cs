@@ -328,14 +328,14 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         {
             // Null or empty results count as failures. RetryCount of 3 allows up to 4 calls, and
             // once retries are exhausted, the last result, possibly empty, is returned.
-            var gs = await Policy
+            var deviceGroups = await Policy
                 .HandleResult<IEnumerable<McDeviceGroupModel>>(result => result == null || result.Count() == 0)
                 .RetryAsync(RetryConfig.RetryCount, (result, index, context) =>
                 {
                     Logger.DebugFormat("Retrying GetDeviceGroupsApiCall: Policy - {0}, path - {1}, index {2}",
                         context.PolicyKey, parentPath, index);
                 }).ExecuteAsync((timeout) => service.GetDeviceGroups(parentPath, RetryConfig.HttpRequestTimeoutInMillisecs), RetryConfig.CancellationTokenSource.Token);
-            return DeviceGroupModelExtensions.ToDeviceGroupModel(gs);
+            return DeviceGroupModelExtensions.ToDeviceGroupModel(deviceGroups);
         }
     }
 }

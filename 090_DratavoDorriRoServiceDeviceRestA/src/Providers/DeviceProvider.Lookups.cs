@@ -97,10 +97,10 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                     device,
                     index = device.DeviceName.IndexOf(deviceName ?? string.Empty, StringComparison.CurrentCultureIgnoreCase)
                 })
-                .Where(f => f.index >= 0 && !excludedList.Contains(f.device.DeviceId))
-                .OrderByDescending(g => g.index == 0)
-                .ThenBy(bk => bk.device.DeviceName)
-                .Select(bl => bl.device)
+                .Where(match => match.index >= 0 && !excludedList.Contains(match.device.DeviceId))
+                .OrderByDescending(match => match.index == 0)
+                .ThenBy(match => match.device.DeviceName)
+                .Select(match => match.device)
                 .Take(maxResults);
         }
 
