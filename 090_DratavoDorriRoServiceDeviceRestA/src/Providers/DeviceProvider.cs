@@ -222,8 +222,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
                             DeviceDataProvider.GetAsync(deviceId, CancellationToken.None).Result;
                         if (deviceData is not null)
                         {
-                            var rd = deviceData.ToModel();
-                            devicesList.Add(rd);
+                            devicesList.Add(deviceData.ToModel());
                         }
                         else
                         {
