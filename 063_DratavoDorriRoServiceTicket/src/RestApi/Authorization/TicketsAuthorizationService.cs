@@ -52,8 +52,7 @@ internal class TicketsAuthorizationService : ITicketsAuthorizationService
         var userCanDelete = await IsUserAllowedFeature(ticketId, new [] { "DeleteTicket" }, ResourceType.Group);
         var userCanCreateIncident = await IsUserAllowedFeature(ticketId, new [] { "CreateIncident" }, ResourceType.Group);
 
-        var authorized = userCanDelete || string.Equals(ticket.Status, "draft", StringComparison.OrdinalIgnoreCase) && userCanCreateIncident && ValidateUserAccess(ticket);
-        return authorized;
+        return userCanDelete || string.Equals(ticket.Status, "draft", StringComparison.OrdinalIgnoreCase) && userCanCreateIncident && ValidateUserAccess(ticket);
     }
 
     public async Task<bool> RemoveWatcherPermission(int ticketId, Guid watcherId)

@@ -535,8 +535,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Services
       var deviceService = _clientFactory.CreateServiceClient<IDeviceService>();
       deviceService.Connection.ApplyToken(_tokenGenerator.GenerateHelpDeskToken(identity,
         new Claim("Service", "Device")));
-      var device = await deviceService.GetDevice(deviceId);
-      return device;
+      return await deviceService.GetDevice(deviceId);
     }
 
     public Dictionary<Guid, Attachment> GetActivityAttachments(IReadOnlyCollection<ActivityEntity> activities, bool includeSha256 = false)
