@@ -137,8 +137,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
             var userId = GetUserId();
             if (userId.HasValue)
             {
-                var config = m_configdbProvider.GetUserConfig(userId.Value, OnboardingConfigKey);
-                return config;
+                return m_configdbProvider.GetUserConfig(userId.Value, OnboardingConfigKey);
             }
 
             return "{}";
@@ -186,8 +185,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
             var userId = GetUserId();
             if (userId.HasValue)
             {
-                var config = m_configdbProvider.GetUserConfig(userId.Value, DashboardConfigKey);
-                return config;
+                return m_configdbProvider.GetUserConfig(userId.Value, DashboardConfigKey);
             }
 
             return "{}";
@@ -311,8 +309,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
             var userId = GetUserId();
             if (userId.HasValue)
             {
-                var result = await m_configdbProvider.GetApiClients(userId.Value);
-                return result;
+                return await m_configdbProvider.GetApiClients(userId.Value);
             }
             return "{}";
         }
@@ -596,8 +593,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
             var userId = GetUserId();
             if (userId.HasValue)
             {
-                var result = m_configdbProvider.CreateTag(userId.Value, newTag.Title, newTag.TagGroupId);
-                return result;
+                return m_configdbProvider.CreateTag(userId.Value, newTag.Title, newTag.TagGroupId);
             }
 
             return "{}";
@@ -931,8 +927,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
         [Route("globalproxy")]
         public string GetGlobalProxyConfig()
         {
-            var result = m_configdbProvider.GetGlobalProxyConfig();
-            return result;
+            return m_configdbProvider.GetGlobalProxyConfig();
         }
 
         /// <summary>
@@ -1002,8 +997,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
                 return null;
             }
 
-            var model = await Request.Content.ReadAsAsync<McIntegrationModel>();
-            return model;
+            return await Request.Content.ReadAsAsync<McIntegrationModel>();
         }
 
         private Task RefreshMcIntegration(bool clearNativeLoginSetting)
