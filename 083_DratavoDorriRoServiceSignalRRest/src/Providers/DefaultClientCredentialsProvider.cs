@@ -204,8 +204,7 @@ namespace Dratavo.DorriRo.Service.SignalR.RestApi.Providers
         {
             if (UserIdsMap.TryGetValue(userId, out var holder))
             {
-                var result = holder.GetConnections().Select(x => x.Id).ToArray();
-                return result;
+                return holder.GetConnections().Select(x => x.Id).ToArray();
             }
             return Array.Empty<string>();
         }
@@ -215,8 +214,7 @@ namespace Dratavo.DorriRo.Service.SignalR.RestApi.Providers
         {
             if (UserPublicIdsMap.TryGetValue(userPublicId, out var holder))
             {
-                var result = holder.GetConnections().Select(x => x.Id).ToArray();
-                return result;
+                return holder.GetConnections().Select(x => x.Id).ToArray();
             }
             return Array.Empty<string>();
         }
