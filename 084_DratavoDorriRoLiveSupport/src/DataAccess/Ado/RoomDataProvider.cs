@@ -94,8 +94,7 @@ namespace Dratavo.DorriRo.LiveSupport.DataAccess.Ado
 
                     command.Parameters.Add(new SqlParameter("@Id", WrapNullValue(id)));
                     command.Parameters.Add(new SqlParameter("@timeout", WrapNullValue(timeout)));
-                    var result = Convert.ToInt32(await command.ExecuteScalarAsync(cancellationToken));
-                    return result;
+                    return Convert.ToInt32(await command.ExecuteScalarAsync(cancellationToken));
                 }
             }
         }
