@@ -329,8 +329,7 @@ internal class CiscoAdapter(
 		// Case-insensitive matching lets the response's property names bind regardless of casing;
 		// a JSON body of null deserializes to null, which callers must handle.
 		var options = new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-		var response = System.Text.Json.JsonSerializer.Deserialize<TResponse>(responseString, options);
-		return response;
+		return System.Text.Json.JsonSerializer.Deserialize<TResponse>(responseString, options);
 	}
 
 	private void ConvertToInternalUom(IEnumerable<MapElement> elements)
