@@ -136,7 +136,7 @@ namespace Dratavo.DorriRo.Framework.Security
                 // written to the client.
                 context.Context.Response.Body = Stream.Null;
                 // The 401 set here is overwritten by Redirect, which sets 302.
-                context.Context.Response.StatusCode = 401;
+                context.Context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 // Only PathBase and the query string are kept as the return URL; Path is dropped.
                 var uriBuilder = new UriBuilder(context.Context.Request.Scheme, context.Context.Request.Host.Host, context.Context.Request.Host.Port.GetValueOrDefault(443))
                 {
@@ -170,7 +170,7 @@ namespace Dratavo.DorriRo.Framework.Security
 
             if (isXHR || isJsonRequest || !isRedirectAllowed)
             {
-                context.Response.StatusCode = 401;
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 return;
             }
             var uri = new UriBuilder(context.Request.Scheme, context.Request.Host.Host, context.Request.Host.Port.GetValueOrDefault(443))
