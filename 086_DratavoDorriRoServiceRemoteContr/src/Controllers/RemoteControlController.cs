@@ -147,7 +147,7 @@ namespace Dratavo.DorriRo.Service.RemoteControl.RestApi.Controllers
             {
                 // A plain HTTP request to this route is answered with 400 and never reaches the
                 // remote control server.
-                Context.Response.StatusCode = 400;
+                Context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
             }
             Log.TraceEnd();
         }
