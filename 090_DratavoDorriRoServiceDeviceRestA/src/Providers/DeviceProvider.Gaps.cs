@@ -29,8 +29,6 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
         // Minimum MC versions and the RC API log template, as DeviceProvider.McClients declares them.
         private static Version MinExpectedMCServerVersion => McVersion15S;
 
-        private static Version MinExpectedMCServerVersion2 => McVersion2024;
-
         private static string PermissionsApiVersionToggleTemplate => McRAGetApiMessage;
 
         private McConnections McConnectionsProvider => new(mobiControlClientProvider);

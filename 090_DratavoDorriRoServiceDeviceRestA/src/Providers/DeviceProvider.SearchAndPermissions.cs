@@ -122,9 +122,9 @@ public partial class DeviceProvider : IDeviceProvider
         }
         var mcVersion = publicService.McVersion;
 
-        // The public permissions API needs MinExpectedMCServerVersion2 or later. Turning on
+        // The public permissions API needs McVersion2024 or later. Turning on
         // "UseMCPrivateAPIForRC" forces the private path on any version.
-        if (mcVersion >= MinExpectedMCServerVersion2 && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
+        if (mcVersion >= McVersion2024 && !FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"))
         {
             _log.VerboseFormat(PermissionsApiVersionToggleTemplate, "public", "permissions", mcVersion.ToString(), FeatureToggles.IsEnabled("UseMCPrivateAPIForRC"));
             return await GetDevicePermissionsPublicAsync(publicService, isExternalTenant ? deviceExternalIdentity.ExternalDeviceId : deviceId);
