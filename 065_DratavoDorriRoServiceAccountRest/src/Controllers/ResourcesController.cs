@@ -44,8 +44,7 @@ namespace Dratavo.DorriRo.Service.Account.RestApi.Controllers
             }
 
             var userPublicId = user.GetUserInfoPublicId();
-            var userRolesTask = await _roleService.GetUserMembershipAsync(userPublicId);
-            var userRoles = userRolesTask;
+            var userRoles = await _roleService.GetUserMembershipAsync(userPublicId);
             if (userRoles == null || !userRoles.Any())
             {
                 return new ForbidResult();
