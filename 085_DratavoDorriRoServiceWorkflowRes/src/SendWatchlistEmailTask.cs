@@ -128,8 +128,7 @@ namespace Dratavo.DorriRo.Service.Workflow.RestApi.Tasks
         /// </summary>
         private string FormatDateRange(DateTime dateTime, WatchlistEmailConfig watchlistEmailConfig)
         {
-            var watchlistEmailConfig1 = watchlistEmailConfig;
-            var timeZone = TimeZoneInfo.GetSystemTimeZones().Where(x => x.Id == watchlistEmailConfig1.TimeZone || x.DisplayName == watchlistEmailConfig1.TimeZone).FirstOrDefault() ?? TimeZoneInfo.Local;
+            var timeZone = TimeZoneInfo.GetSystemTimeZones().Where(x => x.Id == watchlistEmailConfig.TimeZone || x.DisplayName == watchlistEmailConfig.TimeZone).FirstOrDefault() ?? TimeZoneInfo.Local;
             // Convert UTC to local time
             dateTime = TimeZoneInfo.ConvertTime(dateTime, timeZone);
 
