@@ -168,9 +168,9 @@ internal class ServiceCollectionDecorator : IServiceCollection
 
                 // The unkeyed mirror resolves the keyed service, so an enumeration of the unkeyed
                 // type also returns the keyed instances, with the same lifetime.
-                var sd2 = new ServiceDescriptor(serviceDescriptor.ServiceType,sp => sp.GetRequiredKeyedService(serviceDescriptor.ServiceType, serviceDescriptor.ServiceKey), serviceDescriptor.Lifetime);
-                sd2.SetExtra(AutomaticServiceType.Enumerable, serviceDescriptor.ServiceKey);
-                _services.Add(sd2);
+                var mirrorDescriptor = new ServiceDescriptor(serviceDescriptor.ServiceType,sp => sp.GetRequiredKeyedService(serviceDescriptor.ServiceType, serviceDescriptor.ServiceKey), serviceDescriptor.Lifetime);
+                mirrorDescriptor.SetExtra(AutomaticServiceType.Enumerable, serviceDescriptor.ServiceKey);
+                _services.Add(mirrorDescriptor);
             }
         }
         catch (Exception ex)
@@ -494,10 +494,10 @@ internal class ServiceCollectionDecorator : IServiceCollection
                 {
                     // The message goes to a separate .log file that is appended to, so it builds a
                     // history across dumps.
-                    using (var sw2 = new StreamWriter(Path.Combine(dumpDir, $"Dratavo.DependencyInjection.{currentProcess.ProcessName}{currentProcess.Id}.log"), true))
+                    using (var messageWriter = new StreamWriter(Path.Combine(dumpDir, $"Dratavo.DependencyInjection.{currentProcess.ProcessName}{currentProcess.Id}.log"), true))
                     {
-                        sw2.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {serviceKey}");
-                        sw2.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {message}");
+                        messageWriter.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {serviceKey}");
+                        messageWriter.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {message}");
                     }
                 }
 
