@@ -54,16 +54,16 @@ namespace Dratavo.DorriRo.Framework.Security.Models
 
             // The key is derived from an empty password with no salt and one iteration, so the
             // same legacy key comes out on every run.
-            using (var pdb1 = new PasswordDeriveBytes(new byte[0], null))
+            using (var keyDerivation = new PasswordDeriveBytes(new byte[0], null))
             {
-                pdb1.IterationCount = 1;
+                keyDerivation.IterationCount = 1;
                 using (var tripleDes = TripleDES.Create())
                 {
                     tripleDes.Mode = CipherMode.CBC;
                     // The IV is eight zero bytes, which is the 3DES block size; the same constant
                     // also sets the header length.
                     tripleDes.IV = new byte[sdpAlgIdDataKey3Des * 4];
-                    tripleDes.Key = pdb1.CryptDeriveKey(
+                    tripleDes.Key = keyDerivation.CryptDeriveKey(
                         "TripleDES",
                         "SHA1",
                         rgbIV: tripleDes.IV,
