@@ -215,11 +215,11 @@ internal class LazyMobiControlTokenProvider : BaseMobiControlTokenProvider<int>,
 
         // retrieve URL of secondary auth server
         var mcPublicServiceClient = await MobiControlPublicClientProvider.GetMcPublicServiceClient(primaryToken.ConnectionId);
-        var mcPublicServiceClient2 = await MobiControlPublicClientProvider.GetMcPublicServiceClient(secondaryMobiControlConnectionId);
+        var secondaryMcPublicServiceClient = await MobiControlPublicClientProvider.GetMcPublicServiceClient(secondaryMobiControlConnectionId);
 
         // The request is sent through the primary connection's client, but the target audience is
         // the secondary server's token URL.
-        Uri secondaryAuthenticationServerUrl = mcPublicServiceClient2.GetAuthorizationServerTokenUrl();
+        Uri secondaryAuthenticationServerUrl = secondaryMcPublicServiceClient.GetAuthorizationServerTokenUrl();
 
         // build token exchange request
         var tokenExchangeRequest = new MobiControlTokenExchangeRequest(
