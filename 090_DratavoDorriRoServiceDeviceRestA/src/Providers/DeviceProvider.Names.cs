@@ -13,7 +13,7 @@ namespace Dratavo.DorriRo.Service.Device.RestApi.Providers
 {
     /// <summary>
     /// The pieces of the provider read its logger under other names than DeviceProvider.McClients sets it
-    /// (in over a hundred lines), and one of them asks for a connection's client with a nullable id.
+    /// (in some thirty lines), and one of them asks for a connection's client with a nullable id.
     /// </summary>
     public partial class DeviceProvider
     {
