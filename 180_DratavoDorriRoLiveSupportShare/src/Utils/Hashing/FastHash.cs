@@ -64,8 +64,7 @@ public class FastHash
         }
 
         var bytes = Encoding.UTF8.GetBytes(s);
-        _xxHash128.Append(BitConverter.GetBytes(bytes.Length));
-        return Update(bytes);
+        return Update(bytes.Length).Update(bytes);
     }
 
     public Guid Finalize()
