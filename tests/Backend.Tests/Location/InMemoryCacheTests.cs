@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Backend.Tests.Location;
 
+[Collection(CachingCollection.Name)]
 public class InMemoryCacheTests
 {
     [Fact]

@@ -14,6 +14,7 @@ using Xunit;
 
 namespace Backend.Tests.LocationAdapters;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class AccessPointsUpdateServiceTests : IDisposable
 {
     private const string AccessPointsRoute = "/api/location/v1/accessPoints/list";

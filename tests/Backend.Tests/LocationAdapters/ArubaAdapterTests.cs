@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Backend.Tests.LocationAdapters;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class ArubaAdapterTests
 {
     [Fact]

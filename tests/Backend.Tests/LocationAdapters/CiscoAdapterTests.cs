@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Backend.Tests.LocationAdapters;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class CiscoAdapterTests
 {
     [Fact]

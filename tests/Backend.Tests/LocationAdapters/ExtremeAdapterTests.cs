@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Backend.Tests.LocationAdapters;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class ExtremeAdapterTests
 {
     private const string Login = """{"access_token":"xiq-token","token_type":"Bearer","expires_in":86400}""";

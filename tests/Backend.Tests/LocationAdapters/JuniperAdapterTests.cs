@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Backend.Tests.LocationAdapters;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class JuniperAdapterTests
 {
     private const string Org = "11111111-1111-1111-1111-111111111111";

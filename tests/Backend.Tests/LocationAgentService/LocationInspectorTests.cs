@@ -25,6 +25,7 @@ namespace Backend.Tests.LocationAgentService;
 /// The live-view and find-device inspectors as the Ida server registers them (AddLocationInspectors);
 /// the location server (through ILocationServiceClient) and the SQL Server repositories are fakes.
 /// </summary>
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class LocationInspectorTests
 {
     private static readonly Guid FloorId = Guid.Parse("0f0f0f0f-0000-0000-0000-000000000001");

@@ -15,6 +15,7 @@ using Dratavo.DorriRo.LocationService.Integration.ManagementService;
 
 namespace Backend.Tests.LocationManager;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class PositionCoordinatorTests
 {
     [Fact]

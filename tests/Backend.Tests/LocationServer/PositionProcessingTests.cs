@@ -23,6 +23,7 @@ using Xunit;
 
 namespace Backend.Tests.LocationServer;
 
+[Collection(Backend.Tests.Location.CachingCollection.Name)]
 public class PositionProcessingTests
 {
     /// <summary>Position processing as AddPositionProcessing registers it; the repositories are faked by the caller.</summary>
