@@ -44,8 +44,9 @@ namespace Dratavo.Mellerex.Share.Utils.Hashing
 
         public FastHash Update(string s)
         {
-            if (!string.IsNullOrEmpty(s)) return update(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(s))).update(Encoding.UTF8.GetBytes(s));
-            return empty();
+            if (string.IsNullOrEmpty(s)) return empty();
+            var bytes = Encoding.UTF8.GetBytes(s);
+            return Update(bytes.Length).update(bytes);
         }
 
         /// <summary>
