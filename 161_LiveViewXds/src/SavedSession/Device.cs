@@ -81,10 +81,8 @@ namespace LiveView.Xds.SavedSession
                 {
                     json.Append(',');
                 }
-                string dName = null;
                 string dId = device.Item1;
-                if (ContainsKey(dId))
-                    dName = this[dId].DName;
+                string dName = this[dId].DName;
                 var displayTopics = device.Item2;
                 json.AppendFormat(CultureInfo.InvariantCulture, @"{{ ""dId"":""{0}"",""dName"":""{1}"",""wSiz"":{2},{3} }}", Escape(dId), Escape(dName), this[dId].WindowSize, this[dId].GetTopics(displayTopics, 1));
                 addComma = true;
