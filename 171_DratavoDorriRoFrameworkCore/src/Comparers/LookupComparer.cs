@@ -26,15 +26,8 @@ namespace Dratavo.DorriRo.Framework.Core.Comparers
             // Example: with table {High:0, Low:1} and invalidValueOrder 99, "Low" against "High"
             // gives 1 against 0, so the result is 1. An unlisted "Other" ranks 99 and sorts after
             // both.
-            if (!OrderLookup.TryGetValue(x, out int orderIndexX))
-            {
-                orderIndexX = InvalidValueOrder;
-            }
-
-            if (!OrderLookup.TryGetValue(y, out int orderIndexY))
-            {
-                orderIndexY = InvalidValueOrder;
-            }
+            int orderIndexX = GetOrder(x);
+            int orderIndexY = GetOrder(y);
 
             int result = 0;
             // Ranks are compared rather than subtracted, so extremes such as int.MaxValue against
@@ -65,12 +58,9 @@ namespace Dratavo.DorriRo.Framework.Core.Comparers
                 return 0;
             }
 
-            if (!OrderLookup.TryGetValue(obj, out int orderIndex))
-            {
-                orderIndex = InvalidValueOrder;
-            }
-
-            return orderIndex.GetHashCode();
+            return GetOrder(obj);
         }
+
+        private int GetOrder(string value) => OrderLookup.TryGetValue(value, out int orderIndex) ? orderIndex : InvalidValueOrder;
     }
 }
