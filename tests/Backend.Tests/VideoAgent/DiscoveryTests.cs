@@ -22,11 +22,7 @@ public class DiscoveryTests
         OnvifDiscovery.Discovery.ProbeEndpoint = new IPEndPoint(IPAddress.Loopback, camera.StartDiscoveryResponder());
         try
         {
-            // The stand-in answers from a thread-pool thread, which a loaded machine can hold past the
-            // one-second window: probe again (at most ten times) until the answer comes within it.
-            var devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
-            for (var i = 0; i < 9 && devices.Count == 0; i++)
-                devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
+            var devices = await ProbeUntilAnswered();
 
             var device = Assert.Single(devices);
             Assert.Equal([camera.DeviceServiceUrl], device.XAddresses);
@@ -48,8 +44,8 @@ public class DiscoveryTests
         OnvifDiscovery.Discovery.ProbeEndpoint = new IPEndPoint(IPAddress.Loopback, camera.StartDiscoveryResponder());
         try
         {
-            // The mDNS answer is there at once; the WS-Discovery probe (repeated as above until answered) comes later.
-            var onvif = FakeOf.Create<IOnvifDiscoveryClient>(("SearchWithProbeAsync", (_, _) => Probe()));
+            // The mDNS answer is there at once; the WS-Discovery probe (repeated until answered) comes later.
+            var onvif = FakeOf.Create<IOnvifDiscoveryClient>(("SearchWithProbeAsync", (_, _) => ProbeUntilAnswered()));
             var mdns = FakeOf.Create<IZeroconfDiscoverer>(("DiscoverZeroconfServicesAsync", (_, _) => Task.FromResult(
                 new List<ZeroconfService> { new() { IpAddress = "127.0.0.1", Name = "cam", MacAddress = "00-40-8c-12-34-56" } })));
 
@@ -63,14 +59,18 @@ public class DiscoveryTests
         {
             OnvifDiscovery.Discovery.ProbeEndpoint = previous;
         }
+    }
 
-        static async Task<List<DiscoveryDevice>> Probe()
-        {
-            var devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
-            for (var i = 0; i < 9 && devices.Count == 0; i++)
-                devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
-            return devices;
-        }
+    /// <summary>
+    /// The stand-in answers from a thread-pool thread, which a loaded machine can hold past the
+    /// one-second window: probe again (at most ten times) until the answer comes within it.
+    /// </summary>
+    private static async Task<List<DiscoveryDevice>> ProbeUntilAnswered()
+    {
+        var devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
+        for (var i = 0; i < 9 && devices.Count == 0; i++)
+            devices = await new OnvifDiscoveryClient().SearchWithProbeAsync(1);
+        return devices;
     }
 
     [Fact]
