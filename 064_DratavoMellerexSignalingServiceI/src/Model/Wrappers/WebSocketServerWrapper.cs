@@ -14,6 +14,10 @@ namespace Dratavo.Mellerex.SignalingService.Implementation.Model.Wrappers
     /// </summary>
     public sealed class WebSocketServerWrapper : ISocketServerWrapper
     {
+        // The comm library's frame cap; a file chunk is at most MaxChunkSize (1 MiB by default).
+        // A longer message closes the socket instead of growing the buffer without end.
+        private const int MaxMessageSize = 64 * 1024 * 1024;
+
         private readonly CancellationTokenSource _tokenSource = new();
         private readonly WebSocket? _socket;
         private bool _isDisposed;
@@ -96,6 +100,11 @@ namespace Dratavo.Mellerex.SignalingService.Implementation.Model.Wrappers
                         .ConfigureAwait(false);
 
                     total += result.Count;
+                    if (total > MaxMessageSize)
+                    {
+                        await this._socket.CloseOutputAsync(WebSocketCloseStatus.MessageTooBig, "Message too big", this.Token).ConfigureAwait(false);
+                        return;
+                    }
                     
                     if (result.EndOfMessage)
                     {

@@ -10,6 +10,10 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Model.Wrap
 {
     public sealed class WebSocketServerWrapper : ISocketServerWrapper
     {
+        // The comm library's frame cap; a file chunk is at most MaxChunkSize (1 MiB by default).
+        // A longer message closes the socket instead of growing the buffer without end.
+        private const int MaxMessageSize = 64 * 1024 * 1024;
+
         private readonly CancellationTokenSource _tokenSource = new();
         private readonly WebSocket? _socket;
         private bool _disposed;
@@ -82,6 +86,11 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Model.Wrap
                     result = await _socket!.ReceiveAsync(buffer, Token).ConfigureAwait(false);
                     await stream.WriteAsync(buffer.Slice(0, result.Count), Token);
                     totalReceived += result.Count;
+                    if (totalReceived > MaxMessageSize)
+                    {
+                        await _socket.CloseOutputAsync(WebSocketCloseStatus.MessageTooBig, "Message too big", Token).ConfigureAwait(false);
+                        return;
+                    }
                 } while (result.EndOfMessage == false);
 
                 await handleMessage(result, stream.GetBuffer(), totalReceived);
