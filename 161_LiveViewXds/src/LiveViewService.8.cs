@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Routing;
@@ -44,6 +45,8 @@ namespace LiveView.Xds
     /// </summary>
     internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewService, IProtocolHandler, ILiveViewIndoorService
     {
+        private readonly SemaphoreSlim buildingClientLock = new(1, 1);
+
         /// <summary>
         /// Gets device details for the specified device.
         /// </summary>
@@ -170,10 +173,20 @@ namespace LiveView.Xds
             try
             {
                 var helpDeskToken = tokenGenerator.GenerateHelpDeskToken(GetClaimsIdentity(message));
-                ((IBasicConnection)buildingClient).Connection.ApplyToken(helpDeskToken);
+                // One request at a time holds the shared client until its call answers, so no other
+                // request's token replaces this one.
+                await buildingClientLock.WaitAsync();
+                try
+                {
+                    ((IBasicConnection)buildingClient).Connection.ApplyToken(helpDeskToken);
 
-                var locations = await buildingClient.GetLocations();
-                message.Locations = locations;
+                    var locations = await buildingClient.GetLocations();
+                    message.Locations = locations;
+                }
+                finally
+                {
+                    buildingClientLock.Release();
+                }
             }
             catch (Exception ex)
             {

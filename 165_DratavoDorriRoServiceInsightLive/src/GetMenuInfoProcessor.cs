@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.DorriRo.Service.Contracts.Location;
 using Dratavo.DorriRo.Service.Insight.LiveView.Xds.Models;
@@ -13,6 +14,7 @@ internal class GetMenuInfoProcessor: LiveViewMessageProcessorBase
     private ILiveViewDataProvider dataProvider;
     private ILocationClient locationClient;
     private ITokenGenerator tokenGenerator;
+    private readonly SemaphoreSlim locationClientLock = new(1, 1);
     
     #endregion
 
@@ -54,9 +56,17 @@ internal class GetMenuInfoProcessor: LiveViewMessageProcessorBase
             // the caller's own token.
             var elevatedToken = tokenGenerator.GenerateHelpDeskToken(message.GetUserClaimIdentity());
             // ApplyToken changes the shared client connection, so later calls through this client
-            // also use the elevated token.
-            locationClient.Connection.ApplyToken(elevatedToken);
-            message.Locations =  await locationClient.GetLocations();
+            // also use the elevated token; one request at a time holds it until its call answers.
+            await locationClientLock.WaitAsync();
+            try
+            {
+                locationClient.Connection.ApplyToken(elevatedToken);
+                message.Locations =  await locationClient.GetLocations();
+            }
+            finally
+            {
+                locationClientLock.Release();
+            }
         }
         catch (Exception ex)
         {

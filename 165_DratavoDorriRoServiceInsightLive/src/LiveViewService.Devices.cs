@@ -195,10 +195,18 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             try
             {
                 var helpDeskToken = m_ActivationTokenGenerator.GenerateHelpDeskToken(message.GetUserClaimIdentity());
-                // The token is applied to the shared building-service connection before the call,
-                // so each request overwrites whatever token an earlier request set.
-                m_LocationClient.Connection.ApplyToken(helpDeskToken);
-                message.Locations = await m_LocationClient.GetLocations();
+                // The token is applied to the shared building-service connection, so one request at a
+                // time holds it until its call answers; else another request's token could replace it.
+                await m_LocationClientLock.WaitAsync();
+                try
+                {
+                    m_LocationClient.Connection.ApplyToken(helpDeskToken);
+                    message.Locations = await m_LocationClient.GetLocations();
+                }
+                finally
+                {
+                    m_LocationClientLock.Release();
+                }
             }
             catch (Exception ex)
             {

@@ -59,6 +59,7 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
     private readonly IDataWarehouseDataProvider m_DwDataProvider;
     private readonly IReadOnlyHostProvider m_HostProvider;
     private readonly ILocationClient m_LocationClient;
+    private readonly SemaphoreSlim m_LocationClientLock = new(1, 1);
     private readonly ITokenGenerator m_ActivationTokenGenerator;
     private readonly ClaimsIdentity _identity;
     private readonly IXdsServiceClient m_XdsServiceClient;

@@ -53,6 +53,8 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
     private string _savedDevices = "{\"dispTopic\":[],\"devLst\":[]}";
     private readonly LocalHttpServer _towers = new(503, string.Empty);
     private IMobiControlLiveViewClient _mobiControlClient;
+    private string _locationToken;
+    private int _tokensIssued;
     private IHost _host;
     private WebSocket _socket;
 
@@ -70,7 +72,9 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
             ("CountDevices", (_, _) => Task.FromResult(3)),
             ("GetDeviceDetails", (_, _) => Task.FromResult("{}")),
             ("RenameView", (_, a) => Record($"RenameView {a[0]} {a[1]} {a[2]}", Task.CompletedTask)),
-            ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask))));
+            ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask)),
+            ("GetFilterInfo", (_, _) => Task.FromResult("{}")),
+            ("GetMenuInfo", (_, _) => Task.FromResult("{}"))));
         container.RegisterInstance(FakeOf.Create<IAccessControlService>(
             ("IsUserSystemAdmin", (_, _) => Task.FromResult(_systemAdmin)),
             ("IsUserAllowed", (_, _) => Task.FromResult(_systemAdmin))));
@@ -85,8 +89,12 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
                 ["GetTowerInfoBulkServiceUrl"] = $"http://127.0.0.1:{_towers.Port}/tower/bulk",
                 ["GetTowerInfoByIdServiceUrl"] = $"http://127.0.0.1:{_towers.Port}/tower/id",
             })));
-        container.RegisterInstance(FakeOf.Create<ILocationClient>());
-        container.RegisterInstance(FakeOf.Create<ITokenGenerator>());
+        // The location client's request goes out, with the token its connection holds then, a moment after the call.
+        var locationConnection = FakeOf.Create<Dratavo.DorriRo.Framework.Client.Connection.IConnection>(("ApplyToken", (_, a) => _locationToken = (string)a[0]));
+        container.RegisterInstance(FakeOf.Create<ILocationClient>(
+            ("get_Connection", (_, _) => locationConnection),
+            ("GetLocations", (_, _) => Task.Delay(500).ContinueWith(_ => (object)_locationToken))));
+        container.RegisterInstance(FakeOf.Create<ITokenGenerator>(("GenerateHelpDeskToken", (_, _) => $"token-{Interlocked.Increment(ref _tokensIssued)}")));
         container.RegisterInstance(FakeOf.Create<IXdsServiceClient>());
         container.RegisterInstance(FakeOf.Create<ILandanixServiceClient>());
         container.RegisterInstance(FakeOf.Create<IPositionCoordinator>());
@@ -117,14 +125,15 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
         return result;
     }
 
-    private async Task<JsonElement> Send(string json, string type, string mode = "resp")
+    private async Task<JsonElement> Send(string json, string type, string mode = "resp", WebSocket socket = null)
     {
-        await _socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Binary, true, CancellationToken.None);
+        socket ??= _socket;
+        await socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Binary, true, CancellationToken.None);
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(5));
         var buffer = new byte[64 * 1024];
         while (true)
         {
-            var received = await _socket.ReceiveAsync(buffer, timeout.Token);
+            var received = await socket.ReceiveAsync(buffer, timeout.Token);
             var reply = JsonDocument.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count)).RootElement;
             if (reply.GetProperty("typ").GetString() == type && reply.GetProperty("mode").GetString() == mode)
             {
@@ -186,6 +195,19 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 
         Assert.Equal("Unauthorized", renamed.GetProperty("status").GetString());
         Assert.DoesNotContain(_calls, c => c.StartsWith("RenameView"));
+    }
+
+    [Theory]
+    [InlineData("GetFilterInfo")]
+    [InlineData("GetInitInfo")]
+    public async Task LocationsAskedOnTwoConnectionsAtOnce_AreEachFetchedWithTheirOwnToken(string type)
+    {
+        using var second = await _host.GetTestServer().CreateWebSocketClient().ConnectAsync(new Uri("ws://localhost/liveview"), CancellationToken.None);
+        var request = $"{{\"typ\":\"{type}\",\"mode\":\"req\"}}";
+
+        var replies = await Task.WhenAll(Send(request, type), Send(request, type, socket: second));
+
+        Assert.NotEqual(replies[0].GetProperty("bldLst").GetString(), replies[1].GetProperty("bldLst").GetString());
     }
 
     [Fact]
