@@ -791,6 +791,12 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
         {
             log.TraceBegin();
 
+            if (!await IsSystemAdminAsync())
+            {
+                log.Error("Current user doesn't have enough privileges for this operation.");
+                throw new NotFoundException();
+            }
+
             if (updateConnection == null)
             {
                 throw new ArgumentNullException(nameof(updateConnection));
