@@ -37,7 +37,7 @@ namespace Dratavo.DorriRo.LiveSupport.Integration.Xds.Middlewares
                 {
                     { "/sotixsight/i", async () => (await accessControlService.IsUserAllowed(context.User.Identity, ["AccessOI", "AccessWL", "AccessPSUtil"])) },
                     //AES.13.3.2 and AES.13.3.4
-                    { "/sotixsight/i/liveView", ()=> Task.FromResult(true)},
+                    { "/sotixsight/i/liveView", async () => (await accessControlService.IsUserAllowed(context.User.Identity, ["AccessLV"]))},
                     { "/sotixsight/dashboard", async () => (await accessControlService.IsUserAllowed(context.User.Identity, ["AccessIM"]) && !context.RequestServices.GetRequiredService<IExternalIncidentConfigurationService>().ConfigIsEnabled()) },
                     { "/sotixsight/supportrequests", async () => ( await accessControlService.IsUserAllowed(context.User.Identity, ["AccessSupportRequest"])) },
                 };

@@ -20,14 +20,17 @@ using Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Configuration.Abstractions.Models;
 using Dratavo.DorriRo.LiveSupport.Integration.Xds;
 using Dratavo.DorriRo.LiveSupport.Integration.Xds.Interfaces;
+using Dratavo.DorriRo.LiveSupport.Integration.Xds.Middlewares;
 using Dratavo.DorriRo.LiveSupport.RoomService.Common.Contracts;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Room;
 using Dratavo.DorriRo.LiveSupport.Share.Model.SupportRequest;
 using Dratavo.DorriRo.LiveSupport.SupportRequestService.Implementation.Interfaces;
+using Dratavo.DorriRo.Service.Contracts.Account;
 using Dratavo.DorriRo.Service.Contracts.Device;
 using Dratavo.DorriRo.Service.Device;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,7 +41,7 @@ using ChatAccessControl = Dratavo.DorriRo.LiveSupport.AccessControl.Abstractions
 
 namespace Backend.Tests.LiveSupportHosts;
 
-/// <summary>015's controllers under integrations/, supportqueue and configuration/; the services behind them are fakes.</summary>
+/// <summary>015's controllers under integrations/, supportqueue and configuration/ and its chat-start redirect; the services behind them are fakes.</summary>
 [Collection(HostServicesCollection.Name)]
 public class IntegrationXdsControllerTests
 {
@@ -289,5 +292,25 @@ public class IntegrationXdsControllerTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var stored = (SessionsConfiguration)Assert.Single(configuration.CallsTo(nameof(IConfigurationService.UpdateSessionsConfigurationAsync)))[0];
         Assert.Equal((7, true), (stored.SessionRetentionPeriod, stored.IsChatLogEnabled));
+    }
+
+    [Theory]
+    [InlineData("", "/sotixsight/unauthorized")]
+    [InlineData("AccessLV", "/sotixsight/i/liveView/chat/device?startType=1")]
+    [InlineData("AccessSupportRequest", "/sotixsight/supportrequests/chat/device?startType=1")]
+    public async Task ChatStartIsRedirectedToTheFirstPageTheUserMaySee(string right, string location)
+    {
+        var context = new DefaultHttpContext
+        {
+            User = new ClaimsPrincipal(new ClaimsIdentity([new Claim("UserId", User.ToString())], "test")),
+            RequestServices = new ServiceCollection().AddSingleton(Stub.Of<Dratavo.DorriRo.Framework.Security.UserAccessControl.IAccessControlService>(
+                (m, a) => m == "IsUserAllowed" && ((string[])a[1]).Contains(right))).BuildServiceProvider(),
+        };
+        context.Request.Path = "/device";
+        context.Request.QueryString = new QueryString("?startType=1");
+
+        await new StartChatMiddleware(_ => Task.CompletedTask).InvokeAsync(context, Stub.Of<ILoginService>());
+
+        Assert.Equal(location, context.Response.Headers.Location.ToString());
     }
 }
