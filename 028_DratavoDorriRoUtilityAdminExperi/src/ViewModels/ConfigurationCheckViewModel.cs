@@ -299,7 +299,8 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
             try
             {
                 // Key loading is retried on every decrypt. A CryptographicException keeps whatever
-                // manager was loaded before, which may still be null; other exceptions propagate.
+                // manager was loaded before; while it is still null the value fails to decrypt.
+                // Other exceptions propagate.
                 this.encryptionManager = EncryptionManager.CreateFromDatabase(this.ConnectionString);
             }
             catch (System.Security.Cryptography.CryptographicException)
@@ -309,11 +310,11 @@ namespace Dratavo.DorriRo.Utility.Admin.Experimental.ViewModels
             string? decryptedValue = null;
             foreach (var encryptionKeyName in this.encryptionKeyNames)
             {
-                var encryptionKey = this.encryptionManager!.GetEncryptionKey(encryptionKeyName);
+                var encryptionKey = this.encryptionManager?.GetEncryptionKey(encryptionKeyName);
 
                 // IsEncrypted is checked first so that a key is only asked to decrypt values in
                 // its own format.
-                if (encryptionKey.IsEncrypted(encryptedValue) && encryptionKey.TryDecrypt(encryptedValue, out decryptedValue))
+                if (encryptionKey != null && encryptionKey.IsEncrypted(encryptedValue) && encryptionKey.TryDecrypt(encryptedValue, out decryptedValue))
                 {
                     break;
                 }
