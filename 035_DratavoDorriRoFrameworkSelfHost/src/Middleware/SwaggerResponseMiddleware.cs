@@ -42,7 +42,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
 
                 await Next(context);
 
-                FilterInternalEndpointsAndRewriteResponseBody(bufferedOutputResponse, outputResponseStream);
+                await FilterInternalEndpointsAndRewriteResponseBody(bufferedOutputResponse, outputResponseStream);
             }
             else
             {
@@ -50,7 +50,7 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
             }
         }
         
-        private static void FilterInternalEndpointsAndRewriteResponseBody(MemoryStream bufferedOutputResponse, Stream outputResponse)
+        private static async Task FilterInternalEndpointsAndRewriteResponseBody(MemoryStream bufferedOutputResponse, Stream outputResponse)
         {
             bufferedOutputResponse.Seek(0, SeekOrigin.Begin);
             // Requires the buffered body to be a JSON object with a "paths" object; anything else
@@ -83,10 +83,12 @@ namespace Dratavo.DorriRo.Framework.SelfHost.Middleware
             }
 
             // leaveOpen keeps the original response stream open for the server after the writer is
-            // disposed.
-            using (var jsonTextWriter = new JsonTextWriter(new StreamWriter(outputResponse, Encoding.UTF8, 1024, leaveOpen: true)))
+            // disposed. Writes and the final flush are asynchronous, as servers disallow synchronous
+            // I/O by default; CloseOutput off leaves that flush to the stream writer's async dispose.
+            await using (var streamWriter = new StreamWriter(outputResponse, Encoding.UTF8, 1024, leaveOpen: true))
+            using (var jsonTextWriter = new JsonTextWriter(streamWriter) { CloseOutput = false })
             {
-                swaggerJson.WriteTo(jsonTextWriter);
+                await swaggerJson.WriteToAsync(jsonTextWriter);
             }
 
             _logger.TraceEnd();

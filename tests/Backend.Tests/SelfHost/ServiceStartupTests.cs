@@ -1,9 +1,16 @@
 using Xunit;
 using System.Net;
 using System.Security.Claims;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Hosting;
+using Newtonsoft.Json.Linq;
 using Backend.Tests.SystemManagement;
 using Dratavo.DorriRo.Framework.Security;
 using Dratavo.DorriRo.Framework.SelfHost.Filters;
+using Dratavo.DorriRo.Framework.SelfHost.Middleware;
 
 namespace Backend.Tests.SelfHost;
 
@@ -67,6 +74,19 @@ public class ServiceStartupTests
         Assert.Equal("max-age=31536000; includeSubdomains", response.Headers.GetValues("Strict-Transport-Security").Single());
         Assert.Equal("strict-origin-when-cross-origin", response.Headers.GetValues("Referrer-Policy").Single());
         Assert.Contains("geolocation=()", response.Headers.GetValues("Permissions-Policy").Single());
+    }
+
+    [Fact]
+    public async Task TheApiDescriptionIsSentWithoutInternalOperationsOnAServerThatDisallowsSynchronousWrites()
+    {
+        using var host = new HostBuilder().ConfigureWebHost(web => web.UseTestServer().Configure(app => app
+            .UseMiddleware<SwaggerResponseMiddleware>()
+            .Run(context => context.Response.WriteAsync("{\"paths\":{\"/a\":{\"get\":{}},\"/b\":{\"get\":{\"x-dratavo-internal\":true}}}}"))))
+            .Start();
+
+        var document = JObject.Parse(await host.GetTestClient().GetStringAsync("/swagger/docs/v1"));
+
+        Assert.Equal(new[] { "/a" }, ((JObject)document["paths"]).Properties().Select(p => p.Name));
     }
 
     [Fact]
