@@ -109,8 +109,7 @@ public class AccessPointDataProvider(IDatabase database, ILogger<IDatabase> logg
         foreach (var importedAccessPoint in importedAccessPoints)
         {
             // Only the first placement is sent; every row of one access point shares its position
-            // and floor image. An access point with no placement leaves this null, which fails on
-            // the next read of it.
+            // and floor image. An access point with no placement sends both as null.
             var placement = importedAccessPoint.AccessPointPlacementModels.FirstOrDefault();
 
             // One row per BSSID, so an access point with three BSSIDs yields three rows repeating
@@ -126,8 +125,8 @@ public class AccessPointDataProvider(IDatabase database, ILogger<IDatabase> logg
                 row[ordinals["Model"]] = importedAccessPoint.Model!;
                 row[ordinals["SsId"]] = bssid.SsId!;
                 row[ordinals["ModifiedBy"]] = importedAccessPoint.ModifiedBy!;
-                row[ordinals["Position"]] = ConvertPositionToString(placement.Position);
-                row[ordinals["FloorImageId"]] = placement.FloorImageId;
+                row[ordinals["Position"]] = placement is null ? DBNull.Value : ConvertPositionToString(placement.Position);
+                row[ordinals["FloorImageId"]] = placement is null ? DBNull.Value : placement.FloorImageId;
                 // Every row goes in as Unknown; the stored procedure decides the action returned
                 // for each row.
                 row[ordinals["Action"]] = AccessPointResolution.Unknown;

@@ -1,3 +1,8 @@
+using System.Data;
+using Microsoft.Extensions.Logging.Abstractions;
+using Backend.Tests.SelfHost;
+using Dratavo.Data.SqlClient;
+using Dratavo.DorriRo.LocationService.Database.Access.AccessPoints;
 using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
 using Xunit;
 
@@ -19,5 +24,20 @@ public class ServiceInstanceHistoryTests
         Assert.False(updatedInTime.CanBeConsideredOfflineAt(From.AddMinutes(5)));
         Assert.True(offline.CanBeConsideredOfflineAt(From));
         Assert.Equal(From.AddSeconds(30), current.OfflineSince);
+    }
+
+    [Fact]
+    public async Task Imported_access_point_without_placement_is_sent_with_no_position_or_floor_image()
+    {
+        DataTable import = null;
+        var parameters = FakeOf.Create<IParameterCollection>(("Add", (_, args) => import = args[1] as DataTable ?? import));
+        var command = FakeOf.Create<ICommand>(("get_Parameters", (_, _) => parameters));
+        var database = FakeOf.Create<IDatabase>(("get_StoredProcedures", (_, _) => FakeOf.Create<IStoredProcedureCollection>(("get_Item", (_, _) => command))));
+        var accessPoint = new AccessPointDataModel { Name = "AP-1", BaseMacAddress = [0, 1, 2, 3, 4, 5], BssIds = [new BssIdDataModel { BssId = [0, 1, 2, 3, 4, 6], SsId = "Guest" }] };
+
+        await new AccessPointDataProvider(database, NullLogger<IDatabase>.Instance).ResolveConflictsForImportedAccessPoints([accessPoint]);
+
+        var row = Assert.Single(import.Rows.Cast<DataRow>());
+        Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, new[] { row["Position"], row["FloorImageId"] });
     }
 }
