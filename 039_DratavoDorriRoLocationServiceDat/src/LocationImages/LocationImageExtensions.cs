@@ -31,7 +31,8 @@ internal static class LocationImageExtensions
 
         for (int pageIdx = 0;; pageIdx++)
         {
-            // Sources are read 100 at a time. Page n skips 100*n rows of the current query result.
+            // Sources are read 100 at a time. Page n skips 100*n rows of the current query result;
+            // a deleted page drops out of that result, so it does not count in n.
             LocationImageSource[] sources = await toRemove.Skip(100 * pageIdx).Take(100).ToArrayAsync(token);
 
             // An empty page ends the loop with the running total.
@@ -50,6 +51,7 @@ internal static class LocationImageExtensions
 
             // Remove all images from the source
             removed += await context.GetQuery<LocationImageSource>().Where(l => sources.Contains(l)).ExecuteDeleteAsync(token);
+            pageIdx--;
         }
     }
 

@@ -1,9 +1,11 @@
 using System.Data;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
 using Backend.Tests.SelfHost;
 using Dratavo.Data.SqlClient;
 using Dratavo.DorriRo.LocationService.Database.Access.AccessPoints;
 using Dratavo.DorriRo.LocationService.Database.Access.ServiceHealth;
+using Dratavo.DorriRo.LocationService.Framework.Contracts.Locations;
 using Xunit;
 
 namespace Backend.Tests.LocationDatabase;
@@ -39,5 +41,24 @@ public class ServiceInstanceHistoryTests
 
         var row = Assert.Single(import.Rows.Cast<DataRow>());
         Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, new[] { row["Position"], row["FloorImageId"] });
+    }
+
+    [Fact]
+    public async Task Image_cleanup_removes_unused_images_past_the_first_hundred()
+    {
+        var access = typeof(AccessPointDataProvider).Assembly;
+        var options = (DbContextOptionsBuilder)Activator.CreateInstance(typeof(DbContextOptionsBuilder<>).MakeGenericType(access.GetType("Dratavo.DorriRo.LocationService.Database.Access.Framework.LocationServiceContext")));
+        using var context = (DbContext)Activator.CreateInstance(options.Options.ContextType, options.UseSqlite("Data Source=:memory:").Options);
+        // Only the two tables the cleanup reads; the database fills the period columns, as SQL Server does.
+        context.Database.OpenConnection();
+        foreach (var table in context.Database.GenerateCreateScript().Split(';').Where(s => s.Contains("TABLE \"LocationImages\"") || s.Contains("TABLE \"Locations\"")))
+        {
+            context.Database.ExecuteSqlRaw(table.Replace("datetime2 NOT NULL", "datetime2 NOT NULL DEFAULT CURRENT_TIMESTAMP"));
+        }
+        context.AddRange(Enumerable.Range(0, 150).Select(i => new LocationImageSource { Name = $"Floor {i}" }));
+        await context.SaveChangesAsync();
+        var cleanup = access.GetType("Dratavo.DorriRo.LocationService.Database.Access.LocationImages.LocationImageExtensions").GetMethod("CleanupImages");
+
+        Assert.Equal(150, await (Task<int>)cleanup.Invoke(null, [context, CancellationToken.None]));
     }
 }
