@@ -3,6 +3,7 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Dratavo.DorriRo.Framework.RestApi.Models;
+using Dratavo.DorriRo.Service.Contracts.Activity;
 using Dratavo.DorriRo.Service.Contracts.Group;
 using Dratavo.DorriRo.Service.Contracts.Ticket;
 using Dratavo.DorriRo.Service.Contracts.UserInfo;
@@ -97,6 +98,23 @@ public sealed class TicketsControllerTests : IAsyncLifetime
 
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         Assert.DoesNotContain(_t.Calls, c => c.Method == "DeleteActivity");
+    }
+
+    [Fact]
+    public async Task GroupHeader_DoesNotStandInForTheTicketsGroup()
+    {
+        // The caller may do everything in group 5 only; ticket 17 is in group 3.
+        _t.Answers["IsUserAllowedFeature"] = args => (int)args[2] == 5;
+        using var tag = new HttpRequestMessage(HttpMethod.Post, "/17/tags/4");
+        using var note = new HttpRequestMessage(HttpMethod.Post, "/17/activities") { Content = TicketServiceFixture.Json(new NoteActivityModel { ActivityType = "note", NoteText = "Rebooted" }) };
+        tag.Headers.Add("hd-group-id", "5");
+        note.Headers.Add("hd-group-id", "5");
+
+        using var tagged = await Client.SendAsync(tag);
+        using var noted = await Client.SendAsync(note);
+
+        Assert.Equal((HttpStatusCode.Forbidden, HttpStatusCode.Forbidden), (tagged.StatusCode, noted.StatusCode));
+        Assert.DoesNotContain(_t.Calls, c => c.Method is "AddTag" or "CreateOrUpdateActivity");
     }
 
     [Fact]

@@ -259,13 +259,13 @@ internal class TicketsAuthorizationService : ITicketsAuthorizationService
             return _groupId;
         }
 
-        _groupId = GetGroupIdFromHeader();
+        _groupId = (await GetPartialTicketModelById(ticketId))?.GroupId;
         if (_groupId.HasValue)
         {
             return _groupId;
         }
 
-        _groupId = (await GetPartialTicketModelById(ticketId))?.GroupId;
+        _groupId = GetGroupIdFromHeader();
         return _groupId;
     }
 

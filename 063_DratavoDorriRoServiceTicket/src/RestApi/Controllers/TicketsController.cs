@@ -1192,14 +1192,13 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
 
         private async Task<int?> GetTicketIdOfActivity(int ticketId)
         {
-            var groupId = GetGroupIdFromContext();
+            var groupId = (await m_dorriroTicketService.GetTicket(ticketId, GetUserIdFromContext(), User.Identity.IsWorkflowService()))?.GroupId;
             if (groupId != null)
             {
                 return groupId;
             }
 
-            var ticket = await m_dorriroTicketService.GetTicket(ticketId, GetUserIdFromContext(), User.Identity.IsWorkflowService());
-            return ticket?.GroupId;
+            return GetGroupIdFromContext();
         }
 
         private async Task<bool> CreateOrUpdateActivityPermission(ActivityModel activityModel, int ticketId)
