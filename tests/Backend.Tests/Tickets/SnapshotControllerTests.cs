@@ -60,6 +60,20 @@ public sealed class SnapshotControllerTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.OK, got.StatusCode);
         var activity = JObject.Parse(await got.Content.ReadAsStringAsync());
         Assert.Equal((55, "before repair"), ((int)activity["activityId"], (string)activity["description"]));
-        Assert.Equal([null, 55], _t.Single("GetActivity"));
+        Assert.Equal([17, 55], _t.Single("GetActivity"));
+    }
+
+    [Fact]
+    public async Task DeviceSnapshot_OfAnotherTicketIsNotFound()
+    {
+        // Snapshot 55 belongs to ticket 18; the caller may view ticket 17.
+        _t.Answers["GetActivity"] = args => args[0] is null or 18 ? new[] { new ActivityEntity { ActivityId = 55, ParentActivityId = 18, ActivityType = "devicesnapshot" } } : [];
+        _t.Answers["GetTicket"] = _ => new Dratavo.DorriRo.Service.Contracts.Ticket.ExtendedTicketModel { TicketId = "17", GroupId = 3 };
+        using var read = new HttpRequestMessage(HttpMethod.Get, "/snapshots/55");
+        read.Headers.Add("x-ticketId", "17");
+
+        using var got = await _t.Client.SendAsync(read);
+
+        Assert.Equal(HttpStatusCode.NotFound, got.StatusCode);
     }
 }

@@ -75,7 +75,7 @@ namespace Dratavo.DorriRo.Service.Ticket.RestApi.Controllers
                 return Forbid();
             }
 
-            var activity = (await m_dorriRoTicketService.GetActivity(activityId: id)).FirstOrDefault();
+            var activity = (await m_dorriRoTicketService.GetActivity(ticketId, id)).FirstOrDefault();
 
             if (activity is null)
             {
