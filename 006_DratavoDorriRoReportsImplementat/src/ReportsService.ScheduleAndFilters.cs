@@ -10,9 +10,9 @@ namespace Dratavo.DorriRo.Reports.Implementation;
 internal partial class ReportsService : IReportsService
 {
     /// <summary>
-    /// As an async void method, exceptions after the first await cannot be caught by the caller.
+    /// The returned task carries any failure, the rejected report id as well as the database call's.
     /// </summary>
-    private async void DuplicateSchedule(int reportId, int newReportId = -1)
+    private async Task DuplicateSchedule(int reportId, int newReportId = -1)
     {
         Log.Debug("DuplicateSchedule");
         // -1 is the parameter's default, so a caller that omits newReportId is rejected here

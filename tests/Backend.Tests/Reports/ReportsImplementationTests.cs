@@ -62,6 +62,15 @@ public sealed class ReportsImplementationTests
         Assert.True(report.ReportHasCSV);
     }
 
+    [Fact]
+    public async Task DuplicateSchedule_WithoutTheNewReportId_FailsItsTask()
+    {
+        var duplicate = typeof(ReportsService).GetMethod("DuplicateSchedule", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        // The new report id left out takes its default, which is rejected before any connection.
+        await Assert.ThrowsAsync<ApplicationException>(() => (Task)duplicate.Invoke(Service(null), [7, Type.Missing]));
+    }
+
     private static ReportScheduleDefinition Daily(DateTime? endDate = null) => new()
     {
         timezone = "America/New_York",
