@@ -83,8 +83,9 @@ internal class WebView2Service : IWebView2Service
         try
         {
             await using var client = new NamedPipeClientStream(".", WebViewPipe.DorriRoWebViewServiceRoundTripMessages.ToString(), PipeDirection.Out);
-            // This connect has no timeout and waits until the helper creates the pipe.
-            await client.ConnectAsync();
+            // Waits up to 60 seconds for the helper to create the pipe; past that the connect fails
+            // and the catch below reports the pipe as not connected.
+            await client.ConnectAsync(TimeSpan.FromSeconds(60), CancellationToken.None);
             if (!client.CanWrite)
             {
                 _logger.Warn("Client: ERROR - Pipe is not writable. Ensure the pipe is connected before writing.");

@@ -71,6 +71,18 @@ public sealed class ReportsImplementationTests
         await Assert.ThrowsAsync<ApplicationException>(() => (Task)duplicate.Invoke(Service(null), [7, Type.Missing]));
     }
 
+    [Fact]
+    public async Task WebView2Write_WhenTheHelperNeverOpensItsPipe_FailsInsteadOfWaiting()
+    {
+        var write = typeof(WebView2Service).GetMethod("writeToWebView2", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        var sent = (Task)write.Invoke(new WebView2Service(), [WebViewRequestType.GenerateReportToPdf, "http://127.0.0.1", "{}", "[]", new ReportScheduleDefinition()]);
+
+        // No helper runs here: the connect gives up after its 60 seconds.
+        Assert.Same(sent, await Task.WhenAny(sent, Task.Delay(TimeSpan.FromSeconds(90))));
+        await Assert.ThrowsAsync<IOException>(() => sent);
+    }
+
     private static ReportScheduleDefinition Daily(DateTime? endDate = null) => new()
     {
         timezone = "America/New_York",
