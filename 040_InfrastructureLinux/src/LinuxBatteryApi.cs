@@ -60,7 +60,8 @@ public sealed class LinuxBatteryApi : IExternalApi<BatteryInfo>
             capacity = (int)Math.Round(100 * energyFull.Average());
         }
 
-        var batteryStatus = plugged switch
+        // The status file's text ends in a line break, which is trimmed before the match.
+        var batteryStatus = plugged?.Trim() switch
         {
             "Charging" => BatteryStatus.Charging,
             "Discharging" => BatteryStatus.Discharging,

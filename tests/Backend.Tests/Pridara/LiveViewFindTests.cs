@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using Application;
@@ -121,6 +122,17 @@ public class LiveViewFindTests : IDisposable
 
         Assert.Equal(-20f, (await new BatteryTemperatureCMonitor(battery).Monitor()).Value.AsT3);
         Assert.Equal(-4f, (await new BatteryTemperatureFMonitor(battery).Monitor()).Value.AsT3, 0.001f);
+    }
+
+    [Fact]
+    public void LinuxBattery_StatusFileText_GivesTheChargingState()
+    {
+        var read = typeof(LinuxBatteryApi).GetMethod("GetBatteryInfo", BindingFlags.NonPublic | BindingFlags.Static);
+        BatteryInfo Read(string status) => (BatteryInfo)read.Invoke(null, [new List<Dictionary<string, string>> { new() { ["status"] = status, ["energy_now"] = "30000\n", ["energy_full"] = "60000\n" } }]);
+
+        // The files under /sys/class/power_supply/BAT0 end in a line break.
+        Assert.Equal(BatteryInfo.BatteryStatus.Discharging, Read("Discharging\n").Plugged);
+        Assert.Equal(BatteryInfo.BatteryStatus.Charging, Read("Charging\n").Plugged);
     }
 
     private sealed class ColdBattery : IExternalApi<BatteryInfo>
