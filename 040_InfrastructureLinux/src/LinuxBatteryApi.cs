@@ -57,7 +57,8 @@ public sealed class LinuxBatteryApi : IExternalApi<BatteryInfo>
         {
             // Ratio of averages: batteries at 30 and 50 with full 60 and 100 give 100*40/80 = 50.
             level = (int)Math.Round(100 * energyNow.Average() / energyFull.Average());
-            capacity = (int)Math.Round(100 * energyFull.Average());
+            // energy_full is in µWh; the health is the full charge capacity in mWh, as on Windows.
+            capacity = (int)Math.Round(energyFull.Average() / 1000);
         }
 
         // The status file's text ends in a line break, which is trimmed before the match.

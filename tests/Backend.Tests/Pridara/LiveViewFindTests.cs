@@ -125,14 +125,16 @@ public class LiveViewFindTests : IDisposable
     }
 
     [Fact]
-    public void LinuxBattery_StatusFileText_GivesTheChargingState()
+    public void LinuxBattery_StatusFiles_GiveTheChargingStateAndFullCapacity()
     {
         var read = typeof(LinuxBatteryApi).GetMethod("GetBatteryInfo", BindingFlags.NonPublic | BindingFlags.Static);
-        BatteryInfo Read(string status) => (BatteryInfo)read.Invoke(null, [new List<Dictionary<string, string>> { new() { ["status"] = status, ["energy_now"] = "30000\n", ["energy_full"] = "60000\n" } }]);
+        BatteryInfo Read(string status) => (BatteryInfo)read.Invoke(null, [new List<Dictionary<string, string>> { new() { ["status"] = status, ["energy_now"] = "30000000\n", ["energy_full"] = "60000000\n" } }]);
 
         // The files under /sys/class/power_supply/BAT0 end in a line break.
         Assert.Equal(BatteryInfo.BatteryStatus.Discharging, Read("Discharging\n").Plugged);
         Assert.Equal(BatteryInfo.BatteryStatus.Charging, Read("Charging\n").Plugged);
+        // A 60 Wh battery (energy_full in µWh) has a full charge capacity of 60000 mWh.
+        Assert.Equal(60000, Read("Full\n").Health);
     }
 
     private sealed class ColdBattery : IExternalApi<BatteryInfo>
