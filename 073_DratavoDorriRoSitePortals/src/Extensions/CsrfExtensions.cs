@@ -47,9 +47,9 @@ namespace Dratavo.DorriRo.Site.Portals.Extensions
                     {
                         Logger.Debug("Initializing antiforgery protection...");
                         var antiForgeryService = context.RequestServices.GetRequiredService<IAntiforgery>();
-                        // When only AssumeRole succeeded, this is the XSAuth result's principal,
-                        // not the AssumeRole one.
-                        context.User = authResult.Principal;
+                        // The token is bound to the principal of the scheme that succeeded,
+                        // XSAuth first.
+                        context.User = authResult.Succeeded ? authResult.Principal : assumeRoleAuthResult.Principal;
                         // Also stores the cookie token on the response; the request token goes
                         // into the page.
                         var requestTokens = antiForgeryService.GetAndStoreTokens(context);

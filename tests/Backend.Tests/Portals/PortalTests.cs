@@ -7,8 +7,10 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
+using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.AspNetCore.Hosting;
@@ -89,6 +91,25 @@ namespace Backend.Tests.Portals
             Assert.Contains(index.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith(".AspNetCore.Antiforgery.", StringComparison.Ordinal));
             Assert.DoesNotContain("content=\"placeholder\"", await index.Content.ReadAsStringAsync());
             Assert.Contains("'sha256-" + Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(Script))) + "'", index.Headers.GetValues("Content-Security-Policy").Single());
+        }
+
+        [Fact]
+        public async Task Portal_BindsTheCsrfTokenToTheUserSignedInOnlyThroughAnAssumedRole()
+        {
+            var keys = EncryptionManager.CreateFromString(EncryptionManager.GenerateNewKeyData());
+            using var host = await StartPortalAsync(keys);
+            var user = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("UserId", Guid.NewGuid().ToString()) }, "AssumeRole"));
+            var page = new HttpRequestMessage(HttpMethod.Get, "/index.html?xdmt=7");
+            page.Headers.Add("Cookie", "XsAssumeRole=" + new EncryptedCookieSecureDataFormat(keys).Protect(new AuthenticationTicket(user, "AssumeRole")));
+            var index = await host.GetTestServer().CreateClient().SendAsync(page);
+
+            var post = new DefaultHttpContext { RequestServices = host.Services, User = user };
+            post.Request.Method = "POST";
+            post.Request.Scheme = "https";
+            post.Request.Headers.Cookie = index.Headers.GetValues("Set-Cookie").Single(cookie => cookie.StartsWith(".AspNetCore.Antiforgery.", StringComparison.Ordinal)).Split(';')[0];
+            post.Request.Headers["X-Xsrf-Token"] = Regex.Match(await index.Content.ReadAsStringAsync(), "name=\"xsrf-token\" content=\"([^\"]*)\"").Groups[1].Value;
+
+            Assert.True(await host.Services.GetRequiredService<IAntiforgery>().IsRequestValidAsync(post));
         }
 
         // Registered as the host's bootstrapper (019) does: the portal's Unity container is the parent of the web host's.
