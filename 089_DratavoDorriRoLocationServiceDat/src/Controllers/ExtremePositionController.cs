@@ -168,11 +168,11 @@ public class ExtremePositionController : ControllerBase
                 device.ConfidenceFactor = Math.Clamp((int)Math.Round(bssLocation.Confidence * 100), 0, 100);
                 break;
             case DeviceEnteredEvent enteredEvent:
-                deviceTransitionType = DeviceTransitionType.Leaving;
+                deviceTransitionType = DeviceTransitionType.Arrived;
                 SetMaxRssi(device, enteredEvent.RssiValue);
                 break;
             case DeviceExitEvent:
-                deviceTransitionType = DeviceTransitionType.Arrived;
+                deviceTransitionType = DeviceTransitionType.Leaving;
                 break;
             case LocationEvent { Obs: not null } locationEvent:
                 device.ConfidenceFactor = Math.Clamp((int)Math.Round(locationEvent.Confidence * 100), 0, 100);

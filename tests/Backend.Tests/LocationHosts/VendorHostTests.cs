@@ -204,6 +204,22 @@ public class VendorHostTests : IDisposable
     }
 
     [Fact]
+    public async Task Extreme_device_entered_event_is_routed_as_arrived()
+    {
+        using var main = await StartMainHost();
+        using var vendor = await StartVendorHost(ExtremeHostBuilder.Create(Args, main.Services), DataProviderType.Extreme);
+        var body = $$"""{"eventType":"DEVICE_ENTERED","clientMac":"aabbcc000032","sensorMac":"aabbcc0000ff","timestamp":"{{DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}}","siteName":"site","floorName":"floor","x":3,"y":4,"rssiValue":-50,"floorPlanDetails":{"width":50,"length":40} }""";
+
+        var request = new HttpRequestMessage(HttpMethod.Post, "/") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+        request.Headers.Add("username", Login);
+        request.Headers.Add("password", Password);
+        Assert.Equal(HttpStatusCode.OK, (await vendor.GetTestClient().SendAsync(request)).StatusCode);
+
+        var routed = await Routed();
+        Assert.Equal(("aabbcc000032", DeviceTransitionType.Arrived), (routed.Device.MacAddress, routed.DeviceTransitionType));
+    }
+
+    [Fact]
     public async Task Cisco_webhook_position_passes_the_filter_and_a_bad_credential_is_refused()
     {
         using var main = await StartMainHost();
