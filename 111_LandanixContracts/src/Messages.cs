@@ -66,14 +66,14 @@ public class ConfigSyncMessage
     }
 
     /// <summary>
-    /// This constructor leaves BatteryStatus null, so ApplyChanges must run before
-    /// HasBatteryStatusChanged or that call throws.
+    /// Starts with an empty battery map, so HasBatteryStatusChanged can run before ApplyChanges.
     /// </summary>
     public ConfigSyncMessage(string deviceId, IReadOnlyList<Guid> configIds, string batteryId = null)
     {
         DeviceId = deviceId;
         ConfigIds = configIds;
         ConfigChanges = new();
+        BatteryStatus = new();
         BatteryIds = batteryId == null ? new List<string>() : new List<string> { batteryId };
     }
 

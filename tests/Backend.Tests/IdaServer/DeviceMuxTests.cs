@@ -2,6 +2,8 @@ using System.Text;
 using System.Text.Json;
 using Application.Core.Comm.Contracts.DeviceMux;
 using Dratavo.MobiControl.DataTypes.Messages;
+using Ida.Server.Services;
+using Landanix.Contracts;
 using Xunit;
 
 namespace Backend.Tests.IdaServer;
@@ -46,5 +48,14 @@ public class DeviceMuxTests(IdaServerFixture server)
         Assert.StartsWith("refused: ", Encoding.UTF8.GetString(reply.Payload.ToArray()));
         Assert.Contains("""{"id":1,"typ":"SETUP","knd":0,"body":{}}""", server.ChatTexts);
         Assert.Contains("dev-chat", server.Participants);
+    }
+
+    [Fact]
+    public void ConfigSync_BuiltForADevice_ComparesBatteryStatusBeforeChangesAreApplied()
+    {
+        var msg = new ConfigSyncMessage("dev-sync", [Guid.NewGuid()], "bat-1");
+
+        Assert.False(msg.HasBatteryStatusChanged(new Dictionary<string, BatteryDecommissionStatus>()));
+        Assert.True(msg.HasBatteryStatusChanged(new Dictionary<string, BatteryDecommissionStatus> { ["bat-1"] = default }));
     }
 }
