@@ -137,12 +137,30 @@ public class LiveViewFindTests : IDisposable
         Assert.Equal(60000, Read("Full\n").Health);
     }
 
+    [Fact]
+    public async Task WifiAvailableAccessPointsMonitor_ReportsTheAccessPointListAsJson()
+    {
+        var value = (await new WifiAvailableAccessPointsMonitor(new NearbyWifi()).Monitor()).Value.AsT0;
+
+        using var json = JsonDocument.Parse(value);
+        Assert.Equal("aa:bb:cc:dd:ee:ff", Assert.Single(json.RootElement.EnumerateArray()).GetProperty("bssid").GetString());
+    }
+
     private sealed class ColdBattery : IExternalApi<BatteryInfo>
     {
         public async IAsyncEnumerable<BatteryInfo> Fetch()
         {
             await Task.Yield();
             yield return new BatteryInfo { Level = 80, Health = 100, Plugged = default, DesignCapacity = 100, TemperatureC = -20 };
+        }
+    }
+
+    private sealed class NearbyWifi : IExternalApi<WifiInfo>
+    {
+        public async IAsyncEnumerable<WifiInfo> Fetch()
+        {
+            await Task.Yield();
+            yield return new WifiInfo { SignalStrength = -50, Ssid = "lobby", Bssid = Bssid.Empty, Frequency = 2412, IsMetered = false, Dns = "", SubnetMask = "", AvailableAccessPoints = [new BssidData { Bssid = "aa:bb:cc:dd:ee:ff", Level = -50 }], Channel = 1 };
         }
     }
 

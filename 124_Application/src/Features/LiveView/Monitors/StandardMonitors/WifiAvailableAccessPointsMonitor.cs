@@ -32,9 +32,7 @@ public sealed class WifiAvailableAccessPointsMonitor : IPeriodicMonitor<WifiInfo
         if (result is null || result.AvailableAccessPoints.Count == 0)
             return new(LiveViewErrors.FailedToCollect);
 
-        // Serialized twice: the result is a JSON string literal that contains the list's JSON
-        // text, and the client must decode it twice.
-        return new(JsonSerializer.Serialize(JsonSerializer.Serialize(result.AvailableAccessPoints)));
+        return new(JsonSerializer.Serialize(result.AvailableAccessPoints));
     }
 
     public Task Flush()
