@@ -217,12 +217,13 @@ public sealed partial class TrackPage : Page
 
         // closer rssi = faster blink
         double seconds = 0.2 + (1.8 * (1 - norm));
+        // Stop first: an active animation's Duration cannot be changed
+        _rssiBlinkStoryboard!.Stop();
         // With AutoReverse the full blink cycle is twice this Duration, so the fastest blink is
         // 0.4 s on, off and back.
         _rssiBlinkAnimation!.Duration = TimeSpan.FromSeconds(seconds);
 
         // Restart storyboard to apply new speed
-        _rssiBlinkStoryboard!.Stop();
         _rssiBlinkStoryboard.Begin();
     }
 
@@ -243,10 +244,11 @@ public sealed partial class TrackPage : Page
 
         // closer distance = faster blink
         double seconds = 0.2 + (1.8 * norm);
+        // Stop first: an active animation's Duration cannot be changed
+        _distanceBlinkStoryboard!.Stop();
         _distanceBlinkAnimation!.Duration = TimeSpan.FromSeconds(seconds);
 
         // Restart storyboard to apply new speed
-        _distanceBlinkStoryboard!.Stop();
         _distanceBlinkStoryboard.Begin();
     }
 
