@@ -24,6 +24,7 @@ public sealed partial class HomePage : Page
     private readonly IPublisher _publisher;
     private readonly Navigator _navigation;
     private LongPressListener _agentLongPress;
+    private int _logoutDelayVersion;
 
     /// <summary>
     ///     Constructor
@@ -54,6 +55,8 @@ public sealed partial class HomePage : Page
         // Subscribed on Loaded and removed on Unloaded so a cached page does not stack handlers
         // across visits.
         _vm.PropertyChanged += SetLogoutProperty;
+        // Restarts the logout delay that Unloaded dropped, from the current session expiry.
+        SetLogoutProperty(_vm, new PropertyChangedEventArgs(nameof(_vm.SessionExpiredTime)));
 
         await _publisher.Publish(new HomePageLoadedEvent());
     }
@@ -65,6 +68,8 @@ public sealed partial class HomePage : Page
     /// <param name="e">represents the event data.</param>
     private async void SetLogoutProperty(object sender, PropertyChangedEventArgs e)
     {
+        // Numbers this run, so that only the latest pending delay clears IsLogoutEnable.
+        var version = ++_logoutDelayVersion;
         // Clamps the remaining session time to int range before the cast, since a ms difference is
         // a long. A session expiring in the past gives a negative delay, so logout is hidden.
         var delay = (int)Math.Max(
@@ -75,8 +80,9 @@ public sealed partial class HomePage : Page
         {
             _vm.IsLogoutEnable = true;
             // Runs on every view-model property change, so several delays can be pending at once;
-            // each one clears IsLogoutEnable when it ends, even if a later change re-enabled it.
+            // one that a later change has superseded ends without clearing IsLogoutEnable.
             await Task.Delay(delay);
+            if (version != _logoutDelayVersion) return;
         }
         _vm.IsLogoutEnable = false;
     }
@@ -115,8 +121,8 @@ public sealed partial class HomePage : Page
     private void HomePageUnLoaded(object sender, RoutedEventArgs e)
 #pragma warning restore IDE1006
     {
-        // Pending logout delays still finish and clear IsLogoutEnable after this handler is
-        // removed.
+        // Drops the pending logout delays; Loaded starts one again from the current expiry.
+        _logoutDelayVersion++;
         _vm.PropertyChanged -= SetLogoutProperty;
     }
 }
