@@ -49,7 +49,13 @@ public class ConnectionRepository : IConnectionRepository
 			_logger.LogReplaceConnection(LogLevel.Debug, connection.ConnectionId, userId);
 			SignalingEvents.ConnectionReplacedEvent();
 
-			l.AddOrUpdate(connection.ConnectionId, connection, (_, _) => connection);
+			// Added under the inner map's lock, so RemoveConnectionByParticipantId cannot drop
+			// the entry between this add and its emptiness check.
+			lock (l)
+			{
+				l.AddOrUpdate(connection.ConnectionId, connection, (_, _) => connection);
+			}
+
 			return l;
 		});
 	}
@@ -69,7 +75,18 @@ public class ConnectionRepository : IConnectionRepository
 
 	public bool RemoveConnectionByParticipantId(Guid userId)
 	{
-		return _participantToSignalingConnectionMap.TryRemove(userId, out _);
+		// The entry is removed only while its inner map is still empty and still the one stored,
+		// so a connection mapped to the user meanwhile keeps the user's entry.
+		if (!_participantToSignalingConnectionMap.TryGetValue(userId, out var userConnections))
+		{
+			return false;
+		}
+
+		lock (userConnections)
+		{
+			return userConnections.IsEmpty && _participantToSignalingConnectionMap.TryRemove(
+				new KeyValuePair<Guid, ConcurrentDictionary<Guid, ISignalingConnection>>(userId, userConnections));
+		}
 	}
 
 	public bool RemoveConnectionByConnectionId(KeyValuePair<Guid, ISignalingConnection> connectionToBeRemoved)

@@ -30,7 +30,7 @@ public interface IConnectionRepository
     bool RemoveConnectionByConnectionId(KeyValuePair<Guid, ISignalingConnection> connectionToBeRemoved);
 
     /// <summary>
-    /// it removes all connections by a participant id
+    /// it removes a participant's entry while it holds no connection
     /// </summary>
     /// <param name="userId"></param>
     /// <returns></returns>

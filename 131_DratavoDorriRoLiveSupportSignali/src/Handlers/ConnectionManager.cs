@@ -146,8 +146,8 @@ public class ConnectionManager : IConnectionManager
         // We delete the connection, and if it's the last one (means the dictionary is empty)
         // We also delete the user from the user connections map.
         existingConnections.TryRemove(connectionEntry);
-        // Another thread may add a connection between TryRemove and this check, so an emptied user
-        // entry can be dropped just after being refilled.
+        // Another thread may add a connection between TryRemove and this check; the repository
+        // removes the user entry only while it is still empty, so a refilled entry stays.
         if (existingConnections.IsEmpty)
         {
             connectionRepository.RemoveConnectionByParticipantId(userId.Value);

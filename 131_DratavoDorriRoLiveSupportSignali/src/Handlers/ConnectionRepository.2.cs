@@ -73,11 +73,17 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers
                 Tracing.SignalingEvents.ConnectionReplacedEvent();
 
                 // The inner map is changed inside the outer update delegate, so a retried delegate
-                // repeats this harmless add-or-replace.
-                l.AddOrUpdate(connection.ConnectionId, connection, (_, _) =>
+                // repeats this harmless add-or-replace. It is changed under the map's lock, so
+                // RemoveConnectionByParticipantId cannot drop the entry between this add and its
+                // emptiness check.
+                lock (l)
                 {
-                    return connection;
-                });
+                    l.AddOrUpdate(connection.ConnectionId, connection, (_, _) =>
+                    {
+                        return connection;
+                    });
+                }
+
                 return l;
             });
         }
@@ -139,8 +145,18 @@ namespace Dratavo.DorriRo.LiveSupport.SignalingService.Implementation.Handlers
 
         public bool RemoveConnectionByParticipantId(Guid userId)
         {
-            // Drops the participant's whole inner map, including every connection it holds.
-            return allConnectionsByParticipants.TryRemove(userId, out _);
+            // Drops the participant's inner map only while it is still empty and still the one
+            // stored, so a connection mapped to the user meanwhile keeps the user's entry.
+            if (!allConnectionsByParticipants.TryGetValue(userId, out var userConnections))
+            {
+                return false;
+            }
+
+            lock (userConnections)
+            {
+                return userConnections.IsEmpty && allConnectionsByParticipants.TryRemove(
+                    new KeyValuePair<Guid, ConcurrentDictionary<Guid, ISignalingConnection>>(userId, userConnections));
+            }
         }
     }
 }

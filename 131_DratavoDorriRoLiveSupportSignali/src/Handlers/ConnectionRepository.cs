@@ -67,7 +67,13 @@ public class ConnectionRepository : IConnectionRepository
         {
             logger.LogReplaceConnection(LogLevel.Debug, connection.ConnectionId, userId);
             SignalingEvents.ConnectionReplacedEvent();
-            l.AddOrUpdate(connection.ConnectionId, connection, (_, _) => connection);
+            // Added under the inner map's lock, so RemoveConnectionByParticipantId cannot drop
+            // the entry between this add and its emptiness check.
+            lock (l)
+            {
+                l.AddOrUpdate(connection.ConnectionId, connection, (_, _) => connection);
+            }
+
             return l;
         });
     }
@@ -138,6 +144,17 @@ public class ConnectionRepository : IConnectionRepository
     /// <inheritdoc/>
     public bool RemoveConnectionByParticipantId(Guid userId)
     {
-        return connectionsByParticipant.TryRemove(userId, out _);
+        // The entry is removed only while its inner map is still empty and still the one stored,
+        // so a connection mapped to the user meanwhile keeps the user's entry.
+        if (!connectionsByParticipant.TryGetValue(userId, out var userConnections))
+        {
+            return false;
+        }
+
+        lock (userConnections)
+        {
+            return userConnections.IsEmpty && connectionsByParticipant.TryRemove(
+                new KeyValuePair<Guid, ConcurrentDictionary<Guid, ISignalingConnection>>(userId, userConnections));
+        }
     }
 }

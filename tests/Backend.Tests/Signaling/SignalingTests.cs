@@ -134,6 +134,24 @@ public class SignalingTests
         Assert.InRange(reads, 1, 3);
     }
 
+    [Fact]
+    public void AUserEntryRefilledWhileItsLastConnectionIsRemovedKeepsTheNewConnection()
+    {
+        var repository = new ConnectionRepository(Options.Create(new ConnectionConfiguration()), NullLogger<ConnectionRepository>.Instance);
+        ISignalingConnection Connection(Guid id) => Stub.Of<ISignalingConnection>((m, _) => m == "get_ConnectionId" ? id : null);
+        var (user, old, fresh) = (Guid.NewGuid(), Connection(Guid.NewGuid()), Connection(Guid.NewGuid()));
+        repository.AddOrUpdateConnectionByParticipantId(user, new() { [old.ConnectionId] = old }, old);
+        repository.GetConnectionByParticipantId(user, out var userConnections);
+
+        // As RemoveConnection takes out the last connection, MapToUser adds the user's new one before the emptied entry is dropped.
+        userConnections.TryRemove(old.ConnectionId, out _);
+        repository.AddOrUpdateConnectionByParticipantId(user, new() { [fresh.ConnectionId] = fresh }, fresh);
+        repository.RemoveConnectionByParticipantId(user);
+
+        Assert.True(repository.GetConnectionByParticipantId(user, out var kept));
+        Assert.Same(fresh, Assert.Single(kept.Values));
+    }
+
     private static async Task<Guid> OfferAsync(SignalingClient client, int size, string hash)
     {
         await client.SendAsync("FILE_UPLOAD", 0, new { name = "report.txt", size, hash, roomId = Guid.NewGuid(), chunkMax = 100 });
