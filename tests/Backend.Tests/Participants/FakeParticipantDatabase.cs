@@ -48,7 +48,7 @@ public class FakeParticipantDatabase : IParticipantDataProvider
     public Task<(IEnumerable<ParticipantData> items, int totalCount)> SearchParticipants(string searchString, ParticipantType? participantType, int? take, int? skip, CancellationToken cancellationToken, Guid? excludeUserId = default)
     {
         Searches.Add((searchString, participantType, take, skip));
-        var found = Rows.Where(r => r.DisplayName.Contains(searchString, StringComparison.OrdinalIgnoreCase)).ToList();
+        var found = Rows.Where(r => r.Id != excludeUserId && r.DisplayName.Contains(searchString, StringComparison.OrdinalIgnoreCase)).ToList();
         return Task.FromResult<(IEnumerable<ParticipantData>, int)>((found.Skip(skip ?? 0).Take(take ?? found.Count).ToList(), found.Count));
     }
 

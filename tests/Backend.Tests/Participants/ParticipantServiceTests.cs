@@ -89,6 +89,18 @@ public class ParticipantServiceTests
     }
 
     [Fact]
+    public async Task SearchLeavesOutTheExcludedUser()
+    {
+        var caller = new TechnicianParticipantData { Id = Guid.NewGuid(), DisplayName = "Anna Technician", Type = 1 };
+        _db.Rows.Add(caller);
+        _db.Rows.Add(new TechnicianParticipantData { Id = Guid.NewGuid(), DisplayName = "Annie Agent", Type = 1 });
+
+        var found = await _provider.GetRequiredService<IExternalParticipantSearchService>().SearchParticipants("ann", null, 10, 0, caller.Id);
+
+        Assert.Equal("Annie Agent", Assert.Single(found).UserName);
+    }
+
+    [Fact]
     public async Task AStoredDeviceIsReadAsADevice()
     {
         var device = new DeviceParticipantData { Id = Guid.NewGuid(), DisplayName = "Annex Scanner", Type = 0 };

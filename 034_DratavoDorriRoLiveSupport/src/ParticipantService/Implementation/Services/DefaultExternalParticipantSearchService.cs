@@ -14,12 +14,12 @@ namespace Dratavo.DorriRo.LiveSupport.ParticipantService.Implementation.Services
 		}
 
 		/// <summary>
-		/// excludeUserId is accepted but not passed on, so no user is excluded from the results.
+		/// excludeUserId is passed on, so that user is left out of the results.
 		/// </summary>
 		public async Task<IEnumerable<CommonUserEntity>> SearchParticipants(string searchString, ParticipantType? participantType, int? take, int? skip, Guid? excludeUserId = default)
 		{
 			// Item1 holds the matched page; the total count in Item2 is dropped.
-			var participants = await _participantService.SearchParticipants(searchString, participantType, take, skip);
+			var participants = await _participantService.SearchParticipants(searchString, participantType, take, skip, excludeUserId);
 			// Mapping is deferred until the caller enumerates the result.
 			return participants.Item1.Select(r => r.ToUserEntityExtended());
 		}

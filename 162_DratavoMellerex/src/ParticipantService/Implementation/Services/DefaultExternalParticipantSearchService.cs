@@ -19,7 +19,7 @@ namespace Dratavo.Mellerex.ParticipantService.Implementation.Services
 
         public async Task<IEnumerable<CommonUserEntity>> SearchParticipants(string searchString, ParticipantType? participantType, int? take, int? skip, Guid? excludeUserId = null)
         {
-            return (await _participantService.SearchParticipants(searchString, participantType, take, skip)).Item1.Select(r => r.ToUserEntityExtended());
+            return (await _participantService.SearchParticipants(searchString, participantType, take, skip, excludeUserId)).Item1.Select(r => r.ToUserEntityExtended());
         }
     }
 }
