@@ -241,7 +241,7 @@ namespace LiveView.Xds
 						}
 					}
 
-					result = devicesNode.ToJsonString();
+					result = devicesNode.Root.ToJsonString();
 				}
 
 				if (hasAiTopics)

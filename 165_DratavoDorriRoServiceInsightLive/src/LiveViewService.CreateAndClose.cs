@@ -161,9 +161,9 @@ internal sealed partial class LiveViewService : ILiveViewXdsService, ILiveViewSe
                         device["devStatus"] = 1;
                     }
                 }
-                // From here on the result is the bare device array rather than the wrapping
-                // object, so any later step, including address resolution, receives an array.
-                result = devLst.ToJsonString();
+                // The whole object is written back, so the result keeps its wrapping object and
+                // address resolution below still finds "devLst".
+                result = devLst.Root.ToJsonString();
             }
         }
 

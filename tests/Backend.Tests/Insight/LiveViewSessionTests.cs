@@ -70,6 +70,7 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
             ("GetSavedSession", (_, _) => Task.FromResult(("{\"vId\":5,\"vName\":\"Map\"}", "{}", "{}"))),
             ("GetSavedSessionDeviceBulkData", (_, _) => Task.FromResult(_savedDevices)),
             ("CountDevices", (_, _) => Task.FromResult(3)),
+            ("StartApiSession", (_, _) => Task.FromResult((43, "{\"devLst\":[{\"dId\":\"dev-1\"}]}"))),
             ("GetDeviceDetails", (_, _) => Task.FromResult("{}")),
             ("RenameView", (_, a) => Record($"RenameView {a[0]} {a[1]} {a[2]}", Task.CompletedTask)),
             ("CloseSession", (_, a) => Record($"CloseSession {a[0]}", Task.CompletedTask)),
@@ -278,6 +279,15 @@ public sealed class LiveViewSessionTests : IAsyncLifetime
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("\"result\":3", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task OnlineStatusQuery_IsAnsweredWithTheDeviceListInItsObject()
+    {
+        var response = await _host.GetTestClient().PostAsJsonAsync("/liveview", new { query = "SELECT battlvl,status FROM deviceId = 'dev-1' WHERE relTime = '(-60, 0)'", includeOffline = true });
+
+        var devices = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("devLst");
+        Assert.Equal(1, devices[0].GetProperty("devStatus").GetInt32());
     }
 
     [Fact]
