@@ -159,8 +159,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             return fSumLst!.Split(',').Where(s => !string.IsNullOrEmpty(s)).Select(s => Convert.ToInt32(s)).Sum();
         }
 
-        public async Task SaveSessionLiveData(int sessionId, string? savedSession, string? legendInfo, string? devInfo)
+        public async Task<(string? savedSession, string? legendInfo, string? devInfo)> SaveSessionLiveData(int sessionId)
         {
+            string? savedSession = null;
+            string? legendInfo = null;
+            string? devInfo = null;
             await ExecuteAsync(async command =>
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -179,6 +182,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 legendInfo = legendResult.Value as string;
                 devInfo = devInfoResult.Value as string;
             });
+
+            return (savedSession, legendInfo, devInfo);
         }
 
         public async Task ExecuteCommandInSavedSession(int sessionId, string savedSessionDeviceSnapshots)
