@@ -36,8 +36,8 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// </summary>
         /// <param name="shTopicConfig">live view configuration.</param>
         /// <param name="typeId">Configuration type (Insight live view or Device).</param>
-        /// <param name="bundleId">BundleId after live view is saved to table</param>
-        public async Task SaveConfigurationAsync(object shTopicConfig, int typeId, int bundleId)
+        /// <returns>BundleId after live view is saved to table</returns>
+        public async Task<int> SaveConfigurationAsync(object shTopicConfig, int typeId)
         {
             using SqlConnection connection = new(m_connectionString);
             using SqlCommand command = connection.CreateCommand();
@@ -66,7 +66,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             // Output parameter values are filled only after the command finishes, so this read
             // must follow ExecuteNonQueryAsync. If the procedure leaves the output NULL, Value is
             // DBNull and the cast throws InvalidCastException.
-            bundleId = (int)outputParams.Value;
+            return (int)outputParams.Value;
         }
 
         /// <summary>
@@ -76,8 +76,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
         /// <param name="osId">Os id.</param>
         /// <param name="mcId">McId id.</param>
         /// <param name="filter">Filter from context</param>
-        /// <param name="deviceInfo">Baterry percentage and connectivity.</param>
-        public async Task GetLiveViewStatusFromSmartHubAsync(Guid userId, int osId, int? mcId, string filter, string deviceInfo)
+        /// <param name="deviceInfo">Text returned when the procedure gives no row.</param>
+        /// <returns>Baterry percentage and connectivity.</returns>
+        public async Task<string?> GetLiveViewStatusFromSmartHubAsync(Guid userId, int osId, int? mcId, string filter, string deviceInfo)
         {
             using SqlConnection connection = new(m_connectionString);
             using SqlCommand command = connection.CreateCommand();
@@ -109,12 +110,13 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             using SqlDataReader reader = await command.ExecuteReaderAsync();
 
             // Only the first column of the first row is read, and any further rows are ignored.
-            // With no rows, the text is left unchanged.
+            // With no rows, the given text is returned unchanged.
             await reader.ReadAsync();
             if (reader.HasRows)
             {
                 deviceInfo = reader[0] as string;
             }
+            return deviceInfo;
         }
 
         /// <summary>
