@@ -144,7 +144,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
             {
                 command.CommandType = CommandType.StoredProcedure;
                 command.CommandText = "lv_GetSavedSessionFlags";
-                command.Parameters.Add(new SqlParameter(SessionIdParameterName, savedSessionId) { SqlDbType = SqlDbType.Int });
+                command.Parameters.Add(new SqlParameter(SavedSessionIdParameterName, savedSessionId) { SqlDbType = SqlDbType.Int });
                 command.Parameters.Add(new SqlParameter("@offset", offset) { SqlDbType = SqlDbType.Int });
                 var flagsResult = await command.ExecuteReaderAsync();
                 using (flagsResult)
