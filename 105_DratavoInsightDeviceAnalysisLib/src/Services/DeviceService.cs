@@ -74,7 +74,8 @@ public class DeviceService
 
         //Set appdata for matching device in DS
         var cmd = _db.StoredProcedures["conf_SetCustomAttributes"];
-       
+        cmd.Parameters.Add("mcDeviceId", mcDeviceId);
+        cmd.Parameters.Add("attributes", System.Text.Json.JsonSerializer.Serialize(attributes));
         cmd.ExecuteNonQuery();
     }
 

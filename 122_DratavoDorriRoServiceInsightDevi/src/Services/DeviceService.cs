@@ -67,6 +67,8 @@ public class DeviceService
         // This runs only after the remote update succeeds, and an exception there leaves the
         // database step undone.
         var cmd = _database.StoredProcedures["conf_SetCustomAttributes"];
+        cmd.Parameters.Add("mcDeviceId", mcDeviceId);
+        cmd.Parameters.Add("attributes", System.Text.Json.JsonSerializer.Serialize(attributes));
         cmd.ExecuteNonQuery();
     }
 

@@ -1,11 +1,13 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Backend.Tests.SelfHost;
 using Backend.Tests.Tickets;
 using Dratavo.Data.SqlClient;
 using Dratavo.DorriRo.Framework.MobiControl;
+using Dratavo.DorriRo.Framework.MobiControl.Client;
 using Dratavo.DorriRo.Framework.Messaging;
 using Dratavo.DorriRo.Framework.Security.Clients;
 using Dratavo.DorriRo.Framework.Security.UserAccessControl;
@@ -38,7 +40,7 @@ public sealed class DeviceAnalysisApiTests
 {
     private readonly FakeInsightDatabase _database = new();
 
-    private async Task<(IHost Host, HttpClient Client)> StartAsync(bool allowed = true, BatchImportJobResultModel batchResult = null)
+    private async Task<(IHost Host, HttpClient Client)> StartAsync(bool allowed = true, BatchImportJobResultModel batchResult = null, IMcPublicService mcClient = null, string mcToken = null)
     {
         var container = new UnityContainer();
         Dratavo.DorriRo.Service.Insight.DeviceAnalysis.Lib.DependencyInjection.ConfigureServices(container);
@@ -47,8 +49,8 @@ public sealed class DeviceAnalysisApiTests
         container.RegisterInstance(FakeOf.Create<IXSightRoleService>());
         container.RegisterInstance(FakeOf.Create<IMessenger>());
         container.RegisterInstance(FakeOf.Create<ITokenGenerator>());
-        container.RegisterInstance(FakeOf.Create<ISessionService>());
-        container.RegisterInstance(FakeOf.Create<IMobiControlClientProvider>());
+        container.RegisterInstance(FakeOf.Create<ISessionService>(("GetMobicontrolAccessTokenByConnectionId", (_, _) => Task.FromResult(mcToken))));
+        container.RegisterInstance(FakeOf.Create<IMobiControlClientProvider>(("GetMcPublicServiceClient", (_, _) => Task.FromResult(mcClient))));
         container.RegisterInstance(FakeOf.Create<IBatchImportService>());
         container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Framework.CommConnections.LandanixClient.ILandanixServiceClient>());
         container.RegisterInstance(FakeOf.Create<Dratavo.DorriRo.Framework.Core.Configuration.IConfigurationManager>());
@@ -176,5 +178,22 @@ public sealed class DeviceAnalysisApiTests
         var body = await GetAsync("/ip/mappings");
 
         Assert.Equal("""[{"name":"Lab &lt;2&gt;"}]""", body);
+    }
+
+    [Fact]
+    public async Task DeviceCustomAttributes_AreAlsoStoredForTheDevice()
+    {
+        var mcClient = FakeOf.Create<IMcPublicService>(("get_Connection", (_, _) => FakeOf.Create<ClientConnection>()));
+        var (host, client) = await StartAsync(mcClient: mcClient, mcToken: "token");
+        using (host)
+        {
+            var response = await client.PutAsync("/profiles/1/devices/dev-1/customAttributes", new StringContent("""{"Site":"North"}""", Encoding.UTF8, "application/json"));
+
+            Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
+            var (name, parameters) = Assert.Single(_database.Calls);
+            Assert.Equal("conf_SetCustomAttributes", name);
+            Assert.Equal("dev-1", parameters["mcDeviceId"]);
+            Assert.Equal("""{"Site":"North"}""", parameters["attributes"]);
+        }
     }
 }
