@@ -49,6 +49,7 @@ internal static class SessionExtensions
             data.UserId,
             mcTokenProvider,
             assumeRoleTokenProvider,
+            tokenProviderFactory,
             dateTimeProvider,
             data.McSessionId,
             data.McUserName,

@@ -9,13 +9,14 @@ namespace Dratavo.DorriRo.Framework.Session.Implementation.Model;
 /// <summary>
 /// Holds one user's session with two optional token sources: full-session server tokens and
 /// assumed-role tokens. Either provider may be null when the session was loaded with none of that
-/// kind.
+/// kind; the role provider is then created with the first role token added.
 /// </summary>
 internal class DorriRoSession(
     Guid id,
     Guid? publicUserId,
     IMobiControlTokenProvider mcTokenProvider,
     AssumeRoleTokenProvider assumeRoleTokenProvider,
+    IMobiControlTokenProviderFactory tokenProviderFactory,
     IDateTimeProvider dateTimeProvider,
     string mcSessionId,
     string mcUserName,
@@ -117,11 +118,11 @@ internal class DorriRoSession(
 
     public Task AddRoleBasedToken(string tokenId, McToken token)
     {
-        return assumeRoleTokenProvider.AddToken(tokenId, token);
+        return (assumeRoleTokenProvider ??= tokenProviderFactory.CreateRoleBasedProvider([])).AddToken(tokenId, token);
     }
 
     public Task RemoveRoleBasedToken(string tokenId)
     {
-        return assumeRoleTokenProvider.RemoveToken(tokenId);
+        return assumeRoleTokenProvider?.RemoveToken(tokenId) ?? Task.CompletedTask;
     }
 }

@@ -211,7 +211,7 @@ internal class SessionService: ISessionService, IInternalSessionService, IDispos
 
         //This ID can never be empty because BusinessIdentity will distinguish when user is Anonymous.
         var newSession = m_cachedSessions.GetOrAdd(Guid.NewGuid(), dorriRoSessionId =>
-            new DorriRoSession(dorriRoSessionId, publicUserId, mobiControlTokenProvider, roleBasedTokenProvider, m_dateTimeProvider, mcSessionId, mcUserName, mcUserDomain, creationTime, expirationTime));
+            new DorriRoSession(dorriRoSessionId, publicUserId, mobiControlTokenProvider, roleBasedTokenProvider, m_mobiControlTokenProviderFactory, m_dateTimeProvider, mcSessionId, mcUserName, mcUserDomain, creationTime, expirationTime));
 
         s_log.InfoFormat("Creating new session {0} for user id {1} ({2} - {3})", newSession.Id, newSession.UserId, newSession.CreationTime, newSession.ExpirationTime);
 

@@ -94,6 +94,19 @@ public class SessionServiceTests
         Assert.Equal("first", provider.PrimaryToken.AccessToken);
     }
 
+    [Fact]
+    public async Task RoleTokenIsAddedToASessionLoadedWithoutOne()
+    {
+        var sessionId = Guid.NewGuid();
+        var db = new FakeSessionDatabase();
+        db.Sessions[sessionId] = new SessionData { Id = sessionId, HostId = HostId, CreationTime = DateTime.UtcNow, ExpirationTime = DateTime.UtcNow.AddHours(1), McTokens = [] };
+        var session = await CreateService(db, Fake<IMcPublicService>.Create()).GetSessionById(sessionId);
+
+        await session.AddRoleBasedToken("device", new McToken(0, "device", "role", null, DateTime.UtcNow, TimeSpan.FromHours(1), "urn:dratavo:params:oauth:grant-type:signed-uri-exchange"));
+
+        Assert.True(session.IsValid("device"));
+    }
+
     private static ISessionService CreateService(FakeSessionDatabase db, Fake<IMcPublicService> client)
     {
         var key = Fake<IEncryptionKey>.Create();
