@@ -67,5 +67,18 @@ namespace Backend.Tests.MobiControl
             await Assert.ThrowsAsync<NotFoundException>(() => provider.UpdateMcConnectionNameAsync(2, new MCIntegrateConfiguration { MCConnectionName = "Renamed" }, Guid.NewGuid()));
             Assert.False(written);
         }
+
+        [Fact]
+        public async Task GetAllAsync_BeforeAnyConnectionIsStored_IsEmpty()
+        {
+            var data = FakeOf.Create<IMcConnectionsDataProvider>(
+                ("GetByIsDefault", (_, _) => new List<McConnectionsData>()),
+                ("GetAllAsync", (_, _) => Task.FromResult(Enumerable.Empty<McConnectionsData>())));
+            var provider = new DefaultMcConnectionsProvider(data, FakeOf.Create<IMcIntegrationProvider>(), new ClaimsPrincipal(new ClaimsIdentity()),
+                FakeOf.Create<IEncryptionKey>(), null, FakeOf.Create<IMcServiceFactory>(), FakeOf.Create<ISessionService>(), FakeOf.Create<IReadOnlyHostProvider>(),
+                new MemoryCacheStorage(TimeSpan.FromHours(1), false), _ => Task.FromResult(true));
+
+            Assert.Empty(await provider.GetAllAsync());
+        }
     }
 }

@@ -21,9 +21,9 @@ namespace Dratavo.DorriRo.Framework.MobiControl.Implementation.Providers
         {
             if (dataProvider is not null)
             {
-                // Only the first connection marked default is used, and its id is read once here,
-                // so later changes to the default are not seen by this instance.
-                DefaultMcConnectionId = dataProvider.GetByIsDefault(true).FirstOrDefault().Id;
+                // Only the first connection marked default is used (none leaves the id at zero), and
+                // its id is read once here, so later changes to the default are not seen by this instance.
+                DefaultMcConnectionId = dataProvider.GetByIsDefault(true).FirstOrDefault()?.Id ?? 0;
             }
             else
             {
