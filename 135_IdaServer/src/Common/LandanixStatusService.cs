@@ -154,10 +154,9 @@ namespace Ida.Server.Common
                 cmd.CommandType = System.Data.CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@landanixId", landanixId);
                 cmd.Parameters.Add("@retValue", System.Data.SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                // The reader is opened so the procedure actually runs; its rows are not used.
-                await using var reader = await cmd.ExecuteReaderAsync(cancellationToken);
+                // The procedure's rows are not used; the return value is set once it has run.
+                await cmd.ExecuteNonQueryAsync(cancellationToken);
 
-                // The return value is read while the reader is still open.
                 if (cmd.Parameters["@retValue"].Value is int value)
                 {
                     status = value;
