@@ -327,14 +327,21 @@ namespace Dratavo.DorriRo.Service.RemoteControl
             _rcSessionManagers.AddOrUpdate(connectionId, rcSessionManager, (key, oldValue) => rcSessionManager);
 
             _log.InfoFormat("Add host {0} to the connection id {1}", channelHost.ServerAddress, connectionId);
-            _channelHosts.AddOrUpdate(connectionId, channelHost, (key, oldValue) => channelHost);
+            // A host this one replaces is stopped, so only one host runs at the address.
+            _channelHosts.AddOrUpdate(connectionId, channelHost, (key, oldValue) =>
+            {
+                _rcServer?.Stop(oldValue);
+                return channelHost;
+            });
             
             // In the case there is job exception, the exception is not bubbled up.  We need to add the handler below for logging it.
             JobManager.JobException -= HandleSchedulerException;
             JobManager.JobException += HandleSchedulerException;
 
-            // Create and initialize the scheduler registry to run the periodic jobs
-            JobManager.Initialize(new SchedulerRegistry(rcSessionManager, RcSessionProvider, videoConfig, GetServiceConfig<RCSessionConfig>()));
+            // Create and initialize the scheduler registry to run the periodic jobs, in place of
+            // those of a host this one replaces
+            SchedulerRegistry.RemoveJobs(connectionId);
+            JobManager.Initialize(new SchedulerRegistry(connectionId, rcSessionManager, RcSessionProvider, videoConfig, GetServiceConfig<RCSessionConfig>()));
             _log.TraceEnd();
             _log.InfoFormat("Add host {0} to the connection id {1} completed", channelHost.ServerAddress, connectionId);
 
