@@ -222,10 +222,11 @@ namespace Dratavo.DorriRo.Service.RemoteControl
             _log.InfoFormat("Try to delete host {0}", mcConnectionId);
             // An unknown ID is a no-op and still returns Success. The host is stopped while it is
             // still in the dictionary, because the dictionary lookup supplies the instance to
-            // stop.
+            // stop. The periodic jobs of its session manager stop with it.
             if (_channelHosts.ContainsKey(mcConnectionId))
             {
                 _rcServer?.Stop(_channelHosts[mcConnectionId]);
+                SchedulerRegistry.RemoveJobs(mcConnectionId);
                 _rcSessionManagers.TryRemove(mcConnectionId, out _);
                 _channelHosts.TryRemove(mcConnectionId, out _);
                 _restApiConfigCache.TryRemove(mcConnectionId, out _);
