@@ -45,7 +45,7 @@ public class ExtremePositionController : ControllerBase
     private readonly IDataAdapterTelemetry _telemetry;
     private readonly ILogger<ExtremePositionController> _logger;
 
-    private static bool _isCoordinateSystemLeftOriented;
+    private bool _isCoordinateSystemLeftOriented;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="ExtremePositionController" /> class.
@@ -151,7 +151,7 @@ public class ExtremePositionController : ControllerBase
         return Ok();
     }
 
-    private static DeviceArrivedEvent UpdateDevice(BaseExtremeEvent extremeEvent)
+    private DeviceArrivedEvent UpdateDevice(BaseExtremeEvent extremeEvent)
     {
         TimedPoint2DF devicePosition = GetDevicePosition(extremeEvent);
 
@@ -187,7 +187,7 @@ public class ExtremePositionController : ControllerBase
         return new DeviceArrivedEvent(device, DateTime.UnixEpoch.AddMilliseconds(extremeEvent.Timestamp), deviceTransitionType);
     }
 
-    private static TimedPoint2DF GetDevicePosition(BaseExtremeEvent extremeEvent)
+    private TimedPoint2DF GetDevicePosition(BaseExtremeEvent extremeEvent)
     {
         float? x = extremeEvent.X;
         float? y = extremeEvent.Y;
