@@ -18,9 +18,9 @@ internal static class LocationImageExtensions
     {
         IQueryable<IGrouping<LocationImageSource, string?>> grouped = context.Query<LocationImageDataModel>()
             .GroupBy(li => li.Source, li => li.Name);
-        // Sources with no null-named image.
+        // Sources with a named image.
         IQueryable<LocationImageSource> toKeep = grouped
-            .Where(g => !g.Any(name => name == null))
+            .Where(g => g.Any(name => name != null))
             .Select(g => g.Key);
         // Sources having at least one null-named image, minus those to keep.
         IQueryable<LocationImageSource> toRemove = grouped

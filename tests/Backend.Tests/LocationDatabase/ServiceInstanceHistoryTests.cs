@@ -46,19 +46,49 @@ public class ServiceInstanceHistoryTests
     [Fact]
     public async Task Image_cleanup_removes_unused_images_past_the_first_hundred()
     {
-        var access = typeof(AccessPointDataProvider).Assembly;
-        var options = (DbContextOptionsBuilder)Activator.CreateInstance(typeof(DbContextOptionsBuilder<>).MakeGenericType(access.GetType("Dratavo.DorriRo.LocationService.Database.Access.Framework.LocationServiceContext")));
-        using var context = (DbContext)Activator.CreateInstance(options.Options.ContextType, options.UseSqlite("Data Source=:memory:").Options);
+        using var context = CreateImageContext();
+        context.AddRange(Enumerable.Range(0, 150).Select(i => new LocationImageSource { Name = $"Floor {i}" }));
+        await context.SaveChangesAsync();
+        var cleanup = Access.GetType("Dratavo.DorriRo.LocationService.Database.Access.LocationImages.LocationImageExtensions").GetMethod("CleanupImages");
+
+        Assert.Equal(150, await (Task<int>)cleanup.Invoke(null, [context, CancellationToken.None]));
+    }
+
+    [Fact]
+    public async Task Image_cleanup_removes_an_unused_image_on_the_page_of_one_used_by_a_named_and_an_unnamed_floor()
+    {
+        using var context = CreateImageContext();
+        var used = new LocationImageSource { Name = "Used" };
+        context.AddRange(used, new LocationImageSource { Name = "Unused" });
+        // Floors without building or data provider, whose tables are not made here.
+        context.Database.ExecuteSqlRaw("PRAGMA foreign_keys = OFF");
+        var floorType = Access.GetType("Dratavo.DorriRo.LocationService.Database.Access.Locations.LocationDataModel");
+        foreach (var name in new[] { "Floor 1", null })
+        {
+            var floor = Activator.CreateInstance(floorType, true);
+            floorType.GetProperty("Name").SetValue(floor, name);
+            floorType.GetProperty("LocationImageId").SetValue(floor, used.Id);
+            floorType.GetProperty("Building").SetValue(floor, null);
+            context.Add(floor);
+        }
+        await context.SaveChangesAsync();
+        var cleanup = Access.GetType("Dratavo.DorriRo.LocationService.Database.Access.LocationImages.LocationImageExtensions").GetMethod("CleanupImages");
+
+        Assert.Equal(1, await (Task<int>)cleanup.Invoke(null, [context, CancellationToken.None]));
+    }
+
+    private static readonly System.Reflection.Assembly Access = typeof(AccessPointDataProvider).Assembly;
+
+    private static DbContext CreateImageContext()
+    {
+        var options = (DbContextOptionsBuilder)Activator.CreateInstance(typeof(DbContextOptionsBuilder<>).MakeGenericType(Access.GetType("Dratavo.DorriRo.LocationService.Database.Access.Framework.LocationServiceContext")));
+        var context = (DbContext)Activator.CreateInstance(options.Options.ContextType, options.UseSqlite("Data Source=:memory:").Options);
         // Only the two tables the cleanup reads; the database fills the period columns, as SQL Server does.
         context.Database.OpenConnection();
         foreach (var table in context.Database.GenerateCreateScript().Split(';').Where(s => s.Contains("TABLE \"LocationImages\"") || s.Contains("TABLE \"Locations\"")))
         {
             context.Database.ExecuteSqlRaw(table.Replace("datetime2 NOT NULL", "datetime2 NOT NULL DEFAULT CURRENT_TIMESTAMP"));
         }
-        context.AddRange(Enumerable.Range(0, 150).Select(i => new LocationImageSource { Name = $"Floor {i}" }));
-        await context.SaveChangesAsync();
-        var cleanup = access.GetType("Dratavo.DorriRo.LocationService.Database.Access.LocationImages.LocationImageExtensions").GetMethod("CleanupImages");
-
-        Assert.Equal(150, await (Task<int>)cleanup.Invoke(null, [context, CancellationToken.None]));
+        return context;
     }
 }
