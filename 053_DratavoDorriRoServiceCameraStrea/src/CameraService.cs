@@ -559,14 +559,14 @@ public class CameraService : ICameraService, IProtocolHandler, IStreamFrameListe
     }
 
     /// <summary>
-    /// Handle frame received from XVA. Finds the associated stream and sends it back to the client over the WebSocket
+    /// Handle frame received from XVA. Finds the stream of the sending XVA and sends it back to the client over the WebSocket
     /// connection,
     /// </summary>
-    public async Task ProcessStreamFrame(StreamFrameMessage streamFrame)
+    public async Task ProcessStreamFrame(Guid componentId, StreamFrameMessage streamFrame)
     {
         ArgumentNullException.ThrowIfNull(streamFrame);
 
-        var stream = activeStreams.FirstOrDefault(stream => stream.Value.XvaStreamId == streamFrame.StreamId);
+        var stream = activeStreams.FirstOrDefault(stream => stream.Value.Xva.ComponentId == componentId && stream.Value.XvaStreamId == streamFrame.StreamId);
         if (stream.Value == null)
         {
             return;

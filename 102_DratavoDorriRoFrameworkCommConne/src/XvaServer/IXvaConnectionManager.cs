@@ -8,12 +8,12 @@ using Dratavo.DorriRo.VideoAgent.Contracts.Models.Streaming;
 namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer;
 
 /// <summary>
-/// Receives every stream frame the manager processes, once it has been added through
-/// RegisterFrameListener.
+/// Receives every stream frame the manager processes, with the component id of the agent that
+/// sent it, once it has been added through RegisterFrameListener.
 /// </summary>
 public interface IStreamFrameListener
 {
-    Task ProcessStreamFrame(StreamFrameMessage streamFrame);
+    Task ProcessStreamFrame(Guid componentId, StreamFrameMessage streamFrame);
 }
 
 /// <summary>
@@ -95,7 +95,7 @@ public interface IXvaConnectionManager
     /// <summary>
     /// Called by the client channel for every frame or container, so this runs once per frame.
     /// </summary>
-    Task ProcessStreamFrame(StreamFrameMessage streamFrame);
+    Task ProcessStreamFrame(ICommConnection connection, StreamFrameMessage streamFrame);
     /// <summary>
     /// Adds a listener that is given every processed frame.
     /// </summary>

@@ -479,14 +479,16 @@ namespace Dratavo.DorriRo.Framework.CommConnections.XvaServer
             }
         }
 
-        public async Task ProcessStreamFrame(StreamFrameMessage streamFrame)
+        public async Task ProcessStreamFrame(ICommConnection connection, StreamFrameMessage streamFrame)
         {
+            // The frame belongs to the agent registered on the connection it came over.
+            var componentId = Connections.FirstOrDefault(conn => conn.Value.CommConnection == connection).Key;
             IStreamFrameListener[] listeners;
             lock (m_streamFrameListeners)
             {
                 listeners = m_streamFrameListeners.ToArray();
             }
-            await Task.WhenAll(listeners.Select(l => l.ProcessStreamFrame(streamFrame)));
+            await Task.WhenAll(listeners.Select(l => l.ProcessStreamFrame(componentId, streamFrame)));
         }
 
         public void RegisterFrameListener(IStreamFrameListener streamFrameListener)

@@ -94,17 +94,31 @@ public sealed class CameraStreamingTests : IDisposable
         Assert.Equal(FrameEncoding.H264IDR, init.VideoEncoding);
 
         // The agent sends a frame of its stream 7; the browser gets it under the stream id it was given.
-        await _listener.ProcessStreamFrame(new StreamFrameMessage { Id = 1, StreamId = 7, Encoding = FrameEncoding.H264IDR, Data = new byte[] { 1, 2, 3 } });
+        await _listener.ProcessStreamFrame(_agentId, new StreamFrameMessage { Id = 1, StreamId = 7, Encoding = FrameEncoding.H264IDR, Data = new byte[] { 1, 2, 3 } });
         var frame = new StreamFrameMessage();
         frame.Deserialize(await ReceiveAsync(browser));
         Assert.Equal((byte)init.StreamId, frame.StreamId);
         Assert.Equal(new byte[] { 1, 2, 3 }, frame.Data.Value.ToArray());
 
         // Frames of a stream no browser opened are not relayed.
-        await _listener.ProcessStreamFrame(new StreamFrameMessage { Id = 2, StreamId = 8, Data = new byte[] { 9 } });
-        await _listener.ProcessStreamFrame(new StreamFrameMessage { Id = 3, StreamId = 7, Data = new byte[] { 4 } });
+        await _listener.ProcessStreamFrame(_agentId, new StreamFrameMessage { Id = 2, StreamId = 8, Data = new byte[] { 9 } });
+        await _listener.ProcessStreamFrame(_agentId, new StreamFrameMessage { Id = 3, StreamId = 7, Data = new byte[] { 4 } });
         frame.Deserialize(await ReceiveAsync(browser));
         Assert.Equal(3u, frame.Id);
+    }
+
+    [Fact]
+    public async Task CameraStream_AnotherAgentsStreamOfTheSameNumberIsNotRelayed()
+    {
+        using var browser = await ConnectBrowserAsync();
+        await SendAsync(browser, new InitStreamMuxSubMessage { DeviceId = _cameraId }, 1);
+        await ReceiveAsync(browser);
+
+        await _listener.ProcessStreamFrame(Guid.NewGuid(), new StreamFrameMessage { Id = 1, StreamId = 7, Data = new byte[] { 9 } });
+        await _listener.ProcessStreamFrame(_agentId, new StreamFrameMessage { Id = 2, StreamId = 7, Data = new byte[] { 4 } });
+        var frame = new StreamFrameMessage();
+        frame.Deserialize(await ReceiveAsync(browser));
+        Assert.Equal(2u, frame.Id);
     }
 
     [Fact]

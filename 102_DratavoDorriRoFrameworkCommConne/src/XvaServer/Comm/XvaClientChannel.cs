@@ -49,6 +49,7 @@ public class XvaClientChannel : IXvaClientChannel
     public async Task SendContainerAsync(int streamId, IEnumerable<Mp4Container> containers)
     {
         ArgumentNullException.ThrowIfNull(containers);
+        ICommConnection connection = RemoteCallMsg.CurrentConnection!;
 
         // Containers are forwarded one at a time and awaited in order, so frames reach the manager
         // in the order the agent sent them.
@@ -63,12 +64,12 @@ public class XvaClientChannel : IXvaClientChannel
                 Encoding = container.Encoding == VideoFrameEncoding.FrameEncoding_Mp4 ? FrameEncoding.FrameEncoding_Mp4 : FrameEncoding.FrameEncoding_H264,
                 Id = (uint)container.ContainerId
             };
-            await xvaConnectionManager.ProcessStreamFrame(streamFrame);
+            await xvaConnectionManager.ProcessStreamFrame(connection, streamFrame);
         }
     }
 
     public async Task SendFrameAsync(StreamFrameMessage streamFrame)
     {
-        await xvaConnectionManager.ProcessStreamFrame(streamFrame);
+        await xvaConnectionManager.ProcessStreamFrame(RemoteCallMsg.CurrentConnection!, streamFrame);
     }
 }
