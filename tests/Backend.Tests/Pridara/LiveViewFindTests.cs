@@ -146,6 +146,16 @@ public class LiveViewFindTests : IDisposable
         Assert.Equal("aa:bb:cc:dd:ee:ff", Assert.Single(json.RootElement.EnumerateArray()).GetProperty("bssid").GetString());
     }
 
+    [Fact]
+    public void HoverResult_StorageUsedShortName_ShowsTheStorageReading()
+    {
+        var store = _agent.GetRequiredService<ILiveViewDataStore>();
+        store.PushResult(new TopicIdentifier { Kind = StandardMonitorKind.USED_MEMORY }, new LiveViewResult(40));
+        store.PushResult(new TopicIdentifier { Kind = StandardMonitorKind.USED_STORAGE }, new LiveViewResult(75));
+
+        Assert.Equal("75", store.GetHoverResult(new SessionId(1), "storused"));
+    }
+
     private sealed class ColdBattery : IExternalApi<BatteryInfo>
     {
         public async IAsyncEnumerable<BatteryInfo> Fetch()

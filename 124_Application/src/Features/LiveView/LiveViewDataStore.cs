@@ -649,7 +649,7 @@ internal sealed class LiveViewDataStore : ILiveViewDataStore
             "memused" => StandardMonitorKind.USED_MEMORY,
             "speedkmh" => StandardMonitorKind.SPEED_KPH,
             "speedmph" => StandardMonitorKind.SPEED_MPH,
-            "storused" => StandardMonitorKind.USED_MEMORY,
+            "storused" => StandardMonitorKind.USED_STORAGE,
             "battlvl" => StandardMonitorKind.BATTERY_LEVEL,
             "batthealth" => StandardMonitorKind.BATTERY_HEALTH,
             "battchrgntchg" => StandardMonitorKind.BATTERY_CHANGE,
