@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
@@ -154,6 +156,38 @@ public class LiveViewFindTests : IDisposable
         store.PushResult(new TopicIdentifier { Kind = StandardMonitorKind.USED_STORAGE }, new LiveViewResult(75));
 
         Assert.Equal("75", store.GetHoverResult(new SessionId(1), "storused"));
+    }
+
+    [Fact]
+    public async Task CommConnect_ServerListedOnAnInterfaceWithNoProxyHost_ConnectsDirectly()
+    {
+        var server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        var address = $"127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}";
+        File.WriteAllText(_pdb, $"[Device]\nDeviceID=dev-42\n[DorriRo]\nserveraddresses={address}\nEthernetProxyExclusions=[{{\"domainName\":\"{address}\"}}]\n");
+        var comm = ActivatorUtilities.CreateInstance<CommManagerService>(_agent, new OnEthernet());
+
+        var connect = comm.ConnectAsync();
+        try
+        {
+            // The agent's connection reaches the server itself.
+            (await server.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10))).Dispose();
+        }
+        finally
+        {
+            server.Stop();
+            await Record.ExceptionAsync(() => connect.WaitAsync(TimeSpan.FromSeconds(10)));
+            await comm.Stop();
+        }
+    }
+
+    private sealed class OnEthernet : IExternalApi<ConnectedNetwork>
+    {
+        public async IAsyncEnumerable<ConnectedNetwork> Fetch()
+        {
+            await Task.Yield();
+            yield return new ConnectedNetwork("Ethernet");
+        }
     }
 
     private sealed class ColdBattery : IExternalApi<BatteryInfo>

@@ -371,11 +371,10 @@ public sealed class CommManagerService : ICommManagerService
         AgentStatus = AgentStatusKind.UNKNOWN;
         bool isSuccess = false;
         // Proxy connection is used when the server URI appears in the exclusions returned for the
-        // current interface. Interfaces other than Ethernet, Wi-Fi and Cellular fall through to an
-        // all-empty proxy entry.
-        if (exclusions.Contains(_currentServerInfo!.AsUri))
-        {
-            var info = translated switch
+        // current interface and that interface's entry names a proxy host. Interfaces other than
+        // Ethernet, Wi-Fi and Cellular fall through to an all-empty proxy entry; an entry without
+        // a host connects directly.
+        if (exclusions.Contains(_currentServerInfo!.AsUri) && translated switch
             {
                 _ when translated == "Ethernet" => new ProxyConnectionInfo(config.EthernetProxyType,
                     config.EthernetProxyHost,
@@ -388,10 +387,9 @@ public sealed class CommManagerService : ICommManagerService
                     config.ApnProxyPort,
                     config.ApnProxyAuthUsername, config.ApnProxyAuthPassword, config.EnableApnProxyAuth == 1),
                 _ => new ProxyConnectionInfo("", "", 0, "", "", false)
-            };
-
-            // The Uri constructor throws on a malformed address. The empty default entry produces
-            // "://:0".
+            } is { Host.Length: > 0 } info)
+        {
+            // The Uri constructor throws on a malformed address.
             var proxy = new System.Net.WebProxy
             {
                 Address = new Uri($"{info.Protocol}://{info.Host}:{info.Port}"),
