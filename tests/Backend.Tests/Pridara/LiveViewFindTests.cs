@@ -12,6 +12,8 @@ using Application.Core.Comm.Contracts.DeviceMux;
 using Application.Core.Options.ServerConfigs;
 using Application.Core.PridaraBus;
 using Application.Features.FMD;
+using Application.Features.FMD.Strategies.Bluetooth;
+using Application.Features.FMD.Strategies.Bluetooth.Abstractions;
 using Application.Features.FMD.FindMessages.MessageHandlers.RequestHandlers;
 using Application.Features.LiveView.Abstractions;
 using Application.Features.LiveView.Contracts;
@@ -32,6 +34,7 @@ using MediatR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Backend.Tests.Pridara;
@@ -179,6 +182,29 @@ public class LiveViewFindTests : IDisposable
             await Record.ExceptionAsync(() => connect.WaitAsync(TimeSpan.FromSeconds(10)));
             await comm.Stop();
         }
+    }
+
+    [Fact]
+    public async Task BluetoothStrategy_StoppedBeforeAnyScanResult_StopsTheScanAndUnsubscribes()
+    {
+        var scanner = new FakeScanner();
+        var strategy = new BluetoothStrategy(scanner, NullLogger<BluetoothStrategy>.Instance);
+
+        await strategy.Start("", default);
+        await strategy.FindDevice(new Application.Features.FMD.AbstractionLayer.Models.Device { Id = "lost-1" });
+        await strategy.Stop(default);
+
+        Assert.False(scanner.Scanning);
+        Assert.False(scanner.Subscribed);
+    }
+
+    private sealed class FakeScanner : IBluetoothLEScanner
+    {
+        public event EventHandler<Application.Features.FMD.AbstractionLayer.Models.Device> DataReceived;
+        public bool Scanning;
+        public bool Subscribed => DataReceived is not null;
+        public Task StartScan(string deviceID) => Task.FromResult(Scanning = true);
+        public Task StopScan() => Task.FromResult(Scanning = false);
     }
 
     private sealed class OnEthernet : IExternalApi<ConnectedNetwork>

@@ -35,12 +35,12 @@ public class BluetoothStrategy : FindingStrategy
 
     public override async Task Stop(CancellationToken token)
     {
-        // The flag only turns true once a scan result arrives, so a strategy that never received
-        // data skips unsubscribing and stopping the scan here.
+        // The scan is stopped and the handler removed even when no scan result arrived; the flag
+        // only turns true once one does, so only then is "ble_comm" off announced.
+        _bluetoothScanner.DataReceived -= _bluetoothScanner_DataReceived;
+        await _bluetoothScanner.StopScan();
         if (IsBluetoothStrategyOn)
         {
-            _bluetoothScanner.DataReceived -= _bluetoothScanner_DataReceived;
-            await _bluetoothScanner.StopScan();
             IsBluetoothStrategyOn = false;
             var data = new FinderData()
             {
