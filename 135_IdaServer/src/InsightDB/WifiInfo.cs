@@ -29,10 +29,10 @@ internal sealed class WifiInfo : ICookedData
     public static WifiInfo Deserialize(DratavoStreamReader reader)
     {
         // The BSSID is a fixed 6 bytes, so the string before it must consume exactly its own
-        // length. TimeStart is shifted by 2000 at read time, so GetTime returns the shifted value.
+        // length. TimeStart is kept as read, as in the other records.
         return new WifiInfo
         {
-            TimeStart = reader.ReadInt64()+2000,
+            TimeStart = reader.ReadInt64(),
             DevApId = reader.ReadInt16(),
             Ssid = reader.ReadDratavoString(),
             Bssid = reader.ReadBytes(6),

@@ -1,7 +1,9 @@
 using System.Text;
 using System.Text.Json;
 using Application.Core.Comm.Contracts.DeviceMux;
+using Dratavo.Comm.Protocol;
 using Dratavo.MobiControl.DataTypes.Messages;
+using Ida.Server.InsightDB;
 using Ida.Server.Services;
 using Landanix.Contracts;
 using Xunit;
@@ -57,5 +59,23 @@ public class DeviceMuxTests(IdaServerFixture server)
 
         Assert.False(msg.HasBatteryStatusChanged(new Dictionary<string, BatteryDecommissionStatus>()));
         Assert.True(msg.HasBatteryStatusChanged(new Dictionary<string, BatteryDecommissionStatus> { ["bat-1"] = default }));
+    }
+
+    [Fact]
+    public void WifiInfo_ReadFromCookedData_KeepsItsStartTime()
+    {
+        using var stream = new MemoryStream();
+        using (var writer = new DratavoStreamWriter(stream))
+        {
+            writer.Write(1_700_000_000_000L);
+            writer.Write((short)1);
+            writer.Write("lobby");
+            writer.Write(new byte[6]);
+            writer.Write(false);
+            writer.Write((byte)2);
+        }
+        stream.Position = 0;
+
+        Assert.Equal(1_700_000_000_000L, WifiInfo.Deserialize(new DratavoStreamReader(stream)).GetTime(0));
     }
 }
