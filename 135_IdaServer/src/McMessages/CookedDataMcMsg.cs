@@ -69,6 +69,8 @@ internal sealed class CookedDataMcMsg : Message
    private int m_payloadSize;
    private TimeSpan m_queryTime = TimeSpan.Zero;
    private int m_queryPayload;
+   private int m_writeStep;     // writes reached in the current try
+   private int m_writesDone;    // writes kept without a transaction; a retry skips them
 
    public CookedDataMcMsg() : base( 240 )
    {
@@ -276,11 +278,16 @@ internal sealed class CookedDataMcMsg : Message
 
    private async Task WriteDBAsync( SqlConnection conn )
    {
-      m_messages.Clear();
+      // Rows kept from an earlier try refer to its message ids, so those ids stay.
+      m_writeStep = 0;
+      if( m_writesDone == 0 )
+      {
+         m_messages.Clear();
+      }
 
       for( long i = m_timeStart; i < m_timeEnd; i += yieldTimeSpan )
       {
-         m_messages.Add( i, Guid.NewGuid() );
+         m_messages.TryAdd( i, Guid.NewGuid() );
       }
 
       foreach( var item in m_wifiInfo! )
@@ -517,6 +524,11 @@ internal sealed class CookedDataMcMsg : Message
          using( dataTable )
          using( var bulkCopy = new SqlBulkCopy( connection, SqlBulkCopyOptions.Default, transaction ) )
          {
+            if( m_writeStep++ < m_writesDone )
+            {
+               return;
+            }
+
             bulkCopy.DestinationTableName = dataTable.TableName;
 
             foreach( DataColumn dataColumn in dataTable.Columns )
@@ -525,6 +537,10 @@ internal sealed class CookedDataMcMsg : Message
             }
 
             await bulkCopy.WriteToServerAsync( dataTable );
+            if( transaction == null )
+            {
+               m_writesDone = m_writeStep;
+            }
          }
       }
    }
@@ -556,6 +572,11 @@ internal sealed class CookedDataMcMsg : Message
 
    private async Task PrepareExecuteNonQueryAsync( SqlConnection conn, string sqlInsert )
    {
+      if( m_writeStep++ < m_writesDone )
+      {
+         return;
+      }
+
       try
       {
          TimeSpan currentTime = m_deserializeTime!.Elapsed;
@@ -565,6 +586,7 @@ internal sealed class CookedDataMcMsg : Message
             s_logger.LogInformation( "{Connection}: Executing SQL: {SqlInsert}", Connection, sqlInsert );
             await cmd.ExecuteNonQueryAsync().ConfigureTaskScheduler();
          }
+         m_writesDone = m_writeStep;
 
          m_queryTime += m_deserializeTime.Elapsed - currentTime;
          m_queryPayload += sqlInsert.Length;
