@@ -15,10 +15,11 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
     {
         /// <summary>
         /// Calls lv_ApiSession for a user and host. The procedure returns a result set plus two
-        /// outputs: the new session id and the offline devices in JSON form.
+        /// outputs: the new session id and the offline devices in JSON form, which it returns.
         /// </summary>
-        public async System.Threading.Tasks.Task ApiSession(System.Guid userId, string filter, System.Guid hostId, int sessionId, bool reqOfflineDevices, bool isPartial, (System.Guid userId, int sessionId) offlineSessionToUse, System.Nullable<int> mcId, int timezoneOffsetMinute)
+        public async System.Threading.Tasks.Task<(int sessionId, string offlineDevices)> ApiSession(System.Guid userId, string filter, System.Guid hostId, bool reqOfflineDevices, bool isPartial, (System.Guid userId, int sessionId) offlineSessionToUse, System.Nullable<int> mcId, int timezoneOffsetMinute)
         {
+            int sessionId;
             string offlineDevices;
             using (Microsoft.Data.SqlClient.SqlCommand command = ((Microsoft.Data.SqlClient.SqlCommand)(this.configuration.NewCommand())))
             {
@@ -61,13 +62,14 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 }
             }
 
+            return (sessionId, offlineDevices);
         }
 
         /// <summary>
         /// Calls lv_SearchTopic with field and topic id lists. Only the first column of the first
-        /// row is read.
+        /// row is read and returned.
         /// </summary>
-        public async System.Threading.Tasks.Task SearchTopic(string fldList, string tIdList)
+        public async System.Threading.Tasks.Task<string> SearchTopic(string fldList, string tIdList)
         {
             string result;
             using (Microsoft.Data.SqlClient.SqlCommand command = ((Microsoft.Data.SqlClient.SqlCommand)(this.configuration.NewCommand())))
@@ -85,6 +87,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     result = reader[0] as string;
                 }
             }
+            return result;
         }
 
         /// <summary>
@@ -185,9 +188,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         /// <summary>
         /// Calls lv_GetFlags for one device at a given offset, for either the live or the saved
-        /// session.
+        /// session, and returns the flag text.
         /// </summary>
-        public async System.Threading.Tasks.Task GetFlags(string deviceId, int offset, bool isSaved, int savedSessionId)
+        public async System.Threading.Tasks.Task<string> GetFlags(string deviceId, int offset, bool isSaved, int savedSessionId)
         {
             string deviceflag;
             using (Microsoft.Data.SqlClient.SqlCommand command = ((Microsoft.Data.SqlClient.SqlCommand)(this.configuration.NewCommand())))
@@ -207,6 +210,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                     deviceflag = reader[0] as string;
                 }
             }
+            return deviceflag;
         }
     }
 }
