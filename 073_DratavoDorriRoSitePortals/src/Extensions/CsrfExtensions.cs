@@ -33,7 +33,15 @@ namespace Dratavo.DorriRo.Site.Portals.Extensions
                 var originalBodyStream = context.Response.Body;
                 var memoryStream = new MemoryStream();
                 context.Response.Body = memoryStream;
-                await next();
+                try
+                {
+                    await next();
+                }
+                finally
+                {
+                    // Later writes, and the error page when a later step throws, go to the client.
+                    context.Response.Body = originalBodyStream;
+                }
                 memoryStream.Seek(0, SeekOrigin.Begin);
 
                 // This case is for host html which is trying to get cookie against vanity url, so index.html pass through XSLogin only.

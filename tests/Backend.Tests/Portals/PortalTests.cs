@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -29,6 +30,7 @@ using Dratavo.DorriRo.Framework.RestApi.Security;
 using Dratavo.DorriRo.Framework.Security.Formats;
 using Dratavo.DorriRo.Framework.Security.Models;
 using Dratavo.DorriRo.Site.Portals;
+using Dratavo.DorriRo.Site.Portals.Extensions;
 using Backend.Tests.SelfHost;
 using Unity;
 using Unity.Microsoft.DependencyInjection;
@@ -146,6 +148,19 @@ namespace Backend.Tests.Portals
 
             var hash = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(Script)));
             Assert.Equal(expectedStart + "script-src 'self' 'unsafe-inline' 'sha256-" + hash + "';", index.Headers.GetValues("Content-Security-Policy").Single());
+        }
+
+        [Fact]
+        public async Task Csrf_GivesTheResponseBodyBackWhenALaterStepThrows()
+        {
+            var body = new MemoryStream();
+            var context = new DefaultHttpContext();
+            context.Response.Body = body;
+            var app = new ApplicationBuilder(new ServiceCollection().BuildServiceProvider());
+            app.UseDorriRoCsrf().Run(_ => throw new InvalidOperationException());
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => app.Build()(context));
+            Assert.Same(body, context.Response.Body);
         }
 
         private static async Task<IHost> StartPortalAsync(IEncryptionManager keys, string policy = FakeSecurityHeadersProvider.Policy)
