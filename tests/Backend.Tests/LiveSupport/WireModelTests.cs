@@ -1,5 +1,6 @@
 using System.Text.Json;
 using AutoMapper;
+using Dratavo.DorriRo.LiveSupport.Share.Exceptions.UnifiedMessages;
 using Dratavo.DorriRo.LiveSupport.Share.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.UniversalMessages.Interfaces;
 using Dratavo.DorriRo.LiveSupport.Share.Model.Presence;
@@ -65,5 +66,14 @@ public class WireModelTests
         var text = """{"id":1,"typ":"PR_SUB","knd":9,"body":{"reset":false,"pids":[]}}""";
 
         Assert.Null(serializer.Deserialize(JsonHelper.Deserialize<UnifiedMessageHeader>(text), out _));
+    }
+
+    [Fact]
+    public void FileTransferFailureReadsBackThroughTheBaseType()
+    {
+        var json = JsonHelper.Serialize<ExceptionMessage>(new FileTransferFailedExceptionMessage(ErrorCode.FileTransferFailed, "Room not found"));
+
+        var message = Assert.IsType<FileTransferFailedExceptionMessage>(JsonHelper.Deserialize<ExceptionMessage>(json));
+        Assert.Equal(("Room not found", ErrorCode.FileTransferFailed), (message.Details, message.ErrorCode));
     }
 }

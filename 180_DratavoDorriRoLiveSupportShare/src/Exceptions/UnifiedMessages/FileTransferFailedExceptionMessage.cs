@@ -7,7 +7,7 @@ public class FileTransferFailedExceptionMessage : ExceptionMessage
     /// </summary>
     public FileTransferFailedExceptionMessage(
         ErrorCode errorCode,
-        string message = "File transfer failed") : base(message, errorCode)
+        string details = "File transfer failed") : base(details, errorCode)
     {
     }
 }
