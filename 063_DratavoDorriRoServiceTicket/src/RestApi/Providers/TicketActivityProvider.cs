@@ -762,26 +762,17 @@ internal class TicketActivityProvider : ITicketActivityProvider
             // A NULL first column is skipped rather than read, because GetString throws on DBNull.
             if (!reader.IsDBNull(0))
             {
-                string jsonResult = reader.GetString(0).Trim();
-                // Only the outermost brackets of each row are removed so its elements can be
-                // merged with other rows into one array. TrimStart and TrimEnd remove every
-                // leading '[' and trailing ']', so a fragment that begins or ends with nested
-                // arrays loses those brackets as well.
-                jsonResult = jsonResult.TrimStart('[').TrimEnd(']');
-
-                if (!string.IsNullOrWhiteSpace(jsonResult))
-                {
-                    activities.Add(jsonResult);
-                }
+                // A long JSON text comes back cut into several rows at any character, so each
+                // row is kept exactly as read.
+                activities.Add(reader.GetString(0));
             }
         }
 
-        // Each row is a fragment of a JSON array. Its outer brackets were stripped, and the
-        // fragments are joined with no separator and wrapped in a single pair of brackets. With
-        // one non-empty row this gives a plain array. With several rows, the fragments must
-        // already carry their own separating commas for the result to parse. If no row has
-        // content, the text is "[]" and the result is an empty list.
-        List<ActivityEntity> result = JsonConvert.DeserializeObject<List<ActivityEntity>>(@"[" + string.Join("", activities) + "]");
+        // The rows are joined with no separator back into one JSON text. Only its outermost
+        // brackets are removed and a single pair put back, so an array and a lone object both
+        // read as a list. If no row has content, the text is "[]" and the result is an empty list.
+        string json = string.Join("", activities).Trim().TrimStart('[').TrimEnd(']');
+        List<ActivityEntity> result = JsonConvert.DeserializeObject<List<ActivityEntity>>(@"[" + json + "]");
         foreach (ActivityEntity activityEntity in result)
         {
             // The type name is not part of the JSON payload. It is derived from the numeric type
