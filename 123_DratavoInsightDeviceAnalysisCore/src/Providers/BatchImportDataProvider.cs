@@ -276,9 +276,10 @@ namespace Dratavo.Insight.DeviceAnalysis.Core.Providers
             }
             catch (Exception e)
             {
-                // Failures are logged, not rethrown, so callers are not told that the commit
+                // Failures are logged and then thrown again, so callers learn that the commit
                 // failed.
                 Log.Error($"Error encountered while committing transaction in the {db} database.", e);
+                throw;
             }
         }
 
