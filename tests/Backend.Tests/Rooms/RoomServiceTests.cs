@@ -222,4 +222,16 @@ public class RoomServiceTests
         Assert.Equal(room.Id, Assert.IsType<RoomRemovedEvent>(Assert.Single(Published("PublishAsync"))).RoomId);
         Assert.Equal([_owner, _user], (IEnumerable<Guid>)Assert.Single(Sent("ROOM_REMOVED"))[1]);
     }
+
+    [Fact]
+    public async Task FailedRoomBatchReadIsPassedOnNotReadAsNoRooms()
+    {
+        // The connection was never opened, so reading the batch fails.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => new RoomBatch().Read(Guid.NewGuid()));
+    }
+
+    private sealed class RoomBatch() : Dratavo.DorriRo.LiveSupport.RoomService.Implementation.DataAccess.Extensions.GetRoomByRoomIdsExecutor("Server=none", null)
+    {
+        public Task<IEnumerable<RoomData>> Read(Guid roomId) => OnBatchExecute(new Microsoft.Data.SqlClient.SqlConnection(), [roomId], default);
+    }
 }

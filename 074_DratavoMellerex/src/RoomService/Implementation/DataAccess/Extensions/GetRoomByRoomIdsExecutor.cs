@@ -46,15 +46,8 @@ public class GetRoomByRoomIdsExecutor : BatchingExecutor<Guid, IEnumerable<RoomD
     protected override async Task<IEnumerable<RoomData>> OnBatchExecute(SqlConnection conn, IEnumerable<Guid> batch,
         CancellationToken cancellation)
     {
-        try
-        {
-            var unique = batch.Distinct();
-            return await GetRoomByRoomIds(conn, unique, cancellation);
-        }
-        catch (Exception)
-        {
-            return null;
-        }
+        var unique = batch.Distinct();
+        return await GetRoomByRoomIds(conn, unique, cancellation);
     }
 
 #region GetRoomByRoomIds

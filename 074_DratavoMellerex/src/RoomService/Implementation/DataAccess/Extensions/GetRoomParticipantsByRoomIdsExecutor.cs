@@ -46,15 +46,8 @@ public class GetRoomParticipantsByRoomIdsExecutor : BatchingExecutor<Guid, IEnum
     protected override async Task<IEnumerable<RoomParticipantData>> OnBatchExecute(SqlConnection conn, IEnumerable<Guid> batch,
         CancellationToken cancellation)
     {
-        try
-        {
-            var unique = batch.Distinct();
-            return await GetRoomParticipantsByRoomIds(conn, unique, cancellation);
-        }
-        catch (Exception)
-        {
-            return null;
-        }
+        var unique = batch.Distinct();
+        return await GetRoomParticipantsByRoomIds(conn, unique, cancellation);
     }
 
 #region GetRoomParticipantsByRoomIds

@@ -53,48 +53,42 @@ public class GetRoomByRoomIdsExecutor : BatchingExecutor<Guid, IEnumerable<RoomD
 
     protected override async Task<IEnumerable<RoomData>> OnBatchExecute(SqlConnection conn, IEnumerable<Guid> batch, CancellationToken cancellation)
     {
-        try
+        // Duplicate ids are dropped so each room is sent once in the table parameter; the
+        // per-caller filter still serves every duplicate caller.
+        var roomIds = batch.Distinct();
+
+        await using var command = conn.CreateCommand();
         {
-            // Duplicate ids are dropped so each room is sent once in the table parameter; the
-            // per-caller filter still serves every duplicate caller.
-            var roomIds = batch.Distinct();
+            command.CommandType = CommandType.StoredProcedure;
+            command.CommandText = "dbo.Room_GetByIds";
 
-            await using var command = conn.CreateCommand();
+            var dataTable = new DataTable();
+            // The single non-null Guid column named Id must match the table type the stored
+            // procedure declares for @RoomIds.
+            dataTable.Columns.Add(new DataColumn("Id", typeof(Guid)) { AllowDBNull = false });
+
+            foreach (var item in roomIds)
             {
-                command.CommandType = CommandType.StoredProcedure;
-                command.CommandText = "dbo.Room_GetByIds";
-
-                var dataTable = new DataTable();
-                // The single non-null Guid column named Id must match the table type the stored
-                // procedure declares for @RoomIds.
-                dataTable.Columns.Add(new DataColumn("Id", typeof(Guid)) { AllowDBNull = false });
-
-                foreach (var item in roomIds)
-                {
-                    var tableRow = dataTable.NewRow();
-                    tableRow["Id"] = item;
-                    dataTable.Rows.Add(tableRow);
-                }
-
-                command.Parameters.Add(new SqlParameter("@RoomIds", dataTable) { SqlDbType = SqlDbType.Structured });
-
-                await using var reader = await command.ExecuteReaderAsync(cancellation);
-                // Ordinals are resolved once per result set rather than by name on every row.
-                var columnMappings = GetOrdinals(reader);
-
-                var rooms = new List<RoomData>();
-
-                while (await reader.ReadAsync(cancellation))
-                {
-                    rooms.Add(GetRoomData(reader, columnMappings));
-                }
-
-                return rooms;
+                var tableRow = dataTable.NewRow();
+                tableRow["Id"] = item;
+                dataTable.Rows.Add(tableRow);
             }
+
+            command.Parameters.Add(new SqlParameter("@RoomIds", dataTable) { SqlDbType = SqlDbType.Structured });
+
+            await using var reader = await command.ExecuteReaderAsync(cancellation);
+            // Ordinals are resolved once per result set rather than by name on every row.
+            var columnMappings = GetOrdinals(reader);
+
+            var rooms = new List<RoomData>();
+
+            while (await reader.ReadAsync(cancellation))
+            {
+                rooms.Add(GetRoomData(reader, columnMappings));
+            }
+
+            return rooms;
         }
-        catch (Exception) { }
-        // Any failure in the batch ends here, so all callers of that batch receive null.
-        return null;
     }
 
     /// <summary>

@@ -49,46 +49,39 @@ public class GetRoomParticipantsByRoomIdsExecutor : BatchingExecutor<Guid, IEnum
 
     protected override async Task<IEnumerable<RoomParticipantData>> OnBatchExecute(SqlConnection conn, IEnumerable<Guid> batch, CancellationToken cancellation)
     {
-        try
+        // Each room id is sent once even when several callers asked for it.
+        var roomIds = batch.Distinct();
+
+        await using var command = conn.CreateCommand();
         {
-            // Each room id is sent once even when several callers asked for it.
-            var roomIds = batch.Distinct();
+            command.CommandType = CommandType.StoredProcedure;
+            command.CommandText = "dbo.RoomParticipant_GetByRoomIds";
 
-            await using var command = conn.CreateCommand();
+            var dataTable = new DataTable();
+            // The column is named Id, not RoomId, to fit the table type behind @RoomIds.
+            dataTable.Columns.Add(new DataColumn("Id", typeof(Guid)) { AllowDBNull = false });
+
+            foreach (var item in roomIds)
             {
-                command.CommandType = CommandType.StoredProcedure;
-                command.CommandText = "dbo.RoomParticipant_GetByRoomIds";
-
-                var dataTable = new DataTable();
-                // The column is named Id, not RoomId, to fit the table type behind @RoomIds.
-                dataTable.Columns.Add(new DataColumn("Id", typeof(Guid)) { AllowDBNull = false });
-
-                foreach (var item in roomIds)
-                {
-                    var tableRow = dataTable.NewRow();
-                    tableRow["Id"] = item;
-                    dataTable.Rows.Add(tableRow);
-                }
-
-                command.Parameters.Add(new SqlParameter("@RoomIds", dataTable) { SqlDbType = SqlDbType.Structured });
-
-                await using var reader = await command.ExecuteReaderAsync(cancellation);
-                var columnMappings = GetOrdinals(reader);
-
-
-                var roomParticipants = new List<RoomParticipantData>();
-                while (await reader.ReadAsync(cancellation))
-                {
-                    roomParticipants.Add(GetRoomParticipantData(reader, columnMappings));
-                }
-
-                return roomParticipants;
+                var tableRow = dataTable.NewRow();
+                tableRow["Id"] = item;
+                dataTable.Rows.Add(tableRow);
             }
-        }
-        catch (Exception) { }
 
-        // Any exception during the batch falls through to here, so every caller in it gets null.
-        return null;
+            command.Parameters.Add(new SqlParameter("@RoomIds", dataTable) { SqlDbType = SqlDbType.Structured });
+
+            await using var reader = await command.ExecuteReaderAsync(cancellation);
+            var columnMappings = GetOrdinals(reader);
+
+
+            var roomParticipants = new List<RoomParticipantData>();
+            while (await reader.ReadAsync(cancellation))
+            {
+                roomParticipants.Add(GetRoomParticipantData(reader, columnMappings));
+            }
+
+            return roomParticipants;
+        }
     }
 
     private static RoomParticipantDataProvider.OrdinalColumnMapping GetOrdinals(SqlDataReader reader)
