@@ -21,10 +21,10 @@ public static class CiscoLocationDependencies
     public static void AddCiscoLocationDataAdapters(this IServiceCollection services, ServerType hostingServerType = ServerType.XDS)
     {
         // The Data Adapter can run inside an XDS or XL server. The host executing the command will dictate the authentication method required
-        // In the XDS server, do not authenticate, use this Stub. In the XL server, this will be the generated credentials
-        if (hostingServerType == ServerType.XDS)
+        // In the XL server, do not authenticate, use this Stub. In the XDS server, this will be the generated credentials
+        if (hostingServerType != ServerType.XDS)
         {
-            // XDS calls are not authenticated. The stub exists only so that services depending on
+            // Calls outside XDS are not authenticated. The stub exists only so that services depending on
             // a host provider can still be resolved; any call on it throws.
             services.AddSingleton<IReadOnlyHostProvider, HostProviderStub>();
             // This single shared instance is created here, not by the container, and is fixed to
@@ -33,7 +33,7 @@ public static class CiscoLocationDependencies
         }
         else
         {
-            // Outside XDS, the container builds the generator, so its constructor dependencies
+            // In XDS, the container builds the generator, so its constructor dependencies
             // must be registered in that host.
             services.AddSingleton<IDataProviderCredentialGenerator, CiscoCredentialsGenerator>();
         }
