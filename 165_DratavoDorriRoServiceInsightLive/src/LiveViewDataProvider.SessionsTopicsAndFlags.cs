@@ -150,9 +150,9 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
 
         /// <summary>
         /// Calls lv_SaveSession. The procedure fills three outputs: the saved session id, the view
-        /// id and the view type id.
+        /// id and the view type id, which it returns. The last three parameters are only overwritten.
         /// </summary>
-        public async System.Threading.Tasks.Task SaveSession(System.Guid userId, int sessionId, string sessionName, int savedSessionId, int viewId, int viewTypeId)
+        public async System.Threading.Tasks.Task<(int savedSessionId, int viewId, int viewTypeId)> SaveSession(System.Guid userId, int sessionId, string sessionName, int savedSessionId, int viewId, int viewTypeId)
         {
             using (Microsoft.Data.SqlClient.SqlCommand command = ((Microsoft.Data.SqlClient.SqlCommand)(this.configuration.NewCommand())))
             {
@@ -184,6 +184,7 @@ namespace Dratavo.DorriRo.Service.Insight.LiveView.Xds
                 viewTypeId = ((int)(viewTypeIdParam.Value));
 
             }
+            return (savedSessionId, viewId, viewTypeId);
         }
 
         /// <summary>
