@@ -579,11 +579,9 @@ internal class ReportsScheduleService : IReportsScheduleService
     }
 
     /// <summary>
-    /// async void: callers cannot await this, and the rethrown exception goes to the
-    /// synchronization context rather than to the caller. Log.Error is the only record of a
-    /// failure.
+    /// A failure is logged and rethrown to the caller.
     /// </summary>
-    public async void DeleteSchedule(int reportScheduleId)
+    public async Task DeleteSchedule(int reportScheduleId)
     {
         try
         {

@@ -31,7 +31,7 @@ namespace Dratavo.DorriRo.Reports
 
         Task<ReportPermissionSegment> GetReportByScheduleId(int scheduleId);
 
-        void DeleteSchedule(int reportScheduleId);
+        Task DeleteSchedule(int reportScheduleId);
 
         Task<bool> CheckScheduleNameUnique(string scheduleName, int reportScheduleId);
     }

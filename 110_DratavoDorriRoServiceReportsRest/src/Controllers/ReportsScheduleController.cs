@@ -116,7 +116,7 @@ namespace Dratavo.DorriRo.Service.Reports.RestApi.Controllers
             {
                 return this.StatusCode(HttpStatusCode.Unauthorized);
             }
-            _reportsScheduleService.DeleteSchedule(reportScheduleId);
+            await _reportsScheduleService.DeleteSchedule(reportScheduleId);
             return Ok();
         }
 

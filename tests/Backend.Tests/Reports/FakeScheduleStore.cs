@@ -39,7 +39,11 @@ public sealed class FakeScheduleStore : IReportsScheduleService
 
     public Task<ReportPermissionSegment> GetReportByScheduleId(int scheduleId) => Task.FromResult(Segment);
 
-    public void DeleteSchedule(int reportScheduleId) => _schedules.Remove(reportScheduleId);
+    public Task DeleteSchedule(int reportScheduleId)
+    {
+        _schedules.Remove(reportScheduleId);
+        return Task.CompletedTask;
+    }
 
     public Task<bool> CheckScheduleNameUnique(string scheduleName, int reportScheduleId) =>
         Task.FromResult(_schedules.Values.All(s => s.Id == reportScheduleId || s.Name != scheduleName));
