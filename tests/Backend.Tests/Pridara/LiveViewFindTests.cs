@@ -198,6 +198,16 @@ public class LiveViewFindTests : IDisposable
         Assert.False(scanner.Subscribed);
     }
 
+    [Fact]
+    public async Task BluetoothSignal_BeforeTheBluetoothWatchdogExists_GoesToTheUi()
+    {
+        var signal = new Application.Features.FMD.AbstractionLayer.Models.FinderData { Type = "signal_strength", Data = new Dictionary<string, int> { ["RSSI"] = -60, ["Proximity"] = 1 } };
+
+        await _agent.GetRequiredService<PridaraFinder>().OnReceive(signal);
+
+        Assert.Contains("signal_strength", await _ui.FinderData.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+    }
+
     private sealed class FakeScanner : IBluetoothLEScanner
     {
         public event EventHandler<Application.Features.FMD.AbstractionLayer.Models.Device> DataReceived;

@@ -62,7 +62,7 @@ namespace Application.Features.FMD
                         break;
                     case "signal_strength":
                         _logger.LogDebug("Received bluetooth signal");
-                        _bleTimeoutHelper!.SignalReceived();
+                        _bleTimeoutHelper?.SignalReceived();
                         break;
                     case "ble_comm":
                         break;

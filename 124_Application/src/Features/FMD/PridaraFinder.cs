@@ -64,9 +64,9 @@ public class PridaraFinder : IFinderListener
                 break;
             case "signal_strength":
                 _logger.LogDebug("Received bluetooth signal");
-                // _bleTimeoutHelper is only set once the Bluetooth strategy has started, so a
-                // signal_strength message arriving before that would dereference null.
-                _bleTimeoutHelper.SignalReceived();
+                // _bleTimeoutHelper is only set once the Bluetooth strategy has started; a
+                // signal_strength message arriving before that has no watchdog to reset.
+                _bleTimeoutHelper?.SignalReceived();
                 break;
             case "ble_comm":
                 break;
