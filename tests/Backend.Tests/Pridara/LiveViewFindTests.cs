@@ -121,6 +121,19 @@ public class LiveViewFindTests : IDisposable
     }
 
     [Fact]
+    public async Task NetTrackStop_FromServer_RemovesTheAccessPointTopicThatNetTrackStartAdded()
+    {
+        var store = _agent.GetRequiredService<ILiveViewDataStore>();
+        store.Register(LvSession.FromLvStart(new LvStart { SessionId = new SessionId(9), Topics = [] }));
+        var handler = _agent.GetRequiredService<ILiveViewMessageHandler>();
+
+        await handler.HandleMessage(new DeviceMuxPayload("""{"typ":"NetTrkStart","mode":"req","status":"ok","sId":9}"""));
+        await handler.HandleMessage(new DeviceMuxPayload("""{"typ":"NetTrkStop","mode":"req","status":"ok","sId":9}"""));
+
+        Assert.Empty(store.GetDisplayTopics(new SessionId(9)));
+    }
+
+    [Fact]
     public async Task BatteryTemperatureMonitors_BelowZero_ReportTheReading()
     {
         var battery = new ColdBattery();

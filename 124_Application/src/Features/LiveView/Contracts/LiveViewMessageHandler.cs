@@ -86,6 +86,8 @@ public sealed class LiveViewMessageHandler(
                     JsonSerializer.Deserialize<LvNetTest>(document.RootElement, Options),
                 "NetTrkStart" =>
                     JsonSerializer.Deserialize<LvNetTrackStart>(document.RootElement, Options),
+                "NetTrkStop" =>
+                    JsonSerializer.Deserialize<LvNetTrackStop>(document.RootElement, Options),
                 _ => null
             };
         }
