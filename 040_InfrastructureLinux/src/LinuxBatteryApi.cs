@@ -47,9 +47,11 @@ public sealed class LinuxBatteryApi : IExternalApi<BatteryInfo>
     {
         var capacity = 0;
         var level = 0;
-        // Every battery must expose energy_now and energy_full, or the lookup throws.
-        List<int> energyNow = batteries.Select(x => int.Parse(x["energy_now"])).ToList();
-        List<int> energyFull = batteries.Select(x => int.Parse(x["energy_full"])).ToList();
+        // Every battery must expose energy_now and energy_full (µWh), or charge_now and charge_full
+        // (µAh) with voltage_min_design (µV), whose product in µWh stands in; else the lookup throws.
+        int Energy(Dictionary<string, string> x, string kind) => x.TryGetValue($"energy_{kind}", out var energy) ? int.Parse(energy) : (int)(long.Parse(x[$"charge_{kind}"]) * long.Parse(x["voltage_min_design"]) / 1_000_000);
+        List<int> energyNow = batteries.Select(x => Energy(x, "now")).ToList();
+        List<int> energyFull = batteries.Select(x => Energy(x, "full")).ToList();
         // Only the first battery's status decides the charging state.
         var plugged = batteries.Select(x => x["status"]).FirstOrDefault();
 

@@ -156,6 +156,18 @@ public class LiveViewFindTests : IDisposable
     }
 
     [Fact]
+    public void LinuxBattery_ChargeFilesInsteadOfEnergy_GiveTheLevelAndFullCapacity()
+    {
+        var read = typeof(LinuxBatteryApi).GetMethod("GetBatteryInfo", BindingFlags.NonPublic | BindingFlags.Static);
+        // charge_* in µAh with the design voltage in µV: 2.6 of 5.2 Ah at 11.4 V.
+        var info = (BatteryInfo)read.Invoke(null, [new List<Dictionary<string, string>> { new() { ["status"] = "Discharging\n", ["charge_now"] = "2600000\n", ["charge_full"] = "5200000\n", ["voltage_min_design"] = "11400000\n" } }]);
+
+        Assert.Equal(50, info.Level);
+        // 5.2 Ah at 11.4 V hold 59.28 Wh.
+        Assert.Equal(59280, info.Health);
+    }
+
+    [Fact]
     public async Task WifiAvailableAccessPointsMonitor_ReportsTheAccessPointListAsJson()
     {
         var value = (await new WifiAvailableAccessPointsMonitor(new NearbyWifi()).Monitor()).Value.AsT0;
