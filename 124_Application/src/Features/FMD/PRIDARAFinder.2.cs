@@ -125,7 +125,7 @@ namespace Application.Features.FMD
 
             // Start the primary finding strategy
             var primaryStrategyType = _finder.GetPrimaryFinder();
-            StartStrategy(primaryStrategyType, trackMode);
+            await StartStrategy(primaryStrategyType, trackMode);
         }
 
         private async Task StartSecondaryFinder(double distanceMeters = 0)
@@ -135,7 +135,7 @@ namespace Application.Features.FMD
 
             if (distanceMeters <= 10)
             {
-                StartStrategy(FinderType.BLUETOOTH, trackMode);
+                await StartStrategy(FinderType.BLUETOOTH, trackMode);
             }
             else
             {
@@ -143,13 +143,13 @@ namespace Application.Features.FMD
             }
         }
 
-        private void StartStrategy(FinderType finderType, string trackMode, CancellationToken token = default)
+        private async Task StartStrategy(FinderType finderType, string trackMode, CancellationToken token = default)
         {
             if (strategies!.TryGetValue(finderType, out var strategy))
             {
                 strategy.StartListener(this);
-                strategy.Start(trackMode,token);
-                strategy.FindDevice(HuntingDeviceInfo!);
+                await strategy.Start(trackMode,token);
+                await strategy.FindDevice(HuntingDeviceInfo!);
 
                 if(finderType == FinderType.BLUETOOTH)
                 {
