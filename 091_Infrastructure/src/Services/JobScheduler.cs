@@ -23,7 +23,7 @@ internal sealed class JobScheduler : ITaskScheduler
     /// Capacity 10: when the queue is full TryWrite returns false and that tick is dropped, only
     /// logged.
     /// </summary>
-    private readonly Channel<Func<IJob>> _queue = Channel.CreateBounded<Func<IJob>>(
+    private readonly Channel<Func<IServiceProvider, IJob>> _queue = Channel.CreateBounded<Func<IServiceProvider, IJob>>(
         new BoundedChannelOptions(10) { SingleWriter = true, SingleReader = true });
 
     private readonly ConcurrentDictionary<string, Timer> _timers = [];
@@ -79,8 +79,8 @@ internal sealed class JobScheduler : ITaskScheduler
             initTime = period;
             time = DateTimeOffset.Now.Add(period);
         }
-        // The factory resolves T from the root provider at each tick, not from the job's scope.
-        var status = AddJob(id, () => _sp.GetRequiredService<T>(), initTime, period);
+        // The factory resolves T at each tick from the scope the job runs in.
+        var status = AddJob(id, sp => sp.GetRequiredService<T>(), initTime, period);
 
         _logger.LogDebug("{Job} scheduled to run at {Time} (~{HumanReadable}): {Status}",
             id, time.ToString("dd-MM-yyyy HH:mm:ss"), time.Humanize(), status);
@@ -107,7 +107,7 @@ internal sealed class JobScheduler : ITaskScheduler
         return Task.CompletedTask;
     }
 
-    private bool AddJob(string id, Func<IJob> job, TimeSpan offset, TimeSpan period)
+    private bool AddJob(string id, Func<IServiceProvider, IJob> job, TimeSpan offset, TimeSpan period)
     {
         lock (LockObject)
         {
@@ -150,7 +150,7 @@ internal sealed class JobScheduler : ITaskScheduler
             {
                 using var scope = _sp.CreateScope();
 
-                var job = jobTask();
+                var job = jobTask(scope.ServiceProvider);
                 _logger.LogInformation("Executing job => {JobName}", job.GetType().Name);
                 // Pre, main and post steps run strictly in order; an exception stops the later
                 // steps.

@@ -120,6 +120,28 @@ public class AgentHostTests : IDisposable
     }
 
     [Fact]
+    public async Task ScheduledJob_IsResolvedInTheScopeOfItsRun_AndDisposedWithIt()
+    {
+        var disposed = new ConcurrentQueue<DisposableJob>();
+        using var host = Build(s => s.AddTransient(_ => new DisposableJob(disposed)));
+        var scheduler = host.Services.GetRequiredService<ITaskScheduler>();
+        using var cts = new CancellationTokenSource();
+        var loop = scheduler.Execute(cts.Token);
+        try
+        {
+            scheduler.ScheduleJob<DisposableJob>(TimeSpan.FromMilliseconds(100), takeWholeTime: false);
+
+            await Until(() => !disposed.IsEmpty);
+        }
+        finally
+        {
+            await scheduler.RemoveJob<DisposableJob>();
+            cts.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => loop);
+        }
+    }
+
+    [Fact]
     public async Task ConfigSync_StoresTheConfigInSqlite_ReloadsOptions_AndAnswersTheServer()
     {
         using var host = Build();
@@ -222,6 +244,14 @@ public class AgentHostTests : IDisposable
     {
         public readonly ConcurrentQueue<LostDeviceAction> Commands = new();
         public void ProcessCommand(LostDeviceAction actions) => Commands.Enqueue(actions);
+    }
+
+    private sealed class DisposableJob(ConcurrentQueue<DisposableJob> disposed) : IJob, IDisposable
+    {
+        public Task PreRun() => Task.CompletedTask;
+        public Task Run() => Task.CompletedTask;
+        public Task PostRun() => Task.CompletedTask;
+        public void Dispose() => disposed.Enqueue(this);
     }
 
     private sealed class LowBattery : IExternalApi<BatteryInfo>
