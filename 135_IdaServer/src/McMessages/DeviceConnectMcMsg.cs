@@ -147,14 +147,12 @@ namespace Ida.Server.McMessages
 
                 if (agentResponse.TryGetValue("hasDevInfo", out object? hasDevInfo) && bool.TryParse(hasDevInfo.ToString(), out bool success) == true)
                 {
-                    if (success == true)
+                    if (success == true && agentResponse.TryGetValue("deviceInfo", out object? deviceInfoJSON))
                     {
                         agentResponse.TryGetValue("timeStart", out object? timeObj);
                         // A failed parse leaves timeStart at 0, which the rounding check below
                         // then moves to 5000.
                         var _ = long.TryParse(timeObj?.ToString(), out long timeStart);
-
-                        agentResponse.TryGetValue("deviceInfo", out object? deviceInfoJSON);
 
                         DeviceInfo deviceInfo = JsonSerializer.Deserialize<DeviceInfo>(deviceInfoJSON.ToString());
 

@@ -37,6 +37,18 @@ public class AgentCheckInTests(IdaServerFixture server)
     }
 
     [Fact]
+    public async Task ConnectFlaggingDeviceInfoWithoutIt_IsStillAnswered()
+    {
+        using var agent = await server.ConnectAgent("dev-noinfo");
+
+        var reply = await agent.Connect($$"""{"build":{{IdaServerFixture.AgentBuild}},"osId":2,"token":"{{IdaServerFixture.TokenFor("dev-noinfo")}}","hasDevInfo":true}""");
+
+        Assert.NotNull(reply);
+        Assert.Equal(ErrorKind.OK, reply.Error);
+        Assert.False(reply.DevInfoInserted);
+    }
+
+    [Fact]
     public async Task ConnectionThatDoesNotCheckIn_IsDroppedAfterTheAuthTimeout()
     {
         using var agent = await server.ConnectAgent("dev-silent");
