@@ -218,8 +218,8 @@ namespace Ida.Server.Common
 
             // Read the current configuration file
             var filePath = Path.Combine(binPath, Filename);
-            // A missing or unparsable file leaves an empty object, which is then written back,
-            // replacing the file's contents.
+            // A missing file leaves an empty object, which is then written back; an unparsable
+            // file is left as it is.
             var jsonObj = new JObject();
             try
             {
@@ -233,6 +233,7 @@ namespace Ida.Server.Common
             catch (JsonReaderException ex)
             {
                 _log.LogException(ex);
+                return;
             }
 
             // Update the config in appconfig.json

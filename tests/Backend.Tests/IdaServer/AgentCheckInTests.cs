@@ -1,7 +1,10 @@
+using System.Reflection;
 using Application.Core.Comm.Contracts.DeviceConnect;
 using Application.Core.Comm.Contracts.DeviceMux;
 using Backend.Tests.CommConnections;
 using Ida.Server;
+using Ida.Server.Common;
+using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace Backend.Tests.IdaServer;
@@ -46,6 +49,22 @@ public class AgentCheckInTests(IdaServerFixture server)
         Assert.NotNull(reply);
         Assert.Equal(ErrorKind.OK, reply.Error);
         Assert.False(reply.DevInfoInserted);
+    }
+
+    [Fact]
+    public async Task NewPulseInterval_LeavesAnUnparsableAppConfigAsItIs()
+    {
+        var dir = Directory.CreateTempSubdirectory("ida-appconfig-").FullName;
+        var file = Path.Combine(dir, "appconfig.json");
+        const string Text = """{"agent_server":{"pulse_interval":"1800"} "landanix_instance_id":"1"}""";
+        File.WriteAllText(file, Text);
+        var section = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["agent_server:pulse_interval"] = "1800" }).Build().GetSection("agent_server");
+        var update = typeof(LandanixStatusService).GetMethod("UpdatePulseIntervalAsync", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        await (Task)update.Invoke(new LandanixStatusService(), [section, 600, dir, CancellationToken.None]);
+
+        Assert.Equal(Text, File.ReadAllText(file));
+        Directory.Delete(dir, true);
     }
 
     [Fact]
